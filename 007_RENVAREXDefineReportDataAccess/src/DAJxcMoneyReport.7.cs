@@ -1,0 +1,534 @@
+using System.Linq;
+using Cloud.Public.Entity;
+using Cloud.Public;
+
+namespace RENVAREX.DefineReport.DataAccess
+{
+    /// <summary>
+    /// Data access for the inventory money report summarised by warehouse, style and colour.
+    /// </summary>
+    public class DAJxcMoneyReport
+    {
+        /// <summary>
+        /// 进销存金额表-汇总
+        /// </summary>
+        /// <param name="p">外部参数</param>
+        public string getDepotStyleColorReport(DbReport db, CloudParamEntity p)
+        {
+            // One builder holds the permission filters and both SQL statements, and they run
+            // together in a single Execute call.
+            SqlBuilderEntity sqlBuilder = new SqlBuilderEntity(db);
+            // Users of type VU get their warehouse permissions through AddPowerDepot2, and all
+            // other user types use AddPowerDepot.
+            if (p.UserType == EnumUserType.VU)
+            { sqlBuilder.AddPowerDepot2(p); }
+            else
+            { sqlBuilder.AddPowerDepot(p); }
+            // The SQL filters warehouses through #dpt and styles through #sty. These permission
+            // calls therefore run before any SQL is appended, so the report only covers what the
+            // user may see.
+            sqlBuilder.AddPowerStyle(p);
+            sqlBuilder.AppendLine(@"
+if object_id('tempdb.dbo.#temptable')<>0 drop table #temptable;
+
+WITH sub AS
+(
+	SELECT b.style_id,b.color_id,a.depot_id
+  , SUM ( CASE WHEN a.sure_date < @filter_js_begdate THEN a.io_type * a.nums END ) AS qc_kc
+  , SUM ( CASE
+            WHEN a.sure_date < @filter_js_begdate THEN a.io_type * a.nums
+          END * a.x_price
+    ) AS qc_kcx_price
+  , SUM ( CASE
+            WHEN a.sure_date < @filter_js_begdate THEN a.io_type * a.nums
+          END * a.s_price
+    ) AS qc_kcs_price
+  , SUM ( CASE
+            WHEN a.sure_date < @filter_js_begdate THEN a.io_type * a.nums
+          END * a.j_price
+    ) AS qc_kcj_price
+  , SUM ( CASE
+            WHEN a.sure_date < @filter_js_begdate THEN a.io_type * a.nums
+          END * a.j_cost
+    ) AS qc_kcj_cost
+  , SUM ( CASE
+            WHEN a.sure_date < @filter_js_begdate THEN a.io_type * a.nums
+          END * c.j_price
+    ) AS qc_kcstyj_price
+  , SUM ( CASE
+            WHEN a.sure_date < @filter_js_begdate THEN a.io_type * a.nums
+          END * c.x_price
+    ) AS qc_kcstyx_price
+  , SUM ( CASE
+            WHEN a.formtype = 1
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END
+    ) AS rk_nums
+  , SUM ( CASE
+            WHEN a.formtype = 1
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * a.x_price
+    ) AS rk_kcx_price
+  , SUM ( CASE
+            WHEN a.formtype = 1
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * a.s_price
+    ) AS rk_kcs_price
+  , SUM ( CASE
+            WHEN a.formtype = 1
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * a.j_price
+    ) AS rk_kcj_price
+  , SUM ( CASE
+            WHEN a.formtype = 1
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * a.j_cost
+    ) AS rk_kcj_cost
+  , SUM ( CASE
+            WHEN a.formtype = 1
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * c.j_price
+    ) AS rk_kcstyj_price
+  , SUM ( CASE
+            WHEN a.formtype = 1
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * c.x_price
+    ) AS rk_kcstyx_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 7, 9 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END
+    ) AS move_sh_nums
+  , SUM ( CASE
+            WHEN a.formtype IN ( 7, 9 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * a.x_price
+    ) AS ms_kcx_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 7, 9 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * a.s_price
+    ) AS ms_kcs_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 7, 9 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * a.j_price
+    ) AS ms_kcj_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 7, 9 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * a.j_cost
+    ) AS ms_kcj_cost
+  , SUM ( CASE
+            WHEN a.formtype IN ( 7, 9 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * c.j_price
+    ) AS ms_kcstyj_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 7, 9 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * c.x_price
+    ) AS ms_kcstyx_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 5 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END
+    ) AS sell_sh_nums
+  , SUM ( CASE
+            WHEN a.formtype IN ( 5 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * a.x_price
+    ) AS ss_kcx_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 5 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * a.s_price
+    ) AS ss_kcs_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 5 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * a.j_price
+    ) AS ss_kcj_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 5 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * a.j_cost
+    ) AS ss_kcj_cost
+  , SUM ( CASE
+            WHEN a.formtype IN ( 5 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * c.j_price
+    ) AS ss_kcstyj_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 5 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * c.x_price
+    ) AS ss_kcstyx_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 11 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END
+    ) AS outindent_sh_nums
+  , SUM ( CASE
+            WHEN a.formtype IN ( 11 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * a.x_price
+    ) AS os_kcx_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 11 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * a.s_price
+    ) AS os_kcs_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 11 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * a.j_price
+    ) AS os_kcj_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 11 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * a.j_cost
+    ) AS os_kcj_cost
+  , SUM ( CASE
+            WHEN a.formtype IN ( 11 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * c.j_price
+    ) AS os_kcstyj_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 11 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * c.x_price
+    ) AS os_kcstyx_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 6, 8 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END
+    ) AS move_fh_nums
+  , SUM ( CASE
+            WHEN a.formtype IN ( 6, 8 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * a.x_price
+    ) AS mf_kcx_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 6, 8 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * a.s_price
+    ) AS mf_kcs_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 6, 8 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * a.j_price
+    ) AS mf_kcj_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 6, 8 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * a.j_cost
+    ) AS mf_kcj_cost
+  , SUM ( CASE
+            WHEN a.formtype IN ( 6, 8 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * c.j_price
+    ) AS mf_kcstyj_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 6, 8 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * c.x_price
+    ) AS mf_kcstyx_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 4 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END
+    ) AS sell_fh_nums
+  , SUM ( CASE
+            WHEN a.formtype IN ( 4 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * a.x_price
+    ) AS sf_kcx_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 4 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * a.s_price
+    ) AS sf_kcs_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 4 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * a.j_price
+    ) AS sf_kcj_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 4 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * a.j_cost
+    ) AS sf_kcj_cost
+  , SUM ( CASE
+            WHEN a.formtype IN ( 4 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * c.j_price
+    ) AS sf_kcstyj_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 4 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * c.x_price
+    ) AS sf_kcstyx_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 10 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END
+    ) AS outindent_fh_nums
+  , SUM ( CASE
+            WHEN a.formtype IN ( 10 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * a.x_price
+    ) AS of_kcx_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 10 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * a.s_price
+    ) AS of_kcs_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 10 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * a.j_price
+    ) AS of_kcj_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 10 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * a.j_cost
+    ) AS of_kcj_cost
+  , SUM ( CASE
+            WHEN a.formtype IN ( 10 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * c.j_price
+    ) AS of_kcstyj_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 10 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * c.x_price
+    ) AS of_kcstyx_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 12 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END
+    ) AS retail_nums
+  , SUM ( CASE
+            WHEN a.formtype IN ( 12 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * a.x_price
+    ) AS retail_kcx_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 12 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * a.s_price
+    ) AS retail_kcs_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 12 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * a.j_price
+    ) AS retail_kcj_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 12 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * a.j_cost
+    ) AS retail_kcj_cost
+  , SUM ( CASE
+            WHEN a.formtype IN ( 12 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * c.j_price
+    ) AS retail_kcstyj_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 12 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * c.x_price
+    ) AS retail_kcstyx_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 2 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END
+    ) AS outdepot_nums
+  , SUM ( CASE
+            WHEN a.formtype IN ( 2 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * a.x_price
+    ) AS outdepot_kcx_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 2 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * a.s_price
+    ) AS outdepot_kcs_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 2 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * a.j_price
+    ) AS outdepot_kcj_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 2 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * a.j_cost
+    ) AS outdepot_kcj_cost
+  , SUM ( CASE
+            WHEN a.formtype IN ( 2 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * c.j_price
+    ) AS outdepot_kcstyj_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 2 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * c.x_price
+    ) AS outdepot_kcstyx_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 13 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END
+    ) AS inventory_nums
+  , SUM ( CASE
+            WHEN a.formtype IN ( 13 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * a.x_price
+    ) AS inventory_kcx_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 13 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * a.s_price
+    ) AS inventory_kcs_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 13 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * a.j_price
+    ) AS inventory_kcj_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 13 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * a.j_cost
+    ) AS inventory_kcj_cost
+  , SUM ( CASE
+            WHEN a.formtype IN ( 13 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * c.j_price
+    ) AS inventory_kcstyj_price
+  , SUM ( CASE
+            WHEN a.formtype IN ( 13 )
+                 AND a.sure_date >= @filter_js_begdate THEN a.nums
+          END * c.x_price
+    ) AS inventory_kcstyx_price
+  , CAST(NULL AS int) AS zt_nums
+  , SUM ( a.io_type * a.nums ) AS qm_kc
+  , SUM ( a.io_type * a.nums * a.x_price ) AS sc_kcx_price
+  , SUM ( a.io_type * a.nums * a.s_price ) AS sc_kcs_price
+  , SUM ( a.io_type * a.nums * a.j_price ) AS sc_kcj_price
+  , SUM ( a.io_type * a.nums * a.j_cost ) AS sc_kcj_cost
+  , SUM ( a.io_type * a.nums * c.j_price ) AS sc_kcstyj_price
+  , SUM ( a.io_type * a.nums * c.x_price ) AS sc_kcstyx_price
+  , MAX ( ISNULL ( a.x_price, 0 )) x_price
+  , MAX ( ISNULL ( a.s_price, 0 )) s_price
+  , MAX ( ISNULL ( a.j_price, 0 )) j_price
+  , MAX ( ISNULL ( a.j_cost, 0 )) j_cost
+  , MAX ( ISNULL ( c.j_price, 0 )) styj_price
+  , MAX ( ISNULL ( c.x_price, 0 )) styx_price
+	FROM  view_stock_records a,dbo.b_clothing b (NOLOCK) ,b_style c (nolock)
+	WHERE a.byjxc=1 AND a.clothing_id=b.id AND b.style_id=c.id
+		AND a.sure_date<=@filter_enddate
+		AND EXISTS(SELECT 1 FROM #dpt t1 WHERE a.depot_id=t1.id)
+		AND EXISTS(SELECT 1 FROM #sty t2 WHERE b.style_id=t2.id)
+	GROUP BY b.style_id,b.color_id,a.depot_id
+	)
+SELECT a.*
+INTO #temptable
+FROM sub a;
+");
+            sqlBuilder.AppendLine(@"MERGE INTO #temptable AS aa
+USING
+(
+	SELECT b.style_id,b.color_id,
+		SUM(a.nums) AS zt_nums,a.depot_id
+	FROM dbo.view_stock_transport a,dbo.b_clothing b (NOLOCK)
+	WHERE a.clothing_id= b.id 
+		AND EXISTS(SELECT 1 FROM #dpt t1 WHERE a.depot_id=t1.id)
+		AND EXISTS(SELECT 1 FROM #sty t2 WHERE b.style_id=t2.id)
+		AND a.sure_date <=@filter_enddate
+		AND (a.get_sure=0 OR a.getsure_date >@filter_enddate)
+	GROUP BY b.style_id,b.color_id,a.depot_id
+	) bb on aa.style_id = bb.style_id and aa.color_id = bb.color_id AND aa.depot_id=bb.depot_id
+WHEN MATCHED THEN
+    UPDATE SET aa.zt_nums = bb.zt_nums	
+WHEN NOT MATCHED THEN  
+    INSERT (style_id,color_id,zt_nums,depot_id)
+    VALUES(bb.style_id,bb.color_id,bb.zt_nums,bb.depot_id);  
+
+--生成字段列表插入到临时表
+select ROW_NUMBER()OVER(ORDER BY bd.depotid,a.depot_id,bs.styleid, d.colorid) AS xuhao,
+    a.*,
+    bs.st_year ,
+    bs.st_month ,
+    bs.st_type ,
+    bs.st_mbtype ,
+    bs2.supplierid ,
+    bs2.s_name suppliername ,
+    bs3.name ,
+    bs3.code ,
+    bs.st_dl ,
+    bs.st_xl ,
+    bs.st_cloth ,
+    bs.st_xz ,
+    bs.st_sex ,
+    bs.st_pitch ,
+    bs.st_patern ,
+    bs.st_bd ,
+    bs.st_selltype ,
+    bs.st_form ,
+    bs.st_stylist ,
+    bs.st_price ,
+    bs.pj_price ,
+    bs.px_price ,
+    bs.unit ,
+    bs.comment ,
+    bs.st_material ,
+    bs.style_label ,
+    bs.st_template ,
+    bs.st_element ,
+    bs.st_colour ,
+    bs.st_clothlen ,
+    bs.st_outside ,
+    bs.st_thickness ,
+    bs.st_dh_month ,
+    bs.st_dh_type ,
+    bs.st_dh_date ,
+    bs.st_attribute ,
+    bs.st_color_system ,
+    bs.st_color_block ,
+    bs.st_buyer ,
+    CASE bs.st_wl
+    WHEN 1 THEN '是'
+    ELSE '否'
+    END st_wl ,
+    bs.st_ages ,
+    bs.st_sell_label ,
+    bs.st_produces,
+	bs.styleid,bs.s_name AS style_name,bs.helpid,
+    d.colorid,d.colorname as color_name,
+    bd.depotid,
+	bd.s_name depotName
+        , ( isnull ( a.qm_kc, 0 ) + isnull ( a.zt_nums, 0 )) * a.x_price AS yc_kcx_price
+        , ( isnull ( a.qm_kc, 0 ) + isnull ( a.zt_nums, 0 )) * a.s_price AS yc_kcs_price
+        , ( isnull ( a.qm_kc, 0 ) + isnull ( a.zt_nums, 0 )) * a.j_price AS yc_kcj_price
+        , ( isnull ( a.qm_kc, 0 ) + isnull ( a.zt_nums, 0 )) * a.j_cost AS yc_kcj_cost
+        , ( isnull ( a.qm_kc, 0 ) + isnull ( a.zt_nums, 0 )) * a.styj_price AS yc_kcstyj_price
+        , ( isnull ( a.qm_kc, 0 ) + isnull ( a.zt_nums, 0 )) * a.styx_price AS yc_kcstyx_price
+into @@temptable
+from #temptable a
+LEFT JOIN dbo.b_style AS bs (NOLOCK) ON bs.id = a.style_id
+LEFT JOIN dbo.b_supplier AS bs2 (NOLOCK) ON bs2.id = bs.supplier_id
+LEFT JOIN dbo.b_sizegroup AS bs3 (NOLOCK) ON bs3.id = bs.rptsizegrp_id
+LEFT JOIN b_color d (NOLOCK) on a.color_id = d.id
+LEFT JOIN dbo.b_depot AS bd (NOLOCK) ON bd.id=a.depot_id
+ORDER BY bd.depotid,a.depot_id,bs.styleid, d.colorid
+");
+            // The start date is read from "filter_begdate" but bound to @filter_js_begdate.
+            // Renaming either side breaks the opening and movement split. The end date bounds
+            // stock records, transport confirmation and the in-transit receipt test.
+            sqlBuilder.Execute(new { filter_enddate = p.Get("filter_enddate").Value, filter_js_begdate = p.Get("filter_begdate").Value });
+            // The caller reads the result rows from the table named here, which receives the final
+            // select.
+            return sqlBuilder.TableName;
+        }
+
+    }
+}

@@ -1,0 +1,79 @@
+using System.Text;
+using Cloud.Public;
+using Cloud.Public.Entity;
+
+namespace RENVAREX.DefineReport.DataAccess
+{
+    /// <summary>
+    /// Builds order, replenishment, shipment and stock SQL. The table names are inserted straight
+    /// into the SQL text, so callers must pass table names, not values.
+    /// </summary>
+    public class DAOrdRepSenReport
+    {
+
+        /// <summary>
+        /// Runs the size query at once. {0} is the order table and {1} the shipment table; both
+        /// appear twice, in the direct rows and in the left join that finds sizes not yet shipped.
+        /// </summary>
+        public DbArray GetIndentTableSize(DbReport db, string indent_temp, string indent_sell, string indent_stock)
+        {
+            StringBuilder pSql = new StringBuilder();
+            pSql.AppendFormat(@"SELECT B.size_id FROM (
+                                   SELECT DISTINCT '订补货' AS btype, B.sizeid AS sizeid FROM {0} AS A
+                                   INNER JOIN dbo.b_size B ON A.size_id = B.id
+                                   UNION
+                                   SELECT DISTINCT '发货' AS btype, B.size_id AS sizeid FROM {1} AS A
+                                   INNER JOIN dbo.b_size B ON A.size_id = B.id
+                                   UNION
+                                   SELECT DISTINCT '未发' AS btype, C.sizeid AS sizeid FROM {0} AS A
+                                   LEFT JOIN {1} AS B ON A.style_id = B.style_id AND A.color_id = B.color_id AND A.size_id = B.size_id
+                                   INNER JOIN dbo.b_size C ON A.size_id = B.id
+                                   UNION
+                                   SELECT DISTINCT '库存' AS btype, B.size_id AS sizeid FROM {2} AS A
+                                   INNER JOIN dbo.b_size C ON A.size_id = B.id
+                               ) AS A
+                               GROUP BY B.sizeid"
+                                , indent_temp
+                                , indent_sell
+                                , indent_stock
+                            );
+
+            var result = db.Query(pSql.ToString(), null);
+
+            return result;
+        }
+
+        /// <summary>
+        /// Returns the SQL text without running it, so the caller chooses when to run it and on
+        /// which connection.
+        /// </summary>
+        public string GetIndentTable(DbReport db, string indent_temp, string indent_sell, string indent_stock)
+        {
+
+            StringBuilder pSql = new StringBuilder();
+
+            // The inner UNION tags each row with its source kind. UNION drops identical rows, so
+            // the tag column keeps otherwise equal rows from different sources apart.
+            pSql.AppendFormat(@"SELECT a.styleid ,a.colorid,b.sizeid,SUM(a.nums) AS nums,SUM(a.nums * a.j_price) AS jsums,SUM(a.nums * a.x_price) AS xsums,SUM(a.nums * a.s_price) AS sums FROM (SELECT DISTINCT '订补货' AS btype, b.styleid ,b.colorid,b.sizeid,SUM(b.nums) AS nums,SUM(b.nums * b.j_price) AS jsums,SUM(b.nums * b.x_price) AS xsums,SUM(b.nums * b.s_price) AS ssums FROM {0} AS A
+                                 UNION
+                                 SELECT DISTINCT '发货' AS btype, b.styleid ,b.colorid,b.sizeid,SUM(b.nums) AS nums,SUM(b.nums * b.j_price) AS jsums,SUM(b.nums * b.x_price) AS xsums,SUM(b.nums * b.s_price) AS ssums FROM {1} AS A
+                                 UNION
+                                 SELECT DISTINCT '未发' AS btype, b.styleid ,b.colorid,b.sizeid,SUM(b.nums) AS nums,SUM(b.nums * b.j_price) AS jsums,SUM(b.nums * b.x_price) AS xsums,SUM(b.nums * b.s_price) AS ssums FROM {0} AS A
+                                 LEFT JOIN {1} AS B ON A.style_id = B.style_id AND A.color_id = B.color_id AND A.size_id = B.size_id
+                                 UNION
+                                 SELECT DISTINCT '库存' AS btype, b.styleid ,b.colorid,b.sizeid,SUM(b.nums) AS nums,SUM(b.nums * b.j_price) AS jsums,SUM(b.nums * b.x_price) AS xsums,SUM(b.nums * b.s_price) AS ssums FROM {2} AS A
+                                 ) AS A
+                                 INNER JOIN dbo.b_style B ON A.style_id = B.id
+                                 INNER JOIN dbo.b_color C ON A.color_id = C.id
+                                 INNER JOIN dbo.b_size D ON A.size_id = D.id
+                                 GROUP BY B.styleid,C.colorid,D.sizeid"
+                                , indent_temp
+                                , indent_sell
+                                , indent_stock
+                            );
+
+            var sql = pSql.ToString();
+            return sql;
+        }
+    }
+}

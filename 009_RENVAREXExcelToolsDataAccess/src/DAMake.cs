@@ -1,0 +1,83 @@
+using System;
+using System.Linq;
+using System.Text;
+using Cloud.Public;
+
+namespace RENVAREX.ExcelTools.DataAccess
+{
+    /// <summary>
+    /// 生产单
+    /// </summary>
+    public class DAMake
+    {
+        /// <summary>
+        /// 增加明细单
+        /// </summary>
+        public void AddSub(DbBase db, object data)
+        {
+            db.Insert("u_makesub", data);
+        }
+        /// <summary>
+        /// 读取汇总数据
+        /// </summary>
+        public DbArray GetMakeStyle(DbBase db, string main_id)
+        {
+            // One row per style of the production order, numbered by style code; nums is summed
+            // and MAX picks one price, discount and comment.
+            string sql = @"SELECT ROW_NUMBER()OVER(ORDER BY c.styleid) AS boxid,
+	MAX(a.style_code) AS id,b.style_id,SUM(a.nums) AS nums,
+	MAX(a.j_cost) AS j_cost,MAX(a.j_price) AS j_price,MAX(a.x_price) AS x_price,
+	MAX(a.discount) AS discount,MAX(a.s_price) AS s_price,MAX(a.comment) AS comment	
+FROM u_makesub a
+INNER JOIN dbo.b_clothing b ON b.id=a.clothing_id
+INNER JOIN dbo.b_style c ON b.style_id=c.id
+WHERE a.clothing_id=b.id AND a.code=@main_id
+GROUP BY b.style_id,c.styleid";
+            // Production lines whose clothing or style record is missing are left out.
+            return db.Query(sql, new { main_id });
+        }
+        /// <summary>
+        /// 增加款式信息
+        /// </summary>
+        public void AddMakeStyle(DbBase db, object data)
+        {
+            db.Insert("u_makestyle", data);
+        }
+        /// <summary>
+        /// 汇总框架数量及金额信息
+        /// </summary>
+        public DbObject GetMakeSummany(DbBase db, string main_id)
+        {
+            // Returns one row even for an order with no lines, with every total NULL.
+            return db.Single(@"select sum(nums) as znums,sum(nums*s_price) as spsums,sum(nums*j_cost) as jcsums,
+sum(nums*x_price) as xpsums,sum(nums*j_price) as jpsums from u_makesub where code=@main_id
+             ", new { main_id });
+        }
+        /// <summary>
+        /// 修改底单表汇总信息
+        /// </summary>
+        public void UpdateSummany(DbBase db, object data, string main_id)
+        {
+            // All u_make rows with this code receive the totals.
+            db.Update("u_make", data, new { code = main_id });
+        }
+        /// <summary>
+        /// 底单删除
+        /// </summary>
+        public void delsub(DbBase db, string main_id)
+        {
+            StringBuilder str = new StringBuilder();
+            // Removes the style summary and the production lines but keeps the u_make header.
+            str.AppendLine(@"delete from u_makestyle where code=@main_id;
+delete from u_makesub where code=@main_id;");
+            db.Execute(str.ToString(), new { main_id });
+        }
+        /// <summary>
+        /// 增加生产单
+        /// </summary>
+        public void Add(DbBase db, object data)
+        {
+            db.Insert("u_make", data);
+        }
+    }
+}

@@ -1,0 +1,57 @@
+using Cloud.Public;
+using Cloud.Public.Entity;
+
+namespace RENVAREX.Melvevo.DataAccess
+{
+    /// <summary>
+    /// Member purchase lines for one depot within a date range.
+    /// </summary>
+    public class DAShopVipSalesub
+    {
+        /// <summary>
+        /// 会员消费明细列表
+        /// </summary>
+        /// <param name="db"></param>
+        /// <param name="p"></param>
+        /// <returns></returns>
+        public DbArray GetTable(DbBase db, CloudParamEntity p,string depotid)
+        {
+            SqlBuilderEntity sql = new SqlBuilderEntity(db);
+            sql.AddPowerDepot(p);
+            // The #dpt join is commented out, so only the depotid argument limits depots. Dates
+            // are compared as yyyy-mm-dd text, so begdate and enddate must use that form. discount
+            // is null when x_price is 0 thanks to NULLIF.
+            sql.AppendLine(@" 
+	select b.depotid,b.s_name,c.vipcode,c.[name],
+	a.code,a.sure_date,
+	(e.styleid+e.colorid+e.sizeid)style,sum(d.nums) as nums,d.s_price as spsums,
+	sum(d.fcalcprice * d.nums) as fcalcsums  ,isnull(d.sc_price,0) as scsums ,g.s_name as style_name,
+	isnull(d.vipcentum,0) as vipcentum ,CONVERT(DECIMAL(18,2),(d.fcalcprice/NULLIF(d.x_price,0))) as discount,i.code as pro_code,i.sales_name
+	FROM  u_retail a (NOLOCK)
+	left join dbo.b_depot b on a.depot_id = b.id
+	left join dbo.vip_user c on c.id = a.vipuser_id
+	left join dbo.u_retailsub d (NOLOCK) on d.code = a.id
+	left join dbo.b_clothing e on d.clothing_id = e.id
+	left join dbo.b_style g on e.style_id = g.id
+	--inner join  #dpt f on f.id = a.depot_id
+	LEFT JOIN dbo.u_retailsalespro h (NOLOCK) ON a.id = h.code
+	LEFT JOIN dbo.u_salespro i ON h.salespro_id = i.id
+	where a.sure>0 and c.vipcode in(c.vipcode) 
+	and convert(varchar(100),a.sure_date,23) between @begdate and @enddate
+    AND a.depot_id = @depotid
+ 	group by b.depotid,b.s_name,c.vipcode,c.[name],
+	a.code,a.sure_date,e.styleid,e.colorid,e.sizeid,d.s_price,d.fcalcprice,g.s_name,
+	d.vipcentum,d.sc_price ,d.nums,d.x_price,a.fcalcsums,i.code,i.sales_name
+	order by  a.sure_date  
+ 
+");
+             
+            return sql.Query(new{
+            begdate=p.Get("begdate").Value,
+            enddate=p.Get("enddate").Value,
+            depotid=depotid
+            });
+        }
+
+    }
+}

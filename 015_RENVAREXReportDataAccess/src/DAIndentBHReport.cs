@@ -1,0 +1,174 @@
+using System.Linq;
+using Cloud.Public;
+using Cloud.Public.Entity;
+
+namespace RENVAREX.Report.DataAccess
+{
+    /// <summary>
+    /// Fills data_table with d_type 1 order lines, limited to the permitted sending shops,
+    /// receiving shops and styles.
+    /// </summary>
+    public class DAIndentBHReport
+    {
+        public void Insertdata_table(DbFactory db, string data_table, CloudParamEntity p)
+        {
+            SqlBuilderEntity sqlBuilder = new SqlBuilderEntity(db);
+            ////权限
+            sqlBuilder.AddPowerSetdpt(p);
+            // The query joins #setdpt, #getdpt and #sty, so all three permission calls must run
+            // before it.
+            sqlBuilder.AddPowerGetdpt(p);
+            sqlBuilder.AddPowerStyle(p);
+
+            // The LEFT JOIN to u_indentsub behaves as an inner join, because the INNER JOIN to
+            // b_clothing needs b.clothing_id. Orders with no lines are dropped.
+            sqlBuilder.Sql.AppendLine(@"
+SELECT c.style_id ,
+       a.depot_id ,
+       a.code ,
+       a.bill ,
+       a.cz_code ,
+       CASE WHEN ISNULL(a.selltype,'') = '' THEN 'Z其他' ELSE a.selltype END AS selltype ,
+       CASE WHEN ISNULL(a.salestype,'') = '' THEN 'Z其他' ELSE a.salestype END AS salestype ,
+       setdpt.depotid AS setdepotid ,
+       setdpt.s_name AS setdepot_name ,
+       dpt.depotid ,
+       dpt.s_name AS depot_name ,
+       CONVERT(VARCHAR(10), a.set_date, 126) AS set_date,
+       CONVERT(VARCHAR(10), a.get_date, 126) AS get_date,
+       b.j_cost ,
+       b.j_price ,
+       b.x_price ,
+       b.discount ,
+       CAST (b.discount AS decimal(18,2)) two_discounts,
+       b.s_price ,
+       b.nums ,
+       b.nums * b.j_cost AS jcsums ,
+       b.nums * b.j_price AS jpsums ,
+       b.nums * b.x_price AS xpsums ,
+       b.nums * b.s_price AS spsums ,
+       c.oldclothing,
+       c.clothingid ,
+       d.styleid ,
+       d.s_name AS style_name ,
+       d.helpid AS style_help ,
+       b.nums * d.j_cost AS st_jcsums ,
+       b.nums * d.j_price AS st_jpsums ,
+       b.nums * d.x_price AS st_xpsums ,
+       CONVERT(VARCHAR(10), a.crdate, 126) AS crdate,
+       a.comment AS bill_commment ,
+       e.colorid ,
+       f.sizeid ,
+       e.colorname ,
+       f.sizename ,
+       f.showorder ,
+       a.cr_name ,
+       CONVERT(VARCHAR(10), a.cr_date, 126) AS cr_date,
+       a.chk_name ,
+       CONVERT(VARCHAR(10), a.chk_date, 126) AS chk_date,
+       a.sure_name ,
+       CONVERT(VARCHAR(10), a.sure_date, 126) AS sure_date,
+       f.showorder AS size_showorder,
+       SUBSTRING(CONVERT(char(10), a.sure_date, 126), 1, 4) AS bsureyear,
+       SUBSTRING(CONVERT(char(10), a.sure_date, 126), 6, 2) AS bsuremonth,
+       SUBSTRING(CONVERT(char(10), a.sure_date, 126), 9, 2) AS bsureday,
+       c.rptsize_id,        
+       --发货店铺
+       setdpt.st_area AS setdepotst_area,
+       setdpt.st_level AS setdepotst_level,
+       setdpt.st_depotclassify AS setst_depotclassify,
+       setdpt.st_depotarea AS setst_depotarea,
+       setdpt.st_commissioner AS setst_commissioner,
+       --收货店铺
+       dpt.st_area AS getdepotst_area,
+       dpt.st_level AS getdepotst_level,
+       dpt.st_depotclassify AS getst_depotclassify,
+       dpt.st_depotarea AS getst_depotarea,
+       dpt.st_commissioner AS getst_commissioner,
+       --发货结算方
+       setmch.st_mchclassfy AS setst_mchclassfy,
+       setmch.st_mcharea AS setst_mcharea,
+       setmch.st_mchcommissioner AS setst_mchcommissioner,
+       --收货结算方
+       mch.st_mchclassfy AS getst_mchclassfy,
+       mch.st_mcharea AS getst_mcharea,
+       mch.st_mchcommissioner AS getst_mchcommissioner,
+       i.comment AS style_comment,
+       a.ov_name,
+       a.ov_date
+INTO " + data_table + @"
+FROM dbo.u_indent a
+LEFT JOIN dbo.u_indentsub ( NOLOCK ) b ON b.code = a.id
+INNER JOIN #setdpt t1 ON a.setdepot_id=t1.id
+INNER JOIN #getdpt t2 ON a.depot_id=t2.id
+INNER JOIN dbo.b_clothing c ON c.id = b.clothing_id
+INNER JOIN #sty t3 on c.style_id = t3.id
+LEFT JOIN dbo.b_style ( NOLOCK ) d ON d.id = c.style_id
+LEFT JOIN dbo.b_color ( NOLOCK ) e ON e.id = c.color_id
+LEFT JOIN dbo.b_size ( NOLOCK ) f ON f.id = c.size_id
+LEFT JOIN dbo.b_depot ( NOLOCK ) setdpt ON setdpt.id = a.setdepot_id
+LEFT JOIN dbo.b_depot ( NOLOCK ) dpt ON dpt.id = a.depot_id
+LEFT JOIN dbo.b_merchant ( NOLOCK ) setmch ON setmch.id = setdpt.merchant_id
+LEFT JOIN dbo.b_merchant ( NOLOCK ) mch ON mch.id = dpt.merchant_id
+LEFT JOIN (select k1.code,k1.style_id,max(comment) as comment from dbo.u_indentstyle AS k1 (NOLOCK) group by k1.code,k1.style_id) AS i ON i.code=a.id and i.style_id=t3.id
+WHERE a.d_type = 1");
+            // The form type filter applies only when all forms are not requested. Values 1 to 5
+            // select checked, confirmed, checked but unconfirmed, unconfirmed, and neither. Any
+            // other value adds no filter.
+            if (p.Get("filter_all_form").Value != "True")
+            {
+                if (p.Get("filter_formtype").Value == "1")
+                {
+                    sqlBuilder.Sql.AppendLine("AND a.chk_sure > 0");
+                }
+                else if (p.Get("filter_formtype").Value == "2")
+                {
+                    sqlBuilder.Sql.AppendLine("AND a.sure > 0");
+                }
+                else if (p.Get("filter_formtype").Value == "3")
+                {
+                    sqlBuilder.Sql.AppendLine("AND a.chk_sure > 0 AND a.sure = 0");
+                }
+                else if (p.Get("filter_formtype").Value == "4")
+                {
+                    sqlBuilder.Sql.AppendLine("AND a.sure = 0");
+                }
+                else if (p.Get("filter_formtype").Value == "5")
+                {
+                    sqlBuilder.Sql.AppendLine("AND a.chk_sure = 0 AND a.sure = 0");
+                }
+            }
+
+            // filter_datetype picks which date the range tests: 0 confirm date, 1 check date, 2
+            // create date. Any other value applies no date range.
+            if (p.Get("filter_datetype").Value == "0")
+            {
+                sqlBuilder.Sql.AppendLine("AND a.sure_date BETWEEN @filter_begdate AND @filter_enddate");
+            }
+
+            if (p.Get("filter_datetype").Value == "1")
+            {
+                sqlBuilder.Sql.AppendLine("AND a.chk_date BETWEEN @filter_begdate AND @filter_enddate");
+            }
+
+            if (p.Get("filter_datetype").Value == "2")
+            {
+                sqlBuilder.Sql.AppendLine("AND a.cr_date BETWEEN @filter_begdate AND @filter_enddate");
+            }
+
+            // Drops lines whose quantity is zero or NULL.
+            if (p.Get("filter_zero_nums").Value == "True")
+            {
+                sqlBuilder.Sql.AppendLine("AND isnull(b.nums,0)!=0");
+            }
+
+            sqlBuilder.Execute(
+                new
+                {
+                    filter_begdate = p.Get("filter_begdate").Value,
+                    filter_enddate = p.Get("filter_enddate").Value
+                }
+                );
+        }
+    }
+}

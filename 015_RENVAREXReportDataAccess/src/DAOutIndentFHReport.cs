@@ -1,0 +1,166 @@
+using Cloud.Public;
+using Cloud.Public.Entity;
+
+namespace RENVAREX.Report.DataAccess
+{
+    public class DAOutIndentFHReport
+    {
+        /// <summary>
+        /// Same shape as the check report but reads the set tables, and also adds st_h_cost and
+        /// st_hcsums from the style. Year, month and day are named tf instead of sp.
+        /// </summary>
+        public void Insertdata_table(DbFactory db, string data_table, CloudParamEntity p)
+        {
+            #region SqlStr
+            SqlBuilderEntity sql = new SqlBuilderEntity(db);
+            // The temp tables filled here must exist before the query below, because the inner
+            // joins to #setdpt, #getdpt and #sty limit the rows.
+            sql.AddPowerSetdpt(p);
+            sql.AddPowerGetdpt(p);
+            sql.AddPowerStyle(p);
+            // The year, month and day columns slice the ISO 126 text: for 2024-03-07 the slices
+            // give 2024, 03 and 07. A null sure_date gives nulls in all three.
+            sql.AppendLine(@"SELECT  c.style_id ,
+        a.setdepot_id ,
+        a.depot_id ,
+        a.code ,
+        a.bill ,
+        a.cz_code ,
+        CASE WHEN ISNULL(a.selltype,'') = '' THEN 'Z其他' ELSE a.selltype END AS selltype ,
+        CASE WHEN ISNULL(a.salestype,'') = '' THEN 'Z其他' ELSE a.salestype END AS salestype ,
+        setdpt.depotid AS setdepotid ,
+        setdpt.s_name AS setdepot_name ,
+        dpt.depotid ,
+        dpt.s_name AS depot_name ,
+        CONVERT(VARCHAR(10), a.set_date, 126) AS set_date ,
+        CONVERT(VARCHAR(10), a.get_date, 126) AS get_date ,
+        b.j_cost ,
+        b.j_price ,
+        b.x_price ,
+        b.discount ,
+        CAST(b.discount AS decimal(18,2)) two_discount,
+        b.s_price ,
+        b.nums ,
+        b.nums * b.j_cost AS jcsums ,
+        b.nums * b.j_price AS jpsums ,
+        b.nums * b.x_price AS xpsums ,
+        b.nums * b.s_price AS spsums ,
+        c.oldclothing,
+        c.clothingid ,
+        d.styleid ,
+        d.s_name AS style_name ,
+        d.helpid AS style_help ,
+        b.nums * d.j_cost AS st_jcsums ,
+        b.nums * d.j_price AS st_jpsums ,
+        b.nums * d.x_price AS st_xpsums ,
+        CONVERT(VARCHAR(10), a.crdate, 126) AS crdate ,
+        a.comment AS bill_commment ,
+        e.colorid ,
+        e.colorname ,
+        e.showorder AS color_showorder ,
+        f.sizeid ,
+        f.sizename ,
+        f.showorder AS size_showorder ,
+        a.cr_name ,
+        CONVERT(VARCHAR(10), a.cr_date, 126) AS cr_date ,
+        a.chk_name ,
+        CONVERT(VARCHAR(10), a.chk_date, 126) AS chk_date ,
+        a.sure_name ,
+        CONVERT(VARCHAR(10), a.sure_date, 126) AS sure_date,
+        d.h_cost as st_h_cost,
+        d.h_cost*b.nums as st_hcsums,
+        SUBSTRING(CONVERT(char(10), a.sure_date, 126), 1, 4) as tfsureyear,
+        SUBSTRING(CONVERT(char(10), a.sure_date, 126), 6, 2) as tfsuremonth,
+        SUBSTRING(CONVERT(char(10), a.sure_date, 126), 9, 2) as tfsureday,
+        c.rptsize_id,       
+        --发货店铺
+        setdpt.st_area AS setdepotst_area,
+        setdpt.st_level AS setdepotst_level,
+        setdpt.st_depotclassify AS setst_depotclassify,
+        setdpt.st_depotarea AS setst_depotarea,
+        setdpt.st_commissioner AS setst_commissioner,
+        --收货店铺
+        dpt.st_area AS getdepotst_area,
+        dpt.st_level AS getdepotst_level,
+        dpt.st_depotclassify AS getst_depotclassify,
+        dpt.st_depotarea AS getst_depotarea,
+        dpt.st_commissioner AS getst_commissioner,
+        --发货结算方
+        setmch.st_mchclassfy AS setst_mchclassfy,
+        setmch.st_mcharea AS setst_mcharea,
+        setmch.st_mchcommissioner AS setst_mchcommissioner,
+        --收货结算方
+        mch.st_mchclassfy AS getst_mchclassfy,
+        mch.st_mcharea AS getst_mcharea,
+        mch.st_mchcommissioner AS getst_mchcommissioner,
+        i.comment AS style_comment
+INTO " + data_table + @"     
+FROM    dbo.u_outindentset ( NOLOCK ) a
+        LEFT JOIN dbo.u_outindentsetsub ( NOLOCK ) b ON b.code = a.id
+        INNER JOIN #setdpt ( NOLOCK ) t1 ON a.setdepot_id=t1.id
+        INNER JOIN #getdpt ( NOLOCK ) t2 ON a.depot_id=t2.id
+        LEFT JOIN dbo.b_clothing ( NOLOCK ) c ON c.id = b.clothing_id
+        INNER JOIN #sty ( NOLOCK ) t3 on c.style_id = t3.id
+        LEFT JOIN dbo.b_style ( NOLOCK ) d ON d.id = c.style_id
+        LEFT JOIN dbo.b_color ( NOLOCK ) e ON e.id = c.color_id
+        LEFT JOIN dbo.b_size ( NOLOCK ) f ON f.id = c.size_id
+        LEFT JOIN dbo.b_depot ( NOLOCK ) setdpt ON setdpt.id = a.setdepot_id
+        LEFT JOIN dbo.b_depot ( NOLOCK ) dpt ON dpt.id = a.depot_id
+        LEFT JOIN dbo.b_merchant ( NOLOCK ) setmch ON setmch.id = setdpt.merchant_id
+        LEFT JOIN dbo.b_merchant ( NOLOCK ) mch ON mch.id = dpt.merchant_id
+        LEFT JOIN dbo.u_outindentsetstyle ( NOLOCK ) i ON i.code=a.id  and i.style_id=t3.id
+WHERE  1=1 ");
+            #endregion SqlStr
+            // Status filters apply only when not all forms are wanted. An unknown formtype adds
+            // nothing.
+            if (p.Get("filter_all_form").Value != "True")
+            {
+                if (p.Get("filter_formtype").Value == "1")
+                {
+                    sql.Sql.AppendLine("AND a.chk_sure > 0");
+                }
+                else if (p.Get("filter_formtype").Value == "2")
+                {
+                    sql.Sql.AppendLine("AND a.sure > 0");
+                }
+                else if (p.Get("filter_formtype").Value == "3")
+                {
+                    sql.Sql.AppendLine("AND a.chk_sure > 0 AND a.sure = 0");
+                }
+                else if (p.Get("filter_formtype").Value == "4")
+                {
+                    sql.Sql.AppendLine("AND a.sure = 0");
+                }
+                else if(p.Get("filter_formtype").Value == "5")
+                {
+                    sql.Sql.AppendLine("AND a.chk_sure = 0 AND a.sure = 0");
+                }
+            }
+            // Only datetype 0, 1 or 2 adds a range condition. BETWEEN includes both the begin and
+            // end values.
+            if (p.Get("filter_datetype").Value == "0")
+            {
+                sql.Sql.AppendLine("AND a.sure_date BETWEEN @filter_begdate AND @filter_enddate");
+            }
+            if (p.Get("filter_datetype").Value == "1")
+            {
+                sql.Sql.AppendLine("AND a.chk_date BETWEEN @filter_begdate AND @filter_enddate");
+            }
+            if (p.Get("filter_datetype").Value == "2")
+            {
+                sql.Sql.AppendLine("AND a.cr_date BETWEEN @filter_begdate AND @filter_enddate");
+            }
+
+            // Rows with a null quantity are removed together with rows whose quantity is zero.
+            if (p.Get("filter_zero_nums").Value == "True")
+            {
+
+                sql.Sql.AppendLine("AND isnull(b.nums,0)!=0");
+            }
+
+            // Both date parameters are bound on every run, even when no date condition was
+            // appended.
+            sql.Execute(new { filter_begdate = p.Get("filter_begdate").Value, filter_enddate = p.Get("filter_enddate").Value });
+        }
+    }
+}
