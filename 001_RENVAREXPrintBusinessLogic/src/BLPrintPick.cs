@@ -2,8 +2,6 @@ using System;
 using System.Data;
 using Cloud.Public;
 using RENVAREX.Print.DataAccess;
-using Cloud.Public.BusinessLogic.BLCommon;
-using Cloud.Public.Entity.Common;
 using Cloud.Public.Entity;
 
 namespace RENVAREX.Print.BusinessLogic

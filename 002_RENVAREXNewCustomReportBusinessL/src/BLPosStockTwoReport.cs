@@ -5,13 +5,9 @@ using System.Text;
 using RENVAREX.NewCustomReport.DataAccess;
 using Cloud.Public;
 using Cloud.Public.Entity;
-using Cloud.Data;
 using Cloud.Public.DataAccess;
-using Cloud.SystemApi;
 using RENVAREX.POS.BusinessLogic;
 using System.Data.SqlClient;
-using Cloud.Tool;
-using Cloud.POS.Public;
 
 namespace RENVAREX.NewCustomReport.BusinessLogic
 {

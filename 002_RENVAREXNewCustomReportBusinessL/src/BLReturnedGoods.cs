@@ -5,7 +5,6 @@ using RENVAREX.NewCustomReport.DataAccess;
 using Cloud.Public;
 using Cloud.Public.Entity;
 using Cloud.Public.DataAccess;
-using Cloud.SystemApi;
 using System.Data.SqlClient;
 
 namespace RENVAREX.NewCustomReport.BusinessLogic

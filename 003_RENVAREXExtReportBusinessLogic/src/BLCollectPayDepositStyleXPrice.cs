@@ -1,9 +1,7 @@
 namespace RENVAREX.ExtReport.BusinessLogic
 {
     using Cloud.Public;
-    using Cloud.Public.DbLib.Expand;
     using Cloud.Public.Entity;
-    using Cloud.Public.Report;
     using RENVAREX.ExtReport.DataAccess;
     using System.Collections.Generic;
     using System.Data;

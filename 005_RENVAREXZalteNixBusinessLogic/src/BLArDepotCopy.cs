@@ -6,7 +6,6 @@ using System.Linq;
 using RENVAREX.ZalteNix.DataAccess;
 using Cloud.Public;
 using Cloud.Public.Entity;
-using Cloud.DataService.BusinessLogic;
 namespace RENVAREX.ZalteNix.BusinessLogic
 {
     /// <summary>

@@ -1,10 +1,8 @@
 using System;
 using System.Linq;
 using System.Text;
-using Cloud.DataService.BusinessLogic;
 using Cloud.Public;
 using Cloud.Public.BusinessLogic;
-using Cloud.Public.BusinessLogic.enums;
 using Cloud.Public.Entity;
 using RENVAREX.ZalteNix.DataAccess;
 using System.Data;

@@ -1,5 +1,4 @@
 using Cloud.Public;
-using Cloud.DataService.BusinessLogic;
 using Cloud.Public.Entity;
 
 using RENVAREX.ZalteNix.DataAccess;

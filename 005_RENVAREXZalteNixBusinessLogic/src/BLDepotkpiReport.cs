@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using Cloud.Public;
 using Cloud.Public.Entity;
-using Cloud.DataService.BusinessLogic;
 
 namespace RENVAREX.ZalteNix.BusinessLogic
 {

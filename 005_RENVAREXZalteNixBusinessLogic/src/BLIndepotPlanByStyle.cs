@@ -1,6 +1,5 @@
 using Cloud.Public;
 using Cloud.Public.Entity;
-using Cloud.DataService.BusinessLogic;
 using RENVAREX.ZalteNix.DataAccess;
 
 namespace RENVAREX.ZalteNix.BusinessLogic

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Cloud.Public;
 using Cloud.Public.Entity;
-using Cloud.DataService.BusinessLogic;
 using RENVAREX.ZalteNix.DataAccess;
 
 //毛利率报表

@@ -7,8 +7,6 @@ using System.Text;
 using Cloud.Public.Entity;
 using Cloud.Public;
 using Cloud.Public.DataAccess;
-using Cloud.Public.Constant;
-using Cloud.Public.Entity.report;
 using RENVAREX.ZalteNix.DataAccess;
 namespace RENVAREX.ZalteNix.BusinessLogic
 {

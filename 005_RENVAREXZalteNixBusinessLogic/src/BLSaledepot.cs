@@ -1,7 +1,5 @@
 using Cloud.Public.Entity;
 using Cloud.Public.BusinessLogic;
-using Cloud.DataService.BusinessLogic;
-using Cloud.Public.Constant;
 using Cloud.Public;
 using Cloud.Public.DataAccess;
 using RENVAREX.ZalteNix.DataAccess;

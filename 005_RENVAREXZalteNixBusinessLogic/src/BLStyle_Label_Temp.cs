@@ -5,7 +5,6 @@ using Cloud.Public.Entity;
 using RENVAREX.ZalteNix.DataAccess;
 using Cloud.Public;
 using System.Data;
-using Cloud.DataService.UserLog;
 
 namespace RENVAREX.ZalteNix.BusinessLogic
 {

@@ -1,7 +1,6 @@
 using Cloud.Public.Entity;
 using RENVAREX.ZalteNix.DataAccess;
 using Cloud.Public;
-using Cloud.DataService.UserLog;
 
 namespace RENVAREX.ZalteNix.BusinessLogic
 {

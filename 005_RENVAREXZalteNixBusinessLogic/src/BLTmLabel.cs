@@ -6,7 +6,6 @@ using Cloud.Public.Entity;
 using Cloud.Public.BusinessLogic;
 
 using RENVAREX.ZalteNix.DataAccess;
-using Cloud.DataService.BusinessLogic;
 
 namespace RENVAREX.ZalteNix.BusinessLogic
 {

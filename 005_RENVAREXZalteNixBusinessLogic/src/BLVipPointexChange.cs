@@ -4,8 +4,6 @@ using System.Text;
 using System.Data;
 using Cloud.Public;
 using Cloud.Public.Entity;
-using Cloud.DataService.BusinessLogic;
-using Cloud.Public.BusinessLogic.domain;
 using Cloud.Public.DataAccess.system;
 
 using RENVAREX.ZalteNix.DataAccess;

@@ -4,7 +4,6 @@ using System.Text.RegularExpressions;
 using System.Data;
 using Cloud.Public;
 using Cloud.Public.Entity;
-using Cloud.DataService.BusinessLogic;
 using RENVAREX.ZalteNix.DataAccess;
 using Cloud.Public.DataAccess;
 

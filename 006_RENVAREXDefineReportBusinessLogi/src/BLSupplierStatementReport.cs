@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Cloud.Public;
 using Cloud.Public.Entity;
-using Cloud.Public.BLInterface;
 using Cloud.Public.DataAccess;
 using RENVAREX.DefineReport.BusinessLogic;
 using RENVAREX.DefineReport.DataAccess;

@@ -1,6 +1,5 @@
 using Cloud.Public;
 using Cloud.Public.Entity;
-using Cloud.Public.Helper;
 
 namespace RENVAREX.DefineReport.DataAccess
 {

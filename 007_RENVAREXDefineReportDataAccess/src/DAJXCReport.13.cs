@@ -3,7 +3,6 @@ using System.Linq;
 using System.Data.SqlClient;
 using Cloud.Public.Entity;
 using Cloud.Public;
-using Cloud.Public.Util;
 
 namespace RENVAREX.DefineReport.DataAccess
 {

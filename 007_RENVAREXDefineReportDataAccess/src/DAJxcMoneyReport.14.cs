@@ -4,7 +4,6 @@ using System.Linq;
 using Cloud.Public.Entity;
 using Cloud.Public;
 using Cloud.Public.BusinessLogic;
-using Cloud.Public.Util;
 
 namespace RENVAREX.DefineReport.DataAccess
 {

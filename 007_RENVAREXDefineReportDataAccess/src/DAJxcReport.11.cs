@@ -3,10 +3,8 @@ using System.Data.SqlClient;
 using System.Linq;
 using Cloud.Public;
 using Cloud.Public.Entity;
-using Cloud.Public.DataConvert;  
 using Cloud.Public.BusinessLogic;
 using System.Data.Common;
-using Cloud.Public.Entity.DbEntity;
 
 namespace RENVAREX.DefineReport.DataAccess
 {

@@ -1,7 +1,6 @@
 using System.Linq;
 using Cloud.Public;
 using Cloud.Public.Entity;
-using Cloud.Public.Setting;
 using System.Transactions;
 
 namespace RENVAREX.DefineReport.DataAccess

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Cloud.Public;
 using Cloud.Public.Entity;
-using Cloud.Public.Ext;
 
 namespace RENVAREX.DefineReport.DataAccess {
     /// <summary>

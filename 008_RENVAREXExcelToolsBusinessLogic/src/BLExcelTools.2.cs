@@ -4,7 +4,6 @@ using System.Web;
 using Cloud.Public;
 using Cloud.Public.DataAccess.system;
 using Cloud.Public.Entity;
-using Cloud.Public.BusinessLogic.domain;
 using RENVAREX.ExcelTools.DataAccess;
 
 namespace RENVAREX.ExcelTools.BusinessLogic

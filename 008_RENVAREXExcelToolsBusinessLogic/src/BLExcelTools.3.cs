@@ -6,7 +6,6 @@ using Cloud.Public.Entity;
 using RENVAREX.ExcelTools.DataAccess;
 using Cloud.Public.DataAccess;
 using Cloud.Public.BusinessLogic.system;
-using Cloud.Public.BusinessLogic.domain;
 
 namespace RENVAREX.ExcelTools.BusinessLogic
 {

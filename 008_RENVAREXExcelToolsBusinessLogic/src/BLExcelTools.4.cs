@@ -1,5 +1,4 @@
 using RENVAREX.ExcelTools.DataAccess;
-using Cloud.DataService.BusinessLogic;
 using Cloud.Public;
 using Cloud.Public.Entity;
 

@@ -3,9 +3,6 @@ using System.Text.RegularExpressions;
 using Cloud.Public;
 using Cloud.Public.Entity;
 using Cloud.Public.DataAccess;
-using Cloud.Public.DataAccess.ext;
-using Cloud.Public.BusinessLogic.domain;
-using Cloud.Public.BusinessLogic.ext;
 using RENVAREX.ExcelTools.DataAccess;
 using Cloud.Public.BusinessLogic.system;
 

@@ -4,7 +4,6 @@ using System.Data;
 
 using Cloud.Public;
 using Cloud.Public.Entity;
-using Cloud.DataService.BusinessLogic;
 
 using RENVAREX.ExcelTools.DataAccess;
 using Cloud.Public.DataAccess;

@@ -1,6 +1,5 @@
 using Cloud.Public;
 using Cloud.Public.Entity;
-using Cloud.Public.Extension;
 using System;
 using System.Data;
 using System.Text;

@@ -1,5 +1,4 @@
 using Cloud.Public;
-using Cloud.Public.Extension;
 using System;
 using System.Data;
 using System.Linq;

@@ -1,5 +1,4 @@
 using Cloud.Public;
-using Cloud.Public.CloudExt;
 
 
 namespace RENVAREX.Print.DataAccess

@@ -1,6 +1,5 @@
 using System.Linq;
 using Cloud.Public;
-using Cloud.Public.CloudExt;
 
 namespace RENVAREX.Print.DataAccess
 {

@@ -5,7 +5,7 @@ using Cloud.Public;
 
 namespace RENVAREX.Print.DataAccess
 {
-    public class DAPrintPick
+    public partial class DAPrintPick
     {
         /// <summary>
         /// Builds two work tables for one order. main_table gets a single header row. sub_table

@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace RENVAREX.Print.DataAccess
 {
-    public class DAPrintPick
+    public partial class DAPrintPick
     {
         /// <summary>
         /// 创建打印单据临时表(合并单据)

@@ -4,14 +4,8 @@ using Cloud.Public;
 using System.Data.SqlClient; 
 namespace RENVAREX.Print.DataAccess
 {
-    public class DAPrintPick
+    public partial class DAPrintPick
     {
-        private static string QuoteIdList(string id)
-        {
-            string[] parts = (id ?? string.Empty).Split(new[] { "','" }, StringSplitOptions.None);
-            return string.Join("','", parts.Select(p => p.Replace("'", "''")).ToArray());
-        }
-
         public void GetPrintMergePickOneDptTable(DbBase db, string main_table, string sub_table, string id, string company, bool byviewcost, bool byviewpirce)
         {
             string idList = QuoteIdList(id);

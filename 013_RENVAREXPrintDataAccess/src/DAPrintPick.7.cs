@@ -7,7 +7,7 @@ namespace RENVAREX.Print.DataAccess
     /// Builds the two print work tables for one transfer picking bill: a single header row and the
     /// item lines whose picked and boxed quantities differ.
     /// </summary>
-    public class DAPrintPick
+    public partial class DAPrintPick
     {
         /// <summary>
         /// 创建临时表

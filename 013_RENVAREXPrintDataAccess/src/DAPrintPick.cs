@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace RENVAREX.Print.DataAccess
 {
-    public class DAPrintPick
+    public partial class DAPrintPick
     {
         private static string QuoteIdList(string id)
         {

@@ -7,7 +7,7 @@ namespace RENVAREX.Print.DataAccess
     /// table with quantities spread across size columns. Both methods run the same steps; they
     /// differ in the source bill tables and the number of size columns.
     /// </summary>
-    public class DAPrintTmBox
+    public partial class DAPrintTmBox
     {
         /// <summary>
         /// 调拨单纸箱单打印

@@ -5,7 +5,7 @@ namespace RENVAREX.Print.DataAccess
 	/// <summary>
 	/// 条码单打印
 	/// </summary>
-	public class DAPrintTmBox
+	public partial class DAPrintTmBox
 	{
 		/// <summary>
 		/// 尺码表

@@ -7,7 +7,7 @@ namespace RENVAREX.Print.DataAccess
     /// <summary>
     /// 捡货单据/发货管理
     /// </summary>
-    public class DAPrintTmBox
+    public partial class DAPrintTmBox
     {
         /// <summary>
         /// Fills main_table with one header row for a box and sub_table with quantities and amounts

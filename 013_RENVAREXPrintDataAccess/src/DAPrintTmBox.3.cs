@@ -10,7 +10,7 @@ namespace RENVAREX.Print.DataAccess
     /// a per-style, per-colour quantity grid. Callers pass the target table names and read the
     /// tables after each method returns.
     /// </summary>
-    public class DAPrintTmBox
+    public partial class DAPrintTmBox
     {
         /// <summary>
         /// Fills three tables for a box bill whose cz_id points at a u_sell row. Sizes are numbered

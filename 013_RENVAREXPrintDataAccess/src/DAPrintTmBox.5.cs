@@ -3,7 +3,7 @@ using Cloud.Public.Entity;
 
 namespace RENVAREX.Print.DataAccess
 {
-    public class DAPrintTmBox
+    public partial class DAPrintTmBox
     {
         /// <summary>
         /// Fills two print tables for one packing box with a 10-size grid. main_table gets a single

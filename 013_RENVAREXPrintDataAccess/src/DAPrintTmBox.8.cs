@@ -1,8 +1,6 @@
 using System;
 using Cloud.Public;
 using Cloud.Public.BusinessLogic;
-using Cloud.Public.Common;
-using Cloud.Public.Configure;
 using Cloud.Public.Entity;
 
 namespace RENVAREX.Print.DataAccess
@@ -10,7 +8,7 @@ namespace RENVAREX.Print.DataAccess
     /// <summary>
     /// 针对吊牌出货的打印方案
     /// </summary>
-    public class DAPrintTmBox
+    public partial class DAPrintTmBox
     {
         #region 打印用数据
         #region 表格显示(尺码十列)

@@ -8,7 +8,7 @@ namespace RENVAREX.Print.DataAccess
     /// other gives ten. Each call fills two tables named by the caller: a header table (main_table)
     /// and a detail table (sub_table).
     /// </summary>
-    public class DAPrintTmBox
+    public partial class DAPrintTmBox
     {
         /// <summary>
         /// 获取退货箱入库单打印数据集

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Text;
 using Cloud.Public;
 using Cloud.Public.Entity;
-using Cloud.Public.DbConditionServers;
 using Cloud.Public.DataAccess;
 using System.Data;
 using RENVAREX.Report.DataAccess;

@@ -1,8 +1,6 @@
 using System.Data.SqlClient;
 using Cloud.Public;
-using Cloud.Public.Enum;
 using Cloud.Public.Entity;
-using Cloud.Public.Schedule;
 
 namespace RENVAREX.Report.DataAccess
 {

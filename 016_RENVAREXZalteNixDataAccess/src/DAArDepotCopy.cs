@@ -2,8 +2,6 @@ using System.Linq;
 using System.Data.Common;
 using Cloud.Public;
 using Cloud.Public.Entity;
-using Cloud.Public.Xml;
-using Cloud.Public.Const;
 
 namespace RENVAREX.ZalteNix.DataAccess
 {

@@ -1,5 +1,4 @@
 using Cloud.Public;
-using Cloud.Public.CacheManage.XmlManage;
 using Cloud.Public.Entity;
 
 namespace RENVAREX.ZalteNix.DataAccess

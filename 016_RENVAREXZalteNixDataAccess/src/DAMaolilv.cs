@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using Cloud.Public;
 using Cloud.Public.Entity;
-using Cloud.Public.Knife;
 
 namespace RENVAREX.ZalteNix.DataAccess
 {

@@ -2,7 +2,6 @@ using System.Data;
 using System.Text;
 using Cloud.Public;
 using Cloud.Public.Entity;
-using Cloud.Public.Knife;
 
 namespace RENVAREX.ZalteNix.DataAccess
 {

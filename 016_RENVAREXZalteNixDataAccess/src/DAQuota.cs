@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Text;
 using Cloud.Public;
 using Cloud.Public.Entity;
-using Cloud.Public.Knife;
 
 namespace RENVAREX.ZalteNix.DataAccess
 {

@@ -1,0 +1,108 @@
+// Stand-in for the framework's shared business logic and data access that the parts call: the
+// company name, bill numbers, the shared report columns of styles and depots, the custom order
+// of report values, and the grid-query hooks.
+using System.Collections.Generic;
+using Cloud.Public.Entity;
+
+namespace Cloud.Public.BusinessLogic.system
+{
+    public class BLSystem
+    {
+        /// <summary>The company's name, from the master database.</summary>
+        public string CompanyName(DbFactory db)
+        {
+            return db.QueryItem("SELECT TOP 1 s_name FROM dbo.s_company", null).GetString("s_name");
+        }
+    }
+}
+
+namespace Cloud.Public.DataAccess.system
+{
+    public class DASystemFormBill
+    {
+        /// <summary>The next bill number of a table: the user's prefix, the date and a serial.</summary>
+        public string GetCode(DbFactory db, string table, string userId)
+        {
+            DbObject row = db.QueryItem("SELECT COUNT(1)+1 AS serial FROM " + table + " WHERE CONVERT(DATE,cr_date)=CONVERT(DATE,GETDATE())", new { user_id = userId });
+            return System.DateTime.Now.ToString("yyyyMMdd") + row.GetInt("serial").ToString("0000");
+        }
+    }
+}
+
+namespace Cloud.Public.BusinessLogic.report
+{
+    /// <summary>The shared style columns of the reports.</summary>
+    public class BLReportBaseFieldsAttr
+    {
+        public CustomReportFieldsArray GetStyleFields(string alias, bool visible)
+        {
+            CustomReportFieldsArray fields = new CustomReportFieldsArray();
+            fields.Add(new CustomReportFields(0, 0, alias + ".styleid", "款式编号", 100, default(EnumFieldSummany), alias + ".styleid", visible));
+            fields.Add(new CustomReportFields(0, 0, alias + ".style_name", "款式名称", 120, default(EnumFieldSummany), alias + ".style_name", visible));
+            return fields;
+        }
+
+        public CustomReportFieldsArray GetStyleRisesFields() { return GetStyleFields("base_style", true); }
+
+        public CustomReportFieldsArray GetDepotFields()
+        {
+            CustomReportFieldsArray fields = new CustomReportFieldsArray();
+            fields.Add(new CustomReportFields(0, 0, "base_depot.depotid", "店铺编号", 100, default(EnumFieldSummany), "base_depot.depotid"));
+            fields.Add(new CustomReportFields(0, 0, "base_depot.depot_name", "店铺名称", 120, default(EnumFieldSummany), "base_depot.depot_name"));
+            return fields;
+        }
+    }
+}
+
+namespace Cloud.Public.DataAccess
+{
+    public class DAPublicReportFields
+    {
+        /// <summary>Fills a table's order column with the order the user set for the values of
+        /// another column in the custom report settings.</summary>
+        public void UpdateMainShowOrder(DbFactory db, string table, string order_column, string value_column, int field_id, string s1, string s2, CloudParamEntity p)
+        {
+            db.Execute(string.Format(@"UPDATE a SET a.{1} = b.showorder
+FROM {0} AS a
+INNER JOIN dbo.s_custom_report_order b ON b.field_id = @field_id AND b.value = a.{2}", table, order_column, value_column), new { field_id });
+        }
+    }
+}
+
+namespace Cloud.Public
+{
+    /// <summary>The session of the grid query that a grid hook builds its tables in.</summary>
+    public class DbSession
+    {
+        public string TableName { get; set; } = "tmp_" + CloudHelper.NewId();
+    }
+
+    /// <summary>The ORDER BY of a grid query: the client's sort field mapped to a column.</summary>
+    public class SqlOrderByBuilder
+    {
+        readonly CloudParamEntity p;
+        readonly Dictionary<string, string> columns = new Dictionary<string, string>(System.StringComparer.OrdinalIgnoreCase);
+        public string Table { get; private set; }
+
+        public SqlOrderByBuilder(CloudParamEntity p) { this.p = p; }
+
+        public void UseTable(string table) { Table = table; }
+
+        public void Add(string field, string column) { columns[field] = column; }
+
+        public override string ToString()
+        {
+            string column;
+            if (!columns.TryGetValue(p.Get("sort").Value, out column)) return "";
+            return " ORDER BY " + column + (p.Get("order").Value.ToLower() == "desc" ? " DESC" : " ASC");
+        }
+    }
+
+    /// <summary>The hooks of a grid query: its order and the tables it builds and clears.</summary>
+    public interface IGridInfoEx
+    {
+        SqlOrderByBuilder OrderBy(CloudParamEntity p);
+        void CreateTable(DbBase db, DbSession ss);
+        void ClearTable(DbBase db, DbSession ss);
+    }
+}

@@ -1,0 +1,77 @@
+// Stand-in for the framework's row and row-list types: a row is a case-insensitive column map, as
+// SQL Server's column names are.
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+
+namespace Cloud.Public
+{
+    public class DbObject : Dictionary<string, object>
+    {
+        public DbObject() : base(StringComparer.OrdinalIgnoreCase) { }
+
+        public DbObject(IDictionary<string, object> values) : base(values, StringComparer.OrdinalIgnoreCase) { }
+
+        public object GetValue(string name)
+        {
+            object value;
+            return TryGetValue(name, out value) && value != DBNull.Value ? value : null;
+        }
+
+        public string GetString(string name) { return Convert.ToString(GetValue(name)); }
+
+        public int GetInt(string name)
+        {
+            object value = GetValue(name);
+            return value == null || value as string == "" ? 0 : Convert.ToInt32(Convert.ToDecimal(value));
+        }
+
+        public int GetInt32(string name) { return GetInt(name); }
+
+        public decimal GetDecimal(string name)
+        {
+            object value = GetValue(name);
+            return value == null || value as string == "" ? 0 : Convert.ToDecimal(value);
+        }
+
+        public bool GetBoolean(string name)
+        {
+            object value = GetValue(name);
+            if (value == null) return false;
+            if (value is bool) return (bool)value;
+            string text = value.ToString().Trim();
+            decimal number;
+            if (decimal.TryParse(text, out number)) return number != 0;
+            return text.Equals("true", StringComparison.OrdinalIgnoreCase);
+        }
+
+        public void Set(string name, object value) { this[name] = value; }
+    }
+
+    public class DbArray : List<DbObject>
+    {
+        public static DbArray From(IEnumerable<IDictionary<string, object>> rows)
+        {
+            DbArray array = new DbArray();
+            array.AddRange(rows.Select(r => new DbObject(r)));
+            return array;
+        }
+
+        public DataTable ToDataTable()
+        {
+            DataTable table = new DataTable();
+            foreach (DbObject row in this)
+                foreach (var cell in row)
+                    if (!table.Columns.Contains(cell.Key))
+                        table.Columns.Add(cell.Key, cell.Value == null ? typeof(object) : cell.Value.GetType());
+            foreach (DbObject row in this)
+            {
+                DataRow dr = table.NewRow();
+                foreach (var cell in row) dr[cell.Key] = cell.Value ?? DBNull.Value;
+                table.Rows.Add(dr);
+            }
+            return table;
+        }
+    }
+}

@@ -1,0 +1,80 @@
+// Stand-in for SQL Server, which is not rebuilt. It keeps every statement it is sent, in order,
+// with its parameter values, and answers a read with the rows that the run's data file gives for
+// the first table the SQL names after FROM or JOIN, else with no rows.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Newtonsoft.Json.Linq;
+
+namespace Cloud.Public.StandIn
+{
+    public class SqlStatement
+    {
+        public string Sql { get; set; }
+        public Dictionary<string, object> Parameters { get; set; }
+    }
+
+    public static class SqlServer
+    {
+        static readonly Regex FirstTable = new Regex(@"\b(?:FROM|JOIN)\s+((?:\[[^\]]+\]|[\w#@]+)(?:\s*\.\s*(?:\[[^\]]*\]|[\w#@]*))*)", RegexOptions.IgnoreCase);
+        static Dictionary<string, List<Dictionary<string, object>>> tables = new Dictionary<string, List<Dictionary<string, object>>>(StringComparer.OrdinalIgnoreCase);
+
+        public static List<SqlStatement> Statements { get; } = new List<SqlStatement>();
+
+        /// <summary>Starts a run: forgets the statements and loads the run's rows, { "table": [ { column: value } ] }.</summary>
+        public static void Reset(string dataJson)
+        {
+            Statements.Clear();
+            tables.Clear();
+            if (string.IsNullOrWhiteSpace(dataJson)) return;
+            foreach (var table in JObject.Parse(dataJson).Properties())
+                tables[Normalize(table.Name)] = table.Value.Children<JObject>()
+                    .Select(row => row.Properties().ToDictionary(c => c.Name, c => ToValue(c.Value), StringComparer.OrdinalIgnoreCase)).ToList();
+        }
+
+        public static void LoadFile(string path) { Reset(File.ReadAllText(path)); }
+
+        /// <summary>Keeps a statement and answers it with the rows of the first table it reads.</summary>
+        public static List<Dictionary<string, object>> Send(string sql, Dictionary<string, object> parameters)
+        {
+            Statements.Add(new SqlStatement { Sql = sql, Parameters = parameters });
+            return RowsFor(sql);
+        }
+
+        public static List<Dictionary<string, object>> RowsFor(string sql)
+        {
+            Match m = FirstTable.Match(StripComments(sql ?? ""));
+            List<Dictionary<string, object>> rows;
+            if (m.Success && tables.TryGetValue(Normalize(m.Groups[1].Value), out rows))
+                return rows.Select(r => new Dictionary<string, object>(r, StringComparer.OrdinalIgnoreCase)).ToList();
+            return new List<Dictionary<string, object>>();
+        }
+
+        static string StripComments(string sql)
+        {
+            return Regex.Replace(sql, @"--[^\r\n]*|/\*.*?\*/", " ", RegexOptions.Singleline);
+        }
+
+        /// <summary>dbo.[b_style] and b_style name the same table; so do a database's and the plain name.</summary>
+        static string Normalize(string name)
+        {
+            string[] parts = name.Replace("[", "").Replace("]", "").Split('.').Select(s => s.Trim()).ToArray();
+            return parts[parts.Length - 1];
+        }
+
+        static object ToValue(JToken token)
+        {
+            switch (token.Type)
+            {
+                case JTokenType.Integer: return token.Value<long>() <= int.MaxValue && token.Value<long>() >= int.MinValue ? (object)token.Value<int>() : token.Value<long>();
+                case JTokenType.Float: return token.Value<decimal>();
+                case JTokenType.Boolean: return token.Value<bool>();
+                case JTokenType.Null: return null;
+                case JTokenType.Date: return token.Value<DateTime>();
+                default: return token.ToString();
+            }
+        }
+    }
+}
