@@ -8,7 +8,7 @@ using Cloud.Public.BusinessLogic;
 
 namespace RENVAREX.DefineReport.DataAccess
 {
-    public class DAJxcMoneyReport
+    public partial class DAJxcMoneyReport
     {
         /// <summary>
         /// Doubles every single quote so the value can sit inside a '...' SQL literal. A null value

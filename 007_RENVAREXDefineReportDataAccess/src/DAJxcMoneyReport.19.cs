@@ -10,7 +10,7 @@ namespace RENVAREX.DefineReport.DataAccess
     /// Builds SQL for two stock reports. Each result is written into the builder's temporary table,
     /// and the caller reads that table afterwards.
     /// </summary>
-    public class DAJxcMoneyReport
+    public partial class DAJxcMoneyReport
     {
         /// <summary>
         /// Lists goods still in transit to one depot for a single style, color and size. It returns

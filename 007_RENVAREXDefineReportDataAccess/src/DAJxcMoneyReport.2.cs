@@ -5,7 +5,7 @@ using Cloud.Public.BusinessLogic;
 
 namespace RENVAREX.DefineReport.DataAccess
 {
-    public class DAJxcMoneyReport
+    public partial class DAJxcMoneyReport
     {
         /// <summary>
         /// Builds the warehouse stock value report in one SQL batch: per-warehouse totals go into

@@ -6,7 +6,7 @@ namespace RENVAREX.DefineReport.DataAccess {
     /// <summary>
     /// 进销存资金情况数据层
     /// </summary>
-    public class DAJxcMoneyReport {
+    public partial class DAJxcMoneyReport {
         /// <summary>
         /// 获取样式颜色统计资料
         /// </summary>

@@ -8,7 +8,7 @@ namespace RENVAREX.DefineReport.DataAccess
 	/// style, colour and size). It carries counts and values for opening stock, each movement type,
 	/// stocktaking, closing stock and goods in transit.
 	/// </summary>
-	public class DAJxcMoneyReport
+	public partial class DAJxcMoneyReport
 	{
 		/// <summary>
 		/// Builds and runs the report batch, then returns the builder's TableName. Only variants in

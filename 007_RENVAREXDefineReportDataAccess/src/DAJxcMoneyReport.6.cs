@@ -10,7 +10,7 @@ namespace RENVAREX.DefineReport.DataAccess
     /// Builds the per-warehouse, per-style stock-value report into a result table and returns that
     /// table's name.
     /// </summary>
-    public class DAJxcMoneyReport
+    public partial class DAJxcMoneyReport
     {
         /// <summary>
         /// Rows are grouped by style and warehouse. Only records with a sure_date on or before

@@ -7,7 +7,7 @@ namespace RENVAREX.DefineReport.DataAccess
     /// <summary>
     /// Data access for the inventory money report summarised by warehouse, style and colour.
     /// </summary>
-    public class DAJxcMoneyReport
+    public partial class DAJxcMoneyReport
     {
         /// <summary>
         /// 进销存金额表-汇总

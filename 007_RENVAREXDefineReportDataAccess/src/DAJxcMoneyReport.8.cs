@@ -7,7 +7,7 @@ namespace RENVAREX.DefineReport.DataAccess
     /// <summary>
     /// Jxc金额报表数据访问类
     /// </summary>
-    public class DAJxcMoneyReport
+    public partial class DAJxcMoneyReport
     {
         /// <summary>
         /// 服装进销存-服装报表

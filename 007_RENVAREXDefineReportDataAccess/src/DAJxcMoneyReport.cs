@@ -6,7 +6,7 @@ using System.Data.SqlClient;
 
 namespace RENVAREX.DefineReport.DataAccess
 {
-    public class DAJxcMoneyReport
+    public partial class DAJxcMoneyReport
     {
         /// <summary>
         /// This is called once per exec_step. Step 01 creates the work table, steps 02–35 append to

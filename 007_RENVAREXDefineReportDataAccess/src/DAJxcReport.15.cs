@@ -7,7 +7,7 @@ namespace RENVAREX.DefineReport.DataAccess
     /// <summary>
     /// 订货会明细
     /// </summary>
-    public class DAJxcReport
+    public partial class DAJxcReport
     {
         /// <summary>
         /// 款式数汇总

@@ -10,7 +10,7 @@ namespace RENVAREX.DefineReport.DataAccess
 /// and returns a FROM clause over it, so the paging layer can query the stored result without
 /// running the joins again.
 /// </summary>
-public class DAJxcReport
+public partial class DAJxcReport
 {
     public string queryOutdepotSubStyleSum(DbReport db, object where, CloudParamEntity p)
     {

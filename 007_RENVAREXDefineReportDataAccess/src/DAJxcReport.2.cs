@@ -8,7 +8,7 @@ namespace RENVAREX.DefineReport.DataAccess
     /// Builds stock-movement reports as temp-table SQL. Each method returns the name of the result
     /// table rather than the rows.
     /// </summary>
-    public class DAJxcReport
+    public partial class DAJxcReport
     {
 
         /// <summary>

@@ -8,7 +8,7 @@ namespace RENVAREX.DefineReport.DataAccess
     /// Builds the goods-in-transit reports and the daily stock ledger. Each method writes its
     /// result into the table named by SqlBuilderEntity.TableName.
     /// </summary>
-    public class DAJxcReport
+    public partial class DAJxcReport
     {
         /// <summary>
         /// Lists goods in transit into one receiving depot for one season. The caller selects from

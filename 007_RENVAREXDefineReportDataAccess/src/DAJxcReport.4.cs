@@ -10,7 +10,7 @@ namespace RENVAREX.DefineReport.DataAccess
     /// <summary>
     /// 商品报表数据访问层
     /// </summary>
-    public class DAJxcReport
+    public partial class DAJxcReport
     {
         /// <summary>
         /// 取季节汇总表数据方法

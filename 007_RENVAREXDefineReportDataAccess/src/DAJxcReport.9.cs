@@ -4,7 +4,7 @@ using Cloud.Public.Entity;
 
 namespace RENVAREX.DefineReport.DataAccess
 {
-    public class DAJxcReport
+    public partial class DAJxcReport
     {
         #region 进销存类报表
 

@@ -11,7 +11,7 @@ namespace RENVAREX.DefineReport.DataAccess
     /// Each public method builds one movement summary at a different grouping level and returns the
     /// name of the table that holds the finished rows.
     /// </summary>
-    public class DAJxcReport
+    public partial class DAJxcReport
     {
         private void jsview_stock_transport(DbFactory db, string temptable)
         {

@@ -10,11 +10,6 @@ namespace RENVAREX.DefineReport.DataAccess
 	public partial class DASaleStatisticsReport
 	{        
 
-        private static string EscapeSqlLiteral(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
-
          public string QueryByType(DbReport db, string depot_id, CloudParamEntity param)
         {             
             SqlBuilderEntity sqlBuilder = new SqlBuilderEntity(db);

@@ -9,7 +9,7 @@ namespace RENVAREX.DefineReport.DataAccess
     /// <summary>
     /// 销售统计表
     /// </summary>
-    public class DASaleStatisticsReport
+    public partial class DASaleStatisticsReport
     {
         public string QueryByBD(DbReport db, string depot_id, CloudParamEntity param)
         {

@@ -9,11 +9,6 @@ namespace RENVAREX.DefineReport.DataAccess
 {
     public partial class DASaleStatisticsReport
     {
-        private static string EscapeSqlLiteral(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
-
         /// <summary>
         /// 零售单品尺码汇总
         /// </summary>

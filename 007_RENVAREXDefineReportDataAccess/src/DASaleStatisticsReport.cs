@@ -9,11 +9,6 @@ namespace RENVAREX.DefineReport.DataAccess
     public partial class DASaleStatisticsReport
     {
 
-        private static string EscapeSqlLiteral(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
-
         #region 尺码分布
 
         public DbArray QuerySizeGroup(DbReport db, string depot_id, CloudParamEntity param)
