@@ -233,7 +233,7 @@ namespace RENVAREX.Print.BusinessLogic
 
                 DAPrintPick oPick = new DAPrintPick();
                 //表头(临时表格)
-                oPick.GetPrintPickTenFiveSizeTable(dbBase, temp_table, temp_table_sub,
+                oPick.GetPrintPickTenFiveSizeByOrderStyleTable(dbBase, temp_table, temp_table_sub,
                     id, GetCompany(), bBool_Cost, bBool_Retail);
 
                 DbObject dbObject = new DbObject();

@@ -960,7 +960,7 @@ public CloudDataEntity GetPrintXjTenSizeTable2()
                     bool viewprice = this.self.GetMenuPower.byViewpirce;
 
                     DAPrintTmBox da = new DAPrintTmBox();
-                    da.GetPrintXjTenSizeTable2(db, TableNameM, TableNameS, Tmboxids, this.GetCompany(), this.self.Depot_Id, viewcost, viewprice);
+                    da.GetPrintXjEvlaLiaTable2(db, TableNameM, TableNameS, Tmboxids, this.GetCompany(), this.self.Depot_Id, viewcost, viewprice);
 
                     DbObject obj = new DbObject();
                     obj.Add("main_table", TableNameM);

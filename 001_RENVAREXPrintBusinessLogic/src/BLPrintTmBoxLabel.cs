@@ -76,7 +76,7 @@ namespace RENVAREX.Print.BusinessLogic
                 var data = self.Get("id").Value.JsonToDbArray();
 
                 var ids = data.GetArrayJoinStr("id", "','");
-                da.GetPrintMergePickMergeTenSizeTable(db, tableName, ids, GetCompany());
+                da.GetPrintMergePickMergeEvlaLiaTable(db, tableName, ids, GetCompany());
 
                 foreach (var o in data)
                 {

@@ -85,7 +85,7 @@ namespace Cloud.Public.Entity
     public static class sfStringHelper
     {
         /// <summary>The values of one field of every row, joined with the separator.</summary>
-        public static string GetArrayJoinStr(DbArray rows, string field, string separator)
+        public static string GetArrayJoinStr(this DbArray rows, string field, string separator)
         {
             return rows == null ? null : string.Join(separator, rows.Select(r => r.GetString(field)));
         }
