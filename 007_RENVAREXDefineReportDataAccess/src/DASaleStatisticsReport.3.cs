@@ -201,10 +201,7 @@ IF OBJECT_ID('tempdb..#tempxstj') <> 0
 
             }
 
-            builder.Execute(new Action<CloudDbCommandEntity>(s =>
-            {
-
-            }));
+            builder.Execute(new { });
 
             return builder.TableName;
         }
@@ -402,10 +399,7 @@ IF OBJECT_ID('tempdb..#tempxstj') <> 0
 
             }
 
-            builder.Execute(new Action<CloudDbCommandEntity>(s =>
-            {
-
-            }));
+            builder.Execute(new { });
 
             return builder.TableName;
         }

@@ -202,7 +202,7 @@ IF OBJECT_ID('tempdb..#tempxstj') <> 0
             }
 
 
-            builder.Execute(new ColumnInfo());
+            builder.Execute(new { });
             return builder.TableName;
 
         }
@@ -400,7 +400,7 @@ IF OBJECT_ID('tempdb..#tempxstj') <> 0
             }
 
 
-            builder.Execute(new ColumnInfo());
+            builder.Execute(new { });
             return builder.TableName;
 
         }

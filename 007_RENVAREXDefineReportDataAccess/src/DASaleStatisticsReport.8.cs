@@ -198,7 +198,7 @@ IF OBJECT_ID('tempdb..#tempxstj') <> 0
                 builder.Sql.AppendLine(strwhere);
             }
 
-            builder.Execute(new DataEntityHandler<DbObject>());
+            builder.Execute(new { });
 
             return builder.TableName;
         }
@@ -206,7 +206,7 @@ IF OBJECT_ID('tempdb..#tempxstj') <> 0
         public DbObject Getparms(DbFactory db, string id)
         {
             string sql = string.Format("SELECT paramjson FROM dbo.b_depot where id='{0}'", EscapeSqlValue(id));
-            return db.QueryItem(sql.ToString(), new DataEntityHandler<DbObject>());
+            return db.QueryItem(sql.ToString(), new { });
         }
 
         public string  QueryBySKU(DbReport db, string depot_id, CloudParamEntity param)
@@ -250,7 +250,7 @@ set @begdate=case when DATEDIFF(day, '{0}' ,DATEADD(DAY,-{1},'{2}'))<0 then '{3}
                                                    , enddate));
 
                 /////////获取列表////////
-                DbArray dblist_size = builder_size.Query(new DataEntityHandler<DbObject>());
+                DbArray dblist_size = builder_size.Query(new { });
 
                 //拼出sql语句
                 SqlBuilderEntity builder_detail = new SqlBuilderEntity(db);
@@ -370,7 +370,7 @@ IF OBJECT_ID('tempdb..#tempxstj') <> 0
                                     cl.colorid"));
 
 
-                builder_detail.Execute(new DataEntityHandler<DbObject>());
+                builder_detail.Execute(new { });
 
                 return builder_detail.TableName;
             }
@@ -394,7 +394,7 @@ IF OBJECT_ID('tempdb..#tempxstj') <> 0
                             order by sz.showorder; ", depot_id, begdate, enddate));
 
                 /////////获取列表////////
-                DbArray dblist = builder_size.Query(new DataEntityHandler<DbObject>());
+                DbArray dblist = builder_size.Query(new { });
 
                 //拼出sql语句
                 SqlBuilderEntity builder_detail = new SqlBuilderEntity(db);
@@ -507,7 +507,7 @@ IF OBJECT_ID('tempdb..#tempxstj') <> 0
                                     cl.colorid"));
 
 
-                builder_detail.Execute(new DataEntityHandler<DbObject>());
+                builder_detail.Execute(new { });
 
                 return builder_detail.TableName;
             }
