@@ -75,7 +75,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
         /// </summary>
         public CustomReportFieldsArray SingleRisesFields3(CustomReportFieldsArray qarr, DbArray rises_arr
             , string rises1, string rises2, string rises3, bool istotal, string total, string total_name
-            , int fieldwidth, EnumFieldSummany fieldsummany)
+            , int fieldwidth, EnumFieldSummany fieldsummany = EnumFieldSummany.Sum)
         //各字段类型转换并装入数组中
         {
             if (rises_arr != null)
