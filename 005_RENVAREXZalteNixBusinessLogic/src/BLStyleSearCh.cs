@@ -1,5 +1,6 @@
 using RENVAREX.ZalteNix.DataAccess;
 using Cloud.Public;
+using Public = Cloud.Public;
 using Cloud.Public.Entity;
 using System.Collections.Generic;
 using System.Linq;

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Cloud.Public;
+using Public = Cloud.Public;
 
 namespace RENVAREX.ZalteNix.BusinessLogic
 {

@@ -4,6 +4,7 @@ using System.Text;
 using System.Data;
 using Cloud.Public;
 using Cloud.Public.Entity;
+using Cloud.Public.BusinessLogic.domain;
 using Cloud.Public.DataAccess.system;
 
 using RENVAREX.ZalteNix.DataAccess;
@@ -420,7 +421,7 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                     var obj = new
                     {
                         id = self.NewId,
-                        code1 = code,
+                        code = code,
                         emp_id = row.GetString("id"),
                         fee = fee,
                         create_user = self.UserName,

@@ -62,7 +62,7 @@ namespace RENVAREX.ZalteNix.BusinessLogic
 
                 string sql = string.Format("select *from {0}", ds);
 
-                data.Data = JsonHelper.ModelToJson<DbArray>(db.Query(sql, new TriggerID()));
+                data.Data = JsonHelper.ModelToJson<DbArray>(db.Query(sql, new ExecuteOption()));
 
 
             }

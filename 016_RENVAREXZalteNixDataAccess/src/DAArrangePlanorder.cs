@@ -1442,7 +1442,7 @@ WHERE {1}", style, new_style));
         /// target item, so AddSub can merge them. This must run after GetReplaceSub and before
         /// GetOrderStyleCodeTemp.
         /// </summary>
-        public void UpdataTemp(DbBase db, CloudParamEntity p, string tempsub, DbObject obj_old, DbObject obj_new)
+        public int UpdataTemp(DbBase db, CloudParamEntity p, string tempsub, DbObject obj_old, DbObject obj_new)
         {
             StringBuilder b = new StringBuilder();
             string new_status = "";
@@ -1471,7 +1471,7 @@ WHERE {1}", style, new_style));
 --修改款式明细
 --更新旧值数据
 UPDATE a SET {0} FROM " + tempsub + @" AS a WHERE a.dtype = 0;", new_status));
-            db.Execute(b.ToString(), new { old_style_id = obj_old.GetString("old_style_id"), old_color_id = obj_old.GetString("old_color_id"), old_size_id = obj_old.GetString("old_size_id"), new_style_id = obj_new.GetString("new_style_id"), new_color_id = obj_new.GetString("new_color_id"), new_size_id = obj_new.GetString("new_size_id") });
+            return db.Execute(b.ToString(), new { old_style_id = obj_old.GetString("old_style_id"), old_color_id = obj_old.GetString("old_color_id"), old_size_id = obj_old.GetString("old_size_id"), new_style_id = obj_new.GetString("new_style_id"), new_color_id = obj_new.GetString("new_color_id"), new_size_id = obj_new.GetString("new_size_id") });
         }
 
         /// <summary>
@@ -1498,7 +1498,7 @@ GROUP BY a.id,a.code,b.style_id,b.color_id,b.size_id;");
         /// summed. Example: 5 pcs on the old item and 3 pcs already on the new item give one line
         /// of 8 pcs.
         /// </summary>
-        public void AddSub(DbBase db, CloudParamEntity p, string tempsub, string temp_style, DbObject obj_old, DbObject obj_new)
+        public int AddSub(DbBase db, CloudParamEntity p, string tempsub, string temp_style, DbObject obj_old, DbObject obj_new)
         {
             StringBuilder b = new StringBuilder();
             string style = "";
@@ -1579,7 +1579,7 @@ INNER JOIN (
 	GROUP BY id,style_id,j_cost,j_price,x_price,discount,s_price
 ) AS d ON a.id = d.id AND a.style_id = d.style_id
 GROUP BY a.id,b.id,c.id", style, new_style));
-            db.Execute(b.ToString(), new { old_style_id = obj_old.GetString("old_style_id"), old_color_id = obj_old.GetString("old_color_id"), old_size_id = obj_old.GetString("old_size_id"), new_style_id = obj_new.GetString("new_style_id"), new_color_id = obj_new.GetString("new_color_id"), new_size_id = obj_new.GetString("new_size_id") });
+            return db.Execute(b.ToString(), new { old_style_id = obj_old.GetString("old_style_id"), old_color_id = obj_old.GetString("old_color_id"), old_size_id = obj_old.GetString("old_size_id"), new_style_id = obj_new.GetString("new_style_id"), new_color_id = obj_new.GetString("new_color_id"), new_size_id = obj_new.GetString("new_size_id") });
         }
 
         /// <summary>
@@ -1675,7 +1675,7 @@ GROUP BY a.style_code,a.code,b.style_id");
         /// Deletes plan lines matching the del_* ids, limited to lines listed in the work table
         /// "temp". Plans outside the table are untouched.
         /// </summary>
-        public void DeleteOrderSub(DbBase db, CloudParamEntity p, string temp, DbObject obj_del)
+        public int DeleteOrderSub(DbBase db, CloudParamEntity p, string temp, DbObject obj_del)
         {
             StringBuilder b = new StringBuilder();
             string style = "";
@@ -1706,7 +1706,7 @@ DELETE a
 FROM dbo.u_plansub a
 INNER JOIN " + temp + @" AS b ON b.id = a.code AND a.clothing_id = b.clothing_id
 WHERE {0};", style));
-            db.Execute(b.ToString(), new { del_style_id = obj_del.GetString("del_style_id"), del_color_id = obj_del.GetString("del_color_id"), del_size_id = obj_del.GetString("del_size_id") });
+            return db.Execute(b.ToString(), new { del_style_id = obj_del.GetString("del_style_id"), del_color_id = obj_del.GetString("del_color_id"), del_size_id = obj_del.GetString("del_size_id") });
         }
     }
 }

@@ -489,7 +489,7 @@ FROM " + temp2 + @"
 ORDER BY CAST(RIGHT(sizegroup,LEN(sizegroup)-4) AS INT) DESC";
             // With an empty temp2 no row comes back; the result then depends on how QueryItem and
             // GetInt32 treat that.
-            DbRow rowNumber = db.QueryItem(sql, new { });
+            DbObject rowNumber = db.QueryItem(sql, new { });
             return rowNumber.GetInt32("number");
         }
     }
