@@ -116,10 +116,18 @@ namespace Cloud.Host
             target.self = context;
             object result = found.Method.Invoke(target, new object[found.Method.GetParameters().Length]);
             if (!query) return ToJson(result);
-            string name = (string)JObject.Parse(((CloudDataEntity)result).Data)["report_query"];
+            string name = ReportQuery(((CloudDataEntity)result).Data) ?? ReportQuery(((CloudDataEntity)result).MessageInfo);
             MethodInfo data = found.Type.GetMethod(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, Type.EmptyTypes, null);
             if (data == null) throw new ResultException("report_query names no method of " + found.Type.Name + ": " + name);
             return ToJson(data.Invoke(target, null));
+        }
+
+        /// <summary>report_query of a register; a custom report returns its fields in Data and the
+        /// register in MessageInfo.</summary>
+        static string ReportQuery(string json)
+        {
+            JToken register = string.IsNullOrWhiteSpace(json) ? null : JToken.Parse(json);
+            return register is JObject ? (string)register["report_query"] : null;
         }
 
         static JToken ToJson(object result)

@@ -3,29 +3,38 @@ namespace Cloud.Public
 {
     public class CloudFieldEntity
     {
-        public long id { get; set; }
-        public string fieldname { get; set; }
-        public string caption { get; set; }
-        public double width { get; set; }
-        public string group { get; set; }
-        public string summary { get; set; }
-        public bool visible { get; set; }
-        public bool frozen { get; set; }
-        public int decimals { get; set; }
+        public long FieldId { get; set; }
+        public string FieldName { get; set; }
+        public string FieldText { get; set; }
+        public double UiWidth { get; set; }
+        /// <summary>The header the column is grouped under.</summary>
+        public string GroupText { get; set; }
+        /// <summary>How the column is summed in the footer (SUM, COUNT, 合计 …).</summary>
+        public string UsStats { get; set; }
+        public bool Visible { get; set; } = true;
+        public bool Frozen { get; set; }
+        /// <summary>The column's format or alignment.</summary>
+        public string Format { get; set; }
 
         public CloudFieldEntity() { }
 
-        public CloudFieldEntity(long id, string fieldname, string caption, double width, string group = "", string summary = "", bool visible = true, bool frozen = false, int decimals = 0)
+        /// <summary>The summary is given as operate, or by name as aggregate or countType.</summary>
+        public CloudFieldEntity(long id, string name, string text, double width = 0, string group = "", object operate = null, bool visible = true, bool frozen = false, object format = null, string aggregate = null, string countType = null)
         {
-            this.id = id;
-            this.fieldname = fieldname;
-            this.caption = caption;
-            this.width = width;
-            this.group = group;
-            this.summary = summary;
-            this.visible = visible;
-            this.frozen = frozen;
-            this.decimals = decimals;
+            operate = operate ?? aggregate ?? countType;
+            FieldId = id;
+            FieldName = name;
+            FieldText = text;
+            UiWidth = width;
+            GroupText = group;
+            UsStats = operate == null ? "" : operate is Entity.SummaryTypeItem ? ((Entity.SummaryTypeItem)operate)._text_ : operate.ToString();
+            Visible = visible;
+            Frozen = frozen;
+            Format = format == null ? "" : format.ToString();
         }
+
+        /// <summary>A column with its summary named after the width and no group.</summary>
+        public CloudFieldEntity(long id, string name, string text, double width, string operate, bool visible, bool frozen, int format)
+            : this(id, name, text, width, "", operate, visible, frozen, format) { }
     }
 }

@@ -65,6 +65,9 @@ namespace Cloud.Public
 
         public void Set(string name, object value) { Items.Add(new CloudParameter(name, Convert.ToString(value, CultureInfo.InvariantCulture))); }
 
+        /// <summary>Sets a parameter; the type tells the service how the value is to be read.</summary>
+        public void Set(string name, object value, CloudDataType type) { Set(name, value); }
+
         public bool ContainsKey(string name) { return Items.Any(i => string.Equals(i.Name, name, StringComparison.OrdinalIgnoreCase)); }
 
         /// <summary>The request body: the JSON the client sent as "data".</summary>
@@ -92,5 +95,31 @@ namespace Cloud.Public
         public bool CheckParameter(string name) { return !string.IsNullOrWhiteSpace(Get(name).Value); }
 
         public bool GetBoolean(string name) { return Get(name).ToBool(); }
+
+        /// <summary>The body of an EXISTS that keeps a column to the rows of a power view that
+        /// the signed-in user may see (@power_user_id is bound by the database classes); selection
+        /// 1 or 0 asks for the rows picked in the filter or for all the user may see, which the
+        /// stand-in does not tell apart.</summary>
+        static string Power(string view, string key, string column)
+        {
+            return "SELECT 1 FROM dbo." + view + " pw WHERE pw.user_id = @power_user_id AND pw." + key + " = " + column;
+        }
+
+        public string GetDepot(int selection, string column) { return Power("view_user_depot", "depot_id", column); }
+
+        /// <summary>The sending depots the user may see.</summary>
+        public string GetSetdpt(int selection, string column) { return Power("view_user_depot", "depot_id", column); }
+
+        /// <summary>The receiving depots the user may see.</summary>
+        public string GetGetdpt(int selection, string column) { return Power("view_user_depot", "depot_id", column); }
+
+        public string GetStyle(int selection, string column) { return Power("view_user_style", "style_id", column); }
+
+        public string GetSupplier(int selection, string column) { return Power("view_user_supplier", "supplier_id", column); }
+
+        public string GetMerchant(int selection, string column) { return Power("view_user_merchant", "merchant_id", column); }
+
+        /// <summary>The name of the stock database, for scripts that read its tables.</summary>
+        public string StockDb_name { get { return CloudHelper.StockDB(); } }
     }
 }

@@ -13,6 +13,8 @@ namespace Cloud.Public
 
         public DbObject(IDictionary<string, object> values) : base(values, StringComparer.OrdinalIgnoreCase) { }
 
+        public DbObject(string name, object value) : this() { this[name] = value; }
+
         public object GetValue(string name)
         {
             object value;
@@ -28,6 +30,36 @@ namespace Cloud.Public
         }
 
         public int GetInt32(string name) { return GetInt(name); }
+
+        public short GetInt16(string name) { return (short)GetInt(name); }
+
+        public long GetInt64(string name)
+        {
+            object value = GetValue(name);
+            return value == null || value as string == "" ? 0 : Convert.ToInt64(Convert.ToDecimal(value));
+        }
+
+        public double GetDouble(string name) { return (double)GetDecimal(name); }
+
+        public DateTime GetDateTime(string name)
+        {
+            object value = GetValue(name);
+            return value == null || value as string == "" ? DateTime.MinValue : Convert.ToDateTime(value);
+        }
+
+        /// <summary>A nested list: kept as a DbArray or as its JSON text.</summary>
+        public DbArray GetArray(string name)
+        {
+            object value = GetValue(name);
+            return value as DbArray ?? JsonHelper.JsonToDbArray(Convert.ToString(value));
+        }
+
+        /// <summary>A nested object: kept as a DbObject or as its JSON text.</summary>
+        public DbObject GetObject(string name)
+        {
+            object value = GetValue(name);
+            return value as DbObject ?? JsonHelper.JsonToDbObject(Convert.ToString(value));
+        }
 
         public decimal GetDecimal(string name)
         {
@@ -51,6 +83,24 @@ namespace Cloud.Public
 
     public class DbArray : List<DbObject>
     {
+        public DbArray() { }
+
+        public DbArray(IEnumerable<DbObject> rows) : base(rows) { }
+
+        public DbArray(params DbObject[] rows) : base(rows) { }
+
+        /// <summary>One field of every row, joined as a quoted SQL list body: a','b','c.</summary>
+        public string GetArrayJoinStr(string field, string separator = "','") { return string.Join(separator, this.Select(r => r.GetString(field))); }
+
+        /// <summary>Adds a row of one column.</summary>
+        public void Add(string name, object value) { Add(new DbObject(name, value)); }
+
+        public bool IsEmpty() { return Count == 0; }
+
+        public DataTable AsDataTable() { return ToDataTable(); }
+
+        public T[] AsArray<T>(string field) { return this.Select(r => (T)Convert.ChangeType(r.GetValue(field), typeof(T))).ToArray(); }
+
         public static DbArray From(IEnumerable<IDictionary<string, object>> rows)
         {
             DbArray array = new DbArray();

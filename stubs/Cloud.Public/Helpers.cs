@@ -1,6 +1,7 @@
 // Stand-in for the framework's helpers: JSON through Newtonsoft.Json, settings from the service's
 // configuration, database names and new ids.
 using System;
+using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
 using System.Linq;
@@ -72,6 +73,12 @@ namespace Cloud.Public
     {
         public static string ModelToJson(this object model) { return JsonHelper.ModelToJson(model); }
 
+        /// <summary>Adds the items given one by one.</summary>
+        public static void AddRange<T>(this List<T> list, params T[] items) { list.AddRange((IEnumerable<T>)items); }
+
+        /// <summary>string.Format with the text as the format.</summary>
+        public static string F(this string format, params object[] args) { return string.Format(format, args); }
+
         public static DbArray JsonToDbArray(this string json) { return JsonHelper.JsonToDbArray(json); }
 
         public static DbObject JsonToDbObject(this string json) { return JsonHelper.JsonToDbObject(json); }
@@ -85,7 +92,7 @@ namespace Cloud.Public.Entity
     public static class sfStringHelper
     {
         /// <summary>The values of one field of every row, joined with the separator.</summary>
-        public static string GetArrayJoinStr(this DbArray rows, string field, string separator)
+        public static string GetArrayJoinStr(DbArray rows, string field, string separator)
         {
             return rows == null ? null : string.Join(separator, rows.Select(r => r.GetString(field)));
         }

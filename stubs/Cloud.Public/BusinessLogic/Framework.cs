@@ -26,6 +26,12 @@ namespace Cloud.Public.DataAccess.system
             DbObject row = db.QueryItem("SELECT COUNT(1)+1 AS serial FROM " + table + " WHERE CONVERT(DATE,cr_date)=CONVERT(DATE,GETDATE())", new { user_id = userId });
             return System.DateTime.Now.ToString("yyyyMMdd") + row.GetInt("serial").ToString("0000");
         }
+
+        /// <summary>The next bill number of a form type (its bill table is named for it).</summary>
+        public string GetID(DbFactory db, Cloud.Public.Entity.EnumFormType form, string userId, string id)
+        {
+            return GetCode(db, form == Cloud.Public.Entity.EnumFormType.RetailSales || form == Cloud.Public.Entity.EnumFormType.零售单 ? "u_retail" : "u_bill", userId);
+        }
     }
 }
 
@@ -58,6 +64,31 @@ namespace Cloud.Public.DataAccess
 {
     public class DAPublicReportFields
     {
+        /// <summary>Copies the report view of one kind of base data, as far as the user may see it,
+        /// into a table of the request's own.</summary>
+        void InsertBase(DbFactory db, string table, string view, string power)
+        {
+            db.Execute(string.Format("SELECT a.* INTO {0} FROM dbo.{1} a WHERE EXISTS({2})", table, view, power), null);
+        }
+
+        /// <summary>The styles (base_style), for the reports to join on style_id.</summary>
+        public void Insertbase_style(DbFactory db, string table, CloudParamEntity p) { InsertBase(db, table, "view_report_base_style", p.GetStyle(1, "a.id")); }
+
+        /// <summary>The depots with their first-level merchant (base_merc_one).</summary>
+        public void Insertbase_merc_one(DbFactory db, string table, CloudParamEntity p) { InsertBase(db, table, "view_report_base_depot_one", p.GetDepot(1, "a.id")); }
+
+        /// <summary>The depots (base_depot).</summary>
+        public void Insertbase_depot(DbFactory db, string table, CloudParamEntity p) { InsertBase(db, table, "view_report_base_depot", p.GetDepot(1, "a.id")); }
+
+        /// <summary>Brings a style table's attribute columns up to date from the style archive.</summary>
+        public void UpdateBaseStyle(DbFactory db, string table, CloudParamEntity p)
+        {
+            db.Execute(string.Format("UPDATE a SET a.styleid = b.styleid, a.style_name = b.s_name FROM {0} a INNER JOIN dbo.b_style b ON b.id = a.id", table), null);
+        }
+
+        /// <summary>The rows of a query the report built.</summary>
+        public DbArray QueryData(DbFactory db, string sql) { return db.Query(sql, null); }
+
         /// <summary>Fills a table's order column with the order the user set for the values of
         /// another column in the custom report settings.</summary>
         public void UpdateMainShowOrder(DbFactory db, string table, string order_column, string value_column, int field_id, string s1, string s2, CloudParamEntity p)

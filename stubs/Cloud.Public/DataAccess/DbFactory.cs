@@ -19,11 +19,11 @@ namespace Cloud.Public
 
         protected DbFactory(string database) { Database = database; }
 
-        /// <summary>Parameters from an anonymous object, a DbObject or dictionary, or SqlParameters.</summary>
+        /// <summary>Parameters from an anonymous object (an ExecuteOption carries none), a DbObject or dictionary, or SqlParameters.</summary>
         public static Dictionary<string, object> ToParameters(object param)
         {
             var result = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-            if (param == null) return result;
+            if (param == null || param is ExecuteOption) return result;
             if (param is SqlParameter sp) { result[sp.ParameterName.TrimStart('@')] = sp.Value; return result; }
             if (param is IDictionary dict)
             {
@@ -41,9 +41,19 @@ namespace Cloud.Public
             return result;
         }
 
+        /// <summary>Sends a command; the session's @power_* values (the signed-in user, depot and
+        /// merchant that the power views filter by) are bound when the SQL names them.</summary>
         protected List<Dictionary<string, object>> Send(string sql, object param)
         {
-            return SqlServer.Send(sql, ToParameters(param));
+            var values = ToParameters(param);
+            CloudContext user = CloudContext.Current;
+            if (user != null && sql != null)
+            {
+                var session = new Dictionary<string, object> { { "power_user_id", user.UserId }, { "power_depot_id", user.Depot_Id }, { "power_merchant_id", user.Merchant_Id } };
+                foreach (var kv in session)
+                    if (!values.ContainsKey(kv.Key) && sql.IndexOf("@" + kv.Key, StringComparison.OrdinalIgnoreCase) >= 0) values[kv.Key] = kv.Value ?? "";
+            }
+            return SqlServer.Send(sql, values);
         }
 
         public int Execute(string sql, object param = null) { return Send(sql, param).Count; }
@@ -83,6 +93,41 @@ namespace Cloud.Public
                 keys.Count == 0 ? "1=1" : string.Join(" AND ", keys.Keys.Select(k => k + "=@" + k))), keys).Count;
         }
 
+        /// <summary>Updates each row of data by its id.</summary>
+        public void UpdateBatch(string table, IEnumerable<DbObject> data)
+        {
+            foreach (DbObject row in data)
+            {
+                DbObject values = new DbObject(row);
+                values.Remove("id");
+                Update(table, values, new { id = row.GetValue("id") });
+            }
+        }
+
+        public void UpdateBatch(string table, DataTable data)
+        {
+            DbArray rows = new DbArray();
+            foreach (DataRow row in data.Rows)
+            {
+                DbObject values = new DbObject();
+                foreach (DataColumn column in data.Columns) values[column.ColumnName] = row[column] == DBNull.Value ? null : row[column];
+                rows.Add(values);
+            }
+            UpdateBatch(table, rows);
+        }
+
+        /// <summary>One page of pt.Sql, in pt.PrimaryKey order: its rows and the total count.</summary>
+        public DbPageTable PageQuery(DbPageTable pt, object param = null)
+        {
+            var values = ToParameters(param);
+            values["page_begin"] = (pt.PageIndex - 1) * pt.PageSize + 1;
+            values["page_end"] = pt.PageIndex * pt.PageSize;
+            pt.RecordCount = QueryItem("SELECT COUNT(1) AS total FROM (" + pt.Sql + ") AS page_table", values).GetInt("total");
+            pt.Data = Query("SELECT * FROM (SELECT ROW_NUMBER() OVER(ORDER BY " + pt.PrimaryKey + ") AS page_row, page_table.* FROM (" + pt.Sql
+                + ") AS page_table) AS page_rows WHERE page_row BETWEEN @page_begin AND @page_end", values);
+            return pt;
+        }
+
         public void BeginTransaction() { Send("BEGIN TRANSACTION", null); }
 
         public void Commit() { Send("COMMIT TRANSACTION", null); }
@@ -106,6 +151,12 @@ namespace Cloud.Public
         protected DbReport(string database) : base(database) { }
     }
 
+    /// <summary>The stock reporting database.</summary>
+    public class DbReportStock : DbReport { public DbReportStock() : base("ReportStock") { } }
+
+    /// <summary>The label (tag printing) database.</summary>
+    public class DbLabel : DbBase { public DbLabel() : base("Label") { } }
+
     /// <summary>The platform's master database (company, users).</summary>
     public class DbMaster : DbFactory { public DbMaster() : base("Master") { } }
 
@@ -114,4 +165,13 @@ namespace Cloud.Public
 
     /// <summary>The log database.</summary>
     public class DbLog : DbFactory { public DbLog() : base("Log") { } }
+}
+
+namespace Cloud.Public
+{
+    /// <summary>An option passed in place of parameters: the statement runs with none, and a
+    /// failure of it (a column that is already there, say) does not end the request.</summary>
+    public class ExecuteOption
+    {
+    }
 }

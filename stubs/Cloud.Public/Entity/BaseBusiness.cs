@@ -12,6 +12,7 @@ namespace Cloud.Public.Entity
         public int Code { get; private set; }
         public ResultException(string message) : base(message) { }
         public ResultException(string message, int code) : base(message) { Code = code; }
+        public ResultException(int code, string message) : base(message) { Code = code; }
     }
 
     /// <summary>What the signed-in user may see in the menu the request came from.</summary>
@@ -31,6 +32,8 @@ namespace Cloud.Public.Entity
         public static CloudContext Current { get { return current.Value; } set { current.Value = value; } }
 
         public CloudParamEntity Params { get { return this; } }
+
+        public CloudContext self { get { return this; } }
 
         public MenuPower GetMenuPower { get; set; } = new MenuPower();
 
@@ -63,11 +66,11 @@ namespace Cloud.Public.Entity
 
         public DbBase GetDbBase() { return new DbBase(); }
         public DbReport GetDbReport() { return new DbReport(); }
-        public DbReport GetDbReportStock() { return new DbReport(); }
+        public DbReportStock GetDbReportStock() { return new DbReportStock(); }
         public DbMaster GetDbMaster() { return new DbMaster(); }
         public DbTemp GetDbTemp() { return new DbTemp(); }
         public DbLog GetDbLog() { return new DbLog(); }
-        public DbBase GetDbLabel() { return new DbBase(); }
+        public DbLabel GetDbLabel() { return new DbLabel(); }
 
         public void ShowRaiseMessage(string message) { throw new ResultException(message); }
 
@@ -102,5 +105,7 @@ namespace Cloud.Public.Entity
         public string Depot_Id { get { return self.Depot_Id; } }
 
         public int MenuId { get { return self.MenuId; } }
+
+        public DbReport GetDbReport() { return self.GetDbReport(); }
     }
 }

@@ -7,25 +7,28 @@ namespace Cloud.Public.Entity
 {
     public class DefineReportParam
     {
-        public EnumDefineParam param_type { get; set; }
-        public string name { get; set; }
-        public string caption { get; set; }
-        public string group { get; set; }
-        public object value { get; set; }
-        public object data { get; set; }
-        public bool required { get; set; }
+        public EnumDefineParam ParamType { get; set; }
+        public string FieldName { get; set; }
+        public string Label { get; set; }
+        /// <summary>The group of the filter form the filter stands in.</summary>
+        public string Description { get; set; }
+        /// <summary>The filter's initial value.</summary>
+        public object Values { get; set; }
+        /// <summary>The values the filter offers to choose from.</summary>
+        public object ValueArr { get; set; }
+        public bool Required { get; set; }
 
         public DefineReportParam() { }
 
-        public DefineReportParam(EnumDefineParam param_type, string name, string caption, string group, object value = null, object data = null, bool required = false)
+        public DefineReportParam(EnumDefineParam type, string name, string label, string remark = null, object input_value = null, object value_arr = null, bool required = false)
         {
-            this.param_type = param_type;
-            this.name = name;
-            this.caption = caption;
-            this.group = group;
-            this.value = value;
-            this.data = data;
-            this.required = required;
+            ParamType = type;
+            FieldName = name;
+            Label = label;
+            Description = remark;
+            Values = input_value;
+            ValueArr = value_arr;
+            Required = required;
         }
     }
 
@@ -33,7 +36,9 @@ namespace Cloud.Public.Entity
     {
         public EnumDefineReport report_type { get; set; }
         public string report_query { get; set; }
+        public string report_caption { get; set; }
         public string report_comment { get; set; }
+        public bool report_col_summary { get; set; } = true;
         public bool bySelStates { get; set; }
         public bool bycross { get; set; }
         public bool byshowsub { get; set; }
@@ -48,17 +53,32 @@ namespace Cloud.Public.Entity
         public List<CustomReportFields> summany_fields { get; set; } = new List<CustomReportFields>();
         public List<CustomReportFields> cross_fields { get; set; } = new List<CustomReportFields>();
 
-        public void AddPower(EnumDefinePower power) { powers.Add(power); }
+        public DefineReportRegister AddPower(EnumDefinePower power) { powers.Add(power); return this; }
 
-        public void AddFilter(params DefineReportParam[] filter) { filters.AddRange(filter); }
+        public DefineReportRegister AddFilter(params DefineReportParam[] filter) { filters.AddRange(filter); return this; }
 
-        public void AddFields(IEnumerable<CloudFieldEntity> field) { fields.AddRange(field); }
+        public DefineReportRegister AddFilter(IEnumerable<DefineReportParam> filter) { filters.AddRange(filter); return this; }
 
-        public void AddGroupFields(IEnumerable<CustomReportFields> field) { group_fields.AddRange(field); }
+        public DefineReportRegister AddFields(IEnumerable<CloudFieldEntity> field) { fields.AddRange(field); return this; }
 
-        public void AddSummanyFields(IEnumerable<CustomReportFields> field) { summany_fields.AddRange(field); }
+        public DefineReportRegister AddGroupFields(IEnumerable<CustomReportFields> field) { group_fields.AddRange(field); return this; }
 
-        public void AddCrossFields(IEnumerable<CustomReportFields> field) { cross_fields.AddRange(field); }
+        public DefineReportRegister AddSummanyFields(params CustomReportFields[] field) { summany_fields.AddRange(field); return this; }
+
+        public DefineReportRegister AddCrossFields(params CustomReportFields[] field) { cross_fields.AddRange(field); return this; }
+    }
+
+    /// <summary>A group of define-reports shown together (levels of one analysis), with the
+    /// filters they share.</summary>
+    public class DefineReportGroupRegister
+    {
+        public int Tag { get; set; }
+        public List<DefineReportParam> filters { get; set; } = new List<DefineReportParam>();
+        public List<DefineReportRegister> reports { get; set; } = new List<DefineReportRegister>();
+
+        public DefineReportGroupRegister AddFilter(params DefineReportParam[] filter) { filters.AddRange(filter); return this; }
+
+        public DefineReportGroupRegister AddReport(DefineReportRegister report) { reports.Add(report); return this; }
     }
 
     /// <summary>A grid column of the desktop grid layout.</summary>
@@ -72,12 +92,17 @@ namespace Cloud.Public.Entity
         public SummaryItem SummaryItem { get; set; }
     }
 
-    /// <summary>A page of a paged query: the request's page and, after the query, its rows and total.</summary>
+    /// <summary>A page of a paged query: its SQL and order, the request's page and, after the
+    /// query, its rows and total.</summary>
     public class DbPageTable
     {
+        public string Sql { get; set; }
+        public string PrimaryKey { get; set; }
         public int PageIndex { get; set; } = 1;
         public int PageSize { get; set; } = 20;
         public int RecordCount { get; set; }
         public DbArray Data { get; set; } = new DbArray();
+
+        public string ToJson() { return JsonHelper.ModelToJson(new { total = RecordCount, rows = Data }); }
     }
 }

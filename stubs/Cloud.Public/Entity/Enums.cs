@@ -474,6 +474,7 @@ namespace Cloud.Public.Entity
 {
     public enum EnumFieldSummany
     {
+        Nothing,
         Last,
         Sum,
         Count,
@@ -565,7 +566,6 @@ namespace Cloud.Public.Entity
         仅小计,
         SUMMANY_NO,
         SUMMANY_1,
-        Nothing,
         Double,
         Hide,
         Format,
@@ -589,15 +589,6 @@ namespace Cloud.Public.Entity
     {
         COUNT,
         SUM
-    }
-}
-
-namespace Cloud.Public.Entity
-{
-    public enum EnumSummaryType
-    {
-        CountSum,
-        Sum
     }
 }
 
@@ -731,8 +722,8 @@ namespace Cloud.Public.Entity
 {
     public enum SummaryItem
     {
-        Count,
         None,
+        Count,
         Sum,
         COUNT,
         NONE,
@@ -747,5 +738,103 @@ namespace Cloud.Public.Entity
         Text,
         Rows,
         NO
+    }
+}
+
+namespace Cloud.Public.Entity
+{
+    public enum ColumnAlign
+    {
+        left
+    }
+}
+
+namespace Cloud.Public.Entity
+{
+    public enum iCountType
+    {
+        COUNT,
+        NONE,
+        SUM
+    }
+}
+
+namespace Cloud.Public.Entity
+{
+    /// <summary>The summary level a report groups by, as the callers send it: 2 for colour and
+    /// 3 for size; the levels below colour also group by depot.</summary>
+    public enum enumReportSummaryType
+    {
+        SummaryColor = 2,
+        SummarySize = 3
+    }
+}
+
+namespace Cloud.Public.Entity
+{
+    public enum FieldType
+    {
+        NStringValue,
+        Int32Value
+    }
+}
+
+namespace Cloud.Public.Entity
+{
+    public enum CloudDataType
+    {
+        FixedValue,
+        String
+    }
+}
+
+namespace Cloud.Public.Entity
+{
+    public enum enum_u_retail_d_type
+    {
+        Retail,
+        零售单
+    }
+}
+
+namespace Cloud.Public.Entity
+{
+    public enum enum_u_order_state
+    {
+        已审
+    }
+}
+
+namespace Cloud.Public.Entity
+{
+    /// <summary>The result's Tag values: Standard is the grid layout most results set (88).</summary>
+    public static class CloudTag
+    {
+        public const int Standard = 88;
+    }
+}
+
+namespace Cloud.Public.Entity
+{
+    public enum EnumFormType
+    {
+        RetailSales,
+        零售单
+    }
+}
+
+namespace Cloud.Public.Entity
+{
+    /// <summary>A summary kind of a report column, by the text the grid reads.</summary>
+    public class SummaryTypeItem
+    {
+        public string _text_ { get; private set; }
+        public SummaryTypeItem(string text) { _text_ = text; }
+    }
+
+    public static class EnumSummaryType
+    {
+        public static readonly SummaryTypeItem Sum = new SummaryTypeItem("SUM");
+        public static readonly SummaryTypeItem CountSum = new SummaryTypeItem("COUNT");
     }
 }

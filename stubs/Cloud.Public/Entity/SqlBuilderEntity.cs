@@ -1,7 +1,8 @@
 // Stand-in for the framework's SQL builder: a script is appended line by line, after the power
 // tables that limit it to what the signed-in user may see; @@temptable in the script names the
 // builder's own result table (TableName), which the service reads after the script has run.
-using System.Collections.Generic;
+using System.Data;
+using System.Linq;
 using System.Text;
 
 namespace Cloud.Public.Entity
@@ -9,50 +10,75 @@ namespace Cloud.Public.Entity
     public class SqlBuilderEntity
     {
         readonly DbFactory db;
-        readonly Dictionary<string, object> powerParams = new Dictionary<string, object>();
 
-        public StringBuilder Sql { get; } = new StringBuilder();
+        public StringBuilder Sql { get; set; } = new StringBuilder();
 
         public string TableName { get; set; } = "tmp_" + CloudHelper.NewId();
 
         public SqlBuilderEntity(DbFactory db) { this.db = db; }
 
+        /// <summary>A builder for the request p; it adds no power tables of its own.</summary>
+        public SqlBuilderEntity(DbFactory db, CloudParamEntity p) : this(db) { }
+
         public SqlBuilderEntity AppendLine(string text) { Sql.AppendLine(text); return this; }
 
         public SqlBuilderEntity Append(string text) { Sql.Append(text); return this; }
 
+        public SqlBuilderEntity AppendFormat(string format, params object[] args) { Sql.AppendFormat(format, args); return this; }
+
+        /// <summary>A condition appended where the script stands.</summary>
+        public SqlBuilderEntity AddWhere(string condition) { Sql.AppendLine(condition); return this; }
+
         public override string ToString() { return Sql.ToString().Replace("@@temptable", TableName); }
 
-        Dictionary<string, object> Parameters(object param)
+        /// <summary>The script built so far, as it is sent.</summary>
+        public string ToSql() { return ToString(); }
+
+        public int Execute(object param = null) { return db.Execute(ToString(), param); }
+
+        public DbArray Query(object param = null) { return db.Query(ToString(), param); }
+
+        public DbObject QueryItem(object param = null) { return db.QueryItem(ToString(), param); }
+
+        public DataTable QueryTable(object param = null) { return db.QueryTable(ToString(), param); }
+
+        /// <summary>The script's result sets; the stand-in answers one, from its first table.</summary>
+        public DataSet QueryDataSet(object param = null)
         {
-            var values = DbFactory.ToParameters(param);
-            foreach (var kv in powerParams) if (!values.ContainsKey(kv.Key)) values[kv.Key] = kv.Value;
-            return values;
+            DataSet set = new DataSet();
+            set.Tables.Add(QueryTable(param));
+            return set;
         }
 
-        public int Execute(object param = null) { return db.Execute(ToString(), Parameters(param)); }
-
-        public DbArray Query(object param = null) { return db.Query(ToString(), Parameters(param)); }
-
-        /// <summary>Builds a power table: the ids of table that the user may see, all of them
-        /// unless the user is bound to one depot (or merchant, supplier), then that one.</summary>
-        void AddPower(string temp, string table, string key, string value)
+        /// <summary>Builds a power table: the ids of a power view that the signed-in user may see.</summary>
+        void AddPower(string temp, string view, string key)
         {
-            powerParams["power_" + key] = value ?? "";
             Sql.AppendLine(string.Format(@"IF OBJECT_ID('tempdb..{0}') IS NOT NULL DROP TABLE {0};
-SELECT a.id INTO {0} FROM {1} a WHERE @power_{2} = '' OR a.id = @power_{2};", temp, table, key));
+SELECT DISTINCT a.{2} AS id INTO {0} FROM dbo.{1} a WHERE a.user_id = @power_user_id;", temp, view, key));
         }
 
-        public void AddPowerDepot(CloudParamEntity p) { AddPower("#dpt", "dbo.b_depot", "depot_id", p.Depot_Id); }
+        public void AddPowerDepot(CloudParamEntity p) { AddPower("#dpt", "view_user_depot", "depot_id"); }
 
-        public void AddPowerSetdpt(CloudParamEntity p) { AddPower("#setdpt", "dbo.b_depot", "depot_id", p.Depot_Id); }
+        /// <summary>The depots of a shop or warehouse user, into #dpt as AddPowerDepot does.</summary>
+        public void AddPowerDepot2(CloudParamEntity p) { AddPower("#dpt", "view_user_depot2", "depot_id"); }
 
-        public void AddPowerGetdpt(CloudParamEntity p) { AddPower("#getdpt", "dbo.b_depot", "depot_id", p.Depot_Id); }
+        /// <summary>A department user's depots, into #dpt as AddPowerDepot does.</summary>
+        public void AddDptUserDepot(CloudParamEntity p) { AddPower("#dpt", "view_dpt_user_depot", "depot_id"); }
 
-        public void AddPowerMerchant(CloudParamEntity p) { AddPower("#jms", "dbo.b_merchant", "merchant_id", p.Merchant_Id); }
+        public void AddPowerSetdpt(CloudParamEntity p) { AddPower("#setdpt", "view_user_depot", "depot_id"); }
 
-        public void AddPowerSupplier(CloudParamEntity p) { AddPower("#supp", "dbo.b_supplier", "supplier_id", ""); }
+        public void AddPowerGetdpt(CloudParamEntity p) { AddPower("#getdpt", "view_user_depot", "depot_id"); }
 
-        public void AddPowerStyle(CloudParamEntity p) { AddPower("#sty", "dbo.b_style", "style_id", ""); }
+        public void AddPowerMerchant(CloudParamEntity p) { AddPower("#jms", "view_user_merchant", "merchant_id"); }
+
+        public void AddPowerSupplier(CloudParamEntity p) { AddPower("#supp", "view_user_supplier", "supplier_id"); }
+
+        public void AddPowerStyle(CloudParamEntity p) { AddPower("#sty", "view_user_style", "style_id"); }
+
+        /// <summary>Keeps the rows whose style column the user may see.</summary>
+        public void SetPowerStyle(CloudParamEntity p, string column) { Sql.AppendLine(" AND EXISTS(" + p.GetStyle(1, column) + ")"); }
+
+        /// <summary>Keeps the rows whose depot column the user may see.</summary>
+        public void SetPowerDepot(CloudParamEntity p, string column) { Sql.AppendLine(" AND EXISTS(" + p.GetDepot(1, column) + ")"); }
     }
 }
