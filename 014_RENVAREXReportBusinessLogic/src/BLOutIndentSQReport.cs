@@ -174,11 +174,11 @@ namespace RENVAREX.Report.BusinessLogic
                 // steps below run on the populated table.
                 da_f.Insertdata_table(db, table, self.Params);
                 //单据类型需要排序
-                db.Execute("ALTER TABLE " + table + " ADD selltype_order VARCHAR(50);", new LoadSheetCallBack());
+                db.Execute("ALTER TABLE " + table + " ADD selltype_order VARCHAR(50);", new ExecuteOption());
                 da.UpdateMainShowOrder(db, table, "selltype_order", "selltype", 3004, "", "", self.Params);
 
                 //销售类型需要排序
-                db.Execute("ALTER TABLE " + table + " ADD salestype_order VARCHAR(50);", new LoadSheetCallBack());
+                db.Execute("ALTER TABLE " + table + " ADD salestype_order VARCHAR(50);", new ExecuteOption());
                 da.UpdateMainShowOrder(db, table, "salestype_order", "salestype", 3010, "", "", self.Params);
 
 

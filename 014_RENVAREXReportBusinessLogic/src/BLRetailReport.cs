@@ -363,13 +363,13 @@ namespace RENVAREX.Report.BusinessLogic
                 dr.Insertdata_table(db, p_data, this.self.Params);
 
                 //单据类型
-                db.Execute("ALTER TABLE " + p_data + " ADD selltype_order VARCHAR(50);", new DbFactoryData());
+                db.Execute("ALTER TABLE " + p_data + " ADD selltype_order VARCHAR(50);", new ExecuteOption());
                 // The column is added as VARCHAR(50) and then filled from selltype. GROUP BY on
                 // selltype alone still needs an order value, which MAX(selltype_order) in field
                 // 3003 supplies.
                 drf.UpdateMainShowOrder(db, p_data, "selltype_order", "selltype", 3003, "", "", this.self.Params);
                 //销售类型名称
-                db.Execute("ALTER TABLE " + p_data + " ADD salestype_order VARCHAR(50);", new DbFactoryData());
+                db.Execute("ALTER TABLE " + p_data + " ADD salestype_order VARCHAR(50);", new ExecuteOption());
                 // This fills salestype_order from salestype for field 99999937.
                 drf.UpdateMainShowOrder(db, p_data, "salestype_order", "salestype", 3010, "", "", this.self.Params);
 

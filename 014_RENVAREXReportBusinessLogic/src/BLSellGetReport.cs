@@ -242,7 +242,7 @@ namespace RENVAREX.Report.BusinessLogic
                 daReport.Insertdata_table(db, data_table, self.Params);
 
                 //选择排序字段               
-                db.Execute("ALTER TABLE " + data_table + " ADD selltype_order VARCHAR(50);", new object[] { new NSelect() });
+                db.Execute("ALTER TABLE " + data_table + " ADD selltype_order VARCHAR(50);", new object[] { new ExecuteOption() });
                 // The sort column must be added before UpdateMainShowOrder fills it, and the group
                 // expression of field 3004 reads MAX(data_table.selltype_order). Without this
                 // column the report query fails whenever that field is chosen.
@@ -250,7 +250,7 @@ namespace RENVAREX.Report.BusinessLogic
                 // The same order column for salestype, used by the group expression of field
                 // 999002. 3010 is passed where selltype passes 3000, so the two sort columns are
                 // filled separately.
-                db.Execute("ALTER TABLE " + data_table + " ADD salestype_order VARCHAR(50);", new object[] { new NSelect() });
+                db.Execute("ALTER TABLE " + data_table + " ADD salestype_order VARCHAR(50);", new object[] { new ExecuteOption() });
                 daPublicReportFields.UpdateMainShowOrder(db, data_table, "salestype_order", "salestype", 3010, "", "", self.Params);
 
                 // The returned text is only the FROM and JOIN part of the query. The select, group

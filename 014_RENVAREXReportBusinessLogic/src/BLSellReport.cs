@@ -147,10 +147,10 @@ namespace RENVAREX.Report.BusinessLogic
                 string strDataName = this.self.GetTempTable + "DATA";
                 daReport.Insertdata_table(dbReport, strDataName, this.self.Params);
                 //单据类型
-                dbReport.Execute("ALTER TABLE " + strDataName + " ADD "+Token.selltype_order+" VARCHAR(50);", new TryCatch());
+                dbReport.Execute("ALTER TABLE " + strDataName + " ADD "+Token.selltype_order+" VARCHAR(50);", new ExecuteOption());
                 dao.UpdateMainShowOrder(dbReport, strDataName, Token.selltype_order, Token.selltype, 3000, "", "", this.self.Params);
                 //销售类型
-                dbReport.Execute("ALTER TABLE " + strDataName + " ADD " + Token.salestype_order + " VARCHAR(50);", new TryCatch());
+                dbReport.Execute("ALTER TABLE " + strDataName + " ADD " + Token.salestype_order + " VARCHAR(50);", new ExecuteOption());
                 dao.UpdateMainShowOrder(dbReport, strDataName, Token.salestype_order, Token.salestype, 3010, "", "", this.self.Params);
                 
                 //返回
