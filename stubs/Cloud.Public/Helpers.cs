@@ -67,6 +67,8 @@ namespace Cloud.Public
         public static string TempDB() { return ConfigHelper.GetValue("DbTemp"); }
 
         public static string StockDB() { return ConfigHelper.GetValue("DbStock"); }
+
+        public static string LabelDB() { return ConfigHelper.GetValue("DbLabel"); }
     }
 
     public static class DbObjectExtensions

@@ -59,6 +59,15 @@ namespace Cloud.Public
         public int Execute(string sql, object param = null) { return Send(sql, param).Count; }
 
         public DbArray Query(string sql, object param = null) { return DbArray.From(Send(sql, param)); }
+        /// <summary>A batch's result sets: one table for each SELECT in it that returns rows.</summary>
+        public DataSet QueryDataSet(string sql, object param = null)
+        {
+            Send(sql, param);
+            DataSet set = new DataSet();
+            foreach (var rows in SqlServer.ResultSets(sql)) set.Tables.Add(DbArray.From(rows).ToDataTable());
+            return set;
+        }
+
 
         public DbObject QueryItem(string sql, object param = null) { return Query(sql, param).FirstOrDefault() ?? new DbObject(); }
 

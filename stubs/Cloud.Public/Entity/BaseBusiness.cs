@@ -26,7 +26,6 @@ namespace Cloud.Public.Entity
     public class CloudContext : CloudParamEntity
     {
         static readonly AsyncLocal<CloudContext> current = new AsyncLocal<CloudContext>();
-        string tempTable;
 
         /// <summary>The request being served on this thread.</summary>
         public static CloudContext Current { get { return current.Value; } set { current.Value = value; } }
@@ -61,8 +60,9 @@ namespace Cloud.Public.Entity
 
         public DateTime GetDate { get { return DateTime.Now; } }
 
-        /// <summary>One temp-table base name per request.</summary>
-        public string GetTempTable { get { return tempTable ?? (tempTable = "tmp_" + CloudHelper.NewId()); } }
+        /// <summary>A new temp-table name each time it is read: the tables a job builds in one
+        /// request stay apart.</summary>
+        public string GetTempTable { get { return "tmp_" + CloudHelper.NewId(); } }
 
         public DbBase GetDbBase() { return new DbBase(); }
         public DbReport GetDbReport() { return new DbReport(); }

@@ -4,6 +4,7 @@
 using System.Data;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace Cloud.Public.Entity
 {
@@ -17,8 +18,11 @@ namespace Cloud.Public.Entity
 
         public SqlBuilderEntity(DbFactory db) { this.db = db; }
 
-        /// <summary>A builder for the request p; it adds no power tables of its own.</summary>
-        public SqlBuilderEntity(DbFactory db, CloudParamEntity p) : this(db) { }
+        readonly CloudParamEntity p;
+
+        /// <summary>A builder for the request p: its ##power@dpt, ##power@setdpt, ##power@getdpt and
+        /// ##power@sty tables are the depots and styles the signed-in user may see (id, selection, access).</summary>
+        public SqlBuilderEntity(DbFactory db, CloudParamEntity p) : this(db) { this.p = p; }
 
         public SqlBuilderEntity AppendLine(string text) { Sql.AppendLine(text); return this; }
 
@@ -29,7 +33,16 @@ namespace Cloud.Public.Entity
         /// <summary>A condition appended where the script stands.</summary>
         public SqlBuilderEntity AddWhere(string condition) { Sql.AppendLine(condition); return this; }
 
-        public override string ToString() { return Sql.ToString().Replace("@@temptable", TableName); }
+        /// <summary>The script as sent: @@temptable is the builder's table, @@dblabel and @@dbstock the
+        /// label and stock databases, and a ##power@ table of the request the rows the user may see.</summary>
+        public override string ToString()
+        {
+            string sql = Sql.ToString().Replace("@@temptable", TableName).Replace("@@dblabel", CloudHelper.LabelDB()).Replace("@@dbstock", CloudHelper.StockDB());
+            if (p == null) return sql;
+            return Regex.Replace(sql, @"##power@(setdpt|getdpt|dpt|sty)\b", m => m.Groups[1].Value == "sty"
+                ? "(SELECT a.style_id AS id, 1 AS selection, 1 AS access FROM dbo.view_user_style a WHERE a.user_id = @power_user_id)"
+                : "(SELECT a.depot_id AS id, 1 AS selection, 1 AS access FROM dbo.view_user_depot a WHERE a.user_id = @power_user_id)");
+        }
 
         /// <summary>The script built so far, as it is sent.</summary>
         public string ToSql() { return ToString(); }
@@ -42,13 +55,8 @@ namespace Cloud.Public.Entity
 
         public DataTable QueryTable(object param = null) { return db.QueryTable(ToString(), param); }
 
-        /// <summary>The script's result sets; the stand-in answers one, from its first table.</summary>
-        public DataSet QueryDataSet(object param = null)
-        {
-            DataSet set = new DataSet();
-            set.Tables.Add(QueryTable(param));
-            return set;
-        }
+        /// <summary>The script's result sets, one table for each SELECT that returns rows.</summary>
+        public DataSet QueryDataSet(object param = null) { return db.QueryDataSet(ToString(), param); }
 
         /// <summary>Builds a power table: the ids of a power view that the signed-in user may see.</summary>
         void AddPower(string temp, string view, string key)

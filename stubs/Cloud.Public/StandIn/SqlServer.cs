@@ -52,6 +52,55 @@ namespace Cloud.Public.StandIn
             return new List<Dictionary<string, object>>();
         }
 
+        static readonly Regex Word = new Regex(@"'(?:[^']|'')*'|\[[^\]]*\]|[()]|;|[@#\w.]+");
+        static readonly HashSet<string> StatementStart = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+        { "SELECT", "INSERT", "UPDATE", "DELETE", "DECLARE", "SET", "IF", "ELSE", "WHILE", "DROP", "CREATE", "ALTER", "TRUNCATE", "WITH", "EXEC", "EXECUTE", "MERGE", "BEGIN", "END", "PRINT", "RETURN", ";" };
+
+        /// <summary>The rows of each result set of a batch: every SELECT at the top level that is not
+        /// part of a UNION, an INSERT, a SELECT INTO or a variable assignment, answered from its
+        /// own first table.</summary>
+        public static List<List<Dictionary<string, object>>> ResultSets(string sql)
+        {
+            string text = StripComments(sql ?? "");
+            var words = Word.Matches(text).Cast<Match>().ToList();
+            var result = new List<List<Dictionary<string, object>>>();
+            int depth = 0;
+            bool insert = false;
+            for (int i = 0; i < words.Count; i++)
+            {
+                string w = words[i].Value;
+                if (w == "(") { depth++; continue; }
+                if (w == ")") { depth--; continue; }
+                if (depth != 0) continue;
+                string before = i == 0 ? "" : words[i - 1].Value.ToUpperInvariant();
+                if (w.Equals("INSERT", StringComparison.OrdinalIgnoreCase)) { insert = true; continue; }
+                if (w.Equals("VALUES", StringComparison.OrdinalIgnoreCase) || w == ";") { insert = false; continue; }
+                if (!w.Equals("SELECT", StringComparison.OrdinalIgnoreCase) || before == "UNION" || before == "ALL" || before == "EXCEPT" || before == "INTERSECT") continue;
+                if (insert) { insert = false; continue; }
+                int end = i + 1, level = 0, cases = 0;
+                bool into = false;
+                for (; end < words.Count; end++)
+                {
+                    string e = words[end].Value;
+                    if (e == "(") level++;
+                    else if (e == ")") { if (--level < 0) break; }
+                    else if (e.Equals("CASE", StringComparison.OrdinalIgnoreCase)) cases++;
+                    else if (cases > 0 && (e.Equals("ELSE", StringComparison.OrdinalIgnoreCase) || e.Equals("END", StringComparison.OrdinalIgnoreCase))) { if (e.Length == 3) cases--; }
+                    else if (level == 0 && e.Equals("INTO", StringComparison.OrdinalIgnoreCase)) into = true;
+                    else if (level == 0 && StatementStart.Contains(e))
+                    {
+                        string prior = words[end - 1].Value.ToUpperInvariant();
+                        if (!(e.Equals("SELECT", StringComparison.OrdinalIgnoreCase) && (prior == "UNION" || prior == "ALL" || prior == "EXCEPT" || prior == "INTERSECT"))) break;
+                    }
+                }
+                string statement = text.Substring(words[i].Index, (end < words.Count ? words[end].Index : text.Length) - words[i].Index);
+                if (!into && !Regex.IsMatch(statement, @"^SELECT\s+(?:TOP\s*\(?\s*\d+\s*\)?\s+)?@\w+\s*=", RegexOptions.IgnoreCase))
+                    result.Add(RowsFor(statement));
+                i = end - 1;
+            }
+            return result;
+        }
+
         static string StripComments(string sql)
         {
             return Regex.Replace(sql, @"--[^\r\n]*|/\*.*?\*/", " ", RegexOptions.Singleline);
