@@ -4,6 +4,7 @@ using System.Web;
 using Cloud.Public;
 using Cloud.Public.DataAccess.system;
 using Cloud.Public.Entity;
+using Cloud.Public.BusinessLogic.domain;
 using RENVAREX.ExcelTools.DataAccess;
 
 namespace RENVAREX.ExcelTools.BusinessLogic

@@ -14,7 +14,7 @@ namespace RENVAREX.ExcelTools.BusinessLogic
     /// layout of the grid that shows imported rows.
     /// </summary>
     [ApiAttr("单据导入-Excel导入-业务")]
-    public class BLExcelTools : BaseBusiness
+    public partial class BLExcelTools : BaseBusiness
     {
         /// <summary>
         /// Returns the grid columns for the calling menu. Each menu id is tested by a separate if,

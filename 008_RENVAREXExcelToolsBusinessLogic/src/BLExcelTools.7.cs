@@ -466,9 +466,7 @@ namespace RENVAREX.ExcelTools.BusinessLogic
 					{
 						string code = this.self.Get("code").Value;
 						DARegionFH da = new DARegionFH();
-						// This call takes the temp table name from this instance, not from self as
-						// the other calls here do.
-						da.CheckDepotSalesPlan(cloudDbBase, stampid, TempdbTable, code, this.GetTempTable);
+						da.CheckDepotSalesPlan(cloudDbBase, stampid, TempdbTable, code, this.self.GetTempTable);
 					}
 
 					// 明细档案表（款色码）//

@@ -14,7 +14,7 @@ namespace RENVAREX.ExcelTools.BusinessLogic
     /// Excel 工具
     /// </summary>
     [ApiAttr("单据导入-Excel导入-业务")]
-    public class BLExcelTools : BaseBusiness
+    public partial class BLExcelTools : BaseBusiness
     {
         /// <summary>
         /// 二维Excel批量导入获取校验数据

@@ -8,7 +8,7 @@ namespace RENVAREX.ExcelTools.DataAccess
     /// table named by invalid_temp with a state per row, and the insert methods read that table
     /// back.
     /// </summary>
-    public class DAArchives
+    public partial class DAArchives
     {
         /// <summary>
         /// 检查单码款式档案的累加和覆盖的有效性

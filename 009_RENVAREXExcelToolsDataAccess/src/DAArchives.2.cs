@@ -10,7 +10,7 @@ using System.Data;
 namespace RENVAREX.ExcelTools.DataAccess
 {
 	//档案类数据表导入功能
-	public class DAArchives
+	public partial class DAArchives
 	{
 		//款式档案
 		public void CheckStyleArchivesCoverDataValid(DbBase db, string invalid_temp,string temp_excel)

@@ -7,7 +7,7 @@ namespace RENVAREX.ExcelTools.DataAccess
     /// <summary>
     /// 档案导入导出模块--数据访问层
     /// </summary>
-    public class DAArchives
+    public partial class DAArchives
     {
         #region S006003档案--进销存期初
         #region 档案款式颜色子类导入导出

@@ -5,7 +5,7 @@ using Cloud.Public;
 
 namespace RENVAREX.ExcelTools.DataAccess
 {
-    public class DAArchives
+    public partial class DAArchives
     {
         /// <summary>
         /// Expects invalid_temp to be produced by an earlier check step. Styles missing from

@@ -4,7 +4,7 @@ using Cloud.Public;
 
 namespace RENVAREX.ExcelTools.DataAccess
 {
-    public class DAArchives
+    public partial class DAArchives
     {
 
         /// <summary>

@@ -3,7 +3,7 @@ using System.Text;
 
 namespace RENVAREX.ExcelTools.DataAccess
 {
-    public class DAArchives
+    public partial class DAArchives
     {
         public void UpdateStyleArchivesBySizeid(DbBase db, string temp_size)
         {

@@ -25,6 +25,7 @@ namespace Cloud.Public
             var result = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
             if (param == null || param is ExecuteOption) return result;
             if (param is SqlParameter sp) { result[sp.ParameterName.TrimStart('@')] = sp.Value; return result; }
+            if (param is StringItem si) { result[si.Name] = si.Value; return result; }
             if (param is IDictionary dict)
             {
                 foreach (DictionaryEntry e in dict) result[Convert.ToString(e.Key).TrimStart('@')] = e.Value;
