@@ -153,7 +153,7 @@ INNER JOIN dbo.b_merchant f (NOLOCK) ON a.setmerchant_id=f.id
 ORDER BY a.d_type,a.sure_date DESC",begintime,endtime,EscapeSqlLiteral(depot_id)));
             // Runs the assembled batch. Nothing is sent to the server before this call, so all
             // string building must be finished before it.
-            b.Execute(new CargoTrackingReportTask());
+            b.Execute(new ExecuteOption());
             // Callers read the report through this table name, not through a returned data set.
             return b.TableName; 
 
@@ -499,7 +499,7 @@ INNER JOIN dbo.b_depot d (NOLOCK) ON a.setdepot_id = d.id
 INNER JOIN dbo.b_merchant f (NOLOCK) ON a.setmerchant_id = f.id
 ORDER BY a.d_type,a.sure_date DESC", begintime, endtime, EscapeSqlLiteral(depot_id)));
             // Nothing reaches the server before this call.
-            b.Execute(new CargoTrackingReportTask());
+            b.Execute(new ExecuteOption());
             // Callers read the per-line result through this table name.
             return b.TableName;
 
@@ -616,7 +616,7 @@ ORDER BY a.d_type,a.sure_date DESC", begintime, endtime, EscapeSqlLiteral(depot_
                 INNER JOIN dbo.b_merchant f (NOLOCK) ON a.setmerchant_id=f.id
                 ORDER BY a.d_type,a.sure_date DESC",begintime,endtime,EscapeSqlLiteral(depot_id)));
             // Runs the batch built above.
-            b.Execute(new CargoTrackingReportTask());
+            b.Execute(new ExecuteOption());
             // Callers read the result through this table name.
             return b.TableName; 
 
@@ -956,7 +956,7 @@ INNER JOIN dbo.b_depot d (NOLOCK) ON a.setdepot_id = d.id
 INNER JOIN dbo.b_merchant f (NOLOCK) ON a.setmerchant_id = f.id
 ORDER BY a.d_type,a.sure_date DESC", begintime, endtime, EscapeSqlLiteral(depot_id)));
             // Nothing reaches the server before this call.
-            b.Execute(new CargoTrackingReportTask());
+            b.Execute(new ExecuteOption());
             // Callers read the per-line result through this table name.
             return b.TableName;
 

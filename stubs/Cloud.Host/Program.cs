@@ -20,6 +20,7 @@ namespace Cloud.Host
     public static class Program
     {
         static Runner runner;
+        static readonly object gate = new object();
 
         public static int Main(string[] args)
         {
@@ -39,8 +40,14 @@ namespace Cloud.Host
             return (int)result["exit"];
         }
 
-        /// <summary>Runs one request and answers { exit, result, error, statements } as JSON.</summary>
+        /// <summary>Runs one request and answers { exit, result, error, statements } as JSON; one
+        /// request at a time, as the database stand-in keeps one run's statements.</summary>
         public static string Run(params string[] args)
+        {
+            lock (gate) return RunOne(args);
+        }
+
+        static string RunOne(string[] args)
         {
             if (runner == null)
             {

@@ -24,10 +24,11 @@ namespace Cloud.Public
 
         public static T JsonToModel<T>(string json) { return JsonConvert.DeserializeObject<T>(json); }
 
+        /// <summary>Text that is not a JSON object (a bare id) gives an empty object.</summary>
         public static DbObject JsonToDbObject(string json)
         {
             DbObject result = new DbObject();
-            if (string.IsNullOrWhiteSpace(json)) return result;
+            if (string.IsNullOrWhiteSpace(json) || !json.TrimStart().StartsWith("{")) return result;
             foreach (JProperty p in JObject.Parse(json).Properties()) result[p.Name] = ToValue(p.Value);
             return result;
         }

@@ -59,7 +59,6 @@ namespace Cloud.Public
 
         public int Execute(string sql, object param = null) { return Send(sql, param).Count; }
 
-        public DbArray Query(string sql, object param = null) { return DbArray.From(Send(sql, param)); }
         /// <summary>A batch's result sets: one table for each SELECT in it that returns rows.</summary>
         public DataSet QueryDataSet(string sql, object param = null)
         {
@@ -69,6 +68,7 @@ namespace Cloud.Public
             return set;
         }
 
+        public DbArray Query(string sql, object param = null) { return DbArray.From(Send(sql, param)); }
 
         public DbObject QueryItem(string sql, object param = null) { return Query(sql, param).FirstOrDefault() ?? new DbObject(); }
 

@@ -51,6 +51,16 @@ namespace Cloud.Public.Entity
 
         public DbArray Query(object param = null) { return db.Query(ToString(), param); }
 
+        /// <summary>A grid query: the grid builds its tables in the session, the script is read in
+        /// the order the request asks for (sort, order), and the grid clears its tables again.</summary>
+        public DbArray Query(IGridInfoEx grid)
+        {
+            DbSession session = new DbSession();
+            grid.CreateTable((DbBase)db, session);
+            try { return db.Query(ToString() + grid.OrderBy(CloudContext.Current).ToString(), null); }
+            finally { grid.ClearTable((DbBase)db, session); }
+        }
+
         public DbObject QueryItem(object param = null) { return db.QueryItem(ToString(), param); }
 
         public DataTable QueryTable(object param = null) { return db.QueryTable(ToString(), param); }

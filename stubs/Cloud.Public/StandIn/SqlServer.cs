@@ -47,9 +47,17 @@ namespace Cloud.Public.StandIn
         {
             Match m = FirstTable.Match(StripComments(sql ?? ""));
             List<Dictionary<string, object>> rows;
-            if (m.Success && tables.TryGetValue(Normalize(m.Groups[1].Value), out rows))
+            if (m.Success && (tables.TryGetValue(Normalize(m.Groups[1].Value), out rows) || (rows = Pattern(Normalize(m.Groups[1].Value))) != null))
                 return rows.Select(r => new Dictionary<string, object>(r, StringComparer.OrdinalIgnoreCase)).ToList();
             return new List<Dictionary<string, object>>();
+        }
+
+        /// <summary>A table the code names itself (a request's temp table, tmp_ and a new id) is
+        /// given in the data file by a name with * for any text: "tmp_*" answers every such table.</summary>
+        static List<Dictionary<string, object>> Pattern(string table)
+        {
+            return tables.Where(t => t.Key.Contains("*") && Regex.IsMatch(table, "^" + Regex.Escape(t.Key).Replace(@"\*", ".*") + "$", RegexOptions.IgnoreCase))
+                .Select(t => t.Value).FirstOrDefault();
         }
 
         static readonly Regex Word = new Regex(@"'(?:[^']|'')*'|\[[^\]]*\]|[()]|;|[@#\w.]+");
