@@ -256,7 +256,7 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                             reckon_account = 0
                         };
                         // The header row is inserted first because the sub, style and employee
-                        // rows that follow reference it through retail_id.
+                        // rows that follow reference it through code.
                         retailDa.Add(db, tempRetailM);
 
                         //从表
@@ -266,7 +266,7 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                             var retailSub = new
                             {
                                 id = self.NewId,
-                                retail_id = item.GetString("id"),
+                                code = item.GetString("id"),
                                 style_code = citem.GetValue("style_code"),
                                 clothing_id = citem.GetValue("clothing_id"),
                                 nums = citem.GetValue("nums"),
@@ -290,7 +290,7 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                             var tempRetailA = new
                             {
                                 id = ystem.GetString("id"),
-                                retail_id = item.GetString("id"),
+                                code = item.GetString("id"),
                                 boxid = "L" + ystem.GetString("boxid").PadLeft(5, '0'),
                                 style_id = ystem.GetValue("style_id"),
                                 nums = ystem.GetValue("nums"),
@@ -435,7 +435,7 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                             var tempRetailS = new
                             {
                                 id = this.self.NewId,
-                                retail_id = item.GetString("id"),
+                                code = item.GetString("id"),
                                 style_code = dicRetailSub.GetValue(citem.GetString("style_id")),
                                 clothing_id = citem.GetValue("clothing_id"),
                                 nums = citem.GetValue("nums"),
@@ -456,7 +456,7 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                             var tempRetailA = new
                             {
                                 id = ystem.GetString("id"),
-                                retail_id = item.GetString("id"),
+                                code = item.GetString("id"),
                                 boxid = "L" + ystem.GetString("boxid").PadLeft(5, '0'),
                                 style_id = ystem.GetValue("style_id"),
                                 nums = ystem.GetValue("nums"),

@@ -76,11 +76,11 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                     {
                         styleid.Set(dbobj.GetString("style_id"), self.NewId);
                     }
-                    // Each line gets its own new id, and pid ties it to the bill. style_id holds
+                    // Each line gets its own new id, and code ties it to the bill. style_code holds
                     // the bound id from the map, not the raw style value.
                     foreach (DbObject dbobj in arra)
                     {
-                        var param = new { id = self.NewId, pid = id, style_id = styleid.GetValue(dbobj.GetString("style_id")), clothing_id = dbobj.GetValue("clothing_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
+                        var param = new { id = self.NewId, code = id, style_code = styleid.GetValue(dbobj.GetString("style_id")), clothing_id = dbobj.GetValue("clothing_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
                         da.AddSub(dbbase, param);
                     }
                     // These rows are read back from the lines just written, so this must come
@@ -93,7 +93,7 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                         // characters: "12" becomes "L00012", and an empty value becomes "L00000".
                         // Values already five characters or longer are not cut: "123456" becomes
                         // "L123456".
-                        var param = new { id = dbobj.GetString("id"), pid = id, boxid = "L" + dbobj.GetString("boxid").PadLeft(5, '0'), style_id = dbobj.GetValue("style_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
+                        var param = new { id = dbobj.GetString("id"), code = id, boxid = "L" + dbobj.GetString("boxid").PadLeft(5, '0'), style_id = dbobj.GetValue("style_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
                         da.AddIndentStyle(dbbase, param);
                     }
                     // Totals are computed from the rows written above, so this call stays after
@@ -121,7 +121,7 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                     }
                     foreach (DbObject dbobj in arra)
                     {
-                        var param = new { id = self.NewId, pid = id, style_id = styleid.GetValue(dbobj.GetString("style_id")), clothing_id = dbobj.GetValue("clothing_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
+                        var param = new { id = self.NewId, code = id, style_code = styleid.GetValue(dbobj.GetString("style_id")), clothing_id = dbobj.GetValue("clothing_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
                         da.AddSub(dbbase, param);
                     }
                     // This read must follow the line inserts; the style rows reuse the ids bound
@@ -130,7 +130,7 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                     foreach (DbObject dbobj in stylebox)
                     {
                         // The box id is padded the same way: "7" becomes "L00007".
-                        var param = new { id = dbobj.GetString("id"), pid = id, boxid = "L" + dbobj.GetString("boxid").PadLeft(5, '0'), style_id = dbobj.GetValue("style_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
+                        var param = new { id = dbobj.GetString("id"), code = id, boxid = "L" + dbobj.GetString("boxid").PadLeft(5, '0'), style_id = dbobj.GetValue("style_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
                         da.AddQuotaStyle(dbbase, param);
                     }
                     BLRefreshSummary update = new BLRefreshSummary();
@@ -157,14 +157,14 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                     }
                     foreach (DbObject dbobj in arra)
                     {
-                        var param = new { id = self.NewId, pid = id, style_id = styleid.GetValue(dbobj.GetString("style_id")), clothing_id = dbobj.GetValue("clothing_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
+                        var param = new { id = self.NewId, code = id, style_code = styleid.GetValue(dbobj.GetString("style_id")), clothing_id = dbobj.GetValue("clothing_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
                         da.AddSub(dbbase, param);
                     }
                     // This reads back the style rows grouped from the lines just written.
                     DbArray stylebox = da.GetSellStyle(dbbase, id);//查询绑定ID后的子档数据
                     foreach (DbObject dbobj in stylebox)
                     {
-                        var param = new { id = dbobj.GetString("id"), pid = id, boxid = "L" + dbobj.GetString("boxid").PadLeft(5, '0'), style_id = dbobj.GetValue("style_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
+                        var param = new { id = dbobj.GetString("id"), code = id, boxid = "L" + dbobj.GetString("boxid").PadLeft(5, '0'), style_id = dbobj.GetValue("style_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
                         da.AddSellStyle(dbbase, param);
                     }
                     BLRefreshSummary update = new BLRefreshSummary();
@@ -199,7 +199,7 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                     {
                         // Retail lines also carry price and money. price copies s_price, and money
                         // is s_price times nums: 19.90 × 3 gives 59.70.
-                        var param = new { id = self.NewId, pid = id, style_id = styleid.GetValue(dbobj.GetString("style_id")), clothing_id = dbobj.GetValue("clothing_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), price = dbobj.GetValue("s_price"), money = dbobj.GetDecimal("s_price") * dbobj.GetInt32("nums"), comment = dbobj.GetValue("comment") };
+                        var param = new { id = self.NewId, code = id, style_code = styleid.GetValue(dbobj.GetString("style_id")), clothing_id = dbobj.GetValue("clothing_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), price = dbobj.GetValue("s_price"), money = dbobj.GetDecimal("s_price") * dbobj.GetInt32("nums"), comment = dbobj.GetValue("comment") };
                         da.AddSub(dbbase, param);
                     }
 
@@ -209,7 +209,7 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                     foreach (DbObject dbobj in stylebox)
                     {
                         // The box id gets the same "L" plus five-digit padding.
-                        var param = new { id = dbobj.GetString("id"), pid = id, boxid = "L" + dbobj.GetString("boxid").PadLeft(5, '0'), style_id = dbobj.GetValue("style_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
+                        var param = new { id = dbobj.GetString("id"), code = id, boxid = "L" + dbobj.GetString("boxid").PadLeft(5, '0'), style_id = dbobj.GetValue("style_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
                         da.AddRetailStyle(dbbase, param);
                     }
                     // Prices are refreshed for this bill and menu before the summary, so the
@@ -247,7 +247,7 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                     }
                     foreach (DbObject dbobj in arra)
                     {
-                        var param = new { id = self.NewId, pid = id, style_id = styleid.GetValue(dbobj.GetString("style_id")), clothing_id = dbobj.GetValue("clothing_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price")
+                        var param = new { id = self.NewId, code = id, style_code = styleid.GetValue(dbobj.GetString("style_id")), clothing_id = dbobj.GetValue("clothing_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price")
                             , x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
                         da.AddSub(dbbase, param);
                     }
@@ -255,7 +255,7 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                     DbArray stylebox = da.GetMovePlanStyle(dbbase, id);//查询绑定ID后的子档数据
                     foreach (DbObject dbobj in stylebox)
                     {
-                        var param = new { id = dbobj.GetString("id"), pid = id, boxid = "L" + dbobj.GetString("boxid").PadLeft(5, '0'), style_id = dbobj.GetValue("style_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
+                        var param = new { id = dbobj.GetString("id"), code = id, boxid = "L" + dbobj.GetString("boxid").PadLeft(5, '0'), style_id = dbobj.GetValue("style_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
                         da.AddMovePlanStyle(dbbase, param);
                     }
                     BLRefreshSummary update = new BLRefreshSummary();
@@ -282,7 +282,7 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                     }
                     foreach (DbObject dbobj in arra)
                     {
-                        var param = new { id = self.NewId, pid = id, style_id = styleid.GetValue(dbobj.GetString("style_id")), clothing_id = dbobj.GetValue("clothing_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price")
+                        var param = new { id = self.NewId, code = id, style_code = styleid.GetValue(dbobj.GetString("style_id")), clothing_id = dbobj.GetValue("clothing_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price")
                             , x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
                         da.AddSub(dbbase, param);
                     }
@@ -290,7 +290,7 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                     DbArray stylebox = da.GetMoveStyle(dbbase, id);//查询绑定ID后的子档数据
                     foreach (DbObject dbobj in stylebox)
                     {
-                        var param = new { id = dbobj.GetString("id"), pid = id, boxid = "L" + dbobj.GetString("boxid").PadLeft(5, '0'), style_id = dbobj.GetValue("style_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
+                        var param = new { id = dbobj.GetString("id"), code = id, boxid = "L" + dbobj.GetString("boxid").PadLeft(5, '0'), style_id = dbobj.GetValue("style_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
                         da.AddMoveStyle(dbbase, param);
                     }
                     BLRefreshSummary update = new BLRefreshSummary();
@@ -318,7 +318,7 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                     }
                     foreach (DbObject dbobj in arra)
                     {
-                        var param = new { id = self.NewId, pid = id, style_id = styleid.GetValue(dbobj.GetString("style_id")), clothing_id = dbobj.GetValue("clothing_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price")
+                        var param = new { id = self.NewId, code = id, style_code = styleid.GetValue(dbobj.GetString("style_id")), clothing_id = dbobj.GetValue("clothing_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price")
                             , x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
                         da.AddSub(dbbase, param);
                     }
@@ -326,7 +326,7 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                     DbArray stylebox = da.GetMSellStyle(dbbase, id);//查询绑定ID后的子档数据
                     foreach (DbObject dbobj in stylebox)
                     {
-                        var param = new { id = dbobj.GetString("id"), pid = id, boxid = "L" + dbobj.GetString("boxid").PadLeft(5, '0'), style_id = dbobj.GetValue("style_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
+                        var param = new { id = dbobj.GetString("id"), code = id, boxid = "L" + dbobj.GetString("boxid").PadLeft(5, '0'), style_id = dbobj.GetValue("style_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
                         da.AddMSellStyle(dbbase, param);
                     }
                     BLRefreshSummary update = new BLRefreshSummary();
@@ -357,14 +357,14 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                     }
                     foreach (DbObject dbobj in arra)
                     {
-                        var param = new { id = self.NewId, pid = id, style_id = styleid.GetValue(dbobj.GetString("style_id")), clothing_id = dbobj.GetValue("clothing_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
+                        var param = new { id = self.NewId, code = id, style_code = styleid.GetValue(dbobj.GetString("style_id")), clothing_id = dbobj.GetValue("clothing_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
                         da.AddSub(dbbase, param);
                     }
                     // This read-back must follow the line inserts.
                     DbArray stylebox = da.GetOutIndentSQStyle(dbbase, id);//查询绑定ID后的子档数据
                     foreach (DbObject dbobj in stylebox)
                     {
-                        var param = new { id = dbobj.GetString("id"), pid = id, boxid = "L" + dbobj.GetString("boxid").PadLeft(5, '0'), style_id = dbobj.GetValue("style_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
+                        var param = new { id = dbobj.GetString("id"), code = id, boxid = "L" + dbobj.GetString("boxid").PadLeft(5, '0'), style_id = dbobj.GetValue("style_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
                         da.AddOutIndentSQStyle(dbbase, param);
                     }
                     BLRefreshSummary update = new BLRefreshSummary();
@@ -389,14 +389,14 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                     }
                     foreach (DbObject dbobj in arra)
                     {
-                        var param = new { id = self.NewId, pid = id, style_id = styleid.GetValue(dbobj.GetString("style_id")), clothing_id = dbobj.GetValue("clothing_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
+                        var param = new { id = self.NewId, code = id, style_code = styleid.GetValue(dbobj.GetString("style_id")), clothing_id = dbobj.GetValue("clothing_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
                         da.AddSub(dbbase, param);
                     }
                     // This read-back must follow the line inserts.
                     DbArray stylebox = da.GetOutIndentChkStyle(dbbase, id);//查询绑定ID后的子档数据
                     foreach (DbObject dbobj in stylebox)
                     {
-                        var param = new { id = dbobj.GetString("id"), pid = id, boxid = "L" + dbobj.GetString("boxid").PadLeft(5, '0'), style_id = dbobj.GetValue("style_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
+                        var param = new { id = dbobj.GetString("id"), code = id, boxid = "L" + dbobj.GetString("boxid").PadLeft(5, '0'), style_id = dbobj.GetValue("style_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
                         da.AddOutIndentChkStyle(dbbase, param);
                     }
                     BLRefreshSummary update = new BLRefreshSummary();
@@ -424,14 +424,14 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                     }
                     foreach (DbObject dbobj in arra)
                     {
-                        var param = new { id = self.NewId, pid = id, style_id = styleid.GetValue(dbobj.GetString("style_id")), clothing_id = dbobj.GetValue("clothing_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
+                        var param = new { id = self.NewId, code = id, style_code = styleid.GetValue(dbobj.GetString("style_id")), clothing_id = dbobj.GetValue("clothing_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
                         da.AddSub(dbbase, param);
                     }
                     // This read-back must follow the line inserts.
                     DbArray stylebox = da.GetOutIndentSetStyle(dbbase, id);//查询绑定ID后的子档数据
                     foreach (DbObject dbobj in stylebox)
                     {
-                        var param = new { id = dbobj.GetString("id"), pid = id, boxid = "L" + dbobj.GetString("boxid").PadLeft(5, '0'), style_id = dbobj.GetValue("style_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
+                        var param = new { id = dbobj.GetString("id"), code = id, boxid = "L" + dbobj.GetString("boxid").PadLeft(5, '0'), style_id = dbobj.GetValue("style_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
                         da.AddOutIndentSetStyle(dbbase, param);
                     }
                     BLRefreshSummary update = new BLRefreshSummary();
@@ -465,14 +465,14 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                     }
                     foreach (DbObject dbobj in arra)
                     {
-                        var param = new { id = self.NewId, pid = id, style_id = styleid.GetValue(dbobj.GetString("style_id")), clothing_id = dbobj.GetValue("clothing_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
+                        var param = new { id = self.NewId, code = id, style_code = styleid.GetValue(dbobj.GetString("style_id")), clothing_id = dbobj.GetValue("clothing_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
                         da.AddSub(dbbase, param);
                     }
                     // This read-back must follow the line inserts.
                     DbArray stylebox = da.GetInventoryStyle(dbbase, id);//查询绑定ID后的子档数据
                     foreach (DbObject dbobj in stylebox)
                     {
-                        var param = new { id = dbobj.GetString("id"), pid = id, boxid = "L" + dbobj.GetString("boxid").PadLeft(5, '0'), style_id = dbobj.GetValue("style_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
+                        var param = new { id = dbobj.GetString("id"), code = id, boxid = "L" + dbobj.GetString("boxid").PadLeft(5, '0'), style_id = dbobj.GetValue("style_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
 
                         da.AddInventoryStyle(dbbase, param);
                     }
@@ -499,14 +499,14 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                     }
                     foreach (DbObject dbobj in arra)
                     {
-                        var param = new { id = self.NewId, pid = id, style_id = styleid.GetValue(dbobj.GetString("style_id")), clothing_id = dbobj.GetValue("clothing_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
+                        var param = new { id = self.NewId, code = id, style_code = styleid.GetValue(dbobj.GetString("style_id")), clothing_id = dbobj.GetValue("clothing_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
                         da.AddSub(dbbase, param);
                     }
                     // This read-back must follow the line inserts.
                     DbArray stylebox = da.GetPlanStyle(dbbase, id);//查询绑定ID后的子档数据
                     foreach (DbObject dbobj in stylebox)
                     {
-                        var param = new { id = dbobj.GetString("id"), pid = id, boxid = "L" + dbobj.GetString("boxid").PadLeft(5, '0'), style_id = dbobj.GetValue("style_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
+                        var param = new { id = dbobj.GetString("id"), code = id, boxid = "L" + dbobj.GetString("boxid").PadLeft(5, '0'), style_id = dbobj.GetValue("style_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
 
                         da.AddPlanStyle(dbbase, param);
                     }
@@ -531,14 +531,14 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                     }
                     foreach (DbObject dbobj in arra)
                     {
-                        var param = new { id = self.NewId, pid = id, style_id = styleid.GetValue(dbobj.GetString("style_id")), clothing_id = dbobj.GetValue("clothing_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
+                        var param = new { id = self.NewId, code = id, style_code = styleid.GetValue(dbobj.GetString("style_id")), clothing_id = dbobj.GetValue("clothing_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
                         da.AddSub(dbbase, param);
                     }
                     // This read-back must follow the line inserts.
                     DbArray stylebox = da.GetMakeStyle(dbbase, id);//查询绑定ID后的子档数据
                     foreach (DbObject dbobj in stylebox)
                     {
-                        var param = new { id = dbobj.GetString("id"), pid = id, boxid = "L" + dbobj.GetString("boxid").PadLeft(5, '0'), style_id = dbobj.GetValue("style_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
+                        var param = new { id = dbobj.GetString("id"), code = id, boxid = "L" + dbobj.GetString("boxid").PadLeft(5, '0'), style_id = dbobj.GetValue("style_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
 
                         da.AddMakeStyle(dbbase, param);
                     }
@@ -564,14 +564,14 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                     }
                     foreach (DbObject dbobj in arra)
                     {
-                        var param = new { id = self.NewId, pid = id, style_id = styleid.GetValue(dbobj.GetString("style_id")), clothing_id = dbobj.GetValue("clothing_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
+                        var param = new { id = self.NewId, code = id, style_code = styleid.GetValue(dbobj.GetString("style_id")), clothing_id = dbobj.GetValue("clothing_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
                         da.AddSub(dbbase, param);
                     }
                     // This read-back must follow the line inserts.
                     DbArray stylebox = da.GetPlanSkedStyle(dbbase, id);//查询绑定ID后的子档数据
                     foreach (DbObject dbobj in stylebox)
                     {
-                        var param = new { id = dbobj.GetString("id"), pid = id, boxid = "L" + dbobj.GetString("boxid").PadLeft(5, '0'), style_id = dbobj.GetValue("style_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
+                        var param = new { id = dbobj.GetString("id"), code = id, boxid = "L" + dbobj.GetString("boxid").PadLeft(5, '0'), style_id = dbobj.GetValue("style_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
 
                         da.AddPlanSkedStyle(dbbase, param);
                     }
@@ -597,14 +597,14 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                     }
                     foreach (DbObject dbobj in arra)
                     {
-                        var param = new { id = self.NewId, pid = id, style_id = styleid.GetValue(dbobj.GetString("style_id")), clothing_id = dbobj.GetValue("clothing_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
+                        var param = new { id = self.NewId, code = id, style_code = styleid.GetValue(dbobj.GetString("style_id")), clothing_id = dbobj.GetValue("clothing_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
                         da.AddSub(dbbase, param);
                     }
                     // This read-back must follow the line inserts.
                     DbArray stylebox = da.GetInDepotPlanStyle(dbbase, id);//查询绑定ID后的子档数据
                     foreach (DbObject dbobj in stylebox)
                     {
-                        var param = new { id = dbobj.GetString("id"), pid = id, boxid = "L" + dbobj.GetString("boxid").PadLeft(5, '0'), style_id = dbobj.GetValue("style_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
+                        var param = new { id = dbobj.GetString("id"), code = id, boxid = "L" + dbobj.GetString("boxid").PadLeft(5, '0'), style_id = dbobj.GetValue("style_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
 
                         da.AddInDepotPlanStyle(dbbase, param);
                     }
@@ -630,14 +630,14 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                     }
                     foreach (DbObject dbobj in arra)
                     {
-                        var param = new { id = self.NewId, pid = id, style_id = styleid.GetValue(dbobj.GetString("style_id")), clothing_id = dbobj.GetValue("clothing_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
+                        var param = new { id = self.NewId, code = id, style_code = styleid.GetValue(dbobj.GetString("style_id")), clothing_id = dbobj.GetValue("clothing_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
                         da.AddSub(dbbase, param);
                     }
                     // This read-back must follow the line inserts.
                     DbArray stylebox = da.GetIndepotStyle(dbbase, id);//查询绑定ID后的子档数据
                     foreach (DbObject dbobj in stylebox)
                     {
-                        var param = new { id = dbobj.GetString("id"), pid = id, boxid = "L" + dbobj.GetString("boxid").PadLeft(5, '0'), style_id = dbobj.GetValue("style_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
+                        var param = new { id = dbobj.GetString("id"), code = id, boxid = "L" + dbobj.GetString("boxid").PadLeft(5, '0'), style_id = dbobj.GetValue("style_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
 
                         da.AddIndepotStyle(dbbase, param);
                     }
@@ -663,14 +663,14 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                     }
                     foreach (DbObject dbobj in arra)
                     {
-                        var param = new { id = self.NewId, pid = id, style_id = styleid.GetValue(dbobj.GetString("style_id")), clothing_id = dbobj.GetValue("clothing_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
+                        var param = new { id = self.NewId, code = id, style_code = styleid.GetValue(dbobj.GetString("style_id")), clothing_id = dbobj.GetValue("clothing_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
                         da.AddSub(dbbase, param);
                     }
                     // This read-back must follow the line inserts.
                     DbArray stylebox = da.GetOutdepotplanStyle(dbbase, id);//查询绑定ID后的子档数据
                     foreach (DbObject dbobj in stylebox)
                     {
-                        var param = new { id = dbobj.GetString("id"), pid = id, boxid = "L" + dbobj.GetString("boxid").PadLeft(5, '0'), style_id = dbobj.GetValue("style_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
+                        var param = new { id = dbobj.GetString("id"), code = id, boxid = "L" + dbobj.GetString("boxid").PadLeft(5, '0'), style_id = dbobj.GetValue("style_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
 
                         da.AddOutdepotplanStyle(dbbase, param);
                     }
@@ -696,14 +696,14 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                     }
                     foreach (DbObject dbobj in arra)
                     {
-                        var param = new { id = self.NewId, pid = id, style_id = styleid.GetValue(dbobj.GetString("style_id")), clothing_id = dbobj.GetValue("clothing_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
+                        var param = new { id = self.NewId, code = id, style_code = styleid.GetValue(dbobj.GetString("style_id")), clothing_id = dbobj.GetValue("clothing_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
                         da.AddSub(dbbase, param);
                     }
                     // This read-back must follow the line inserts.
                     DbArray stylebox = da.GetOutdepotStyle(dbbase, id);//查询绑定ID后的子档数据
                     foreach (DbObject dbobj in stylebox)
                     {
-                        var param = new { id = dbobj.GetString("id"), pid = id, boxid = "L" + dbobj.GetString("boxid").PadLeft(5, '0'), style_id = dbobj.GetValue("style_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
+                        var param = new { id = dbobj.GetString("id"), code = id, boxid = "L" + dbobj.GetString("boxid").PadLeft(5, '0'), style_id = dbobj.GetValue("style_id"), nums = dbobj.GetValue("nums"), j_cost = dbobj.GetValue("j_cost"), j_price = dbobj.GetValue("j_price"), x_price = dbobj.GetValue("x_price"), discount = dbobj.GetValue("discount"), s_price = dbobj.GetValue("s_price"), comment = dbobj.GetValue("comment") };
 
                         da.AddOutdepotStyle(dbbase, param);
                     }

@@ -120,7 +120,7 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                     foreach (DbObject item in dt)
                     {
                         // Fills the whole style map before any line is built, so every line of the
-                        // same style gets the same styleid. If a style_id repeats, the later NewId
+                        // same style gets the same style_code. If a style_id repeats, the later NewId
                         // overwrites the earlier one, and all lines see only the final id.
                         style_t.Set(item.GetString("style_id"), base.self.NewId);
                     }
@@ -131,12 +131,12 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                         var obj = new
                         {
                             id = base.self.NewId,//新生成
-                            indentid = bill_id,
-                            styleid = style_t.GetValue(item.GetString("style_id")),//查询
-                            clothingid = item.GetValue("clothing_id"),
+                            code = bill_id,
+                            style_code = style_t.GetValue(item.GetString("style_id")),//查询
+                            clothing_id = item.GetValue("clothing_id"),
                             nums = item.GetValue("nums"),
-                            cost = item.GetValue("j_cost"),
-                            price = item.GetValue("j_price"),
+                            j_cost = item.GetValue("j_cost"),
+                            j_price = item.GetValue("j_price"),
                             x_price = item.GetValue("x_price"),
                             discount = item.GetValue("discount"),
                             s_price = item.GetValue("s_price"),
@@ -152,12 +152,12 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                         var obj1 = new
                         {
                             id = item.GetString("id"),
-                            indentid = bill_id,
+                            code = bill_id,
                             boxid = "L" + item.GetString("boxid").PadLeft(5, '0'),
-                            styleid = item.GetValue("style_id"),
+                            style_id = item.GetValue("style_id"),
                             nums = item.GetValue("nums"),
-                            cost = item.GetValue("j_cost"),
-                            price = item.GetValue("j_price"),
+                            j_cost = item.GetValue("j_cost"),
+                            j_price = item.GetValue("j_price"),
                             x_price = item.GetValue("x_price"),
                             discount = item.GetValue("discount"),
                             s_price = item.GetValue("s_price"),
@@ -175,8 +175,7 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                     //汇总录入
                     if (base.self.Get("issum").ToBool())
                     {
-                        // Same rebuild as orders, for wholesale price adjustments, keyed by
-                        // quotaid.
+                        // Same rebuild as orders, for wholesale price adjustments.
                         dt = ce.GetDataByBillGrandAdd(db, invalid_temp, "u_quota", bill_id);
                     }
                     data.delsub(db, bill_id);//删除明细
@@ -190,12 +189,12 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                         var obj = new
                         {
                             id = base.self.NewId,//新生成
-                            quotaid = bill_id,
-                            styleid = style_t.GetValue(item.GetString("style_id")),//查询
-                            clothingid = item.GetValue("clothing_id"),
+                            code = bill_id,
+                            style_code = style_t.GetValue(item.GetString("style_id")),//查询
+                            clothing_id = item.GetValue("clothing_id"),
                             nums = item.GetValue("nums"),
-                            cost = item.GetValue("j_cost"),
-                            price = item.GetValue("j_price"),
+                            j_cost = item.GetValue("j_cost"),
+                            j_price = item.GetValue("j_price"),
                             x_price = item.GetValue("x_price"),
                             discount = item.GetValue("discount"),
                             s_price = item.GetValue("s_price"),
@@ -209,12 +208,12 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                         var obj1 = new
                         {
                             id = item.GetString("id"),
-                            quotaid = bill_id,
+                            code = bill_id,
                             boxid = "L" + item.GetString("boxid").PadLeft(5, '0'),
-                            styleid = item.GetValue("style_id"),
+                            style_id = item.GetValue("style_id"),
                             nums = item.GetValue("nums"),
-                            cost = item.GetValue("j_cost"),
-                            price = item.GetValue("j_price"),
+                            j_cost = item.GetValue("j_cost"),
+                            j_price = item.GetValue("j_price"),
                             x_price = item.GetValue("x_price"),
                             discount = item.GetValue("discount"),
                             s_price = item.GetValue("s_price"),
@@ -231,7 +230,7 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                     //汇总录入
                     if (base.self.Get("issum").ToBool())
                     {
-                        // Same rebuild, keyed by sellid.
+                        // Same rebuild.
                         dt = ce.GetDataByBillGrandAdd(db, invalid_temp, "u_sell", bill_id);
                     }
                     data.delsub(db,bill_id);//删除明细
@@ -245,12 +244,12 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                         var obj = new
                         {
                             id = base.self.NewId,//新生成
-                            sellid = bill_id,
-                            styleid = style_t.GetValue(item.GetString("style_id")),//查询
-                            clothingid = item.GetValue("clothing_id"),
+                            code = bill_id,
+                            style_code = style_t.GetValue(item.GetString("style_id")),//查询
+                            clothing_id = item.GetValue("clothing_id"),
                             nums = item.GetValue("nums"),
-                            cost = item.GetValue("j_cost"),
-                            price = item.GetValue("j_price"),
+                            j_cost = item.GetValue("j_cost"),
+                            j_price = item.GetValue("j_price"),
                             x_price = item.GetValue("x_price"),
                             discount = item.GetValue("discount"),
                             s_price = item.GetValue("s_price"),
@@ -264,12 +263,12 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                         var obj1 = new
                         {
                             id = item.GetString("id"),
-                            sellid = bill_id,
+                            code = bill_id,
                             boxid = "L" + item.GetString("boxid").PadLeft(5, '0'),
-                            styleid = item.GetValue("style_id"),
+                            style_id = item.GetValue("style_id"),
                             nums = item.GetValue("nums"),
-                            cost = item.GetValue("j_cost"),
-                            price = item.GetValue("j_price"),
+                            j_cost = item.GetValue("j_cost"),
+                            j_price = item.GetValue("j_price"),
                             x_price = item.GetValue("x_price"),
                             discount = item.GetValue("discount"),
                             s_price = item.GetValue("s_price"),
@@ -301,12 +300,12 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                         var obj = new
                         {
                             id = base.self.NewId,//新生成
-                            retailid = bill_id,
-                            styleid = style_t.GetValue(item.GetString("style_id")),//查询
-                            clothingid = item.GetValue("clothing_id"),
+                            code = bill_id,
+                            style_code = style_t.GetValue(item.GetString("style_id")),//查询
+                            clothing_id = item.GetValue("clothing_id"),
                             nums = item.GetValue("nums"),
-                            cost = item.GetValue("j_cost"),
-                            price = item.GetValue("j_price"),
+                            j_cost = item.GetValue("j_cost"),
+                            j_price = item.GetValue("j_price"),
                             x_price = item.GetValue("x_price"),
                             discount = item.GetValue("discount"),
                             s_price = item.GetValue("s_price"),
@@ -322,12 +321,12 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                         var obj1 = new
                         {
                             id = item.GetString("id"),
-                            retailid = bill_id,
+                            code = bill_id,
                             boxid = "L" + item.GetString("boxid").PadLeft(5, '0'),
-                            styleid = item.GetValue("style_id"),
+                            style_id = item.GetValue("style_id"),
                             nums = item.GetValue("nums"),
-                            cost = item.GetValue("j_cost"),
-                            price = item.GetValue("j_price"),
+                            j_cost = item.GetValue("j_cost"),
+                            j_price = item.GetValue("j_price"),
                             x_price = item.GetValue("x_price"),
                             discount = item.GetValue("discount"),
                             s_price = item.GetValue("s_price"),
@@ -354,7 +353,7 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                     //汇总录入
                     if (base.self.Get("issum").ToBool())
                     {
-                        // Same rebuild, keyed by moveplanid.
+                        // Same rebuild.
                         dt = ce.GetDataByBillGrandAdd(db, invalid_temp, "u_moveplan", bill_id);
                     }
                     data.delsub(db, bill_id);//删除明细
@@ -368,12 +367,12 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                         var obj = new
                         {
                             id = base.self.NewId,//新生成
-                            moveplanid = bill_id,
-                            styleid = style_t.GetValue(item.GetString("style_id")),//查询
-                            clothingid = item.GetValue("clothing_id"),
+                            code = bill_id,
+                            style_code = style_t.GetValue(item.GetString("style_id")),//查询
+                            clothing_id = item.GetValue("clothing_id"),
                             nums = item.GetValue("nums"),
-                            cost = item.GetValue("j_cost"),
-                            price = item.GetValue("j_price"),
+                            j_cost = item.GetValue("j_cost"),
+                            j_price = item.GetValue("j_price"),
                             x_price = item.GetValue("x_price"),
                             discount = item.GetValue("discount"),
                             s_price = item.GetValue("s_price"),
@@ -387,12 +386,12 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                         var obj1 = new
                         {
                             id = item.GetString("id"),
-                            moveplanid = bill_id,
+                            code = bill_id,
                             boxid = "L" + item.GetString("boxid").PadLeft(5, '0'),
-                            styleid = item.GetValue("style_id"),
+                            style_id = item.GetValue("style_id"),
                             nums = item.GetValue("nums"),
-                            cost = item.GetValue("j_cost"),
-                            price = item.GetValue("j_price"),
+                            j_cost = item.GetValue("j_cost"),
+                            j_price = item.GetValue("j_price"),
                             x_price = item.GetValue("x_price"),
                             discount = item.GetValue("discount"),
                             s_price = item.GetValue("s_price"),
@@ -409,7 +408,7 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                     //汇总录入
                     if (base.self.Get("issum").ToBool())
                     {
-                        // Same rebuild, keyed by moveid.
+                        // Same rebuild.
                         dt = ce.GetDataByBillGrandAdd(db, invalid_temp, "u_move", bill_id);
                     }
                     data.delsub(db, bill_id);//删除明细
@@ -423,12 +422,12 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                         var obj = new
                         {
                             id = base.self.NewId,//新生成
-                            moveid = bill_id,
-                            styleid = style_t.GetValue(item.GetString("style_id")),//查询
-                            clothingid = item.GetValue("clothing_id"),
+                            code = bill_id,
+                            style_code = style_t.GetValue(item.GetString("style_id")),//查询
+                            clothing_id = item.GetValue("clothing_id"),
                             nums = item.GetValue("nums"),
-                            cost = item.GetValue("j_cost"),
-                            price = item.GetValue("j_price"),
+                            j_cost = item.GetValue("j_cost"),
+                            j_price = item.GetValue("j_price"),
                             x_price = item.GetValue("x_price"),
                             discount = item.GetValue("discount"),
                             s_price = item.GetValue("s_price"),
@@ -442,12 +441,12 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                         var obj1 = new
                         {
                             id = item.GetString("id"),
-                            moveid = bill_id,
+                            code = bill_id,
                             boxid = "L" + item.GetString("boxid").PadLeft(5, '0'),
-                            styleid = item.GetValue("style_id"),
+                            style_id = item.GetValue("style_id"),
                             nums = item.GetValue("nums"),
-                            cost = item.GetValue("j_cost"),
-                            price = item.GetValue("j_price"),
+                            j_cost = item.GetValue("j_cost"),
+                            j_price = item.GetValue("j_price"),
                             x_price = item.GetValue("x_price"),
                             discount = item.GetValue("discount"),
                             s_price = item.GetValue("s_price"),
@@ -465,7 +464,7 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                     //汇总录入
                     if (base.self.Get("issum").ToBool())
                     {
-                        // Same rebuild, keyed by msellid.
+                        // Same rebuild.
                         dt = ce.GetDataByBillGrandAdd(db, invalid_temp, "u_msell", bill_id);
                     }
                     data.delsub(db, bill_id);//删除明细
@@ -479,12 +478,12 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                         var obj = new
                         {
                             id = base.self.NewId,//新生成
-                            msellid = bill_id,
-                            styleid = style_t.GetValue(item.GetString("style_id")),//查询
-                            clothingid = item.GetValue("clothing_id"),
+                            code = bill_id,
+                            style_code = style_t.GetValue(item.GetString("style_id")),//查询
+                            clothing_id = item.GetValue("clothing_id"),
                             nums = item.GetValue("nums"),
-                            cost = item.GetValue("j_cost"),
-                            price = item.GetValue("j_price"),
+                            j_cost = item.GetValue("j_cost"),
+                            j_price = item.GetValue("j_price"),
                             x_price = item.GetValue("x_price"),
                             discount = item.GetValue("discount"),
                             s_price = item.GetValue("s_price"),
@@ -498,12 +497,12 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                         var obj1 = new
                         {
                             id = item.GetString("id"),
-                            msellid = bill_id,
+                            code = bill_id,
                             boxid = "L" + item.GetString("boxid").PadLeft(5, '0'),
-                            styleid = item.GetValue("style_id"),
+                            style_id = item.GetValue("style_id"),
                             nums = item.GetValue("nums"),
-                            cost = item.GetValue("j_cost"),
-                            price = item.GetValue("j_price"),
+                            j_cost = item.GetValue("j_cost"),
+                            j_price = item.GetValue("j_price"),
                             x_price = item.GetValue("x_price"),
                             discount = item.GetValue("discount"),
                             s_price = item.GetValue("s_price"),
@@ -520,7 +519,7 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                     //汇总录入
                     if (base.self.Get("issum").ToBool())
                     {
-                        // Same rebuild, keyed by outindentsqid.
+                        // Same rebuild.
                         dt = ce.GetDataByBillGrandAdd(db, invalid_temp, "u_outindentsq", bill_id);
                     }
                     data.delsub(db, bill_id);//删除明细
@@ -534,12 +533,12 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                         var obj = new
                         {
                             id = base.self.NewId,//新生成
-                            outindentsqid = bill_id,
-                            styleid = style_t.GetValue(item.GetString("style_id")),//查询
-                            clothingid = item.GetValue("clothing_id"),
+                            code = bill_id,
+                            style_code = style_t.GetValue(item.GetString("style_id")),//查询
+                            clothing_id = item.GetValue("clothing_id"),
                             nums = item.GetValue("nums"),
-                            cost = item.GetValue("j_cost"),
-                            price = item.GetValue("j_price"),
+                            j_cost = item.GetValue("j_cost"),
+                            j_price = item.GetValue("j_price"),
                             x_price = item.GetValue("x_price"),
                             discount = item.GetValue("discount"),
                             s_price = item.GetValue("s_price"),
@@ -553,12 +552,12 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                         var obj1 = new
                         {
                             id = item.GetString("id"),
-                            outindentsqid = bill_id,
+                            code = bill_id,
                             boxid = "L" + item.GetString("boxid").PadLeft(5, '0'),
-                            styleid = item.GetValue("style_id"),
+                            style_id = item.GetValue("style_id"),
                             nums = item.GetValue("nums"),
-                            cost = item.GetValue("j_cost"),
-                            price = item.GetValue("j_price"),
+                            j_cost = item.GetValue("j_cost"),
+                            j_price = item.GetValue("j_price"),
                             x_price = item.GetValue("x_price"),
                             discount = item.GetValue("discount"),
                             s_price = item.GetValue("s_price"),
@@ -575,7 +574,7 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                     //汇总录入
                     if (base.self.Get("issum").ToBool())
                     {
-                        // Same rebuild, keyed by outindentchkid.
+                        // Same rebuild.
                         dt = ce.GetDataByBillGrandAdd(db, invalid_temp, "u_outindentchk", bill_id);
                     }
                     data.delsub(db, bill_id);//删除明细
@@ -589,12 +588,12 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                         var obj = new
                         {
                             id = base.self.NewId,//新生成
-                            outindentchkid = bill_id,
-                            styleid = style_t.GetValue(item.GetString("style_id")),//查询
-                            clothingid = item.GetValue("clothing_id"),
+                            code = bill_id,
+                            style_code = style_t.GetValue(item.GetString("style_id")),//查询
+                            clothing_id = item.GetValue("clothing_id"),
                             nums = item.GetValue("nums"),
-                            cost = item.GetValue("j_cost"),
-                            price = item.GetValue("j_price"),
+                            j_cost = item.GetValue("j_cost"),
+                            j_price = item.GetValue("j_price"),
                             x_price = item.GetValue("x_price"),
                             discount = item.GetValue("discount"),
                             s_price = item.GetValue("s_price"),
@@ -608,12 +607,12 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                         var obj1 = new
                         {
                             id = item.GetString("id"),
-                            outindentchkid = bill_id,
+                            code = bill_id,
                             boxid = "L" + item.GetString("boxid").PadLeft(5, '0'),
-                            styleid = item.GetValue("style_id"),
+                            style_id = item.GetValue("style_id"),
                             nums = item.GetValue("nums"),
-                            cost = item.GetValue("j_cost"),
-                            price = item.GetValue("j_price"),
+                            j_cost = item.GetValue("j_cost"),
+                            j_price = item.GetValue("j_price"),
                             x_price = item.GetValue("x_price"),
                             discount = item.GetValue("discount"),
                             s_price = item.GetValue("s_price"),
@@ -630,7 +629,7 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                     //汇总录入
                     if (base.self.Get("issum").ToBool())
                     {
-                        // Same rebuild. Lines are keyed by setid.
+                        // Same rebuild.
                         dt = ce.GetDataByBillGrandAdd(db, invalid_temp, "u_outindentset", bill_id);
                     }
                     data.delsub(db,bill_id);//删除明细
@@ -644,12 +643,12 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                         var obj = new
                         {
                             id = base.self.NewId,//新生成
-                            setid = bill_id,
-                            styleid = style_t.GetValue(item.GetString("style_id")),//查询
-                            clothingid = item.GetValue("clothing_id"),
+                            code = bill_id,
+                            style_code = style_t.GetValue(item.GetString("style_id")),//查询
+                            clothing_id = item.GetValue("clothing_id"),
                             nums = item.GetValue("nums"),
-                            cost = item.GetValue("j_cost"),
-                            price = item.GetValue("j_price"),
+                            j_cost = item.GetValue("j_cost"),
+                            j_price = item.GetValue("j_price"),
                             x_price = item.GetValue("x_price"),
                             discount = item.GetValue("discount"),
                             s_price = item.GetValue("s_price"),
@@ -663,12 +662,12 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                         var obj1 = new
                         {
                             id = item.GetString("id"),
-                            outindentsetid = bill_id,
+                            code = bill_id,
                             boxid = "L" + item.GetString("boxid").PadLeft(5, '0'),
-                            styleid = item.GetValue("style_id"),
+                            style_id = item.GetValue("style_id"),
                             nums = item.GetValue("nums"),
-                            cost = item.GetValue("j_cost"),
-                            price = item.GetValue("j_price"),
+                            j_cost = item.GetValue("j_cost"),
+                            j_price = item.GetValue("j_price"),
                             x_price = item.GetValue("x_price"),
                             discount = item.GetValue("discount"),
                             s_price = item.GetValue("s_price"),
@@ -685,7 +684,7 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                     //汇总录入
                     if (base.self.Get("issum").ToBool())
                     {
-                        // Same rebuild for stock-taking, keyed by inventoryid.
+                        // Same rebuild for stock-taking.
                         dt = ce.GetDataByBillGrandAdd(db, invalid_temp, "u_inventory", bill_id);
                     }
                     data.delsub(db, bill_id);//删除明细
@@ -699,12 +698,12 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                         var obj = new
                         {
                             id = base.self.NewId,//新生成
-                            inventoryid = bill_id,
-                            styleid = style_t.GetValue(item.GetString("style_id")),//查询
-                            clothingid = item.GetValue("clothing_id"),
+                            code = bill_id,
+                            style_code = style_t.GetValue(item.GetString("style_id")),//查询
+                            clothing_id = item.GetValue("clothing_id"),
                             nums = item.GetValue("nums"),
-                            cost = item.GetValue("j_cost"),
-                            price = item.GetValue("j_price"),
+                            j_cost = item.GetValue("j_cost"),
+                            j_price = item.GetValue("j_price"),
                             x_price = item.GetValue("x_price"),
                             discount = item.GetValue("discount"),
                             s_price = item.GetValue("s_price"),
@@ -718,12 +717,12 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                         var obj1 = new
                         {
                             id = item.GetString("id"),
-                            inventoryid = bill_id,
+                            code = bill_id,
                             boxid = "L" + item.GetString("boxid").PadLeft(5, '0'),
-                            styleid = item.GetValue("style_id"),
+                            style_id = item.GetValue("style_id"),
                             nums = item.GetValue("nums"),
-                            cost = item.GetValue("j_cost"),
-                            price = item.GetValue("j_price"),
+                            j_cost = item.GetValue("j_cost"),
+                            j_price = item.GetValue("j_price"),
                             x_price = item.GetValue("x_price"),
                             discount = item.GetValue("discount"),
                             s_price = item.GetValue("s_price"),
@@ -741,7 +740,7 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                     //汇总录入
                     if (base.self.Get("issum").ToBool())
                     {
-                        // Same rebuild for plan tasks, keyed by planid.
+                        // Same rebuild for plan tasks.
                         dt = ce.GetDataByBillGrandAdd(db, invalid_temp, "u_plan", bill_id);
                     }
                     data.delsub(db, bill_id);//删除明细
@@ -755,12 +754,12 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                         var obj = new
                         {
                             id = base.self.NewId,//新生成
-                            planid = bill_id,
-                            styleid = style_t.GetValue(item.GetString("style_id")),//查询
-                            clothingid = item.GetValue("clothing_id"),
+                            code = bill_id,
+                            style_code = style_t.GetValue(item.GetString("style_id")),//查询
+                            clothing_id = item.GetValue("clothing_id"),
                             nums = item.GetValue("nums"),
-                            cost = item.GetValue("j_cost"),
-                            price = item.GetValue("j_price"),
+                            j_cost = item.GetValue("j_cost"),
+                            j_price = item.GetValue("j_price"),
                             x_price = item.GetValue("x_price"),
                             discount = item.GetValue("discount"),
                             s_price = item.GetValue("s_price"),
@@ -774,12 +773,12 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                         var obj1 = new
                         {
                             id = item.GetString("id"),
-                            planid = bill_id,
+                            code = bill_id,
                             boxid = "L" + item.GetString("boxid").PadLeft(5, '0'),
-                            styleid = item.GetValue("style_id"),
+                            style_id = item.GetValue("style_id"),
                             nums = item.GetValue("nums"),
-                            cost = item.GetValue("j_cost"),
-                            price = item.GetValue("j_price"),
+                            j_cost = item.GetValue("j_cost"),
+                            j_price = item.GetValue("j_price"),
                             x_price = item.GetValue("x_price"),
                             discount = item.GetValue("discount"),
                             s_price = item.GetValue("s_price"),
@@ -796,7 +795,7 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                     //汇总录入
                     if (base.self.Get("issum").ToBool())
                     {
-                        // Same rebuild, keyed by makeid.
+                        // Same rebuild.
                         dt = ce.GetDataByBillGrandAdd(db, invalid_temp, "u_make", bill_id);
                     }
                     data.delsub(db, bill_id);//删除明细
@@ -810,12 +809,12 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                         var obj = new
                         {
                             id = base.self.NewId,//新生成
-                            makeid = bill_id,
-                            styleid = style_t.GetValue(item.GetString("style_id")),//查询
-                            clothingid = item.GetValue("clothing_id"),
+                            code = bill_id,
+                            style_code = style_t.GetValue(item.GetString("style_id")),//查询
+                            clothing_id = item.GetValue("clothing_id"),
                             nums = item.GetValue("nums"),
-                            cost = item.GetValue("j_cost"),
-                            price = item.GetValue("j_price"),
+                            j_cost = item.GetValue("j_cost"),
+                            j_price = item.GetValue("j_price"),
                             x_price = item.GetValue("x_price"),
                             discount = item.GetValue("discount"),
                             s_price = item.GetValue("s_price"),
@@ -829,12 +828,12 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                         var obj1 = new
                         {
                             id = item.GetString("id"),
-                            makeid = bill_id,
+                            code = bill_id,
                             boxid = "L" + item.GetString("boxid").PadLeft(5, '0'),
-                            styleid = item.GetValue("style_id"),
+                            style_id = item.GetValue("style_id"),
                             nums = item.GetValue("nums"),
-                            cost = item.GetValue("j_cost"),
-                            price = item.GetValue("j_price"),
+                            j_cost = item.GetValue("j_cost"),
+                            j_price = item.GetValue("j_price"),
                             x_price = item.GetValue("x_price"),
                             discount = item.GetValue("discount"),
                             s_price = item.GetValue("s_price"),
@@ -851,7 +850,7 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                     //汇总录入
                     if (base.self.Get("issum").ToBool())
                     {
-                        // Same rebuild. Lines are keyed by plannedid.
+                        // Same rebuild.
                         dt = ce.GetDataByBillGrandAdd(db, invalid_temp, "u_plansked", bill_id);
                     }
                     data.delsub(db, bill_id);//删除明细
@@ -865,12 +864,12 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                         var obj = new
                         {
                             id = base.self.NewId,//新生成
-                            plannedid = bill_id,
-                            styleid = style_t.GetValue(item.GetString("style_id")),//查询
-                            clothingid = item.GetValue("clothing_id"),
+                            code = bill_id,
+                            style_code = style_t.GetValue(item.GetString("style_id")),//查询
+                            clothing_id = item.GetValue("clothing_id"),
                             nums = item.GetValue("nums"),
-                            cost = item.GetValue("j_cost"),
-                            price = item.GetValue("j_price"),
+                            j_cost = item.GetValue("j_cost"),
+                            j_price = item.GetValue("j_price"),
                             x_price = item.GetValue("x_price"),
                             discount = item.GetValue("discount"),
                             s_price = item.GetValue("s_price"),
@@ -884,12 +883,12 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                         var obj1 = new
                         {
                             id = item.GetString("id"),
-                            plannedid = bill_id,
+                            code = bill_id,
                             boxid = "L" + item.GetString("boxid").PadLeft(5, '0'),
-                            styleid = item.GetValue("style_id"),
+                            style_id = item.GetValue("style_id"),
                             nums = item.GetValue("nums"),
-                            cost = item.GetValue("j_cost"),
-                            price = item.GetValue("j_price"),
+                            j_cost = item.GetValue("j_cost"),
+                            j_price = item.GetValue("j_price"),
                             x_price = item.GetValue("x_price"),
                             discount = item.GetValue("discount"),
                             s_price = item.GetValue("s_price"),
@@ -906,7 +905,7 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                     //汇总录入
                     if (base.self.Get("issum").ToBool())
                     {
-                        // Same rebuild, keyed by indepotplanid.
+                        // Same rebuild.
                         dt = ce.GetDataByBillGrandAdd(db, invalid_temp, "u_indepotplan", bill_id);
                     }
                     data.delsub(db, bill_id);//删除明细
@@ -920,12 +919,12 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                         var obj = new
                         {
                             id = base.self.NewId,//新生成
-                            indepotplanid = bill_id,
-                            styleid = style_t.GetValue(item.GetString("style_id")),//查询
-                            clothingid = item.GetValue("clothing_id"),
+                            code = bill_id,
+                            style_code = style_t.GetValue(item.GetString("style_id")),//查询
+                            clothing_id = item.GetValue("clothing_id"),
                             nums = item.GetValue("nums"),
-                            cost = item.GetValue("j_cost"),
-                            price = item.GetValue("j_price"),
+                            j_cost = item.GetValue("j_cost"),
+                            j_price = item.GetValue("j_price"),
                             x_price = item.GetValue("x_price"),
                             discount = item.GetValue("discount"),
                             s_price = item.GetValue("s_price"),
@@ -939,12 +938,12 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                         var obj1 = new
                         {
                             id = item.GetString("id"),
-                            indepotplanid = bill_id,
+                            code = bill_id,
                             boxid = "L" + item.GetString("boxid").PadLeft(5, '0'),
-                            styleid = item.GetValue("style_id"),
+                            style_id = item.GetValue("style_id"),
                             nums = item.GetValue("nums"),
-                            cost = item.GetValue("j_cost"),
-                            price = item.GetValue("j_price"),
+                            j_cost = item.GetValue("j_cost"),
+                            j_price = item.GetValue("j_price"),
                             x_price = item.GetValue("x_price"),
                             discount = item.GetValue("discount"),
                             s_price = item.GetValue("s_price"),
@@ -961,7 +960,7 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                     //汇总录入
                     if (base.self.Get("issum").ToBool())
                     {
-                        // Same rebuild, keyed by indepotid.
+                        // Same rebuild.
                         dt = ce.GetDataByBillGrandAdd(db, invalid_temp, "u_indepot", bill_id);
                     }
                     data.delsub(db, bill_id);//删除明细
@@ -975,12 +974,12 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                         var obj = new
                         {
                             id = base.self.NewId,//新生成
-                            indepotid = bill_id,
-                            styleid = style_t.GetValue(item.GetString("style_id")),//查询
-                            clothingid = item.GetValue("clothing_id"),
+                            code = bill_id,
+                            style_code = style_t.GetValue(item.GetString("style_id")),//查询
+                            clothing_id = item.GetValue("clothing_id"),
                             nums = item.GetValue("nums"),
-                            cost = item.GetValue("j_cost"),
-                            price = item.GetValue("j_price"),
+                            j_cost = item.GetValue("j_cost"),
+                            j_price = item.GetValue("j_price"),
                             x_price = item.GetValue("x_price"),
                             discount = item.GetValue("discount"),
                             s_price = item.GetValue("s_price"),
@@ -994,12 +993,12 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                         var obj1 = new
                         {
                             id = item.GetString("id"),
-                            indepotid = bill_id,
+                            code = bill_id,
                             boxid = "L" + item.GetString("boxid").PadLeft(5, '0'),
-                            styleid = item.GetValue("style_id"),
+                            style_id = item.GetValue("style_id"),
                             nums = item.GetValue("nums"),
-                            cost = item.GetValue("j_cost"),
-                            price = item.GetValue("j_price"),
+                            j_cost = item.GetValue("j_cost"),
+                            j_price = item.GetValue("j_price"),
                             x_price = item.GetValue("x_price"),
                             discount = item.GetValue("discount"),
                             s_price = item.GetValue("s_price"),
@@ -1016,7 +1015,7 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                     //汇总录入
                     if (base.self.Get("issum").ToBool())
                     {
-                        // Same rebuild, keyed by outdepotplanid.
+                        // Same rebuild.
                         dt = ce.GetDataByBillGrandAdd(db, invalid_temp, "u_outdepotplan", bill_id);
                     }
                     data.delsub(db, bill_id);//删除明细
@@ -1030,12 +1029,12 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                         var obj = new
                         {
                             id = base.self.NewId,//新生成
-                            outdepotplanid = bill_id,
-                            styleid = style_t.GetValue(item.GetString("style_id")),//查询
-                            clothingid = item.GetValue("clothing_id"),
+                            code = bill_id,
+                            style_code = style_t.GetValue(item.GetString("style_id")),//查询
+                            clothing_id = item.GetValue("clothing_id"),
                             nums = item.GetValue("nums"),
-                            cost = item.GetValue("j_cost"),
-                            price = item.GetValue("j_price"),
+                            j_cost = item.GetValue("j_cost"),
+                            j_price = item.GetValue("j_price"),
                             x_price = item.GetValue("x_price"),
                             discount = item.GetValue("discount"),
                             s_price = item.GetValue("s_price"),
@@ -1049,12 +1048,12 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                         var obj1 = new
                         {
                             id = item.GetString("id"),
-                            outdepotplanid = bill_id,
+                            code = bill_id,
                             boxid = "L" + item.GetString("boxid").PadLeft(5, '0'),
-                            styleid = item.GetValue("style_id"),
+                            style_id = item.GetValue("style_id"),
                             nums = item.GetValue("nums"),
-                            cost = item.GetValue("j_cost"),
-                            price = item.GetValue("j_price"),
+                            j_cost = item.GetValue("j_cost"),
+                            j_price = item.GetValue("j_price"),
                             x_price = item.GetValue("x_price"),
                             discount = item.GetValue("discount"),
                             s_price = item.GetValue("s_price"),
@@ -1071,7 +1070,7 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                     //汇总录入
                     if (base.self.Get("issum").ToBool())
                     {
-                        // Same rebuild, keyed by outdepotid.
+                        // Same rebuild.
                         dt = ce.GetDataByBillGrandAdd(db, invalid_temp, "u_outdepot", bill_id);
                     }
                     data.delsub(db, bill_id);//删除明细
@@ -1085,12 +1084,12 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                         var obj = new
                         {
                             id = base.self.NewId,//新生成
-                            outdepotid = bill_id,
-                            styleid = style_t.GetValue(item.GetString("style_id")),//查询
-                            clothingid = item.GetValue("clothing_id"),
+                            code = bill_id,
+                            style_code = style_t.GetValue(item.GetString("style_id")),//查询
+                            clothing_id = item.GetValue("clothing_id"),
                             nums = item.GetValue("nums"),
-                            cost = item.GetValue("j_cost"),
-                            price = item.GetValue("j_price"),
+                            j_cost = item.GetValue("j_cost"),
+                            j_price = item.GetValue("j_price"),
                             x_price = item.GetValue("x_price"),
                             discount = item.GetValue("discount"),
                             s_price = item.GetValue("s_price"),
@@ -1104,12 +1103,12 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                         var obj1 = new
                         {
                             id = item.GetString("id"),
-                            outdepotid = bill_id,
+                            code = bill_id,
                             boxid = "L" + item.GetString("boxid").PadLeft(5, '0'),
-                            styleid = item.GetValue("style_id"),
+                            style_id = item.GetValue("style_id"),
                             nums = item.GetValue("nums"),
-                            cost = item.GetValue("j_cost"),
-                            price = item.GetValue("j_price"),
+                            j_cost = item.GetValue("j_cost"),
+                            j_price = item.GetValue("j_price"),
                             x_price = item.GetValue("x_price"),
                             discount = item.GetValue("discount"),
                             s_price = item.GetValue("s_price"),

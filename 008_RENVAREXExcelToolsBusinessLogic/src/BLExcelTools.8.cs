@@ -188,13 +188,13 @@ namespace RENVAREX.ExcelTools.BusinessLogic
             bll.UpdateSkfs(db, new
             {
                 id = base.self.NewId,
-                spdj = code,
-                skfs = skfsObj.GetString("id"),
+                code = code,
+                skfs_id = skfsObj.GetString("id"),
                 sums = SummanyObj.GetDecimal("spsums") - skfsOtherSums.GetDecimal("sums"),
                 byfcalc = skfsObj.GetValue("byfcalc"),
-                modifier = base.self.UserName,
-                moditime = base.self.GetDate,
-                skfsaccount = ""
+                cr_name = base.self.UserName,
+                cr_date = base.self.GetDate,
+                comment = ""
             });
         }
     }
