@@ -151,9 +151,7 @@ select  * from #all
 
 
 ");
-            // The SQL uses @filer_date and @filer_date_end while the values are passed here as
-            // beg_date and end_date; how those names are matched depends on SqlBuilderEntity.
-            return saber.Query(new { beg_date = p.Get("filer_date").Value, end_date = p.Get("filer_date_end").Value });
+            return saber.Query(new { filer_date = p.Get("filer_date").Value, filer_date_end = p.Get("filer_date_end").Value });
         }
     }
 }

@@ -294,8 +294,8 @@ order by styleid
             // every @name in the script that uses it.
             var col = new
             {
-                filer_date = p.Get("filer_date").Value,
-                filer_date_end = p.Get("filer_date_end").Value,
+                filer_date_first = p.Get("filer_date").Value,
+                filer_date_end_last = p.Get("filer_date_end").Value,
                 filter_search_text = p.Get("filter_search_text").Value
             };
             return entity.Query(col);
