@@ -6,7 +6,6 @@ using RENVAREX.NewCustomReport.DataAccess;
 using Cloud.Public;
 using Cloud.Public.Entity;
 using Cloud.Public.DataAccess;
-using RENVAREX.POS.BusinessLogic;
 using System.Data.SqlClient;
 
 namespace RENVAREX.NewCustomReport.BusinessLogic
