@@ -167,14 +167,6 @@ ORDER BY merchanto_name DESC,style_mbtype DESC;", temp2);
                 // is closed by the final term.
                 sizeList += string.Format("ISNULL([{0}],0)+", sizeArr[i].GetString("size_name"));
             }
-            for (int i = 0; i < sizeArr.Count; i++)
-            {
-                list.Add(new CustomReportFields(sizeArr[i].GetString("size_name"), sizeArr[i].GetString("size_name"), 100));
-            }
-            for (int i = 0; i < sizeArr.Count; i++)
-            {
-                sizeList += string.Format("ISNULL([{0}],0)+", sizeArr[i].GetString("size_name"));
-            }
             // The SQL expression itself is used as the field key, so the subtotal column's key
             // depends on the query aliasing the stock table as U.
             list.Add(new CustomReportFields(sizeList + "ISNULL(U.zt_nums,0)", "库存小计", 100));
