@@ -318,11 +318,11 @@ namespace RENVAREX.Report.BusinessLogic
                 DAPublicReportFields dapuf = new DAPublicReportFields();
                 DARetailCustomReport dardcr = new DARetailCustomReport();
                 // Each selected entry's FieldName must hold a dot. The part after the first dot
-                // becomes QueryFiled, and the owning table is resolved through ReturnTableName. A
+                // becomes column, and the owning table is resolved through ReturnTableName. A
                 // name with no dot makes the [1] index throw IndexOutOfRange. An unknown name
                 // throws ResultException, so one bad field aborts the whole query before any temp
                 // table is filled.
-                DbArray Filed = JsonHelper.JsonToDbArray(JsonHelper.ModelToJson(JsonHelper.JsonToModel<DbArray>(self.Params.Data).Select(v => new { QueryFiled = v.GetString("FieldName").Split('.')[1], table = ReturnTableName(v.GetString("FieldName")) })));
+                DbArray Filed = JsonHelper.JsonToDbArray(JsonHelper.ModelToJson(JsonHelper.JsonToModel<DbArray>(self.Params.Data).Select(v => new { column = v.GetString("FieldName").Split('.')[1], table = ReturnTableName(v.GetString("FieldName")) })));
                 // 主键临时表
                 string temp_main_id = self.GetTempTable + "main_id";
                 string temp_sub_id = self.GetTempTable + "sub_id";

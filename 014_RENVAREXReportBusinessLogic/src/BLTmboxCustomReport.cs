@@ -249,13 +249,13 @@ namespace RENVAREX.Report.BusinessLogic
             {
                 DAPublicReportFields daPublicReportProduct = new DAPublicReportFields();
                 DATmboxCustomReport daTmboxCustomReport = new DATmboxCustomReport();
-                // Each selected field becomes {FileName, table}. FileName is the part after the
+                // Each selected field becomes {column, table}. column is the part after the
                 // first dot, and table is the source table from ReturnTableName. A FieldName
                 // without a dot makes Split(...)[1] throw, and ReturnTableName throws for an
                 // unregistered name.
                 DbArray ObjArray = JsonHelper.JsonToDbArray(JsonHelper.ModelToJson(JsonHelper.JsonToModel<DbArray>(self.Params.Data).Select(v => new
                 {
-                    FileName = v.GetString("FieldName").Split('.')[1],
+                    column = v.GetString("FieldName").Split('.')[1],
                     table = ReturnTableName(v.GetString("FieldName"))
                 })));
                 // Every staging table name is the per-request temp prefix plus a fixed suffix. The

@@ -36,8 +36,8 @@ WHERE 1 = 1 ");
             builder.Sql.AppendLine(@"AND a.sure > 0 AND a.sure_date between @filter_begdate and @filter_enddate");  //加了确认时间的筛选
             builder.Execute(new
             {
-                sure_date_0 = p.Get("filter_begdate").Value,
-                sure_date_1 = p.Get("filter_enddate").Value
+                filter_begdate = p.Get("filter_begdate").Value,
+                filter_enddate = p.Get("filter_enddate").Value
             });
         }
         public void InsertSubIdTemp(DbFactory db, string main_id, CloudParamEntity p, DbArray arr_fieldname, string sub_id)
