@@ -34,6 +34,7 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                  new DefineReportParam(EnumDefineParam.Html, "filter_enddate","结束时间","结束时间", DateTime.Now.ToString("yyyy-MM-dd")),
                 new DefineReportParam(EnumDefineParam.Hidden, "filter_size", "二维查询", "查询条件", true)
             });
+            register.report_query = "Query";
             entity.Data = JsonHelper.ModelToJson(register);
             return entity;
         }

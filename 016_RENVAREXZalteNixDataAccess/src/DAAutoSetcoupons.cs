@@ -131,7 +131,7 @@ select * from #main
             SqlBuilderEntity SB = new SqlBuilderEntity(db as DbFactory);
             SB.AppendLine(@"insert into vip_auto_ticket(id,states,viptype_id,viptype_name,code,d_type,cr_name,cr_date,update_name,update_date,ticket_id)  
 values(@id,0,@viptype_id,@viptype_name,@code,@d_type,@cr_name,@time,@cr_name,@time,@ticket_id)");
-            SB.Execute(new { id, viptype_id, viptype_name, code = p.Get("code").Value, d_type = p.Get("d_type").Value, cr_name, time, ticket_id = p.Get("ticket_id").Value });
+            SB.Execute(new { id, viptype_id, viptype_name, code = p.Get("code").Value, d_type = p.Get("d_type").Value, cr_name, time, ticket_id = p.Get("ticketid").Value });
             }
 
         public void InsertOne(DbBase db, CloudParamEntity p, string id, string viptype_id, string tickid, string cr_name, string time,string param_json)
