@@ -76,12 +76,13 @@ namespace RENVAREX.ExcelTools.BusinessLogic
         }
 
         /// <summary>
-        /// Creates table (in database dbName when one is given) with one text column per field
-        /// and writes every row into it, each value as a parameter.
+        /// Creates table on the connection given (the temp database's, whose connection the
+        /// callers name in dbName) with one text column per field and writes every row into it,
+        /// each value as a parameter.
         /// </summary>
         static void WriteTemp(DbFactory db, string dbName, string table, IList<string> columns, IEnumerable<IDictionary<string, object>> rows)
         {
-            string target = string.IsNullOrEmpty(dbName) ? table : dbName + ".dbo." + table;
+            string target = table;
             db.Execute("CREATE TABLE " + target + "(" + string.Join(",", columns.Select(c => "[" + c.Replace("]", "]]") + "] NVARCHAR(500)")) + ")", null);
             string sql = "INSERT INTO " + target + "(" + string.Join(",", columns.Select(c => "[" + c.Replace("]", "]]") + "]")) + ") VALUES("
                 + string.Join(",", columns.Select((c, i) => "@p" + i)) + ")";
