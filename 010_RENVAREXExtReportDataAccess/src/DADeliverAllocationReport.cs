@@ -369,9 +369,9 @@ GROUP BY
 
             // Appending 23:59:59.997 makes the end date inclusive for the whole day. This is the
             // last tick DATETIME can hold before midnight, because .999 would round up to the next
-            // day. The begdate and enddate names are bound to the @begdater and @enddater
+            // day. The begdater and enddater names are bound to the @begdater and @enddater
             // placeholders in the SQL text.
-            sb.Execute(new { begdate = paramObj.GetString("begdate"), enddate = paramObj.GetString("enddate") + " 23:59:59.997" });
+            sb.Execute(new { begdater = paramObj.GetString("begdate"), enddater = paramObj.GetString("enddate") + " 23:59:59.997" });
 
             // The caller passes this name to Getsizelist and GetReport. Those two calls must see
             // the same working table this batch created.

@@ -243,8 +243,8 @@ WHERE
 
             sizelist = sql.Query(new
             {
-                begdate = json.GetString("begdate"),
-                enddate = json.GetString("enddate") + " 23:59:59.997"
+                begdater = json.GetString("begdate"),
+                enddater = json.GetString("enddate") + " 23:59:59.997"
             });
 
             // i numbers the pivot columns from 1; the same index must be used in all three
@@ -489,8 +489,8 @@ GROUP BY
 
             sql.Execute(new
             {
-                begdate = json.GetString("begdate"),
-                enddate = json.GetString("enddate") + " 23:59:59.997"
+                begdater = json.GetString("begdate"),
+                enddater = json.GetString("enddate") + " 23:59:59.997"
             });
 
 

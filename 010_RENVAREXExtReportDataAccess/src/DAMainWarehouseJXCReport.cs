@@ -363,7 +363,7 @@ GROUP BY
             // The end date is stretched to 23:59:59.997, the last DATETIME value of that day, so
             // movements dated on the end day are included. The begin date is used as given, so it
             // should be a date at midnight.
-            return sb.QueryTable(new { begdate = paramObj.GetString("begdate"), enddate = paramObj.GetString("enddate") + " 23:59:59.997" });
+            return sb.QueryTable(new { begdater = paramObj.GetString("begdate"), enddater = paramObj.GetString("enddate") + " 23:59:59.997" });
 
         }
     }

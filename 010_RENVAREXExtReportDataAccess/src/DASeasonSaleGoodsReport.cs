@@ -255,8 +255,8 @@ GROUP BY
             // variables at the top of the batch.
             sql.Execute(new
             {
-                begdate = json.GetString("begdate"),
-                enddate = json.GetString("enddate") + " 23:59:59.997"
+                begdater = json.GetString("begdate"),
+                enddater = json.GetString("enddate") + " 23:59:59.997"
             });
 
 

@@ -139,7 +139,7 @@ WHERE
             // Appending " 23:59:59.997" makes the end day inclusive. SQL Server DATETIME stores
             // times in steps of .000, .003 and .007 seconds, so .997 is the last value on that
             // day; .999 would round up to midnight of the next day and pull in its documents.
-            query.Execute(new { begdate = where.GetString("begdate"), enddate = where.GetString("enddate") + " 23:59:59.997" });
+            query.Execute(new { begdater = where.GetString("begdate"), enddater = where.GetString("enddate") + " 23:59:59.997" });
 
             // Lists the distinct style months in the temp table, which must still be visible here
             // after Execute. Empty or null months come back labelled '其它' so each has a readable
@@ -436,8 +436,8 @@ ORDER BY smerchant_code
             // The same inclusive end-of-day bound as in GetRepot applies here.
             return query.QueryTable(new
             {
-                begdate = where.GetString("begdate"),
-                enddate = where.GetString("enddate") + " 23:59:59.997"
+                begdater = where.GetString("begdate"),
+                enddater = where.GetString("enddate") + " 23:59:59.997"
             });
         }
         #endregion
@@ -617,8 +617,8 @@ ORDER BY merchant_code
             // to 23:59:59.997.
             return query.QueryTable(new
             {
-                begdate = where.GetString("begdate"),
-                enddate = where.GetString("enddate") + " 23:59:59.997"
+                begdater = where.GetString("begdate"),
+                enddater = where.GetString("enddate") + " 23:59:59.997"
             });
         }
         #endregion

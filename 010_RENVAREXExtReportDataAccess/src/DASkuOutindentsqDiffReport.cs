@@ -247,8 +247,8 @@ ORDER BY
             // of the SELECTs in the batch.
             DataSet ds = sql.QueryDataSet(new
             {
-                order_id = obj.GetInt64("order_id"),
-                order_code = obj.GetString("order_code"),
+                id = obj.GetInt64("order_id"),
+                code = obj.GetString("order_code"),
             });
 
             return ds;

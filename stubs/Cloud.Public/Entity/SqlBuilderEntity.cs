@@ -55,6 +55,7 @@ namespace Cloud.Public.Entity
         /// the order the request asks for (sort, order), and the grid clears its tables again.</summary>
         public DbArray Query(IGridInfoEx grid)
         {
+            if (grid == null) return Query((object)null);
             DbSession session = new DbSession();
             grid.CreateTable((DbBase)db, session);
             try { return db.Query(ToString() + grid.OrderBy(CloudContext.Current).ToString(), null); }

@@ -66,7 +66,7 @@ namespace Cloud.Public.StandIn
 
         /// <summary>The rows of each result set of a batch: every SELECT at the top level that is not
         /// part of a UNION, an INSERT, a SELECT INTO or a variable assignment, answered from its
-        /// own first table.</summary>
+        /// own first table, and every EXEC of dynamic SQL.</summary>
         public static List<List<Dictionary<string, object>>> ResultSets(string sql)
         {
             string text = StripComments(sql ?? "");
@@ -82,6 +82,14 @@ namespace Cloud.Public.StandIn
                 if (depth != 0) continue;
                 string before = i == 0 ? "" : words[i - 1].Value.ToUpperInvariant();
                 if (w.Equals("INSERT", StringComparison.OrdinalIgnoreCase)) { insert = true; continue; }
+                if ((w.Equals("EXEC", StringComparison.OrdinalIgnoreCase) || w.Equals("EXECUTE", StringComparison.OrdinalIgnoreCase)) && !insert
+                    && i + 1 < words.Count && (words[i + 1].Value == "(" || words[i + 1].Value.StartsWith("@")))
+                {
+                    // Dynamic SQL: its text is built in the batch's string literals, so its result
+                    // set is answered from the first table those literals name.
+                    result.Add(RowsFor(string.Join(" ", words.Where(x => x.Value.StartsWith("'")).Select(x => x.Value.Replace("'", " ")))));
+                    continue;
+                }
                 if (w.Equals("VALUES", StringComparison.OrdinalIgnoreCase) || w == ";") { insert = false; continue; }
                 if (!w.Equals("SELECT", StringComparison.OrdinalIgnoreCase) || before == "UNION" || before == "ALL" || before == "EXCEPT" || before == "INTERSECT") continue;
                 if (insert) { insert = false; continue; }
