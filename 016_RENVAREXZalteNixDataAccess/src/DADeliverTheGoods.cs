@@ -159,7 +159,7 @@ END),0) end AS sfcynums,log.exp_name,log.exp_number
                 {
                     begdate = p.Get("filter_begdate").Value,
                     enddate = p.Get("filter_enddate").Value,
-                    search_text = p.Get("filter_search_text").Value,
+                    filter_search_text = p.Get("filter_search_text").Value,
                     username = p.UserName
                 });
         }

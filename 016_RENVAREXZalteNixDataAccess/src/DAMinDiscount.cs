@@ -72,8 +72,8 @@ order by a.set_date desc
 ");
         
             return saber.Query(new { 
-            filter_begdate=p.Get("filter_begdate").Value, 
-            filter_enddate=p.Get("filter_enddate").Value ,
+            begdate=p.Get("filter_begdate").Value, 
+            enddate=p.Get("filter_enddate").Value ,
             filter_text=p.Get("filter_text").Value
             });
         }

@@ -121,9 +121,7 @@ WHERE a.sure > 0
                 saber.AppendLine("select ROW_NUMBER()OVER (ORDER BY getsure_date DESC ) system_xuhao, * from #msell");
             }
          
-            // The SQL uses @begdate and @enddate while values are passed as filter_begdate and
-            // filter_enddate; the mapping depends on SqlBuilderEntity.
-            return saber.Query(new { filter_begdate = p.Get("filter_begdate").Value, filter_enddate = p.Get("filter_enddate").Value, username = p.UserName });
+            return saber.Query(new { begdate = p.Get("filter_begdate").Value, enddate = p.Get("filter_enddate").Value, username = p.UserName });
         }
         /// <summary>
         /// 获取表身数据源
