@@ -116,17 +116,23 @@ namespace Cloud.Host
             target.self = context;
             object result = found.Method.Invoke(target, new object[found.Method.GetParameters().Length]);
             if (!query) return ToJson(result);
-            string name = ReportQuery(((CloudDataEntity)result).Data) ?? ReportQuery(((CloudDataEntity)result).MessageInfo);
+            string name = ReportQuery(((CloudDataEntity)result).Data, context) ?? ReportQuery(((CloudDataEntity)result).MessageInfo, context);
             MethodInfo data = found.Type.GetMethod(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, Type.EmptyTypes, null);
             if (data == null) throw new ResultException("report_query names no method of " + found.Type.Name + ": " + name);
             return ToJson(data.Invoke(target, null));
         }
 
         /// <summary>report_query of a register; a custom report returns its fields in Data and the
-        /// register in MessageInfo.</summary>
-        static string ReportQuery(string json)
+        /// register in MessageInfo. A group register's levels each name their own: the level the
+        /// request names in report_query, else the first.</summary>
+        static string ReportQuery(string json, CloudContext context)
         {
             JToken register = string.IsNullOrWhiteSpace(json) ? null : JToken.Parse(json);
+            if (register is JObject && register["reports"] is JArray levels)
+            {
+                string level = context.Get("report_query").Value;
+                return levels.Select(l => (string)l["report_query"]).FirstOrDefault(n => level == "" || n == level);
+            }
             return register is JObject ? (string)register["report_query"] : null;
         }
 
