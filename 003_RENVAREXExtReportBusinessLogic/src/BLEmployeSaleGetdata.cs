@@ -26,9 +26,8 @@ namespace RENVAREX.ExtReport.BusinessLogic
            if (this.self.Params.UserType != EnumUserType.商城用户)
                register.AddPower(EnumDefinePower.店铺可查看);
            register.AddPower(EnumDefinePower.店铺经理可查看);
+           register.report_query = "Query";
            cloud.Data = JsonHelper.ModelToJson(register);
-           // Unlike BLSellTrackingReport, the query method's name goes into MessageInfo here.
-           cloud.MessageInfo = "Query";
            return cloud;
        }
 

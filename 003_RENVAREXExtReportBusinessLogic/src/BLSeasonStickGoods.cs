@@ -13,7 +13,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
     [ApiAttr("固定报表-分季节销存比表")]
     public class BLSeasonStickGoods : BaseBusiness
     {
-        [ApiAttr("report.define.seasonsalestockrate.register", "分季节销存比表")]
+        [ApiAttr("report.define.seasonstickgoods.register", "季上货统计报表")]
         public CloudDataEntity ReportRegister()
         {
             using (DbReport db = self.GetDbReport())

@@ -114,16 +114,18 @@ namespace Cloud.Public
             }
         }
 
+        /// <summary>Writes a table's rows by their state, as a data adapter does: an added row is
+        /// inserted, a changed row updated by its id, a deleted row deleted by its id.</summary>
         public void UpdateBatch(string table, DataTable data)
         {
-            DbArray rows = new DbArray();
             foreach (DataRow row in data.Rows)
             {
+                if (row.RowState == DataRowState.Deleted) { Delete(table, new { id = row["id", DataRowVersion.Original] }); continue; }
                 DbObject values = new DbObject();
                 foreach (DataColumn column in data.Columns) values[column.ColumnName] = row[column] == DBNull.Value ? null : row[column];
-                rows.Add(values);
+                if (row.RowState == DataRowState.Added) Insert(table, values);
+                else if (row.RowState == DataRowState.Modified) { values.Remove("id"); Update(table, values, new { id = row["id"] }); }
             }
-            UpdateBatch(table, rows);
         }
 
         /// <summary>One page of pt.Sql, in pt.PrimaryKey order: its rows and the total count.</summary>
