@@ -138,7 +138,8 @@ into @@temptable from #count
             sql.Execute(new
             {
                 begdate = p.Get("filter_begdate").Value,
-                enddate = p.Get("filter_enddate").Value
+                enddate = p.Get("filter_enddate").Value,
+                depot_id = p.Depot_Id
             });
             // Callers read the report from this table name.
             return sql.TableName;

@@ -139,7 +139,8 @@ into @@temptable  from #sale_count a left join b_employe b on a.employ_id=b.id
             sb.Execute(new
             {
                 filter_begdate = p.Get("filter_begdate").Value,
-                filter_enddate = p.Get("filter_enddate").Value
+                filter_enddate = p.Get("filter_enddate").Value,
+                depot_id = p.Depot_Id
             });
             return sb.TableName;
         }        

@@ -183,5 +183,154 @@ namespace RENVAREX.Tests
             rows["vip_ticket"][0]["useday"] = 0;
             Assert.DoesNotContain(Ok(rows, "business.autosetcoupons.auto.time").Statements, s => ((string)s["Sql"]).StartsWith("INSERT"));
         }
+        // ---- composite, age and date reports ----
+
+        [Fact]
+        public void CompositeUnitesTheChosenIndentKinds()
+        {
+            Reply reply = Ok(null, "report.evrirex.composite.searchall", "filter_dtype0=true", "filter_dtype2=true");
+            Assert.Contains("into #DHD from #DH a", reply.Sql(0));
+            Assert.Contains("into #PHD from #PH a", reply.Sql(0));
+            Assert.DoesNotContain("#BHD", reply.Sql(0));
+            Assert.DoesNotContain("#MDD", reply.Sql(0));
+        }
+
+        [Fact]
+        public void ConSumptionShowsTheAgeBandsThatSold()
+        {
+            var totals = new JObject { ["tmp_*"] = JArray.FromObject(new[] { new { total = 3, sums_20 = 5, sums_21 = 0, sums_26 = 0, sums_31 = 1, sums_36 = 0, sums_41 = 0, sums_46 = 0, sums_56 = 0 } }) };
+            Reply reply = Ok(totals, "report.evrirex.constomage.get", "filter_begdate=2026-01-01", "filter_enddate=2026-01-31");
+            Assert.Equal("2026-01-31", (string)reply.Parameters(0)["filter_enddate"]);
+            var table = System.Text.RegularExpressions.Regex.Match(reply.Sql(0), @"select \*into (tmp_\w+)").Groups[1].Value;
+            Assert.Contains("from " + table, reply.Sql(1));
+            var columns = JArray.Parse(Message(reply)).Select(f => (string)f["FieldName"]).ToList();
+            Assert.Equal(new[] { "xuhao", "depotid", "depotname", "sums_20", "rate_20", "nums_20", "sums_31", "rate_31", "nums_31" }, columns);
+        }
+
+        [Fact]
+        public void DateJxcReportSummarisesByDepotStyleColour()
+        {
+            Reply reply = Ok(null, "report.define.datejxc.register", "--query", "filter_dtype=按店铺+款色汇总", "filter_begdate=2026-01-01", "filter_enddate=2026-01-31", "user.UserType=zd");
+            Assert.StartsWith("select * from tmp_", reply.Data);
+            Assert.Contains("FROM dbo.view_dpt_user_depot", reply.Sql(0));
+            Assert.Equal("2026-01-01", (string)reply.Parameters(0)["filter_begdate"]);
+            Assert.Contains("colorid", Message(reply));
+            Assert.Contains("FROM dbo.view_user_depot", Ok(null, "report.define.datejxc.register", "--query", "filter_dtype=按店铺汇总").Sql(0));
+        }
+
+        [Fact]
+        public void DeliveryFollowUpReadsTheDueDates()
+        {
+            Reply reply = Ok(null, "report.evrirex.deliverytime.getmessage", "filer_date=2026-01-01", "filer_date_end=2026-02-01");
+            Assert.Contains("into #plan  from u_plan a", reply.Sql(0));
+            Assert.Equal("2026-02-01", (string)reply.Parameters(0)["filer_date_end"]);
+        }
+
+        // ---- demand adjustment ----
+
+        [Fact]
+        public void DemandadjustRecordsBatchAdjustments()
+        {
+            var rows = new JObject
+            {
+                ["tmp_*"] = JArray.FromObject(new[] { new { codeid = "66", clothing_id = "33", tznums = 4, comment = "" } }),
+                ["u_indentsub_tz"] = JArray.FromObject(new[] { new { n = 0 } }),
+                ["u_indentsub"] = JArray.FromObject(new[] { new { znums = 10, spsums = 1, jcsums = 2, xpsums = 3, jpsums = 4 } }),
+            };
+            Reply reply = Ok(rows, "report.define.DeMdijust.update", "codeid=66", "code=IND1", "obj=[{\"clothing_id\":\"33\",\"tznums\":\"4\"}]");
+            Assert.Contains("insert into #a (clothing_id, tznums,codeid) values(33,4,66);", reply.Sql(1));
+            Assert.StartsWith("insert into u_indentsub_tz values(@id,@code,@clothing_id,@tznums,@username,@date,null)", reply.Sql(4));
+            Assert.Equal(4, (int)reply.Parameters(4)["tznums"]);
+            Assert.Equal("UPDATE u_indent SET nums=@nums,spsums=@spsums,jcsums=@jcsums,xpsums=@xpsums,jpsums=@jpsums WHERE id=@where_id", reply.Sql(6));
+            Assert.Equal(10, (int)reply.Parameters(6)["nums"]);
+            Assert.Equal("COMMIT TRANSACTION", reply.Sql(7));
+
+            rows["u_indentsub_tz"][0]["n"] = 2;
+            Reply again = Ok(rows, "report.define.DeMdijust.update", "codeid=66", "code=IND1", "obj=[{\"clothing_id\":\"33\",\"tznums\":\"4\"}]", "comment=x");
+            Assert.StartsWith("update sub set sub.tz_nums+=@tznums", again.Sql(4));
+        }
+
+        [Fact]
+        public void DemandadjustAddsToAnExistingAdjustment()
+        {
+            Reply none = Ok(new { u_indentsub_tz = new[] { new { n = 0 } } }, "report.define.DeMdijust.insert", "codeid=66", "clothing_id=33", "tznums=4");
+            Assert.Single(none.Statements);
+            Assert.Equal("添加修改记录成功", Message(none));
+            Reply some = Ok(new { u_indentsub_tz = new[] { new { n = 1 } } }, "report.define.DeMdijust.insert", "codeid=66", "clothing_id=33", "tznums=4", "comment=c");
+            Assert.Contains("update sub set sub.comment=@comment", some.Sql(1));
+            Assert.Equal("c", (string)some.Parameters(1)["comment"]);
+        }
+
+        [Fact]
+        public void DemandadjustQueriesHeadersAndDetail()
+        {
+            Reply head = Ok(null, "report.define.Demanadjust.query", "filter_begdate=2026-01-01", "filter_enddate=2026-01-31");
+            Assert.Equal("2026-01-31", (string)head.Parameters(0)["enddate"]);
+            Reply tz = Ok(null, "report.define.Demanadjust.tznum", "table=tmp_given", "code=22");
+            Assert.StartsWith("tmp_", Message(tz));
+            Assert.Contains("into " + Message(tz), tz.Sql(0));
+            Reply sub = Ok(null, "report.define.DeMdijust.query", "code=22", "clothing_id=33");
+            Assert.Equal("33", (string)sub.Parameters(0)["clothingid"]);
+            Assert.Equal("Select id from u_indent where code=@code", sub.Sql(1).Trim());
+            Assert.Equal("22", (string)Ok(null, "report.define.DeMdijust.subtznums", "code=22").Parameters(0)["code"]);
+        }
+
+        // ---- price changes, depot and staff reports, images ----
+
+        [Fact]
+        public void DepotSetTjCopiesAnUnapprovedBill()
+        {
+            Assert.Contains("set_date BETWEEN @filter_begdate AND @filter_enddate", Ok(null, "report.define.dptsetprice.tj", "filter_begdate=2026-01-01").Sql(0));
+            Reply copy = Ok(new { u_pricechangestytj = new[] { new { id = "B2", chk_sure = 0 } } }, "business.pricechangestytj.dptsetprice.copy.set", "code=B2", "id=B1");
+            Assert.StartsWith("MERGE INTO u_pricechangestytjdpt", copy.Sql(1));
+            Assert.Equal("B1", (string)copy.Parameters(1)["source_id"]);
+            Assert.Equal("B2", (string)copy.Parameters(1)["code"]);
+            Assert.Equal("单据已审核，不允许此操作！", Host.Run(new { u_pricechangestytj = new[] { new { id = "B2", chk_sure = 1 } } }, "business.pricechangestytj.dptsetprice.copy.set", "code=B2", "id=B1").Error);
+            Assert.Equal("单据不存在，不允许此操作！", Host.Run("business.pricechangestytj.dptsetprice.copy.set", "code=B2").Error);
+            Assert.Equal("单据编号不能为空！", Host.Run("business.pricechangestytj.dptsetprice.copy.set").Error);
+        }
+
+        [Fact]
+        public void DepotkpiReportLimitsABrandUserToTheirDepot()
+        {
+            Reply brand = Ok(null, "report.zaltenix.searchdepot.get", "--query", "filter_begdate=2026-01-01", "filter_enddate=2026-01-31", "user.UserType=BrandUser", "user.Depot_Id=D1");
+            Assert.Contains("select id into #dpt from b_depot where id=@depot_id", brand.Sql(0));
+            Assert.Equal("D1", (string)brand.Parameters(0)["depot_id"]);
+            Assert.Equal("2026-01-01", (string)brand.Parameters(0)["begdate"]);
+            Assert.Equal("select * from " + System.Text.RegularExpressions.Regex.Match(brand.Sql(0), @"into (tmp_\w+)").Groups[1].Value, brand.Data);
+            Assert.Contains("FROM dbo.view_user_depot", Ok(null, "report.zaltenix.searchdepot.get", "--query").Sql(0));
+        }
+
+        [Fact]
+        public void EmploySalempLimitsABrandUserToTheirDepot()
+        {
+            Reply brand = Ok(null, "report.zaltenix.searchemploymp.get", "--query", "filter_begdate=2026-01-01", "filter_enddate=2026-01-31", "user.UserType=品牌", "user.Depot_Id=D1");
+            Assert.Contains("where id=@depot_id", brand.Sql(0));
+            Assert.Equal("D1", (string)brand.Parameters(0)["depot_id"]);
+            Assert.Equal("2026-01-31", (string)brand.Parameters(0)["filter_enddate"]);
+            Assert.Contains("employ_yjj", Message(brand));
+        }
+
+        [Fact]
+        public void DjcountSeachListsSettledDeposits()
+        {
+            Reply reply = Ok(null, "report.zaltenix.searchdjdepot.get", "--query", "filter_ov_states=所有已结", "filter_begdate=2026-01-01", "user.Depot_Id=D1");
+            Assert.StartsWith("select * from tmp_", reply.Data);
+            Assert.Equal("D1", (string)reply.Parameters(0)["sel_depot_id"]);
+            Assert.Contains("sy_sums", Message(reply));
+        }
+
+        [Fact]
+        public void ImageBuildsDownloadAddresses()
+        {
+            // a builder script reads the user's style power view first
+            Reply colours = Ok(new { view_user_style = new[] { new { styleid = "S1", image_url = "a.jpg" } } }, "report.define.download.image");
+            Assert.Equal("http://localhost:8080/UploadFiles/styleimage/a.jpg", (string)colours.DataJson[0]["image_url"]);
+            Reply style = Ok(new { view_user_style = new[] { new { image = "b.jpg" } } }, "report.define.download.styleimage", "styleid=S1");
+            Assert.Equal("http://localhost:8080/UploadFiles/styleimage/b.jpg", (string)style.DataJson[0]["image_url"]);
+            Assert.Equal("S1", (string)style.Parameters(0)["styleid"]);
+            Assert.Equal(0, (int)Ok(null, "report.define.download.style", "user.byExport=false").Result["Tag"]);
+            Assert.Contains("from b_styleimage a inner join  #sty b", Ok(null, "report.define.download.exportimage").Sql(0));
+        }
     }
 }
