@@ -380,11 +380,11 @@ left join c_jhhy_customer_gettype c on a.merchant_id=c.merchant_id
 ", retailtable, temptable));
 
                 
-                sb.Execute(new object[]{set_yearmonth});
+                sb.Execute(new { set_yearmonth });
                 return sb.TableName;
             }
 
-            sb.Execute(new object[] { set_yearmonth });
+            sb.Execute(new { set_yearmonth });
             return retailtable + "@" + temptable;
         }
     }

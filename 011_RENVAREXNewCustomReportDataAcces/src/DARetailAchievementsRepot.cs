@@ -100,8 +100,8 @@ ORDER BY id
             // earliest to latest.
             return sqlbuilder.Query(new
             {
-                filter_begdate = param.Get("filter_begdate").Value,
-                filter_enddate = param.Get("filter_enddate").Value
+                begdater = param.Get("filter_begdate").Value,
+                enddater = param.Get("filter_enddate").Value
             });
         }
         /// <summary>
@@ -494,10 +494,10 @@ select * into @@temptable from #tempall
             // final day. In datetime, 23:59:59.888 rounds to .887, which is still inside that day.
             sqlbuilder.Execute(new
             {
-                filter_begdate = param.Get("filter_begdate").Value,
-                filter_enddate = param.Get("filter_enddate").Value,
-                filter_begdatetq = param.Get("filter_begdatetq").Value+" 00:00:00.000",
-                filter_enddatetq = param.Get("filter_enddatetq").Value+" 23:59:59.888",
+                begdate = param.Get("filter_begdate").Value,
+                enddate = param.Get("filter_enddate").Value,
+                begdatetq = param.Get("filter_begdatetq").Value+" 00:00:00.000",
+                enddatetq = param.Get("filter_enddatetq").Value+" 23:59:59.888",
                 year=year
             });
             // Callers read the report rows from the table named here.

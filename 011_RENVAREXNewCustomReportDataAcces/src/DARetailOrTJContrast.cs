@@ -131,12 +131,10 @@ where 1=1 ");
                 sqlBuilder.Append(" and isnull(a.res_price,0)<isnull(a.tjs_price,0)");
             }
 
-            // The SQL refers to @begdater and @enddater, while the parameter object supplies
-            // filter_datestar and filter_dateend.
             return sqlBuilder.QueryTable(new
             {
-                filter_datestar = filter_datestar,
-                filter_dateend = filter_dateend
+                begdater = filter_datestar,
+                enddater = filter_dateend
             });
 
 
