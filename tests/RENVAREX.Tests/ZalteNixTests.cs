@@ -332,5 +332,134 @@ namespace RENVAREX.Tests
             Assert.Equal(0, (int)Ok(null, "report.define.download.style", "user.byExport=false").Result["Tag"]);
             Assert.Contains("from b_styleimage a inner join  #sty b", Ok(null, "report.define.download.exportimage").Sql(0));
         }
+        // ---- plans, margins, discounts, transfers, returns, allocations ----
+
+        [Fact]
+        public void IndepotPlanByStyleSumsOnePlan()
+        {
+            Reply reply = Ok(new { u_indepotplan = new[] { new { code = "IP1", styleid = "S1" } } }, "report.evrirex.indepotbystyle.summy", "id=7");
+            Assert.Equal("S1", (string)reply.DataJson[0]["styleid"]);
+            Assert.Equal("7", (string)reply.Parameters(0)["id"]);
+        }
+
+        [Fact]
+        public void MaolilvWritesOneRowPerSubjectAndMonth()
+        {
+            var months = new JObject { ["tmp_*"] = JArray.FromObject(new[] { new { months = "2026-01", begdate = "2026-01-01", enddate = "2026-01-31" }, new { months = "2026-02", begdate = "2026-02-01", enddate = "2026-02-28" } }) };
+            Reply reply = Ok(months, "report.zaltenix.seachmaolv.get", "--query", "filter_group=含占总比", "filter_begdate=2026-01-01", "filter_enddate=2026-02-28");
+            Assert.Equal("2026-02-28", (string)reply.Parameters(0)["enddater"]);
+            Assert.Equal(2 * 23, System.Text.RegularExpressions.Regex.Matches(reply.Sql(1), "insert into #Main").Count);
+            Assert.Contains("between '2026-02-01' and '2026-02-28' and b.st_km_name='结算收入'", reply.Sql(1));
+            Assert.Contains("spsumslv", reply.Sql(1));
+            Assert.Contains("spsumslv", Message(reply));
+            Assert.DoesNotContain("spsumslv", Ok(months, "report.zaltenix.seachmaolv.get", "--query", "filter_group=不含占总比").Sql(1));
+        }
+
+        [Fact]
+        public void MinDiscountFiltersByTheChosenDate()
+        {
+            Reply reply = Ok(null, "report.newcustom.mindiscount.get", "states=2", "filter_text=AB", "filter_begdate=2026-01-01", "filter_enddate=2026-01-31");
+            Assert.Contains("and a.sure_date between @begdate AND @enddate", reply.Sql(0));
+            Assert.Contains("a.code like '%'+@filter_text+'%'", reply.Sql(0));
+            Assert.Equal("2026-01-01", (string)reply.Parameters(0)["begdate"]);
+            Assert.Equal("2026-01-31", (string)reply.Parameters(0)["enddate"]);
+        }
+
+        [Fact]
+        public void MovesetPagesTheUsersMovePlans()
+        {
+            Reply reply = Ok(null, "business.move.mselldata.refdpt", "pageindex=2", "filter_style=true", "filter_getdpt=false", "filter_date=1",
+                "filter_begdate=2026-01-01", "filter_enddate=2026-01-31", "filter_search_text=Q", "user.Depot_Id=D1");
+            Assert.Equal("{\"total\":0,\"rows\":[]}", reply.Data);
+            Assert.Contains("FROM dbo.u_moveplanstyle a WHERE exists(", reply.Sql(0));
+            Assert.Contains("a.chk_date between @filter_begdate and @filter_enddate", reply.Sql(0));
+            Assert.Equal("D1", (string)reply.Parameters(1)["setdepot_id"]);
+            Assert.Equal(21, (int)reply.Parameters(1)["page_begin"]);
+            Assert.Equal("select * from u_move WHERE cz_id = @id;", Ok(null, "business.move.movedata.billdpt", "id=9").Sql(0).Trim());
+        }
+
+        [Fact]
+        public void MsellShowsPlansAndTheirSizes()
+        {
+            Reply page = Ok(null, "business.msell.mselldata.refdpt", "pageindex=1", "filter_style=false", "filter_getdpt=true", "filter_date=2", "filter_begdate=2026-01-01", "filter_enddate=2026-01-31");
+            Assert.Contains("a.sure_date between @filter_begdate and @filter_enddate", page.Sql(0));
+            Assert.DoesNotContain("u_moveplanstyle a WHERE exists", page.Sql(0));
+            Reply sub = Ok(null, "business.msellsub.mselldata.refdpt", "id=5", "system.P1002023=1", "user.byViewcost=false");
+            Assert.Equal(0, (int)JObject.Parse(Message(sub))["supplier_name"]);
+            Assert.Equal(0, (int)JObject.Parse(Message(sub))["byViewcost"]);
+            Reply two = Ok(new { u_moveplansub = new[] { new { sizeid = "M" } } }, "business.mselltwosub.mselldata.refdpt", "id=5");
+            Assert.Equal("[{\"sizeid\":\"M\"}]", Message(two));
+            Assert.Contains("'M'", two.Sql(1));
+            Assert.Equal("5", (string)Ok(null, "business.msell.mselldata.billdpt", "id=5").Parameters(0)["id"]);
+        }
+
+        [Fact]
+        public void OutdepotComparesPackedAndReturned()
+        {
+            Reply one = Ok(null, "report.evrirex.outdepotboxcy.outdepot", "id=5");
+            string table = System.Text.RegularExpressions.Regex.Match(one.Sql(0), @"tmp_\w{32}").Value;
+            Assert.StartsWith("select * from " + table + ";", one.Sql(1));
+            Assert.Equal("[]", Message(one));
+            Reply two = Ok(new JObject { ["tmp_*"] = JArray.FromObject(new[] { new { sizeid = "M" }, new { sizeid = "L" } }) }, "report.evrirex.outdepotboxcy.twooutdepot", "id=5");
+            Assert.Contains("sum(case when sizeid='L' then tcnums end )as tc_1", two.Sql(2));
+            Assert.Contains("tc_1", Message(two));
+            Assert.Equal("select id from u_tmbox where cz_id=@id", Ok(null, "report.evrirex.outdepotboxcy.Tmboxid", "id=5").Sql(0).Trim());
+        }
+
+        [Fact]
+        public void QuotaListsAllocationsBySize()
+        {
+            // the size list is read through the builder's power view
+            Reply reply = Ok(new { view_user_depot = new[] { new { sizeid = "M" }, new { sizeid = "L" } } }, "report.evrirex.quotaquery.summy",
+                "filter_states=0,1", "filter_datetype=2", "filter_begdate=2026-01-01", "filter_enddate=2026-01-31", "filter_search_text=Q", "filter_cr_user=1");
+            Assert.Contains("and a.states in(0,1)", reply.Sql(1));
+            Assert.Contains("and a.sure_date between @begdate and @enddate", reply.Sql(1));
+            Assert.Contains("a.cr_name = @userName", reply.Sql(1));
+            Assert.Contains("S_L", reply.Sql(1));
+            Assert.Equal("Q", (string)reply.Parameters(1)["search"]);
+            Assert.Contains("S_L", Message(reply));
+        }
+
+        [Fact]
+        public void SaleDefineReportPivotsSalesAndStockBySize()
+        {
+            Reply reply = Ok(new { view_user_depot = new[] { new { size_id = 1, sizeid = "M" }, new { size_id = 2, sizeid = "L" } } }, "report.zaltenix.saledefinereport.get", "--query",
+                "filter_dtype=按店铺+款式+颜色+尺码汇总(二维)", "filter_kc=可配库存", "filter_unsell=true", "filter_unexecute=false", "filter_zt_visible=False",
+                "filter_styleattr_visible=True", "filter_begdate=2026-01-01", "filter_enddate=2026-01-31");
+            Assert.StartsWith("SELECT * FROM tmp_", reply.Data);
+            Assert.Contains("AS 'pM'", reply.Sql(1));
+            Assert.Contains("from u_quota a", reply.Sql(1));
+            var fields = JArray.Parse(Message(reply)).Select(f => (string)f["FieldName"]).ToList();
+            Assert.Equal(new[] { "rM", "rL" }, fields.Where(f => f.StartsWith("r") && f.Length == 2));
+            Assert.Equal(new[] { "pM", "pL" }, fields.Where(f => f.StartsWith("p") && f.Length == 2));
+            Assert.Contains("minday", fields);
+            Assert.Contains("base_style.styleid", fields);
+        }
+
+        [Fact]
+        public void SaledepotRefusesAnotherDepotsSale()
+        {
+            Reply types = Ok(new { b_looksub = new[] { new { lookid = "1", name = "销售类型01" } } }, "report.evrirex.saletype.get");
+            Assert.Equal("销售类型01", (string)types.DataJson[0]["name"]);
+            Assert.Empty(Ok(null, "report.evrirex.salechange.exists", "id=R1").Statements);
+            Reply refused = Host.Run("report.evrirex.salechange.exists", "id=R1", "system.P1009050=1", "user.Depot_Id=D1");
+            Assert.Equal("该销售单非本店铺产生,不允许换货！", refused.Error);
+            Assert.Equal("D1", (string)refused.Parameters(0)["depot_id"]);
+            Ok(new { u_retail = new[] { new { one = 1 } } }, "report.evrirex.salechange.exists", "id=R1", "system.P1009050=1", "user.Depot_Id=D1");
+        }
+
+        [Fact]
+        public void SeachAllDBHDetailLaysOutSizeGroups()
+        {
+            Reply reply = Ok(new { view_user_depot = new[] { new { sizeid = "m" } } }, "business.seachalldbh.item.searchall", "checkstates=dh", "width=45", "visible=true",
+                "filter_begdate=2026-01-01", "filter_enddate=2026-01-31");
+            var fields = JArray.Parse(Message(reply));
+            var ordered = fields.First(f => (string)f["FieldName"] == "kM");
+            Assert.Equal("A订货", (string)ordered["GroupTitle"]);
+            Assert.Equal(45, (int)ordered["Width"]);
+            Assert.Contains(fields, f => (string)f["FieldName"] == "wfM");
+            Assert.Equal(4, reply.Statements.Length);
+            Assert.Equal("2026-01-31", (string)reply.Parameters(3)["filter_enddate"]);
+        }
     }
 }
