@@ -67,6 +67,7 @@ namespace Cloud.Host
             Func<string, string> user = k => settings.ContainsKey("user." + k) ? settings["user." + k] : "";
             context.UserId = user("UserId");
             context.UserName = user("UserName");
+            context.UserInfo["id"] = context.UserId;
             context.UserType = (EnumUserType)Enum.Parse(typeof(EnumUserType), user("UserType"));
             context.Depot_Id = user("Depot_Id");
             context.Merchant_Id = user("Merchant_Id");
