@@ -86,8 +86,10 @@ namespace Cloud.Public.StandIn
                     && i + 1 < words.Count && (words[i + 1].Value == "(" || words[i + 1].Value.StartsWith("@")))
                 {
                     // Dynamic SQL: its text is built in the batch's string literals, so its result
-                    // set is answered from the first table those literals name.
-                    result.Add(RowsFor(string.Join(" ", words.Where(x => x.Value.StartsWith("'")).Select(x => x.Value.Replace("'", " ")))));
+                    // set is answered from the first table those literals name; one that selects
+                    // or inserts INTO a table returns no rows.
+                    string dynamic = string.Join(" ", words.Where(x => x.Value.StartsWith("'")).Select(x => x.Value.Replace("'", " ")));
+                    if (!Regex.IsMatch(dynamic, @"\bINTO\b", RegexOptions.IgnoreCase)) result.Add(RowsFor(dynamic));
                     continue;
                 }
                 if (w.Equals("VALUES", StringComparison.OrdinalIgnoreCase) || w == ";") { insert = false; continue; }
