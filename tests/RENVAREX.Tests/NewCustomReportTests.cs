@@ -60,5 +60,117 @@ namespace RENVAREX.Tests
             Assert.Equal(1, none.Exit);
             Assert.Equal("请选择区域仓！", none.Error);
         }
+            [Fact]
+        public void CustomerProfitReadsTheSalesOfTheRange()
+        {
+            Reply r = Host.Run("report.newcustom.profitanalysis.get", "filter_begdate=2026-01-01", "filter_enddate=2026-01-20", "--query");
+            Assert.Equal(0, r.Exit);
+            Assert.Equal("2026-01-01", (string)r.Parameters(0)["filter_begdate"]);
+            Assert.Equal("2026-01-20", (string)r.Parameters(0)["filter_enddate"]);
+            Assert.Contains("a.sure_date BETWEEN @filter_begdate AND @filter_enddate", r.Sql(0));
+            Assert.Contains("INTO " + r.Data.Substring("select * from ".Length), r.Sql(0));
+        }
+
+        [Fact]
+        public void DJPriceGroupSumsByTheChosenGrouping()
+        {
+            Reply r = Host.Run("report.newcustom.djprice.group.get", "filter_dtype=分公司+价位", "user.UserType=MerchantsMain", "--query");
+            Assert.Equal(0, r.Exit);
+            Assert.Contains("GROUP BY cc.merchantid,cc.s_name,aa.x_price", r.Sql(0));
+            Assert.DoesNotContain("bb.depotid,bb.s_name,aa.x_price", r.Sql(0));
+            Assert.EndsWith(" ORDER BY xuhao ASC;", r.Data);
+            Assert.Contains("\"merchantid\"", Fields(r));
+        }
+
+        [Fact]
+        public void DJReportFiltersByPriceListOrRange()
+        {
+            Reply list = Host.Run("report.newcustomer.dj.query", "filter_dtype=true", "prices=100,250.5", "user.UserType=Merchant", "--query");
+            Assert.Equal(0, list.Exit);
+            Assert.Contains("a.s_price in (100,250.5)", list.Sql(0));
+            Assert.Contains("#jms", list.Sql(0));
+
+            Reply range = Host.Run("report.newcustomer.dj.query", "filter_dtype=false", "begprice=10", "endprice=50", "user.UserType=SysUser", "user.Merchant_Id=M7", "--query");
+            Assert.Contains("a.s_price between @begprice and @endprice", range.Sql(0));
+            Assert.Equal(new JObject { ["begprice"] = "10", ["endprice"] = "50", ["merchant_id"] = "M7" }, range.Parameters(0));
+
+            Reply bad = Host.Run("report.newcustomer.dj.query", "filter_dtype=true", "prices=100,abc", "user.UserType=Merchant", "--query");
+            Assert.Equal(1, bad.Exit);
+            Assert.Empty(bad.Statements);
+        }
+
+        [Fact]
+        public void DepotExpressListsTheLogisticsOfTheRange()
+        {
+            Reply r = Host.Run("report.define.logistics.express.get", "filter_begdate=2026-02-01", "filter_enddate=2026-02-05", "--query");
+            Assert.Equal(0, r.Exit);
+            Assert.Equal("2026-02-05", (string)r.Parameters(0)["filter_enddate"]);
+            Assert.Contains("FROM u_logistics a,u_msell b", r.Sql(0));
+            Assert.Contains("#getdpt", r.Sql(0));
+        }
+
+        [Fact]
+        public void DepotStockSearchesTheBarcodeOrKeepsTheStylePower()
+        {
+            Reply search = Host.Run("report.newcustom.depotstock.get", "filter_dtype=按款式", "filter_seach=AB1", "--query");
+            Assert.Equal(0, search.Exit);
+            Assert.Contains("b.clothingid like '%AB1%'", search.Sql(0));
+            Assert.DoesNotContain("#sty", search.Sql(0));
+
+            Reply all = Host.Run("report.newcustom.depotstock.get", "filter_dtype=按款式+颜色+尺码", "--query");
+            Assert.Contains("EXISTS(SELECT 1 FROM #sty t2 WHERE t2.id=c.id)", all.Sql(0));
+            Assert.Contains("e.sizeid", all.Sql(0));
+            Assert.Contains("\"sizeid\"", Fields(all));
+        }
+
+        [Fact]
+        public void DepotStockGroupGroupsByTheChosenAttribute()
+        {
+            Reply r = Host.Run("report.newcustom.depotstockgroup.get", "filter_dtype=按季节汇总", "--query");
+            Assert.Equal(0, r.Exit);
+            Assert.Contains("[a].[st_month] as itemname", r.Sql(0));
+            Assert.Equal("itemname", (string)r.Result["Value"]);
+        }
+
+        [Fact]
+        public void DepotStyleStockTwoGetPivotsTheSizesOfTheStyle()
+        {
+            var sizes = new Dictionary<string, object> { ["tmp_*"] = new[] { new { size_id = 5, sizeid = "S", sizegroup = "size1" } } };
+            Reply r = Host.Run(sizes, "report.extreport.depotstystock.two.get", "filter_style1=ST9", "filter_by1=True", "filter_knum=True", "--query");
+            Assert.Equal(0, r.Exit);
+            Assert.Equal("ST9", (string)r.Parameters(0)["filter_style"]);
+            Assert.Contains("a.styleid LIKE '%'+@filter_style+'%'", r.Sql(0));
+            Assert.Contains("OR ISNULL(a.p_num,0) <> 0", r.Sql(0));
+            Assert.Contains("size1", r.Sql(2));
+            Assert.StartsWith("SELECT * FROM tmp_", r.Data);
+
+            Reply none = Host.Run("report.extreport.depotstystock.two.get", "filter_style1=ST9", "--query");
+            Assert.Equal(1, none.Exit);
+            Assert.Equal("没有库存数据！", none.Error);
+        }
+
+        [Fact]
+        public void DepotVIPExpandCountsCardsByMonthOrDay()
+        {
+            var periods = new Dictionary<string, object> { ["tmp_*"] = new[] { new { begdate = "2026-01-01", enddate = "2026-01-31", months = "2026-01", day = "2026-01-01" } } };
+            Reply month = Host.Run(periods, "report.newcustom.depotvip.expand.get", "filter_begdate=2026-01-01", "filter_enddate=2026-01-20", "filter_dtype=不限", "filter_gtype=按店铺汇总", "--query");
+            Assert.Equal(0, month.Exit);
+            Assert.Equal(new JObject { ["begdater"] = "2026-01-01", ["enddater"] = "2026-01-20" }, month.Parameters(1));
+            Assert.Contains("[fz2026-01]", month.Sql(2));
+            Assert.DoesNotContain("= @dtype", month.Sql(2));
+
+            Reply day = Host.Run(periods, "report.newcustom.depotvip.expand.get", "filter_begdate=2026-01-01", "filter_enddate=2026-01-20", "filter_dtype=J 金卡", "filter_day=True", "filter_gtype=按店铺类型汇总", "--query");
+            Assert.Equal("J 金卡", (string)day.Parameters(2)["dtype"]);
+            Assert.Contains("= @dtype", day.Sql(2));
+        }
+
+        [Fact]
+        public void DesignerMLRateReadsTheRange()
+        {
+            Reply r = Host.Run("report.newcustom.designer.mlrate.get", "filter_begdate=2026-01-01", "filter_enddate=2026-01-20", "--query");
+            Assert.Equal(0, r.Exit);
+            Assert.Equal("2026-01-20", (string)r.Parameters(0)["filter_enddate"]);
+            Assert.StartsWith("select * from tmp_", r.Data);
+        }
     }
 }
