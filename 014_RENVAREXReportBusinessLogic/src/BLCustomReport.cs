@@ -27,9 +27,9 @@ namespace RENVAREX.Report.BusinessLogic
                     datafields = cdo.GetValue("datafields"),
                     crossfields = cdo.GetValue("crossfields"),
                     comment = cdo.GetValue("comment"),
-                    userid = this.self.UserId,
-                    creator = this.self.UserName,
-                    createdate = this.self.GetDate,
+                    cr_user = this.self.UserId,
+                    cr_name = this.self.UserName,
+                    cr_date = this.self.GetDate,
                     paramsjson = cdo.GetValue("paramsjson")
                 });
             }
