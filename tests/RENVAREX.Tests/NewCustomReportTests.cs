@@ -172,5 +172,84 @@ namespace RENVAREX.Tests
             Assert.Equal("2026-01-20", (string)r.Parameters(0)["filter_enddate"]);
             Assert.StartsWith("select * from tmp_", r.Data);
         }
+            [Fact]
+        public void DtpMonthRetailHasAColumnPerStore()
+        {
+            var stores = new Dictionary<string, object> { ["tmp_*"] = new[] { new { xuhao = 1, depotname = "D1" } } };
+            Reply r = Host.Run(stores, "report.newcustom.dtpmonthretail.repot", "filter_begdate=2026-01-01", "filter_enddate=2026-01-20", "filter_dtype=实销金额", "--query");
+            Assert.Equal(0, r.Exit);
+            Assert.Equal("2026-01-20", (string)r.Parameters(0)["filter_enddate"]);
+            Assert.Contains("sx", Fields(r));
+            Assert.EndsWith(" as tb", r.Data);
+
+            Reply none = Host.Run("report.newcustom.dtpmonthretail.repot", "filter_begdate=2026-01-01", "filter_enddate=2026-01-20", "--query");
+            Assert.Equal("没有数据！", none.Error);
+        }
+
+        [Fact]
+        public void EmpAchievementSkfsPivotsThePaymentMethods()
+        {
+            var rows = new Dictionary<string, object>
+            {
+                ["b_depot"] = new[] { new { paramjson = "{\"P1021\":6}" } },
+                ["tmp_*"] = new[] { new { skfs_id = 1, skfs_name = "现金", col_field = "column1", number = 1 } },
+            };
+            Reply r = Host.Run(rows, "report.newcustom.emp.achievement.get", "filter_begdate=2026-01-01", "filter_enddate=2026-01-20", "user.Depot_Id=D5", "user.UserType=DepotAdmin", "--query");
+            Assert.Equal(0, r.Exit);
+            Assert.Equal("D5", (string)r.Parameters(0)["id"]);
+            string main = Statement(r, "#temp1");
+            Assert.Contains("DATEADD(DAY,-7,@filter_enddate)", main);
+            Assert.Equal("D5", (string)ParametersOf(r, "#temp1")["depot_id"]);
+            Assert.Contains("现金", Fields(r));
+
+            Reply none = Host.Run("report.newcustom.emp.achievement.get", "filter_begdate=2026-01-01", "filter_enddate=2026-01-20", "--query");
+            Assert.Equal("没有销售数据！", none.Error);
+        }
+
+        [Fact]
+        public void FinanceDataStatisticsGroupsByTheChosenWay()
+        {
+            Reply r = Host.Run("report.newcustom.finance.statistics.report", "filter_begdate=2026-01-01", "filter_enddate=2026-01-20", "filter_type=按店铺", "--query");
+            Assert.Equal(0, r.Exit);
+            Assert.Equal("2026-01-01", (string)r.Parameters(0)["filter_begdate"]);
+            Assert.Contains("ROW_NUMBER() OVER (ORDER BY c.depotid) AS xuhao", r.Sql(0));
+            Assert.DoesNotContain("ORDER BY c.merchantid", r.Sql(0));
+        }
+
+        [Fact]
+        public void GrossProfitMarginxlHasColumnsForEachMonth()
+        {
+            var months = new Dictionary<string, object> { ["tmp_*"] = new[] { new { begdate = "2026-01-01", enddate = "2026-01-31", months = "2026-01" } } };
+            Reply r = Host.Run(months, "report.newcustom.profitmarginxl.get", "filter_begdate=2026-01-01", "filter_enddate=2026-01-20", "--query");
+            Assert.Equal(0, r.Exit);
+            Assert.Equal(new JObject { ["begdater"] = "2026-01-01", ["enddater"] = "2026-01-20" }, r.Parameters(0));
+            Assert.Contains("2026-01", r.Sql(1));
+            Assert.Contains("2026-01", Fields(r));
+        }
+
+        [Fact]
+        public void IndenSituationSumsByMerchantOrSku()
+        {
+            Reply merchant = Host.Run("report.newcustom.indent.situation.repot", "filter_begdate=2026-01-01", "filter_enddate=2026-01-20", "filter_group=按结算方汇总", "--query");
+            Reply sku = Host.Run("report.newcustom.indent.situation.repot", "filter_begdate=2026-01-01", "filter_enddate=2026-01-20", "filter_group=按SKU汇总", "--query");
+            Assert.Equal(0, merchant.Exit);
+            Assert.Equal(new JObject { ["begdate"] = "2026-01-01", ["enddate"] = "2026-01-20", ["power_user_id"] = "U0001" }, merchant.Parameters(0));
+            Assert.NotEqual(merchant.Sql(0), sku.Sql(0));
+            Assert.NotEqual(Fields(merchant), Fields(sku));
+        }
+
+        [Fact]
+        public void IndentAnalysisTakesTheTickedBillTypes()
+        {
+            var sizes = new Dictionary<string, object> { ["tmp_*"] = new[] { new { size_id = 5, sizeid = "S", sizegroup = "size1" } } };
+            Reply r = Host.Run(sizes, "report.newcustom.indentanalysis.repot", "filter_begdate=2026-01-01", "filter_enddate=2026-01-20", "filter_dh=True", "filter_ph=True", "filter_pfc=True", "--query");
+            Assert.Equal(0, r.Exit);
+            Assert.Contains("a.d_type IN(0,2)", r.Sql(0));
+            Assert.Equal("2026-01-20", (string)r.Parameters(0)["filter_enddate"]);
+            Assert.Contains("size1", Fields(r));
+
+            Reply none = Host.Run("report.newcustom.indentanalysis.repot", "filter_pfc=False", "--query");
+            Assert.Equal("请选择一种单据类型！", none.Error);
+        }
     }
 }
