@@ -461,5 +461,154 @@ namespace RENVAREX.Tests
             Assert.Equal(4, reply.Statements.Length);
             Assert.Equal("2026-01-31", (string)reply.Parameters(3)["filter_enddate"]);
         }
+        // ---- merchants, deposits, sell-out, stock reports ----
+
+        [Fact]
+        public void SearchAllMerchantPivotsSizesWhenAsked()
+        {
+            var rows = new JObject
+            {
+                ["view_user_merchant"] = JArray.FromObject(new[] { new { id = 1 } }),
+                ["#ccc"] = JArray.FromObject(new[] { new { code = "C1" } }),
+                ["#size"] = JArray.FromObject(new[] { new { sizeid = "M", showorder = 1 } }),
+            };
+            Reply two = Ok(rows, "report.zaltenix.parentselloutindentmsell.get", "--query", "filter_size=true", "filter_begdate=2026-01-01", "filter_enddate=2026-01-31");
+            Assert.Equal("C1", (string)two.DataJson[0]["code"]);
+            Assert.Equal("M", (string)JArray.Parse(Message(two))[0]["sizeid"]);
+            Assert.Equal("2026-01-31", (string)two.Parameters(1)["enddate"]);
+            Reply one = Ok(rows, "report.zaltenix.parentselloutindentmsell.query", "filter_size=false");
+            Assert.Null(Message(one));
+            Assert.Equal(2, one.Statements.Length);
+            Assert.Equal("[]", Message(Ok(null, "report.zaltenix.parentselloutindentmsell.query", "filter_size=true")));
+        }
+
+        [Fact]
+        public void SearchllDJReportSpreadsDepositsByPayment()
+        {
+            Reply reply = Ok(new { u_retaildj = new[] { new { skfs_id = 1, name = "现金" } } }, "report.define.depotdj.register", "--query", "filter_begdate=2026-01-01", "filter_enddate=2026-01-31", "user.Depot_Id=D1", "user.UserType=具体用户");
+            Assert.StartsWith("select * from tmp_", reply.Data);
+            Assert.Equal("2026-01-01", (string)reply.Parameters(0)["begdater"]);
+            Assert.Equal("D1", (string)reply.Parameters(0)["depot_id"]);
+            Assert.Equal("D1", (string)reply.Parameters(1)["depot_id"]);
+            Assert.Contains("现金", Message(reply));
+        }
+
+        [Fact]
+        public void SellOutRepotFiltersTheChosenPeriods()
+        {
+            string[] dates = { "setbegindate=2026-01-01", "getbegindate=2026-01-31", "fhbegindate=2026-02-01", "fhenddate=2026-02-28", "xsbegindate=2026-03-01", "xsenddate=2026-03-31", "jzbegindate=2026-04-01" };
+            Reply sales = Ok(null, new[] { "report.define.dptselloutrepot.get", "ok=按销售日期查询" }.Concat(dates).ToArray());
+            Assert.Contains("AND b.set_date BETWEEN @xsbegindate AND @xsenddate", sales.Sql(0));
+            Assert.DoesNotContain("@jzbegindate", sales.Sql(0));
+            Assert.Equal("2026-03-31", (string)sales.Parameters(0)["xsenddate"]);
+            Reply all = Ok(null, new[] { "report.define.dptselloutrepot.get", "ok=按所有条件查询" }.Concat(dates).ToArray());
+            Assert.Contains("AND c.set_date BETWEEN @setbegindate AND @getbegindate", all.Sql(0));
+            Assert.Contains("AND a.set_date BETWEEN @fhbegindate AND @fhenddate", all.Sql(0));
+        }
+
+        [Fact]
+        public void StockSaleWhilPivotsStockAndSalesPerDepot()
+        {
+            var rows = new JObject { ["tmp_*"] = JArray.FromObject(new[] { new { number = 3, sizegroup = "size3" } }), ["view_user_depot"] = JArray.FromObject(new[] { new { img_url = "x.jpg" } }) };
+            Reply reply = Ok(rows, "report.evrirex.searchstock.select", "filter_count=按款式汇总", "filter_begdate=2026-01-01", "filter_enddate=2026-01-31");
+            Assert.Equal("http://localhost:8080/UploadFiles/styleimage/x.jpg", (string)reply.DataJson[0]["image_url"]);
+            string pivot = reply.Statements.Select(st => (string)st["Sql"]).First(q => q.Contains("#temp_pivot1"));
+            Assert.Contains("size3 AS stock3", pivot);
+            Assert.DoesNotContain("size4", pivot);
+            Assert.Equal("2026-01-31", (string)reply.Parameters(0)["Enddate"]);
+        }
+
+        [Fact]
+        public void StockSeachallPosGroupsStockBySeason()
+        {
+            Reply reply = Ok(null, "report.define.stock.zaltenix.get", "--query", "filter_dtype=按季节汇总", "user.Depot_Id=D1");
+            Assert.Contains("order by st_month)xuhao,st_month", reply.Sql(0));
+            Assert.Equal("D1", (string)reply.Parameters(0)["Depot_Id"]);
+            Assert.Contains("st_month", Message(reply));
+        }
+
+        [Fact]
+        public void StockWhidupComparesStockWithItsLimits()
+        {
+            Reply reply = Ok(null, "report.define.stock.whidupreport.get", "--query");
+            Assert.StartsWith("select * from tmp_", reply.Data);
+            Assert.Contains("#sumcount", reply.Sql(0));
+        }
+
+        [Fact]
+        public void StockyqReportListsOverdueStockBySku()
+        {
+            Reply reply = Ok(null, "report.zaltenix.stockyqreport.get", "--query", "filter_dtype=按店铺+款号汇总", "filter_rkbegdate=2026-01-01", "filter_rkenddate=2026-01-31", "filter_dbbegdate=2026-02-01", "filter_dbenddate=2026-02-28");
+            Assert.Contains("between @filter_rkbegdate AND @filter_rkenddate", reply.Sql(0));
+            Assert.Equal("2026-02-28", (string)reply.Parameters(0)["filter_dbenddate"]);
+            var fields = JArray.Parse(Message(reply)).Select(f => (string)f["FieldName"]).ToList();
+            Assert.Contains("clothingid", fields);
+            Assert.Contains("sizeid", fields);
+            Assert.DoesNotContain("colorid", JArray.Parse(Message(Ok(null, "report.zaltenix.stockyqreport.get", "--query", "filter_dtype=按店铺+款式汇总"))).Select(f => (string)f["FieldName"]));
+        }
+
+        [Fact]
+        public void StoreSalesCompareTitlesTheTwoYears()
+        {
+            Reply reply = Ok(null, "repot.evrirex.StoreSalesreport.get", "filer_date=2025-03-01", "filer_date_end=2025-03-31", "filter_search_text=T");
+            Assert.Equal(88, (int)reply.Result["Tag"]);
+            Assert.Equal("2025-03-01", (string)reply.Parameters(0)["filer_date_first"]);
+            Assert.Equal("2025-03-31", (string)reply.Parameters(0)["filer_date_end_last"]);
+            Assert.Contains("declare @begin datetime =@filer_date_first", reply.Sql(0));
+            Assert.Contains("a.st_type  like '%'+@filter_search_text+'%'", reply.Sql(0));
+            var titles = JArray.Parse(Message(reply)).Select(f => (string)f["GroupTitle"]).Distinct().ToList();
+            Assert.Contains("2025", titles);
+            Assert.Contains("2026", titles);
+        }
+
+        // ---- styles ----
+
+        [Fact]
+        public void StyleDelPowerDeletesTheChosenStyles()
+        {
+            Reply reply = Ok(null, "report.zaltenix.style.data.del", "data=[{\"id\":\"11\"},{\"id\":\"1'2\"}]");
+            Assert.Equal("BEGIN TRANSACTION", reply.Sql(0));
+            Assert.Contains("DELETE FROM b_style WHERE id = '11';", reply.Sql(1));
+            Assert.Contains("DELETE FROM b_style WHERE id = '1''2';", reply.Sql(1));
+            Assert.Equal("COMMIT TRANSACTION", reply.Sql(2));
+            Assert.Contains("b_style", Ok(null, "report.zaltenix.getstyle.data.get").Sql(0));
+        }
+
+        [Fact]
+        public void StyleMessageNeedsThePowerExtension()
+        {
+            Reply denied = Ok(null, "business.style.historyjh.get", "id=S1");
+            Assert.Single(denied.Statements);
+            Assert.Null(denied.Data);
+            Reply shown = Ok(new { plat_user_powerext = new[] { new { user_id = 1 } }, u_indepot = new[] { new { supplierid = "SUP" } } }, "business.style.historyjh.get", "id=S1");
+            Assert.Equal("SUP", (string)shown.DataJson[0]["supplierid"]);
+            Assert.Equal("S1", (string)shown.Parameters(1)["id"]);
+        }
+
+        [Fact]
+        public void StyleSearChFindsTheBoxesOfStyles()
+        {
+            Reply register = Ok(null, "report.zaltenix.StyleSeachAll.data.get");
+            Assert.Equal("Query", (string)register.DataJson["report_query"]);
+            Reply reply = Ok(null, "report.zaltenix.StyleSeachAll.data.get", "--query");
+            Assert.Equal("select * from " + System.Text.RegularExpressions.Regex.Match(reply.Sql(0), @"into (tmp_\w+)").Groups[1].Value, reply.Data);
+            Assert.Contains("from u_stylebox a inner join u_styleboxsub b", reply.Sql(0));
+        }
+
+        [Fact]
+        public void StyleWhidWaterlineMarksStockAgainstLimits()
+        {
+            var rows = new JObject
+            {
+                ["view_user_style"] = JArray.FromObject(new[] { new { styleid = "S1" } }),
+                ["#main"] = JArray.FromObject(new[] { new { styleid = "S1", states = "超出" } }),
+                ["#size"] = JArray.FromObject(new[] { new { sizeid = "M" } }),
+            };
+            Reply reply = Ok(rows, "report.define.stylewhidwaterline.query", "id=2");
+            Assert.Equal("超出", (string)reply.DataJson[0]["states"]);
+            Assert.Equal("M", (string)JArray.Parse(Message(reply))[0]["sizeid"]);
+            Assert.Contains("EXEC ('select * into ##sub from ('+@sql+') t ')", reply.Sql(1));
+            Assert.Equal("[]", Message(Ok(null, "report.define.stylewhidwaterline.query", "id=2")));
+        }
     }
 }
