@@ -251,5 +251,124 @@ namespace RENVAREX.Tests
             Reply none = Host.Run("report.newcustom.indentanalysis.repot", "filter_pfc=False", "--query");
             Assert.Equal("请选择一种单据类型！", none.Error);
         }
+            [Fact]
+        public void InventryTwoQueryPivotsTheCountedSizes()
+        {
+            var sizes = new { u_inventory = new[] { new { id = 3, sizeid = "S", sizename = "S" } } };
+            Reply r = Host.Run(sizes, "report.newcustom.inventry.cysub.get", "filter_code=101, 102");
+            Assert.Equal(0, r.Exit);
+            Assert.Contains("main.id IN ( 101,102 )", r.Sql(0));
+            Assert.Contains("[S] AS cy_3", Statement(r, "PIVOT"));
+            Assert.Contains("cy_3", Fields(r));
+            Assert.Equal(88, (int)r.Result["Tag"]);
+
+            Assert.Equal(2, Host.Run("report.newcustom.inventry.cysub.get", "filter_code=1;DROP").Exit);
+        }
+
+        [Fact]
+        public void JxcReportByDateTakesTheDepotsOfTheUserKind()
+        {
+            Reply dept = Host.Run("report.newcustom.jxcbydate.get", "filter_begdate=2026-01-01", "filter_enddate=2026-01-20", "user.UserType=Departmnet", "--query");
+            Reply other = Host.Run("report.newcustom.jxcbydate.get", "filter_begdate=2026-01-01", "filter_enddate=2026-01-20", "--query");
+            Assert.Equal(0, dept.Exit);
+            Assert.Equal("2026-01-20", (string)dept.Parameters(0)["enddate"]);
+            Assert.Contains("a.sure_date between @begdate and @enddate", dept.Sql(0));
+            Assert.Contains("view_user_depot", other.Sql(0));
+            Assert.NotEqual(dept.Sql(0).Substring(0, 120), other.Sql(0).Substring(0, 120));
+        }
+
+        [Fact]
+        public void LabelRecordsCountsThePrintsOfTheRange()
+        {
+            Reply r = Host.Run("report.define.tmstylelabel.records.get", "filter_begdate=2026-01-01", "filter_enddate=2026-01-20", "--query");
+            Assert.Equal(0, r.Exit);
+            Assert.Equal("2026-01-01", (string)r.Parameters(0)["filter_begdate"]);
+            Assert.Contains("INTO " + r.Data.Substring("select * from ".Length), r.Sql(0));
+        }
+
+        [Fact]
+        public void LogisticsMessageKeepsBothDepotsToThePowerAndCanTakeUnsureOnly()
+        {
+            Reply r = Host.Run("report.newcustom.logistics.message.get", "filter_begdate=2026-01-01", "filter_enddate=2026-01-20", "filter_Unsure=true", "--query");
+            Assert.Equal(0, r.Exit);
+            Assert.Contains("exists(SELECT", r.Sql(0));
+            Assert.Contains("a.setdepot_id", r.Sql(0));
+            Assert.Contains("isnull(exp.states,0)=0", r.Sql(0));
+            Assert.Equal("2026-01-20", (string)r.Parameters(0)["filter_enddate"]);
+            Assert.StartsWith("select ROW_NUMBER()OVER(ORDER BY sure_date,code,depotid) AS xuhao,* from tmp_", r.Data);
+
+            Reply sure = Host.Run("report.newcustom.logistics.message.get", "filter_begdate=2026-01-01", "filter_enddate=2026-01-20", "filter_Unsure=false", "--query");
+            Assert.DoesNotContain("exp.states", sure.Sql(0));
+        }
+
+        [Fact]
+        public void MchOtherCertSpansWholeDays()
+        {
+            Reply r = Host.Run("report.newcustom.mchothercert.query", "filter_begdate=2026-01-01", "filter_enddate=2026-01-20T10:00", "--query");
+            Assert.Equal(0, r.Exit);
+            Assert.Equal("2026-01-01 00:00:00.000", (string)r.Parameters(0)["begdate"]);
+            Assert.Equal("2026-01-20 23:59:59.888", (string)r.Parameters(0)["enddate"]);
+            Assert.Equal("merchantid", (string)r.Result["Value"]);
+        }
+
+        [Fact]
+        public void NextRetailSearchesOnlyTheTextsSent()
+        {
+            Reply r = Host.Run("report.newcustom.next.retail.get", "filter_begdate=2026-01-01", "filter_enddate=2026-01-20", "filter_text=Li", "filter_text3=R9", "--query");
+            Assert.Equal(0, r.Exit);
+            Assert.Contains("b.vipcode like '%'+@filter_text+'%'", r.Sql(0));
+            Assert.Contains("a.code= @filter_text3", r.Sql(0));
+            Assert.DoesNotContain("@filter_text1", r.Sql(0));
+            Assert.Equal("R9", (string)r.Parameters(0)["filter_text3"]);
+        }
+
+        [Fact]
+        public void OneStyleReceiveTrackListsTheStyleAndItsBillDetail()
+        {
+            Reply list = Host.Run("report.newcustom.stybytrack.pos.get", "data={\"begdt\":\"2026-01-01\",\"enddt\":\"2026-01-20\",\"styleid\":\"ST1\"}", "user.Depot_Id=D5");
+            Assert.Equal(0, list.Exit);
+            Assert.Equal(new JObject { ["begdt"] = "2026-01-01 00:00:00.001", ["enddt"] = "2026-01-20 23:59:59.997", ["depotid"] = "D5", ["styleid"] = "ST1" }, list.Parameters(0));
+
+            var sizes = new { u_sell = new[] { new { sizeid = "M" } } };
+            Reply sub = Host.Run(sizes, "report.newcustom.stybytracksub.pos.get", "data={\"tbname\":\"u_sellsub\",\"code\":\"C1\",\"styleid\":\"ST1\"}");
+            Assert.Equal(0, sub.Exit);
+            Assert.Contains("INNER JOIN u_sellsub sub", sub.Sql(0));
+            Assert.Equal(new JObject { ["code"] = "C1", ["styleid"] = "ST1" }, sub.Parameters(1));
+            Assert.Contains("'M'", sub.Sql(1));
+
+            Reply bad = Host.Run("report.newcustom.stybytracksub.pos.get", "data={\"tbname\":\"u_sell;--\",\"code\":\"C1\"}");
+            Assert.NotEqual(0, bad.Exit);
+            Assert.DoesNotContain(bad.Statements, st => ((string)st["Sql"]).Contains("u_sell;"));
+        }
+
+        [Fact]
+        public void PipelinedHairLossSearchesTheLabelCode()
+        {
+            Reply r = Host.Run("report.newcustom.pipelined.hairloss.get", "filter_code=LS1", "filter_begdate=2026-01-01", "filter_enddate=2026-01-20", "user.Depot_Id=D5");
+            Assert.Equal(0, r.Exit);
+            Assert.Equal(new JObject { ["filter_begdate"] = "2026-01-01 00:00:00.000", ["filter_enddate"] = "2026-01-20 23:59:59.997", ["filter_code"] = "LS1" }, r.Parameters(0));
+            Assert.Contains("tm.tmid like '%'+@filter_code+'%'", r.Sql(0));
+            Assert.Contains("_Label.dbo.tm_formlist", r.Sql(0));
+        }
+
+        [Fact]
+        public void PosStockTwoReportHasAColumnPerSize()
+        {
+            var rows = new Dictionary<string, object> { ["b_style"] = new[] { new { sizename = "xl" } } };
+            Reply r = Host.Run(rows, "report.newcustom.stocktwo.pos.get", "filter_date=2026-01-20", "filter_code=ST1", "user.Depot_Id=D5");
+            Assert.Equal(0, r.Exit);
+            Assert.Equal("D5", (string)ParametersOf(r, "@depot_Id")["depot_Id"]);
+            Assert.Equal("2026-01-20", (string)ParametersOf(r, "@depot_Id")["filter_date"]);
+            Assert.Contains("\"FieldName\":\"XL\"", Fields(r));
+        }
+
+        [Fact]
+        public void PriceDiscountListsTheDiscountChanges()
+        {
+            Reply r = Host.Run("report.newcustom.pricechangestytj.get", "--query");
+            Assert.Equal(0, r.Exit);
+            Assert.Contains("where a.d_type=3", r.Sql(0));
+            Assert.Equal("system_xuhao", (string)r.Result["Value"]);
+        }
     }
 }
