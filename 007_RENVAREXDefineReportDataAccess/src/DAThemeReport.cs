@@ -293,7 +293,7 @@ GROUP BY {keys};");
             string sumstype = p.Get("filter_sumstype").Value;
             if (sumstype == "按天+店铺汇总") return "CAST(retail.sure_date AS DATE)";
             if (sumstype == "按销售类型+店铺汇总") return "ISNULL(retail.selltype,'')";
-            return "NULL";
+            return "retail.depot_id";
         }
 
         private static string KDJoin(CloudParamEntity p)
@@ -349,9 +349,9 @@ ORDER BY MAX(depot.depotid),{key};");
             DateTime end = Convert.ToDateTime(p.Get("filter_enddate").Value);
             if (period == "hb")
             {
-                TimeSpan length = end - beg;
-                end = beg.AddSeconds(-1);
-                beg = end - length;
+                int days = (end.Date - beg.Date).Days;
+                end = beg.AddDays(-1);
+                beg = end.AddDays(-days);
             }
             else if (period == "tb")
             {
