@@ -153,13 +153,12 @@ INNER JOIN b_depot b ON a.depot_id=b.id
 GROUP BY b.depotid,b.s_name,b.st_level
 ",qtqsb.ToString()));
 
-            // The names are deliberately swapped: begdate is the end of the day and enddate is the
-            // start. For 2024-05-10, the lt window runs from 05-08 23:59:59.998 to 05-09
-            // 00:00:00.001, and the qt window starts at 05-02 23:59:59.998.
+            // For 2024-05-10, the lt window runs from 05-08 00:00:00.001 to 05-09 23:59:59.998,
+            // and the qt window starts at 05-02 00:00:00.001.
             sqlBuilder.Execute(new
             {
-                enddate = enddate2+" 00:00:00.001",
-                begdate = enddate2+" 23:59:59.998"
+                begdate = enddate2+" 00:00:00.001",
+                enddate = enddate2+" 23:59:59.998"
             });
             return sqlBuilder.TableName;
 
