@@ -610,5 +610,256 @@ namespace RENVAREX.Tests
             Assert.Contains("EXEC ('select * into ##sub from ('+@sql+') t ')", reply.Sql(1));
             Assert.Equal("[]", Message(Ok(null, "report.define.stylewhidwaterline.query", "id=2")));
         }
+        [Fact]
+        public void StyleLabelTempSavesLabelsAndQuantities()
+        {
+            Reply add = Ok(new { b_style_tmlabelset = new[] { new { fieldname = "f_brand" } } }, "report.zaltenix.gettempsub.data.edit", "style_id=44", "fieldName=品牌", "value=V");
+            Assert.Equal("品牌", (string)add.Parameters(0)["fieldlabel"]);
+            Assert.Contains("insert into b_style_tmlabel (style_id,[f_brand],cr_name,cr_date)", add.Sql(2));
+            Reply edit = Ok(new { b_style_tmlabelset = new[] { new { fieldname = "f_brand" } }, b_style_tmlabel = new[] { new { style_id = "44" } } }, "report.zaltenix.gettempsub.data.edit", "style_id=44", "fieldName=品牌", "value=V");
+            Assert.StartsWith("update b_style_tmlabel set [f_brand]=@value", edit.Sql(2));
+
+            Reply row = Ok(new { b_clothing = new[] { new { clothing_id = "C1", nums = "2" }, new { clothing_id = "C2", nums = "2" } } }, "business.prnstylelab.sub.linshi.save",
+                "style_id=44", "color_id=55", "sizeid=M", "nums=2", "code=P9", "type=行");
+            Assert.Contains("WHERE style_id=@style_id AND color_id=@color_id)", row.Sql(2));
+            Assert.Equal(new[] { "C1", "C2" }, row.Statements.Where(st => ((string)st["Sql"]).StartsWith("insert into u_prnstylelabsub")).Select(st => (string)st["Parameters"]["clothing_id"]));
+            Assert.Equal("id不能为空！", Host.Run("business.prnstylelab.sub.linshi.save", "type=行").Error);
+
+            Reply copy = Ok(new { c_stylelabel_tempsub = new[] { new { fieldname = "f1", content = "it's" } } }, "report.zaltenix.gettempsub.data.get", "id=44", "add=1", "code=T1");
+            Assert.Contains("insert into b_style_tmlabel(style_id,[f1])", copy.Sql(2));
+            Assert.Contains("select @style_id,'it''s'", copy.Sql(2));
+            Assert.Equal("44", (string)copy.Parameters(2)["style_id"]);
+
+            Assert.Contains("and tempid=@tempid", Ok(null, "report.zaltenix.gettempsub.data.del", "code=T1", "tempid=3").Sql(0));
+            Assert.DoesNotContain("tempid", Ok(null, "report.zaltenix.gettempsub.data.del", "code=T1", "states=all").Sql(0));
+            Assert.Equal("[c_proc_stylabeltempsub] @code,@tempid,@fieldName,@value", Ok(null, "report.zaltenix.gettemp.data.add", "type=sub", "code=7", "tempid=3", "fieldName=f", "value=v").Sql(0));
+        }
+
+        // ---- deposits, scans, suppliers ----
+
+        [Fact]
+        public void SubscriptionSearchesDepositFlows()
+        {
+            Reply reply = Ok(null, "report.define.subscription.query", "filter_begdate=2026-01-01", "filter_enddate=2026-01-31", "filter_search_text=AB");
+            Assert.Contains("st_mobile like  '%'+@filter_search_text+'%'", reply.Sql(0));
+            Assert.Equal("AB", (string)reply.Parameters(0)["filter_search_text"]);
+        }
+
+        [Fact]
+        public void SummaryScanChoosesColumnsBySummary()
+        {
+            Reply reply = Ok(null, "report.define.sunmmaryscan.get", "--query", "filter_dtype=按扫描人汇总", "filter_begdate=2026-01-01", "filter_enddate=2026-01-31");
+            Assert.StartsWith("select ROW_number()over(order by plantc) xuhao,* from tmp_", reply.Data);
+            Assert.Equal("2026-01-31", (string)reply.Parameters(0)["enddate"]);
+            Assert.NotEqual(Message(reply), Message(Ok(null, "report.define.sunmmaryscan.get", "--query", "filter_dtype=按单据号汇总")));
+        }
+
+        [Fact]
+        public void SupperCheckConfirmsTheChosenBills()
+        {
+            Reply reply = Ok(null, "report.evrirex.suppercheck.suredzcheck", "data=[{\"bill_id\":\"B1\"},{\"bill_id\":\"B2\"}]", "filter_supplier_id=8", "filter_begdate=2026-01-01", "filter_enddate=2026-01-31");
+            Assert.Contains("WHERE a.bill_id IN ('B1','B2')", reply.Sql(0));
+            Assert.Equal("管理员", (string)reply.Parameters(0)["sure_name"]);
+            Assert.Equal("8", (string)reply.Parameters(1)["filter_supplier_id"]);
+            Assert.Equal("1", Message(reply));
+
+            Reply bill = Ok(new { u_indepot = new[] { new { code = "I1" } } }, "report.define.supplierbill.sub.getparms", "id=5", "formtype=1", "filter_supplier_id=8");
+            Assert.Contains("AND i.id=@id", bill.Sql(0));
+            Assert.Equal("8", (string)bill.Parameters(0)["supplier_id"]);
+            Assert.Equal("5", (string)Ok(null, "report.define.supplierbill.sub.getparms", "id=5", "formtype=0").Parameters(0)["id"]);
+            Assert.Empty(Ok(null, "report.evrirex.suppercheck.getweeknoe").Statements);
+            Assert.Contains("@filter_supplier_id", Ok(null, "report.evrirex.suppercheck.supperdetail", "filter_supplier_id=8").Sql(0));
+            Assert.Contains("@filter_begdate", Ok(null, "report.evrirex.suppercheck.suppercount", "filter_begdate=2026-01-01").Sql(0));
+        }
+
+        [Fact]
+        public void SupperlierBalanceSearchesSuppliers()
+        {
+            Reply reply = Ok(null, "business.supplierbalance.item.searchall", "filter_search_text=SUP");
+            Assert.Equal("SUP", (string)reply.Parameters(0)["filter_search_text"]);
+            Assert.Contains("@filter_search_text", reply.Sql(0));
+        }
+
+        // ---- labels, tracking, receipts against plans ----
+
+        [Fact]
+        public void TmLabelPagesDocumentsAndPivotsTheirSizes()
+        {
+            Reply page = Ok(null, "business.tmlabel.form.yhcdata.get", "user.UserId=7", "pageindex=2", "filter_type=1", "filter_d_type=1", "filter_states=1",
+                "filter_begdate=2026-01-01", "filter_enddate=2026-02-01", "filter_search_text=ab");
+            Assert.Equal(7, (int)page.Result["Tag"]);
+            Assert.Equal(21, (int)page.Parameters(0)["page_begin"]);
+            Assert.Equal("ab", (string)page.Parameters(0)["filter_search_text"]);
+
+            Reply two = Ok(new { u_plansub = new[] { new { sizeid = "M" } } }, "business.produce.sub.data.get", "states=1", "type=二维", "id=5");
+            Assert.Equal("5", (string)two.Parameters(0)["id"]);
+            Assert.Contains("FROM u_plansub a", two.Sql(0));
+            Assert.Contains("\"M\"", Message(two));
+            Reply stocktake = Ok(null, "business.produce.sub.data.get", "states=6", "type=一维", "id=5");
+            Assert.Contains("FROM u_inventorysub a", stocktake.Sql(0));
+            Assert.Contains("a.k_num<>0", stocktake.Sql(1));
+            Assert.Contains("#billsub", stocktake.Sql(stocktake.Statements.Length - 1));
+        }
+
+        [Fact]
+        public void TrackingNumbersReadsLabelsAndTheBill()
+        {
+            var rows = new { view_stock_bill = new[] { new { id = "1", code = "B1", setdepot_id = "D1" } }, tm_formlist = new[] { new { clothingid = "C1", tmid = "T1" } } };
+            Reply reply = Ok(rows, "business.trackingnumbers.item.searchall", "code=B1");
+            Assert.Equal("T1", (string)reply.DataJson[0]["tmid"]);
+            Assert.Equal("B1", (string)JArray.Parse(Message(reply))[0]["code"]);
+            Assert.Contains("from CloudLabel.dbo.tm_formlist a", reply.Sql(0));
+            Assert.Equal("B1", (string)reply.Parameters(0)["code"]);
+        }
+
+        [Fact]
+        public void FormCheckIndepotListsOverReceivedItems()
+        {
+            Reply over = Ok(new JObject { ["tmp_*"] = JArray.FromObject(new[] { new { n = 2 } }), ["u_indepot"] = JArray.FromObject(new[] { new { code = "IN9" } }) }, "report.evrirex.checkindepot.Detail", "id=5");
+            Assert.Equal("IN9", Message(over));
+            string table = System.Text.RegularExpressions.Regex.Match(over.Sql(0), @"INTO (tmp_\w+)").Groups[1].Value;
+            Assert.Equal("delete from " + table + " where isnull(cy_nums,0) >= 0", over.Sql(2));
+            Assert.Equal("5", (string)over.Parameters(4)["id"]);
+            Assert.Equal(2, Ok(null, "report.evrirex.checkindepot.Detail", "id=5").Statements.Length);
+            Reply plan = Ok(new JObject { ["tmp_*"] = JArray.FromObject(new[] { new { n = 1 } }), ["u_indepotplan"] = JArray.FromObject(new[] { new { code = "IP9" } }) }, "report.evrirex.checkindepotplan.Detail", "id=5");
+            Assert.Equal("IP9", Message(plan));
+            Assert.Contains("FROM u_plansked a,dbo.u_planskedsub b", plan.Sql(0));
+        }
+
+        [Fact]
+        public void IndepotCopyTmidHandsOnTheRepeatedCodes()
+        {
+            Reply reply = Ok(new { tm_formlist = new[] { new { tmid = "T1" } } }, "report.zaltenix.indepotcopytmid.data.get", "id=9", "data=[{\"id\":\"5\"},{\"id\":\"6\"}]", "filter_refnums=true");
+            Assert.Equal(9996, (int)reply.Result["Tag"]);
+            Assert.StartsWith("delete from  CloudLabel.dbo.tm_formlist", reply.Sql(0).Trim());
+            Assert.Equal("5,6", (string)reply.Parameters(0)["codes"]);
+            string table = (string)reply.DataJson["data"];
+            Assert.Contains("into [" + table + "]", reply.Sql(1));
+
+            Reply repeated = Ok(new JObject { ["tmp_*"] = JArray.FromObject(new[] { new { tmid = "T1" } }) }, "report.zaltenix.indepotcopytmid.data.getting", "data=" + table);
+            Assert.Equal("select *from " + table, repeated.Sql(0));
+            Assert.Equal("T1", (string)repeated.DataJson[0]["tmid"]);
+            Assert.Empty(Ok(null, "report.zaltenix.indepotcopytmid.data.getting", "data=x;drop table y").Statements);
+        }
+
+        [Fact]
+        public void IndepotWhidCompositeBindsItsDates()
+        {
+            Reply reply = Ok(null, "report.zaltenix.indepotwhidcomposite.get", "filer_date=2026-01-01", "filer_date_end=2026-01-31");
+            Assert.Contains("a.sure_date between  @filer_date and @filer_date_end", reply.Sql(0));
+            Assert.Equal("2026-01-01", (string)reply.Parameters(0)["filer_date"]);
+            Assert.Equal("2026-01-31", (string)reply.Parameters(0)["filer_date_end"]);
+        }
+
+        [Fact]
+        public void MakeindepotImageLinksTheStyleImages()
+        {
+            // the builder's script reads the supplier power view first
+            Reply reply = Ok(new { view_user_supplier = new[] { new { make_code = "M1", img_url = "m.jpg" } } }, "report.define.makeindepot.image", "filter_begdate=2026-01-01", "filter_enddate=2026-01-31");
+            Assert.Equal("http://localhost:8080/UploadFiles/styleimage/m.jpg", (string)reply.DataJson[0]["image_url"]);
+            Assert.Equal("2026-01-31", (string)reply.Parameters(0)["filter_enddate"]);
+        }
+
+        // ---- VIP reports and point exchange ----
+
+        [Fact]
+        public void VipAccountPMRanksTheTopCustomers()
+        {
+            Reply reply = Ok(null, "report.evrirex.vipaccount.select", "--query", "filter_present=false", "filter_group=false", "filter_salepm=5", "filter_begdate=2026-01-01", "filter_enddate=2026-01-31");
+            Assert.Contains("and isnull(b.states,0)<>-1", reply.Sql(0));
+            Assert.Contains("select top 5 ROW_NUMBER()over(order by b_nums desc)xuhao", reply.Sql(0));
+            Assert.Equal("2026-01-01", (string)reply.Parameters(0)["filter_begdate"]);
+            Assert.DoesNotContain("and isnull(b.states,0)<>-1", Ok(null, "report.evrirex.vipaccount.select", "--query", "filter_present=true", "filter_group=true").Sql(0));
+        }
+
+        [Fact]
+        public void VipCardmoneyReportsBalances()
+        {
+            Reply reply = Ok(new { vip_cardmoney = new[] { new { vipcode = "V1" } } }, "report.evrirex.vipbalance.select", "filter_begdate=2026-01-01", "filter_enddate=2026-01-31", "filter_text=V");
+            Assert.Contains("AND a.vipcode like '%'+@filter_text+'%'", reply.Sql(0));
+            Assert.Equal("V", (string)reply.Parameters(0)["filter_text"]);
+            Assert.NotNull(Message(reply));
+            Reply sub = Ok(null, "report.evrirex.vipbalance.sub", "vipuserid=9", "depotid=4", "filter_begdate=2026-01-01", "filter_enddate=2026-01-31");
+            Assert.Equal("9", (string)sub.Parameters(0)["vipuserid"]);
+            Assert.Null(Message(sub));
+        }
+
+        [Fact]
+        public void VipCentumTjPostsAnAuditedPlan()
+        {
+            Reply reply = Ok(new { u_vipcentumtj = new[] { new { id = "5", chk_sure = 1, sure = 0 } } }, "business.viptumtj.task.tjnum.sure", "id=5");
+            Assert.StartsWith("MERGE INTO s_followcentum AS aa", reply.Sql(2));
+            Assert.Equal("UPDATE u_vipcentumtj SET sure=@sure,chk=@chk,sureid=@sureid,surename=@surename,own=@own,suredate=@suredate WHERE id=@where_id", reply.Sql(3));
+            Assert.Equal(2, (int)reply.Parameters(3)["sure"]);
+            Assert.Equal("5", (string)reply.Parameters(3)["where_id"]);
+            Assert.Equal("单据未审核！", Host.Run(new { u_vipcentumtj = new[] { new { id = "5", chk_sure = 0, sure = 0 } } }, "business.viptumtj.task.tjnum.sure", "id=5").Error);
+            Assert.Equal("单据已登帐！", Host.Run(new { u_vipcentumtj = new[] { new { id = "5", chk_sure = 1, sure = 2 } } }, "business.viptumtj.task.tjnum.sure", "id=5").Error);
+            Assert.Equal("单据不存在！", Host.Run("business.viptumtj.task.tjnum.sure", "id=5").Error);
+        }
+
+        [Fact]
+        public void VipPointexChangeExchangesPointsForAGoods()
+        {
+            var vip = new { vip_user = new[] { new { id = "9", centum = 100, viptype_id = "VT" } }, view_skfs = new[] { new { name = "现金" } } };
+            Reply reply = Ok(vip, "business.vipjfchange.yhcstyle.centum.set", "vipuser_id=9", "centum=30", "clothing_id=33", "type=2001", "s_price=0", "user.Depot_Id=D1");
+            var insertRetail = reply.Statements.First(st => ((string)st["Sql"]).StartsWith("INSERT INTO u_retail "));
+            Assert.Equal("D1", (string)insertRetail["Parameters"]["depot_id"]);
+            Assert.Equal(-30m, (decimal)reply.Statements.First(st => ((string)st["Sql"]).StartsWith("INSERT INTO vip_centum"))["Parameters"]["centum"]);
+            Assert.Contains(reply.Statements, st => ((string)st["Sql"]).StartsWith("INSERT INTO u_retailsub") && (string)st["Parameters"]["clothing_id"] == "33");
+            Assert.Equal("COMMIT TRANSACTION", reply.Sql(reply.Statements.Length - 1));
+
+            Reply extra = Ok(vip, "business.vipjfchange.yhcstyle.centum.set", "vipuser_id=9", "centum=30", "type=2001", "s_price=5");
+            Assert.DoesNotContain(extra.Statements, st => ((string)st["Sql"]).StartsWith("INSERT INTO u_retail "));
+            Assert.Equal("现金", (string)extra.Statements.Last(st => ((string)st["Sql"]).StartsWith("INSERT INTO u_retailskfs"))["Parameters"]["skfs_name"]);
+
+            Assert.Equal("会员积分小于允许兑换积分，不允许此操作！", Host.Run(vip, "business.vipjfchange.yhcstyle.centum.set", "vipuser_id=9", "centum=300", "s_price=0").Error);
+            Assert.Equal("兑换积分不能小于0，不允许此操作！", Host.Run(vip, "business.vipjfchange.yhcstyle.centum.set", "vipuser_id=9", "centum=-1", "s_price=0").Error);
+            Assert.Equal("会员不存在，不允许此操作！", Host.Run("business.vipjfchange.yhcstyle.centum.judge", "vipuser_id=9", "centum=1").Error);
+            Ok(vip, "business.vipjfchange.yhcstyle.centum.judge", "vipuser_id=9", "centum=100");
+        }
+
+        [Fact]
+        public void VipPointexChangeBuildsAnOrder()
+        {
+            Reply order = Ok(null, "business.yhcorder.item.add", "vipuser_id=0", "selltype=订货单", "viptype_id=VT", "spsums=8");
+            string id = Message(order);
+            Assert.Equal("DELETE FROM u_order WHERE id=@id", order.Sql(0));
+            var insert = order.Statements.Last();
+            Assert.StartsWith("INSERT INTO u_order ", (string)insert["Sql"]);
+            Assert.Equal(id, (string)insert["Parameters"]["id"]);
+            Assert.Equal(JValue.CreateNull(), insert["Parameters"]["vipuser_id"]);
+
+            Reply sub = Ok(new { b_clothing = new[] { new { clothing_id = "33", style_id = "44", x_price = 10 } } }, "business.viporder.sub.save", "code=O1", "s_price=5", "clothing_id=33");
+            Assert.Equal(5.0, (double)sub.Parameters(0)["price"]);
+            Assert.Equal("44", (string)sub.Parameters(3)["style_id"]);
+            Assert.Contains("INSERT INTO u_orderemp(id,code,emp_id,sums)", sub.Sql(4));
+            Assert.Equal("销售单号不能为空！", Host.Run("business.viporder.sub.save", "s_price=5").Error);
+
+            Reply staff = Ok(null, "business.order.yhcemployee.add", "code=O1", "spsums=10", "data=[{\"id\":\"E1\",\"value\":\"甲\"},{\"id\":\"E2\",\"value\":\"乙\"},{\"id\":\"E3\",\"value\":\"丙\"}]");
+            Assert.Equal("甲,乙,丙", staff.Data);
+            var fees = staff.Statements.Where(st => ((string)st["Sql"]).StartsWith("INSERT INTO u_orderemp")).ToList();
+            Assert.Equal(new[] { 3.33m, 3.33m, 3.34m }, fees.Select(st => (decimal)st["Parameters"]["fee"]));
+            Assert.All(fees, st => Assert.Equal("O1", (string)st["Parameters"]["code"]));
+            Assert.Equal("DELETE FROM u_order WHERE code=@code", Ok(null, "business.yhcorder.item.delete", "code=O1").Sql(0));
+        }
+
+        [Fact]
+        public void VipPointexChangeLooksUpMembersStaffAndPayments()
+        {
+            Reply member = Ok(new { vip_user = new[] { new { id = "9", viptype_id = "VT" } } }, "report.evrirex.vippointchange.vipmessage", "vipmessage=138", "styleid=S1", "user.Depot_Id=D1");
+            Assert.Equal("138", (string)member.Parameters(0)["vipmessage"]);
+            Assert.Equal("VT", (string)member.Parameters(2)["vipid"]);
+            Assert.Equal("D1", (string)member.Parameters(2)["depotid"]);
+            Assert.Contains("aa.styleid like '%'+@styleid+'%'", member.Sql(2));
+
+            Reply staff = Ok(new JObject { ["#one"] = JArray.FromObject(new[] { new { name = "A" } }), ["#others"] = JArray.FromObject(new[] { new { name = "B" } }) }, "report.evrirex.searchallassissant.like", "code=1", "user.Depot_Id=D1");
+            Assert.Equal("A", (string)staff.DataJson[0]["name"]);
+            Assert.Equal("B", (string)JArray.Parse(Message(staff))[0]["name"]);
+            Assert.Equal("1", (string)Ok(null, "report.evrirex.searchalltype.collecttype", "money=1").Parameters(0)["money"]);
+            Assert.Equal("1", (string)Ok(null, "report.evrirex.searchalltype.collecttypeback", "money=1").Parameters(0)["money"]);
+            Assert.Equal("C1", (string)Ok(null, "business.vipjfchange.yhcstyle.centum.collecttype", "code=C1").Parameters(0)["orderid"]);
+            Assert.Equal("D1", (string)Ok(null, "report.evrirex.searchallassissant.select", "user.Depot_Id=D1").Parameters(0)["depotid"]);
+            Assert.Equal("33", (string)Ok(null, "business.viporder.style.select", "clothing_id=33").Parameters(0)["clothing_id"]);
+        }
     }
 }
