@@ -40,14 +40,17 @@ namespace Cloud.Public
 
 namespace Cloud.Public.BusinessLogic.domain
 {
-    /// <summary>Refreshes a bill's totals (quantity and amounts) from its lines.</summary>
+    /// <summary>Refreshes a bill's header totals (znums and the spsums, jcsums, xpsums, jpsums
+    /// amounts, as the bills' readers name them) from its lines.</summary>
     public class BLRefreshSummary
     {
         void Refresh(DbFactory db, string table, string id)
         {
-            db.Execute(string.Format(@"UPDATE a SET a.nums = ISNULL(b.nums,0), a.sums = ISNULL(b.sums,0)
+            db.Execute(string.Format(@"UPDATE a SET a.znums = ISNULL(b.znums,0), a.spsums = ISNULL(b.spsums,0), a.jcsums = ISNULL(b.jcsums,0),
+    a.xpsums = ISNULL(b.xpsums,0), a.jpsums = ISNULL(b.jpsums,0)
 FROM dbo.{0} a
-LEFT JOIN (SELECT code, SUM(nums) AS nums, SUM(nums*s_price) AS sums FROM dbo.{0}sub WHERE code=@id GROUP BY code) b ON b.code = a.id
+LEFT JOIN (SELECT code, SUM(nums) AS znums, SUM(nums*s_price) AS spsums, SUM(nums*j_cost) AS jcsums, SUM(nums*x_price) AS xpsums,
+    SUM(nums*j_price) AS jpsums FROM dbo.{0}sub WHERE code=@id GROUP BY code) b ON b.code = a.id
 WHERE a.id = @id", table), new { id });
         }
 
