@@ -15,7 +15,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
             {
                     DA1301034 da = new DA1301034();
                     int recordcount = 0;
-                    entity.Data = da.QueryData(ndb, self.Params, recordcount);
+                    entity.Data = da.QueryData(ndb, self.Params, ref recordcount);
                     entity.RecordCount = recordcount;
             }
             return entity;

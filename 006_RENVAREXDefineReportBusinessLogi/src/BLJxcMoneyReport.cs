@@ -924,7 +924,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string depot_id = model.GetString("depot_id");//店铺id
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryIndepotSubDepotSum(db
-                        , new { depot_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
                 if (ftype == "按款式汇总")
@@ -932,7 +932,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string style_id = model.GetString("style_id");//款式id
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryIndepotSubStyleSum(db
-                        , new { style_id, stime, etime }
+                        , new { filter_style = style_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
                 if (ftype == "按款色汇总")
@@ -941,7 +941,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string color_id = model.GetString("color_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryIndepotSubStyleColorSum(db
-                        , new { style_id, color_id, stime, etime }
+                        , new { filter_style = style_id, filter_color = color_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -954,7 +954,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string size_id = model.GetString("size_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryIndepotSubClothingSum(db
-                        , new { style_id, color_id, size_id, stime, etime }
+                        , new { filter_style = style_id, filter_color = color_id, filter_size = size_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -964,7 +964,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string style_id = model.GetString("style_id");//款式id
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryIndepotSubDepotStyleSum(db
-                        , new { depot_id, style_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_style = style_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -975,7 +975,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string color_id = model.GetString("color_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryIndepotSubDepotStyleColorSum(db
-                        , new { depot_id, style_id, color_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_style = style_id, filter_color = color_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -987,7 +987,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string size_id = model.GetString("size_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryIndepotSubDepotClothingSum(db
-                        , new { depot_id, style_id, color_id, size_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_style = style_id, filter_color = color_id, filter_size = size_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
             }
@@ -1012,7 +1012,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string depot_id = model.GetString("depot_id");//店铺id
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryMoveSubDepotSum(db
-                        , new { depot_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
                 if (ftype == "按款式汇总")
@@ -1020,7 +1020,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string style_id = model.GetString("style_id");//款式id
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryMoveSubStyleSum(db
-                        , new { style_id, stime, etime }
+                        , new { filter_style = style_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
                 if (ftype == "按款色汇总")
@@ -1029,7 +1029,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string color_id = model.GetString("color_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryMoveSubStyleColorSum(db
-                        , new { style_id, color_id, stime, etime }
+                        , new { filter_style = style_id, filter_color = color_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -1040,7 +1040,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string size_id = model.GetString("size_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryMoveSubClothingSum(db
-                        , new { style_id, color_id, size_id, stime, etime }
+                        , new { filter_style = style_id, filter_color = color_id, filter_size = size_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -1050,7 +1050,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string style_id = model.GetString("style_id");//款式id
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryMoveSubDepotStyleSum(db
-                        , new { depot_id, style_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_style = style_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -1061,7 +1061,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string color_id = model.GetString("color_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryMoveSubDepotStyleColorSum(db
-                        , new { depot_id, style_id, color_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_style = style_id, filter_color = color_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -1073,7 +1073,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string size_id = model.GetString("size_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryMoveSubDepotClothingSum(db
-                        , new { depot_id, style_id, color_id, size_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_style = style_id, filter_color = color_id, filter_size = size_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
             }
@@ -1098,7 +1098,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string depot_id = model.GetString("depot_id");//店铺id
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.querySellSubDepotSum(db
-                        , new { depot_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
                 if (ftype == "按款式汇总")
@@ -1106,7 +1106,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string style_id = model.GetString("style_id");//款式id
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.querySellSubStyleSum(db
-                        , new { style_id, stime, etime }
+                        , new { filter_style = style_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
                 if (ftype == "按款色汇总")
@@ -1115,7 +1115,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string color_id = model.GetString("color_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.querySellSubStyleColorSum(db
-                        , new { style_id, color_id, stime, etime }
+                        , new { filter_style = style_id, filter_color = color_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -1126,7 +1126,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string size_id = model.GetString("size_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.querySellSubClothingSum(db
-                        , new { style_id, color_id, size_id, stime, etime }
+                        , new { filter_style = style_id, filter_color = color_id, filter_size = size_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -1136,7 +1136,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string style_id = model.GetString("style_id");//款式id
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.querySellSubDepotStyleSum(db
-                        , new { depot_id, style_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_style = style_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -1147,7 +1147,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string color_id = model.GetString("color_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.querySellSubDepotStyleColorSum(db
-                        , new { depot_id, style_id, color_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_style = style_id, filter_color = color_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -1159,7 +1159,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string size_id = model.GetString("size_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.querySellSubDepotClothingSum(db
-                        , new { depot_id, style_id, color_id, size_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_style = style_id, filter_color = color_id, filter_size = size_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
             }
@@ -1184,7 +1184,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string depot_id = model.GetString("depot_id");//店铺id
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryOutindentSubDepotSum(db
-                        , new { depot_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
                 if (ftype == "按款式汇总")
@@ -1192,7 +1192,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string style_id = model.GetString("style_id");//款式id
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryOutindentSubStyleSum(db
-                        , new { style_id, stime, etime }
+                        , new { filter_style = style_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
                 if (ftype == "按款色汇总")
@@ -1201,7 +1201,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string color_id = model.GetString("color_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryOutindentSubStyleColorSum(db
-                        , new { style_id, color_id, stime, etime }
+                        , new { filter_style = style_id, filter_color = color_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -1212,7 +1212,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string size_id = model.GetString("size_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryOutindentSubClothingSum(db
-                        , new { style_id, color_id, size_id, stime, etime }
+                        , new { filter_style = style_id, filter_color = color_id, filter_size = size_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -1222,7 +1222,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string style_id = model.GetString("style_id");//款式id
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryOutindentSubDepotStyleSum(db
-                        , new { depot_id, style_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_style = style_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -1233,7 +1233,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string color_id = model.GetString("color_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryOutindentSubDepotStyleColorSum(db
-                        , new { depot_id, style_id, color_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_style = style_id, filter_color = color_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -1245,7 +1245,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string size_id = model.GetString("size_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryOutindentSubDepotClothingSum(db
-                        , new { depot_id, style_id, color_id, size_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_style = style_id, filter_color = color_id, filter_size = size_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
             }
@@ -1270,7 +1270,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string depot_id = model.GetString("depot_id");//店铺id
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryMsellSubDepotSum(db
-                        , new { depot_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
                 if (ftype == "按款式汇总")
@@ -1278,7 +1278,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string style_id = model.GetString("style_id");//款式id
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryMsellSubStyleSum(db
-                        , new { style_id, stime, etime }
+                        , new { filter_style = style_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
                 if (ftype == "按款色汇总")
@@ -1287,7 +1287,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string color_id = model.GetString("color_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryMsellSubStyleColorSum(db
-                        , new { style_id, color_id, stime, etime }
+                        , new { filter_style = style_id, filter_color = color_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -1298,7 +1298,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string size_id = model.GetString("size_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryMsellSubClothingSum(db
-                        , new { style_id, color_id, size_id, stime, etime }
+                        , new { filter_style = style_id, filter_color = color_id, filter_size = size_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -1308,7 +1308,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string style_id = model.GetString("style_id");//款式id
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryMsellSubDepotStyleSum(db
-                        , new { depot_id, style_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_style = style_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -1319,7 +1319,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string color_id = model.GetString("color_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryMsellSubDepotStyleColorSum(db
-                        , new { depot_id, style_id, color_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_style = style_id, filter_color = color_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -1331,7 +1331,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string size_id = model.GetString("size_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryMsellSubDepotClothingSum(db
-                        , new { depot_id, style_id, color_id, size_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_style = style_id, filter_color = color_id, filter_size = size_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
             }
@@ -1357,7 +1357,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string depot_id = model.GetString("depot_id");//店铺id
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.querySellDepotSum(db
-                        , new { depot_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
                 if (ftype == "按款色汇总")
@@ -1366,7 +1366,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string color_id = model.GetString("color_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.querySellStyleColorSum(db
-                        , new { style_id, color_id, stime, etime }
+                        , new { filter_style = style_id, filter_color = color_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
                 if (ftype == "按款式汇总")
@@ -1374,7 +1374,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string style_id = model.GetString("style_id");//款式id
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.querySellStyleSum(db
-                        , new { style_id, stime, etime }
+                        , new { filter_style = style_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
                 if (ftype == "按款号汇总")
@@ -1384,7 +1384,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string size_id = model.GetString("size_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.querySellClothingSum(db
-                        , new { style_id, color_id, size_id, stime, etime }
+                        , new { filter_style = style_id, filter_color = color_id, filter_size = size_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -1394,7 +1394,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string style_id = model.GetString("style_id");//款式id
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.querySellDepotStyleSum(db
-                        , new { depot_id, style_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_style = style_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -1405,7 +1405,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string color_id = model.GetString("color_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.querySellDepotStyleColorSum(db
-                        , new { depot_id, style_id, color_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_style = style_id, filter_color = color_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -1417,7 +1417,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string size_id = model.GetString("size_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.querySellDepotClothingSum(db
-                        , new { depot_id, style_id, color_id, size_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_style = style_id, filter_color = color_id, filter_size = size_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
             }
@@ -1442,7 +1442,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string depot_id = model.GetString("depot_id");//店铺id
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryOutindentDepotSum(db
-                        , new { depot_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
                 if (ftype == "按款式汇总")
@@ -1450,7 +1450,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string style_id = model.GetString("style_id");//款式id
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryOutindentStyleSum(db
-                        , new { style_id, stime, etime }
+                        , new { filter_style = style_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
                 if (ftype == "按款色汇总")
@@ -1459,7 +1459,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string color_id = model.GetString("color_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryOutindentStyleColorSum(db
-                        , new { style_id, color_id, stime, etime }
+                        , new { filter_style = style_id, filter_color = color_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -1470,7 +1470,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string size_id = model.GetString("size_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryOutindentStyleNumSum(db
-                        , new { style_id, color_id, size_id, stime, etime }
+                        , new { filter_style = style_id, filter_color = color_id, filter_size = size_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -1480,7 +1480,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string style_id = model.GetString("style_id");//款式id
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryOutindentDepotStyleSum(db
-                        , new { depot_id, style_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_style = style_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -1491,7 +1491,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string color_id = model.GetString("color_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryOutindentDepotStyleColorSum(db
-                        , new { depot_id, style_id, color_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_style = style_id, filter_color = color_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -1503,7 +1503,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string size_id = model.GetString("size_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryOutindentDepotClothingSum(db
-                        , new { depot_id, style_id, color_id, size_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_style = style_id, filter_color = color_id, filter_size = size_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
             }
@@ -1528,7 +1528,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string depot_id = model.GetString("depot_id");//店铺id
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryRetailSubDepotSum(db
-                        , new { depot_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
                 if (ftype == "按款式汇总")
@@ -1536,7 +1536,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string style_id = model.GetString("style_id");//款式id
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryRetailSubStyleSum(db
-                        , new { style_id, stime, etime }
+                        , new { filter_style = style_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
                 if (ftype == "按款色汇总")
@@ -1545,7 +1545,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string color_id = model.GetString("color_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryRetailSubStyleColorSum(db
-                        , new { style_id, color_id, stime, etime }
+                        , new { filter_style = style_id, filter_color = color_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -1556,7 +1556,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string size_id = model.GetString("size_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryRetailSubClothingSum(db
-                        , new { style_id, color_id, size_id, stime, etime }
+                        , new { filter_style = style_id, filter_color = color_id, filter_size = size_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -1566,7 +1566,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string style_id = model.GetString("style_id");//款式id
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryRetailSubDepotStyleSum(db
-                        , new { depot_id, style_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_style = style_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -1577,7 +1577,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string color_id = model.GetString("color_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryRetailSubDepotStyleColorSum(db
-                        , new { depot_id, style_id, color_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_style = style_id, filter_color = color_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -1589,7 +1589,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string size_id = model.GetString("size_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryRetailSubDepotClothingSum(db
-                        , new { depot_id, style_id, color_id, size_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_style = style_id, filter_color = color_id, filter_size = size_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
             }
@@ -1614,7 +1614,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string depot_id = model.GetString("depot_id");//店铺id
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryOutdepotSubDepotSum(db
-                        , new { depot_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
                 if (ftype == "按款式汇总")
@@ -1622,7 +1622,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string style_id = model.GetString("style_id");//款式id
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryOutdepotSubStyleSum(db
-                        , new { style_id, stime, etime }
+                        , new { filter_style = style_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
                 if (ftype == "按款色汇总")
@@ -1631,7 +1631,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string color_id = model.GetString("color_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryOutdepotSubStyleColorSum(db
-                        , new { style_id, color_id, stime, etime }
+                        , new { filter_style = style_id, filter_color = color_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -1642,7 +1642,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string size_id = model.GetString("size_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryOutdepotSubClothingSum(db
-                        , new { style_id, color_id, size_id, stime, etime }
+                        , new { filter_style = style_id, filter_color = color_id, filter_size = size_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -1652,7 +1652,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string style_id = model.GetString("style_id");//款式id
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryOutdepotSubDepotStyleSum(db
-                        , new { depot_id, style_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_style = style_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -1663,7 +1663,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string color_id = model.GetString("color_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryOutdepotSubDepotStyleColorSum(db
-                        , new { depot_id, style_id, color_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_style = style_id, filter_color = color_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -1675,7 +1675,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string size_id = model.GetString("size_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryOutdepotSubDepotClothingSum(db
-                        , new { depot_id, style_id, color_id, size_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_style = style_id, filter_color = color_id, filter_size = size_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
             }
@@ -1700,7 +1700,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string depot_id = model.GetString("depot_id");//店铺id
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryInventorySubDepotSum(db
-                        , new { depot_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
                 if (ftype == "按款式汇总")
@@ -1708,7 +1708,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string style_id = model.GetString("style_id");//款式id
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryInventorySubStyleSum(db
-                        , new { style_id, stime, etime }
+                        , new { filter_style = style_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
                 if (ftype == "按款色汇总")
@@ -1717,7 +1717,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string color_id = model.GetString("color_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryInventorySubStyleColorSum(db
-                        , new { style_id, color_id, stime, etime }
+                        , new { filter_style = style_id, filter_color = color_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -1728,7 +1728,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string size_id = model.GetString("size_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryInventorySubStyleNumSum(db
-                        , new { style_id, color_id, size_id, stime, etime }
+                        , new { filter_style = style_id, filter_color = color_id, filter_size = size_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -1738,7 +1738,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string style_id = model.GetString("style_id");//款式id
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryInventorySubDepotStyleSum(db
-                        , new { depot_id, style_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_style = style_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -1749,7 +1749,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string color_id = model.GetString("color_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryInventorySubDepotStyleColorSum(db
-                        , new { depot_id, style_id, color_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_style = style_id, filter_color = color_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -1761,7 +1761,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string size_id = model.GetString("size_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryInventorySubDepotStyleNumSum(db
-                        , new { depot_id, style_id, color_id, size_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_style = style_id, filter_color = color_id, filter_size = size_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
             }
@@ -1786,7 +1786,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string depot_id = model.GetString("depot_id");//店铺id
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryZtStockSubDepotSum(db
-                        , new { depot_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
                 if (ftype == "按款式汇总")
@@ -1794,7 +1794,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string style_id = model.GetString("style_id");//款式id
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryZtStockSubStyleSum(db
-                        , new { style_id, stime, etime }
+                        , new { filter_style = style_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
                 if (ftype == "按款色汇总")
@@ -1803,7 +1803,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string color_id = model.GetString("color_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryZtStockSubStyleColorSum(db
-                        , new { style_id, color_id, stime, etime }
+                        , new { filter_style = style_id, filter_color = color_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -1814,7 +1814,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string size_id = model.GetString("size_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryZtStockSubClothingSum(db
-                        , new { style_id, color_id, size_id, stime, etime }
+                        , new { filter_style = style_id, filter_color = color_id, filter_size = size_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -1824,7 +1824,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string style_id = model.GetString("style_id");//款式id
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryZtStockSubDepotStyleSum(db
-                        , new { depot_id, style_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_style = style_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -1835,7 +1835,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string color_id = model.GetString("color_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryZtStockSubDepotStyleColorSum(db
-                        , new { depot_id, style_id, color_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_style = style_id, filter_color = color_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
 
@@ -1847,7 +1847,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string size_id = model.GetString("size_id");
                     DAJxcReport dao = new DAJxcReport();
                     ret.Data = dao.queryZtStockSubDepotClothingSum(db
-                        , new { depot_id, style_id, color_id, size_id, stime, etime }
+                        , new { filter_depot = depot_id, filter_style = style_id, filter_color = color_id, filter_size = size_id, filter_begdate = stime, filter_enddate = etime }
                         , self.Params);
                 }
             }

@@ -1147,26 +1147,26 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     DAJxcReport reportSql = new DAJxcReport();
                     // The begin and end dates come from the report filter, not the row, so the
                     // detail covers the same period as the summary.
-                    data.Data = reportSql.queryIndepotSubDepotSum(rpt, new { depotid = depotid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryIndepotSubDepotSum(rpt, new { filter_depot = depotid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按结算方汇总")
                 {
                     string merchantid = jsdata.GetString("merchant_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryIndepotSubMerchantSum(rpt, new { merchantid = merchantid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryIndepotSubMerchantSum(rpt, new { filter_merchant = merchantid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按款式汇总")
                 {
                     string styleid = jsdata.GetString("style_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryIndepotSubStyleSum(rpt, new { styleid = styleid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryIndepotSubStyleSum(rpt, new { filter_style = styleid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按款色汇总")
                 {
                     string styleid = jsdata.GetString("style_id");
                     string colorid = jsdata.GetString("color_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryIndepotSubStyleColorSum(rpt, new { styleid = styleid, colorid = colorid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryIndepotSubStyleColorSum(rpt, new { filter_style = styleid, filter_color = colorid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按款号汇总")
                 {
@@ -1174,14 +1174,14 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryIndepotSubClothingSum(rpt, new { styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryIndepotSubClothingSum(rpt, new { filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按店铺+款式汇总")
                 {
                     string depotid = jsdata.GetString("depot_id");
                     string styleid = jsdata.GetString("style_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryIndepotSubDepotStyleSum(rpt, new { depotid = depotid, styleid = styleid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryIndepotSubDepotStyleSum(rpt, new { filter_depot = depotid, filter_style = styleid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按店铺+款色汇总")
                 {
@@ -1189,7 +1189,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string styleid = jsdata.GetString("style_id");
                     string colorid = jsdata.GetString("color_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryIndepotSubDepotStyleColorSum(rpt, new { depotid = depotid, styleid = styleid, colorid = colorid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryIndepotSubDepotStyleColorSum(rpt, new { filter_depot = depotid, filter_style = styleid, filter_color = colorid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按店铺+款号汇总")
                 {
@@ -1198,7 +1198,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryIndepotSubDepotClothingSum(rpt, new { depotid = depotid, styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryIndepotSubDepotClothingSum(rpt, new { filter_depot = depotid, filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
 
                 if (filter_dtype == "按结算方+款号汇总")
@@ -1208,7 +1208,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryIndepotSubMerchantClothingSum(rpt, new { merchantid = merchantid, styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryIndepotSubMerchantClothingSum(rpt, new { filter_merchant = merchantid, filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按省份+款号汇总")
                 {
@@ -1217,7 +1217,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryIndepotSubProvinceClothingSum(rpt, new { st_province = st_province, styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryIndepotSubProvinceClothingSum(rpt, new { filter_province = st_province, filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
 
                 if (filter_dtype == "按店铺+季节汇总")
@@ -1226,7 +1226,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string depotid = jsdata.GetString("depot_id");
 
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryIndepotSubDepotSeasonSum(rpt, new { st_month = st_month, depotid = depotid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryIndepotSubDepotSeasonSum(rpt, new { filter_season = st_month, filter_depot = depotid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按年份+款式大类汇总")
                 {
@@ -1234,7 +1234,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string st_dl = jsdata.GetString("st_dl");
 
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryIndepotSubDepotYearSum(rpt, new { st_year = st_year, st_dl = st_dl, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryIndepotSubDepotYearSum(rpt, new { st_year = st_year, st_dl = st_dl, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
             }
             return data;
@@ -1256,26 +1256,26 @@ namespace RENVAREX.DefineReport.BusinessLogic
                 {
                     string depotid = jsdata.GetString("depot_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryMoveSubDepotSum(rpt, new { depotid = depotid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryMoveSubDepotSum(rpt, new { filter_depot = depotid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按结算方汇总")
                 {
                     string merchantid = jsdata.GetString("merchant_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryMoveSubMerchantSum(rpt, new { merchantid = merchantid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryMoveSubMerchantSum(rpt, new { filter_merchant = merchantid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按款式汇总")
                 {
                     string styleid = jsdata.GetString("style_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryMoveSubStyleSum(rpt, new { styleid = styleid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryMoveSubStyleSum(rpt, new { filter_style = styleid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按款色汇总")
                 {
                     string styleid = jsdata.GetString("style_id");
                     string colorid = jsdata.GetString("color_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryMoveSubStyleColorSum(rpt, new { styleid = styleid, colorid = colorid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryMoveSubStyleColorSum(rpt, new { filter_style = styleid, filter_color = colorid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按款号汇总")
                 {
@@ -1283,14 +1283,14 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryMoveSubClothingSum(rpt, new { styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryMoveSubClothingSum(rpt, new { filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按店铺+款式汇总")
                 {
                     string depotid = jsdata.GetString("depot_id");
                     string styleid = jsdata.GetString("style_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryMoveSubDepotStyleSum(rpt, new { depotid = depotid, styleid = styleid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryMoveSubDepotStyleSum(rpt, new { filter_depot = depotid, filter_style = styleid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按店铺+款色汇总")
                 {
@@ -1298,7 +1298,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string styleid = jsdata.GetString("style_id");
                     string colorid = jsdata.GetString("color_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryMoveSubDepotStyleColorSum(rpt, new { depotid = depotid, styleid = styleid, colorid = colorid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryMoveSubDepotStyleColorSum(rpt, new { filter_depot = depotid, filter_style = styleid, filter_color = colorid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按店铺+款号汇总")
                 {
@@ -1307,7 +1307,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryMoveSubDepotClothingSum(rpt, new { depotid = depotid, styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryMoveSubDepotClothingSum(rpt, new { filter_depot = depotid, filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
 
                 if (filter_dtype == "按结算方+款号汇总")
@@ -1317,7 +1317,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryMoveSubMerchantClothingSum(rpt, new { merchantid = merchantid, styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryMoveSubMerchantClothingSum(rpt, new { filter_merchant = merchantid, filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按省份+款号汇总")
                 {
@@ -1326,7 +1326,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryMoveSubProvinceClothingSum(rpt, new { st_province = st_province, styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryMoveSubProvinceClothingSum(rpt, new { filter_province = st_province, filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
 
                 if (filter_dtype == "按店铺+季节汇总")
@@ -1335,7 +1335,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string st_month = jsdata.GetString("st_month");
 
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryMoveSubDepotSeasonSum(rpt, new { depotid = depotid, st_month = st_month, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryMoveSubDepotSeasonSum(rpt, new { filter_depot = depotid, filter_season = st_month, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按年份+款式大类汇总")
                 {
@@ -1343,7 +1343,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string st_dl = jsdata.GetString("st_dl");
 
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryMoveSubDepotYearSum(rpt, new { st_year = st_year, st_dl = st_dl, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryMoveSubDepotYearSum(rpt, new { st_year = st_year, st_dl = st_dl, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
             }
             return data;
@@ -1365,26 +1365,26 @@ namespace RENVAREX.DefineReport.BusinessLogic
                 {
                     string depotid = jsdata.GetString("depot_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.querySellSubDepotSum(rpt, new { depotid = depotid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.querySellSubDepotSum(rpt, new { filter_depot = depotid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按结算方汇总")
                 {
                     string merchantid = jsdata.GetString("merchant_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.querySellSubMerchantSum(rpt, new { merchantid = merchantid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.querySellSubMerchantSum(rpt, new { filter_merchant = merchantid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按款式汇总")
                 {
                     string styleid = jsdata.GetString("style_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.querySellSubStyleSum(rpt, new { styleid = styleid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.querySellSubStyleSum(rpt, new { filter_style = styleid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按款色汇总")
                 {
                     string styleid = jsdata.GetString("style_id");
                     string colorid = jsdata.GetString("color_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.querySellSubStyleColorSum(rpt, new { styleid = styleid, colorid = colorid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.querySellSubStyleColorSum(rpt, new { filter_style = styleid, filter_color = colorid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按款号汇总")
                 {
@@ -1392,14 +1392,14 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.querySellSubClothingSum(rpt, new { styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.querySellSubClothingSum(rpt, new { filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按店铺+款式汇总")
                 {
                     string depotid = jsdata.GetString("depot_id");
                     string styleid = jsdata.GetString("style_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.querySellSubDepotStyleSum(rpt, new { depotid = depotid, styleid = styleid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.querySellSubDepotStyleSum(rpt, new { filter_depot = depotid, filter_style = styleid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按店铺+款色汇总")
                 {
@@ -1407,7 +1407,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string styleid = jsdata.GetString("style_id");
                     string colorid = jsdata.GetString("color_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.querySellSubDepotStyleColorSum(rpt, new { depotid = depotid, styleid = styleid, colorid = colorid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.querySellSubDepotStyleColorSum(rpt, new { filter_depot = depotid, filter_style = styleid, filter_color = colorid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按店铺+款号汇总")
                 {
@@ -1416,7 +1416,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.querySellSubDepotClothingSum(rpt, new { depotid = depotid, styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.querySellSubDepotClothingSum(rpt, new { filter_depot = depotid, filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
 
                 if (filter_dtype == "按结算方+款号汇总")
@@ -1426,7 +1426,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.querySellSubMerchantClothingSum(rpt, new { merchantid = merchantid, styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.querySellSubMerchantClothingSum(rpt, new { filter_merchant = merchantid, filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按省份+款号汇总")
                 {
@@ -1435,7 +1435,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.querySellSubProvinceClothingSum(rpt, new { st_province = st_province, styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.querySellSubProvinceClothingSum(rpt, new { filter_province = st_province, filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
 
                 if (filter_dtype == "按店铺+季节汇总")
@@ -1444,7 +1444,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string st_month = jsdata.GetString("st_month");
 
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.querySellSubDepotSeasonSum(rpt, new { depotid = depotid, st_month = st_month, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.querySellSubDepotSeasonSum(rpt, new { filter_depot = depotid, filter_season = st_month, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按年份+款式大类汇总")
                 {
@@ -1452,7 +1452,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string st_dl = jsdata.GetString("st_dl");
 
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.querySellSubDepotYearSum(rpt, new { st_year = st_year, st_dl = st_dl, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.querySellSubDepotYearSum(rpt, new { st_year = st_year, st_dl = st_dl, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
             }
             return data;
@@ -1474,26 +1474,26 @@ namespace RENVAREX.DefineReport.BusinessLogic
                 {
                     string depotid = jsdata.GetString("depot_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryOutindentSubDepotSum(rpt, new { depotid = depotid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryOutindentSubDepotSum(rpt, new { filter_depot = depotid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按结算方汇总")
                 {
                     string merchantid = jsdata.GetString("merchant_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryOutindentSubMerchantSum(rpt, new { merchantid = merchantid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryOutindentSubMerchantSum(rpt, new { filter_merchant = merchantid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按款式汇总")
                 {
                     string styleid = jsdata.GetString("style_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryOutindentSubStyleSum(rpt, new { styleid = styleid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryOutindentSubStyleSum(rpt, new { filter_style = styleid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按款色汇总")
                 {
                     string styleid = jsdata.GetString("style_id");
                     string colorid = jsdata.GetString("color_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryOutindentSubStyleColorSum(rpt, new { styleid = styleid, colorid = colorid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryOutindentSubStyleColorSum(rpt, new { filter_style = styleid, filter_color = colorid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按款号汇总")
                 {
@@ -1501,14 +1501,14 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryOutindentSubClothingSum(rpt, new { styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryOutindentSubClothingSum(rpt, new { filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按店铺+款式汇总")
                 {
                     string depotid = jsdata.GetString("depot_id");
                     string styleid = jsdata.GetString("style_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryOutindentSubDepotStyleSum(rpt, new { depotid = depotid, styleid = styleid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryOutindentSubDepotStyleSum(rpt, new { filter_depot = depotid, filter_style = styleid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按店铺+款色汇总")
                 {
@@ -1516,7 +1516,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string styleid = jsdata.GetString("style_id");
                     string colorid = jsdata.GetString("color_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryOutindentSubDepotStyleColorSum(rpt, new { depotid = depotid, styleid = styleid, colorid = colorid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryOutindentSubDepotStyleColorSum(rpt, new { filter_depot = depotid, filter_style = styleid, filter_color = colorid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按店铺+款号汇总")
                 {
@@ -1525,7 +1525,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryOutindentSubDepotClothingSum(rpt, new { depotid = depotid, styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryOutindentSubDepotClothingSum(rpt, new { filter_depot = depotid, filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
 
                 if (filter_dtype == "按结算方+款号汇总")
@@ -1535,7 +1535,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryOutindentSubMerchantClothingSum(rpt, new { merchantid = merchantid, styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryOutindentSubMerchantClothingSum(rpt, new { filter_merchant = merchantid, filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按省份+款号汇总")
                 {
@@ -1544,7 +1544,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryOutindentSubProvinceClothingSum(rpt, new { st_province = st_province, styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryOutindentSubProvinceClothingSum(rpt, new { filter_province = st_province, filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
 
 
@@ -1555,7 +1555,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string st_month = jsdata.GetString("st_month");
 
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryOutindentSubDepotSeasonSum(rpt, new { depotid = depotid, st_month = st_month, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryOutindentSubDepotSeasonSum(rpt, new { filter_depot = depotid, filter_season = st_month, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按年份+款式大类汇总")
                 {
@@ -1563,7 +1563,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string st_dl = jsdata.GetString("st_dl");
 
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryOutindentSubDepotYearSum(rpt, new { st_year = st_year, st_dl = st_dl, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryOutindentSubDepotYearSum(rpt, new { st_year = st_year, st_dl = st_dl, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
             }
             return data;
@@ -1585,26 +1585,26 @@ namespace RENVAREX.DefineReport.BusinessLogic
                 {
                     string depotid = jsdata.GetString("depot_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryMsellSubDepotSum(rpt, new { depotid = depotid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryMsellSubDepotSum(rpt, new { filter_depot = depotid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按结算方汇总")
                 {
                     string merchantid = jsdata.GetString("merchant_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryMsellSubMerchantSum(rpt, new { merchantid = merchantid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryMsellSubMerchantSum(rpt, new { filter_merchant = merchantid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按款式汇总")
                 {
                     string styleid = jsdata.GetString("style_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryMsellSubStyleSum(rpt, new { styleid = styleid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryMsellSubStyleSum(rpt, new { filter_style = styleid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按款色汇总")
                 {
                     string styleid = jsdata.GetString("style_id");
                     string colorid = jsdata.GetString("color_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryMsellSubStyleColorSum(rpt, new { styleid = styleid, colorid = colorid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryMsellSubStyleColorSum(rpt, new { filter_style = styleid, filter_color = colorid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按款号汇总")
                 {
@@ -1612,14 +1612,14 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryMsellSubClothingSum(rpt, new { styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryMsellSubClothingSum(rpt, new { filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按店铺+款式汇总")
                 {
                     string depotid = jsdata.GetString("depot_id");
                     string styleid = jsdata.GetString("style_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryMsellSubDepotStyleSum(rpt, new { depotid = depotid, styleid = styleid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryMsellSubDepotStyleSum(rpt, new { filter_depot = depotid, filter_style = styleid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按店铺+款色汇总")
                 {
@@ -1627,7 +1627,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string styleid = jsdata.GetString("style_id");
                     string colorid = jsdata.GetString("color_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryMsellSubDepotStyleColorSum(rpt, new { depotid = depotid, styleid = styleid, colorid = colorid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryMsellSubDepotStyleColorSum(rpt, new { filter_depot = depotid, filter_style = styleid, filter_color = colorid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按店铺+款号汇总")
                 {
@@ -1636,7 +1636,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryMsellSubDepotClothingSum(rpt, new { depotid = depotid, styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryMsellSubDepotClothingSum(rpt, new { filter_depot = depotid, filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
 
                 if (filter_dtype == "按结算方+款号汇总")
@@ -1646,7 +1646,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryMsellSubMerchantClothingSum(rpt, new { merchantid = merchantid, styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryMsellSubMerchantClothingSum(rpt, new { filter_merchant = merchantid, filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按省份+款号汇总")
                 {
@@ -1655,7 +1655,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryMsellSubProvinceClothingSum(rpt, new { st_province = st_province, styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryMsellSubProvinceClothingSum(rpt, new { filter_province = st_province, filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
 
                 if (filter_dtype == "按店铺+季节汇总")
@@ -1664,7 +1664,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string st_month = jsdata.GetString("st_month");
 
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryMsellSubDepotSeasonSum(rpt, new { depotid = depotid, st_month = st_month, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryMsellSubDepotSeasonSum(rpt, new { filter_depot = depotid, filter_season = st_month, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按年份+款式大类汇总")
                 {
@@ -1672,7 +1672,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string st_dl = jsdata.GetString("st_dl");
 
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryMsellSubDepotYearSum(rpt, new { st_year = st_year, st_dl = st_dl, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryMsellSubDepotYearSum(rpt, new { st_year = st_year, st_dl = st_dl, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
             }
             return data;
@@ -1694,26 +1694,26 @@ namespace RENVAREX.DefineReport.BusinessLogic
                 {
                     string depotid = jsdata.GetString("depot_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.querySellDepotSum(rpt, new { depotid = depotid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.querySellDepotSum(rpt, new { filter_depot = depotid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按结算方汇总")
                 {
                     string merchantid = jsdata.GetString("merchant_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.querySellMerchantSum(rpt, new { merchantid = merchantid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.querySellMerchantSum(rpt, new { filter_merchant = merchantid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按款色汇总")
                 {
                     string styleid = jsdata.GetString("style_id");
                     string colorid = jsdata.GetString("color_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.querySellStyleColorSum(rpt, new { styleid = styleid, colorid = colorid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.querySellStyleColorSum(rpt, new { filter_style = styleid, filter_color = colorid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按款式汇总")
                 {
                     string styleid = jsdata.GetString("style_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.querySellStyleSum(rpt, new { styleid = styleid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.querySellStyleSum(rpt, new { filter_style = styleid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按款号汇总")
                 {
@@ -1721,14 +1721,14 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.querySellClothingSum(rpt, new { styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.querySellClothingSum(rpt, new { filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按店铺+款式汇总")
                 {
                     string depotid = jsdata.GetString("depot_id");
                     string styleid = jsdata.GetString("style_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.querySellDepotStyleSum(rpt, new { depotid = depotid, styleid = styleid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.querySellDepotStyleSum(rpt, new { filter_depot = depotid, filter_style = styleid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按店铺+款色汇总")
                 {
@@ -1736,7 +1736,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string styleid = jsdata.GetString("style_id");
                     string colorid = jsdata.GetString("color_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.querySellDepotStyleColorSum(rpt, new { depotid = depotid, styleid = styleid, colorid = colorid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.querySellDepotStyleColorSum(rpt, new { filter_depot = depotid, filter_style = styleid, filter_color = colorid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按店铺+款号汇总")
                 {
@@ -1745,7 +1745,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.querySellDepotClothingSum(rpt, new { depotid = depotid, styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.querySellDepotClothingSum(rpt, new { filter_depot = depotid, filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
 
                 if (filter_dtype == "按结算方+款号汇总")
@@ -1757,7 +1757,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     DAJxcReport reportSql = new DAJxcReport();
                     // For the merchant-by-size and province-by-size groupings, this calls the same
                     // querySellSub* methods used by QuerySellSub.
-                    data.Data = reportSql.querySellSubMerchantClothingSum(rpt, new { merchantid = merchantid, styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.querySellSubMerchantClothingSum(rpt, new { filter_merchant = merchantid, filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按省份+款号汇总")
                 {
@@ -1766,7 +1766,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.querySellSubProvinceClothingSum(rpt, new { st_province = st_province, styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.querySellSubProvinceClothingSum(rpt, new { filter_province = st_province, filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
 
                 if (filter_dtype == "按店铺+季节汇总")
@@ -1775,7 +1775,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string st_month = jsdata.GetString("st_month");
 
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.querySellDepotSeasonSum(rpt, new { depotid = depotid, st_month = st_month, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.querySellDepotSeasonSum(rpt, new { filter_depot = depotid, filter_season = st_month, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按年份+款式大类汇总")
                 {
@@ -1783,7 +1783,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string st_dl = jsdata.GetString("st_dl");
 
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.querySellDepotYearSum(rpt, new { st_year = st_year, st_dl = st_dl, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.querySellDepotYearSum(rpt, new { st_year = st_year, st_dl = st_dl, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
             }
             return data;
@@ -1805,26 +1805,26 @@ namespace RENVAREX.DefineReport.BusinessLogic
                 {
                     string depotid = jsdata.GetString("depot_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryOutindentDepotSum(rpt, new { depotid = depotid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryOutindentDepotSum(rpt, new { filter_depot = depotid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按结算方汇总")
                 {
                     string merchantid = jsdata.GetString("merchant_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryOutindentMerchantSum(rpt, new { merchantid = merchantid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryOutindentMerchantSum(rpt, new { filter_merchant = merchantid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按款式汇总")
                 {
                     string styleid = jsdata.GetString("style_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryOutindentStyleSum(rpt, new { styleid = styleid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryOutindentStyleSum(rpt, new { filter_style = styleid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按款色汇总")
                 {
                     string styleid = jsdata.GetString("style_id");
                     string colorid = jsdata.GetString("color_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryOutindentStyleColorSum(rpt, new { styleid = styleid, colorid = colorid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryOutindentStyleColorSum(rpt, new { filter_style = styleid, filter_color = colorid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按款号汇总")
                 {
@@ -1832,14 +1832,14 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryOutindentStyleNumSum(rpt, new { styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryOutindentStyleNumSum(rpt, new { filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按店铺+款式汇总")
                 {
                     string depotid = jsdata.GetString("depot_id");
                     string styleid = jsdata.GetString("style_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryOutindentDepotStyleSum(rpt, new { depotid = depotid, styleid = styleid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryOutindentDepotStyleSum(rpt, new { filter_depot = depotid, filter_style = styleid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按店铺+款色汇总")
                 {
@@ -1847,7 +1847,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string styleid = jsdata.GetString("style_id");
                     string colorid = jsdata.GetString("color_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryOutindentDepotStyleColorSum(rpt, new { depotid = depotid, styleid = styleid, colorid = colorid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryOutindentDepotStyleColorSum(rpt, new { filter_depot = depotid, filter_style = styleid, filter_color = colorid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按店铺+款号汇总")
                 {
@@ -1856,7 +1856,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryOutindentDepotClothingSum(rpt, new { depotid = depotid, styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryOutindentDepotClothingSum(rpt, new { filter_depot = depotid, filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
 
                 if (filter_dtype == "按结算方+款号汇总")
@@ -1866,7 +1866,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryOutindentMerchantClothingSum(rpt, new { merchantid = merchantid, styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryOutindentMerchantClothingSum(rpt, new { filter_merchant = merchantid, filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按省份+款号汇总")
                 {
@@ -1875,7 +1875,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryOutindentProvinceClothingSum(rpt, new { st_province = st_province, styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryOutindentProvinceClothingSum(rpt, new { filter_province = st_province, filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
 
                 if (filter_dtype == "按店铺+季节汇总")
@@ -1884,7 +1884,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string st_month = jsdata.GetString("st_month");
 
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryOutindentDepotSeasonSum(rpt, new { depotid = depotid, st_month = st_month, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryOutindentDepotSeasonSum(rpt, new { filter_depot = depotid, filter_season = st_month, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按年份+款式大类汇总")
                 {
@@ -1892,7 +1892,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string st_dl = jsdata.GetString("st_dl");
 
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryOutindentDepotYearSum(rpt, new { st_year = st_year, st_dl = st_dl, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryOutindentDepotYearSum(rpt, new { st_year = st_year, st_dl = st_dl, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
             }
             return data;
@@ -1914,26 +1914,26 @@ namespace RENVAREX.DefineReport.BusinessLogic
                 {
                     string depotid = jsdata.GetString("depot_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryRetailSubDepotSum(rpt, new { depotid = depotid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryRetailSubDepotSum(rpt, new { filter_depot = depotid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按结算方汇总")
                 {
                     string merchantid = jsdata.GetString("merchant_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryRetailSubMerchantSum(rpt, new { merchantid = merchantid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryRetailSubMerchantSum(rpt, new { filter_merchant = merchantid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按款式汇总")
                 {
                     string styleid = jsdata.GetString("style_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryRetailSubStyleSum(rpt, new { styleid = styleid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryRetailSubStyleSum(rpt, new { filter_style = styleid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按款色汇总")
                 {
                     string styleid = jsdata.GetString("style_id");
                     string colorid = jsdata.GetString("color_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryRetailSubStyleColorSum(rpt, new { styleid = styleid, colorid = colorid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryRetailSubStyleColorSum(rpt, new { filter_style = styleid, filter_color = colorid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按款号汇总")
                 {
@@ -1941,14 +1941,14 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryRetailSubClothingSum(rpt, new { styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryRetailSubClothingSum(rpt, new { filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按店铺+款式汇总")
                 {
                     string depotid = jsdata.GetString("depot_id");
                     string styleid = jsdata.GetString("style_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryRetailSubDepotStyleSum(rpt, new { depotid = depotid, styleid = styleid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryRetailSubDepotStyleSum(rpt, new { filter_depot = depotid, filter_style = styleid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按店铺+款色汇总")
                 {
@@ -1956,7 +1956,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string styleid = jsdata.GetString("style_id");
                     string colorid = jsdata.GetString("color_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryRetailSubDepotStyleColorSum(rpt, new { depotid = depotid, styleid = styleid, colorid = colorid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryRetailSubDepotStyleColorSum(rpt, new { filter_depot = depotid, filter_style = styleid, filter_color = colorid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按店铺+款号汇总")
                 {
@@ -1965,7 +1965,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryRetailSubDepotClothingSum(rpt, new { depotid = depotid, styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryRetailSubDepotClothingSum(rpt, new { filter_depot = depotid, filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
 
                 if (filter_dtype == "按结算方+款号汇总")
@@ -1975,7 +1975,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryRetailSubMerchantClothingSum(rpt, new { merchantid = merchantid, styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryRetailSubMerchantClothingSum(rpt, new { filter_merchant = merchantid, filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按省份+款号汇总")
                 {
@@ -1984,7 +1984,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryRetailSubProvinceClothingSum(rpt, new { st_province = st_province, styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryRetailSubProvinceClothingSum(rpt, new { filter_province = st_province, filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
 
                 if (filter_dtype == "按店铺+季节汇总")
@@ -1993,7 +1993,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string st_month = jsdata.GetString("st_month");
 
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryRetailSubDepotSeasonSum(rpt, new { depotid = depotid, st_month = st_month, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryRetailSubDepotSeasonSum(rpt, new { filter_depot = depotid, filter_season = st_month, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按年份+款式大类汇总")
                 {
@@ -2001,7 +2001,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string st_dl = jsdata.GetString("st_dl");
 
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryRetailSubDepotYearSum(rpt, new { st_year = st_year, st_dl = st_dl, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryRetailSubDepotYearSum(rpt, new { st_year = st_year, st_dl = st_dl, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
             }
             return data;
@@ -2023,26 +2023,26 @@ namespace RENVAREX.DefineReport.BusinessLogic
                 {
                     string depotid = jsdata.GetString("depot_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryOutdepotSubDepotSum(rpt, new { depotid = depotid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryOutdepotSubDepotSum(rpt, new { filter_depot = depotid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按结算方汇总")
                 {
                     string merchantid = jsdata.GetString("merchant_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryOutdepotSubMerchantSum(rpt, new { merchantid = merchantid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryOutdepotSubMerchantSum(rpt, new { filter_merchant = merchantid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按款式汇总")
                 {
                     string styleid = jsdata.GetString("style_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryOutdepotSubStyleSum(rpt, new { styleid = styleid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryOutdepotSubStyleSum(rpt, new { filter_style = styleid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按款色汇总")
                 {
                     string styleid = jsdata.GetString("style_id");
                     string colorid = jsdata.GetString("color_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryOutdepotSubStyleColorSum(rpt, new { styleid = styleid, colorid = colorid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryOutdepotSubStyleColorSum(rpt, new { filter_style = styleid, filter_color = colorid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按款号汇总")
                 {
@@ -2050,14 +2050,14 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryOutdepotSubClothingSum(rpt, new { styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryOutdepotSubClothingSum(rpt, new { filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按店铺+款式汇总")
                 {
                     string depotid = jsdata.GetString("depot_id");
                     string styleid = jsdata.GetString("style_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryOutdepotSubDepotStyleSum(rpt, new { depotid = depotid, styleid = styleid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryOutdepotSubDepotStyleSum(rpt, new { filter_depot = depotid, filter_style = styleid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按店铺+款色汇总")
                 {
@@ -2065,7 +2065,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string styleid = jsdata.GetString("style_id");
                     string colorid = jsdata.GetString("color_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryOutdepotSubDepotStyleColorSum(rpt, new { depotid = depotid, styleid = styleid, colorid = colorid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryOutdepotSubDepotStyleColorSum(rpt, new { filter_depot = depotid, filter_style = styleid, filter_color = colorid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按店铺+款号汇总")
                 {
@@ -2074,7 +2074,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryOutdepotSubDepotClothingSum(rpt, new { depotid = depotid, styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryOutdepotSubDepotClothingSum(rpt, new { filter_depot = depotid, filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
 
                 if (filter_dtype == "按结算方+款号汇总")
@@ -2084,7 +2084,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryOutdepotSubMerchantClothingSum(rpt, new { merchantid = merchantid, styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryOutdepotSubMerchantClothingSum(rpt, new { filter_merchant = merchantid, filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按省份+款号汇总")
                 {
@@ -2093,7 +2093,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryOutdepotSubProvinceClothingSum(rpt, new { st_province = st_province, styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryOutdepotSubProvinceClothingSum(rpt, new { filter_province = st_province, filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
 
                 if (filter_dtype == "按店铺+季节汇总")
@@ -2102,7 +2102,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string st_month = jsdata.GetString("st_month");
 
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryOutdepotSubDepotSeasonSum(rpt, new { depotid = depotid, st_month = st_month, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryOutdepotSubDepotSeasonSum(rpt, new { filter_depot = depotid, filter_season = st_month, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按年份+款式大类汇总")
                 {
@@ -2110,7 +2110,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string st_dl = jsdata.GetString("st_dl");
 
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryOutdepotSubDepotYearSum(rpt, new { st_year = st_year, st_dl = st_dl, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryOutdepotSubDepotYearSum(rpt, new { st_year = st_year, st_dl = st_dl, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
             }
             return data;
@@ -2132,26 +2132,26 @@ namespace RENVAREX.DefineReport.BusinessLogic
                 {
                     string depotid = jsdata.GetString("depot_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryInventorySubDepotSum(rpt, new { depotid = depotid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryInventorySubDepotSum(rpt, new { filter_depot = depotid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按结算方汇总")
                 {
                     string merchantid = jsdata.GetString("merchant_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryInventorySubMerchantSum(rpt, new { merchantid = merchantid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryInventorySubMerchantSum(rpt, new { filter_merchant = merchantid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按款式汇总")
                 {
                     string styleid = jsdata.GetString("style_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryInventorySubStyleSum(rpt, new { styleid = styleid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryInventorySubStyleSum(rpt, new { filter_style = styleid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按款色汇总")
                 {
                     string styleid = jsdata.GetString("style_id");
                     string colorid = jsdata.GetString("color_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryInventorySubStyleColorSum(rpt, new { styleid = styleid, colorid = colorid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryInventorySubStyleColorSum(rpt, new { filter_style = styleid, filter_color = colorid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按款号汇总")
                 {
@@ -2159,14 +2159,14 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryInventorySubStyleNumSum(rpt, new { styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryInventorySubStyleNumSum(rpt, new { filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按店铺+款式汇总")
                 {
                     string depotid = jsdata.GetString("depot_id");
                     string styleid = jsdata.GetString("style_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryInventorySubDepotStyleSum(rpt, new { depotid = depotid, styleid = styleid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryInventorySubDepotStyleSum(rpt, new { filter_depot = depotid, filter_style = styleid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按店铺+款色汇总")
                 {
@@ -2174,7 +2174,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string styleid = jsdata.GetString("style_id");
                     string colorid = jsdata.GetString("color_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryInventorySubDepotStyleColorSum(rpt, new { depotid = depotid, styleid = styleid, colorid = colorid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryInventorySubDepotStyleColorSum(rpt, new { filter_depot = depotid, filter_style = styleid, filter_color = colorid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按店铺+款号汇总")
                 {
@@ -2183,7 +2183,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryInventorySubDepotStyleNumSum(rpt, new { depotid = depotid, styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryInventorySubDepotStyleNumSum(rpt, new { filter_depot = depotid, filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
 
                 if (filter_dtype == "按结算方+款号汇总")
@@ -2193,7 +2193,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryInventorySubMerchantStyleNumSum(rpt, new { merchantid = merchantid, styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryInventorySubMerchantStyleNumSum(rpt, new { filter_merchant = merchantid, filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按省份+款号汇总")
                 {
@@ -2202,7 +2202,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryInventorySubProvinceStyleNumSum(rpt, new { st_province = st_province, styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryInventorySubProvinceStyleNumSum(rpt, new { filter_province = st_province, filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
 
 
@@ -2212,7 +2212,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string st_month = jsdata.GetString("st_month");
 
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryInventorySubDepotSeasonSum(rpt, new { depotid = depotid, st_month = st_month, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryInventorySubDepotSeasonSum(rpt, new { filter_depot = depotid, filter_season = st_month, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按年份+款式大类汇总")
                 {
@@ -2220,7 +2220,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string st_dl = jsdata.GetString("st_dl");
 
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryInventorySubDepotYearSum(rpt, new { st_year = st_year, st_dl = st_dl, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryInventorySubDepotYearSum(rpt, new { st_year = st_year, st_dl = st_dl, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
             }
             return data;
@@ -2242,26 +2242,26 @@ namespace RENVAREX.DefineReport.BusinessLogic
                 {
                     string depotid = jsdata.GetString("depot_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryZtStockSubDepotSum(rpt, new { depotid = depotid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryZtStockSubDepotSum(rpt, new { filter_depot = depotid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按结算方汇总")
                 {
                     string merchantid = jsdata.GetString("merchant_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryZtStockSubMerchantSum(rpt, new { merchantid = merchantid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryZtStockSubMerchantSum(rpt, new { filter_merchant = merchantid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按款式汇总")
                 {
                     string styleid = jsdata.GetString("style_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryZtStockSubStyleSum(rpt, new { styleid = styleid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryZtStockSubStyleSum(rpt, new { filter_style = styleid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按款色汇总")
                 {
                     string styleid = jsdata.GetString("style_id");
                     string colorid = jsdata.GetString("color_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryZtStockSubStyleColorSum(rpt, new { styleid = styleid, colorid = colorid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryZtStockSubStyleColorSum(rpt, new { filter_style = styleid, filter_color = colorid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按款号汇总")
                 {
@@ -2269,14 +2269,14 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryZtStockSubClothingSum(rpt, new { styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryZtStockSubClothingSum(rpt, new { filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按店铺+款式汇总")
                 {
                     string depotid = jsdata.GetString("depot_id");
                     string styleid = jsdata.GetString("style_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryZtStockSubDepotStyleSum(rpt, new { depotid = depotid, styleid = styleid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryZtStockSubDepotStyleSum(rpt, new { filter_depot = depotid, filter_style = styleid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按店铺+款色汇总")
                 {
@@ -2284,7 +2284,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string styleid = jsdata.GetString("style_id");
                     string colorid = jsdata.GetString("color_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryZtStockSubDepotStyleColorSum(rpt, new { depotid = depotid, styleid = styleid, colorid = colorid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryZtStockSubDepotStyleColorSum(rpt, new { filter_depot = depotid, filter_style = styleid, filter_color = colorid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按店铺+款号汇总")
                 {
@@ -2293,7 +2293,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryZtStockSubDepotClothingSum(rpt, new { depotid = depotid, styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryZtStockSubDepotClothingSum(rpt, new { filter_depot = depotid, filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
 
                 if (filter_dtype == "按结算方+款号汇总")
@@ -2303,7 +2303,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryZtStockSubMerchantClothingSum(rpt, new { merchantid = merchantid, styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryZtStockSubMerchantClothingSum(rpt, new { filter_merchant = merchantid, filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按省份+款号汇总")
                 {
@@ -2312,7 +2312,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryZtStockSubProvinceClothingSum(rpt, new { st_province = st_province, styleid = styleid, colorid = colorid, sizeid = sizeid, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryZtStockSubProvinceClothingSum(rpt, new { filter_province = st_province, filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
 
                 if (filter_dtype == "按店铺+季节汇总")
@@ -2321,7 +2321,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string st_month = jsdata.GetString("st_month");
 
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryZtStockSubDepotSeasonSum(rpt, new { depotid = depotid, st_month = st_month, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryZtStockSubDepotSeasonSum(rpt, new { filter_depot = depotid, filter_season = st_month, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按年份+款式大类汇总")
                 {
@@ -2329,7 +2329,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string st_dl = jsdata.GetString("st_dl");
 
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.queryZtStockSubDepotYearSum(rpt, new { st_year = st_year, st_dl = st_dl, begdate = begdate, enddate = enddate }, self.Params);
+                    data.Data = reportSql.queryZtStockSubDepotYearSum(rpt, new { st_year = st_year, st_dl = st_dl, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
             }
             return data;

@@ -13,7 +13,7 @@ namespace RENVAREX.DefineReport.DataAccess
         /// <summary>
         /// 获取报表内容
         /// </summary>
-        public string QueryData(DbBase db, CloudParamEntity p, int r_count)
+        public string QueryData(DbBase db, CloudParamEntity p, ref int r_count)
         {
             // Numbers every stock record by sure_date ascending.
             SqlBuilderEntity sb = new SqlBuilderEntity(db, p);

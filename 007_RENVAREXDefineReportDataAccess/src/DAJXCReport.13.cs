@@ -161,7 +161,7 @@ sub2 AS
     from view_stock_records a,b_clothing b (NOLOCK),u_msell c (NOLOCK),b_style(NOLOCK) d
     where a.formtype = 8 and a.clothing_id=b.id and a.bill_id=c.id and b.style_id=d.id
 	and exists(select 1 from #sty t1 where b.style_id=t1.id)
-    and a.depot_id=@filter_depot and d.st_month=@filter_season
+    and st_year=@st_year and d.st_dl=@st_dl
     and a.sure_date between @filter_begdate and @filter_enddate 
 )
 SELECT * INTO #table4

@@ -33,7 +33,7 @@ INNER JOIN #dpt c ON c.id = b.depot_id
 WHERE a.sure_date BETWEEN @filter_begdate and @filter_enddate");
             // This condition only controls the in-period rows. The opening-balance query always
             // applies @filter_screen.
-            if (p.CheckParameter("filter_search_text"))
+            if (p.CheckParameter("filter_screen"))
             {
                 sql.AppendLine("AND (b.vipcode like '%' + @filter_screen + '%' OR b.mobtel like '%' + @filter_screen + '%')");
             }

@@ -312,7 +312,7 @@ where isnull(a.nums,0)!=0";
                             ));
             // The anonymous object passes the end date and the begin date read from the caller's
             // filter parameters.
-            query.Execute(new { enddate = param.Get("filter_enddate").Value, begdate = param.Get("filter_begdate").Value });
+            query.Execute(new { filter_enddate = param.Get("filter_enddate").Value, filter_js_begdate = param.Get("filter_begdate").Value });
             // Unlike queryZtStockSubDepotClothingSum, this returns only the table name, with no
             // "from" and no alias.
             return query.TableName;

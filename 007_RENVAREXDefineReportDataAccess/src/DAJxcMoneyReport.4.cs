@@ -232,7 +232,7 @@ LEFT JOIN dbo.b_sizegroup AS bs3 (NOLOCK) ON bs3.id = bs.rptsizegrp_id
 left join b_color d (NOLOCK) on a.color_id = d.id");
             q.Execute(new {
                 filter_enddate = p.Get("filter_enddate").Value,
-                filter_begdate = p.Get("filter_begdate").Value
+                filter_js_begdate = p.Get("filter_begdate").Value
             });
             // This returns the name of the result table, not the rows. The caller reads the report
             // from that table.

@@ -531,7 +531,7 @@ left join b_size e (NOLOCK) on a.size_id = e.id;
 			// #temptable) are shared between the statements in the batch, so the pieces must not
 			// be run separately.
 			s.Execute(new { filter_enddate = p.Get("filter_enddate").Value, 
-			                filter_begdate = p.Get("filter_begdate").Value });
+			                filter_js_begdate = p.Get("filter_begdate").Value });
 			// The caller reads the report rows from the table named by TableName.
 			return s.TableName;
 		} 

@@ -546,7 +546,7 @@ ORDER BY bd.depotid,bs.styleid
              // The SQL runs only here, as one batch, so #temptable and the permission tables are
              // all in the same session when the MERGE and the final SELECT read them. Both filter
              // values are read with p.Get(...).Value.
-             builder.Execute(new { filter_enddate = p.Get("filter_enddate").Value, filter_begdate = p.Get("filter_begdate").Value });
+             builder.Execute(new { filter_enddate = p.Get("filter_enddate").Value, filter_js_begdate = p.Get("filter_begdate").Value });
             // Callers read the report rows from the table named here.
             return builder.TableName;
         }

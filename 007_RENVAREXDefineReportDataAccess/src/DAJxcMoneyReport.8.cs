@@ -537,7 +537,7 @@ order by bd.depotid,bs.styleid,d.colorid,e.showorder
             // move_, sell_, retail_, inventory_ and so on) add the unsigned nums from that date
             // onward, one formtype group per column set. Each quantity column has six value
             // columns that multiply the same quantity by a different price.
-            s.Execute(new { filter_enddate = p.Get("filter_enddate").Value, filter_begdate = p.Get("filter_begdate").Value });
+            s.Execute(new { filter_enddate = p.Get("filter_enddate").Value, filter_js_begdate = p.Get("filter_begdate").Value });
             // Returns the name of the result table filled by the final SELECT ... INTO. Its rows
             // are numbered in xuhao by depot, style, color and size show order, the same order as
             // its ORDER BY.

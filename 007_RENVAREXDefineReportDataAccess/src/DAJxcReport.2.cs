@@ -185,7 +185,7 @@ left join b_size e (NOLOCK) on a.size_id = e.id;
             // Everything appended above runs here as one batch. #qc_kc_data and #temptable exist
             // only within it, so the steps cannot be split across calls.
             sqlbuilder.Execute(new { filter_enddate = p.Get("filter_enddate").Value, 
-                filter_begdate = p.Get("filter_begdate").Value
+                filter_js_begdate = p.Get("filter_begdate").Value
             });
 
             // The caller reads the finished rows through this name, which is the table the last
@@ -355,7 +355,7 @@ ORDER BY bd.depotid,bs.styleid
             // Runs the whole appended script as one batch, so the temp tables stay visible to each
             // step.
             sqlbuilder.Execute(new { filter_enddate = p.Get("filter_enddate").Value, 
-                filter_begdate = p.Get("filter_begdate").Value
+                filter_js_begdate = p.Get("filter_begdate").Value
             });
 
             // Returns the name of the result table. Its rows are ordered by store code, then style
@@ -532,7 +532,7 @@ ORDER BY bd.depotid,a.depot_id,bs.styleid, d.colorid
             // All the statements run together here, because the later steps read #qc_kc_data and
             // #temptable created by the earlier ones.
             sqlbuilder.Execute(new { filter_enddate = p.Get("filter_enddate").Value, 
-                filter_begdate = p.Get("filter_begdate").Value
+                filter_js_begdate = p.Get("filter_begdate").Value
             });
 
             // Returns the name of the result table. Its rows are numbered and ordered by store,

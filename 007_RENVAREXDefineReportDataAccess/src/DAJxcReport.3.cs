@@ -192,7 +192,7 @@ order by bd.depotid,bs.styleid,d.colorid,e.showorder
 ");
 
             // Runs the whole batch built above. Nothing is queried until this call.
-            s.Execute(new { sure_date_to = p.Get("filter_enddate").Value, sure_date_from = p.Get("filter_begdate").Value });
+            s.Execute(new { filter_enddate = p.Get("filter_enddate").Value, filter_js_begdate = p.Get("filter_begdate").Value });
 
             // The caller reads the report from this table.
             return s.TableName;
@@ -380,7 +380,7 @@ order by bd.merchantid,bs.styleid,d.colorid,e.showorder
 ");
 
             // Runs the whole batch built above in one go.
-            s.Execute(new { sure_date_to = p.Get("filter_enddate").Value, sure_date_from = p.Get("filter_begdate").Value });
+            s.Execute(new { filter_enddate = p.Get("filter_enddate").Value, filter_js_begdate = p.Get("filter_begdate").Value });
 
             // Name of the table that holds the result.
             return s.TableName;
@@ -561,7 +561,7 @@ left join b_size e (NOLOCK) on a.size_id = e.id
 order by a.st_province,bs.styleid,d.colorid,e.showorder");
 
             // Runs the whole batch built above in one go.
-            s.Execute(new { sure_date_to = p.Get("filter_enddate").Value, sure_date_from = p.Get("filter_begdate").Value });
+            s.Execute(new { filter_enddate = p.Get("filter_enddate").Value, filter_js_begdate = p.Get("filter_begdate").Value });
 
             // Name of the table that holds the result.
             return s.TableName;

@@ -131,7 +131,7 @@ FROM #temptable a");
 
             // Only Depot_Id, filter_enddate and filter_begdate are passed in, so
             // @filter_js_begdate must be supplied by the SqlBuilderEntity or the permission setup.
-            s.Execute(new { p.Depot_Id, filter_enddate = p.Get("filter_enddate").Value, filter_begdate = p.Get("filter_begdate").Value });
+            s.Execute(new { p.Depot_Id, filter_enddate = p.Get("filter_enddate").Value, filter_js_begdate = p.Get("filter_begdate").Value });
             // Callers read the report from the result table named here, which the @@temptable
             // placeholder in the SQL refers to.
             return s.TableName;
@@ -250,7 +250,7 @@ FROM #temptable a");
 
             // This passes the same parameters as the season report, so it depends on
             // @filter_js_begdate being supplied in the same way.
-            s.Execute(new { p.Depot_Id, filter_enddate = p.Get("filter_enddate").Value, filter_begdate = p.Get("filter_begdate").Value });
+            s.Execute(new { p.Depot_Id, filter_enddate = p.Get("filter_enddate").Value, filter_js_begdate = p.Get("filter_begdate").Value });
             return s.TableName;
         }
         
@@ -382,7 +382,7 @@ LEFT JOIN dbo.b_looksub AS d (NOLOCK) ON d.id = b.brand_id
 GROUP BY c.depotid,ISNULL(b.brand_id,''),ISNULL(b.st_year,''),ISNULL(b.st_month,'')
 ORDER BY c.depotid,ISNULL(b.brand_id,''),ISNULL(b.st_year,''),ISNULL(b.st_month,'')");
             // This call passes no Depot_Id, unlike the two summaries above.
-            s.Execute(new { filter_enddate = p.Get("filter_enddate").Value, filter_begdate = p.Get("filter_begdate").Value });
+            s.Execute(new { filter_enddate = p.Get("filter_enddate").Value, filter_js_begdate = p.Get("filter_begdate").Value });
             return s.TableName;
         }
         

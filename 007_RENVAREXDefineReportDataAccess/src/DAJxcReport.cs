@@ -137,7 +137,7 @@ INTO @@temptable
 FROM #temptable a");
             // Only the begin and end dates and the depot list are passed here; the permission
             // tables were set up earlier on the same builder.
-            sb.Execute(new { depotlist = p.Depot_Id, filter_enddate = p.Get("filter_enddate").Value, filter_begdate = p.Get("filter_begdate").Value });
+            sb.Execute(new { depotlist = p.Depot_Id, filter_enddate = p.Get("filter_enddate").Value, filter_js_begdate = p.Get("filter_begdate").Value });
             return sb.TableName;
         }
 
@@ -253,7 +253,7 @@ when not matched then
 SELECT row_number()over(order by a.merchantid) AS xuhao,*,isnull(qc_kc,0)+isnull(qm_kc2,0) as qm_kc
 INTO @@temptable
 FROM #temptable a");
-            sb.Execute(new { depotlist = p.Depot_Id, filter_enddate = p.Get("filter_enddate").Value, filter_begdate = p.Get("filter_begdate").Value });
+            sb.Execute(new { depotlist = p.Depot_Id, filter_enddate = p.Get("filter_enddate").Value, filter_js_begdate = p.Get("filter_begdate").Value });
             return sb.TableName;
         }
 
@@ -422,7 +422,7 @@ LEFT JOIN dbo.b_sizegroup AS bs3 (NOLOCK) ON bs3.id = bs.rptsizegrp_id;
 ");
             // The depot list is not passed for the style reports; depot limits come only from
             // #dpt.
-            sb.Execute(new { filter_enddate = p.Get("filter_enddate").Value, filter_begdate = p.Get("filter_begdate").Value });
+            sb.Execute(new { filter_enddate = p.Get("filter_enddate").Value, filter_js_begdate = p.Get("filter_begdate").Value });
             return sb.TableName;
         }
 
@@ -591,7 +591,7 @@ left join b_color d (NOLOCK) on a.color_id = d.id
 ");
             // Only the two filter dates are passed; the permission scope comes from the tables
             // built at the start of this method.
-            sb.Execute(new { filter_enddate = p.Get("filter_enddate").Value, filter_begdate = p.Get("filter_begdate").Value });
+            sb.Execute(new { filter_enddate = p.Get("filter_enddate").Value, filter_js_begdate = p.Get("filter_begdate").Value });
             return sb.TableName;
         }
     }

@@ -226,10 +226,8 @@ LEFT JOIN
     SELECT aa.code as sub_code,SUM(aa.sc_sums) AS sc_sums
     FROM u_retailsub aa (NOLOCK) INNER JOIN u_retail (NOLOCK) bb ON aa.code=bb.id
 ");
-                // sc_sums is limited by @begdate and @enddate. @enddate is not among the
-                // parameters passed to Execute, so this WHERE relies on how SqlBuilderEntity binds
-                // names.
-                qs.AppendLine(@" WHERE bb.sure_date between @begdate and @enddate
+                // sc_sums is limited by @begdate and @filter_enddate.
+                qs.AppendLine(@" WHERE bb.sure_date between @begdate and @filter_enddate
     GROUP BY aa.code
 ) e ON e.sub_code=a.id
 ORDER BY sure_time,b.depotid,a.code");
@@ -266,7 +264,7 @@ LEFT JOIN
 (
     SELECT aa.code as sub_code,SUM(aa.sc_sums) AS sc_sums
     FROM u_retailsub aa (NOLOCK) INNER JOIN u_retail (NOLOCK) bb ON aa.code=bb.id
-    WHERE bb.sure_date between @begdate and @enddate
+    WHERE bb.sure_date between @filter_begdate and @filter_enddate
     GROUP BY aa.code
 ) e ON e.sub_code=a.id
 ORDER BY sure_time,b.depotid,a.code");

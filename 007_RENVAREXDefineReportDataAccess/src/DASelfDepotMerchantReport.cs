@@ -301,7 +301,7 @@ INNER JOIN dbo.b_depot g (NOLOCK) ON g.id=a.id");
 
             // Runs the whole batch; the filter dates are bound by name to the @filter_ parameters
             // used above.
-            t.Execute(new { begdate = p.Get("filter_begdate").Value, enddate = p.Get("filter_enddate").Value });
+            t.Execute(new { filter_begdate = p.Get("filter_begdate").Value, filter_enddate = p.Get("filter_enddate").Value });
 
             // The caller appends this FROM clause to its own select list, so the alias tb is part
             // of the contract.

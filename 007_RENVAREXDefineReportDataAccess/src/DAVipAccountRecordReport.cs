@@ -141,7 +141,7 @@ AND (ISNULL(a.balance,0) != 0 OR ISNULL(a.waysums,0) != 0 OR ISNULL(a.use_balanc
 
             return db.QueryTable(s.ToString(),new
             {
-                vipcode=p.Get("vipcode").Value,
+                filter_code = p.Get("filter_code").Value,
                 filter_states=p.Get("filter_states").ToInt32(),
                 filter_date=p.Get("filter_date").Value,
                 filter_begdate=p.Get("filter_begdate").Value,
@@ -165,7 +165,7 @@ INNER JOIN dbo.vip_user d (NOLOCK) ON d.id=a.vipuser_id
 WHERE (d.vipcode = @filter_code OR d.mobtel=@filter_code OR d.code=@filter_code)
 GROUP BY b.code,b.set_date,c.depotid,c.s_name");
 
-            return db.Query(s.ToString(), new { vipcode = p.Get("vipcode").Value });
+            return db.Query(s.ToString(), new { filter_code = p.Get("filter_code").Value });
 
         }
 
@@ -184,7 +184,7 @@ INNER JOIN dbo.vip_jfchangesub c (NOLOCK) ON b.id=c.code
 INNER JOIN dbo.vip_user d (NOLOCK) ON d.id=a.vipuser_id
 WHERE b.selltype='积分调整' and (d.vipcode = @filter_code OR d.mobtel=@filter_code OR d.code=@filter_code)
 GROUP BY b.code,b.set_date,b.set_text,c.centum;");
-            return db.Query(s.ToString(), new { vipcode = p.Get("vipcode").Value });
+            return db.Query(s.ToString(), new { filter_code = p.Get("filter_code").Value });
         }
         /// <summary>
         /// 获取积分换购单号
@@ -200,7 +200,7 @@ INNER JOIN dbo.vip_jfchangesub c (NOLOCK) ON b.id=c.code
 INNER JOIN dbo.vip_user d (NOLOCK) ON d.id=a.vipuser_id
 WHERE b.selltype='积分换购' and (d.vipcode = @filter_code OR d.mobtel=@filter_code OR d.code=@filter_code)
 GROUP BY b.code,b.set_date,b.set_text,c.centum;");
-            return db.Query(s.ToString(), new { vipcode=p.Get("vipcode").Value });
+            return db.Query(s.ToString(), new { filter_code = p.Get("filter_code").Value });
         }
         /// <summary>
         /// 获取积分抵扣单号
@@ -216,7 +216,7 @@ INNER JOIN dbo.vip_jfchangesub c (NOLOCK) ON b.id=c.code
 INNER JOIN dbo.vip_user d (NOLOCK) ON d.id=a.vipuser_id
 WHERE b.selltype='积分抵扣' and (d.vipcode = @filter_code OR d.mobtel=@filter_code OR d.code=@filter_code)
 GROUP BY b.code,b.set_date,b.set_text,c.centum;");
-            return db.Query(s.ToString(), new { vipcode=p.Get("vipcode").Value });
+            return db.Query(s.ToString(), new { filter_code = p.Get("filter_code").Value });
         }
 
         /// <summary>
@@ -235,7 +235,7 @@ INNER JOIN dbo.vip_user d (NOLOCK) ON d.id=b.vipuser_id
 LEFT JOIN dbo.b_depot d2 ON b.use_depot_id = d2.id
 WHERE d2.depotid IS NOT NULL AND (d.vipcode = @filter_code OR d.mobtel=@filter_code OR d.code=@filter_code)
 GROUP BY a.code,a.name,a.znums,c.name,d2.depotid,d2.s_name;");
-            return db.Query(s.ToString(), new { vipcode=p.Get("vipcode").Value });
+            return db.Query(s.ToString(), new { filter_code = p.Get("filter_code").Value });
         }
 
         /// <summary>
