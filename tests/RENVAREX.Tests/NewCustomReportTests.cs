@@ -370,5 +370,216 @@ namespace RENVAREX.Tests
             Assert.Contains("where a.d_type=3", r.Sql(0));
             Assert.Equal("system_xuhao", (string)r.Result["Value"]);
         }
+            [Fact]
+        public void RechargeReportReadsTheRange()
+        {
+            Reply r = Host.Run("report.newcustom.viprecharge.get", "filter_begdate=2026-01-01", "filter_enddate=2026-01-20", "--query");
+            Assert.Equal(0, r.Exit);
+            Assert.Equal("2026-01-20", (string)r.Parameters(0)["filter_enddate"]);
+            Assert.StartsWith("select ROW_NUMBER()OVER(ORDER BY depotid,vipcode) AS xuhao,* from tmp_", r.Data);
+        }
+
+        [Fact]
+        public void RetailAchievementsBindsTheMonthsAndBothPeriods()
+        {
+            var months = new Dictionary<string, object> { ["tmp_*"] = new[] { new { begdate = "2026-01-01", enddate = "2026-01-31", months = "2026-01" } } };
+            Reply r = Host.Run(months, "report.newcustom.retail.achievements.get", "filter_begdate=2026-01-01", "filter_enddate=2026-03-10",
+                "filter_begdatetq=2025-01-01", "filter_enddatetq=2025-03-10", "filter_type=结算金额", "--query");
+            Assert.Equal(0, r.Exit);
+            Assert.Equal(new JObject { ["begdater"] = "2026-01-01", ["enddater"] = "2026-03-10" }, r.Parameters(0));
+            JObject p = r.Parameters(1);
+            Assert.Equal("2026-01-01", (string)p["begdate"]);
+            Assert.Equal("2026-03-10", (string)p["enddate"]);
+            Assert.Equal("2025-01-01 00:00:00.000", (string)p["begdatetq"]);
+            Assert.Equal("2025-03-10 23:59:59.888", (string)p["enddatetq"]);
+            Assert.Equal("2026", (string)p["year"]);
+            Assert.Contains("BETWEEN @begdatetq AND @enddatetq", r.Sql(1));
+
+            Reply cross = Host.Run("report.newcustom.retail.achievements.get", "filter_begdate=2025-12-01", "filter_enddate=2026-01-10", "--query");
+            Assert.Equal("查询时间段不能跨年份！", cross.Error);
+        }
+
+        [Fact]
+        public void RetailOrTJContrastBindsTheDatesItsSqlReads()
+        {
+            Reply r = Host.Run("report.newcustom.retailortj.contrast", "filter_datestar=2026-01-01", "filter_dateend=2026-01-20", "checkBoxgc=True");
+            Assert.Equal(0, r.Exit);
+            Assert.Contains("@begdater", r.Sql(0));
+            Assert.Equal("2026-01-01", (string)r.Parameters(0)["begdater"]);
+            Assert.Equal("2026-01-20", (string)r.Parameters(0)["enddater"]);
+            Assert.Contains("isnull(a.res_price,0)>isnull(a.tjs_price,0)", r.Sql(0));
+            Assert.DoesNotContain("isnull(a.res_price,0)<isnull(a.tjs_price,0)", r.Sql(0));
+            Assert.Equal(88, (int)r.Result["Tag"]);
+        }
+
+        [Fact]
+        public void ReturnedGoodsTakesTheReturnAndTheSaleRanges()
+        {
+            Reply r = Host.Run("report.newcustom.returnedgoods.get", "filter_begdate=2026-01-01", "filter_enddate=2026-01-20", "xsfilter_begdate=2025-12-01", "xsfilter_enddate=2025-12-31", "--query");
+            Assert.Equal(0, r.Exit);
+            Assert.Equal("2026-01-01", (string)r.Parameters(0)["filter_begdate"]);
+            Assert.Equal("2025-12-01", (string)r.Parameters(1)["filter_begdate"]);
+            Assert.Equal("2025-12-31", (string)r.Parameters(1)["filter_enddate"]);
+            Assert.Contains(" xuhao,* from tmp_", r.Data);
+        }
+
+        [Fact]
+        public void StockImpJcostWritesDownEachMonthOfTheYear()
+        {
+            var rows = new { b_stockimp_xs = new[] { new { costxs = "0.8" } }, view_user_depot = new[] { new { bianhao = "ST1", money2 = 5 } } };
+            Reply last = Host.Run(rows, "report.newcustom.stockimpjcost.report", "filter_datestar=2025");
+            Assert.Equal(0, last.Exit);
+            Assert.Equal("2025", (string)last.Parameters(0)["years"]);
+            JObject months = last.Parameters(1);
+            Assert.Equal("2025-02-01 00:00:00.000", (string)months["begdate0"]);
+            Assert.Equal("1", (string)months["months11"]);
+            Assert.Equal("2026-01-31 23:59:59.889", (string)months["enddate11"]);
+            JObject report = last.Parameters(2);
+            Assert.Equal("2024", (string)report["st_year"]);
+            Assert.Equal("0.8", (string)report["costxs"]);
+            Assert.Contains("AS money2", last.Sql(2));
+            Assert.Contains("t.money2 + t.money3", last.Sql(2));
+            Assert.Equal("ST1", (string)last.DataJson[0]["bianhao"]);
+            Assert.Contains("\"money12\"", Fields(last));
+            Assert.Contains("INTO " + (string)last.Result["Fields"], last.Sql(2));
+
+            Reply current = Host.Run(rows, "report.newcustom.stockimpjcost.dyear.report", "filter_dateend=2025");
+            Assert.Equal("2025", (string)current.Parameters(2)["st_year"]);
+            Assert.Contains("当年成衣", Fields(current));
+
+            Reply export = Host.Run(new Dictionary<string, object> { ["tmp_*"] = new[] { new { bianhao = "ST1" } } }, "report.newcustom.stockimpjcost.add", "exec_temptable=" + (string)last.Result["Fields"]);
+            Assert.Equal("ST1", (string)export.DataJson[0]["bianhao"]);
+
+            Reply unset = Host.Run("report.newcustom.stockimpjcost.report", "filter_datestar=2025");
+            Assert.Equal(1, unset.Exit);
+            Assert.Single(unset.Statements);
+        }
+
+        [Fact]
+        public void StockSellStatusWindowsEndOnTheDayBefore()
+        {
+            var styles = new { view_user_style = new[] { new { style_id = 11, styleid = "ST1" } } };
+            Reply r = Host.Run(styles, "report.newcustom.stocksell.status.report", "filter_enddate=2026-01-20", "--query");
+            Assert.Equal(0, r.Exit);
+            Assert.Equal("2026-01-20 00:00:00.001", (string)r.Parameters(1)["begdate"]);
+            Assert.Equal("2026-01-20 23:59:59.998", (string)r.Parameters(1)["enddate"]);
+            Assert.Contains("c.style_id='11' AND a.sure_date BETWEEN DATEADD(day, -2, @begdate) AND DATEADD(day, -1, @enddate)", r.Sql(1));
+
+            var many = new { view_user_style = Enumerable.Range(1, 21).Select(i => new { style_id = i, styleid = "S" + i }).ToArray() };
+            Assert.Equal("每次最多查询20个款式！", Host.Run(many, "report.newcustom.stocksell.status.report", "filter_enddate=2026-01-20", "--query").Error);
+        }
+
+        [Fact]
+        public void StyleLifeCycleReadsTheRange()
+        {
+            Reply r = Host.Run("report.newcustom.style.lifecycle.get", "filter_begdate=2026-01-01", "filter_enddate=2026-01-20", "filter_dtype=按款式", "filter_year=true", "--query");
+            Assert.Equal(0, r.Exit);
+            Assert.Equal("2026-01-20", (string)r.Parameters(0)["filter_enddate"]);
+            Assert.Contains("st_year", Fields(r));
+        }
+
+        [Fact]
+        public void THReportTakesTheYearSeasonAndClassOfTheUsersDepot()
+        {
+            var depot = new { b_depot = new[] { new { depotid = "D005", depotname = "Shop 5" } } };
+            Reply r = Host.Run(depot, "report.newcustomer.th.query", "filter_rate=true", "filter_dtype=2026", "filter_dtype2=春", "filter_dtype3=上衣", "user.Depot_Id=D5", "--query");
+            Assert.Equal(0, r.Exit);
+            Assert.Equal("D5", (string)ParametersOf(r, "from b_depot where id=@id")["id"]);
+            JObject p = r.Statements.Last()["Parameters"] as JObject;
+            Assert.Equal("2026", (string)p["st_year"]);
+            Assert.Equal("春", (string)p["st_month"]);
+            Assert.Equal("上衣", (string)p["st_dl"]);
+            Assert.Equal("D005", (string)p["depotid"]);
+        }
+
+        [Fact]
+        public void TichetInfoReportSearchesTheTicketAndCard()
+        {
+            Reply r = Host.Run("report.newcustom.ticket.info.get", "filter_begdate=2026-01-01", "filter_enddate=2026-01-20", "filter_text=Q1", "filter_number=138", "--query");
+            Assert.Equal(0, r.Exit);
+            Assert.Contains("a.code like '%'+@filter_text+'%'", r.Sql(0));
+            Assert.Equal(new JObject { ["filter_begdate"] = "2026-01-01", ["filter_enddate"] = "2026-01-20", ["filter_text"] = "Q1", ["filter_number"] = "138" }, r.Parameters(0));
+        }
+
+        [Fact]
+        public void TichetReportReadsTheRange()
+        {
+            Reply r = Host.Run("report.newcustom.ticket.sub.get", "filter_begdate=2026-01-01", "filter_enddate=2026-01-20", "filter_text=Q1", "--query");
+            Assert.Equal(0, r.Exit);
+            Assert.Equal("Q1", (string)r.Parameters(0)["filter_text"]);
+            Assert.Equal("begdate,ticket_name,code", (string)r.Result["Value"]);
+        }
+
+        [Fact]
+        public void VIPTipsReportTakesTheKindAndThreshold()
+        {
+            Reply r = Host.Run("report.newcustomer.viptips.query", "filter_dtype=超积分顾客", "filter_value=700", "user.Depot_Id=D5", "--query");
+            Assert.Equal(0, r.Exit);
+            Assert.Equal("D5", (string)r.Parameters(0)["depot_id"]);
+            Assert.Contains("where d.centum>=700", r.Sql(0));
+            Assert.DoesNotContain("st_birthday between", Host.Run("report.newcustomer.viptips.query", "filter_dtype=未消费顾客", "filter_value=30", "--query").Sql(0));
+        }
+
+        [Fact]
+        public void VipRechargeConsumptionReadsTheRangeAndCard()
+        {
+            Reply r = Host.Run("report.newcustom.viprecharge.consumption.get", "filter_begdate=2026-01-01", "filter_enddate=2026-01-20", "filter_text=V1", "user.Depot_Id=D5", "--query");
+            Assert.Equal(0, r.Exit);
+            Assert.Equal("V1", (string)r.Parameters(0)["filter_text"]);
+            Assert.Equal("D5", (string)r.Parameters(0)["depot_id"]);
+        }
+
+        [Fact]
+        public void WeekRetailGroupsByTheChosenMode()
+        {
+            Reply r = Host.Run("report.newcustom.weekretail.repot", "filter_begdate=2026-01-05", "filter_enddate=2026-01-11", "comboBox=按店");
+            Assert.Equal(0, r.Exit);
+            Assert.Contains("SET DATEFIRST 1;", r.Sql(0));
+            Assert.Contains("2026", r.Sql(0));
+            Assert.Contains("\"depotid\"", Fields(r));
+            Reply style = Host.Run("report.newcustom.weekretail.repot", "filter_begdate=2026-01-05", "filter_enddate=2026-01-11", "comboBox=按款式汇总");
+            Assert.NotEqual(r.Sql(0), style.Sql(0));
+        }
+
+        [Fact]
+        public void WeeklyReportSumsByAreaOrStore()
+        {
+            Reply area = Host.Run("report.newcustom.weekly.report", "filter_type=按区域汇总", "filter_begdate=2026-01-05", "filter_enddate=2026-01-11", "--query");
+            Reply store = Host.Run("report.newcustom.weekly.report", "filter_type=按店铺汇总", "filter_begdate=2026-01-05", "filter_enddate=2026-01-11", "--query");
+            Assert.Equal(0, area.Exit);
+            Assert.Equal("2026-01-11", (string)area.Parameters(0)["filter_enddate"]);
+            Assert.NotEqual(area.Sql(0), store.Sql(0));
+            Assert.NotEqual(Fields(area), Fields(store));
+        }
+
+        [Fact]
+        public void MerchantProfitBindsTheMonthOfEachStep()
+        {
+            Reply first = Host.Run("report.define.merchantprofit.query", "exec_step=01,查询销售数据", "filter_begdate=2026-01-15", "filter_dtype=零售单实销价", "--query");
+            Assert.Equal(0, first.Exit);
+            Assert.Equal("2026-01", (string)first.Parameters(0)["set_yearmonth"]);
+            Assert.Contains("sum(aa.fcalcprice*aa.nums) as retail_spsums", first.Sql(0));
+            string tables = first.Data;
+            Assert.Matches("^tmp_\\w+@tmp_\\w+$", tables);
+
+            Reply next = Host.Run("report.define.merchantprofit.query", "exec_step=02,固定款式提成金额", "exec_temptable=" + tables, "filter_begdate=2026-01-15", "--query");
+            Assert.Equal(tables, next.Data);
+            Assert.Equal("2026-01", (string)next.Parameters(0)["set_yearmonth"]);
+            Assert.Contains("FROM " + tables.Split('@')[0] + " aa,c_jhhy_stysprice_bymonth bb", next.Sql(0));
+        }
+
+        [Fact]
+        public void StyleBusinessRunsItsSteps()
+        {
+            Reply first = Host.Run("report.define.stybusiness.query", "exec_step=01,生产计划", "filter_begdate=2026-01-01", "filter_enddate=2026-01-20 14:00", "--query");
+            Assert.Equal(0, first.Exit);
+            Assert.Equal("2026-01-01 00:00:00.000", (string)first.Parameters(0)["begdate"]);
+            Assert.Equal("2026-01-20 23:59:59.888", (string)first.Parameters(0)["enddate"]);
+            Assert.StartsWith("tmp_", first.Data);
+
+            Reply last = Host.Run("report.define.stybusiness.query", "exec_step=10,汇总数据", "exec_temptable=" + first.Data, "filter_dtype=按款式汇总", "filter_begdate=2026-01-01", "filter_enddate=2026-01-20", "--query");
+            Assert.Equal(1, (int)last.Result["Tag"]);
+            Assert.Contains(first.Data, last.Sql(0));
+        }
     }
 }
