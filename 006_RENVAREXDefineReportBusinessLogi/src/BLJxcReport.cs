@@ -1757,7 +1757,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     DAJxcReport reportSql = new DAJxcReport();
                     // For the merchant-by-size and province-by-size groupings, this calls the same
                     // querySellSub* methods used by QuerySellSub.
-                    data.Data = reportSql.querySellSubMerchantClothingSum(rpt, new { filter_merchant = merchantid, filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
+                    data.Data = reportSql.querySellMerchantClothingSum(rpt, new { filter_merchant = merchantid, filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
                 if (filter_dtype == "按省份+款号汇总")
                 {
@@ -1766,7 +1766,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     string colorid = jsdata.GetString("color_id");
                     string sizeid = jsdata.GetString("size_id");
                     DAJxcReport reportSql = new DAJxcReport();
-                    data.Data = reportSql.querySellSubProvinceClothingSum(rpt, new { filter_province = st_province, filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
+                    data.Data = reportSql.querySellProvinceClothingSum(rpt, new { filter_province = st_province, filter_style = styleid, filter_color = colorid, filter_size = sizeid, filter_begdate = begdate, filter_enddate = enddate }, self.Params);
                 }
 
                 if (filter_dtype == "按店铺+季节汇总")

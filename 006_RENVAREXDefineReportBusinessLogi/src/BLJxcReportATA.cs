@@ -30,10 +30,10 @@ namespace RENVAREX.DefineReport.BusinessLogic
             //报表权限
             model.AddPower(EnumDefinePower.NetUser);
             model.AddPower(EnumDefinePower.DepotJXC);
+            // report_query names the data method, "Query", which runs this report; renaming
+            // Query breaks the registration.
+            model.report_query = "Query";
             result.Data = JsonHelper.ModelToJson(model);
-            // MessageInfo carries the name of the data method, "Query", which runs this report;
-            // renaming Query breaks the registration.
-            result.MessageInfo = "Query";
             return result;
         }
         /// <summary>
