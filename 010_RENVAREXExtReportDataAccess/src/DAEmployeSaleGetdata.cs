@@ -150,7 +150,7 @@ execute (@sql1)",  price_name, price_name));
                 filter_begdate = p.Get("filter_begdate").Value,
                 filter_enddate = p.Get("filter_enddate").Value,
                 filter_type = i,
-                depotid = p.Depot_Id
+                filter_depot = p.Depot_Id
             });
             return sql.TableName;
         }
