@@ -33,7 +33,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                  new DefineReportParam(EnumDefineParam.Time, "filter_begdate", "开始日期", "查询条件", DateTime.Now.ToString("yyyy-MM-01"))
                 ,new DefineReportParam(EnumDefineParam.Time, "filter_enddate", "结束日期", "查询条件", DateTime.Now)
                 ,new DefineReportParam(EnumDefineParam.Select, "filter_dtype", "汇总方式", "默认", "按款式汇总", get_filter_dtype())
-                ,new DefineReportParam(EnumDefineParam.Chk, "filt er_subtotal", "要分组小计", "", false)
+                ,new DefineReportParam(EnumDefineParam.Chk, "filter_subtotal", "要分组小计", "", false)
                 ,new DefineReportParam(EnumDefineParam.Chk, "filter_total", "要合计", "", true)
                 ,new DefineReportParam(EnumDefineParam.Chk, "filter_plan", "计划单", "", true)
                 ,new DefineReportParam(EnumDefineParam.Chk, "filter_make", "制造单", "", true)

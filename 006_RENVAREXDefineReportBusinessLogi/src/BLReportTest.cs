@@ -41,6 +41,8 @@ namespace RENVAREX.DefineReport.BusinessLogic
 
             register.AddPower(EnumDefinePower.权限查询和报表打印);
 
+            register.report_query = "Query";
+
             result.Data = JsonHelper.ModelToJson(register);
 
             return result;
