@@ -80,11 +80,10 @@ namespace RENVAREX.ExcelTools.BusinessLogic
         /// callers name in dbName) with one text column per field and writes every row into it,
         /// each value as a parameter.
         /// </summary>
-        static void WriteTemp(DbFactory db, string dbName, string table, IList<string> columns, IEnumerable<IDictionary<string, object>> rows)
+        static void WriteTemp(DbFactory db, string table, IList<string> columns, IEnumerable<IDictionary<string, object>> rows)
         {
-            string target = table;
-            db.Execute("CREATE TABLE " + target + "(" + string.Join(",", columns.Select(c => "[" + c.Replace("]", "]]") + "] NVARCHAR(500)")) + ")", null);
-            string sql = "INSERT INTO " + target + "(" + string.Join(",", columns.Select(c => "[" + c.Replace("]", "]]") + "]")) + ") VALUES("
+            db.Execute("CREATE TABLE " + table + "(" + string.Join(",", columns.Select(c => "[" + c.Replace("]", "]]") + "] NVARCHAR(500)")) + ")", null);
+            string sql = "INSERT INTO " + table + "(" + string.Join(",", columns.Select(c => "[" + c.Replace("]", "]]") + "]")) + ") VALUES("
                 + string.Join(",", columns.Select((c, i) => "@p" + i)) + ")";
             foreach (var row in rows)
             {
@@ -101,7 +100,7 @@ namespace RENVAREX.ExcelTools.BusinessLogic
         static DataTable Transfer(DbFactory db, string file, string sheetName, string dbName, string table, bool header)
         {
             DataTable data = ReadSheet(file, sheetName, header);
-            WriteTemp(db, dbName, table, data.Columns.Cast<DataColumn>().Select(c => c.ColumnName).ToList(),
+            WriteTemp(db, table, data.Columns.Cast<DataColumn>().Select(c => c.ColumnName).ToList(),
                 ToDbArray(data).Cast<IDictionary<string, object>>());
             return data;
         }
@@ -159,7 +158,7 @@ namespace RENVAREX.ExcelTools.BusinessLogic
         {
             DataTable data = ReadSheet(file, sheetName, false);
             if (data.Rows.Count > 0) data.Rows.RemoveAt(0);
-            WriteTemp(db, dbName, table, data.Columns.Cast<DataColumn>().Select(c => c.ColumnName).ToList(), ToDbArray(data).Cast<IDictionary<string, object>>());
+            WriteTemp(db, table, data.Columns.Cast<DataColumn>().Select(c => c.ColumnName).ToList(), ToDbArray(data).Cast<IDictionary<string, object>>());
         }
 
         /// <summary>一维按单: one row per sheet row, keyed by the header names.</summary>
@@ -199,7 +198,7 @@ namespace RENVAREX.ExcelTools.BusinessLogic
         /// <summary>The rows read from the sheet into a temp table of their own.</summary>
         public void DataTempByBill(DbBase db, DbArray rows, string table)
         {
-            WriteTemp(db, null, table, rows.SelectMany(r => r.Keys).Distinct(StringComparer.OrdinalIgnoreCase).ToList(), rows);
+            WriteTemp(db, table, rows.SelectMany(r => r.Keys).Distinct(StringComparer.OrdinalIgnoreCase).ToList(), rows);
         }
 
         /// <summary>The TM/box rows read from the sheet into a temp table of their own.</summary>
