@@ -72,7 +72,10 @@ namespace Cloud.Host
             context.Depot_Id = user("Depot_Id");
             context.Merchant_Id = user("Merchant_Id");
             context.Parent_Id = user("Parent_Id");
-            context.MenuId = user("MenuId") == "" ? 0 : int.Parse(user("MenuId"));
+            // The menu the request comes from: the request's menuid, else the configured one.
+            string menu = context.ContainsKey("menuid") ? context.Get("menuid").Value : user("MenuId");
+            int menuId;
+            context.MenuId = int.TryParse(menu, out menuId) ? menuId : 0;
             context.GetMenuPower = new MenuPower
             {
                 byViewcost = user("byViewcost") == "true",
