@@ -439,21 +439,17 @@ INNER JOIN (
         /// </summary>
         public DbObject GetPivotFilterAndList(DbReport db, CloudParamEntity p)
         {
-            SqlBuilderEntity sql = new SqlBuilderEntity(db);
-            sql.AddPowerDepot(p);
-            sql.AddPowerStyle(p);
-            sql.AppendLine(@"
+            DbArray list = db.Query($@"
 SELECT ISNULL(style.st_type,'') AS st_type
 FROM dbo.u_retail retail (NOLOCK)
 INNER JOIN dbo.u_retailsub retailsub (NOLOCK) ON retailsub.code = retail.id
 INNER JOIN dbo.b_clothing sku (NOLOCK) ON sku.id = retailsub.clothing_id
 INNER JOIN dbo.b_style style (NOLOCK) ON style.id = sku.style_id
-INNER JOIN #dpt dpt ON dpt.id = retail.depot_id
-INNER JOIN #sty sty ON sty.id = style.id
 WHERE ISNULL(retail.sure,0) > 0 AND retail.sure_date BETWEEN @begdate AND @enddate
+AND EXISTS({p.GetDepot(1, "retail.depot_id")}) AND EXISTS({p.GetStyle(1, "style.id")})
 GROUP BY ISNULL(style.st_type,'')
-ORDER BY ISNULL(style.st_type,'');");
-            return new DbObject("list", sql.Query(Dates(p)));
+ORDER BY ISNULL(style.st_type,'');", Dates(p));
+            return new DbObject("list", list);
         }
 
         /// <summary>
