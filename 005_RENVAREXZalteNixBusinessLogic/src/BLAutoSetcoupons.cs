@@ -294,9 +294,9 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                                         int numid = insertTicketSub(db, new { id = self.NewId, states= EnumTicketStates.NoUse, ticket_id = r.GetString("id"),code="XJ"+self.NewId,no=self.NewId,ticktype_id=r.GetString("ticktype_id"), usetype = r.GetInt32("usetype"), ticket_value = r.GetDecimal("ticket_value"), begdate = r.GetString("s_begdate"), enddate = r.GetString("s_enddate"), set_type = 0, vipuser_id =  dt.Rows[k][0].ToString(), cr_date = DateTime.Now, com_id = self.UserId, last_date = DateTime.Now });
 
                                     }
-                                    // states is reset after each member so that one member's skip
-                                    // does not block the next.
-                                    states = true;
+                                    // states is reset to the ticket's own validity after each
+                                    // member, so that one member's skip does not block the next.
+                                    states = r.GetInt32("useday") > 0 && r.GetInt32("d_type") == 1;
 
                                 }
                             }
@@ -339,7 +339,7 @@ from vip_ticket a left join vip_auto_ticket b on a.id=b.ticket_id
          {
              // Style 120 yields "yyyy-mm-dd", so the Substring positions used on cr_dates line up
              // with the year and month.
-             string sql = "select (CONVERT(varchar(10),cr_date,120))cr_dates,* from  vip_ticketsub where code=@code and vipuser_id=@vipuser_id order by cr_date desc";
+             string sql = "select (CONVERT(varchar(10),cr_date,120))cr_dates,* from  vip_ticketsub where ticket_id=@code and vipuser_id=@vipuser_id order by cr_date desc";
 
              return db.QueryTable(sql, new { code = id, vipuser_id = vipname });
 

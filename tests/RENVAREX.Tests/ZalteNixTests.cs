@@ -179,7 +179,13 @@ namespace RENVAREX.Tests
             Assert.Equal(new[] { "U1", "U2" }, issued.Select(s => (string)s["Parameters"]["vipuser_id"]));
             Assert.All(issued, s => Assert.Equal("T1", (string)s["Parameters"]["ticket_id"]));
 
-            rows["vip_user"] = JArray.FromObject(new[] { new { id = "U1" } });
+            Assert.Contains("from  vip_ticketsub where ticket_id=@code and vipuser_id=@vipuser_id", reply.Sql(3));
+            Assert.Equal("T1", (string)reply.Parameters(3)["code"]);
+
+            // a member who had the coupon this month is skipped; a ticket without valid days reaches no member
+            rows["vip_ticketsub"] = JArray.FromObject(new[] { new { cr_dates = System.DateTime.Now.ToString("yyyy-MM-dd") } });
+            Assert.DoesNotContain(Ok(rows, "business.autosetcoupons.auto.time").Statements, s => ((string)s["Sql"]).StartsWith("INSERT"));
+            rows.Remove("vip_ticketsub");
             rows["vip_ticket"][0]["useday"] = 0;
             Assert.DoesNotContain(Ok(rows, "business.autosetcoupons.auto.time").Statements, s => ((string)s["Sql"]).StartsWith("INSERT"));
         }
