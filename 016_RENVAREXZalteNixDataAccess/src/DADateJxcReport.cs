@@ -147,7 +147,7 @@ INTO @@temptable
 FROM #total_sum ");
             // The anonymous object's property names must match the @ parameter names used in the
             // SQL text.
-            builderEntity.Execute(new { Depot_Id = p.Depot_Id, filter_enddate = p.Get("filter_enddate").Value, filter_begdate = p.Get("filter_begdate").Value });
+            builderEntity.Execute(new { Depot_Id = p.Depot_Id, filter_enddate = p.Get("filter_enddate").Value, filter_js_begdate = p.Get("filter_begdate").Value });
             return builderEntity.TableName;
         }
         /// <summary>
