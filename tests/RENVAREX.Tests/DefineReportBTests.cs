@@ -338,6 +338,7 @@ namespace RENVAREX.Tests
             Reply bill = Host.Run("report.define.supplierbill.sub.get", "id=9", "supplier_id=S1", "--query");
             Assert.Equal(new JObject { ["id"] = "9", ["supplier_id"] = "S1" }, bill.Parameters(0));
             Assert.Equal("from " + Into(bill.Sql(0)) + " as tb", bill.Data);
+            Assert.Contains("FROM    dbo.u_certsup t_m", Host.Run("report.define.supplierbill.sub.get", "formtype=0", "id=9", "--query").Sql(0));
         }
 
         [Fact]
