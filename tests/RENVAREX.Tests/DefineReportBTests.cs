@@ -287,6 +287,16 @@ namespace RENVAREX.Tests
             Assert.Contains("CAST(sk.sure_date AS DATE) <= CAST(@filter_date AS DATE)", r.Sql(0));
             Assert.DoesNotContain("CAST(sk.sure_date AS DATE) <= CAST(@filter_date AS DATE)",
                 Host.Run("report.define.stocktwo.get", "filter_enddate=2026-11-30", "filter_zdrq=False", "--query").Sql(0));
+
+            var stock = new System.Collections.Generic.Dictionary<string, object>
+            {
+                ["b_style"] = new[] { new { sizename = "S", sizeid = "S" }, new { sizename = "M", sizeid = "M" } },
+                ["tmp_*"] = new[] { new { xuhao = 1, S = 2 } },
+            };
+            string sized = Fields(Host.Run(stock, "report.define.stocktwo.get", "filter_enddate=2026-11-30", "filter_code=ST1", "--query"));
+            Assert.Contains("\"FieldName\":\"S\"", sized);
+            Assert.DoesNotContain("\"FieldName\":\"M\"", sized);
+            Assert.Contains("\"FieldName\":\"colorname\"", sized);
         }
 
         [Fact]
