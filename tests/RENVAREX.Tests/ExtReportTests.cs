@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -82,6 +83,65 @@ namespace RENVAREX.Tests
             Assert.Equal("单据已审核，不允许此操作！", Host.Run(check, "report.fix.achievementroyalty.editstates", Body(new { id = "C1", states = 1 })).Error);
             Assert.Equal("单据不存在，不允许此操作！", Host.Run("report.fix.achievementroyalty.editstates", Body(new { id = "C1", states = 3 })).Error);
             Assert.Equal("单据编号不能为空！", Host.Run("report.fix.achievementroyalty.editstates", Body(new { states = 1 })).Error);
+        }
+
+        // ---- fixed reports answered in one call: columns in MessageInfo, rows in Data ----
+
+        [Fact]
+        public void AlMerchantAccountReadsTheStatementAndItsDetail()
+        {
+            Reply main = Ok(new { view_user_merchant = new[] { new { merchantid = "M1", sums = 5 } } }, "report.define.almerchantaccount.register", Body(January));
+            Assert.Equal("M1", (string)main.DataJson[0]["merchantid"]);
+            Assert.Contains("#jms", main.Sql(0));
+            Assert.Equal("2026-01-31", (string)main.Parameters(0)["enddate"]);
+
+            Reply sub = Ok(null, "report.define.almerchantaccountsub.register", Body(new { merchantid = "M7", begdate = "2026-01-01", enddate = "2026-01-31" }));
+            Assert.Equal("[]", (string)sub.Result["Data"]);
+            Assert.Equal("M7", (string)sub.Parameters(0)["merchantid"]);
+        }
+
+        [Fact]
+        public void AreaDepotSaleDiscReadsRetailsOfTheDays()
+        {
+            Reply reply = Ok(new { view_user_depot = new[] { new { depot_code = "D1", disc = 0.8 } } }, "report.define.areadepotsalediscreport.register", Body(January));
+            Assert.Equal("D1", (string)reply.DataJson[0]["depot_code"]);
+            Assert.Equal("st_area", (string)Message(reply)[1]["FieldName"]);
+            Assert.Contains("INNER JOIN  u_retail retail", reply.Sql(0));
+            Assert.Equal("2026-01-31 23:59:59.997", (string)reply.Parameters(0)["enddate"]);
+        }
+
+        [Fact]
+        public void AtaGetAndReturnGoodsAnswersColumnsAndRows()
+        {
+            var rows = new Dictionary<string, object> { ["#tempColumn"] = new[] { new { ColumnName = "进货_数量" } }, ["#tempSum"] = new[] { new { merchantid = "M1" } } };
+            Reply reply = Ok(rows, "report.define.atagetandreturngooodssummaryreport.register", Body(new { begdate = "2026-01-01", enddate = "2026-01-31", zbtype = 2 }));
+            Assert.Equal("进货_数量", (string)Message(reply)[0]["ColumnName"]);
+            Assert.Equal("M1", (string)reply.DataJson[0]["merchantid"]);
+            Assert.Equal(2, (int)reply.Parameters(0)["zbtype"]);
+            Assert.Equal("2026-01-01", (string)reply.Parameters(0)["begdate"]);
+        }
+
+        [Fact]
+        public void AtaRetailDateAnswersTheDynamicRowsOfTheDay()
+        {
+            Reply reply = Ok(new Dictionary<string, object> { ["#tempretaillist"] = new[] { new { depotid = "D1", rsums = 5 } } }, "report.define.ataretaildatereport.register",
+                Body(new { begdate = "2026-01-01", enddate = "2026-01-31", saledate = "2026-01-15", pricetype = 1 }));
+            Assert.Equal("D1", (string)reply.DataJson[0]["depotid"]);
+            Assert.Equal("[]", (string)reply.Result["MessageInfo"]);
+            Assert.Equal("2026-01-15", (string)reply.Parameters(0)["saledate"]);
+            Assert.Contains("exec(@deptsql)", reply.Sql(0));
+        }
+
+        [Fact]
+        public void BranchNethairRetailAddsColumnsForEachSeason()
+        {
+            Reply reply = Ok(null, "report.define.branchnethairretailbyseasonreport.register", Body(January));
+            Reply seasons = Ok(new Dictionary<string, object> { ["tmp_*"] = new[] { new { jj = "春" } } }, "report.define.branchnethairretailbyseasonreport.register", Body(January));
+            Assert.DoesNotContain(Message(reply), c => (string)c["FieldName"] == "shnums春");
+            Assert.Contains(Message(seasons), c => (string)c["FieldName"] == "shnums春");
+            Assert.Contains("[shnums春]", seasons.Sql(2));
+            Assert.Equal("2026-01-01", (string)seasons.Parameters(0)["begdater"]);
+            Assert.Equal("2026-01-31 23:59:59.997", (string)seasons.Parameters(2)["enddater"]);
         }
     }
 }
