@@ -105,6 +105,15 @@ namespace RENVAREX.Tests
         }
 
         [Fact]
+        public void ReplenishmentFieldsReadColumnsTheDataHolds()
+        {
+            Reply r = Run(null, "report.customreport.item.register", "byviewcost=true", "byviewprice=true", "--query");
+            string filling = (string)Filling(r)["Sql"];
+            foreach (Match column in Regex.Matches(string.Join(" ", JArray.Parse((string)Run(null, "report.customreport.item.register", "byviewcost=true", "byviewprice=true").Result["Data"]).Select(f => (string)f["FieldName"])), @"data_table\.(\w+)"))
+                Assert.Matches(@"\b" + column.Groups[1].Value + @"\b", filling);
+        }
+
+        [Fact]
         public void FieldsBlankTheCostColumnsWithoutTheCostPower()
         {
             JArray without = JArray.Parse(Host.Run("report.customsell.fields.get", "byviewprice=true").Data);
