@@ -47,8 +47,10 @@ namespace RENVAREX.DefineReport.BusinessLogic
             using (DbBase sqlHelper = this.self.GetDbBase())
             {
                 RENVAREX.DefineReport.DataAccess.DAVipAccountRecordReport db = new RENVAREX.DefineReport.DataAccess.DAVipAccountRecordReport();
-                // Returns SQL text in MessageInfo instead of data; sqlHelper and db are created
-                // here but the statement only references @filter_code, which the caller must bind.
+                // The member's retail bills come from the stored-value ledger, as the summary
+                // says; MessageInfo still carries the store-view statement, which binds
+                // @filter_code the same way.
+                rh.Data = JsonHelper.ModelToJson(db.retailquery(sqlHelper, self.Params));
                 rh.MessageInfo = "DECLARE @vipuser_id VARCHAR(100);\r\n"
                     + "SELECT @vipuser_id = id FROM vip_user \r\n"
                     + "WHERE vipcode = @filter_code OR mobtel=@filter_code OR code=@filter_code;\r\n"

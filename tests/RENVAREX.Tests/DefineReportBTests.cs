@@ -437,7 +437,10 @@ namespace RENVAREX.Tests
             Reply balance = Host.Run("report.define.vipbalance.record.get", "filter_code=C1", "filter_states=1");
             Assert.Equal(0, balance.Exit);
             Assert.Contains("@filter_", balance.Sql(0));
-            Assert.Contains("@filter_code", Host.Run("report.define.vipretail.record.get", "filter_code=C1").Result["MessageInfo"].Value<string>());
+            Reply retail = Host.Run(new { vip_account_records = new[] { new { code = "R1" } } }, "report.define.vipretail.record.get", "filter_code=C1");
+            Assert.Equal("C1", (string)retail.Parameters(0)["filter_code"]);
+            Assert.Contains("R1", retail.Data);
+            Assert.Contains("@filter_code", retail.Result["MessageInfo"].Value<string>());
         }
 
         [Fact]
