@@ -27,7 +27,7 @@ namespace RENVAREX.Report.DataAccess
 
         /// <summary>
         /// Adds the lines of one business from the business data view, limited to the depots the
-        /// user may see.
+        /// user may see and to the chosen date range.
         /// </summary>
         void AddBusiness(DbReport db, string data_table, CloudParamEntity p, string business_code)
         {
@@ -39,7 +39,19 @@ SELECT a.id,a.sid,a.supp_id,a.storehouse_id,a.bill,a.code,a.ref_code,a.business_
 FROM dbo.view_report_business AS a (NOLOCK)
 INNER JOIN #dpt AS t1 ON t1.id = a.storehouse_id
 WHERE a.business_code = @business_code");
-            sqlBuilder.Execute(new { business_code = business_code });
+            // filter_datetype chooses the date the range applies to: 0 posting, 1 check, 2 making.
+            if (p.Get("filter_datetype").Value == "0")
+                sqlBuilder.Sql.AppendLine("AND a.sure_date BETWEEN @filter_begdate AND @filter_enddate");
+            if (p.Get("filter_datetype").Value == "1")
+                sqlBuilder.Sql.AppendLine("AND a.shk_date BETWEEN @filter_begdate AND @filter_enddate");
+            if (p.Get("filter_datetype").Value == "2")
+                sqlBuilder.Sql.AppendLine("AND a.cr_date BETWEEN @filter_begdate AND @filter_enddate");
+            sqlBuilder.Execute(new
+            {
+                business_code = business_code,
+                filter_begdate = p.Get("filter_begdate").Value,
+                filter_enddate = p.Get("filter_enddate").Value
+            });
         }
 
         public void AddS1002(DbReport db, string data_table, CloudParamEntity p) { AddBusiness(db, data_table, p, "1002"); }

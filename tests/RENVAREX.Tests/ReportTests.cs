@@ -161,9 +161,11 @@ namespace RENVAREX.Tests
         [Fact]
         public void BusinessReportAddsTheTickedBusinessesAndDropsZeroLines()
         {
-            Reply r = Host.Run("report.business.alldata.register", "1002=true", "6011=true", "filter_zero_nums=True", "--query");
+            Reply r = Run(null, "report.business.alldata.register", "1002=true", "6011=true", "filter_zero_nums=True", "--query");
             Assert.True(r.Exit == 0, r.Error);
-            Assert.Equal(new[] { "1002", "6011" }, r.Statements.Where(s => s["Parameters"]["business_code"] != null).Select(s => (string)s["Parameters"]["business_code"]));
+            JObject[] added = r.Statements.Where(s => s["Parameters"]["business_code"] != null).ToArray();
+            Assert.Equal(new[] { "1002", "6011" }, added.Select(s => (string)s["Parameters"]["business_code"]));
+            Assert.All(added, s => Assert.Contains("a.shk_date BETWEEN @filter_begdate", (string)s["Sql"]));
             Assert.Contains("DELETE FROM", r.AllSql);
             Assert.Contains("main.nums <> 0", r.Data);
             Reply all = Host.Run("report.business.alldata.register", "1002=true", "--query");
