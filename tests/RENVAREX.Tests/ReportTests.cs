@@ -194,6 +194,12 @@ namespace RENVAREX.Tests
             Assert.Equal("[{\"field\":\"数量\"}]", (string)list.DataJson[0]["crossfields"]);
             Assert.Equal("nums", (string)list.Parameters(1)["fieldlabel"]);
             Assert.Equal("报表id不能为空！", Host.Run("report.custom.item.edit", "name=月报").Error);
+            string field = "data=[{\"FieldName\":\"data_table.nums\",\"FieldLabel\":\"nums\",\"Caption\":\"数量\"}]";
+            Reply fresh = Host.Run("report.custom.report.fields.add", field, "user.MenuId=1051");
+            Assert.Equal("nums", (string)fresh.Parameters(2)["fieldlabel"]);
+            Assert.Equal(1051, (int)fresh.Parameters(2)["code"]);
+            Reply known = Host.Run(new { s_custom_reports = new[] { new { id = "F1" } } }, "report.custom.report.fields.add", field, "user.MenuId=1051");
+            Assert.DoesNotContain("INSERT", known.AllSql);
         }
     }
 }
