@@ -143,5 +143,149 @@ namespace RENVAREX.Tests
             Assert.Equal("2026-01-01", (string)seasons.Parameters(0)["begdater"]);
             Assert.Equal("2026-01-31 23:59:59.997", (string)seasons.Parameters(2)["enddater"]);
         }
+
+        [Fact]
+        public void CollectPayDepositBillJCostRunsOnlyForOneDepot()
+        {
+            Reply one = Ok(new { view_user_depot = new[] { new { num = 1 } } }, "report.define.collectpaydepositbilljcost.register", Body(January));
+            Assert.Equal(88, (int)one.Result["Tag"]);
+            Assert.Equal("zkyw", (string)Message(one)[1]["FieldName"]);
+            Assert.Equal("2026-01-31 23:59:59.997", (string)one.Parameters(1)["enddater"]);
+
+            Reply many = Ok(new { view_user_depot = new[] { new { num = 2 } } }, "report.define.collectpaydepositbilljcost.register", Body(January));
+            Assert.Equal(9999999, (int)many.Result["RecordCount"]);
+            Assert.Single(many.Statements);
+        }
+
+        [Fact]
+        public void CollectPayDepositBillXPriceCountsADepartmentUsersDepots()
+        {
+            Reply one = Ok(new { view_dpt_user_depot = new[] { new { num = 1 } } }, "report.define.collectpaydepositbillxprice.register", Body(January), "user.UserType=Dpt");
+            Assert.Equal(88, (int)one.Result["Tag"]);
+            Assert.Contains("view_dpt_user_depot", one.Sql(1));
+            Assert.Equal("2026-01-01", (string)one.Parameters(1)["begdater"]);
+            Assert.Equal(9999999, (int)Ok(null, "report.define.collectpaydepositbillxprice.register", Body(January), "user.UserType=Dpt").Result["RecordCount"]);
+        }
+
+        [Fact]
+        public void CollectPayDepositStyleXPriceRunsForAdminsOverManyDepots()
+        {
+            Reply admin = Ok(null, "report.define.collectpaydepositstylexprice.register", Body(January));
+            Assert.Equal(2, admin.Statements.Length);
+            Assert.Equal("2026-01-31 23:59:59.997", (string)admin.Parameters(1)["enddater"]);
+            Assert.Equal(9999999, (int)Ok(null, "report.define.collectpaydepositstylexprice.register", Body(January), "user.UserType=Depot").Result["RecordCount"]);
+        }
+
+        [Fact]
+        public void CurrentlyStockAddsDepotColumnsAtSummaryOne()
+        {
+            Reply byDepot = Ok(null, "report.define.stock.onecurrently.get", Body(new { summary = 1, begdate = "2026-01-01", enddate = "2026-01-31" }));
+            Reply byStyle = Ok(null, "report.define.stock.onecurrently.get", Body(new { summary = 0, begdate = "2026-01-01", enddate = "2026-01-31" }));
+            Assert.Equal("depot_code", (string)Message(byDepot)[1]["FieldName"]);
+            Assert.NotEqual("depot_code", (string)Message(byStyle)[1]["FieldName"]);
+            Assert.Contains("depot.depotid ,", byDepot.Sql(0));
+            Assert.DoesNotContain("depot.depotid ,", byStyle.Sql(0));
+            Assert.Equal("2026-01-31 23:59:59.997", (string)byDepot.Parameters(0)["endDate"]);
+        }
+
+        [Fact]
+        public void DeliverAllocationBindsItsDatesAndPivotsTheSizes()
+        {
+            Reply reply = Ok(new Dictionary<string, object> { ["tmp_*"] = new[] { new { sizeid = "S", showorder = 1 } } }, "report.define.deliverallocationReport.register",
+                Body(new { begdate = "2026-01-01", enddate = "2026-01-31", summary = 3 }));
+            Assert.Contains("@begdate DATETIME = @begdater", reply.Sql(0));
+            Assert.Equal("2026-01-01", (string)reply.Parameters(0)["begdater"]);
+            Assert.Equal("2026-01-31 23:59:59.997", (string)reply.Parameters(0)["enddater"]);
+            Assert.Contains("'S'", reply.Sql(2));
+            Assert.Equal("S", (string)reply.DataJson[0]["sizeid"]);
+        }
+
+        [Fact]
+        public void DepotStyleStockInputSearchesTheStyleText()
+        {
+            Reply own = Ok(null, "report.extreport.depotstylestock.input.get", "filter_style=ST1", "filter_by1=1", "user.UserType=挂靠用户", "user.Depot_Id=D5");
+            Assert.StartsWith("select * from tmp_", (string)own.Result["Data"]);
+            Assert.Contains("select id into #dpt from b_depot where id = @filter_depot", own.Sql(0));
+            Assert.Contains("isnull(a.k_num,0)<>0", own.Sql(0));
+            Assert.Equal("ST1", (string)own.Parameters(0)["filter_style"]);
+            Assert.Equal("D5", (string)own.Parameters(0)["filter_depot"]);
+
+            Assert.Contains("view_user_depot", Ok(null, "report.extreport.depotstylestock.input.get", "filter_style=ST1").Sql(0));
+            Assert.Equal("款式不能为空！", Host.Run("report.extreport.depotstylestock.input.get").Error);
+        }
+
+        [Fact]
+        public void GuideAchievementNeedsACommissionSchemeAndReadsTheDays()
+        {
+            Assert.Equal("无有效导购提成设置!", (string)Ok(null, "report.custom.guideachievement.get", Body(new { filter_begdate = "2026-01-01" })).Result["Data"]);
+
+            var scheme = new { c_ata_achievementroyalty = new[] { new { id = "R1", begin_disc = 0.5, end_disc = 1, royalty_rate = 0.02 } } };
+            var days = new { filter_begdate = "2026-01-01", filter_enddate = "2026-01-31", summary = 2 };
+            Reply custom = Ok(scheme, "report.custom.guideachievement.get", Body(days));
+            Assert.Equal("R1", (string)custom.DataJson["filter"][0]["id"]);
+            Assert.Contains("CAST(retail.sure_date AS date) sale_date", custom.Sql(1));
+            Assert.Equal("2026-01-31", (string)custom.Parameters(1)["filter_enddate"]);
+
+            foreach (string api in new[] { "report.custom.guideachievement.fixget", "report.custom.guideachievement.newfixget" })
+            {
+                Reply fix = Ok(new { view_user_depot = new[] { new { use_name = "A" } } }, api, Body(days));
+                Assert.Equal("A", (string)JToken.Parse((string)fix.DataJson["data"])[0]["use_name"]);
+                Assert.Equal("2026-01-01", (string)fix.Parameters(0)["filter_begdate"]);
+            }
+        }
+
+        [Fact]
+        public void InOutGoodsDetailBuildsTheMovementsOfTheLevel()
+        {
+            Reply merchant = Ok(null, "report.define.inoutgoodsdetail.register", Body(new { begdate = "2026-01-01", enddate = "2026-01-31", summary = 1 }));
+            Reply depot = Ok(null, "report.define.inoutgoodsdetail.register", Body(new { begdate = "2026-01-01", enddate = "2026-01-31", summary = 2 }));
+            Assert.Contains("u_sellsub", merchant.Sql(0));
+            Assert.DoesNotContain("u_retailsub", merchant.Sql(0));
+            Assert.Contains("u_retailsub", depot.Sql(0));
+            Assert.Equal("2026-01-31 23:59:59.997", (string)depot.Parameters(0)["enddater"]);
+        }
+
+        [Fact]
+        public void IndentPlanDiffRateBindsItsDatesAndPivotsTheSizes()
+        {
+            Reply reply = Ok(new { view_user_supplier = new[] { new { dtype = "1jh", id = "Z1", sizeid = "S" } } }, "report.define.indentplandiffratereport.register", Body(January));
+            Assert.Equal("2026-01-01", (string)reply.Parameters(0)["begdater"]);
+            Assert.Equal("2026-01-31 23:59:59.997", (string)reply.Parameters(0)["enddater"]);
+            Assert.Contains("AND main.size_id = 'Z1' THEN main.nums", reply.Sql(1));
+            Assert.Contains(Message(reply), c => (string)c["FieldName"] == "s1" && (string)c["Caption"] == "S");
+        }
+
+        [Fact]
+        public void JxcBillSummaryReadsTheChosenBusinesses()
+        {
+            Reply reply = Ok(null, "report.define.jxcbillsummaryreport.register",
+                Body(new { begdate = "2026-01-01", enddate = "2026-01-31", businesslist = new Dictionary<string, int> { ["0"] = 1 }, billstates = 1 }));
+            Reply more = Ok(null, "report.define.jxcbillsummaryreport.register",
+                Body(new { begdate = "2026-01-01", enddate = "2026-01-31", businesslist = new Dictionary<string, int> { ["0"] = 1, ["3"] = 1 }, billstates = 1 }));
+            Assert.True(more.Sql(0).Length > reply.Sql(0).Length);
+            Assert.Equal("2026-01-01", (string)reply.Parameters(0)["begdater"]);
+            Assert.Equal("typecode", (string)Message(reply)[1]["FieldName"]);
+        }
+
+        [Fact]
+        public void MainWarehouseJxcBindsItsDates()
+        {
+            Reply reply = Ok(new { view_user_depot = new[] { new { depotid = "W1" } } }, "report.define.mainwarehousejxcreport.register", Body(January));
+            Assert.Equal("W1", (string)reply.DataJson[0]["depotid"]);
+            Assert.Contains("@filter_js_begdate DATETIME = @begdater", reply.Sql(0));
+            Assert.Equal("2026-01-31 23:59:59.997", (string)reply.Parameters(0)["enddater"]);
+        }
+
+        [Fact]
+        public void OsOmsInterfaceLogFiltersTheLogBySentValues()
+        {
+            Reply reply = Ok(new { api_logmsg = new[] { new { logid = 9, status = -1 } } }, "report.define.osomsinterfacelogreport.register", Body(new { status = "-1", apicode = "oms", begdate = "2026-01-01" }));
+            Assert.Equal(9, (int)reply.DataJson[0]["logid"]);
+            Assert.Contains("isnull(a.status,0)=@status", reply.Sql(0));
+            Assert.Contains("like '%' + @apicode + '%'", reply.Sql(0));
+            Assert.DoesNotContain("<=@enddate", reply.Sql(0));
+            Assert.Equal("oms", (string)reply.Parameters(0)["apicode"]);
+            Assert.Null(Ok(null, "report.define.osomsinterfacelogreport.register", Body(new { })).Result["Data"].ToObject<string>());
+        }
     }
 }
