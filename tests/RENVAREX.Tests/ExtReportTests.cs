@@ -20,6 +20,15 @@ namespace RENVAREX.Tests
 
         static string Body(object data) { return "data=" + JsonConvert.SerializeObject(data); }
 
+        /// <summary>Runs a define-report's register, then its data method with the filters.</summary>
+        static Reply Query(string api, params string[] filters)
+        {
+            Assert.Equal("Query", (string)Ok(null, api).DataJson["report_query"]);
+            return Ok(null, new[] { api, "--query" }.Concat(filters).ToArray());
+        }
+
+        static string Field(Reply reply, int i) { return (string)Message(reply)[i]["FieldName"]; }
+
         static JToken Message(Reply reply) { return JToken.Parse((string)reply.Result["MessageInfo"]); }
 
         static readonly object January = new { begdate = "2026-01-01", enddate = "2026-01-31" };
@@ -286,6 +295,115 @@ namespace RENVAREX.Tests
             Assert.DoesNotContain("<=@enddate", reply.Sql(0));
             Assert.Equal("oms", (string)reply.Parameters(0)["apicode"]);
             Assert.Null(Ok(null, "report.define.osomsinterfacelogreport.register", Body(new { })).Result["Data"].ToObject<string>());
+        }
+
+        // ---- define-reports: the register names its data method, which the filters drive ----
+
+        [Fact]
+        public void DayJxcSummarisesStockRecordsAtTheChosenLevel()
+        {
+            Reply color = Query("report.define.dayjxcreport.register", "filter_begdate=2026-01-01", "filter_enddate=2026-01-31", "filter_summarymode=按款色汇总", "filter_code=ST");
+            Reply style = Query("report.define.dayjxcreport.register", "filter_begdate=2026-01-01", "filter_enddate=2026-01-31", "filter_summarymode=按款式汇总");
+            Assert.StartsWith("select * from tmp_", (string)color.Result["Data"]);
+            Assert.Contains(Message(color), c => (string)c["FieldName"] == "colorid");
+            Assert.DoesNotContain(Message(style), c => (string)c["FieldName"] == "colorid");
+            Assert.Equal("2026-01-31", (string)color.Parameters(0)["enddate"]);
+            Assert.NotEqual(color.Sql(0), style.Sql(0));
+            Assert.Null(Query("report.define.dayjxcreport.register", "filter_summarymode=x").Result["Data"].ToObject<string>());
+        }
+
+        [Fact]
+        public void DepotVipTrackingListsTheDepotsMembersByTheChosenRule()
+        {
+            Reply points = Query("report.fixedtype.DepotVipTracking.get", "filter_dtype=大于多少积分会员", "filter_code=100", "user.Depot_Id=D3");
+            Reply birthday = Query("report.fixedtype.DepotVipTracking.get", "filter_dtype=临近过多少天生日的", "filter_code=7", "user.Depot_Id=D3");
+            Assert.Equal("xhao", (string)points.Result["Value"]);
+            Assert.Contains("b.centum>=@filter_code", points.Sql(0));
+            Assert.Contains("st_birthday", birthday.Sql(0));
+            Assert.Equal("100", (string)points.Parameters(0)["filter_code"]);
+            Assert.Equal("D3", (string)birthday.Parameters(0)["depot_id"]);
+        }
+
+        [Fact]
+        public void EmployeSaleRegistersItsDataMethodAndBindsTheRoleUsersDepot()
+        {
+            Reply reply = Query("business.extreport.employesale.ata.get", "filter_begdate=2026-01-01", "filter_enddate=2026-01-31", "filter_type=按店铺+日期+营业员汇总", "user.UserType=角色", "user.Depot_Id=D7");
+            Assert.StartsWith("select * from tmp_", (string)reply.Result["Data"]);
+            Assert.Contains("where id = @filter_depot", reply.Sql(0));
+            Assert.Equal("D7", (string)reply.Parameters(0)["filter_depot"]);
+            Assert.Equal(1, (int)reply.Parameters(0)["filter_type"]);
+            Assert.Equal(0, (int)Query("business.extreport.employesale.ata.get", "filter_type=按店铺+营业员汇总").Parameters(0)["filter_type"]);
+        }
+
+        [Fact]
+        public void OrderExecutionRateGroupsAtTheChosenLevel()
+        {
+            Reply depot = Query("report.define.orderecextate.register", "filter_begdate=2026-01-01", "filter_enddate=2026-01-31", "filter_summarymode=按店铺汇总");
+            Reply color = Query("report.define.orderecextate.register", "filter_begdate=2026-01-01", "filter_enddate=2026-01-31", "filter_summarymode=按店铺+款色汇总");
+            Assert.Equal("xuhao", (string)depot.Result["Value"]);
+            Assert.DoesNotContain(Message(depot), c => (string)c["FieldName"] == "colorid");
+            Assert.Contains(Message(color), c => (string)c["FieldName"] == "colorid");
+            Assert.NotEqual(depot.Sql(0), color.Sql(0));
+            Assert.Equal("2026-01-01", (string)depot.Parameters(0)["filter_begdate"]);
+        }
+
+        [Fact]
+        public void ReturnTrackingReadsTheReturnsOfTheDays()
+        {
+            Reply reply = Query("report.fixedtype.returntracking.get", "filter_begdate=2026-01-01", "filter_enddate=2026-01-31", "filter_dtype=按单查询");
+            Assert.Equal("sqcode", Field(reply, 1));
+            Assert.Contains("u_outindentsq", reply.Sql(0));
+            Assert.Equal("2026-01-31", (string)reply.Parameters(0)["filter_enddate"]);
+        }
+
+        [Fact]
+        public void ReturnTrackingDepotReadsTheDepotsReturnsAndTheirDetail()
+        {
+            Reply main = Query("report.fixedtype.depotreturntracking.get", "filter_begdate=2026-01-01", "filter_enddate=2026-01-31", "filter_dtype=按单查询", "user.Depot_Id=D2");
+            Assert.Equal("sqcode", Field(main, 1));
+            Assert.Equal("D2", (string)main.Parameters(0)["depot_id"]);
+            Reply sub = Ok(null, "report.fixedtype.depotreturntracking.sub.get", "sqcode=Q1");
+            Assert.Contains("where b.code=@sqcode", sub.Sql(0));
+            Assert.Equal("Q1", (string)sub.Parameters(0)["sqcode"]);
+        }
+
+        [Fact]
+        public void SaleStockhzReadsSalesAndStockOfTheDays()
+        {
+            Reply reply = Query("report.fixedtype.SaleStockhzReport.get", "filter_begdate=2026-01-01", "filter_enddate=2026-01-31", "filter_dtype=按店查询原价实销折扣");
+            Assert.Equal("xhao", (string)reply.Result["Value"]);
+            Assert.Contains("u_retail", reply.Sql(0));
+            Assert.Equal("2026-01-01", (string)reply.Parameters(0)["filter_begdate"]);
+        }
+
+        [Fact]
+        public void SalesCycleComparisonComparesTheTwoPeriods()
+        {
+            Reply reply = Query("report.fixedtype.SalesCycleComparison.get", "onefilter_begdate=2026-01-01", "onefilter_enddate=2026-01-31",
+                "twofilter_begdate=2025-01-01", "twofilter_enddate=2025-01-31", "filter_dtype=按分公司查询");
+            Assert.Equal("xhao", (string)reply.Result["Value"]);
+            Assert.Equal("2026-01-01 00:00:00.000", (string)reply.Parameters(0)["onefilter_begdate"]);
+            Assert.Equal("2025-01-31 23:59:59.996", (string)reply.Parameters(0)["twofilter_enddate"]);
+            Assert.NotEqual(reply.Sql(0), Query("report.fixedtype.SalesCycleComparison.get", "onefilter_begdate=2026-01-01", "onefilter_enddate=2026-01-31",
+                "twofilter_begdate=2025-01-01", "twofilter_enddate=2025-01-31", "filter_dtype=按店查询").Sql(0));
+        }
+
+        [Fact]
+        public void SellTrackingReadsTheBoxesOfTheShipments()
+        {
+            Reply reply = Query("report.fixedtype.selltracking.get", "filter_begdate=2026-01-01", "filter_enddate=2026-01-31", "filter_dtype=按单查询");
+            Assert.Equal("cztype", Field(reply, 1));
+            Assert.Contains("u_tmbox", reply.Sql(0));
+            Assert.Equal("2026-01-31", (string)reply.Parameters(0)["filter_enddate"]);
+        }
+
+        [Fact]
+        public void StyleInfosListsTheStylesTheUserMaySee()
+        {
+            Reply reply = Query("report.define.styleinfos.register");
+            Assert.Contains("FROM\r\n  tmp_".Replace("\r\n", "\n"), ((string)reply.Result["Data"]).Replace("\r\n", "\n"));
+            Assert.Equal("id", (string)reply.Result["Value"]);
+            Assert.Contains("view_user_style", reply.Sql(0));
         }
     }
 }
