@@ -197,5 +197,170 @@ namespace RENVAREX.Tests
             Assert.Equal("M1", P(sub, 0, "filter_merchant_id"));
             Assert.Equal("DJ1", (string)sub.DataJson[0]["code"]);
         }
+        /// <summary>Rows for the tables a pivot report reads back: one column, column1.</summary>
+        static readonly object OneColumn = new System.Collections.Generic.Dictionary<string, object>
+        {
+            ["tmp_*"] = new[] { new { number = 1, col_field = "column1", sizegroup = "size1", st_area = "华东" } }
+        };
+
+        [Fact]
+        public void ClothingRetailRankPivotsItsAreasOrSaysThereIsNoData()
+        {
+            Reply r = Q(OneColumn, "report.define.clothing.retail.rank.get", Nov1, Nov30, "filter_summary=按款式查", "filter_show=按店");
+            Assert.Equal("2026-11-01", P(r, 0, "filter_begdate"));
+            Assert.Contains("PIVOT(SUM(retail_nums) FOR sizegroup IN (", r.AllSql);
+            Assert.Contains("华东|销售数量", Fields(r));
+            Reply none = Host.Run("report.define.clothing.retail.rank.get", Nov1, Nov30, "--query");
+            Assert.Equal("没有销售数据或没有库存数据！", none.Error);
+        }
+
+        [Fact]
+        public void EmployeAchievementViewsReadTheDatesAndTheirOwnGrouping()
+        {
+            Reply day = Q("report.define.employeachievement.get", Nov1, Nov30, "zbsummary=按天+营业员汇总");
+            Reply emp = Q("report.define.employeachievement.get", Nov1, Nov30, "zbsummary=按营业员汇总");
+            Assert.Equal("2026-11-30", P(day, 0, "filter_enddate"));
+            Assert.NotEqual(Fields(day), Fields(emp));
+            Reply store = Q("report.thestore.employeachievement.get", Nov1, Nov30, "summary=按营业员汇总", "user.Depot_Id=D3");
+            Assert.Equal("D3", P(store, 0, "id"));
+            Assert.Equal("emp_code", (string)store.Result["Value"]);
+            Reply total = Q("report.totalquery.employeachievement.get", Nov1, Nov30, "summary=按营业员汇总", "saletype=线下销售");
+            Assert.Equal("2026-11-01", P(total, 0, "filter_begdate"));
+        }
+
+        [Fact]
+        public void EmployTargetDetailReadsTheStoresCommissionLines()
+        {
+            Reply r = Q("report.define.employ.targetdetail.get", Nov1, Nov30, "filter_summary=取结算价", "user.Depot_Id=D3");
+            Assert.Equal("D3", P(r, 0, "depot_id"));
+            Assert.Equal("2026-11-01", P(r, 0, "filter_begdate"));
+            Assert.StartsWith("SELECT * FROM", r.Data);
+        }
+
+        [Fact]
+        public void EmployTargetSummaryPivotsTheTargetTypesOrSaysThereIsNoData()
+        {
+            Reply r = Q(OneColumn, "report.define.employ.targetsummary.get", Nov1, Nov30, "filter_summary=按日期+店铺+营业员汇总", "filter_show=取结算价");
+            Assert.Equal("2026-11-30", P(r, 4, "filter_enddate"));
+            Assert.Contains(") FOR sizegroup IN (", r.AllSql);
+            Assert.Contains("\"FieldName\":\"sure_date\"", Fields(r));
+            Reply none = Host.Run("report.define.employ.targetsummary.get", Nov1, Nov30, "--query");
+            Assert.Equal("无数据，请重新选择查询条件！", none.Error);
+        }
+
+        [Fact]
+        public void IndepotAndPlanDiffPivotsTheSizesOrSaysThereIsNoData()
+        {
+            Reply r = Q(OneColumn, "report.indepotandplan.diff.ratio.analysis.get", Nov1, Nov30);
+            Assert.Equal("2026-11-01", P(r, 0, "filter_begdate"));
+            Assert.Contains("FOR col_field IN (column1", r.AllSql);
+            Assert.Contains("\"FieldName\":\"column1\"", Fields(r));
+            Assert.Equal("未查询到数据！", Host.Run("report.indepotandplan.diff.ratio.analysis.get", Nov1, Nov30, "--query").Error);
+        }
+        /// <summary>All statements with the run's own table names taken out, to compare two runs.</summary>
+        static string Norm(Reply r) { return System.Text.RegularExpressions.Regex.Replace(r.AllSql, "tmp_[0-9a-f]{32}", "tmp"); }
+
+        [Fact]
+        public void IndentInfoCreatesItsTableAtTheFirstStepAndPagesItAtTheLast()
+        {
+            Reply first = Q("report.fixedtype.indentinfo.get", Nov1, Nov30, "exec_step=1,创建临时表", "filter_dtype=按款式");
+            Assert.Equal("2026-11-01 00:00:00.000", P(first, 0, "begdate"));
+            Assert.Contains(first.Data, first.Sql(0));
+            Reply last = Q("report.fixedtype.indentinfo.get", Nov1, Nov30, "exec_step=6,组织数据", "filter_dtype=按款式");
+            Assert.Equal(1, (int)last.Result["Tag"]);
+            Assert.Contains("SELECT TOP @@ROWCOUNT a.*", last.Data);
+            Assert.NotEqual(Norm(last), Norm(Q("report.fixedtype.indentinfo.get", Nov1, Nov30, "exec_step=6,组织数据", "filter_dtype=按结算方+款+色+码")));
+        }
+
+        [Fact]
+        public void InOutDetailQueriesByBranchOrStoreAndNothingElse()
+        {
+            Reply branch = Q("report.fixedtype.inoutdetail.get", Nov1, Nov30, "filter_dtype=按分支机构查询");
+            Reply store = Q("report.fixedtype.inoutdetail.get", Nov1, Nov30, "filter_dtype=按店铺查询");
+            Assert.Equal("2026-11-30 23:59:59.996", P(branch, 0, "enddate"));
+            Assert.NotEqual(Norm(branch), Norm(store));
+            Assert.Empty(Q("report.fixedtype.inoutdetail.get", Nov1, Nov30, "filter_dtype=x").Statements);
+        }
+
+        [Fact]
+        public void InventoryGroupsTheStockRecordsByTheSummaryMode()
+        {
+            Reply depot = Q("report.define.inventory.get", Nov1, Nov30, "filter_dtype=按仓店汇总");
+            Reply style = Q("report.define.inventory.get", Nov1, Nov30, "filter_dtype=按款式汇总");
+            Assert.Equal("2026-11-01", P(depot, 0, "filter_begdate"));
+            Assert.Contains("between @filter_begdate and @filter_enddate", depot.Sql(0));
+            Assert.NotEqual(Norm(depot), Norm(style));
+        }
+
+        [Fact]
+        public void IssueReturnTakesTheMoneyQueryForTheMoneySummary()
+        {
+            Reply money = Q("report.define.issuereturn.get", Nov1, Nov30, "filter_summary=结算方+金额汇总");
+            Reply nums = Q("report.define.issuereturn.get", Nov1, Nov30, "filter_summary=按店铺+款式汇总");
+            Assert.Equal("2026-11-30", P(money, 0, "filter_enddate"));
+            Assert.Contains("fh_j_price", money.Sql(0));
+            Assert.DoesNotContain("fh_j_price", nums.Sql(0));
+            Assert.Contains("发货原价金额", Fields(money));
+        }
+
+        [Fact]
+        public void JxcComplexFillsOneRowTypePerMovementThenPivotsTheSizes()
+        {
+            Reply r = Q(OneColumn, "report.complex.jxc.stock.get", Nov1, Nov30, "filter_qckc=True");
+            Assert.Equal("2026-11-01", P(r, 0, "filter_begdate"));
+            Assert.Equal("A期初库存", P(r, 3, "d_type"));
+            Assert.Equal("L总仓库存", P(r, 16, "d_type"));
+            Assert.StartsWith("select * from tmp_", r.Data);
+        }
+
+        [Fact]
+        public void LogisticsAchieveReadsTheDates()
+        {
+            Reply r = Q("report.define.logistics.achieve.get", Nov1, Nov30);
+            Assert.Equal("2026-11-01", P(r, 0, "filter_begdate"));
+            Assert.Equal("2026-11-30", P(r, 0, "filter_enddate"));
+            Assert.Contains("INTO " + r.Data.Substring(14), r.Sql(0));
+        }
+
+        [Fact]
+        public void MemberConsumptionBuildsItsTableStepByStepForTheCard()
+        {
+            Reply first = Q("report.fixedtype.memberconsumptionanalysis.get", Nov1, Nov30, "exec_step=01,查询VIP信息", "vipcard_code=V1", "user.Depot_Id=D3");
+            Assert.Equal("V1", P(first, 0, "vipcard_code"));
+            Assert.Equal("D3", P(first, 0, "depot_id"));
+            Assert.Contains(first.Data, first.Sql(0));
+            Reply last = Q("report.fixedtype.memberconsumptionanalysis.get", Nov1, Nov30, "exec_step=05,VIP信息汇总", "exec_temptable=tmp_x");
+            Assert.Equal(1, (int)last.Result["Tag"]);
+        }
+
+        [Fact]
+        public void MerchantLedgerReadsTheDates()
+        {
+            Reply r = Q("report.define.merchant.ledger.get", Nov1, Nov30);
+            Assert.Equal("2026-11-01", P(r, 0, "filter_begdate"));
+            Assert.StartsWith("select * from tmp_", r.Data);
+        }
+
+        [Fact]
+        public void MerchantStatementReadsTheUsersMerchantTheChosenMerchantAndTheBill()
+        {
+            Reply bill = Q("report.define.merchantbill.get", Nov1, Nov30, "filter_date=True", "user.Merchant_Id=M7");
+            Assert.Equal("M7", P(bill, 0, "filter_merchant"));
+            Reply sub = Q("report.define.merchantsubbill.get", Nov1, Nov30, "merchant_id=M1");
+            Assert.Equal("M1", P(sub, 0, "filter_merchant"));
+            Reply row = Q("report.define.merchantbill.sub.get", "id=B1", "merchant_id=M1");
+            Assert.Equal("B1", P(row, 1, "id"));
+            Assert.Equal("M1", P(row, 1, "merchant_id"));
+        }
+
+        [Fact]
+        public void ModifyPriceByStyleDateReadsTheChosenBusinessUpToTheDay()
+        {
+            Reply retail = Q("report.define.modifypricebystyledate.register", "filter_appointdate=2026-11-15", "businesstype=零售调价");
+            Reply sell = Q("report.define.modifypricebystyledate.register", "filter_appointdate=2026-11-15", "businesstype=发货调价");
+            Assert.Equal("2026-11-15 23:59:59.997", P(retail, 0, "filter_appointdate"));
+            Assert.NotEqual(Norm(retail), Norm(sell));
+            Assert.NotEqual(Fields(retail), Fields(sell));
+        }
     }
 }
