@@ -405,5 +405,208 @@ namespace RENVAREX.Tests
             Assert.Equal("id", (string)reply.Result["Value"]);
             Assert.Contains("view_user_style", reply.Sql(0));
         }
+
+        // ---- the remaining fixed reports ----
+
+        [Fact]
+        public void OutFlowQueryShowsTheLinkedDocumentsOfARecord()
+        {
+            Assert.Equal("dtype", (string)Ok(null, "report.define.outflowquery.filter", "user.UserType=商厂").DataJson[0]["FieldName"]);
+            Assert.Equal("fdepot_code", (string)Ok(null, "report.define.outflowquery.filter").DataJson[0]["FieldName"]);
+
+            Reply flow = Ok(null, "report.define.outflowquery.report", "id=9", "user.UserType=货源方");
+            Assert.StartsWith("SELECT * FROM tmp_", (string)flow.Result["Data"]);
+            Assert.Contains("view_user_depot2", flow.Sql(0));
+            Assert.Equal("9", (string)flow.Parameters(0)["id"]);
+
+            Reply sq = Ok(new { view_user_depot = new[] { new { tmid = "T1" } } }, "report.define.outindentsq.report", "id=9");
+            Assert.Equal("T1", (string)sq.DataJson[0]["tmid"]);
+            Assert.Equal("9", (string)sq.Parameters(0)["id"]);
+        }
+
+        [Fact]
+        public void ReplenishRetailPivotsTheSizesOfBothPeriods()
+        {
+            var days = new { begdate_retail = "2026-01-01", enddate_retail = "2026-01-31", begdate_replenish = "2026-02-01", enddate_replenish = "2026-02-28" };
+            Reply reply = Ok(new { view_user_depot = new[] { new { sizeid = "S" }, new { sizeid = "M" } } }, "report.define.replenishretailreport.register", Body(days));
+            Assert.Equal(new[] { "z_s", "z_m", "x_s", "x_m" }, Message(reply).Skip(7).Select(c => (string)c["FieldName"]));
+            Assert.Contains("[S], [M]", reply.Sql(1));
+            Assert.Equal("2026-02-28 23:59:59.997", (string)reply.Parameters(0)["endDate_replenish"]);
+            Assert.Equal("2026-01-01", (string)reply.Parameters(1)["begdate_retail"]);
+        }
+
+        [Fact]
+        public void SeasonSaleGoodsPriceBindsItsDates()
+        {
+            Reply reply = Ok(null, "report.define.seasonsalegoodspricereport.register", Body(new { begdate = "2026-01-01", enddate = "2026-01-31", summary = 1 }));
+            Assert.Equal("st_dh_date", Field(reply, 1));
+            Assert.Contains("u_indentsub", reply.Sql(0));
+            Assert.Equal("2026-01-31 23:59:59.997", (string)reply.Parameters(0)["enddater"]);
+        }
+
+        [Fact]
+        public void SeasonSaleGoodsBindsItsDatesAndAddsAColumnPerWarehouse()
+        {
+            Reply reply = Ok(new Dictionary<string, object> { ["tmp_*"] = new[] { new { depot_id = "D1", depot_name = "一店" } } }, "report.define.seasonsalegoodsreport.register", Body(January));
+            Assert.Contains("@begdate DATETIME = @begdater", reply.Sql(0));
+            Assert.Equal("2026-01-01", (string)reply.Parameters(0)["begdater"]);
+            Assert.Equal("2026-01-31 23:59:59.997", (string)reply.Parameters(0)["enddater"]);
+            Assert.Contains(Message(reply), c => (string)c["FieldName"] == "D1");
+        }
+
+        [Fact]
+        public void SeasonSaleStockAddsTheWeeksOfThePeriod()
+        {
+            Reply reply = Ok(new Dictionary<string, object> { ["tmp_*"] = new[] { new { begdate = "2026-01-05", enddate = "2026-01-11" } } }, "report.define.seasonsalestock.register",
+                Body(new { begdate = "2026-01-01", enddate = "2026-01-31", summary = 1 }));
+            Assert.Equal("depot_code", Field(reply, 1));
+            Assert.Contains(Message(reply), c => (string)c["FieldName"] == "nums2026-01-05");
+            Assert.Contains("BETWEEN '2026-01-05' AND '2026-01-11'", reply.Sql(1));
+            Assert.Equal("2026-01-01", (string)reply.Parameters(1)["begdater"]);
+        }
+
+        [Fact]
+        public void SeasonSaleStockrateAddsColourAndSizeAtSizeLevel()
+        {
+            Reply size = Ok(null, "report.define.seasonsalestockrate.register", Body(new { begdate = "2026-01-01", enddate = "2026-01-31", summary = 3 }));
+            Reply style = Ok(null, "report.define.seasonsalestockrate.register", Body(new { begdate = "2026-01-01", enddate = "2026-01-31", summary = 1 }));
+            Assert.Contains(Message(size), c => (string)c["FieldName"] == "sizeid");
+            Assert.DoesNotContain(Message(style), c => (string)c["FieldName"] == "colorid");
+            Assert.NotEqual(size.Sql(0), style.Sql(0));
+            Assert.Equal("2026-01-31 23:59:59.997", (string)size.Parameters(0)["enddater"]);
+        }
+
+        [Fact]
+        public void SeasonStickGoodsAnswersUnderItsOwnName()
+        {
+            Reply color = Ok(null, "report.define.seasonstickgoods.register", Body(new { begdate = "2026-01-01", enddate = "2026-01-31", summary = 2 }));
+            Reply size = Ok(null, "report.define.seasonstickgoods.register", Body(new { begdate = "2026-01-01", enddate = "2026-01-31", summary = 3 }));
+            Assert.Contains(Message(color), c => (string)c["FieldName"] == "colorid");
+            Assert.DoesNotContain(Message(color), c => (string)c["FieldName"] == "sizeid");
+            Assert.Contains(Message(size), c => (string)c["FieldName"] == "sizeid");
+            Assert.Contains("view_stock_records", color.Sql(0));
+            Assert.Equal("2026-01-01", (string)color.Parameters(0)["begdater"]);
+        }
+
+        [Fact]
+        public void SellOutMsellReportsBindTheirDatesAndGroupByDepotBelowColour()
+        {
+            foreach (string api in new[] { "report.define.selloutmsell.register", "report.define.selloutmsell2.register", "report.define.selloutmsell3.register" })
+            {
+                Reply depot = Ok(null, api, Body(new { begdate = "2026-01-01", enddate = "2026-01-31", summary = 1 }));
+                Reply color = Ok(null, api, Body(new { begdate = "2026-01-01", enddate = "2026-01-31", summary = 2 }));
+                Assert.Equal("2026-01-01", (string)depot.Parameters(0)["begdater"]);
+                Assert.Equal("2026-01-31 23:59:59.997", (string)depot.Parameters(0)["enddater"]);
+                Assert.Contains(Message(depot), c => ((string)c["FieldName"]).Contains("depot_code"));
+                Assert.DoesNotContain(Message(color), c => ((string)c["FieldName"]).Contains("depot_code"));
+            }
+        }
+
+        [Fact]
+        public void SkuOutindentsqDiffBindsTheRequestItsScriptNames()
+        {
+            Reply reply = Ok(new Dictionary<string, object> { ["#tempcolumn"] = new[] { new { ColumnName = "sp_cy" } } }, "report.define.skuoutindentsqdiffreport.register",
+                Body(new { order_id = 5, order_code = "SQ5" }));
+            Assert.Equal("sp_cy", (string)Message(reply)[0]["ColumnName"]);
+            Assert.Contains("AND a.[code] = @code", reply.Sql(0));
+            Assert.Equal(5, (int)reply.Parameters(0)["id"]);
+            Assert.Equal("SQ5", (string)reply.Parameters(0)["code"]);
+        }
+
+        [Fact]
+        public void SkuSellOutindentReadsTheOrdersRecords()
+        {
+            Reply reply = Ok(null, "report.define.skuselloutindentreport.register", Body(new { order_id = 5, merchant_id = 7 }));
+            Assert.Equal(5, (int)reply.Parameters(0)["order_id"]);
+            Assert.Equal(7, (int)reply.Parameters(0)["merchant_id"]);
+            Assert.Contains("@merchant_id", reply.Sql(0));
+        }
+
+        [Fact]
+        public void SmDepotSellTypeDeliveryAnswersTheTypeColumnsAndTheDynamicRows()
+        {
+            var rows = new Dictionary<string, object> { ["#tempColumn"] = new[] { new { ColumnName = "补货" } }, ["#tempMain"] = new[] { new { depotid = "D1", znums = 5 } } };
+            Reply reply = Ok(rows, "report.define.blsmdepotselltypedeliveryreport.register", Body(January));
+            Assert.Equal("补货", (string)Message(reply)[0]["ColumnName"]);
+            Assert.Equal("D1", (string)reply.DataJson[0]["depotid"]);
+            Assert.Equal("2026-01-31", (string)reply.Parameters(0)["enddate"]);
+        }
+
+        [Fact]
+        public void SmNeedMatchSellContrastAnswersTheSizesAndTheDynamicRows()
+        {
+            var rows = new Dictionary<string, object> { ["#tempsize"] = new[] { new { sizeid = "S" } }, ["#tempxq"] = new[] { new { depotid = "D1" } } };
+            Reply reply = Ok(rows, "report.define.blsmneedmatchsellcontrastreport.register", Body(January));
+            Assert.Equal("S", (string)Message(reply)[0]["sizeid"]);
+            Assert.Equal("D1", (string)reply.DataJson[0]["depotid"]);
+            Assert.Equal("2026-01-01", (string)reply.Parameters(0)["begdate"]);
+        }
+
+        [Fact]
+        public void StockSalesAddsAPairOfColumnsPerDepot()
+        {
+            Reply reply = Ok(new { view_user_depot = new[] { new { depot_id = "D1", depot_name = "一店" } } }, "report.define.stocksalesreport.register", Body(January));
+            Assert.Contains(Message(reply), c => ((string)c["FieldName"]).Contains("D1"));
+            Assert.Contains("D1", reply.Sql(1));
+            Assert.Equal("2026-01-31 23:59:59.997", (string)reply.Parameters(1)["enddater"]);
+        }
+
+        [Fact]
+        public void StyleLableInfosHidesTheSupplierFromSuppliersAndReadsAStylesLabels()
+        {
+            Reply all = Ok(null, "report.define.stylelableinfos.register", Body(new { filter_code = "L1" }));
+            Reply supplier = Ok(null, "report.define.stylelableinfos.register", Body(new { filter_code = "L1" }), "user.UserType=ExternalUser", "system.P1002023=1");
+            Assert.Contains(Message(all), c => (string)c["FieldName"] == "supplier_name");
+            Assert.DoesNotContain(Message(supplier), c => (string)c["FieldName"] == "supplier_name");
+            Assert.Equal("L1", (string)all.Parameters(0)["filter_code"]);
+
+            Reply labels = Ok(new { b_style_tmlabel = new[] { new { fieldlabel = "面料", content = "棉" } } }, "report.define.stylelablesinfos.register", Body(new { style_id = "S9" }));
+            Assert.Equal("棉", (string)labels.DataJson["data"][0]["content"]);
+            Assert.Equal("S9", (string)labels.Parameters(0)["style_id"]);
+        }
+
+        // ---- difference views over the selected bills ----
+
+        [Theory]
+        [InlineData("report.define.selldiffdata.register")]
+        [InlineData("report.define.quotadiffdata.register")]
+        [InlineData("report.define.tqmovediffdata.register")]
+        [InlineData("report.define.kqmovediffdata.register")]
+        [InlineData("report.define.indepotdiffdata.register")]
+        [InlineData("report.define.plandiffdata.register")]
+        [InlineData("report.define.makediffdata.register")]
+        [InlineData("report.define.outindentchkdiffdata.register")]
+        [InlineData("report.define.outindentapplydiffdata.register")]
+        [InlineData("report.define.selltmboxdiffdata.register")]
+        [InlineData("report.define.selljhtmboxdiffdata.register")]
+        [InlineData("report.define.inventrydiffdata.register")]
+        [InlineData("report.define.inventrydiff2ddata.register")]
+        [InlineData("report.define.indepotcznoticediff.data")]
+        [InlineData("report.define.outindentsetdiffdata.register")]
+        public void DifferenceDataFillsATableForTheSelectedBills(string api)
+        {
+            Reply reply = Ok(null, api, "data=[{\"id\":\"B1\"},{\"id\":\"B2\"}]");
+            Assert.StartsWith("select * from tmp_", (string)reply.Result["Data"]);
+            Assert.Contains(reply.Statements, st => ((string)st["Sql"]).Replace(" ", "").Contains("IN(N'B1',N'B2')"));
+            Assert.Equal("请传入正确ID!", Host.Run(api, "data=[]").Error.Split(' ').Last());
+        }
+
+        [Fact]
+        public void DifferencePluginsAndFieldsAnswerForTheSelectedBills()
+        {
+            foreach (string api in new[] { "report.define.selldiffdata.plugin.register", "report.define.indetdata.plugin.register",
+                "report.define.outindentchkdiffdata.plugin.register", "report.define.outindentapplydiffdata.plugin.register" })
+            {
+                Reply plugin = Ok(new Dictionary<string, object> { ["*"] = new[] { new { nums = 3 } } }, api, "data=[{\"id\":\"B1\"}]");
+                Assert.Equal(3, (int)plugin.DataJson[0]["nums"]);
+                Assert.Contains("N'B1'", plugin.AllSql);
+            }
+            foreach (string api in new[] { "report.define.outindentsqdiffdata.plugin.register", "report.define.outindentsetdiffdata.plugin.register" })
+                Assert.Contains("N'B5'", Ok(null, api, "bill_id=B5").Sql(0));
+
+            Assert.Equal("cynums", (string)Ok(null, "report.define.selldifffilter.register").DataJson.First(f => (string)f["FieldName"] == "cynums")["FieldName"]);
+            Reply sizes = Ok(new { view_user_style = new[] { new { id = "Z1", sizeid = "S" } } }, "report.define.inventrydiff2dfilter.register", "data=[{\"id\":\"B1\"}]");
+            Assert.Contains(sizes.DataJson, f => (string)f["FieldName"] == "cyZ1" && (string)f["FieldText"] == "S");
+        }
     }
 }
