@@ -362,5 +362,67 @@ namespace RENVAREX.Tests
             Assert.NotEqual(Norm(retail), Norm(sell));
             Assert.NotEqual(Fields(retail), Fields(sell));
         }
+        [Fact]
+        public void OccupyStockPivotsTheSizesOfTheOccupiedStock()
+        {
+            Reply r = Q(OneColumn, "report.define.occupystock.get", Nov1, Nov30, "filter_rises_visible=False");
+            Assert.Equal("2026-11-01", P(r, 0, "filter_begdate"));
+            Assert.StartsWith("select * from tmp_", r.Data);
+            Assert.Equal("xuhao", (string)r.Result["Value"]);
+            Reply empty = Q("report.define.occupystock.new.register", "filter_rises_visible=False");
+            Assert.Null(empty.Data);
+            Assert.NotEqual(Norm(r).Replace("@filter_begdate", ""), Norm(empty));
+        }
+
+        [Fact]
+        public void OtherDepotStockSearchesTheStyleTextWithOrWithoutAttributes()
+        {
+            Reply plain = Q("report.define.otherdepotstock.register", "filter_attr=False", "filter_seach=ABC");
+            Reply attr = Q("report.define.otherdepotstock.register", "filter_attr=True", "filter_seach=ABC");
+            Assert.Equal("ABC", P(plain, 2, "filter_seach"));
+            Assert.NotEqual(Norm(plain), Norm(attr));
+        }
+
+        [Fact]
+        public void OtherStockPivotsTheSizesOrSaysThereIsNoStock()
+        {
+            Reply mine = Q(OneColumn, "report.define.otherstock.get", "filter_dtype=按款式");
+            Assert.Equal("按款式", P(mine, 1, "filter_dtype"));
+            Assert.Contains("\"FieldName\":\"column1\"", Fields(mine));
+            Reply hq = Q(OneColumn, "report.define.otherstockbymerchant.get", "business_condition=按数量显示", "filter_dtype=按款式");
+            Assert.StartsWith("select * from tmp_", hq.Data);
+            Assert.Null(Q(OneColumn, "report.define.otherstockbymerchant.get", "business_condition=x").Data);
+            Assert.Equal("没有库存数据！", Host.Run("report.define.otherstock.get", "--query").Error);
+        }
+
+        [Fact]
+        public void PlanAndStockContrastTakesOnlyTheChosenDocuments()
+        {
+            string[] all = { Nov1, Nov30, "filter_dtype=按款式汇总", "filter_plan=True", "filter_make=True", "filter_plansked=True", "filter_dptplan=True", "filter_indepot=True", "filter_outdepot=True", "filter_isstock=True" };
+            Reply r = Q("report.define.planandstockcontrastreport.get", all);
+            Reply noPlan = Q("report.define.planandstockcontrastreport.get", all.Concat(new[] { "filter_plan=False" }).ToArray());
+            Assert.Contains("u_plan", r.AllSql);
+            Assert.True(Norm(noPlan).Length < Norm(r).Length);
+            Assert.Contains("'2026-11-01'", r.AllSql);
+        }
+
+        [Fact]
+        public void PromotionDiscountReadsTheDates()
+        {
+            Reply r = Q("report.define.promotion.discount.get", Nov1, Nov30);
+            Assert.Equal("2026-11-30", P(r, 0, "filter_enddate"));
+            Assert.StartsWith("SELECT * FROM tmp_", r.Data);
+        }
+
+        [Fact]
+        public void RegionStockTakesTheTickedRegionsOrAsksForOne()
+        {
+            var regions = new { c_hr_virtual_regiondpt = new[] { new { id = 1, name = "华东" }, new { id = 3, name = "华南" } } };
+            Reply r = Q(regions, "report.define.stockkf.region.get", "filter_region_1=True", "filter_region_3=True", "filter_dtype=按款色汇总");
+            Assert.Contains("where (a.id in (1,3))", r.AllSql);
+            Assert.Contains("colorid", Fields(r));
+            Reply none = Host.Run(regions, "report.define.stockkf.region.get", "filter_region_1=False", "filter_dtype=按款色汇总", "--query");
+            Assert.Equal("请选择区域！", none.Error);
+        }
     }
 }
