@@ -424,5 +424,94 @@ namespace RENVAREX.Tests
             Reply none = Host.Run(regions, "report.define.stockkf.region.get", "filter_region_1=False", "filter_dtype=按款色汇总", "--query");
             Assert.Equal("请选择区域！", none.Error);
         }
+        [Fact]
+        public void RetailDayGroupsTheStoresSalesByTheChosenMode()
+        {
+            Reply date = Q("report.define.retailday.get", Nov1, Nov30, "filter_attr=按日期查询", "filter_attr1=True", "user.Depot_Id=D3");
+            Reply brand = Q("report.define.retailday.get", Nov1, Nov30, "filter_attr=按日期+品牌", "filter_attr1=True", "user.Depot_Id=D3");
+            Assert.Equal("D3", P(date, 0, "id"));
+            Assert.Equal("D3", P(date, 1, "depot_id"));
+            Assert.NotEqual(Norm(date), Norm(brand));
+            Assert.Null(Q("report.define.retailday.get", "filter_attr=x").Data);
+        }
+
+        [Fact]
+        public void RetailInventoryBuildsItsSourceAndTheGroupingsReadIt()
+        {
+            Reply r = Q("report.fixedtype.retailinventory.get", Nov1, Nov30, "filter_dtype=按款色数据源", "filter_zt=True");
+            Assert.Equal("2026-11-01", P(r, 0, "filter_begdate"));
+            Reply ds = Host.Run("report.retailinventory.ds.get", "filter_dtype=按款色数据源", Nov1, Nov30);
+            Assert.Equal(88, (int)ds.Result["Tag"]);
+            Assert.Contains((string)ds.Result["MessageInfo"], ds.Sql(1));
+            Reply one = Host.Run("report.retailinventory.ds1.get", "data={\"tablename\":\"tmp_t\",\"days\":7}");
+            Assert.Contains("tmp_t", one.Sql(0));
+            Reply cube = Host.Run("report.retailinventory.dscube.get", "data={\"tablename\":\"tmp_t\",\"days\":7,\"type\":1}");
+            Assert.Contains("GROUPING(a.[st_type])", cube.Sql(0));
+        }
+
+        [Fact]
+        public void RetailOtherStockSearchesTheStyleTextAsAParameter()
+        {
+            var rows = new System.Collections.Generic.Dictionary<string, object> { ["tmp_*"] = new[] { new { number = 1, col_field = "column1" } } };
+            Reply r = Q(rows, "report.define.retailotherstockreport.get", "filter_dtype=AB");
+            Assert.Equal("AB", P(r, 1, "dtype"));
+            Assert.Contains("styleid like '%' + @dtype + '%'", r.Sql(1));
+            Reply hq = Q(rows, "report.define.retailotherstockbymerchantreport.get", "business_condition=模糊查询", "filter_dtype=AB");
+            Assert.Equal("AB", P(hq, 1, "dtype"));
+            Assert.DoesNotContain("@dtype", Q(rows, "report.define.retailotherstockreport.get").Sql(1));
+        }
+
+        [Fact]
+        public void RetailPriceReportsAreLimitedToTheUsersPower()
+        {
+            Reply change = Q("report.define.retail.changetj.get", "user.UserId=U7");
+            Assert.Equal("U7", P(change, 0, "power_user_id"));
+            Reply follow = Q("report.define.retail.follow.get", "user.UserId=U7");
+            Assert.Equal("U7", P(follow, 0, "power_user_id"));
+            Assert.NotEqual(Norm(change), Norm(follow));
+        }
+
+        [Fact]
+        public void RetailPaymentMethodsPivotTheMethodsOverTheLookBackDays()
+        {
+            var rows = new System.Collections.Generic.Dictionary<string, object>
+            {
+                ["tmp_*"] = new[] { new { number = 1, col_field = "column1", skfs_name = "现金" } },
+                ["b_depot"] = new[] { new { paramjson = "{\"P1021\":3}" } }
+            };
+            Reply r = Q(rows, "report.define.retailskfsnewreport.get", Nov1, Nov30, "user.Depot_Id=D3", "user.UserType=Depot");
+            Assert.Equal("D3", P(r, 1, "depot_id"));
+            Assert.Contains("DATEADD(DAY,-4,@query_enddate)", r.AllSql);
+            Assert.Contains("bb.sure_date between @begdate and @filter_enddate", r.AllSql);
+            Assert.Contains("收款方式|现金", Fields(r));
+            Reply all = Q(rows, "report.define.retailskfsnewreport.get", Nov1, Nov30);
+            Assert.Contains("bb.sure_date between @filter_begdate and @filter_enddate", all.AllSql);
+            Assert.Equal("2026-11-01", P(all, 6, "filter_begdate"));
+            Assert.Equal("没有销售数据！", Host.Run("report.define.retailskfsnewreport.get", Nov1, Nov30, "--query").Error);
+        }
+
+        [Fact]
+        public void RetailPaymentSummaryGroupsByTheChosenMode()
+        {
+            Reply day = Q("report.define.retailskfs.get", Nov1, Nov30, "filter_attr=日期汇总方式");
+            Reply bill = Q("report.define.retailskfs.get", Nov1, Nov30, "filter_attr=日期+单号汇总方式");
+            Assert.Equal("2026-11-30", P(day, 0, "filter_enddate"));
+            Assert.NotEqual(Norm(day), Norm(bill));
+            Assert.NotEqual(Fields(day), Fields(bill));
+        }
+
+        [Fact]
+        public void RetailSubFiltersTheStoresLinesByDateKindAndStyle()
+        {
+            Reply r = Q("report.define.retailsub.get", Nov1, Nov30, "filter_dtype=按制单日期", "filter_styleid=S1", "user.Depot_Id=D3");
+            Assert.Equal("D3", P(r, 1, "depot_id"));
+            Assert.Equal("S1", P(r, 1, "styleid"));
+            Assert.Contains("r.cr_date >= @filter_begdate", r.Sql(1));
+            Assert.Contains("s.styleid like '%' + @styleid + '%'", r.Sql(1));
+            Assert.DoesNotContain("@styleid", Q("report.define.retailsub.get", Nov1, Nov30, "filter_dtype=按制单日期").Sql(1));
+            Reply emp = Q("report.define.retailsub.subemp.get", Nov1, Nov30, "user.Depot_Id=D3");
+            Assert.Equal("D3", P(emp, 1, "user_id"));
+            Assert.Equal("2026-11-01", P(emp, 1, "filter_begdate"));
+        }
     }
 }
