@@ -129,5 +129,207 @@ namespace RENVAREX.Tests
             if (bound.StartsWith("'")) Assert.Contains(bound, (string)fill["Sql"]);
             else Assert.Equal(bound.Substring(bound.IndexOf('=') + 1), (string)fill["Parameters"][bound.Split('=')[0]]);
         }
+
+        // ---- the template register and lookup ----
+
+        [Fact]
+        public void PrintInfoNeedsTheFormTypeAndTheCaseNumber()
+        {
+            Assert.Equal("没有定义业务类别！", Host.Run("business.print.info.item.get", "casenumber=0004").Error);
+            Assert.Equal("没有定义格式编号！", Host.Run("business.print.info.item.get", "formtype=1001").Error);
+        }
+
+        [Fact]
+        public void PrintInfoAnswersTheFormatOfTheTypeAndNumber()
+        {
+            Reply reply = Ok(new { s_formprn = new[] { new { code = 1001, prn_code = "0004", name = "入库单" } } }, "business.print.info.item.get", "formtype=1001", "casenumber=0004");
+            Assert.Equal("入库单", (string)reply.DataJson["name"]);
+            Assert.Equal("1001", (string)reply.Parameters(0)["formtype"]);
+            Assert.Equal("0004", (string)reply.Parameters(0)["casenumber"]);
+        }
+
+        [Fact]
+        public void RegisterAddsInOneTransactionOnlyTheFormatsNotYetStored()
+        {
+            Reply fresh = Ok(null, "business.print.system.register");
+            Assert.Equal("BEGIN TRANSACTION", fresh.Sql(0).Trim());
+            Assert.Equal("COMMIT TRANSACTION", fresh.Sql(fresh.Statements.Length - 1).Trim());
+            Assert.Equal(Count(fresh, @"^select \* from s_formprn where code=@code and prn_code=@prn_code"), Count(fresh, "^INSERT INTO s_formprn"));
+            JObject first = fresh.Parameters(2);
+            Assert.Equal(1001, (int)first["code"]);
+            Assert.Equal("0004", (string)first["prn_code"]);
+            Assert.Equal("business.print.indepot.ten.get", (string)first["api_code"]);
+            Assert.Equal("/UploadFiles/print/PRN1001-0004.xml", (string)first["printfile"]);
+            Assert.Equal(1, (int)first["status"]);
+            Reply again = Ok(new { s_formprn = new[] { new { id = "F1" } } }, "business.print.system.register");
+            Assert.Equal(0, Count(again, "^INSERT"));
+        }
+
+        // ---- template management ----
+
+        [Fact]
+        public void DefaultFormatIsTheUsersOwnElseTheSystemsOfTheMenusType()
+        {
+            Reply none = Ok(null, "business.printdesigner.item.get", "code=1013");
+            Assert.Equal("U0001", (string)none.Parameters(0)["user_id"]);
+            Assert.Contains("ISNULL(a.bydefault,0)=1", none.Sql(1));
+            Assert.Equal(1013, (int)none.Parameters(1)["code"]);
+            Reply own = Ok(new { s_formprn = new[] { new { id = "F1" } } }, "business.printdesigner.item.get", "code=1013", "user.MenuId=1022006");
+            Assert.Equal("F1", (string)own.DataJson["id"]);
+            Assert.Single(own.Statements);
+            Assert.Equal(1050, (int)own.Parameters(0)["code"]);
+        }
+
+        [Fact]
+        public void StockingSheetTakesTheStoresFormatFirst()
+        {
+            Reply reply = Ok(new { s_formprn = new[] { new { id = "F9" } } }, "business.printdesigner.item.get", "code=1045", "filter_depot=D1");
+            Assert.Equal("F9", (string)reply.DataJson["id"]);
+            Assert.Single(reply.Statements);
+            Assert.Contains("t1.p1019=a.name", reply.Sql(0));
+            Assert.Equal("D1", (string)reply.Parameters(0)["depot_id"]);
+        }
+
+        [Fact]
+        public void FormatListKeepsToTheTypeAndTheFiltersSent()
+        {
+            Reply reply = Ok(new { s_formprn = new[] { new { id = "F1" } } }, "business.printdesigner.list.get", "code=1013", "filter_states=1");
+            Assert.Equal("F1", (string)reply.DataJson[0]["id"]);
+            Assert.Contains(" and code=@code", reply.Sql(0));
+            Assert.Contains(" and states=@filter_states", reply.Sql(0));
+            Assert.DoesNotContain("@filter_default", reply.Sql(0));
+            Assert.Equal(1, (int)reply.Parameters(0)["filter_states"]);
+        }
+
+        [Fact]
+        public void AddingAFormatNeedsANameAndAFreeNumber()
+        {
+            string body = "data={\"id\":\"F2\",\"name\":\"装箱单\",\"code\":1013,\"prn_code\":\"0009\"}";
+            Assert.Equal("名称不能为空！", Host.Run("business.printdesigner.item.add", "data={\"id\":\"F2\"}").Error);
+            Reply taken = Host.Run(new { s_formprn = new[] { new { id = "F1" } } }, "business.printdesigner.item.add", body);
+            Assert.Equal("打印格式编号重复，不允许此操作！", taken.Error);
+            Assert.Equal(0, Count(taken, "^INSERT"));
+            Reply added = Ok(null, "business.printdesigner.item.add", body);
+            Assert.Equal("F2", (string)added.Parameters(0)["id"]);
+            Assert.StartsWith("INSERT INTO s_formprn", added.Sql(1));
+            Assert.Equal("装箱单", (string)added.Parameters(1)["name"]);
+        }
+
+        [Fact]
+        public void EditingAFormatWritesItsRowButNotItsId()
+        {
+            Reply reply = Ok(null, "business.printdesigner.item.edit", "data={\"id\":\"F1\",\"name\":\"N\",\"code\":1013,\"prn_code\":\"0009\"}");
+            Assert.Equal("F1", (string)reply.Parameters(0)["id"]);
+            Assert.StartsWith("UPDATE s_formprn SET states=@states,prn_code=@prn_code,name=@name", reply.Sql(1));
+            Assert.EndsWith("WHERE id=@where_id", reply.Sql(1));
+            Assert.Equal("F1", (string)reply.Parameters(1)["where_id"]);
+        }
+
+        [Fact]
+        public void DeletingOrSwitchingAFormatNeedsItsId()
+        {
+            Assert.Equal("id不能为空！", Host.Run("business.printdesigner.item.del").Error);
+            Assert.Equal("DELETE FROM s_formprn WHERE id=@id", Ok(null, "business.printdesigner.item.del", "id=F1").Sql(0));
+            Reply states = Ok(null, "business.printdesigner.states.edit", "id=F1", "states=0");
+            Assert.Equal("UPDATE s_formprn SET states=@states WHERE id=@where_id", states.Sql(0));
+            Assert.Equal(0, (int)states.Parameters(0)["states"]);
+        }
+
+        [Fact]
+        public void SystemDefaultIsClearedForTheTypeBeforeOneIsSet()
+        {
+            Reply reply = Ok(null, "business.printdesigner.default.edit", "id=F1", "code=1013");
+            Assert.Equal("UPDATE s_formprn SET bydefault=@bydefault WHERE code=@where_code", reply.Sql(1));
+            Assert.False((bool)reply.Parameters(1)["bydefault"]);
+            Assert.Equal("UPDATE s_formprn SET bydefault=@bydefault WHERE id=@where_id", reply.Sql(2));
+            Assert.True((bool)reply.Parameters(2)["bydefault"]);
+            Assert.Equal("COMMIT TRANSACTION", reply.Sql(3));
+        }
+
+        [Fact]
+        public void UserDefaultFormatIsAddedChangedOrCleared()
+        {
+            Assert.Equal("格式文件不能为空！", Host.Run("business.printset.user.default.set", "form_code=1013").Error);
+            Reply added = Ok(null, "business.printset.user.default.set", "form_code=1013", "prn_id=F1");
+            Assert.StartsWith("INSERT INTO s_formprnuser", added.Sql(1));
+            Assert.Equal("U0001", (string)added.Parameters(1)["user_id"]);
+            var mine = new { s_formprnuser = new[] { new { id = "U1" } } };
+            Reply changed = Ok(mine, "business.printset.user.default.set", "form_code=1013", "prn_id=F2");
+            Assert.Equal("U1", (string)changed.Parameters(1)["where_id"]);
+            Assert.Equal("F2", (string)changed.Parameters(1)["prn_id"]);
+            Reply cleared = Ok(mine, "business.printset.user.default.set", "form_code=1013", "prn_id=F2", "user_clear_prn=1");
+            Assert.StartsWith("delete from s_formprnuser", cleared.Sql(1));
+            Assert.Equal(2, cleared.Statements.Length);
+        }
+
+        // ---- rules the print jobs rest on ----
+
+        [Fact]
+        public void PickSheetTakesTheCourierFromTheLogisticsRowElseFromTheDepots()
+        {
+            string shipped = Ok(new { u_logistics = new[] { new { code = "B1" } } }, "business.print.pick.tenfive.get", "id=B1").Sql(2);
+            Assert.Contains("INNER JOIN u_logistics e ON a.id=e.code", shipped);
+            Assert.Contains("e.exp_number AS 快递单号", shipped);
+            string unshipped = Ok(null, "business.print.pick.tenfive.get", "id=B1").Sql(2);
+            Assert.DoesNotContain("u_logistics", unshipped);
+            Assert.Contains("c.st_lx_name AS 收件人", unshipped);
+        }
+
+        [Fact]
+        public void PrintBlanksTheCostsAndPricesTheUserMayNotSee()
+        {
+            Assert.Equal(0, Count(Ok(null, "business.print.pick.tenfive.get", "id=B1"), "^UPDATE"));
+            Reply reply = Ok(null, "business.print.pick.tenfive.get", "id=B1", "user.byViewcost=false", "user.byViewpirce=false");
+            string main = (string)reply.DataJson["main_table"], sub = (string)reply.DataJson["sub_table"];
+            Assert.Equal("UPDATE " + main + " SET jcsums=@jcsums WHERE 1=1", reply.Sql(4));
+            Assert.Equal("UPDATE " + sub + " SET 成本价=@成本价,成本金额=@成本金额 WHERE 1=1", reply.Sql(5));
+            Assert.Equal("UPDATE " + main + " SET jpsums=@jpsums WHERE 1=1", reply.Sql(6));
+            Assert.Equal("UPDATE " + sub + " SET 原价=@原价,现价=@现价,原价金额=@原价金额 WHERE 1=1", reply.Sql(7));
+        }
+
+        [Fact]
+        public void MergedPickOfDocumentsFromSeveralDepotsIsRefused()
+        {
+            Reply sell = Host.Run(new { u_sell = new[] { new { number = 2 } } }, "business.print.mergepick.onedpt.twodimen.get", "id=" + Ids);
+            Assert.Equal("所选单据存在多个发货地！", sell.Error);
+            Assert.Contains("COUNT(DISTINCT setdepot_id) AS number FROM u_sell WHERE id IN ('B1','B2')", sell.Sql(0));
+            Reply merged = Host.Run(new { u_selljh = new[] { new { number = 2 } } }, "business.print.merge.mergepick.ten.get", "id=" + Ids);
+            Assert.Equal("所选单据存在多个发货地！", merged.Error);
+            Assert.Contains("FROM u_selljh WHERE id IN ('B1','B2')", merged.Sql(0));
+        }
+
+        [Fact]
+        public void MergedPickQuotesEachIdOfTheList()
+        {
+            Reply reply = Ok(null, "business.print.mergepick.onedpt.twodimen.get", "id=[{\"id\":\"B'1\"},{\"id\":\"B2\"}]");
+            Assert.Contains("IN ('B''1','B2')", reply.AllSql);
+            Assert.DoesNotContain("'B'1'", reply.AllSql);
+        }
+
+        [Fact]
+        public void PickLogisticsSheetReadsTheDocumentOfTheMenu()
+        {
+            Reply sell = Ok(null, "business.print.logistics.jh.get", "id=L1", "user.MenuId=1021003");
+            Assert.Contains("INNER JOIN dbo.u_sell AS b ON a.code = b.id", sell.AllSql);
+            Assert.Equal("L1", (string)sell.Parameters(1)["id"]);
+            Assert.Contains("INNER JOIN dbo.u_selljh AS b ON a.code = b.id", Ok(null, "business.print.logistics.jh.get", "id=L1", "user.MenuId=1021012").AllSql);
+            Assert.DoesNotContain("u_logistics", Ok(null, "business.print.logistics.jh.get", "id=L1", "user.MenuId=1").AllSql);
+        }
+
+        [Fact]
+        public void TopUpReceiptTakesTheIdFromAnObjectToo()
+        {
+            Reply reply = Ok(null, "business.print.balance.get", "id={\"id\":\"B7\"}");
+            Assert.All(reply.Statements.Skip(1), s => Assert.Equal("B7", (string)s["Parameters"]["id"]));
+        }
+
+        [Fact]
+        public void StyleBoxMergeSheetMarksEachBoxPrinted()
+        {
+            Reply reply = Ok(null, "business.print.style.tmbox.merge.get", "id=" + Ids);
+            JObject[] marks = reply.Statements.Where(s => ((string)s["Sql"]).StartsWith("UPDATE u_stylebox SET")).ToArray();
+            Assert.Equal(new[] { "B1", "B2" }, marks.Select(s => (string)s["Parameters"]["where_id"]));
+            Assert.All(marks, s => Assert.Equal(1, (int)s["Parameters"]["print_number"]));
+        }
     }
 }
