@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
@@ -330,6 +331,19 @@ namespace RENVAREX.Tests
             JObject[] marks = reply.Statements.Where(s => ((string)s["Sql"]).StartsWith("UPDATE u_stylebox SET")).ToArray();
             Assert.Equal(new[] { "B1", "B2" }, marks.Select(s => (string)s["Parameters"]["where_id"]));
             Assert.All(marks, s => Assert.Equal(1, (int)s["Parameters"]["print_number"]));
+        }
+
+        [Fact]
+        public void ImagePrintStoresAPlaceholderForAPictureThatCannotBeHad()
+        {
+            var rows = new Dictionary<string, object> { ["tmp_*"] = new[] { new Dictionary<string, object> { ["style_id"] = "S1", ["图片"] = "http://127.0.0.1:9/S1.jpg" } } };
+            Reply reply = Ok(rows, "business.print.make.sevenbyimage.get", "id=B1");
+            string sub = (string)reply.DataJson["sub_table"];
+            Assert.Contains("ALTER TABLE " + sub + " ADD image_url IMAGE", reply.AllSql);
+            JObject store = reply.Statements.Last();
+            Assert.Contains("FROM " + sub + " AS a", (string)store["Sql"]);
+            Assert.Equal("S1", (string)store["Parameters"]["style_id"]);
+            Assert.Equal("AA==", (string)store["Parameters"]["imgBytesIn"]);
         }
     }
 }
