@@ -345,5 +345,18 @@ namespace RENVAREX.Tests
             Assert.Equal("S1", (string)store["Parameters"]["style_id"]);
             Assert.Equal("AA==", (string)store["Parameters"]["imgBytesIn"]);
         }
+
+        [Fact]
+        public void MallReceiptPrintsTheOrderUntilItsRetailBillIsSettled()
+        {
+            Reply open = Ok(null, "business.print.depotreceipt.get", "id=O1", "user.MenuId=2001002");
+            Assert.Equal("O1", (string)open.Parameters(0)["id"]);
+            Assert.Contains("FROM dbo.u_orderskfs", open.AllSql);
+            Assert.Equal("O1", (string)open.Parameters(2)["id"]);
+            Reply settled = Ok(new { u_retail = new[] { new { id = "R9", d_type = "9" } } }, "business.print.depotreceipt.get", "id=O1", "user.MenuId=2001002");
+            Assert.Contains("FROM dbo.u_retailskfs", settled.AllSql);
+            Assert.DoesNotContain("u_orderskfs", settled.AllSql);
+            Assert.Equal("R9", (string)settled.Parameters(2)["id"]);
+        }
     }
 }
