@@ -151,8 +151,8 @@ namespace RENVAREX.Print.BusinessLogic
                     comment = dbo.GetValue("comment"),
                     printfile = dbo.GetString("printfile"),
                     file_name = dbo.GetValue("file_name"),
-                    now = this.self.GetDate,
-                    user_name = this.self.UserName,
+                    cr_date = this.self.GetDate,
+                    cr_name = this.self.UserName,
                 };
 
                 // id and name are required. The other fields are passed through as sent.

@@ -69,20 +69,20 @@ namespace RENVAREX.Print.BusinessLogic
                     // it.
                     if (!da.existsPrintInfo(db, it.code, it.prn_code))
                     {
-                        // New rows are always registered as active (status 1) and not default. The
+                        // New rows are always registered as active (states 1) and not default. The
                         // id and creation date come from the platform, not from the list entry.
                         da.add(db, new
                         {
                             id = self.NewId,
-                            status = 1,
+                            states = 1,
                             dtype = it.dtype,
                             code = it.code,
                             prn_code = it.prn_code,
                             name = it.name,
-                            isdefault = false,
+                            bydefault = false,
                             showorder = it.showorder,
                             printfile = it.printfile,
-                            api_code = it.api_code,
+                            apicode = it.api_code,
                             comment = it.comment,
                             cr_name = it.cr_name,
                             cr_date = self.GetDate,

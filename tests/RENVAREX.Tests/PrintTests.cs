@@ -159,9 +159,10 @@ namespace RENVAREX.Tests
             JObject first = fresh.Parameters(2);
             Assert.Equal(1001, (int)first["code"]);
             Assert.Equal("0004", (string)first["prn_code"]);
-            Assert.Equal("business.print.indepot.ten.get", (string)first["api_code"]);
+            Assert.Equal("business.print.indepot.ten.get", (string)first["apicode"]);
             Assert.Equal("/UploadFiles/print/PRN1001-0004.xml", (string)first["printfile"]);
-            Assert.Equal(1, (int)first["status"]);
+            Assert.Equal(1, (int)first["states"]);
+            Assert.False((bool)first["bydefault"]);
             Reply again = Ok(new { s_formprn = new[] { new { id = "F1" } } }, "business.print.system.register");
             Assert.Equal(0, Count(again, "^INSERT"));
         }
@@ -214,6 +215,7 @@ namespace RENVAREX.Tests
             Assert.Equal("F2", (string)added.Parameters(0)["id"]);
             Assert.StartsWith("INSERT INTO s_formprn", added.Sql(1));
             Assert.Equal("装箱单", (string)added.Parameters(1)["name"]);
+            Assert.Equal("管理员", (string)added.Parameters(1)["cr_name"]);
         }
 
         [Fact]
