@@ -617,7 +617,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
             return array;
         }
         #region 进销存明细统计报表的穿透
-        [ApiAttr("report.define.jxc.sub.register", "进销存明细穿透")]
+        [ApiAttr("report.define.jxcprice.sub.register", "进销存明细穿透")]
         public CloudDataEntity GetJxcSub()
         {
             int fieldId = self.Get("fieldid").ToInt32();

@@ -94,6 +94,9 @@ namespace RENVAREX.Tests
             Assert.Equal("2026-11-01", P(r, 0, "filter_begdate"));
             Assert.Contains("INTO " + r.Data.Split(' ')[1], r.Sql(0));
 
+            Reply money = Q("report.define.jxcprice.sub.register", "fieldid=100006", "filter_dtype=按店铺+款号汇总", Nov1, Nov30, row);
+            Assert.Equal("D1", P(money, 0, "filter_depot"));
+
             Reply none = Host.Run("report.define.jxc.sub.register", "fieldid=1");
             Assert.Null((string)JObject.Parse(none.Data)["report_query"]);
         }
