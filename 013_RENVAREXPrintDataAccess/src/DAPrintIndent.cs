@@ -157,8 +157,8 @@ GROUP BY A.款式编号, A.款式名称,A.助记码,A.款式说明,A.颜色编�
                 db.Update(main_table, new { confirm_amt = 0 });
                 db.Update(sub_table, new
                 {
-                    c_cost = 0,
-                    t_cost = 0
+                    成本价 = 0,
+                    成本金额 = 0
                 });
             }
 
@@ -167,9 +167,9 @@ GROUP BY A.款式编号, A.款式名称,A.助记码,A.款式说明,A.颜色编�
                 db.Update(main_table, new { xf_amt = 0 });
                 db.Update(sub_table, new
                 {
-                    j_price = 0,
-                    x_price = 0,
-                    discount = 0
+                    原价 = 0,
+                    现价 = 0,
+                    折扣 = 0
                 });
             }
         }
@@ -241,8 +241,8 @@ GROUP BY A.款式编号, A.款式名称,A.助记码,A.款式说明,A.颜色编�
                 db.Update(main_table, new { confirm_amt = 0 });
                 db.Update(sub_table, new
                 {
-                    c_cost = 0,
-                    t_cost = 0
+                    成本价 = 0,
+                    成本金额 = 0
                 });
             }
 
@@ -251,9 +251,9 @@ GROUP BY A.款式编号, A.款式名称,A.助记码,A.款式说明,A.颜色编�
                 db.Update(main_table, new { xf_amt = 0 });
                 db.Update(sub_table, new
                 {
-                    j_price = 0,
-                    x_price = 0,
-                    discount = 0
+                    原价 = 0,
+                    现价 = 0,
+                    折扣 = 0
                 });
             }
         }
@@ -370,8 +370,8 @@ ORDER BY styleid,colorid";
                 db.Update(main_table, new { confirm_amt = 0 });
                 db.Update(sub_table, new
                 {
-                    jcsums = 0,
-                    jcost = 0
+                    成本金额 = 0,
+                    成本 = 0
                 });
             }
 
@@ -380,9 +380,9 @@ ORDER BY styleid,colorid";
                 db.Update(main_table, new { xf_amt = 0 });
                 db.Update(sub_table, new
                 {
-                    j_price = 0,
-                    x_price = 0,
-                    discount = 0
+                    原价 = 0,
+                    现价 = 0,
+                    折扣 = 0
                 });
             }
         }
@@ -492,8 +492,8 @@ ORDER BY styleid,colorid";
                 db.Update(main_table, new { confirm_amt = 0 });
                 db.Update(sub_table, new
                 {
-                    jcsums = 0,
-                    jcost = 0
+                    成本金额 = 0,
+                    成本 = 0
                 });
             }
 
@@ -502,9 +502,9 @@ ORDER BY styleid,colorid";
                 db.Update(main_table, new { xf_amt = 0 });
                 db.Update(sub_table, new
                 {
-                    j_price = 0,
-                    x_price = 0,
-                    discount = 0
+                    原价 = 0,
+                    现价 = 0,
+                    折扣 = 0
                 });
             }
         }
@@ -661,8 +661,8 @@ CREATE CLUSTERED INDEX idx_system_xuhao ON {0}(system_xuhao)";
 
                 db.Update(sub_table, new
                 {
-                    c_cost = 0,
-                    t_cost = 0
+                    成本价 = 0,
+                    成本金额 = 0
                 });
             }
 
@@ -675,9 +675,9 @@ CREATE CLUSTERED INDEX idx_system_xuhao ON {0}(system_xuhao)";
 
                 db.Update(sub_table, new
                 {
-                    j_price = 0,
-                    x_price = 0,
-                    discount = 0
+                    原价 = 0,
+                    现价 = 0,
+                    折扣 = 0
                 });
             }
         }

@@ -205,7 +205,7 @@ CREATE CLUSTERED INDEX idx_system_xuhao ON {0}(system_xuhao)";
             if (!byviewcost)
             {
                 db.Update(main_table, new { summoney = 0 }, null);
-                db.Update(sub_table, new { xj = 0, summoney = 0 }, null);
+                db.Update(sub_table, new { 成本价 = 0, 成本金额 = 0 }, null);
             }
 
             // The price flag is checked on its own, so cost and price can each be hidden
@@ -213,7 +213,7 @@ CREATE CLUSTERED INDEX idx_system_xuhao ON {0}(system_xuhao)";
             if (!byviewpirce)
             {
                 db.Update(main_table, new { sumxsmoney = 0 }, null);
-                db.Update(sub_table, new { x_price = 0, s_price = 0, xsmoney = 0 }, null);
+                db.Update(sub_table, new { 现价 = 0, 结算价 = 0, 现价金额 = 0 }, null);
             }
         }
         /// <summary>
@@ -290,14 +290,14 @@ CREATE CLUSTERED INDEX idx_system_xuhao ON {0}(system_xuhao)";
             if (!byviewcost)
             {
                 db.Update(main_table, new { summoney = 0 }, null);
-                db.Update(sub_table, new { xj = 0, summoney = 0 }, null);
+                db.Update(sub_table, new { 成本价 = 0, 成本金额 = 0 }, null);
             }
 
             // Price is cleared after the build, the same way as in the seven-size layout.
             if (!byviewpirce)
             {
                 db.Update(main_table, new { sumxsmoney = 0 }, null);
-                db.Update(sub_table, new { x_price = 0, s_price = 0, xsmoney = 0 }, null);
+                db.Update(sub_table, new { 现价 = 0, 结算价 = 0, 现价金额 = 0 }, null);
             }
         }
         /// <summary>
@@ -439,14 +439,14 @@ CREATE CLUSTERED INDEX idx_system_xuhao ON {0}(system_xuhao)";
             if (!byviewcost)
             {
                 db.Update(main_table, new { summoney = 0 }, null);
-                db.Update(sub_table, new { summoney = 0, j_price = 0 }, null);
+                db.Update(sub_table, new { 成本金额 = 0, 成本 = 0 }, null);
             }
 
             // Price fields are zeroed after the build, independently of cost.
             if (!byviewpirce)
             {
                 db.Update(main_table, new { sumxsmoney = 0 }, null);
-                db.Update(sub_table, new { x_price = 0, s_price = 0, xsmoney = 0 }, null);
+                db.Update(sub_table, new { 现价 = 0, 结算价 = 0, 现价金额 = 0 }, null);
             }
         }
 
@@ -582,14 +582,14 @@ CREATE CLUSTERED INDEX idx_system_xuhao ON {0}(system_xuhao)";
             if (!byviewcost)
             {
                 db.Update(main_table, new { summoney = 0 }, null);
-                db.Update(sub_table, new { summoney = 0, j_price = 0 }, null);
+                db.Update(sub_table, new { 成本金额 = 0, 成本 = 0 }, null);
             }
 
             // Price is cleared after the build.
             if (!byviewpirce)
             {
                 db.Update(main_table, new { sumxsmoney = 0 }, null);
-                db.Update(sub_table, new { x_price = 0, s_price = 0, xsmoney = 0 }, null);
+                db.Update(sub_table, new { 现价 = 0, 结算价 = 0, 现价金额 = 0 }, null);
             }
         }
 
@@ -725,14 +725,14 @@ CREATE CLUSTERED INDEX idx_system_xuhao ON {0}(system_xuhao)";
             if (!byviewcost)
             {
                 db.Update(main_table, new { summoney = 0 }, null);
-                db.Update(sub_table, new { summoney = 0, j_price = 0 }, null);
+                db.Update(sub_table, new { 成本金额 = 0, 成本 = 0 }, null);
             }
 
             // Price is cleared after the build.
             if (!byviewpirce)
             {
                 db.Update(main_table, new { sumxsmoney = 0 }, null);
-                db.Update(sub_table, new { x_price = 0, s_price = 0, xsmoney = 0 }, null);
+                db.Update(sub_table, new { 现价 = 0, 结算价 = 0, 现价金额 = 0 }, null);
             }
         }
 
@@ -777,14 +777,14 @@ CREATE CLUSTERED INDEX idx_system_xuhao ON {0}(序号)";
             if (!byviewcost)
             {
                 db.Update(main_table, new { summoney = 0 }, null);
-                db.Update(sub_table, new { jcsums = 0, jpsums = 0 }, null);
+                db.Update(sub_table, new { 款式计划成本价 = 0, 款式计划成本金额 = 0 }, null);
             }
 
             // Price is cleared after the build.
             if (!byviewpirce)
             {
                 db.Update(main_table, new { sumxsmoney = 0 }, null);
-                db.Update(sub_table, new { xpsums = 0, spsums = 0 }, null);
+                db.Update(sub_table, new { 结算价 = 0, 结算金额 = 0 }, null);
             }
         }
     }

@@ -156,7 +156,7 @@ GROUP BY A.款式编号, A.款式名称,A.助记码,A.颜色编号,A.颜色名�
             if (!byviewcost)
             {
                 ((DbFactory)db).Update(main_table, new { p_cost = 0 }, null);
-                ((DbFactory)db).Update(sub_table, new { 成本价 = 0, 单价 = 0 }, null);
+                ((DbFactory)db).Update(sub_table, new { 成本价 = 0, 成本金额 = 0 }, null);
             }
             //不显示原价，现价，折扣，结算价
             if (!byviewpirce)
@@ -235,7 +235,7 @@ GROUP BY A.款式编号,A.款式名称,A.助记码,A.颜色编号,A.颜色名称
             if (!byviewcost)
             {
                 ((DbFactory)db).Update(main_table, new { p_cost = 0 }, null);
-                ((DbFactory)db).Update(sub_table, new { 成本价 = 0, 单价 = 0 }, null);
+                ((DbFactory)db).Update(sub_table, new { 成本价 = 0, 成本金额 = 0 }, null);
             }
             //不显示原价，现价，折扣，结算价
             if (!byviewpirce)
@@ -362,7 +362,7 @@ ORDER BY styleid,colorid";
             if (!byviewcost)
             {
                 ((DbFactory)db).Update(main_table, new { p_cost = 0 }, null);
-                ((DbFactory)db).Update(sub_table, new { 成本 = 0, 单价 = 0 }, null);
+                ((DbFactory)db).Update(sub_table, new { 成本 = 0, 成本金额 = 0 }, null);
             }
             //不显示原价，现价，折扣，结算价
             if (!byviewpirce)
@@ -479,7 +479,7 @@ ORDER BY styleid,colorid";
             if (!byviewcost)
             {
                 ((DbFactory)db).Update(main_table, new { p_cost = 0 }, null);
-                ((DbFactory)db).Update(sub_table, new { 成本 = 0, 单价 = 0 }, null);
+                ((DbFactory)db).Update(sub_table, new { 成本 = 0, 成本金额 = 0 }, null);
             }
             //不显示原价，现价，折扣，结算价
             if (!byviewpirce)
@@ -523,7 +523,7 @@ GROUP BY 款式编号,款式名称,助记码,结算价,备注";
             if (!byviewpirce)
             {
                 ((DbFactory)db).Update(main_table, new { p_price = 0 }, null);
-                ((DbFactory)db).Update(sub_table, new { sp_cost = 0, 结算单价 = 0 }, null);
+                ((DbFactory)db).Update(sub_table, new { 结算金额 = 0, 结算价 = 0 }, null);
             }
         }
     }

@@ -238,14 +238,14 @@ ORDER BY A.仓位,A.款式编号";
                 // Cost and price hiding zero values after the tables are built. The columns stay,
                 // so report templates still bind.
                 db.Update(main_table, new { j_cost = 0 }, null);
-                db.Update(sub_table, new { j_cost = 0, h_cost = 0 }, null);
+                db.Update(sub_table, new { 成本价 = 0, 成本金额 = 0 }, null);
             }
             if (!byviewpirce)
             {
                 // Hiding prices also clears the cost columns, so a price-hidden print shows
                 // neither.
                 db.Update(main_table, new { p_cost = 0 }, null);
-                db.Update(sub_table, new { j_price = 0, j_cost = 0, h_cost = 0 }, null);
+                db.Update(sub_table, new { 原价 = 0, 成本价 = 0, 成本金额 = 0 }, null);
             }
         }
 
@@ -318,12 +318,12 @@ ORDER BY A.仓位,A.款式编号";
             if (!byviewcost)
             {
                 db.Update(main_table, new { j_cost = 0 }, null);
-                db.Update(sub_table, new { j_cost = 0, h_cost = 0 }, null);
+                db.Update(sub_table, new { 成本价 = 0, 成本金额 = 0 }, null);
             }
             if (!byviewpirce)
             {
                 db.Update(main_table, new { p_cost = 0 }, null);
-                db.Update(sub_table, new { j_price = 0, j_cost = 0, h_cost = 0 }, null);
+                db.Update(sub_table, new { 原价 = 0, 成本价 = 0, 成本金额 = 0 }, null);
             }
         }
 

@@ -226,12 +226,12 @@ ORDER BY A.仓位,A.款式编号,A.颜色编号
 CREATE CLUSTERED INDEX idx_system_xuhao ON {0}(system_xuhao)";
 
             db.Execute(string.Format(sql, sub_table), new { id = id });
-            // Same blanking rules as the unordered layout. Only the summed amount columns are
-            // cleared; the unit prices stay.
+            // Same blanking rules as the unordered layout, less 收货结算金额, which this table lacks.
+            // Only the summed amount columns are cleared; the unit prices stay.
             if (!byviewcost)
             {
                 db.Update(main_table, new { ysums = 0 }, null);
-                db.Update(sub_table, new { 成本金额 = 0, 收货结算金额 = 0 }, null);
+                db.Update(sub_table, new { 成本金额 = 0 }, null);
             }
             if (!byviewpirce)
             {
@@ -315,7 +315,7 @@ CREATE CLUSTERED INDEX idx_system_xuhao ON {0}(system_xuhao)";
             if (!byviewcost)
             {
                 db.Update(main_table, new { ysums = 0 }, null);
-                db.Update(sub_table, new { 成本金额 = 0, 收货结算金额 = 0 }, null);
+                db.Update(sub_table, new { 成本金额 = 0 }, null);
             }
             if (!byviewpirce)
             {

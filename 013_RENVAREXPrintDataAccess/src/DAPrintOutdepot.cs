@@ -205,7 +205,7 @@ CREATE CLUSTERED INDEX idx_system_xuhao ON {0}(system_xuhao)";
             if (byviewcost == false)
             {
                 db.Update(main_table, new { jesums = 0 });
-                db.Update(sub_table, new { 成本金额 = 0, 款式实际成本金额 = 0 });
+                db.Update(sub_table, new { 成本金额 = 0 });
             }
             // Price totals are cleared in the same way. Unit prices stay as they are in this
             // layout.
@@ -288,7 +288,7 @@ CREATE CLUSTERED INDEX idx_system_xuhao ON {0}(system_xuhao)";
             if (byviewcost == false)
             {
                 db.Update(main_table, new { jesums = 0 });
-                db.Update(sub_table, new { 成本金额 = 0, 款式实际成本金额 = 0 });
+                db.Update(sub_table, new { 成本金额 = 0 });
             }
             if (byviewpirce == false)
             {

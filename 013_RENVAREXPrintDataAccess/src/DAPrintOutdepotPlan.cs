@@ -159,7 +159,7 @@ GROUP BY A.款式编号,A.款式名称,A.助记码,A.颜色编号,A.颜色名称
             if (!byviewcost)
             {
                 ((DbFactory)db).Update(main_table, new { j_sums = 0 });
-                ((DbFactory)db).Update(sub_table, new { 成本金额 = 0, j_price = 0 });
+                ((DbFactory)db).Update(sub_table, new { 成本金额 = 0, 成本价 = 0 });
             }
             if (!byviewpirce)
             {
@@ -227,7 +227,7 @@ GROUP BY A.款式编号,A.款式名称,A.助记码,A.颜色编号,A.颜色名称
             if (!byviewcost)
             {
                 ((DbFactory)db).Update(main_table, new { j_sums = 0 });
-                ((DbFactory)db).Update(sub_table, new { 成本金额 = 0, j_price = 0 });
+                ((DbFactory)db).Update(sub_table, new { 成本金额 = 0, 成本价 = 0 });
             }
             if (!byviewpirce)
             {

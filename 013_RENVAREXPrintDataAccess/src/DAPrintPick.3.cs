@@ -256,11 +256,11 @@ create clustered index idx_{1} on {0}(xuhao)";
             db.Execute(string.Format(step_id, sub_table, Cloud.Public.CloudHelper.NewId(), id), new { id });
             if (!byviewcost)
             {
-                db.Update(sub_table, new { jcsums = 0, j_cost = 0 }, null);
+                db.Update(sub_table, new { 成本金额 = 0, 成本 = 0 }, null);
             }
             if (!byviewpirce)
             {
-                db.Update(sub_table, new { jpsums = 0, j_price = 0, x_price = 0 }, null);
+                db.Update(sub_table, new { 原价金额 = 0, 原价 = 0, 现价 = 0 }, null);
             }
         }
         /// <summary>
@@ -395,12 +395,12 @@ create clustered index idx_{1} on {0}(xuhao)";
             if (!byviewcost)
             {
                 db.Update(main_table, new { jcsums = 0 }, null);
-                db.Update(sub_table, new { jcsums = 0, j_cost = 0 }, null);
+                db.Update(sub_table, new { 成本金额 = 0, 成本 = 0 }, null);
             }
             if (!byviewpirce)
             {
                 db.Update(main_table, new { jpsums = 0 }, null);
-                db.Update(sub_table, new { jpsums = 0, j_price = 0, x_price = 0 }, null);
+                db.Update(sub_table, new { 原价金额 = 0, 原价 = 0, 现价 = 0 }, null);
             }
         }
     }

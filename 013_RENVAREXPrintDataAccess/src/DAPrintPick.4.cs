@@ -157,11 +157,11 @@ create clustered index idx_xuhao on {0}(xuhao)";
 
             if (byviewcost == false)
             {
-                db.Update(sub_table, new { j_cost = 0, j_cost_money = 0 }, null);
+                db.Update(sub_table, new { 成本价 = 0, 成本金额 = 0 }, null);
             }
             if (byviewpirce == false)
             {
-                db.Update(sub_table, new { j_price = 0, j_price_money = 0, discount = 0 }, null);
+                db.Update(sub_table, new { 原价 = 0, 原价金额 = 0, 折扣 = 0 }, null);
             }
         }
 
@@ -357,13 +357,13 @@ create clustered index idx_system_xuhao on {0}(system_xuhao);";
             {
                 //对成本价格处理
                 db.Update(main_table, new { jcsums = 0 }, null);//处理主表中成本总额
-                db.Update(sub_table, new { j_cost = 0, j_cost_money = 0 }, null);
+                db.Update(sub_table, new { 成本价 = 0, 成本金额 = 0 }, null);
             }
             if (byviewpirce == false)
             {
                 //对原价现价进行处理
                 db.Update(main_table, new { jpsums = 0 }, null);//处理主表中原价总额
-                db.Update(sub_table, new { j_price = 0, j_price_money = 0, discount = 0 }, null);
+                db.Update(sub_table, new { 原价 = 0, 原价金额 = 0, 折扣 = 0 }, null);
             }
         }
     }

@@ -312,7 +312,7 @@ create clustered index idx_xuhao on {0}(xuhao)";
                 // Runs only after the detail table exists, since it changes rows already written
                 // into sub_table; it zeroes the cost and original-price totals on every detail
                 // row.
-                db.Update(sub_table, new { jcsums = 0, jpsums = 0 });
+                db.Update(sub_table, new { 成本金额 = 0, 原价金额 = 0 });
             }
             // When price may not be shown, only the header settlement total is zeroed.
             if (byviewpirce == false)

@@ -351,8 +351,8 @@ create clustered index idx_xuhao on {1}(xuhao)";
                 });
                 db.Update(sub_table, new
                 {
-                    j_price = 0,
-                    j_cost = 0
+                    原价 = 0,
+                    成本价 = 0
                 });
             }
             if (!byviewpirce)
@@ -363,9 +363,9 @@ create clustered index idx_xuhao on {1}(xuhao)";
                 });
                 db.Update(sub_table, new
                 {
-                    j_price = 0,
-                    x_price = 0,
-                    s_price = 0
+                    原价 = 0,
+                    现价 = 0,
+                    结算价 = 0
                 });
             }
         }

@@ -272,13 +272,13 @@ create clustered index idx_system_xuhao on {0}(system_xuhao)";
             //隐藏价格
             if (!byviewcost)
             {
-                db.Update(main_table, new { jsums = 0 });
-                db.Update(sub_table, new { j_cost = 0, sub_cost = 0 });
+                db.Update(main_table, new { jcsums = 0 });
+                db.Update(sub_table, new { 成本价 = 0, 成本金额 = 0 });
             }
             if (!byviewpirce)
             {
                 db.Update(main_table, new { spsums = 0 });
-                db.Update(sub_table, new { jsums = 0, xsums = 0, subsums = 0 });
+                db.Update(sub_table, new { 原价金额 = 0, 现价金额 = 0, 结算金额 = 0 });
             }
         }
 
@@ -496,13 +496,13 @@ create clustered index idx_system_xuhao on {0}(system_xuhao)";
             //隐藏价格
             if (!byviewcost)
             {
-                db.Update(main_table, new { jsums = 0 });
-                db.Update(sub_table, new { j_cost = 0, sub_cost = 0 });
+                db.Update(main_table, new { jcsums = 0 });
+                db.Update(sub_table, new { 成本价 = 0, 成本金额 = 0 });
             }
             if (!byviewpirce)
             {
                 db.Update(main_table, new { spsums = 0 });
-                db.Update(sub_table, new { jsums = 0, xsums = 0, subsums = 0 });
+                db.Update(sub_table, new { 原价金额 = 0, 现价金额 = 0, 结算金额 = 0 });
             }
         }
     }

@@ -146,14 +146,14 @@ GROUP BY A.款式编号,A.款式名称,A.助记码,A.颜色编号,A.颜色名称
             if (!byviewcost)
             {
                 db.Update(main_table, new { Ocost = 0 }, null);
-                db.Update(sub_table, new { JCost = 0, JCsums = 0 }, null);
+                db.Update(sub_table, new { 成本价 = 0, 成本金额 = 0 }, null);
             }
             // The parameter is spelled byviewpirce. Callers passing it by name must use that
             // spelling.
             if (!byviewpirce)
             {
                 db.Update(main_table, new { Oprice = 0 }, null);
-                db.Update(sub_table, new { JPrice = 0, XPrice = 0, JPsums = 0 }, null);
+                db.Update(sub_table, new { 原价 = 0, 现价 = 0, 原价金额 = 0 }, null);
             }
         }
 
@@ -221,12 +221,12 @@ GROUP BY A.款式编号,A.款式名称,A.助记码,A.颜色编号,A.颜色名称
             if (!byviewcost)
             {
                 db.Update(main_table, new { Ocost = 0 }, null);
-                db.Update(sub_table, new { JCost = 0, JCsums = 0 }, null);
+                db.Update(sub_table, new { 成本价 = 0, 成本金额 = 0 }, null);
             }
             if (!byviewpirce)
             {
                 db.Update(main_table, new { Oprice = 0 }, null);
-                db.Update(sub_table, new { JPrice = 0, XPrice = 0, JPsums = 0 }, null);
+                db.Update(sub_table, new { 原价 = 0, 现价 = 0, 原价金额 = 0 }, null);
             }
         }
 
@@ -342,17 +342,15 @@ ORDER BY styleid,colorid";
             // each line first, so they are the same on every line of that style and colour.
             db.Execute(string.Format(strSql, sub_table), new { id = id });
 
-            // The masked column names here are written Jcost and Jcsums, not JCost and JCsums as
-            // in the fixed-column methods.
             if (!byviewcost)
             {
                 db.Update(main_table, new { Ocost = 0 }, null);
-                db.Update(sub_table, new { Jcost = 0, Jcsums = 0 }, null);
+                db.Update(sub_table, new { 成本 = 0, 成本金额 = 0 }, null);
             }
             if (!byviewpirce)
             {
                 db.Update(main_table, new { Oprice = 0 }, null);
-                db.Update(sub_table, new { JPrice = 0, XPrice = 0, JPsums = 0 }, null);
+                db.Update(sub_table, new { 原价 = 0, 现价 = 0, 原价金额 = 0 }, null);
             }
         }
 
@@ -461,12 +459,12 @@ ORDER BY styleid,colorid";
             if (!byviewcost)
             {
                 db.Update(main_table, new { Ocost = 0 }, null);
-                db.Update(sub_table, new { Jcost = 0, Jcsums = 0 }, null);
+                db.Update(sub_table, new { 成本 = 0, 成本金额 = 0 }, null);
             }
             if (!byviewpirce)
             {
                 db.Update(main_table, new { Oprice = 0 }, null);
-                db.Update(sub_table, new { JPrice = 0, XPrice = 0, JPsums = 0 }, null);
+                db.Update(sub_table, new { 原价 = 0, 现价 = 0, 原价金额 = 0 }, null);
             }
         }
     }

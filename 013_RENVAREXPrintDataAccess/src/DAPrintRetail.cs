@@ -152,14 +152,14 @@ ORDER BY A.仓位,A.款式编号";
             if (!byviewcost)
             {
                 db.Update(main_table, new { chk_user = 0 }, null);
-                db.Update(sub_table, new { j_cost = 0, j_price = 0 }, null);
+                db.Update(sub_table, new { 成本价 = 0, 原价 = 0 }, null);
             }
             // When the user may not see prices, current price, settlement price and discount are
             // zeroed in the same way.
             if (!byviewpirce)
             {
                 db.Update(main_table, new { x_sums = 0 }, null);
-                db.Update(sub_table, new { x_price = 0, s_price = 0,discount=0 }, null);
+                db.Update(sub_table, new { 现价 = 0, 结算价 = 0, 折扣 = 0 }, null);
             }
         }
         /// <summary>

@@ -223,8 +223,8 @@ create clustered index idx_xuhao on {0}(system_xuhao)";
             // Runs only when prices are not to be shown.
             if (!byviewpirce)
             {
-                // Sets classverify and classofgroup to 0 in the line table, passing no condition.
-                db.Update(sub_table, new { classverify = 0, classofgroup = 0 }, null);
+                // Sets 原价 and 现价 to 0 in the line table, passing no condition.
+                db.Update(sub_table, new { 原价 = 0, 现价 = 0 }, null);
             }
         }
 
@@ -399,7 +399,7 @@ create clustered index idx_xuhao on {0}(system_xuhao)";
             // Runs only when prices are not to be shown.
             if (!byviewpirce)
             {
-                db.Update(sub_table, new { classverify = 0, classofgroup = 0 }, null);
+                db.Update(sub_table, new { 原价 = 0, 现价 = 0 }, null);
             }
         }
     }

@@ -218,11 +218,11 @@ create clustered index idx_xuhao on {0}(system_xuhao)";
             db.Execute(string.Format(sql, sub_table), new { id = id });
             if (!byviewcost)
             {
-                db.Update(sub_table, new { j_cost = 0 }, null);
+                db.Update(sub_table, new { 成本 = 0 }, null);
             }
             if (!byviewpirce)
             {
-                db.Update(sub_table, new { j_price = 0 }, null);
+                db.Update(sub_table, new { 原价 = 0 }, null);
             }
             #endregion
         }
@@ -458,7 +458,7 @@ create clustered index idx_xuhao on {0}(system_xuhao)";
 
             if (!byviewpirce)
             {
-                db.Update(sub_table, new { j_price = 0, x_price = 0 }, null);
+                db.Update(sub_table, new { 现价 = 0 }, null);
             }
         }
              

@@ -232,7 +232,7 @@ create clustered index idx_xuhao on {0}(system_xuhao)";
             // computed are unaffected.
             if (!byviewcost)
             {
-                db.Update(sub_table, new { j_cost = 0 });
+                db.Update(sub_table, new { 成本 = 0 });
             }
             #endregion
         }
@@ -411,7 +411,7 @@ create clustered index idx_xuhao on {0}(system_xuhao)";
             // Prices are cleared only after the amount columns have been computed from them.
             if (!byviewpirce)
             {
-                db.Update(sub_table, new { x_price = 0, j_price = 0 });
+                db.Update(sub_table, new { 现价 = 0, 原价 = 0 });
             }
             #endregion
         }

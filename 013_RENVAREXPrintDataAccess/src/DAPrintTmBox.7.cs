@@ -218,9 +218,9 @@ create clustered index idx_xuhao on {0}(system_xuhao)";
             // found in #TempSize gets KeyID 11. Lines with a null or zero quantity are dropped
             // before grouping.
             db.Execute(string.Format(strsql, sub_table), new { id });
-            // With byviewpirce false, sellprice and costprice are set to 0 on every row of
-            // sub_table, so the label prints no price.
-            if (!byviewpirce) db.Update(sub_table, new { sellprice = 0, costprice = 0 }, null);
+            // With byviewpirce false, 原价 and 结算价 are set to 0 on every row of sub_table, so
+            // the label prints no price.
+            if (!byviewpirce) db.Update(sub_table, new { 原价 = 0, 结算价 = 0 }, null);
         }
         #endregion
 
@@ -542,9 +542,9 @@ create clustered index idx_xuhao on {0}(system_xuhao)";
             // columns 1 to 14. In this 7-column layout, a line with KeyID 11 always falls into
             // size7.
             db.Execute(string.Format(strsql, sub_table), new { id });
-            // With byviewpirce false, sellprice and costprice are set to 0 on every row of
+            // With byviewpirce false, 现价金额 and 结算金额 are set to 0 on every row of
             // sub_table.
-            if (!byviewpirce) db.Update(sub_table, new { sellprice = 0, costprice = 0 }, null);
+            if (!byviewpirce) db.Update(sub_table, new { 现价金额 = 0, 结算金额 = 0 }, null);
         }
         #endregion
     }

@@ -412,7 +412,7 @@ namespace RENVAREX.Print.DataAccess
             if (byviewpirce == false)
             {
                 // The update has no condition, so it changes every row of sub_table.
-                db.Update(sub_table, new { j_price = 0, x_price = 0 }, null);
+                db.Update(sub_table, new { j_price = 0, 现价 = 0 }, null);
             }
             #endregion
         }

@@ -290,6 +290,30 @@ namespace RENVAREX.Tests
             Assert.Equal("UPDATE " + sub + " SET 原价=@原价,现价=@现价,原价金额=@原价金额 WHERE 1=1", reply.Sql(7));
         }
 
+        /// <summary>Each column the blanking sets is one that the SELECT ... INTO named (a.* aside).</summary>
+        [Theory]
+        [InlineData("business.print.indent.ten.get")]
+        [InlineData("business.print.indepot.seven.risesget")]
+        [InlineData("business.print.pick.ten.get")]
+        [InlineData("business.print.plansked.ten.get")]
+        [InlineData("business.print.retail.get")]
+        [InlineData("business.print.tmbox.ten.get")]
+        public void PrintBlanksOnlyColumnsItsTablesHold(string api)
+        {
+            Reply reply = Ok(null, api, "id=B1", "user.byViewcost=false", "user.byViewpirce=false");
+            var blanks = reply.Statements.Select(s => Regex.Match((string)s["Sql"], @"^UPDATE (\w+) SET (.*) WHERE 1=1$")).Where(m => m.Success).ToList();
+            Assert.NotEmpty(blanks);
+            foreach (Match blank in blanks)
+            {
+                string fill = (string)Filling(reply, blank.Groups[1].Value)["Sql"];
+                fill = fill.Substring(0, Regex.Match(fill, @"\bINTO\s+" + blank.Groups[1].Value + @"\b", RegexOptions.IgnoreCase).Index);
+                fill = fill.Substring(Regex.Matches(fill, @"^\s*SELECT\b", RegexOptions.Multiline | RegexOptions.IgnoreCase).Cast<Match>().Last().Index);
+                if (fill.Contains(".*")) continue;
+                foreach (string column in blank.Groups[2].Value.Split(',').Select(a => a.Split('=')[0]))
+                    Assert.True(Regex.IsMatch(fill, @"(\bAS\s+|[.,]\s*)\[?" + column + @"\]?\s*(,|$)", RegexOptions.Multiline | RegexOptions.IgnoreCase), api + ": " + column + " is not a column of " + blank.Groups[1].Value);
+            }
+        }
+
         [Fact]
         public void MergedPickOfDocumentsFromSeveralDepotsIsRefused()
         {
