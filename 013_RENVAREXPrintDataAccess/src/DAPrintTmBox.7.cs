@@ -373,8 +373,8 @@ create clustered index idx_xuhao on {0}(system_xuhao)";
             // The detail rows are copied straight from #Temp1. The temp-table drops at the start
             // of the batch keep repeated runs on one connection from failing.
             db.Execute(string.Format(strsql, sub_table), new { id });
-            // With byviewpirce false, the price columns are blanked to 0 on every row.
-            if (!byviewpirce) db.Update(sub_table, new { sellprice = 0, costprice = 0 }, null);
+            // With byviewpirce false, 原价 and 结算价 are blanked to 0 on every row.
+            if (!byviewpirce) db.Update(sub_table, new { 原价 = 0, 结算价 = 0 }, null);
         }
         #endregion
 
@@ -542,9 +542,8 @@ create clustered index idx_xuhao on {0}(system_xuhao)";
             // columns 1 to 14. In this 7-column layout, a line with KeyID 11 always falls into
             // size7.
             db.Execute(string.Format(strsql, sub_table), new { id });
-            // With byviewpirce false, 现价金额 and 结算金额 are set to 0 on every row of
-            // sub_table.
-            if (!byviewpirce) db.Update(sub_table, new { 现价金额 = 0, 结算金额 = 0 }, null);
+            // With byviewpirce false, 原价 and 结算价 are set to 0 on every row of sub_table.
+            if (!byviewpirce) db.Update(sub_table, new { 原价 = 0, 结算价 = 0 }, null);
         }
         #endregion
     }
