@@ -268,6 +268,9 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                                 }
                                 for (int k = 0; k < dt.Rows.Count; k++)
                                 {
+                                    // Each member starts from the ticket's own validity, so that one member's
+                                    // skip does not block the next.
+                                    states = r.GetInt32("useday") > 0 && r.GetInt32("d_type") == 1;
                                     System.Data.DataTable newdt = SeachAll(db, datatable.Rows[i][0].ToString(), dt.Rows[k][0].ToString());//查询券是否存在
                                     if (newdt.Rows.Count > 0)
                                     {
@@ -294,9 +297,6 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                                         int numid = insertTicketSub(db, new { id = self.NewId, states= EnumTicketStates.NoUse, ticket_id = r.GetString("id"),code="XJ"+self.NewId,no=self.NewId,ticktype_id=r.GetString("ticktype_id"), usetype = r.GetInt32("usetype"), ticket_value = r.GetDecimal("ticket_value"), begdate = r.GetString("s_begdate"), enddate = r.GetString("s_enddate"), set_type = 0, vipuser_id =  dt.Rows[k][0].ToString(), cr_date = DateTime.Now, com_id = self.UserId, last_date = DateTime.Now });
 
                                     }
-                                    // states is reset to the ticket's own validity after each
-                                    // member, so that one member's skip does not block the next.
-                                    states = r.GetInt32("useday") > 0 && r.GetInt32("d_type") == 1;
 
                                 }
                             }

@@ -53,7 +53,7 @@ namespace RENVAREX.ZalteNix.BusinessLogic
         private List<CloudFieldEntity> get_report_fields()
         {
             List<CloudFieldEntity> cfs = new List<CloudFieldEntity>();
-            cfs.AddRange(new[] {
+            cfs.AddRange(
                 new CloudFieldEntity(100000, "xuhao", "序号", 55, "", iCountType.COUNT),
                 new CloudFieldEntity(100001, "depotid", "店铺编号", 90, "", iCountType.NONE),
                 new CloudFieldEntity(100002, "depotname", "店铺名称", 120, "", iCountType.NONE),
@@ -70,7 +70,7 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                 new CloudFieldEntity(100009, "st_name", "姓名", 70, "", iCountType.NONE),
                 new CloudFieldEntity(100009, "st_mobile", "手机号码", 100, "", iCountType.NONE),
                 new CloudFieldEntity(100009, "st_style", "所定款式", 90, "", iCountType.NONE),
-                new CloudFieldEntity(100009, "comment", "备注", 100, "", iCountType.NONE) }
+                new CloudFieldEntity(100009, "comment", "备注", 100, "", iCountType.NONE)
                 );
             return cfs;
         }

@@ -44,7 +44,7 @@ namespace RENVAREX.ZalteNix.BusinessLogic
         private List<CloudFieldEntity> get_report_fields()
         {
             List<CloudFieldEntity> cfs = new List<CloudFieldEntity>();
-            cfs.AddRange(new[] {
+            cfs.AddRange(
                 new CloudFieldEntity(100000, "xuhao", "序号", 55, "", iCountType.COUNT),
                 new CloudFieldEntity(100001, "name", "营业员名称", 110, "", iCountType.NONE),
                 new CloudFieldEntity(100002, "depotname", "店铺名称", 140, "", iCountType.NONE),
@@ -57,7 +57,7 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                 new CloudFieldEntity(100007, "tdj", "退订金", 70, "", iCountType.SUM),
                 new CloudFieldEntity(100008, "djxf", "订金消费", 70, "", iCountType.SUM), 
                 new CloudFieldEntity(100009, "tdjxf", "退订金消费", 70, "", iCountType.SUM),
-                new CloudFieldEntity(100019, "states", "是否离职", 70, "", iCountType.NONE) }
+                new CloudFieldEntity(100019, "states", "是否离职", 70, "", iCountType.NONE)
                  
                 );
             return cfs;

@@ -60,7 +60,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
             string filter_enddate = this.self.Get("filter_enddate").Value;
             string filter_dtype = this.self.Get("filter_dtype").Value;
             CloudDataEntity ce = new CloudDataEntity();
-            using (DbReport dbReport = this.self.GetDbReport())
+            using (DbReport dbReport = this.GetDbReport())
             {
                 DAStockBycategory da = new DAStockBycategory();
                 // Every branch makes the same data layer call with filter_dtype; only the layout

@@ -64,7 +64,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
             // unset, but Value is still set below.
             var filter_dtype = self.Get("filter_dtype").Value;
             CloudDataEntity messageBack = new CloudDataEntity();
-            using (DbReport db = self.GetDbReport())
+            using (DbReport db = this.GetDbReport())
             {
                 DAThestoresSalesReport file = new DAThestoresSalesReport();
                 string self_temptable = self.GetTempTable;

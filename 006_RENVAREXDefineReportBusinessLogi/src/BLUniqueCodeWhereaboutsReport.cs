@@ -143,7 +143,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                 // is refused with a 404 result instead of running with no code list.
                 if (sb.ToString().Length <= 0)
                 {
-                    throw new ResultException("请选择一个业务!", 404);
+                    throw new ResultException(404, "请选择一个业务!");
                 }
                 // Drops the trailing comma, e.g. "1020109,1020111," becomes "1020109,1020111", the
                 // list handed to the data layer.

@@ -129,8 +129,7 @@ SELECT row_number()over(order by a.depotid) as xuhao,*,isnull(qc_kc,0)+isnull(qm
 INTO @@temptable
 FROM #temptable a");
 
-            // Only Depot_Id, filter_enddate and filter_begdate are passed in, so
-            // @filter_js_begdate must be supplied by the SqlBuilderEntity or the permission setup.
+            // Depot_Id, filter_enddate and, as @filter_js_begdate, filter_begdate are passed in.
             s.Execute(new { p.Depot_Id, filter_enddate = p.Get("filter_enddate").Value, filter_js_begdate = p.Get("filter_begdate").Value });
             // Callers read the report from the result table named here, which the @@temptable
             // placeholder in the SQL refers to.
@@ -248,8 +247,7 @@ SELECT row_number()over(order by a.st_year,a.st_dl) as xuhao,*,isnull(qc_kc,0)+i
 INTO @@temptable
 FROM #temptable a");
 
-            // This passes the same parameters as the season report, so it depends on
-            // @filter_js_begdate being supplied in the same way.
+            // This passes the same parameters as the season report.
             s.Execute(new { p.Depot_Id, filter_enddate = p.Get("filter_enddate").Value, filter_js_begdate = p.Get("filter_begdate").Value });
             return s.TableName;
         }

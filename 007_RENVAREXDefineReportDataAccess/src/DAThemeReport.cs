@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Cloud.Public;
@@ -163,7 +164,7 @@ INNER JOIN dbo.b_style style (NOLOCK) ON style.id = a.style_id
 INNER JOIN dbo.b_color color (NOLOCK) ON color.id = a.color_id
 INNER JOIN dbo.b_depot depot (NOLOCK) ON depot.id = a.depot_id
 LEFT JOIN dbo.b_merchant merchant (NOLOCK) ON merchant.id = depot.merchant_id
-LEFT JOIN dbo.b_brand brand (NOLOCK) ON brand.id = style.brand_id
+LEFT JOIN dbo.b_looksub brand (NOLOCK) ON brand.id = style.brand_id
 LEFT JOIN (SELECT b.id,b.name,COUNT(1) AS size_count FROM dbo.b_sizegroup b (NOLOCK) INNER JOIN dbo.b_sizegroups c (NOLOCK) ON c.code = b.id GROUP BY b.id,b.name) sg ON sg.id = style.rptsizegrp_id
 LEFT JOIN #move_sale s ON s.depot_id = a.depot_id AND s.style_id = a.style_id AND s.color_id = a.color_id";
 
@@ -179,10 +180,12 @@ LEFT JOIN #move_sale s ON s.depot_id = a.depot_id AND s.style_id = a.style_id AN
             AppendMoveBase(sql);
             StringBuilder cols = new StringBuilder();
             StringBuilder total = new StringBuilder();
+            Dictionary<string, object> values = new Dictionary<string, object>();
             foreach (DbObject size in sizes)
             {
-                string name = size.GetString("size_name").Replace("]", "]]").Replace("'", "''");
-                cols.AppendFormat(",SUM(CASE WHEN size.sizeid = N'{0}' THEN b.k_nums ELSE 0 END) AS [{0}]", name);
+                string name = size.GetString("size_name").Replace("]", "]]");
+                values["size" + values.Count] = size.GetString("size_name");
+                cols.AppendFormat(",SUM(CASE WHEN size.sizeid = @size{0} THEN b.k_nums ELSE 0 END) AS [{1}]", values.Count - 1, name);
                 total.AppendFormat("ISNULL([{0}],0)+", name);
             }
             // The subtotal column is named by its own expression, the key the column list gives it.
@@ -201,7 +204,7 @@ LEFT JOIN (SELECT st.depot_id,sku.style_id,sku.color_id,SUM(ISNULL(st.zt_num,0))
 GROUP BY style.styleid,color.colorid,color.colorname,style.st_type,style.st_sex,style.st_counter,style.st_dl,style.st_xl,style.st_series,style.s_name,style.x_price,
          brand.s_name,style.st_month,merchant.s_name,depot.s_name,a.in_mindate,a.in_maxdate,a.out_maxdate,s.sale_nums,s.twoweek_nums,s.twoweek_xsums,s.twoweek_sums,
          a.k_nums,a.size_count,sg.size_count,sg.name,U.zt_nums;");
-            sql.Execute(new { });
+            sql.Execute(values);
             return sql.TableName;
         }
 
@@ -330,7 +333,7 @@ CREATE TABLE {temp1}(xuhao INT IDENTITY(1,1),depot_id BIGINT,sure_date DATE,sell
             sql.AppendLine($@"
 INSERT INTO {temp1}(depot_id,sure_date,selltype,merchanto_name,depot_province,depot_supervision,depot_code,depot_name)
 SELECT depot.id,{(sumstype == "按天+店铺汇总" ? key : "NULL")},{(sumstype == "按销售类型+店铺汇总" ? key : "NULL")},
-       MAX(merchanto.s_name),MAX(depot.st_province),MAX(depot.st_supervision),MAX(depot.depotid),MAX(depot.s_name)
+       MAX(merchanto.s_name),MAX(depot.st_province),MAX(depot.st_sup_area),MAX(depot.depotid),MAX(depot.s_name)
 FROM dbo.u_retail retail (NOLOCK)
 INNER JOIN dbo.b_depot depot (NOLOCK) ON depot.id = retail.depot_id
 LEFT JOIN dbo.b_merchant merchanto (NOLOCK) ON merchanto.id = depot.parentid

@@ -346,7 +346,7 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                             var tempRetailEmp = new
                             {
                                 id = self.NewId,
-                                retail_id = item.GetString("id"),
+                                code = item.GetString("id"),
                                 employe_id = eitem.GetString("id"),
                                 sums = u_allot,
                                 user_name = self.UserName,

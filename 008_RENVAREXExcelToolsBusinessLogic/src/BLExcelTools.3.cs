@@ -3,10 +3,10 @@ using System.Text;
 using Cloud.Public;
 using Cloud.Public.BusinessLogic;
 using Cloud.Public.Entity;
-using Cloud.Public.BusinessLogic.domain;
 using RENVAREX.ExcelTools.DataAccess;
 using Cloud.Public.DataAccess;
 using Cloud.Public.BusinessLogic.system;
+using Cloud.Public.BusinessLogic.domain;
 
 namespace RENVAREX.ExcelTools.BusinessLogic
 {

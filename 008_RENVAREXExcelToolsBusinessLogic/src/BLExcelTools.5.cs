@@ -2,8 +2,8 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Cloud.Public;
 using Cloud.Public.Entity;
-using Cloud.Public.BusinessLogic.domain;
 using Cloud.Public.DataAccess;
+using Cloud.Public.BusinessLogic.domain;
 using RENVAREX.ExcelTools.DataAccess;
 using Cloud.Public.BusinessLogic.system;
 

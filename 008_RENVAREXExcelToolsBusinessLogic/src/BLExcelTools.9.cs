@@ -46,8 +46,8 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                 DbArray arrTrans = self.GetDbArray;
                 foreach (DbObject din in arrTrans)
                 {
-                    // Each read of GetTempTable names a new table, so each party's run has its
-                    // own pair of tables.
+                    // The temp table names are the same on every pass, so each party's run reuses
+                    // the same pair of tables.
                     string tempTable = self.GetTempTable + "M";
                     string tempTable1 = self.GetTempTable + "S";
                     var dPublicExport = new PublicExport();

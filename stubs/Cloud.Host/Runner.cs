@@ -121,6 +121,7 @@ namespace Cloud.Host
             object result = found.Method.Invoke(target, new object[found.Method.GetParameters().Length]);
             if (!query) return ToJson(result);
             string name = ReportQuery(((CloudDataEntity)result).Data, context) ?? ReportQuery(((CloudDataEntity)result).MessageInfo, context);
+            if (name == null) throw new ResultException("the register names no report_query");
             MethodInfo data = found.Type.GetMethod(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, Type.EmptyTypes, null);
             if (data == null) throw new ResultException("report_query names no method of " + found.Type.Name + ": " + name);
             return ToJson(data.Invoke(target, null));
@@ -131,7 +132,7 @@ namespace Cloud.Host
         /// request names in report_query, else the first.</summary>
         static string ReportQuery(string json, CloudContext context)
         {
-            JToken register = string.IsNullOrWhiteSpace(json) ? null : JToken.Parse(json);
+            JToken register = json == null || !json.TrimStart().StartsWith("{") ? null : JToken.Parse(json);
             if (register is JObject && register["reports"] is JArray levels)
             {
                 string level = context.Get("report_query").Value;

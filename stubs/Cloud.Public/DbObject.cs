@@ -108,13 +108,17 @@ namespace Cloud.Public
             return array;
         }
 
+        /// <summary>A column takes the type its values share; values of mixed types make it an object column.</summary>
         public DataTable ToDataTable()
         {
             DataTable table = new DataTable();
             foreach (DbObject row in this)
                 foreach (var cell in row)
-                    if (!table.Columns.Contains(cell.Key))
-                        table.Columns.Add(cell.Key, cell.Value == null ? typeof(object) : cell.Value.GetType());
+                {
+                    Type type = cell.Value == null ? null : cell.Value.GetType();
+                    if (!table.Columns.Contains(cell.Key)) table.Columns.Add(cell.Key, type ?? typeof(object));
+                    else if (type != null && table.Columns[cell.Key].DataType != type) table.Columns[cell.Key].DataType = typeof(object);
+                }
             foreach (DbObject row in this)
             {
                 DataRow dr = table.NewRow();

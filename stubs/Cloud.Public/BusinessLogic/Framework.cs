@@ -20,10 +20,10 @@ namespace Cloud.Public.DataAccess.system
 {
     public class DASystemFormBill
     {
-        /// <summary>The next bill number of a table: the user's prefix, the date and a serial.</summary>
+        /// <summary>The next bill number of a table: the date and the day's serial.</summary>
         public string GetCode(DbFactory db, string table, string userId)
         {
-            DbObject row = db.QueryItem("SELECT COUNT(1)+1 AS serial FROM " + table + " WHERE CONVERT(DATE,cr_date)=CONVERT(DATE,GETDATE())", new { user_id = userId });
+            DbObject row = db.QueryItem("SELECT COUNT(1)+1 AS serial FROM " + table + " WHERE CONVERT(DATE,cr_date)=CONVERT(DATE,GETDATE())", null);
             return System.DateTime.Now.ToString("yyyyMMdd") + row.GetInt("serial").ToString("0000");
         }
 

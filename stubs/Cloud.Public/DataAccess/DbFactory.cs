@@ -134,7 +134,8 @@ namespace Cloud.Public
             var values = ToParameters(param);
             values["page_begin"] = (pt.PageIndex - 1) * pt.PageSize + 1;
             values["page_end"] = pt.PageIndex * pt.PageSize;
-            pt.RecordCount = QueryItem("SELECT COUNT(1) AS total FROM (" + pt.Sql + ") AS page_table", values).GetInt("total");
+            DbArray count = Query("SELECT COUNT(1) AS total FROM (" + pt.Sql + ") AS page_table", values);
+            pt.RecordCount = count.Count == 1 && count[0].ContainsKey("total") ? count[0].GetInt("total") : count.Count;
             pt.Data = Query("SELECT * FROM (SELECT ROW_NUMBER() OVER(ORDER BY " + pt.PrimaryKey + ") AS page_row, page_table.* FROM (" + pt.Sql
                 + ") AS page_table) AS page_rows WHERE page_row BETWEEN @page_begin AND @page_end", values);
             return pt;
