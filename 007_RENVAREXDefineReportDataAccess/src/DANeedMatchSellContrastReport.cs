@@ -56,7 +56,7 @@ namespace RENVAREX.DefineReport.DataAccess
             sqlBuilder.Sql.AppendLine(sqlSizegroup);
             // Only this method reads rows back directly. The report methods below write into a
             // table and return its name.
-            return sqlBuilder.Query(new { });
+            return sqlBuilder.Query(new ExecuteOption());
         }
 
         /// <summary>
@@ -376,7 +376,7 @@ EXEC(@Tech_Sql);", begDate, endDate, filter_dtype);
             // tables appended earlier in the same batch.
             sqlBuilder.Sql.AppendLine(sqlReport);
 
-            sqlBuilder.Execute(new { });
+            sqlBuilder.Execute(new ExecuteOption());
 
             // The caller gets the builder's table name rather than rows.
             return sqlBuilder.TableName;
@@ -637,7 +637,7 @@ EXEC(@Tech_Sql);", begDate, endDate, filter_dtype);
             // The builder runs the permission tables and this script together.
             sqlBuilder.Sql.AppendLine(sqlReport);
 
-            sqlBuilder.Execute(new { });
+            sqlBuilder.Execute(new ExecuteOption());
 
             return sqlBuilder.TableName;
         }
@@ -861,7 +861,7 @@ ORDER BY dpt.depotid,s.styleid,cl.colorid,sz.showorder;
 
             sqlBuilder.Sql.AppendLine(sqlReport);
 
-            sqlBuilder.Execute(new { });
+            sqlBuilder.Execute(new ExecuteOption());
 
             return sqlBuilder.TableName;
         }
@@ -1152,7 +1152,7 @@ left join b_depot dp on al.depot_id=dp.id
             }
 
             // All the appended statements run as one batch, in the order they were added.
-            sqlBuilder.Execute(new { });
+            sqlBuilder.Execute(new ExecuteOption());
 
             return sqlBuilder.TableName;
         }

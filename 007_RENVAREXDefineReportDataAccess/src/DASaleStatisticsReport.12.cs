@@ -209,7 +209,7 @@ IF OBJECT_ID('tempdb..#tempxstj') <> 0
                                         ORDER BY cx.cxcode,cx.cxname", depot_id, dayBegin, dayEnd);
                 c.Sql.AppendLine(sql);
             }
-            c.Execute(new { });
+            c.Execute(new ExecuteOption());
             return c.TableName;
         }
 
@@ -431,7 +431,7 @@ IF OBJECT_ID('tempdb..#tempxstj') <> 0
                                         ", depot_id, dayBegin, dayEnd);
                 c.Sql.AppendLine(sql);
             }
-            c.Execute(new { });
+            c.Execute(new ExecuteOption());
             return c.TableName;
         }
     }

@@ -223,7 +223,7 @@ IF OBJECT_ID('tempdb..#tempxstj') <> 0
                 build.Sql.AppendLine(sql1);
             }
             #endregion
-            build.Execute(new { });
+            build.Execute(new ExecuteOption());
 
             return build.TableName;
         }
@@ -446,7 +446,7 @@ IF OBJECT_ID('tempdb..#tempxstj') <> 0
                 build.Sql.AppendLine(sql1);
             }
             #endregion
-            build.Execute(new { });
+            build.Execute(new ExecuteOption());
 
             return build.TableName;
         }

@@ -202,7 +202,7 @@ IF OBJECT_ID('tempdb..#tempxstj') <> 0
             }
 
 
-            builder.Execute(new { });
+            builder.Execute(new ExecuteOption());
             return builder.TableName;
 
         }
@@ -400,7 +400,7 @@ IF OBJECT_ID('tempdb..#tempxstj') <> 0
             }
 
 
-            builder.Execute(new { });
+            builder.Execute(new ExecuteOption());
             return builder.TableName;
 
         }

@@ -189,7 +189,7 @@ IF OBJECT_ID('tempdb..#tempxstj') <> 0
                 sqlBuilder.Sql.AppendLine(sql);
             }
 
-            sqlBuilder.Execute(new { });
+            sqlBuilder.Execute(new ExecuteOption());
             return sqlBuilder.TableName;
         }
 
@@ -371,7 +371,7 @@ IF OBJECT_ID('tempdb..#tempxstj') <> 0
                                 GROUP BY s.st_sex ORDER BY s.st_sex", depot_id, filter_begdate, filter_enddate);
                 sqlBuilder.Sql.AppendLine(sql);
             }
-            sqlBuilder.Execute(new { });
+            sqlBuilder.Execute(new ExecuteOption());
             return sqlBuilder.TableName;
         }
 	}

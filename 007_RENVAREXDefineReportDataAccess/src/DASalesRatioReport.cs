@@ -53,7 +53,7 @@ left join b_looksub g (NOLOCK) on e.brand_id = g.id
 left join b_depot h (NOLOCK) on a.depot_id = h.id
 inner JOIN #dpt dpt ON h.id = dpt.id
 where h.states = 1 "));
-            sw.Execute(new { });
+            sw.Execute(new ExecuteOption());
 
             // Returns only a FROM clause aliased "tb", so later report queries must prepend their
             // own select list and refer to columns through that alias.

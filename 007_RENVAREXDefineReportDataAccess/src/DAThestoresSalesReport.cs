@@ -350,7 +350,7 @@ namespace RENVAREX.DefineReport.DataAccess
             // The store id is escaped and quoted; if no row matches, the caller reads paramjson
             // from whatever QueryItem returns for no row.
             String sql = string.Format("SELECT paramjson FROM dbo.b_depot where id='{0}'", EscapeSql(id));
-            return db.QueryItem(sql.ToString(), new { });
+            return db.QueryItem(sql.ToString(), new ExecuteOption());
         }
 
 
@@ -645,7 +645,7 @@ select a.id into {1}  from #getdpt a  inner join sub b on  a.id=b.id
 ",param.User_Id,temp));
             // Returns the rows of the final statement, if any; the store ids themselves go into
             // temp for the report methods to pass on as getdpt.
-            return p.Query(new { });
+            return p.Query(new ExecuteOption());
         }
 
         /// <summary>
