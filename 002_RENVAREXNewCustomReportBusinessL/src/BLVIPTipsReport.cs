@@ -61,8 +61,9 @@ namespace RENVAREX.NewCustomReport.BusinessLogic
                 tb = da.QueryReport(db, self.Params, self.Get("filter_dtype").Value, self.Get("filter_value").ToInt32());
 
                 // The caller receives a select over the built table rather than data, and "xuhao"
-                // is given as the row key.
-                result.Data = "select * from " + tb;
+                // (numbered here, not in the data-access SQL) is given as the row key.
+                result.Data = "select ROW_NUMBER()OVER(ORDER BY vipcode) AS xuhao,* from " + tb;
+                result.MessageInfo = JsonHelper.ModelToJson(get_report_fields(db, tb));
                 result.Value = "xuhao";
             }
 
@@ -80,7 +81,7 @@ namespace RENVAREX.NewCustomReport.BusinessLogic
             fields.AddRange(new CloudFieldEntity[]
             {
                 new CloudFieldEntity(100001,"xuhao","序号",50,"","合计",true,false,0),
-                new CloudFieldEntity(100002,"last_buydate","最后消费日期",100,"","COUNT",true,false,0),
+                new CloudFieldEntity(100002,"lastbuydate","最后消费日期",100,"","COUNT",true,false,0),
                 new CloudFieldEntity(100002,"mobtel","手机号",100,"","COUNT",true,false,0),
                 new CloudFieldEntity(100003,"vipcode","会员编号",100,"","",true,false,0),
                 new CloudFieldEntity(100003,"cardcode","卡号",100,"","",true,false,0),

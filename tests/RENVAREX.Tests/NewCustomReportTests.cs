@@ -517,6 +517,9 @@ namespace RENVAREX.Tests
             Assert.Equal(0, r.Exit);
             Assert.Equal("D5", (string)r.Parameters(0)["depot_id"]);
             Assert.Contains("where d.centum>=700", r.Sql(0));
+            Assert.Contains("select a.lastbuydate,", r.Sql(0));
+            Assert.Contains("\"FieldName\":\"lastbuydate\"", Fields(r));
+            Assert.Contains("AS xuhao,* from tmp_", r.Data);
             Assert.DoesNotContain("st_birthday between", Host.Run("report.newcustomer.viptips.query", "filter_dtype=未消费顾客", "filter_value=30", "--query").Sql(0));
         }
 
