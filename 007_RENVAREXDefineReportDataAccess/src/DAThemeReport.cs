@@ -438,20 +438,20 @@ INNER JOIN (
 
         #region 各店部类销售占比
         /// <summary>
-        /// 时间段内有销售的款式种类（list 的 st_type）
+        /// 时间段内有销售的款式种类（list 的 st_type，无种类记为未分类）
         /// </summary>
         public DbObject GetPivotFilterAndList(DbReport db, CloudParamEntity p)
         {
             DbArray list = db.Query($@"
-SELECT ISNULL(style.st_type,'') AS st_type
+SELECT ISNULL(NULLIF(style.st_type,''),'未分类') AS st_type
 FROM dbo.u_retail retail (NOLOCK)
 INNER JOIN dbo.u_retailsub retailsub (NOLOCK) ON retailsub.code = retail.id
 INNER JOIN dbo.b_clothing sku (NOLOCK) ON sku.id = retailsub.clothing_id
 INNER JOIN dbo.b_style style (NOLOCK) ON style.id = sku.style_id
 WHERE ISNULL(retail.sure,0) > 0 AND retail.sure_date BETWEEN @begdate AND @enddate
 AND EXISTS({p.GetDepot(1, "retail.depot_id")}) AND EXISTS({p.GetStyle(1, "style.id")})
-GROUP BY ISNULL(style.st_type,'')
-ORDER BY ISNULL(style.st_type,'');", Dates(p));
+GROUP BY ISNULL(NULLIF(style.st_type,''),'未分类')
+ORDER BY ISNULL(NULLIF(style.st_type,''),'未分类');", Dates(p));
             return new DbObject("list", list);
         }
 
@@ -464,14 +464,14 @@ ORDER BY ISNULL(style.st_type,'');", Dates(p));
             StringBuilder cols = new StringBuilder();
             for (int i = 0; i < types.Count; i++)
             {
-                cols.AppendFormat(",SUM(CASE WHEN ISNULL(style.st_type,'') = @st_type{0} THEN ISNULL(retailsub.nums,0) ELSE 0 END) AS [{1}]", i, types[i].GetString("st_type").Replace("]", "]]"));
-                cols.AppendFormat(",SUM(CASE WHEN ISNULL(style.st_type,'') = @st_type{0} THEN ISNULL(retailsub.nums,0)*ISNULL(retailsub.fcalcprice,0) ELSE 0 END) AS [{1}销售额]", i, types[i].GetString("st_type").Replace("]", "]]"));
+                cols.AppendFormat(",SUM(CASE WHEN ISNULL(NULLIF(style.st_type,''),'未分类') = @st_type{0} THEN ISNULL(retailsub.nums,0) ELSE 0 END) AS [{1}]", i, types[i].GetString("st_type").Replace("]", "]]"));
+                cols.AppendFormat(",SUM(CASE WHEN ISNULL(NULLIF(style.st_type,''),'未分类') = @st_type{0} THEN ISNULL(retailsub.nums,0)*ISNULL(retailsub.fcalcprice,0) ELSE 0 END) AS [{1}销售额]", i, types[i].GetString("st_type").Replace("]", "]]"));
             }
             DbObject values = new DbObject();
             values["begdate"] = p.Get("filter_begdate").Value;
             values["enddate"] = p.Get("filter_enddate").Value;
             for (int i = 0; i < types.Count; i++) values["st_type" + i] = types[i].GetString("st_type");
-            string plan = string.Join("+", Enumerable.Range(1, 12).Select(m => $"CASE WHEN {m} BETWEEN MONTH(@begdate) AND MONTH(@enddate) THEN ISNULL(plan.m{m},0) ELSE 0 END"));
+            string plan = string.Join("+", Enumerable.Range(1, 12).Select(m => $"CASE WHEN {m} BETWEEN MONTH(@begdate) AND MONTH(@enddate) THEN ISNULL(sp.m{m},0) ELSE 0 END"));
             SqlBuilderEntity sql = new SqlBuilderEntity(db);
             sql.AddPowerDepot(p);
             sql.AddPowerStyle(p);
@@ -493,8 +493,8 @@ FROM (
     WHERE ISNULL(retail.sure,0) > 0 AND retail.sure_date BETWEEN @begdate AND @enddate
     GROUP BY depot.id
 ) s
-LEFT JOIN (SELECT plan.depot_id,SUM({plan}) AS plan_sums FROM dbo.s_depotsaleplan plan (NOLOCK)
-           WHERE plan.set_year = DATEPART(YEAR,@begdate) GROUP BY plan.depot_id) pl ON pl.depot_id = s.depot_id;");
+LEFT JOIN (SELECT sp.depot_id,SUM({plan}) AS plan_sums FROM dbo.s_depotsaleplan sp (NOLOCK)
+           WHERE sp.set_year = DATEPART(YEAR,@begdate) GROUP BY sp.depot_id) pl ON pl.depot_id = s.depot_id;");
             sql.Execute(values);
             return sql.TableName;
         }

@@ -91,6 +91,9 @@ namespace RENVAREX.Tests
             string build = Statement(r, "@st_type1");
             Assert.Equal("T恤", (string)r.Statements.First(s => ((string)s["Sql"]).Contains("@st_type1"))["Parameters"]["st_type0"]);
             Assert.Contains("AS [裤销售额]", build);
+            Assert.Contains("SELECT ISNULL(NULLIF(style.st_type,''),'未分类') AS st_type", r.AllSql);
+            Assert.Contains("WHEN ISNULL(NULLIF(style.st_type,''),'未分类') = @st_type1", build);
+            Assert.DoesNotMatch(@"\bplan\b", build);
             Assert.Contains("FROM  " + Into(build), r.Data);
             Assert.Contains("T恤销售额", Fields(r));
         }
