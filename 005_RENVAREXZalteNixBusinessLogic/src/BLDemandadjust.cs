@@ -163,9 +163,10 @@ namespace RENVAREX.ZalteNix.BusinessLogic
 
                DataTable dt = da.GetSelectDistinct(db,codeid,clothing_id);
 
-               // Only an existing record is updated here; both branches report the same message.
+               // A new record is inserted, an existing one updated; both report the same message.
                if (dt.Rows[0][0].Equals(0))
                {
+                   da.GetInertSubQuery(db, id, username, codeid, datetime, clothing_id, tznums, comment);
                    messageInfo = "添加修改记录成功";
                    back.MessageInfo = messageInfo;
 

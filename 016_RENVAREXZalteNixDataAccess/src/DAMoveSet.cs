@@ -47,7 +47,7 @@ WHERE a.sure=1 AND a.d_type=0 AND (a.ov_sure<>1 OR a.ov_sure IS NULL) and a.setd
             {
                 if (p.Get("filter_date").Value == "0")//创建日期
                 {
-                    str.AppendLine(" and a.crdate between @filter_begdate and @filter_enddate");
+                    str.AppendLine(" and a.cr_date between @filter_begdate and @filter_enddate");
                 }
                 if (p.Get("filter_date").Value == "1")//审核日期
                 {

@@ -263,7 +263,9 @@ namespace RENVAREX.Tests
         public void DemandadjustAddsToAnExistingAdjustment()
         {
             Reply none = Ok(new { u_indentsub_tz = new[] { new { n = 0 } } }, "report.define.DeMdijust.insert", "codeid=66", "clothing_id=33", "tznums=4");
-            Assert.Single(none.Statements);
+            Assert.StartsWith("insert into u_indentsub_tz values(@id,@code,@clothing_id,@tznums,@username,@date,null)", none.Sql(1));
+            Assert.Equal("66", (string)none.Parameters(1)["code"]);
+            Assert.Equal(4, (int)none.Parameters(1)["tznums"]);
             Assert.Equal("添加修改记录成功", Message(none));
             Reply some = Ok(new { u_indentsub_tz = new[] { new { n = 1 } } }, "report.define.DeMdijust.insert", "codeid=66", "clothing_id=33", "tznums=4", "comment=c");
             Assert.Contains("update sub set sub.comment=@comment", some.Sql(1));
@@ -377,11 +379,11 @@ namespace RENVAREX.Tests
         [Fact]
         public void MovesetPagesTheUsersMovePlans()
         {
-            Reply reply = Ok(null, "business.move.mselldata.refdpt", "pageindex=2", "filter_style=true", "filter_getdpt=false", "filter_date=1",
+            Reply reply = Ok(null, "business.move.mselldata.refdpt", "pageindex=2", "filter_style=true", "filter_getdpt=false", "filter_date=0",
                 "filter_begdate=2026-01-01", "filter_enddate=2026-01-31", "filter_search_text=Q", "user.Depot_Id=D1");
             Assert.Equal("{\"total\":0,\"rows\":[]}", reply.Data);
             Assert.Contains("FROM dbo.u_moveplanstyle a WHERE exists(", reply.Sql(0));
-            Assert.Contains("a.chk_date between @filter_begdate and @filter_enddate", reply.Sql(0));
+            Assert.Contains("a.cr_date between @filter_begdate and @filter_enddate", reply.Sql(0));
             Assert.Equal("D1", (string)reply.Parameters(1)["setdepot_id"]);
             Assert.Equal(21, (int)reply.Parameters(1)["page_begin"]);
             Assert.Equal("select * from u_move WHERE cz_id = @id;", Ok(null, "business.move.movedata.billdpt", "id=9").Sql(0).Trim());
