@@ -79,8 +79,8 @@ namespace RENVAREX.ExtReport.BusinessLogic
 
                 ,new DevGridViewColumns{FieldName="pd_nums",Caption="数量",Visible =true,Width=100,SummaryItem=SummaryItem.Sum,GroupTitle="盘点"}
                 ,new DevGridViewColumns{FieldName="pd_sums",Caption="零售金额",Visible =true,Width=100,SummaryItem=SummaryItem.Sum,GroupTitle="盘点"}
-                ,new DevGridViewColumns{FieldName="qmnums",Caption="数量",Visible =true,Width=100,SummaryItem=SummaryItem.Sum,GroupTitle="结存"}
-                ,new DevGridViewColumns{FieldName="qm_nums",Caption="零售金额",Visible =true,Width=100,SummaryItem=SummaryItem.Sum,GroupTitle="结存"}
+                ,new DevGridViewColumns{FieldName="qm_nums",Caption="数量",Visible =true,Width=100,SummaryItem=SummaryItem.Sum,GroupTitle="结存"}
+                ,new DevGridViewColumns{FieldName="qm_sums",Caption="零售金额",Visible =true,Width=100,SummaryItem=SummaryItem.Sum,GroupTitle="结存"}
                 
             });
 

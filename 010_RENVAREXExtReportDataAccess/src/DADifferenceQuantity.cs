@@ -1806,6 +1806,8 @@ SELECT
   , mainsub.discount
   , mainsub.s_price
   , mainsub.nums * mainsub.s_price spsums
+INTO
+    {0}
 FROM
     u_indepotplan main
 INNER JOIN u_indepotplansub mainsub ON mainsub.code = main.id
@@ -1821,7 +1823,7 @@ INNER JOIN b_color color ON color.id = sku.color_id
 INNER JOIN b_size size ON size.id = sku.size_id
 WHERE
     1 = 1
-    AND main.id IN ( {0} )
+    AND main.id IN ( {1} )
 GROUP BY
     main.id
   , main.code
@@ -1851,7 +1853,7 @@ ORDER BY
   , color.colorid
   , size.showorder
 ;
-", ids));
+", tablename, ids));
 
             Sql.Execute(new { });
         }

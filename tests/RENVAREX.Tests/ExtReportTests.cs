@@ -283,6 +283,8 @@ namespace RENVAREX.Tests
             Assert.Equal("W1", (string)reply.DataJson[0]["depotid"]);
             Assert.Contains("@filter_js_begdate DATETIME = @begdater", reply.Sql(0));
             Assert.Equal("2026-01-31 23:59:59.997", (string)reply.Parameters(0)["enddater"]);
+            Assert.All(Message(reply), c => Assert.Matches(@"[\s.]" + c["FieldName"] + @"\s", reply.Sql(0)));
+            Assert.Equal("qm_sums", Field(reply, 28));
         }
 
         [Fact]
@@ -589,6 +591,7 @@ namespace RENVAREX.Tests
         {
             Reply reply = Ok(null, api, "data=[{\"id\":\"B1\"},{\"id\":\"B2\"}]");
             Assert.StartsWith("select * from tmp_", (string)reply.Result["Data"]);
+            Assert.Contains("INTO" + reply.Data.Split(' ')[3], string.Concat(reply.AllSql.Split()));
             Assert.Contains(reply.Statements, st => ((string)st["Sql"]).Replace(" ", "").Contains("IN(N'B1',N'B2')"));
             Assert.Equal("请传入正确ID!", Host.Run(api, "data=[]").Error.Split(' ').Last());
         }
