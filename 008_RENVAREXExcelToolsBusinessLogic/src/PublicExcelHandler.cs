@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -34,6 +35,7 @@ namespace RENVAREX.ExcelTools.BusinessLogic
             ISheet sheet = string.IsNullOrEmpty(sheetName) ? null : book.GetSheet(sheetName.Trim('\'').TrimEnd('$'));
             if (sheet == null) sheet = book.GetSheetAt(0);
             DataFormatter format = new DataFormatter();
+            IFormulaEvaluator evaluator = book.GetCreationHelper().CreateFormulaEvaluator();
             List<string[]> rows = new List<string[]>();
             for (int r = sheet.FirstRowNum; r <= sheet.LastRowNum; r++)
             {
@@ -43,7 +45,7 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                 for (int c = 0; c < cells.Length; c++)
                 {
                     ICell cell = row.GetCell(c);
-                    cells[c] = cell == null ? "" : (cell.CellType == CellType.Formula ? format.FormatCellValue(cell, book.GetCreationHelper().CreateFormulaEvaluator()) : format.FormatCellValue(cell)).Trim();
+                    cells[c] = cell == null ? "" : CellText(cell, format, evaluator).Trim();
                 }
                 if (cells.Any(s => s != "")) rows.Add(cells);
             }
@@ -61,6 +63,17 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                 table.Rows.Add(dr);
             }
             return table;
+        }
+
+        /// <summary>
+        /// A cell's text: a number (or a formula's number) as its plain invariant number, so a
+        /// 13-digit barcode stays its 13 digits, a date as yyyy-MM-dd, anything else as shown.
+        /// </summary>
+        static string CellText(ICell cell, DataFormatter format, IFormulaEvaluator evaluator)
+        {
+            CellType type = cell.CellType == CellType.Formula ? evaluator.EvaluateFormulaCell(cell) : cell.CellType;
+            if (type != CellType.Numeric) return cell.CellType == CellType.Formula ? format.FormatCellValue(cell, evaluator) : format.FormatCellValue(cell);
+            return DateUtil.IsCellDateFormatted(cell) ? cell.DateCellValue.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) : cell.NumericCellValue.ToString("0.###############", CultureInfo.InvariantCulture);
         }
 
         static DbArray ToDbArray(DataTable table)
@@ -136,10 +149,14 @@ namespace RENVAREX.ExcelTools.BusinessLogic
             return ReadSheet(file, null, true);
         }
 
-        /// <summary>基础档案: the sheet by its header names into the temp database.</summary>
+        /// <summary>
+        /// 基础档案: the sheet by its header names into the temp database; for the styles (1010006)
+        /// also the empty table temp that their attribute entries are copied into.
+        /// </summary>
         public void TransferDataArchives(DbTemp db, string file, string sheetName, string dbName, string table, int menuid, string temp)
         {
             Transfer(db, file, sheetName, dbName, table, true);
+            if (menuid == 1010006) WriteTemp(db, temp, new[] { "styleid", "look_name", "name", "code" }, new IDictionary<string, object>[0]);
         }
 
         /// <summary>插件导入: the data rows below the header as F1…Fn.</summary>
@@ -366,17 +383,27 @@ FROM " + columns + @" a
 
         /// <summary>
         /// 按单校验: stages the sheet rows into result with the clothing their clothingid names
-        /// and its style prices (a price in the sheet wins), then marks unknown clothing, a
-        /// quantity that is no number, and, with invalidCount, a tmcode given twice.
+        /// (二维: their style, colour and size codes) and its style prices (a price in the sheet
+        /// wins; s_price and comment are added when the sheet has none), then marks unknown
+        /// clothing, a quantity that is no number, and, with invalidCount, a tmcode given twice.
         /// </summary>
         public void CheckDataValidByBill(DbBase db, string result, string source, int invalidCount, int menuid, string billTable, CloudParamEntity p, string kind)
         {
+            foreach (string column in new[] { "s_price", "comment" })
+                db.Execute("IF COL_LENGTH(@source,@column) IS NULL ALTER TABLE " + source + " ADD " + column + " NVARCHAR(500)", new { source, column });
+            string join = kind == "二维"
+                ? @"LEFT JOIN dbo.b_style s ON s.styleid=a.styleid
+LEFT JOIN dbo.b_color co ON co.colorid=a.colorid
+LEFT JOIN dbo.b_size si ON si.sizeid=a.sizeid
+LEFT JOIN dbo.b_clothing b ON b.style_id=s.id AND b.color_id=co.id AND b.size_id=si.id"
+                : "LEFT JOIN dbo.b_clothing b ON b.clothingid=a.clothingid";
             db.Execute(@"SELECT CAST(0 AS INT) AS states,CAST('可导入' AS VARCHAR(200)) AS states_text,a.*,
 b.id AS clothing_id,b.style_id,c.j_cost,c.j_price,c.x_price,c.s_price AS style_s_price,CAST(1 AS DECIMAL(18,4)) AS discount
 INTO " + result + @"
 FROM " + source + @" a
-LEFT JOIN dbo.b_clothing b ON b.clothingid=a.clothingid
+" + join + @"
 LEFT JOIN dbo.b_style c ON c.id=b.style_id", null);
+            db.Execute("UPDATE " + result + " SET s_price=style_s_price WHERE ISNULL(s_price,'')=''", null);
             Mark(db, result, "货号不存在", "clothing_id IS NULL");
             Mark(db, result, "数量必须是整数", "(ISNUMERIC(nums)=0 OR CHARINDEX('.',nums)>0)");
             if (invalidCount > 0)
@@ -488,21 +515,28 @@ LEFT JOIN dbo.b_merchant b ON b.merchantid=a.F1", null);
         public void GetBatchTempByInventory(DbBase db, string invalid, string main) { Qualified(db, invalid, main, 0); }
 
         /// <summary>
-        /// 零售: the qualified rows with one new bill id per depot and date, and the clothing's
-        /// prices.
+        /// 零售: the qualified rows with one new bill id per depot and date, one style_code per
+        /// bill and style, and the clothing's prices (a price in the sheet wins); the columns the
+        /// retail reads take are added when the sheet has none.
         /// </summary>
         static void RetailBatch(DbBase db, string invalid, string main)
         {
             db.Execute(@"SELECT a.depotid,a.set_date,CAST(NEWID() AS VARCHAR(36)) AS id
 INTO #retail_bill
 FROM (SELECT DISTINCT depotid,set_date FROM " + invalid + @" WHERE states=0) a;
-SELECT b.id AS retail_id,d.id AS depot_id,a.*,s.j_cost,s.j_price,s.x_price,ISNULL(s.s_price,0) AS s_price
+SELECT a.depotid,a.set_date,a.style_id,CAST(NEWID() AS VARCHAR(36)) AS style_code
+INTO #retail_style
+FROM (SELECT DISTINCT depotid,set_date,style_id FROM " + invalid + @" WHERE states=0) a;
+SELECT b.id AS retail_id,d.id AS depot_id,a.*,s.j_cost,s.j_price,s.x_price,ISNULL(s.s_price,0) AS style_s_price,c.style_code
 INTO " + main + @"
 FROM " + invalid + @" a
 INNER JOIN #retail_bill b ON b.depotid=a.depotid AND b.set_date=a.set_date
+INNER JOIN #retail_style c ON c.depotid=a.depotid AND c.set_date=a.set_date AND c.style_id=a.style_id
 LEFT JOIN dbo.b_depot d ON d.depotid=a.depotid
 LEFT JOIN dbo.b_style s ON s.id=a.style_id
 WHERE a.states=0", null);
+            foreach (string column in new[] { "bill", "vipuser_id", "comment", "selltype", "salestype", "employe_id", "employeid", "stylecomment", "s_price" })
+                db.Execute("IF COL_LENGTH(@main,@column) IS NULL ALTER TABLE " + main + " ADD " + column + " NVARCHAR(500)", new { main, column });
         }
 
         public void GetBatchTempByOneDimenRetail(DbBase db, string invalid, string main) { RetailBatch(db, invalid, main); }
@@ -513,8 +547,8 @@ WHERE a.states=0", null);
 MAX(comment) AS comment,MAX(selltype) AS selltype,MAX(salestype) AS salestype
 FROM {0} GROUP BY retail_id";
 
-        const string RetailLines = @"SELECT style_id,NEWID() AS style_code,clothing_id,SUM(CAST(nums AS INT)) AS nums,MAX(j_cost) AS j_cost,MAX(j_price) AS j_price,
-MAX(x_price) AS x_price,1 AS discount,MAX(s_price) AS s_price,MAX(employe_id) AS employe_id,MAX(stylecomment) AS style_comment
+        const string RetailLines = @"SELECT style_id,MAX(style_code) AS style_code,clothing_id,SUM(CAST(nums AS INT)) AS nums,MAX(j_cost) AS j_cost,MAX(j_price) AS j_price,
+MAX(x_price) AS x_price,1 AS discount,MAX(COALESCE(NULLIF(s_price,''),style_s_price)) AS s_price,MAX(employe_id) AS employe_id,MAX(stylecomment) AS style_comment
 FROM {0} WHERE retail_id=@id GROUP BY style_id,clothing_id";
 
         public DbArray GetByOneDimenRetail(DbBase db, string main) { return db.Query(string.Format(RetailBills, main), null); }
