@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using ICSharpCode.SharpZipLib.Zip;
@@ -12,16 +13,29 @@ namespace RENVAREX.Tests
     /// <summary>The Excel imports and exports of 008/009 (BLExcelTools), through the host.</summary>
     public class ExcelToolsTests
     {
-        /// <summary>A workbook the run supplies: each row's cells comma-separated.</summary>
+        /// <summary>
+        /// A workbook the run supplies: each row's cells comma-separated; a yyyy-MM-dd cell is a
+        /// date, a number not led by 0 a number, any other a text.
+        /// </summary>
         static string Book(params string[] rows)
         {
             XSSFWorkbook book = new XSSFWorkbook();
             ISheet sheet = book.CreateSheet("导入");
+            ICellStyle date = book.CreateCellStyle();
+            date.DataFormat = 14;
             for (int r = 0; r < rows.Length; r++)
             {
                 string[] cells = rows[r].Split(',');
                 IRow row = sheet.CreateRow(r);
-                for (int c = 0; c < cells.Length; c++) row.CreateCell(c).SetCellValue(cells[c]);
+                for (int c = 0; c < cells.Length; c++)
+                {
+                    ICell cell = row.CreateCell(c);
+                    DateTime d;
+                    double n;
+                    if (DateTime.TryParseExact(cells[c], "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out d)) { cell.SetCellValue(d); cell.CellStyle = date; }
+                    else if (!cells[c].StartsWith("0") && double.TryParse(cells[c], NumberStyles.Float, CultureInfo.InvariantCulture, out n)) cell.SetCellValue(n);
+                    else cell.SetCellValue(cells[c]);
+                }
             }
             string file = Path.GetTempFileName() + ".xlsx";
             using (FileStream stream = File.Create(file)) book.Write(stream);
@@ -112,9 +126,12 @@ namespace RENVAREX.Tests
         [Fact]
         public void OneDimenBillGetStagesTheSheetAndChecksItsRows()
         {
-            string file = Book("clothingid,nums", "C001,3", "C002,-1");
+            string file = Book("clothingid,nums", "6901234567890,3", "C002,-1");
             Reply reply = Host.Run("business.exceltools.onedimen.bill.get", "menuid=1020101", "fileurl=" + file, "system.P1002001=true");
             string result = reply.Data;
+            Assert.Equal("6901234567890", (string)Statement(reply, "INSERT INTO tmp_")["Parameters"]["p0"]);
+            Assert.Equal(new[] { "s_price", "comment" }, reply.Statements.Where(s => ((string)s["Sql"]).Contains("ALTER TABLE")).Select(s => (string)s["Parameters"]["column"]));
+            Assert.Contains("UPDATE " + result + " SET s_price=style_s_price WHERE ISNULL(s_price,'')=''", reply.AllSql);
             JObject second = reply.Statements.Where(s => ((string)s["Sql"]).StartsWith("INSERT INTO tmp_")).ElementAt(1);
             Assert.Equal("C002", (string)second["Parameters"]["p0"]);
             Assert.Equal("-1", (string)second["Parameters"]["p1"]);
@@ -166,9 +183,10 @@ namespace RENVAREX.Tests
         [Fact]
         public void TwoDimenBillGetMakesARowOfEachSizeCell()
         {
-            Reply reply = Host.Run("business.exceltools.twodimen.bill.get", "menuid=1020101", "sizecount=2", "fileurl=" + Book("clothingid,S,M", "C001,1,", "C002,,4"));
+            Reply reply = Host.Run("business.exceltools.twodimen.bill.get", "menuid=1020101", "sizecount=2", "fileurl=" + Book("styleid,colorid,S,M", "ST1,01,1,", "ST2,02,,4"));
             var staged = reply.Statements.Where(s => ((string)s["Sql"]).StartsWith("INSERT INTO tmp_")).Select(s => string.Join("/", ((JObject)s["Parameters"]).Properties().Select(p => (string)p.Value))).ToArray();
-            Assert.Equal(new[] { "C001/S/1", "C002/M/4" }, staged);
+            Assert.Equal(new[] { "ST1/01/S/1", "ST2/02/M/4" }, staged);
+            Assert.Contains("b.style_id=s.id AND b.color_id=co.id AND b.size_id=si.id", (string)Statement(reply, "INTO " + reply.Data)["Sql"]);
             Assert.Contains("UPDATE " + reply.Data + " SET states=-1,states_text='没有此款式权限'", reply.AllSql);
         }
 
@@ -189,6 +207,7 @@ namespace RENVAREX.Tests
         {
             string file = Book("set_date,setdepotid,getdepotid,styleid,colorid,S,M,L", "2026-12-01,D1,D2,ST1,01,1,2,");
             Reply reply = Host.Run("business.exceltools.twodimen.batch.get", "menuid=1022003", "sizecount=3", "fileurl=" + file);
+            Assert.Equal("2026-12-01", (string)Statement(reply, "INSERT INTO tmp_")["Parameters"]["p0"]);
             JObject sizes = (JObject)Statement(reply, "@size5 AS sizeid")["Parameters"];
             Assert.Equal(new[] { "S", "M", "L" }, sizes.Properties().Select(p => (string)p.Value));
             Assert.Equal("move", (string)Statement(reply, "INTO " + reply.Data)["Parameters"]["menu_type"]);
@@ -213,6 +232,10 @@ namespace RENVAREX.Tests
             Assert.Equal("R1", (string)cash["code"]);
             Assert.Equal("XJ", (string)cash["skfs_id"]);
             Assert.Equal(70m, (decimal)cash["sums"]);
+            string main = (string)Statement(reply, "INTO #retail_style")["Sql"];
+            Assert.Contains("ISNULL(s.s_price,0) AS style_s_price,c.style_code", main);
+            Assert.Equal(new[] { "bill", "vipuser_id", "comment", "selltype", "salestype", "employe_id", "employeid", "stylecomment", "s_price" }, reply.Statements.Where(s => ((string)s["Sql"]).Contains("ALTER TABLE")).Select(s => (string)s["Parameters"]["column"]));
+            Assert.Contains("MAX(style_code) AS style_code", (string)Statement(reply, "WHERE retail_id=@id")["Sql"]);
         }
 
         [Fact]
@@ -224,6 +247,9 @@ namespace RENVAREX.Tests
             string check = (string)Statement(reply, "'颜色编码重复'")["Sql"];
             Assert.Contains("FROM " + staged, check);
             Assert.Contains("INTO " + reply.Data, check);
+
+            Reply style = Host.Run("business.exceltools.archives.get", "menuid=1010006", "fileurl=" + Book("款式编码,款式名称", "ST1,衬衫"));
+            Assert.Matches(@"^CREATE TABLE tmp_\w+\(\[styleid\] NVARCHAR\(500\),\[look_name\] NVARCHAR\(500\),\[name\] NVARCHAR\(500\),\[code\] NVARCHAR\(500\)\)$", style.Sql(2));
         }
 
         [Fact]
