@@ -444,7 +444,7 @@ namespace RENVAREX.Tests
             Assert.Equal(new[] { "rM", "rL" }, fields.Where(f => f.StartsWith("r") && f.Length == 2));
             Assert.Equal(new[] { "pM", "pL" }, fields.Where(f => f.StartsWith("p") && f.Length == 2));
             Assert.Contains("minday", fields);
-            Assert.Contains("base_style.styleid", fields);
+            Assert.Contains("st_stylist", fields);
         }
 
         [Fact]

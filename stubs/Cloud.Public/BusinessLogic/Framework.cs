@@ -48,7 +48,15 @@ namespace Cloud.Public.BusinessLogic.report
             return fields;
         }
 
-        public CustomReportFieldsArray GetStyleRisesFields() { return GetStyleFields("base_style", true); }
+        /// <summary>The style's attribute columns (自定义属性), under the names the reports' results give them.</summary>
+        public CustomReportFieldsArray GetStyleRisesFields()
+        {
+            string[] names = { "st_year", "st_month", "st_dl", "st_xl", "st_cloth", "st_xz", "st_type", "st_sex", "st_pitch", "st_patern", "st_bd", "st_selltype", "st_form", "st_stylist", "st_price", "unit", "style_comment" };
+            string[] texts = { "款式年份", "款式季节", "款式大类", "款式小类", "款式布种", "款式科目", "款式种类", "款式性别", "款式定位", "款式风格", "款式波段", "款式销售类型", "打板师傅", "设计师", "价格带", "计量单位", "款式备注" };
+            CustomReportFieldsArray fields = new CustomReportFieldsArray();
+            for (int i = 0; i < names.Length; i++) fields.Add(new CustomReportFields(names[i], texts[i], 70));
+            return fields;
+        }
 
         public CustomReportFieldsArray GetDepotFields()
         {
@@ -80,9 +88,11 @@ namespace Cloud.Public.DataAccess
         /// <summary>The depots (base_depot).</summary>
         public void Insertbase_depot(DbFactory db, string table, CloudParamEntity p) { InsertBase(db, table, "view_report_base_depot", p.GetDepot(1, "a.id")); }
 
-        /// <summary>Brings a style table's attribute columns up to date from the style archive.</summary>
+        /// <summary>Builds the style table (base_style) as Insertbase_style does, then brings its
+        /// attribute columns up to date from the style archive.</summary>
         public void UpdateBaseStyle(DbFactory db, string table, CloudParamEntity p)
         {
+            Insertbase_style(db, table, p);
             db.Execute(string.Format("UPDATE a SET a.styleid = b.styleid, a.style_name = b.s_name FROM {0} a INNER JOIN dbo.b_style b ON b.id = a.id", table), null);
         }
 
@@ -90,12 +100,14 @@ namespace Cloud.Public.DataAccess
         public DbArray QueryData(DbFactory db, string sql) { return db.Query(sql, null); }
 
         /// <summary>Fills a table's order column with the order the user set for the values of
-        /// another column in the custom report settings.</summary>
+        /// another column in the custom report settings, after the prefix s1, on the rows the
+        /// WHERE clause s2 keeps.</summary>
         public void UpdateMainShowOrder(DbFactory db, string table, string order_column, string value_column, int field_id, string s1, string s2, CloudParamEntity p)
         {
-            db.Execute(string.Format(@"UPDATE a SET a.{1} = b.showorder
+            db.Execute(string.Format(@"UPDATE a SET a.{1} = @s1 + CAST(b.showorder AS VARCHAR(50))
 FROM {0} AS a
-INNER JOIN dbo.s_custom_report_order b ON b.field_id = @field_id AND b.value = a.{2}", table, order_column, value_column), new { field_id });
+INNER JOIN dbo.s_custom_report_order b ON b.field_id = @field_id AND b.value = a.{2}
+{3}", table, order_column, value_column, s2), new { field_id, s1 });
         }
     }
 }

@@ -86,7 +86,7 @@ namespace Cloud.Public.Entity
     {
         public string FieldName { get; set; }
         public string Caption { get; set; }
-        public bool Visible { get; set; }
+        public bool Visible { get; set; } = true;
         public int Width { get; set; }
         public string GroupTitle { get; set; }
         public SummaryItem SummaryItem { get; set; }

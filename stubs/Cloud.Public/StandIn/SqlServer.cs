@@ -1,6 +1,6 @@
 // Stand-in for SQL Server, which is not rebuilt. It keeps every statement it is sent, in order,
 // with its parameter values, and answers a read with the rows that the run's data file gives for
-// the first table the SQL names after FROM or JOIN, else with no rows.
+// the first table the SQL names after FROM or JOIN, else with the rows under "(no table)", if any.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -43,11 +43,14 @@ namespace Cloud.Public.StandIn
             return RowsFor(sql);
         }
 
+        /// <summary>The data file's key that answers a read naming no table, such as a computed date.</summary>
+        public const string NoTable = "(no table)";
+
         public static List<Dictionary<string, object>> RowsFor(string sql)
         {
             Match m = FirstTable.Match(StripComments(sql ?? ""));
             List<Dictionary<string, object>> rows;
-            if (m.Success && (tables.TryGetValue(Normalize(m.Groups[1].Value), out rows) || (rows = Pattern(Normalize(m.Groups[1].Value))) != null))
+            if (tables.TryGetValue(m.Success ? Normalize(m.Groups[1].Value) : NoTable, out rows) || m.Success && (rows = Pattern(Normalize(m.Groups[1].Value))) != null)
                 return rows.Select(r => new Dictionary<string, object>(r, StringComparer.OrdinalIgnoreCase)).ToList();
             return new List<Dictionary<string, object>>();
         }
