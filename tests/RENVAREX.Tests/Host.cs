@@ -3,6 +3,9 @@ using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
+// The tests run one at a time: Mono's runtime here at times crashes while test classes run side by side.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace RENVAREX.Tests
 {
     /// <summary>Runs requests through the host's own dispatch, as its start command does.</summary>
