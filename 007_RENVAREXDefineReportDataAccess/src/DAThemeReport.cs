@@ -152,7 +152,7 @@ GROUP BY retail.depot_id,sku.style_id,sku.color_id;");
         /// <summary>The descriptive columns of a depot, style and colour (aliases a: #move_base rows
         /// grouped, s: #move_sale, style, color, depot, merchant, brand).</summary>
         private const string MoveColumns = @"style.styleid+color.colorid AS skc,style.styleid AS style_code,color.colorid AS color_code,color.colorname AS color_name,
-       style.st_type AS style_type,style.st_sex AS style_sex,style.st_counter AS 专柜,style.st_dl AS style_dl,style.st_xl AS style_xl,style.st_series AS 商品系列名称,
+       style.st_type AS style_type,style.st_sex AS style_sex,depot.s_name AS 专柜,style.st_dl AS style_dl,style.st_xl AS style_xl,style.st_type AS 商品系列名称,
        style.s_name AS style_name,style.x_price AS style_xprice,brand.s_name AS brand_name,style.st_month AS style_month,merchant.s_name AS merchant_name,depot.s_name AS depot_name,
        a.in_mindate,a.in_maxdate,a.out_maxdate,ISNULL(s.sale_nums,0) AS sale_nums,
        CASE WHEN ISNULL(s.twoweek_nums,0) + a.k_nums = 0 THEN 0 ELSE CAST(ISNULL(s.twoweek_nums,0) * 100.0 / (ISNULL(s.twoweek_nums,0) + a.k_nums) AS DECIMAL(18, 2)) END AS twoweek_sellout_rate,
@@ -201,7 +201,7 @@ INNER JOIN dbo.b_size size (NOLOCK) ON size.id = b.size_id
 LEFT JOIN (SELECT st.depot_id,sku.style_id,sku.color_id,SUM(ISNULL(st.zt_num,0)) AS zt_nums
            FROM dbo.b_stock st (NOLOCK) INNER JOIN dbo.b_clothing sku (NOLOCK) ON sku.id = st.clothing_id
            GROUP BY st.depot_id,sku.style_id,sku.color_id) U ON U.depot_id = a.depot_id AND U.style_id = a.style_id AND U.color_id = a.color_id{MoveJoins}
-GROUP BY style.styleid,color.colorid,color.colorname,style.st_type,style.st_sex,style.st_counter,style.st_dl,style.st_xl,style.st_series,style.s_name,style.x_price,
+GROUP BY style.styleid,color.colorid,color.colorname,style.st_type,style.st_sex,style.st_dl,style.st_xl,style.s_name,style.x_price,
          brand.s_name,style.st_month,merchant.s_name,depot.s_name,a.in_mindate,a.in_maxdate,a.out_maxdate,s.sale_nums,s.twoweek_nums,s.twoweek_xsums,s.twoweek_sums,
          a.k_nums,a.size_count,sg.size_count,sg.name,U.zt_nums;");
             sql.Execute(values);

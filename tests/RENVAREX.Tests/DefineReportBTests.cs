@@ -44,6 +44,7 @@ namespace RENVAREX.Tests
                 "report.fixed.moveprocanlysus.report", "--query");
             Assert.Equal(0, r.Exit);
             Assert.Contains("AS [S]", r.AllSql);
+            Assert.Contains("depot.s_name AS 专柜", r.AllSql);
             Assert.Contains("AS \"ISNULL([S],0)+ISNULL([M],0)+ISNULL(U.zt_nums,0)\"", r.AllSql);
             Assert.Single(Regex.Matches(Fields(r), "\"FieldName\":\"S\"").Cast<Match>());
 
@@ -55,6 +56,7 @@ namespace RENVAREX.Tests
             Reply rises = Host.Run(sizes, "report.fixed.moveprocanlysus.report", "filter_rises_visible=True", "--query");
             Assert.Equal(0, rises.Exit);
             Assert.Contains("IN (size1,size2)", rises.AllSql);
+            Assert.Contains("style.st_type AS 商品系列名称", rises.AllSql);
             Assert.Contains("库存数量|M", Fields(rises));
 
             Reply none = Host.Run("report.fixed.moveprocanlysus.report", "filter_rises_visible=True", "--query");
