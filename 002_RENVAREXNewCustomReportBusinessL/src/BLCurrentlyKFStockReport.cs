@@ -126,9 +126,9 @@ namespace RENVAREX.NewCustomReport.BusinessLogic
                     // so field ids stay distinct across the passes: with 10 keys, the passes reach
                     // 10, 20 and 30.
                     total_index++;
-                    // Pass one adds every "xq_" column in result-set order, so all demand columns
+                    // Pass one adds every per-size "xq_" column in result-set order, so all demand columns
                     // come first; the "yf_" and "qf_" passes follow, giving three grouped blocks.
-                    if (fieldname.Contains("xq_"))
+                    if (fieldname.Contains("xq_") && fieldname != "xq_Z1nums")
                     {
                         fields.AddRange(new Cloud.Public.CloudFieldEntity[] {   new Cloud.Public.CloudFieldEntity(100012+total_index, fieldname, fieldname.Replace("xq_", "").Replace("Z1nums","合计"), 70,"需求数量","SUM",true)});
                     }
@@ -136,7 +136,7 @@ namespace RENVAREX.NewCustomReport.BusinessLogic
                 foreach (string fieldname in top1.Keys)
                 {
                     total_index++;
-                    if (fieldname.Contains("yf_"))
+                    if (fieldname.Contains("yf_") && fieldname != "yf_Z1nums")
                     {
                         fields.AddRange(new Cloud.Public.CloudFieldEntity[] {    new Cloud.Public.CloudFieldEntity(100013+total_index, fieldname, fieldname.Replace("yf_", "").Replace("Z1nums", "合计"), 70,"已分数量","SUM",true)});
                     }
@@ -144,7 +144,7 @@ namespace RENVAREX.NewCustomReport.BusinessLogic
                 foreach (string fieldname in top1.Keys)
                 {           
                     total_index++;
-                    if (fieldname.Contains("qf_"))
+                    if (fieldname.Contains("qf_") && fieldname != "qf_Z1nums")
                     {
                         fields.AddRange(new Cloud.Public.CloudFieldEntity[] {new Cloud.Public.CloudFieldEntity(100014 + total_index, fieldname, fieldname.Replace("qf_", "").Replace("Z1nums", "合计"), 70, "欠分数量", "SUM", true) });
                     }

@@ -60,6 +60,16 @@ namespace RENVAREX.Tests
             Assert.Equal(1, none.Exit);
             Assert.Equal("请选择区域仓！", none.Error);
         }
+
+        [Fact]
+        public void CurrentlyKFStockListsEachTotalColumnOnce()
+        {
+            var rows = new Dictionary<string, object> { ["u_fh_regiondpt"] = new[] { new { id = "7", name = "East" } },
+                ["tmp_*"] = new[] { new { xq_S = 2, yf_S = 1, qf_S = 1, xq_Z1nums = 2, yf_Z1nums = 1, qf_Z1nums = 1 } } };
+            List<string> names = JArray.Parse(Fields(Host.Run(rows, "report.newcustomer.fh.query", "filter_region_7=true", "--query"))).Select(f => (string)f["FieldName"]).ToList();
+            Assert.Contains("qf_S", names);
+            Assert.Equal(names.Distinct(), names);
+        }
             [Fact]
         public void CustomerProfitReadsTheSalesOfTheRange()
         {
@@ -468,6 +478,7 @@ namespace RENVAREX.Tests
             var many = new { view_user_style = Enumerable.Range(1, 21).Select(i => new { style_id = i, styleid = "S" + i }).ToArray() };
             Assert.Equal("每次最多查询20个款式！", Host.Run(many, "report.newcustom.stocksell.status.report", "filter_enddate=2026-01-20", "--query").Error);
         }
+
 
         [Fact]
         public void StyleLifeCycleReadsTheRange()
