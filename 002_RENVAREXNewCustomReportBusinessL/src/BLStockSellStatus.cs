@@ -60,14 +60,14 @@ namespace RENVAREX.NewCustomReport.BusinessLogic
                 new CloudFieldEntity(100004, "st_level", "店铺等级",80)
             });
 
-            // Starts at 1 and is bumped before use, so the first style's ids begin at 103. Ids
-            // from consecutive styles overlap, for example the second style's 103 to 107 against
-            // the first's 103 to 107 shifted by one, so ids are not unique across styles.
-            int coluid=1;
+            // Starts at -3 and is bumped by five before use, so the first style's ids begin at
+            // 103 and each following style takes the next five ids, keeping ids unique across
+            // styles.
+            int coluid=-3;
 
             foreach (var o in style)//动态拼凑列
             {
-                coluid++;
+                coluid+=5;
                 fields.AddRange(new CloudFieldEntity[]{
                    new CloudFieldEntity(101+coluid, "lt" + o.GetString("style_id"), "近两天销售", 80,"款式["+o.GetString("styleid")+"]","SUM"),
                    new CloudFieldEntity(102+coluid, "qt" + o.GetString("style_id"), "近七天销售", 80,"款式["+o.GetString("styleid")+"]","SUM"),

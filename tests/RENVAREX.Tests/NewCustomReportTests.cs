@@ -479,6 +479,14 @@ namespace RENVAREX.Tests
             Assert.Equal("每次最多查询20个款式！", Host.Run(many, "report.newcustom.stocksell.status.report", "filter_enddate=2026-01-20", "--query").Error);
         }
 
+        [Fact]
+        public void StockSellStatusGivesEachStyleColumnItsOwnId()
+        {
+            var styles = new { view_user_style = new[] { new { style_id = 11, styleid = "ST1" }, new { style_id = 12, styleid = "ST2" } } };
+            List<int> ids = JArray.Parse(Fields(Host.Run(styles, "report.newcustom.stocksell.status.report", "filter_enddate=2026-01-20", "--query"))).Select(f => (int)f["FieldId"]).ToList();
+            Assert.Equal(14, ids.Count);
+            Assert.Equal(ids.Distinct(), ids);
+        }
 
         [Fact]
         public void StyleLifeCycleReadsTheRange()
