@@ -76,7 +76,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
             {
                 fields.AddRange(new DevGridViewColumns[]
                     {
-                        new DevGridViewColumns{FieldName = "smerchant_name",Caption = "发货机构编码",Visible = true,Width = 100,SummaryItem = SummaryItem.NO},
+                        new DevGridViewColumns{FieldName = "smerchant_code",Caption = "发货机构编码",Visible = true,Width = 100,SummaryItem = SummaryItem.NO},
                         new DevGridViewColumns{FieldName = "smerchant_name",Caption = "发货机构名称",Visible = true,Width = 100,SummaryItem = SummaryItem.NO},
                         new DevGridViewColumns{FieldName = "merchant_code",Caption = "收货机构编码",Visible = true,Width = 100,SummaryItem = SummaryItem.NO},
                         new DevGridViewColumns{FieldName = "merchant_name",Caption = "收货机构名称",Visible = true,Width = 100,SummaryItem = SummaryItem.NO}

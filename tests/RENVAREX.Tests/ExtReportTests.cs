@@ -249,6 +249,7 @@ namespace RENVAREX.Tests
             Reply merchant = Ok(null, "report.define.inoutgoodsdetail.register", Body(new { begdate = "2026-01-01", enddate = "2026-01-31", summary = 1 }));
             Reply depot = Ok(null, "report.define.inoutgoodsdetail.register", Body(new { begdate = "2026-01-01", enddate = "2026-01-31", summary = 2 }));
             Assert.Contains("u_sellsub", merchant.Sql(0));
+            Assert.Equal("smerchant_code", Field(merchant, 3));
             Assert.DoesNotContain("u_retailsub", merchant.Sql(0));
             Assert.Contains("u_retailsub", depot.Sql(0));
             Assert.Equal("2026-01-31 23:59:59.997", (string)depot.Parameters(0)["enddater"]);
