@@ -361,10 +361,10 @@ select
   , depot_id
   , sure_date
   , sure_name
-  , znums
-  , jpsums
-  , xpsums
-  , spsums
+  , b.nums as znums
+  , b.j_price*b.nums as jpsums
+  , b.x_price*b.nums as xpsums
+  , b.s_price*b.nums as spsums
   , nums
   , b.j_price
   , b.x_price
@@ -432,10 +432,10 @@ select
   , depot_id
   , sure_date
   , sure_name
-  , znums
-  , jpsums
-  , xpsums
-  , spsums
+  , b.nums as znums
+  , b.j_price*b.nums as jpsums
+  , b.x_price*b.nums as xpsums
+  , b.s_price*b.nums as spsums
   , nums
   , b.j_price
   , b.x_price
@@ -818,10 +818,10 @@ select
   , depot_id
   , sure_date
   , sure_name
-  , znums
-  , jpsums
-  , xpsums
-  , spsums
+  , b.nums as znums
+  , b.j_price*b.nums as jpsums
+  , b.x_price*b.nums as xpsums
+  , b.s_price*b.nums as spsums
   , nums
   , b.j_price
   , b.x_price
@@ -889,10 +889,10 @@ select
   , depot_id
   , sure_date
   , sure_name
-  , znums
-  , jpsums
-  , xpsums
-  , spsums
+  , b.nums as znums
+  , b.j_price*b.nums as jpsums
+  , b.x_price*b.nums as xpsums
+  , b.s_price*b.nums as spsums
   , nums
   , b.j_price
   , b.x_price
