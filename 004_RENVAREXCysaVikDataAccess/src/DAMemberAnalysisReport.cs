@@ -169,7 +169,7 @@ drop table #tmptiem_retail_hzsub;
 	 then convert(numeric(18,6),a.people_nums)/(select people_nums from #tmptiem_retail_hz where viptypename='总计')
 	 when  isnull((select people_nums from #tmptiem_retail_hz where viptypename='总计'),0)=0
 	 then   0
-	 end))*100 ))+'%'as peoplelv,
+	 end)*100) ))+'%'as peoplelv,
 	 Convert(decimal(18,2),
 	 ( 
 	 case when isnull(a.people_nums,'')!=0
@@ -216,13 +216,13 @@ drop table #tmptiem_retail_hzsub;
 	 then convert(numeric(18,6),a.spsums)/(select spsums from #tmptiem_retail_hz where viptypename='总计')
 	 when  isnull((select spsums from #tmptiem_retail_hz where viptypename='总计'),0)=0
 	 then   0
-	 end))*100 ))+'%'as s_sumszb, 
+	 end)*100) ))+'%'as s_sumszb, 
 	 convert(varchar(100),( Convert(decimal(18,2),
 	(case  when isnull((select fcalsums from #tmptiem_retail_hz where viptypename='总计'),0)!=0
 	 then convert(numeric(18,6),a.fcalsums)/(select fcalsums from #tmptiem_retail_hz where viptypename='总计')
 	 when  isnull((select fcalsums from #tmptiem_retail_hz where viptypename='总计'),0)=0
 	 then   0
-	 end))*100 ))+'%'as fcal_sumszb,
+	 end)*100) ))+'%'as fcal_sumszb,
 	retail_nums,retailnums,jpsums,xpsums,spsums,fcalsums,jcostsums
 	into #tmptiem_retail_hzsub
 	from #tmptiem_retail_hz a
@@ -399,7 +399,7 @@ drop table #tmptiem_retail_hzsub;
 	 then convert(numeric(18,6),a.people_nums)/(select people_nums from #tmptiem_retail_hz where viptypename='总计')
 	 when  isnull((select people_nums from #tmptiem_retail_hz where viptypename='总计'),0)=0
 	 then   0
-	 end))*100 ))+'%'as peoplelv,
+	 end)*100) ))+'%'as peoplelv,
 	 Convert(decimal(18,2),
 	 ( 
 	 case when isnull(a.people_nums,'')!=0
@@ -446,13 +446,13 @@ drop table #tmptiem_retail_hzsub;
 	 then convert(numeric(18,6),a.spsums)/(select spsums from #tmptiem_retail_hz where viptypename='总计')
 	 when  isnull((select spsums from #tmptiem_retail_hz where viptypename='总计'),0)=0
 	 then   0
-	 end))*100 ))+'%'as s_sumszb, 
+	 end)*100) ))+'%'as s_sumszb, 
 	 convert(varchar(100),( Convert(decimal(18,2),
 	(case  when isnull((select fcalsums from #tmptiem_retail_hz where viptypename='总计'),0)!=0
 	 then convert(numeric(18,6),a.fcalsums)/(select fcalsums from #tmptiem_retail_hz where viptypename='总计')
 	 when  isnull((select fcalsums from #tmptiem_retail_hz where viptypename='总计'),0)=0
 	 then   0
-	 end))*100 ))+'%'as fcal_sumszb,
+	 end)*100) ))+'%'as fcal_sumszb,
 	retail_nums,retailnums,jpsums,xpsums,spsums,fcalsums,jcostsums
 	into #tmptiem_retail_hzsub
 	from #tmptiem_retail_hz a
@@ -647,7 +647,7 @@ a.people_nums,a.people_nums_365,
 		  when isnull(a.people_nums_365,'')=0
 		  then 0
 		  end 	 
-	 ))*100)as people_hglv 
+	 )*100))as people_hglv 
 into #tmptiem_retail_hzsub
 from #tmptiem_retail_hz a 
 inner join  b_depot b on a.depot_id=b.id
@@ -867,16 +867,15 @@ with sub as
                 pc.AppendLine(",sum(isnull(hgl" + s + ",0)) as hgl" + s + "");
             }
             // hgl_total is recomputed from the store totals rather than by adding the per-type
-            // rates. The ratio is rounded to two places before the multiplication by 100. For
-            // example, 30 / 120 gives 0.25, which becomes 25.00, and 1 / 3 gives 0.33, which
-            // becomes 33.00.
+            // rates. The rate is rounded to two places after the multiplication by 100. For
+            // example, 30 / 120 gives 25.00, and 1 / 3 gives 33.33.
             pc.AppendLine(@"from #temp_pivot3 group by depotid,depot_name
 )
 select a.depotid,a.depot_name,sum(gb_total) as gb_total,sum(by_total) as by_total,
 convert(decimal(18,2),(case when sum(gb_total)=0 then 0
       else
      convert(decimal(18,2),sum(by_total))/sum(gb_total)
- end))*100 as hgl_total
+ end)*100) as hgl_total
 ");
             for (int t = 1; t <= number; t++)
             {
@@ -940,7 +939,7 @@ select sum(gb1");
                 pc.AppendLine(@",convert(decimal(18,2),(case when sum(gb" + t + @")=0 then 0
           else
          convert(decimal(18, 2), sum(by" + t + @")) / sum(gb" + t + @")
-     end))*100 as hgl" + t);
+     end)*100) as hgl" + t);
             }
             pc.AppendLine("into #temp_sum from " + temp3 );
 
@@ -957,7 +956,7 @@ from (
     convert(decimal(18,2),(case when gb_sum=0 then 0
           else
          convert(decimal(18, 2), by_sum) / gb_sum
-     end))*100 as hgl_sums");
+     end)*100) as hgl_sums");
             for (int t = 1; t <= number; t++)
             {
                 pc.AppendLine(@",gb" + t + @",by" + t + @",hgl" + t);
@@ -1149,7 +1148,7 @@ a.people_nums,a.people_nums_365,
 		  when isnull(a.people_nums_365,'')=0
 		  then 0
 		  end 	 
-	 ))*100))+'%' )as people_hglv 
+	 )*100)))+'%' )as people_hglv 
 into #tmptiem_retail_hzsub
 from #tmptiem_retail_hz a 
 inner join  b_depot b on a.depot_id=b.id

@@ -290,10 +290,10 @@ create clustered index idx_xuhao on @@temptable(xuhao)");
             }
             for (int i = 1; i <= number; i++)
             {
-                sb.AppendLine($",convert(decimal(18,2),(case when sum(gb{i})=0 then 0\r\n          else\r\n         convert(decimal(18, 2), sum(by{i})) / sum(gb{i})\r\n     end))*100 as hgl{i}");
+                sb.AppendLine($",convert(decimal(18,2),(case when sum(gb{i})=0 then 0\r\n          else\r\n         convert(decimal(18, 2), sum(by{i})) / sum(gb{i})\r\n     end)*100) as hgl{i}");
             }
             sb.AppendLine("into #temp_sum from " + temp3);
-            sb.AppendLine("\r\nselect *  INTO @@temptable \r\nfrom (\r\n    select * from " + temp3 + "\r\n    union all\r\n    select '' as depotid,'z合计' as depot_name,gb_sum,by_sum,\r\n    convert(decimal(18,2),(case when gb_sum=0 then 0\r\n          else\r\n         convert(decimal(18, 2), by_sum) / gb_sum\r\n     end))*100 as hgl_sums");
+            sb.AppendLine("\r\nselect *  INTO @@temptable \r\nfrom (\r\n    select * from " + temp3 + "\r\n    union all\r\n    select '' as depotid,'z合计' as depot_name,gb_sum,by_sum,\r\n    convert(decimal(18,2),(case when gb_sum=0 then 0\r\n          else\r\n         convert(decimal(18, 2), by_sum) / gb_sum\r\n     end)*100) as hgl_sums");
             for (int i = 1; i <= number; i++)
             {
                 sb.AppendLine($",gb{i},by{i},hgl{i}");
