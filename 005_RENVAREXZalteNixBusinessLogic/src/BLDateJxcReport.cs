@@ -170,8 +170,8 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                              
                new CloudFieldEntity(100014, "outindent_fh_nums", "退货发货", 80,  "",     "SUM",  true, false, 0),               
                new CloudFieldEntity(100015, "retail_nums", "零售", 80,  "",     "SUM",  true, false, 0),
-               new CloudFieldEntity(100016, "outindent_fh_nums", "商品退厂", 80,  "",     "SUM",  true, false, 0),
-               new CloudFieldEntity(100017, "outdepot_nums", "商品退厂", 80,  "",     "SUM",  true, false, 0),
+               new CloudFieldEntity(100016, "outdepot_nums", "商品退厂", 80,  "",     "SUM",  true, false, 0),
+               new CloudFieldEntity(100017, "inventory_nums", "盘点差异", 80,   "",     "SUM",  true, false, 0),
                new CloudFieldEntity(100018, "zt_nums", "在途", 80,   "",     "SUM",  true, false, 0),
                new CloudFieldEntity(100019, "qm_kc", "期末库存", 80,"",    "SUM",  true, false, 0)
             });
@@ -208,8 +208,8 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                              
                new CloudFieldEntity(100014, "outindent_fh_nums", "退货发货", 80,  "",     "SUM",  true, false, 0),               
                new CloudFieldEntity(100015, "retail_nums", "零售", 80,  "",     "SUM",  true, false, 0),
-               new CloudFieldEntity(100016, "outindent_fh_nums", "商品退厂", 80,  "",     "SUM",  true, false, 0),
-               new CloudFieldEntity(100017, "outdepot_nums", "商品退厂", 80,  "",     "SUM",  true, false, 0),
+               new CloudFieldEntity(100016, "outdepot_nums", "商品退厂", 80,  "",     "SUM",  true, false, 0),
+               new CloudFieldEntity(100017, "inventory_nums", "盘点差异", 80,   "",     "SUM",  true, false, 0),
                new CloudFieldEntity(100018, "zt_nums", "在途", 80,   "",     "SUM",  true, false, 0),
                new CloudFieldEntity(100019, "qm_kc", "期末库存", 80,"",    "SUM",  true, false, 0)
             });
@@ -249,8 +249,8 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                              
                new CloudFieldEntity(100014, "outindent_fh_nums", "退货发货", 80,  "",     "SUM",  true, false, 0),               
                new CloudFieldEntity(100015, "retail_nums", "零售", 80,  "",     "SUM",  true, false, 0),
-               new CloudFieldEntity(100016, "outindent_fh_nums", "商品退厂", 80,  "",     "SUM",  true, false, 0),
-               new CloudFieldEntity(100017, "outdepot_nums", "商品退厂", 80,  "",     "SUM",  true, false, 0),
+               new CloudFieldEntity(100016, "outdepot_nums", "商品退厂", 80,  "",     "SUM",  true, false, 0),
+               new CloudFieldEntity(100017, "inventory_nums", "盘点差异", 80,   "",     "SUM",  true, false, 0),
                new CloudFieldEntity(100018, "zt_nums", "在途", 80,   "",     "SUM",  true, false, 0),
                new CloudFieldEntity(100019, "qm_kc", "期末库存", 80,"",    "SUM",  true, false, 0)
             });

@@ -221,6 +221,7 @@ namespace RENVAREX.Tests
             Assert.Contains("FROM dbo.view_dpt_user_depot", reply.Sql(0));
             Assert.Equal("2026-01-01", (string)reply.Parameters(0)["filter_begdate"]);
             Assert.Contains("colorid", Message(reply));
+            Assert.Contains("\"inventory_nums\"", Message(reply));
             Reply depot = Ok(null, "report.define.datejxc.register", "--query", "filter_dtype=按店铺汇总", "filter_begdate=2026-01-01");
             Assert.Contains("FROM dbo.view_user_depot", depot.Sql(0));
             Assert.Contains("a.sure_date between @filter_js_begdate and @filter_enddate", depot.Sql(0));
