@@ -36,8 +36,8 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                 DADeliverTheGoods daBill = new DADeliverTheGoods();
                 string mPower = "";
 
-                // Both price and cost rights give "all". Price right alone gives "price". Any
-                // other case, including having no right at all, gives "cbmoney".
+                // Both price and cost rights give "all". Price right alone gives "price". Cost
+                // right alone gives "cbmoney"; having no right at all gives an empty key.
                 if (self.GetMenuPower.byViewpirce && self.GetMenuPower.byViewcost)
                 {
                     mPower = "all";
@@ -48,7 +48,7 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                     {
                         mPower = "price";
                     }
-                    else
+                    else if (self.GetMenuPower.byViewcost)
                     {
                         mPower = "cbmoney";
                     }

@@ -32,8 +32,8 @@ namespace RENVAREX.ZalteNix.BusinessLogic
             {
                 DAOutindentGoods op = new DAOutindentGoods();
                 string sKey = "";
-                // Both rights give "all" and price rights alone give "price". Every other case
-                // gives "cbmoney", including a user with neither right.
+                // Both rights give "all" and price rights alone give "price". Cost rights alone
+                // give "cbmoney"; a user with neither right gets an empty key.
                 if (self.GetMenuPower.byViewpirce && self.GetMenuPower.byViewcost)
                 {
                     sKey = "all";
@@ -42,7 +42,7 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                 {
                     sKey = "price";
                 }
-                else
+                else if (self.GetMenuPower.byViewcost)
                 {
                     sKey = "cbmoney";
                 }

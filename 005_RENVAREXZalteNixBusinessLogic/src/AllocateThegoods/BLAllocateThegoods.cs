@@ -30,8 +30,8 @@ namespace RENVAREX.ZalteNix.BusinessLogic.AllocateThegoods
             {
                 DAallocateThegoods da = new DAallocateThegoods();
                 string rt="";
-                // Both rights give "all" and price-only gives "price". Every other case gives
-                // "cbmoney", including cost-only and neither right.
+                // Both rights give "all" and price-only gives "price". Cost-only gives "cbmoney";
+                // neither right gives an empty key.
                 if (self.GetMenuPower.byViewpirce && self.GetMenuPower.byViewcost)
                 {
                     rt="all";
@@ -41,7 +41,7 @@ namespace RENVAREX.ZalteNix.BusinessLogic.AllocateThegoods
                     rt = "price";
 
                 }
-                else {
+                else if (self.GetMenuPower.byViewcost) {
 
                     rt = "cbmoney";
                 }
