@@ -74,7 +74,7 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                 new DevGridViewColumns() { FieldName = "mkprice", Caption = "门店库存成本金额", Visible = true, Width = 100 ,GroupTitle = year ,SummaryItem = SummaryItem.SUM},
                 new DevGridViewColumns() { FieldName = "ckprice", Caption = "总仓库存成本金额", Visible = true, Width = 100 ,GroupTitle = year ,SummaryItem = SummaryItem.SUM},
                 new DevGridViewColumns() { FieldName = "mlv", Caption = "毛利率", Visible = true, Width = 80 ,GroupTitle = year},
-                new DevGridViewColumns() { FieldName = "dxv", Caption = "消化率", Visible = true, Width = 80 ,GroupTitle = year},
+                new DevGridViewColumns() { FieldName = "xhv", Caption = "消化率", Visible = true, Width = 80 ,GroupTitle = year},
                 new DevGridViewColumns() { FieldName = "dxv", Caption = "动销率", Visible = true, Width = 80 ,GroupTitle = year},
                 new DevGridViewColumns() { FieldName = "acount", Caption = "平均折扣", Visible = true, Width = 60 ,GroupTitle = year},
                 new DevGridViewColumns() { FieldName = "dpv", Caption = "定价倍率", Visible = true, Width = 60 ,GroupTitle = year}

@@ -571,6 +571,7 @@ namespace RENVAREX.Tests
             var titles = JArray.Parse(Message(reply)).Select(f => (string)f["GroupTitle"]).Distinct().ToList();
             Assert.Contains("2025", titles);
             Assert.Contains("2026", titles);
+            Assert.Contains("xhv", JArray.Parse(Message(reply)).Select(f => (string)f["FieldName"]));
         }
 
         // ---- styles ----
