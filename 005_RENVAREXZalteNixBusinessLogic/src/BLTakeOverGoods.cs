@@ -35,7 +35,7 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                 {
                     power = "price";
                 }
-                else
+                else if (self.GetMenuPower.byViewcost)
                 {
                     power = "cbmoney";
                 }

@@ -76,7 +76,7 @@ namespace RENVAREX.Tests
             Assert.Equal("2026-04-01", (string)main.Parameters(0)["begdate"]);
             Assert.Equal("2026-04-30", (string)main.Parameters(0)["enddate"]);
             Assert.Contains("FROM dbo.u_msellsub a", Ok(null, "business.takeovergoods.item.detail", "id=3").Sql(0));
-            Assert.Equal("cbmoney", Message(Ok(null, "business.takeovergoods.item.power", "user.byViewpirce=false", "user.byViewcost=false")));
+            Assert.Equal("", Message(Ok(null, "business.takeovergoods.item.power", "user.byViewpirce=false", "user.byViewcost=false")));
         }
         // ---- order planning, coupons, transit documents ----
 
