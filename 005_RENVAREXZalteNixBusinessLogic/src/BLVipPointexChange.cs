@@ -192,7 +192,7 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                    //添加会员积分
                    string vipjf_id = self.NewId;
                    ds.SetCentum(db, vipuser_id, -centum, "积分换购", "积分换购", vipjf_id);
-                   if (s_price == 0)   //收款方式不加钱
+                   if (s_price >= 0)   //收款方式不加钱或加钱
                    {
                        DASystemFormBill dasys = new DASystemFormBill();
                        //添加零售单

@@ -821,8 +821,8 @@ namespace RENVAREX.Tests
             Assert.Contains(reply.Statements, st => ((string)st["Sql"]).StartsWith("INSERT INTO u_retailsub") && (string)st["Parameters"]["clothing_id"] == "33");
             Assert.Equal("COMMIT TRANSACTION", reply.Sql(reply.Statements.Length - 1));
 
-            Reply extra = Ok(vip, "business.vipjfchange.yhcstyle.centum.set", "vipuser_id=9", "centum=30", "type=2001", "s_price=5");
-            Assert.DoesNotContain(extra.Statements, st => ((string)st["Sql"]).StartsWith("INSERT INTO u_retail "));
+            Reply extra = Ok(vip, "business.vipjfchange.yhcstyle.centum.set", "vipuser_id=9", "centum=30", "clothing_id=33", "type=2001", "s_price=5");
+            Assert.Contains(extra.Statements, st => ((string)st["Sql"]).StartsWith("INSERT INTO u_retail "));
             Assert.Equal("现金", (string)extra.Statements.Last(st => ((string)st["Sql"]).StartsWith("INSERT INTO u_retailskfs"))["Parameters"]["skfs_name"]);
 
             Assert.Equal("会员积分小于允许兑换积分，不允许此操作！", Host.Run(vip, "business.vipjfchange.yhcstyle.centum.set", "vipuser_id=9", "centum=300", "s_price=0").Error);
