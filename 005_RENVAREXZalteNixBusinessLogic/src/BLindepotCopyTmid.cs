@@ -58,7 +58,7 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                 string id = self.Get("id").Value;
                 DbArray ar = JsonHelper.JsonToDbArray(self.Get("item").Value);
                 string ds = self.Get("data").Value;
-                if (string.IsNullOrEmpty(ds) || !Regex.IsMatch(ds, @"^[\w#\.\[\]]+$")) return data;
+                if (string.IsNullOrEmpty(ds) || !Regex.IsMatch(ds, @"^(([\w\[\]]*\.)*\[?#[\w#]*\]?|tmp_\w+)$")) return data;
 
                 string sql = string.Format("select *from {0}", ds);
 
