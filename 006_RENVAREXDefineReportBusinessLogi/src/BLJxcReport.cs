@@ -800,10 +800,10 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     fields.AddRange(blStyleAttr.GetStyleFields("tb", true));
                 }
                 register.AddCrossFields(new CustomReportFields[] { 
-                    fields.GetCrossItem(1009)
+                    fields.GetCrossItem(1010)
                 });
                 register.AddSummanyFields(new CustomReportFields[]{
-                     fields.GetSummanyItem(1010)
+                     fields.GetSummanyItem(1011)
                 });
             }
             cde.Data = JsonHelper.ModelToJson(register);

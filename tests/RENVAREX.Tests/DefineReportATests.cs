@@ -96,6 +96,7 @@ namespace RENVAREX.Tests
 
             Reply money = Q("report.define.jxcprice.sub.register", "fieldid=100006", "filter_dtype=按店铺+款号汇总", Nov1, Nov30, row);
             Assert.Equal("D1", P(money, 0, "filter_depot"));
+            Assert.Equal("tb.sizeid", (string)JObject.Parse(Host.Run("report.define.jxc.sub.register", "fieldid=100016").Data)["cross_fields"][0]["FieldName"]);
 
             Reply none = Host.Run("report.define.jxc.sub.register", "fieldid=1");
             Assert.Null((string)JObject.Parse(none.Data)["report_query"]);
