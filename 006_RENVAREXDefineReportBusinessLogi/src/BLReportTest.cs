@@ -150,18 +150,17 @@ namespace RENVAREX.DefineReport.BusinessLogic
             {
                 result.MessageInfo = JsonHelper.ModelToJson(this.get_report_fields());
             }
-
-            if (this.self.Get("filter_dtype").Value == "按款色汇总")
+            else if (this.self.Get("filter_dtype").Value == "按款色汇总")
             {
                 result.MessageInfo = JsonHelper.ModelToJson(this.get_report_fields2());
             }
-
-            result.MessageInfo = JsonHelper.ModelToJson(this.get_report_fields());
+            else
+            {
+                result.MessageInfo = JsonHelper.ModelToJson(this.get_report_fields());
+            }
 
             //表示取完数据后是否需要重新计算报表
             result.Tag = 0;
-
-            result.MessageInfo = "报表计算完成，正在整理结果";
 
             return result;
         }

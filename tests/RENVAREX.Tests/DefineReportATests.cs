@@ -145,7 +145,8 @@ namespace RENVAREX.Tests
         {
             Reply rpt2 = Q("report.define.test.rpt2.set", Nov1, Nov30);
             Assert.Contains("FROM dbo.b_stock a", rpt2.Sql(0));
-            Assert.Equal("报表计算完成，正在整理结果", Fields(rpt2));
+            Assert.Contains("\"depot_id\"", Fields(rpt2));
+            Assert.Contains("\"selltype\"", Fields(Q("report.define.test.rpt2.set", Nov1, Nov30, "filter_dtype=按款色汇总")));
             Assert.Equal("select * from b_style", Q("report.define.testparams.get").Data);
             Reply cross = Q("report.define.crossrepot.quotasub.get");
             Assert.StartsWith("from tmp_", cross.Data);
