@@ -920,7 +920,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                 new CloudFieldEntity(100003,"cxname","活动名称",100,"","",true,false,0),
                 new CloudFieldEntity(100004,"depotid","店铺编号",100,"","",true,false,0),
                 new CloudFieldEntity(100005,"depot_name","店铺名称",100,"","",true,false,0),
-                new CloudFieldEntity(100006,"st_xl","款式种类",120,"","",true,false,0),
+                new CloudFieldEntity(100006,"st_type","款式种类",120,"","",true,false,0),
                 new CloudFieldEntity(100012,"j_price","原价",50,"","",true,false,0),
                 new CloudFieldEntity(100013,"x_price","现价",50,"","",true,false,0),
                 new CloudFieldEntity(100014,"s_price","结算价",60,"","",true,false,0),

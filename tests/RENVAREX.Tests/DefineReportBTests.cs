@@ -171,6 +171,9 @@ namespace RENVAREX.Tests
 
             Reply depot = Host.Run("report.define.salestatisticsreport.get", "filter_attr=按款式大类汇总", "user.UserType=Depot", "user.Depot_Id=D1", "--query");
             Assert.Contains("r.depot_id= 'D1'", depot.AllSql);
+
+            Reply kind = Host.Run("report.define.salestatisticsreport.get", "filter_attr=按促销活动+店铺+种类", "--query");
+            Assert.Contains("st_type", JArray.Parse(Fields(kind)).Select(f => (string)f["FieldName"]));
         }
 
         [Fact]
