@@ -301,9 +301,9 @@ namespace RENVAREX.DefineReport.BusinessLogic
                fs.Add(new CloudFieldEntity(80007, "近3天计划金额", "销售目标", 88, "近3天", "", true, false,0));
                fs.Add(new CloudFieldEntity(80008, "近3天销售金额", "销售金额", 88, "近3天", "", true, false,0));
                fs.Add(new CloudFieldEntity(80009, "近3天完成率", "完成率", 88, "近3天", "", true, false,0));
-               fs.Add(new CloudFieldEntity(80010, "近3天计划金额", "销售目标", 88, "近7天", "", true, false,0));
-               fs.Add(new CloudFieldEntity(80011, "近3天销售金额", "销售金额", 88, "近7天", "", true, false,0));
-               fs.Add(new CloudFieldEntity(80012, "近3天完成率", "完成率", 88, "近7天", "", true, false,0));
+               fs.Add(new CloudFieldEntity(80010, "近7天计划金额", "销售目标", 88, "近7天", "", true, false,0));
+               fs.Add(new CloudFieldEntity(80011, "近7天销售金额", "销售金额", 88, "近7天", "", true, false,0));
+               fs.Add(new CloudFieldEntity(80012, "近7天完成率", "完成率", 88, "近7天", "", true, false,0));
                fs.Add(new CloudFieldEntity(80013, "近15天计划金额", "销售目标", 88, "近15天", "", true, false,0));
                fs.Add(new CloudFieldEntity(80014, "近15天销售金额", "销售金额", 88, "近15天", "", true, false,0));
                fs.Add(new CloudFieldEntity(80015, "近15天完成率", "完成率", 88, "近15天", "", true, false,0));
@@ -437,9 +437,9 @@ namespace RENVAREX.DefineReport.BusinessLogic
                    fs.Add(new CloudFieldEntity(80007, "近3天计划金额", "销售目标", 88, "近3天", "", true, false,0));
                    fs.Add(new CloudFieldEntity(80008, "近3天销售金额", "销售金额", 88, "近3天", "", true, false,0));
                    fs.Add(new CloudFieldEntity(80009, "近3天完成率", "完成率", 88, "近3天", "", true, false,0));
-                   fs.Add(new CloudFieldEntity(80010, "近3天计划金额", "销售目标", 88, "近7天", "", true, false,0));
-                   fs.Add(new CloudFieldEntity(80011, "近3天销售金额", "销售金额", 88, "近7天", "", true, false,0));
-                   fs.Add(new CloudFieldEntity(80012, "近3天完成率", "完成率", 88, "近7天", "", true, false,0));
+                   fs.Add(new CloudFieldEntity(80010, "近7天计划金额", "销售目标", 88, "近7天", "", true, false,0));
+                   fs.Add(new CloudFieldEntity(80011, "近7天销售金额", "销售金额", 88, "近7天", "", true, false,0));
+                   fs.Add(new CloudFieldEntity(80012, "近7天完成率", "完成率", 88, "近7天", "", true, false,0));
                    fs.Add(new CloudFieldEntity(80013, "近15天计划金额", "销售目标", 88, "近15天", "", true, false,0));
                    fs.Add(new CloudFieldEntity(80014, "近15天销售金额", "销售金额", 88, "近15天", "", true, false,0));
                    fs.Add(new CloudFieldEntity(80015, "近15天完成率", "完成率", 88, "近15天", "", true, false,0));

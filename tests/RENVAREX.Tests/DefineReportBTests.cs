@@ -381,6 +381,8 @@ namespace RENVAREX.Tests
                 Assert.Contains("depot_id=1001", r.AllSql);
                 Assert.Contains("select * from " + Into(r.AllSql), r.Data);
             }
+            Reply level1 = Host.Run("report.topic.target.analyze", "user.Depot_Id=1001", "report_query=Query1", "--query");
+            Assert.Contains("近7天销售金额", JArray.Parse(Fields(level1)).Select(f => (string)f["FieldName"]));
 
             Reply next = Host.Run("report.topic.target.analyze", "user.Depot_Id=1001", "filter_next=true",
                 "filter_nextbegdate=2026-11-01", "filter_nextenddate=2026-11-30", "--query");
