@@ -68,8 +68,8 @@ FROM #tempplan a
 LEFT JOIN dbo.u_move b (NOLOCK) on a.planid=b.cz_id 
 
 --更新跨区数据
-UPDATE a SET a.code=b.code,a.setznums=(CASE WHEN ISNULL(b.sure,0)>=1 THEN b.znums END ),
-a.setsure_date=b.sure_date,a.getznums=(CASE WHEN ISNULL(b.get_sure,0)>=1 THEN b.znums END),
+UPDATE a SET a.code=b.code,a.setznums=(SELECT SUM(b2.znums) FROM dbo.u_msell b2 (NOLOCK) WHERE b2.cz_id=a.planid AND ISNULL(b2.sure,0)>=1),
+a.setsure_date=b.sure_date,a.getznums=(SELECT SUM(b2.znums) FROM dbo.u_msell b2 (NOLOCK) WHERE b2.cz_id=a.planid AND ISNULL(b2.get_sure,0)>=1),
 a.getsure_date=b.getsure_date
 FROM #tempplansub a 
 INNER JOIN dbo.u_msell b (NOLOCK) ON a.planid=b.cz_id 
@@ -286,16 +286,16 @@ UPDATE
     a
 SET
     a.code = b.code
-  , a.setznums = (CASE
-                      WHEN ISNULL(b.sure, 0) >= 1 THEN
-                          c.nums
-                  END
+  , a.setznums = (SELECT SUM(c2.nums) FROM dbo.u_msell b2 (NOLOCK)
+                  INNER JOIN u_msellsub c2 (NOLOCK) ON c2.code = b2.id
+                  WHERE b2.cz_id = a.planid AND c2.clothing_id = a.clothing_id
+                        AND ISNULL(b2.sure, 0) >= 1
                  )
   , a.setsure_date = b.sure_date
-  , a.getznums = (CASE
-                      WHEN ISNULL(b.get_sure, 0) >= 1 THEN
-                          c.nums
-                  END
+  , a.getznums = (SELECT SUM(c2.nums) FROM dbo.u_msell b2 (NOLOCK)
+                  INNER JOIN u_msellsub c2 (NOLOCK) ON c2.code = b2.id
+                  WHERE b2.cz_id = a.planid AND c2.clothing_id = a.clothing_id
+                        AND ISNULL(b2.get_sure, 0) >= 1
                  )
   , a.getsure_date = b.getsure_date
 FROM #tempplansub a
@@ -549,8 +549,8 @@ ORDER BY a.d_type,a.sure_date DESC;
                 LEFT JOIN dbo.u_move b (NOLOCK) on a.planid=b.cz_id 
 
                 --更新跨区数据
-                UPDATE a SET a.code=b.code,a.setznums=(CASE WHEN ISNULL(b.sure,0)>=1 THEN b.znums END ),
-                a.setsure_date=b.sure_date,a.getznums=(CASE WHEN ISNULL(b.get_sure,0)>=1 THEN b.znums END),
+                UPDATE a SET a.code=b.code,a.setznums=(SELECT SUM(b2.znums) FROM dbo.u_msell b2 (NOLOCK) WHERE b2.cz_id=a.planid AND ISNULL(b2.sure,0)>=1),
+                a.setsure_date=b.sure_date,a.getznums=(SELECT SUM(b2.znums) FROM dbo.u_msell b2 (NOLOCK) WHERE b2.cz_id=a.planid AND ISNULL(b2.get_sure,0)>=1),
                 a.getsure_date=b.getsure_date
                 FROM #tempplansub a 
                 INNER JOIN dbo.u_msell b (NOLOCK) ON a.planid=b.cz_id 
@@ -762,16 +762,16 @@ UPDATE
     a
 SET
     a.code = b.code
-  , a.setznums = (CASE
-                      WHEN ISNULL(b.sure, 0) >= 1 THEN
-                          c.nums
-                  END
+  , a.setznums = (SELECT SUM(c2.nums) FROM dbo.u_msell b2 (NOLOCK)
+                  INNER JOIN u_msellsub c2 (NOLOCK) ON c2.code = b2.id
+                  WHERE b2.cz_id = a.planid AND c2.clothing_id = a.clothing_id
+                        AND ISNULL(b2.sure, 0) >= 1
                  )
   , a.setsure_date = b.sure_date
-  , a.getznums = (CASE
-                      WHEN ISNULL(b.get_sure, 0) >= 1 THEN
-                          c.nums
-                  END
+  , a.getznums = (SELECT SUM(c2.nums) FROM dbo.u_msell b2 (NOLOCK)
+                  INNER JOIN u_msellsub c2 (NOLOCK) ON c2.code = b2.id
+                  WHERE b2.cz_id = a.planid AND c2.clothing_id = a.clothing_id
+                        AND ISNULL(b2.get_sure, 0) >= 1
                  )
   , a.getsure_date = b.getsure_date
 FROM #tempplansub a

@@ -53,6 +53,8 @@ namespace RENVAREX.Tests
             Assert.Equal("2026-11-01", P(get, 0, "filter_begdate"));
             Assert.NotEqual(get.Sql(0), set.Sql(0));
             Assert.NotEqual(Fields(get), Fields(set));
+            Assert.Contains("a.setznums=(SELECT SUM(b2.znums) FROM dbo.u_msell b2", get.Sql(0));
+            Assert.Contains("a.setznums = (SELECT SUM(c2.nums) FROM dbo.u_msell b2", set.Sql(0));
             Assert.Empty(Q("report.fixedtype.CargoTracking.get", "filter_dtype=x").Statements);
         }
 
