@@ -78,7 +78,7 @@ INNER JOIN b_depot b on a.depot_id=b.id
 INNER JOIN dbo.b_clothing c ON a.clothing_id = c.id
 INNER JOIN #dpt t1 ON a.depot_id = t1.id
 INNER JOIN #sty t2 ON c.style_id = t2.id
-WHERE b.d_type>1 and isnull(a.k_num,0)!=0 ");
+WHERE b.d_type>1 and isnull(a.k_num,0)+isnull(a.zt_num,0)!=0 ");
                 }
             }
 
@@ -283,7 +283,7 @@ INNER JOIN dbo.b_depot b ON a.depot_id=b.id
 INNER JOIN dbo.b_clothing c on a.clothing_id = c.id
 INNER JOIN #getdpt t1 on a.depot_id = t1.id
 INNER JOIN #sty t2 on c.style_id = t2.id
-WHERE (b.d_type=0 or b.d_type=1) AND isnull(k_num,0)!=0
+WHERE (b.d_type=0 or b.d_type=1) AND isnull(k_num,0)+isnull(zt_num,0)!=0
 GROUP BY a.clothing_id");
             }
 
@@ -542,7 +542,7 @@ INNER JOIN dbo.b_depot b ON a.depot_id=b.id
 INNER JOIN dbo.b_clothing c on a.clothing_id = c.id
 INNER JOIN #getdpt t1 on a.depot_id = t1.id
 INNER JOIN #sty t2 on c.style_id = t2.id
-WHERE (b.d_type=0 or b.d_type=1) AND isnull(k_num,0)!=0
+WHERE (b.d_type=0 or b.d_type=1) AND isnull(k_num,0)+isnull(zt_num,0)!=0
 GROUP BY a.clothing_id");
             }
             s.AppendLine(@"IF object_id('tempdb.dbo.#temp_last_sell')<>0 drop table #temp_last_sell;
@@ -1637,6 +1637,15 @@ GROUP BY c.st_selltype,c.st_dh_date,c.j_price,c.x_price");
             return s.TableName;
         }
         
+        private static string CheckTableName(string name)
+        {
+            if (!System.Text.RegularExpressions.Regex.IsMatch(name ?? "", @"^[\w#.\[\]]*$"))
+            {
+                throw new System.ArgumentException("exec_temptable");
+            }
+            return name;
+        }
+
 #region 插件相关的方法
         public string Plugin_InsertTemp(DbReport db, CloudParamEntity p)
         {
@@ -1669,7 +1678,7 @@ CREATE TABLE @@temptable
             string jsonString1 = p.Get("exec_temptable").Value;
             if (jsonString1.ToString() != "")
             {
-                temp1 = JsonHelper.JsonToDbObject(jsonString1).GetString("temp1");
+                temp1 = CheckTableName(JsonHelper.JsonToDbObject(jsonString1).GetString("temp1"));
             }
             
             if (p.Get("exec_step").Value == "02,获取销售数据")
@@ -1736,7 +1745,7 @@ INNER JOIN b_depot b on a.depot_id=b.id
 INNER JOIN dbo.b_clothing c ON a.clothing_id = c.id
 INNER JOIN #dpt t1 ON a.depot_id = t1.id
 INNER JOIN #sty t2 ON c.style_id = t2.id
-WHERE b.d_type>1 and isnull(a.k_num,0)!=0 ");
+WHERE b.d_type>1 and isnull(a.k_num,0)+isnull(a.zt_num,0)!=0 ");
                     }
                 }
             }
@@ -1811,7 +1820,7 @@ GROUP BY mer.merchantid,mer.s_name,a.clothing_id,a.style_id,a.color_id,a.size_id
                 string jsonString1 = p.Get("exec_temptable").Value;
                 if (jsonString1.ToString() != "")
                 {
-                    temp1 = JsonHelper.JsonToDbObject(jsonString1).GetString("temp1");
+                    temp1 = CheckTableName(JsonHelper.JsonToDbObject(jsonString1).GetString("temp1"));
                 }
                 
                 if (p.Get("filter_show").Value == "按区")
@@ -1870,7 +1879,7 @@ ORDER BY area_order;");
             
             sb.AppendLine(@"
 SELECT TOP 1 CAST(RIGHT(sizegroup,len(sizegroup)-4) AS INT) AS number
-FROM " + temp2 + @"
+FROM " + CheckTableName(temp2) + @"
 ORDER BY CAST(RIGHT(sizegroup,LEN(sizegroup)-4) AS INT) DESC");
 
             return db.QueryItem(sb.ToString(), new { }).GetInt32("number");
@@ -1886,7 +1895,7 @@ ORDER BY CAST(RIGHT(sizegroup,LEN(sizegroup)-4) AS INT) DESC");
             string jsonString2 = p.Get("exec_temptable").Value;
             if (jsonString2.ToString() != "")
             {
-                temp2 = JsonHelper.JsonToDbObject(jsonString2).GetString("temp2");
+                temp2 = CheckTableName(JsonHelper.JsonToDbObject(jsonString2).GetString("temp2"));
             }
             
             sb.AppendLine("SELECT * FROM " + temp2);
@@ -1908,8 +1917,8 @@ ORDER BY CAST(RIGHT(sizegroup,LEN(sizegroup)-4) AS INT) DESC");
             string jsonString1 = p.Get("exec_temptable").Value;
             if (jsonString1.ToString() != "")
             {
-                temp1 = JsonHelper.JsonToDbObject(jsonString1).GetString("temp1");
-                temp2 = JsonHelper.JsonToDbObject(jsonString1).GetString("temp2");
+                temp1 = CheckTableName(JsonHelper.JsonToDbObject(jsonString1).GetString("temp1"));
+                temp2 = CheckTableName(JsonHelper.JsonToDbObject(jsonString1).GetString("temp2"));
             }
             
             if (p.Get("exec_step").Value == "08,交叉数据")
@@ -2049,7 +2058,7 @@ INNER JOIN dbo.b_depot b ON a.depot_id=b.id
 INNER JOIN dbo.b_clothing c on a.clothing_id = c.id
 INNER JOIN #getdpt t1 on a.depot_id = t1.id
 INNER JOIN #sty t2 on c.style_id = t2.id
-WHERE (b.d_type=0 or b.d_type=1) AND isnull(k_num,0)!=0
+WHERE (b.d_type=0 or b.d_type=1) AND isnull(k_num,0)+isnull(zt_num,0)!=0
 GROUP BY a.clothing_id");
                 }
                 s.AppendLine(@"IF object_id('tempdb.dbo.#temp_last_sell')<>0 drop table #temp_last_sell;

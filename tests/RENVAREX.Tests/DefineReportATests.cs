@@ -217,6 +217,7 @@ namespace RENVAREX.Tests
             Assert.Equal("2026-11-01", P(r, 0, "filter_begdate"));
             Assert.Contains("PIVOT(SUM(retail_nums) FOR sizegroup IN (", r.AllSql);
             Assert.Contains("华东|销售数量", Fields(r));
+            Assert.Contains("WHERE b.d_type>1 and isnull(a.k_num,0)+isnull(a.zt_num,0)!=0", r.Sql(0));
             Reply none = Host.Run("report.define.clothing.retail.rank.get", Nov1, Nov30, "--query");
             Assert.Equal("没有销售数据或没有库存数据！", none.Error);
         }
