@@ -17,7 +17,7 @@ namespace RENVAREX.DefineReport.DataAccess
             SqlBuilderEntity sqlBuilderEntity = new SqlBuilderEntity(db);
 
             // A missing begin or end date becomes an empty string. It is still passed as
-            // @begdate/@enddate, and the BETWEEN in every insert compares against it.
+            // @begdate/@enddate, and the date filter in every insert compares against it.
             string pBegDate = param.Get("filter_begdate").Value ?? string.Empty;
             string pEndDate = param.Get("filter_enddate").Value ?? string.Empty;
             // True gives one row per bill (code and bill_type kept). False merges all bills into
@@ -67,7 +67,7 @@ INNER JOIN dbo.b_clothing AS c ON b.clothing_id = c.id
 INNER JOIN dbo.b_style AS d ON d.id = c.style_id
 INNER JOIN #dpt AS t1 ON a.depot_id = t1.id
 INNER JOIN #sty AS t2 ON c.style_id = t2.id
-WHERE a.setmerchant_id <> a.merchant_id AND a.sure > 0 AND a.sure_date BETWEEN @begdate AND @enddate
+WHERE a.setmerchant_id <> a.merchant_id AND a.sure > 0 AND a.sure_date >= @begdate AND a.sure_date < DATEADD(DAY, 1, CAST(@enddate AS DATE))
 GROUP BY a.id,a.code,b.clothing_id,a.depot_id,a.sure_date,a.comment;");
 
             // Returns are stored as negative quantities and amounts. For example, 5 pieces at 20
@@ -86,7 +86,7 @@ INNER JOIN dbo.b_clothing AS c ON b.clothing_id = c.id
 INNER JOIN b_style AS d ON d.id = c.style_id
 INNER JOIN #dpt AS t1 ON a.setdepot_id = t1.id
 INNER JOIN #sty AS t2 ON c.style_id = t2.id
-WHERE a.setmerchant_id <> a.merchant_id AND a.sure > 0 AND a.sure_date BETWEEN @begdate AND @enddate
+WHERE a.setmerchant_id <> a.merchant_id AND a.sure > 0 AND a.sure_date >= @begdate AND a.sure_date < DATEADD(DAY, 1, CAST(@enddate AS DATE))
 GROUP BY a.id,a.code,b.clothing_id,a.setdepot_id,a.sure_date,a.comment;");
 
             // The same u_msell transfer bill is read twice. This pass books it as a negative
@@ -103,7 +103,7 @@ INNER JOIN dbo.b_clothing AS c ON b.clothing_id = c.id
 INNER JOIN b_style AS d ON d.id = c.style_id
 INNER JOIN #dpt AS t1 ON a.setdepot_id = t1.id
 INNER JOIN #sty AS t2 ON c.style_id = t2.id
-WHERE a.setmerchant_id <> a.merchant_id AND a.sure > 0 AND a.sure_date BETWEEN @begdate AND @enddate
+WHERE a.setmerchant_id <> a.merchant_id AND a.sure > 0 AND a.sure_date >= @begdate AND a.sure_date < DATEADD(DAY, 1, CAST(@enddate AS DATE))
 GROUP BY a.id,a.code,b.clothing_id,a.setdepot_id,a.sure_date,a.comment; ");
 
             // The second pass books the transfer as a positive issue on the receiving side. It
@@ -120,7 +120,7 @@ INNER JOIN dbo.b_clothing AS c ON b.clothing_id = c.id
 INNER JOIN b_style AS d ON d.id = c.style_id
 INNER JOIN #dpt AS t1 ON a.depot_id = t1.id
 INNER JOIN #sty AS t2 ON c.style_id = t2.id
-WHERE a.setmerchant_id <> a.merchant_id AND a.sure > 0 AND a.sure_date BETWEEN @begdate AND @enddate
+WHERE a.setmerchant_id <> a.merchant_id AND a.sure > 0 AND a.sure_date >= @begdate AND a.sure_date < DATEADD(DAY, 1, CAST(@enddate AS DATE))
 GROUP BY a.id,a.code,b.clothing_id,a.depot_id,a.sure_date,a.comment;");
             // In the per-bill branch, the four summary fragments must agree across ROW_NUMBER,
             // SELECT, GROUP BY and ORDER BY. Every extra column added to SELECT also needs its
@@ -344,7 +344,7 @@ INNER JOIN dbo.b_clothing AS c  ON b.clothing_id = c.id
 INNER JOIN b_style AS d ON d.id = c.style_id
 INNER JOIN #dpt AS t1 ON a.depot_id = t1.id
 INNER JOIN #sty AS t2 ON c.style_id = t2.id
-WHERE a.setmerchant_id <> a.merchant_id AND a.sure > 0 AND a.sure_date BETWEEN @begdate AND @enddate
+WHERE a.setmerchant_id <> a.merchant_id AND a.sure > 0 AND a.sure_date >= @begdate AND a.sure_date < DATEADD(DAY, 1, CAST(@enddate AS DATE))
 GROUP BY a.id,a.code,b.clothing_id,a.depot_id,a.sure_date,a.comment;");
 
             sql.AppendLine(@"
@@ -360,7 +360,7 @@ INNER JOIN dbo.b_clothing AS c ON b.clothing_id = c.id
 INNER JOIN b_style AS d ON d.id = c.style_id
 INNER JOIN #dpt AS t1 ON a.setdepot_id = t1.id
 INNER JOIN #sty AS t2 ON c.style_id = t2.id
-WHERE a.setmerchant_id <> a.merchant_id AND a.sure > 0 AND a.sure_date BETWEEN @begdate AND @enddate
+WHERE a.setmerchant_id <> a.merchant_id AND a.sure > 0 AND a.sure_date >= @begdate AND a.sure_date < DATEADD(DAY, 1, CAST(@enddate AS DATE))
 GROUP BY a.id,a.code,b.clothing_id,a.setdepot_id,a.sure_date,a.comment;");
             sql.AppendLine(@"
 --调拨发货单(按发货方 退)
@@ -374,7 +374,7 @@ INNER JOIN dbo.b_clothing AS c ON b.clothing_id = c.id
 INNER JOIN b_style AS d ON d.id = c.style_id
 INNER JOIN #dpt AS t1 ON a.setdepot_id = t1.id
 INNER JOIN #sty AS t2 ON c.style_id = t2.id
-WHERE a.setmerchant_id <> a.merchant_id AND a.sure > 0 AND a.sure_date BETWEEN @begdate AND @enddate
+WHERE a.setmerchant_id <> a.merchant_id AND a.sure > 0 AND a.sure_date >= @begdate AND a.sure_date < DATEADD(DAY, 1, CAST(@enddate AS DATE))
 GROUP BY a.id,a.code,b.clothing_id,a.setdepot_id,a.sure_date,a.comment;");
             sql.AppendLine(@"
 --调拨发货单(按收货方 发)
@@ -388,7 +388,7 @@ INNER JOIN dbo.b_clothing c ON b.clothing_id = c.id
 INNER JOIN b_style d ON d.id = c.style_id
 INNER JOIN #dpt t1 ON a.depot_id = t1.id
 INNER JOIN #sty t2 ON c.style_id = t2.id
-WHERE a.setmerchant_id <> a.merchant_id AND a.sure > 0 AND a.sure_date BETWEEN @begdate AND @enddate
+WHERE a.setmerchant_id <> a.merchant_id AND a.sure > 0 AND a.sure_date >= @begdate AND a.sure_date < DATEADD(DAY, 1, CAST(@enddate AS DATE))
 GROUP BY a.id,a.code,b.clothing_id,a.depot_id,a.sure_date,a.comment;");
             // Here b_looksub is alias g and b_merchant is alias h. The fragments use f, c, d and
             // e, as in QueryInfo, so only the merchant references change.

@@ -159,6 +159,8 @@ namespace RENVAREX.Tests
             Reply sum = Q("report.define.companyissuereturn.get", Nov1, Nov30, "filter_summary=按店铺汇总");
             Reply bill = Q("report.define.companyissuereturn.get", Nov1, Nov30, "filter_summary=按店铺汇总", "filter_billtype=True");
             Assert.Equal("2026-11-01", P(sum, 0, "begdate"));
+            Assert.Contains("a.sure_date < DATEADD(DAY, 1, CAST(@enddate AS DATE))", sum.Sql(0));
+            Assert.DoesNotContain("BETWEEN @begdate AND @enddate", bill.Sql(0));
             Assert.NotEqual(sum.Sql(0), bill.Sql(0).Replace(bill.Data.Substring(14), sum.Data.Substring(14)));
             Assert.NotEqual(Fields(sum), Fields(bill));
         }
