@@ -38,7 +38,7 @@ order by b.merchantid");
             // Lists the deposit vouchers of one merchant in date order, using the same d_type and
             // sure conditions as the summary.
             sqa.AppendLine(@"--订金凭证
-SELECT a.id,CONVERT(DATE,a.sure_date) AS sure_date,a.bill,a.set_date,a.set_fktype,a.account_name,b.st_km_name,b.st_zy,a.yfsums,b.yssums,a.code,a.sure_name,a.sure_date as sure_datetime,b.comment
+SELECT a.id,CONVERT(DATE,a.sure_date) AS sure_date,a.bill,a.set_date,a.set_fktype,a.account_name,b.st_km_name,b.st_zy,b.yfsums,b.yssums,a.code,a.sure_name,a.sure_date as sure_datetime,b.comment
 FROM dbo.view_u_certmch a
 INNER JOIN dbo.view_u_certsub b ON a.id=b.code
 WHERE a.merchant_id=@filter_merchant_id

@@ -205,6 +205,7 @@ namespace RENVAREX.Tests
             Reply sub = Host.Run(new { view_u_certmch = new[] { new { code = "DJ1", yfsums = 100 } } }, "report.define.merchantdjsub.report.get", Nov1, Nov30, "filter_merchant_id=M1");
             Assert.Equal("M1", P(sub, 0, "filter_merchant_id"));
             Assert.Equal("DJ1", (string)sub.DataJson[0]["code"]);
+            Assert.Contains("b.yfsums,b.yssums", sub.Sql(0));
         }
         /// <summary>Rows for the tables a pivot report reads back: one column, column1.</summary>
         static readonly object OneColumn = new System.Collections.Generic.Dictionary<string, object>
