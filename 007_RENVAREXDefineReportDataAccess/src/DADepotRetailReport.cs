@@ -28,12 +28,14 @@ namespace RENVAREX.DefineReport.DataAccess
             // and only the shown SQL never creates it.
             sqa.AddPowerDepot(p);
             // Getparms returns the raw paramjson of the store, so P1021 must be read after parsing
-            // it; a missing store row or missing paramjson fails here.
-            DbObject json = JsonHelper.JsonToDbObject(Getparms(db, p.Depot_Id).GetString("paramjson"));
+            // it; a missing store row or missing paramjson leaves json null and P1021 unused.
+            DbObject parms = Getparms(db, p.Depot_Id);
+            string paramjson = parms == null ? null : parms.GetString("paramjson");
+            DbObject json = p.UserType == EnumUserType.店长 && !string.IsNullOrEmpty(paramjson) ? JsonHelper.JsonToDbObject(paramjson) : null;
             // When P1021 is positive and the user is a store manager, the begin date is pulled up
             // to P1021 days before the end date, but never earlier than the requested begin date.
             // Example: P1021 = 7 and end date the 20th give the 13th as the earliest start.
-            if (json.GetInt32("P1021") > 0 && p.UserType == EnumUserType.店长)
+            if (json != null && json.GetInt32("P1021") > 0 && p.UserType == EnumUserType.店长)
             {
                 // The format argument is P1021 + 1, so the shortened window covers P1021 + 1
                 // calendar days counted back from the end date. Braces in this SQL would be read
