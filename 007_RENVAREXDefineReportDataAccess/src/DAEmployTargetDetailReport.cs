@@ -87,8 +87,8 @@ SELECT b.code AS employeid,b.name AS employe_name,a.sure_date,c.depotid,c.s_name
        a.clothingid,a.discount,a.nums,a.s_price,a.spsums,a.fcalcprice,a.fcalcsums,a.emp_count,a.st_mbtype+d.dis_desc AS royalty_interval,d.base_rate,d.over_rate,
 	   CAST(d.base_rate * spsums / a.emp_count AS DECIMAL(18, 2)) AS base_spsums,
 	   CAST(d.base_rate * a.fcalcsums / a.emp_count AS DECIMAL(18, 2)) base_fcalcsums,
-	   CAST(d.base_rate * spsums / a.emp_count AS DECIMAL(18, 2)) AS over_spsums,
-	   CAST(d.base_rate * a.fcalcsums / a.emp_count AS DECIMAL(18, 2)) over_fcalcsums
+	   CAST(d.over_rate * spsums / a.emp_count AS DECIMAL(18, 2)) AS over_spsums,
+	   CAST(d.over_rate * a.fcalcsums / a.emp_count AS DECIMAL(18, 2)) over_fcalcsums
 INTO @@temptable
 FROM #temp a
 INNER JOIN dbo.b_employe b ON a.emp_id = b.id
