@@ -88,8 +88,8 @@ select CONVERT(VARCHAR(10),a.sure_date,126) AS sure_date,c.depotid,c.s_name AS d
 	   b.code as employeid,b.name as employe_name,a.st_mbtype,d.dis_desc,
 	   CAST(d.base_rate * spsums / a.emp_count as decimal(18, 2)) as base_spsums,
 	   CAST(d.base_rate * a.fcalcsums / a.emp_count as decimal(18, 2)) base_fcalcsums,
-	   CAST(d.base_rate * spsums / a.emp_count as decimal(18, 2)) as over_spsums,
-	   CAST(d.base_rate * a.fcalcsums / a.emp_count as decimal(18, 2)) over_fcalcsums
+	   CAST(d.over_rate * spsums / a.emp_count as decimal(18, 2)) as over_spsums,
+	   CAST(d.over_rate * a.fcalcsums / a.emp_count as decimal(18, 2)) over_fcalcsums
 INTO #temp1
 from #temp a
 inner join dbo.b_employe b on a.emp_id = b.id
@@ -103,7 +103,7 @@ SELECT sure_date,depotid,MAX(depot_name) AS depot_name,employeid,MAX(employe_nam
 INTO @@temptable
 FROM #temp1
 GROUP BY sure_date,depotid,employeid,st_mbtype,dis_desc
-HAVING SUM(base_spsums)!=0 AND SUM(over_fcalcsums)!=0");
+HAVING SUM(base_spsums)!=0 AND SUM(base_fcalcsums)!=0");
             sql.Execute(new
             {
                 depot_id = p.Depot_Id,
