@@ -503,7 +503,7 @@ FROM (
           ,SUM(ISNULL(b.nums,0)*ISNULL(b.s_price,0)) AS sums
           ,SUM(ISNULL(b.nums,0)*ISNULL(b.fcalcprice,0)) AS fums
           ,CASE WHEN SUM(ISNULL(b.nums,0))=0 THEN 1 ELSE SUM(ISNULL(b.discount,1))/SUM(ISNULL(b.nums,0)) END AS disc
-          ,SUM(ISNULL(mb.m_sums,0)) AS sale_plan
+          ,MAX(ISNULL(mb.m_sums,0)) AS sale_plan
 	FROM u_retail AS a (NOLOCK)
 	INNER JOIN u_retailsub AS b (NOLOCK) ON b.code=a.id
 	LEFT JOIN b_employe AS c ON c.id=b.emp_id
@@ -548,7 +548,7 @@ FROM (
           ,SUM(ISNULL(b.nums, 0) * ISNULL(b.s_price, 0)) AS sums
           ,SUM(ISNULL(b.nums, 0) * ISNULL(b.fcalcprice, 0)) AS fums
           ,CASE WHEN SUM(ISNULL(b.nums, 0)) = 0 THEN 1 ELSE SUM(ISNULL(b.discount, 1)) / SUM(ISNULL(b.nums, 0)) END AS disc
-          ,SUM(ISNULL(mb.m_sums, 0)) AS sale_plan
+          ,MAX(ISNULL(mb.m_sums, 0)) AS sale_plan
     FROM u_retail AS a (NOLOCK)
     INNER JOIN u_retailsub AS b (NOLOCK) ON b.code = a.id
     LEFT JOIN b_employe AS c ON c.id = b.emp_id
@@ -700,7 +700,7 @@ FROM (
     SELECT employe.code emp_code,employe.name emp_name,employe.st_dut,employe.st_work,retail.selltype,retailsub.emp_id,
           COUNT(DISTINCT retail.id) singular_nums,SUM(ISNULL(retailsub.nums,0)) nums,SUM(ISNULL(retailsub.nums,0)*ISNULL(retailsub.s_price,0)) sums,
           SUM(ISNULL(retailsub.nums,0)*ISNULL(retailsub.fcalcprice,0)) fums,
-          CASE WHEN SUM(ISNULL(retailsub.nums,0))=0 THEN 1 ELSE SUM(ISNULL(retailsub.discount,1))/SUM(ISNULL(retailsub.nums,0)) END disc,SUM(ISNULL(mb.m_sums,0)) sale_plan
+          CASE WHEN SUM(ISNULL(retailsub.nums,0))=0 THEN 1 ELSE SUM(ISNULL(retailsub.discount,1))/SUM(ISNULL(retailsub.nums,0)) END disc,MAX(ISNULL(mb.m_sums,0)) sale_plan
     FROM u_retail retail ( NOLOCK )
     INNER JOIN u_retailsub retailsub ( NOLOCK ) ON retailsub.code=retail.id
     LEFT JOIN b_employe employe ON employe.id=retailsub.emp_id
@@ -750,7 +750,7 @@ FROM (
           ,SUM(ISNULL(retailsub.nums, 0) * ISNULL(retailsub.s_price, 0)) AS sums
           ,SUM(ISNULL(retailsub.nums, 0) * ISNULL(retailsub.fcalcprice, 0)) AS fums
           ,CASE WHEN SUM(ISNULL(retailsub.nums, 0)) = 0 THEN 1 ELSE SUM(ISNULL(retailsub.discount, 1)) / SUM(ISNULL(retailsub.nums, 0)) END AS disc
-          ,SUM(ISNULL(mb.m_sums, 0)) AS sale_plan
+          ,MAX(ISNULL(mb.m_sums, 0)) AS sale_plan
     FROM u_retail AS retail (NOLOCK)
     INNER JOIN u_retailsub AS retailsub (NOLOCK) ON retailsub.code = retail.id
     LEFT JOIN b_employe AS employe ON employe.id = retailsub.emp_id
@@ -952,8 +952,8 @@ FROM #depotemployesaleinfo;");
             // Same step-by-step layout as the salesperson version, with one row per store.
             var sql = new SqlBuilderEntity(db);
             sql.AddPowerDepot(param);
-            // The base INSERT joins u_retail and then targets, so each store's target is added
-            // once per u_retail row of that store.
+            // The base INSERT keeps stores that have any u_retail row and adds each store's
+            // target once.
             sql.AppendLine(@"
 IF OBJECT_ID('tempdb..#temp_id') <> 0 DROP TABLE #temp_id;
 SELECT id 
@@ -984,7 +984,7 @@ CREATE TABLE #depotemployesaleinfo
 INSERT INTO #depotemployesaleinfo ( depot_id,depot_code,depot_name,sale_plan_sums )
 SELECT a.id depot_id,a.depotid depot_code,a.s_name depot_name,SUM(ISNULL(c.m_sums,0)) sale_plan_sums
 FROM b_depot AS a
-INNER JOIN u_retail AS b ON b.depot_id = a.id
+INNER JOIN (SELECT DISTINCT depot_id FROM u_retail) AS b ON b.depot_id = a.id
 LEFT JOIN s_depotsaleplandayemp AS c ON c.depot_id=a.id AND c.sale_date BETWEEN @filter_begdate AND @filter_enddate
 WHERE EXISTS (SELECT 1 FROM #dpt dpt WHERE  dpt.id=a.id)
 GROUP BY a.id,a.depotid,a.s_name;
@@ -1009,7 +1009,7 @@ FROM (
     SELECT a.depot_id,SUM(ISNULL(d.nums,0)) sale_nums,SUM(c.sums) sale_sums
     FROM #depotemployesaleinfo a
     LEFT JOIN u_retail AS b ON a.depot_id = b.depot_id
-    LEFT JOIN u_retailemp c ON c.code = b.id
+    LEFT JOIN (SELECT code,SUM(sums) sums FROM u_retailemp GROUP BY code) c ON c.code = b.id
     INNER JOIN u_retailsub d ON d.code = b.id
     INNER JOIN #temp_id AS e ON c.code = e.id
     GROUP BY a.depot_id
@@ -1263,7 +1263,7 @@ set @begdate=case when DATEDIFF(day, @filter_begdate ,DATEADD(DAY,-{0},@filter_e
                                           GROUP BY  b.emp_id ,
                                                     c.code ,
                                                     c.name,
-														sure_date,c.st_dut,c.st_work
+														CAST(a.sure_date AS DATE),c.st_dut,c.st_work
                                         ) retail
                                         LEFT JOIN ( SELECT  a.emp_id ,
                                                             SUM(a.m_sums) AS m_sums
@@ -1314,7 +1314,7 @@ set @begdate=case when DATEDIFF(day, @filter_begdate ,DATEADD(DAY,-{0},@filter_e
                                           GROUP BY  b.emp_id ,
                                                     c.code ,
                                                     c.name,
-														sure_date,c.st_dut,c.st_work
+														CAST(a.sure_date AS DATE),c.st_dut,c.st_work
                                         ) retail
                                         LEFT JOIN ( SELECT  a.emp_id ,
                                                             SUM(a.m_sums) AS m_sums
@@ -1396,7 +1396,7 @@ set @begdate=case when DATEDIFF(day, @filter_begdate ,DATEADD(DAY,-{0},@filter_e
                                           GROUP BY  b.emp_id ,dpt.s_name,
                                                     c.code ,
                                                     c.name,
-													sure_date,c.st_dut,c.st_work
+													CAST(a.sure_date AS DATE),c.st_dut,c.st_work
                                         ) retail
                                         LEFT JOIN ( SELECT  a.emp_id ,
                                                             SUM(a.m_sums) AS m_sums
@@ -1452,7 +1452,7 @@ set @begdate=case when DATEDIFF(day, @filter_begdate ,DATEADD(DAY,-{0},@filter_e
                                           GROUP BY  b.emp_id ,dpt.s_name,
                                                     c.code ,
                                                     c.name,
-													sure_date,c.st_dut,c.st_work
+													CAST(a.sure_date AS DATE),c.st_dut,c.st_work
                                         ) retail
                                         LEFT JOIN ( SELECT  a.emp_id ,
                                                             SUM(a.m_sums) AS m_sums
@@ -1496,9 +1496,8 @@ set @begdate=case when DATEDIFF(day, @filter_begdate ,DATEADD(DAY,-{0},@filter_e
             // The shortened window applies only for proxy users.
             if (deptparams.GetInt32("P1021") > 0 && param.UserType == EnumUserType.ProxyUser)
             {
-                // The inner query also groups by dpt.s_name, so a salesperson who sold at two
-                // stores gives two inner rows. The outer GROUP BY merges them but adds the joined
-                // target once per inner row.
+                // The inner query groups by salesperson and selltype across stores, so the outer
+                // GROUP BY adds the joined target once per salesperson and selltype.
                 sql.Sql.AppendLine(string.Format(@"
 declare @begdate datetime
 set @begdate=case when DATEDIFF(day, @filter_begdate ,DATEADD(DAY,-{0},@filter_enddate))<0 then @filter_begdate else  DATEADD(DAY,-{1},@filter_enddate) end
@@ -1531,7 +1530,7 @@ FROM (
      WHERE (a.depot_id = @Depot_Id or c.depot_id=@Depot_Id)
      AND a.sure_date BETWEEN @begdate  AND @filter_enddate
      AND a.sure > 0
-     GROUP BY b.emp_id ,dpt.s_name,c.code,c.name,selltype,c.st_dut,c.st_work
+     GROUP BY b.emp_id ,c.code,c.name,selltype,c.st_dut,c.st_work
 ) AS retail
 LEFT JOIN (
      SELECT a.emp_id,SUM(a.m_sums) AS m_sums
@@ -1574,7 +1573,7 @@ FROM (
     WHERE (a.depot_id = @Depot_Id OR c.depot_id=@Depot_Id)
     AND a.sure_date BETWEEN @filter_begdate AND @filter_enddate
     AND a.sure > 0
-    GROUP BY b.emp_id ,dpt.s_name,c.code,c.name,selltype,c.st_dut,c.st_work
+    GROUP BY b.emp_id ,c.code,c.name,selltype,c.st_dut,c.st_work
 ) AS retail
 LEFT JOIN ( 
     SELECT a.emp_id ,SUM(a.m_sums) AS m_sums
@@ -1686,7 +1685,7 @@ ORDER BY retail.selltype"));
 	                                    FROM s_depotsaleplandayemp a
 	                                    WHERE 
 	                                     a.sale_date BETWEEN @filter_begdate AND @filter_enddate
-	                                    GROUP BY a.emp_id,a.m_sums
+	                                    GROUP BY a.emp_id
                                     ) b ON retail.emp_id=b.emp_id ORDER BY retail.depotid "));
 
             // No Depot_Id is bound here; this report relies on #dpt alone.
@@ -1708,9 +1707,8 @@ ORDER BY retail.selltype"));
             var filter_enddate = param.Get("filter_enddate").Value;   // 结束时间
             // AddPowerDepot runs before the SQL is built, so #dpt is ready for the EXISTS filter.
             sql.AddPowerDepot(param);
-            // The inner GROUP BY uses the raw sure_date while the select casts it to DATE. Sales
-            // at different times on one day therefore give separate rows that the outer query sums
-            // back together.
+            // The inner GROUP BY casts sure_date to DATE like the select, so sales at different
+            // times on one day fall into one row.
             sql.Sql.AppendLine(string.Format(@"
                                 SELECT retail.emp_id ,
                                 retail.emp_code AS emp_code ,
@@ -1768,7 +1766,7 @@ ORDER BY retail.selltype"));
                                             bd.depotid ,
                                             bd.s_name ,
                                             a.depot_id,
-                                            a.sure_date
+                                            CAST(a.sure_date AS DATE)
                                 ) retail
                                 LEFT JOIN ( SELECT  a.emp_id ,
                                                     SUM(a.m_sums) AS m_sums

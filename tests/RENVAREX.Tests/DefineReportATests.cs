@@ -237,6 +237,8 @@ namespace RENVAREX.Tests
             Assert.Equal("emp_code", (string)store.Result["Value"]);
             Reply total = Q("report.totalquery.employeachievement.get", Nov1, Nov30, "summary=按营业员汇总", "saletype=线下销售");
             Assert.Equal("2026-11-01", P(total, 0, "filter_begdate"));
+            Assert.Contains("INNER JOIN (SELECT DISTINCT depot_id FROM u_retail) AS b", Q("report.define.salespersonperformance.get", Nov1, Nov30, "summary=按店铺汇总").Sql(0));
+            Assert.Contains("CAST(a.sure_date AS DATE),c.st_dut", Q("report.thestore.employeachievement.get", Nov1, Nov30, "summary=按天+营业员汇总", "user.Depot_Id=D3").AllSql);
         }
 
         [Fact]
