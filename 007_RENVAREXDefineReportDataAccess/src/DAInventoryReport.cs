@@ -27,22 +27,22 @@ INTO #temp2
 FROM #temp1 a
 LEFT JOIN 
 (
-	SELECT a.depot_id,b.style_id,b.color_id,b.size_id,SUM(nums) as qckc
+	SELECT a.depot_id,b.style_id,b.color_id,b.size_id,a.sure_date,SUM(nums) as qckc
 	FROM dbo.b_stock_records AS a
     INNER JOIN dbo.b_clothing AS b (NOLOCK) ON a.clothing_id=b.id
 	WHERE convert(VARCHAR(10),a.cr_date,126)<@filter_begdate
-	GROUP BY a.depot_id,b.style_id,b.color_id,b.size_id
-) AS b ON a.depot_id=b.depot_id AND b.style_id = a.style_id AND b.color_id = a.color_id AND b.size_id = a.size_id
+	GROUP BY a.depot_id,b.style_id,b.color_id,b.size_id,a.sure_date
+) AS b ON a.depot_id=b.depot_id AND b.style_id = a.style_id AND b.color_id = a.color_id AND b.size_id = a.size_id AND (b.sure_date = a.sure_date OR (b.sure_date IS NULL AND a.sure_date IS NULL))
 LEFT JOIN 
 (
-	SELECT SUM(CASE formtype WHEN '1' THEN a.nums ELSE 0 END) sprk,SUM(CASE formtype WHEN '2' THEN a.nums ELSE 0 END) sptc,SUM(CASE formtype WHEN '4' THEN a.nums ELSE 0 END) spfh,SUM(CASE formtype WHEN '5' THEN a.nums ELSE 0 END) spsh,SUM(CASE formtype WHEN '6' THEN a.nums ELSE 0 END) cdfh,SUM(CASE formtype WHEN '7' THEN a.nums ELSE 0 END) cdsh,SUM(CASE formtype WHEN '8' THEN a.nums ELSE 0 END) kqfh,SUM(CASE formtype WHEN '9' THEN a.nums ELSE 0 END) kqsh,SUM(CASE formtype WHEN '10' THEN a.nums ELSE 0 END) thfh,SUM(CASE formtype WHEN '11' THEN a.nums ELSE 0 END) thsh,SUM(CASE formtype WHEN '12' THEN a.nums ELSE 0 END) spxs,SUM(CASE formtype WHEN '13' THEN a.nums ELSE 0 END) cdpd ,a.depot_id,b.style_id,b.color_id,b.size_id
+	SELECT SUM(CASE formtype WHEN '1' THEN a.nums ELSE 0 END) sprk,SUM(CASE formtype WHEN '2' THEN a.nums ELSE 0 END) sptc,SUM(CASE formtype WHEN '4' THEN a.nums ELSE 0 END) spfh,SUM(CASE formtype WHEN '5' THEN a.nums ELSE 0 END) spsh,SUM(CASE formtype WHEN '6' THEN a.nums ELSE 0 END) cdfh,SUM(CASE formtype WHEN '7' THEN a.nums ELSE 0 END) cdsh,SUM(CASE formtype WHEN '8' THEN a.nums ELSE 0 END) kqfh,SUM(CASE formtype WHEN '9' THEN a.nums ELSE 0 END) kqsh,SUM(CASE formtype WHEN '10' THEN a.nums ELSE 0 END) thfh,SUM(CASE formtype WHEN '11' THEN a.nums ELSE 0 END) thsh,SUM(CASE formtype WHEN '12' THEN a.nums ELSE 0 END) spxs,SUM(CASE formtype WHEN '13' THEN a.nums ELSE 0 END) cdpd ,a.depot_id,b.style_id,b.color_id,b.size_id,a.sure_date
 	FROM dbo.b_stock_records AS a 
     INNER JOIN dbo.b_clothing AS b (NOLOCK) ON a.clothing_id=b.id");
             // AddWhere is called while the SQL is still inside the subquery, so this condition
             // limits only the movement sums, not the opening stock.
             sb.AddWhere(@" WHERE convert(VARCHAR(10),a.cr_date,126) between @filter_begdate and @filter_enddate");
-            sb.Sql.AppendLine("GROUP BY a.depot_id,b.style_id,b.color_id,b.size_id");
-            sb.Sql.AppendLine(@") AS c ON a.depot_id=c.depot_id AND c.style_id = a.style_id AND c.color_id = a.color_id AND c.size_id = a.size_id");
+            sb.Sql.AppendLine("GROUP BY a.depot_id,b.style_id,b.color_id,b.size_id,a.sure_date");
+            sb.Sql.AppendLine(@") AS c ON a.depot_id=c.depot_id AND c.style_id = a.style_id AND c.color_id = a.color_id AND c.size_id = a.size_id AND (c.sure_date = a.sure_date OR (c.sure_date IS NULL AND a.sure_date IS NULL))");
 
             // The filter_dtype value picks both the SELECT here and its matching GROUP BY below,
             // and the two must always be changed together. A value matching none of the cases

@@ -302,6 +302,7 @@ namespace RENVAREX.Tests
             Reply style = Q("report.define.inventory.get", Nov1, Nov30, "filter_dtype=按款式汇总");
             Assert.Equal("2026-11-01", P(depot, 0, "filter_begdate"));
             Assert.Contains("between @filter_begdate and @filter_enddate", depot.Sql(0));
+            Assert.Contains("AND (c.sure_date = a.sure_date OR (c.sure_date IS NULL AND a.sure_date IS NULL))", depot.Sql(0));
             Assert.NotEqual(Norm(depot), Norm(style));
         }
 
