@@ -2236,6 +2236,7 @@ CREATE TABLE #table_num
     fh_j_price_money NUMERIC(18, 6),
     fh_x_price_money NUMERIC(18, 6),
     fh_s_price_money NUMERIC(18, 6),
+    fh_money NUMERIC(18, 6),
     th_nums NUMERIC,
     th_money NUMERIC(18, 6),
     jf_nums NUMERIC,
