@@ -72,7 +72,7 @@ INNER JOIN #sku AS t2 ON a.clothing_id = t2.id
 WHERE a.sure_date2 < @filter_begdate
 GROUP BY a.depot_id,t2.style_id,t2.color_id,t2.size_id;");
             }
-            if (p.Get("filter_qmkc").ToBool())
+            if (p.Get("filter_qmkc").ToBool() || p.Get("filter_zckc").ToBool())
             {
                 // This closing-stock insert takes the same rows as the opening stock, everything
                 // confirmed before filter_begdate. Added to the period movement inserted further

@@ -324,6 +324,7 @@ namespace RENVAREX.Tests
             Assert.Equal("2026-11-01", P(r, 0, "filter_begdate"));
             Assert.Equal("A期初库存", P(r, 3, "d_type"));
             Assert.Equal("L总仓库存", P(r, 16, "d_type"));
+            Assert.Contains("'J期末库存' AS d_type,a.depot_id,t2.style_id", Q(OneColumn, "report.complex.jxc.stock.get", Nov1, Nov30, "filter_qmkc=False", "filter_zckc=True").Sql(0));
             Assert.StartsWith("select * from tmp_", r.Data);
         }
 
