@@ -266,8 +266,8 @@ where isnull(nums,0)!=0");
         /// </summary>
         public string queryMoveSubDepotStyleSum(DbReport db, object where, CloudParamEntity p)
         {
-        	// In this query the branch is chosen through @filter_depot inside the SQL, and no #dpt
-        	// exists clause is added. AddPowerDepot is still called before the text is built.
+        	// In this query the branch is chosen through @filter_depot inside the SQL, and is also
+        	// limited to the #dpt list that AddPowerDepot builds before the text.
         	SqlBuilderEntity s = new SqlBuilderEntity(db);
             s.AddPowerDepot(p);
 			
@@ -281,8 +281,9 @@ where isnull(nums,0)!=0");
 		c.setdepot_id,c.depot_id,c.code,c.selltype,c.sure_name,c.sure_date,c.comment
     from view_stock_records a,b_clothing b (NOLOCK),u_move c (NOLOCK)
     where a.formtype = 7 and a.clothing_id=b.id and a.bill_id=c.id AND a.depot_id=@filter_depot AND b.style_id=@filter_style 
-    and a.sure_date between @filter_begdate and @filter_enddate
-),
+    and a.sure_date between @filter_begdate and @filter_enddate");
+			s.AppendLine("and exists(select 1 from #dpt t1 where a.depot_id=t1.id)");
+			s.AppendLine(@"),
 sub2 AS 
 (
     select a.formtype,a.bill_id,a.clothing_id,b.style_id,b.color_id,b.size_id,a.nums,
@@ -291,8 +292,9 @@ sub2 AS
 		c.setdepot_id,c.depot_id,c.code,c.selltype,c.sure_name,c.sure_date,c.comment
     from view_stock_records a,b_clothing b (NOLOCK),u_msell c (NOLOCK)
     where a.formtype = 9 and a.clothing_id=b.id and a.bill_id=c.id AND a.depot_id=@filter_depot AND b.style_id=@filter_style 
-    and a.sure_date between @filter_begdate and @filter_enddate
-)
+    and a.sure_date between @filter_begdate and @filter_enddate");
+			s.AppendLine("and exists(select 1 from #dpt t1 where a.depot_id=t1.id)");
+			s.AppendLine(@")
 SELECT * INTO #table4
 FROM 
 (
@@ -367,7 +369,7 @@ where isnull(nums,0)!=0");
         public string queryMoveSubDepotStyleColorSum(DbReport db, object where, CloudParamEntity p)
         {
         	// This is the branch-and-style query with a colour filter added. It relies on
-        	// @filter_depot in the same way, with no #dpt check.
+        	// @filter_depot in the same way, with the same branch limit.
         	SqlBuilderEntity s = new SqlBuilderEntity(db);
             s.AddPowerDepot(p);
 			
@@ -379,8 +381,9 @@ where isnull(nums,0)!=0");
 		c.setdepot_id,c.depot_id,c.code,c.selltype,c.sure_name,c.sure_date,c.comment
     from view_stock_records a,b_clothing b (NOLOCK),u_move c (NOLOCK)
     where a.formtype = 7 and a.clothing_id=b.id and a.bill_id=c.id AND a.depot_id=@filter_depot AND b.style_id=@filter_style and b.color_id=@filter_color
-    and a.sure_date between @filter_begdate and @filter_enddate
-),
+    and a.sure_date between @filter_begdate and @filter_enddate");
+			s.AppendLine("and exists(select 1 from #dpt t1 where a.depot_id=t1.id)");
+			s.AppendLine(@"),
 sub2 AS 
 (
     select a.formtype,a.bill_id,a.clothing_id,b.style_id,b.color_id,b.size_id,a.nums,
@@ -389,8 +392,9 @@ sub2 AS
 		c.setdepot_id,c.depot_id,c.code,c.selltype,c.sure_name,c.sure_date,c.comment
     from view_stock_records a,b_clothing b (NOLOCK),u_msell c (NOLOCK)
     where a.formtype = 9 and a.clothing_id=b.id and a.bill_id=c.id AND a.depot_id=@filter_depot AND b.style_id=@filter_style and b.color_id=@filter_color
-    and a.sure_date between @filter_begdate and @filter_enddate
-)
+    and a.sure_date between @filter_begdate and @filter_enddate");
+			s.AppendLine("and exists(select 1 from #dpt t1 where a.depot_id=t1.id)");
+			s.AppendLine(@")
 SELECT * INTO #table4
 FROM 
 (
@@ -476,8 +480,9 @@ where isnull(nums,0)!=0");
         a.discount,a.s_price,a.nums*a.s_price as spsums,
 		c.setdepot_id,c.depot_id,c.code,c.selltype,c.sure_name,c.sure_date,c.comment
     from view_stock_records a,b_clothing b (NOLOCK),u_move c (NOLOCK)
-    where a.formtype = 7 and a.clothing_id=b.id and a.bill_id=c.id AND a.depot_id=@filter_depot AND b.style_id=@filter_style and b.color_id=@filter_color and b.size_id=@filter_size and a.sure_date between @filter_begdate and @filter_enddate
-),
+    where a.formtype = 7 and a.clothing_id=b.id and a.bill_id=c.id AND a.depot_id=@filter_depot AND b.style_id=@filter_style and b.color_id=@filter_color and b.size_id=@filter_size and a.sure_date between @filter_begdate and @filter_enddate");
+			s.AppendLine("and exists(select 1 from #dpt t1 where a.depot_id=t1.id)");
+			s.AppendLine(@"),
 sub2 AS 
 (
     select a.formtype,a.bill_id,a.clothing_id,b.style_id,b.color_id,b.size_id,a.nums,
@@ -485,8 +490,9 @@ sub2 AS
         a.discount,a.s_price,a.nums*a.s_price as spsums,
 		c.setdepot_id,c.depot_id,c.code,c.selltype,c.sure_name,c.sure_date,c.comment
     from view_stock_records a,b_clothing b (NOLOCK),u_msell c (NOLOCK)
-    where a.formtype = 9 and a.clothing_id=b.id and a.bill_id=c.id AND a.depot_id=@filter_depot AND b.style_id=@filter_style and b.color_id=@filter_color and b.size_id=@filter_size and a.sure_date between @filter_begdate and @filter_enddate
-)
+    where a.formtype = 9 and a.clothing_id=b.id and a.bill_id=c.id AND a.depot_id=@filter_depot AND b.style_id=@filter_style and b.color_id=@filter_color and b.size_id=@filter_size and a.sure_date between @filter_begdate and @filter_enddate");
+			s.AppendLine("and exists(select 1 from #dpt t1 where a.depot_id=t1.id)");
+			s.AppendLine(@")
 SELECT * INTO #table4
 FROM 
 (
