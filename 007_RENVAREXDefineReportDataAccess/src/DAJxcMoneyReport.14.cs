@@ -107,8 +107,8 @@ where isnull(nums,0)!=0");
         //按款式查询已出货总额
         public string querySellDepotStyleSum(DbReport db, object where, CloudParamEntity p)
         {
-            // The depot is taken only from @filter_depot, not from the user type. AddPowerDepot is
-            // still called, but the SQL here does not read #dpt.
+            // The depot is taken from @filter_depot and is also held to the stores in #dpt that
+            // AddPowerDepot sets up.
             SqlBuilderEntity s = new SqlBuilderEntity(db);
             s.AddPowerDepot(p);//资料权限
             s.AppendLine(@"WITH sub as 
@@ -117,8 +117,9 @@ where isnull(nums,0)!=0");
         a.j_price,a.nums*a.j_price as jpsums,a.x_price,a.nums*a.x_price as xpsums,
         a.discount,a.s_price,a.nums*a.s_price as spsums
     from view_stock_records a,b_clothing b (NOLOCK)
-    where a.formtype = 4 and a.clothing_id=b.id AND a.depot_id=@filter_depot AND b.style_id=@filter_style
-    and a.sure_date between @filter_begdate and @filter_enddate
+    where a.formtype = 4 and a.clothing_id=b.id AND a.depot_id=@filter_depot AND b.style_id=@filter_style");
+            s.AppendLine("and exists(select 1 from #dpt t1 where a.depot_id=t1.id)");
+            s.AppendLine(@"    and a.sure_date between @filter_begdate and @filter_enddate
 ) 
 select e.formname,--业务类别
     b.code,--编号
