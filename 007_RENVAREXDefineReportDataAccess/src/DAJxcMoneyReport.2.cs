@@ -336,8 +336,8 @@ SELECT a.depot_id,
 , MAX(ISNULL(c.j_price,0)) styj_price
 , MAX(ISNULL(c.x_price,0)) styx_price
 INTO #temp" + p.UserId + @"
-FROM sub a,dbo.b_depot b (NOLOCK),b_clothing c (NOLOCK)
-WHERE a.depot_id=b.id and a.clothing_id=c.id
+FROM sub a,dbo.b_depot b (NOLOCK),b_clothing d (NOLOCK),b_style c (NOLOCK)
+WHERE a.depot_id=b.id and a.clothing_id=d.id and d.style_id=c.id
 GROUP BY a.depot_id,b.depotid,b.s_name,b.helpid;
 ");
 
