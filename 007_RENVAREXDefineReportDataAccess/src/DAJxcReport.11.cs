@@ -422,8 +422,9 @@ where isnull(nums,0)!=0");
         public string queryMsellSubStyleSum(DbReport db, object where, CloudParamEntity p)
         {
             SqlBuilderEntity b = new SqlBuilderEntity(db);
-            // Only the depot restriction is loaded here; there is no style restriction because the
-            // report is already limited to the single @filter_style.
+            b.AddPowerStyle(p);
+            // Both the style and depot restrictions are loaded here; the report is further
+            // limited to the single @filter_style.
             b.AddPowerDepot(p);
 
             b.AppendLine(@"WITH sub as 
@@ -457,6 +458,7 @@ where isnull(nums,0)!=0");
             // This text continues the where clause left open above, so the preceding fragment must
             // end without a closing parenthesis and this one must start with "and".
             b.AppendLine(@"and b.style_id=@filter_style 
+    and exists(SELECT 1 FROM #sty t2 where b.style_id=t2.id)
     and a.sure_date between @filter_begdate and @filter_enddate
 ),
 sub2 AS 
@@ -482,6 +484,7 @@ sub2 AS
             // date filters must match those in sub so both kinds of movement cover the same period
             // and style.
             b.AppendLine(@"and b.style_id=@filter_style 
+    and exists(SELECT 1 FROM #sty t2 where b.style_id=t2.id)
     and a.sure_date between @filter_begdate and @filter_enddate
 )
 SELECT * INTO #table4
@@ -563,7 +566,8 @@ where isnull(nums,0)!=0");
         public string queryMsellSubStyleColorSum(DbReport db, object where, CloudParamEntity p)
         {
             SqlBuilderEntity b = new SqlBuilderEntity(db);
-            // As in the style report, no style restriction is loaded; the result is narrowed to
+            b.AddPowerStyle(p);
+            // As in the style report, the style restriction is loaded; the result is narrowed to
             // one @filter_style and @filter_color pair.
             b.AddPowerDepot(p);
 
@@ -590,6 +594,7 @@ where isnull(nums,0)!=0");
             // Both style and colour are matched on b_clothing, so a sized item shows up only when
             // its clothing record carries this exact colour.
             b.AppendLine(@"and b.style_id=@filter_style and b.color_id=@filter_color
+    and exists(SELECT 1 FROM #sty t2 where b.style_id=t2.id)
     and a.sure_date between @filter_begdate and @filter_enddate
 ),
 sub2 AS 
@@ -614,6 +619,7 @@ sub2 AS
             // Repeats the style, colour and date filter of sub for the shop-sales rows; the two
             // must stay the same so transfers and sales stay comparable.
             b.AppendLine(@"and b.style_id=@filter_style and b.color_id=@filter_color
+    and exists(SELECT 1 FROM #sty t2 where b.style_id=t2.id)
     and a.sure_date between @filter_begdate and @filter_enddate
 )
 SELECT * INTO #table4
