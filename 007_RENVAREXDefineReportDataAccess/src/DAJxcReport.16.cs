@@ -188,10 +188,9 @@ where isnull(nums,0)!=0");
         {
             SqlBuilderEntity s = new SqlBuilderEntity(db);
             s.AddPowerStyle(p);
-            // The em subquery is DISTINCT per bill and employee. A bill served by two different
-            // employees therefore still matches twice, and each of its lines appears once per
-            // employee. Because em is a left join, a bill with no employee recorded keeps its
-            // lines, and emp_name is NULL.
+            // The em subquery gives one row per bill, so a bill served by two different employees
+            // still matches once and each of its lines appears once. Because em is a left join, a
+            // bill with no employee recorded keeps its lines, and emp_name is NULL.
             s.AppendLine(@"with sub as 
 (
     SELECT a.formtype,a.bill_id,a.clothing_id,b.style_id,b.color_id,b.size_id,a.nums,
@@ -247,10 +246,11 @@ INTO @@temptable
 FROM sub a
 inner join u_retail b (NOLOCK) on a.bill_id=b.id
 left join (
-select  distinct a.id,em.name,em.code from u_retail a
+select  a.id,max(em.name) as name,max(em.code) as code from u_retail a
 inner join u_retailsub sub on a.id=sub.code
 inner join b_employe em on sub.emp_id=em.id
 and a.sure_date between @filter_begdate and @filter_enddate
+group by a.id
 ) em on em.id=a.bill_id
 inner join b_style c (NOLOCK) on a.style_id=c.id
 inner join b_depot d (NOLOCK) on b.depot_id=d.id
@@ -335,10 +335,11 @@ SELECT e.formname,--业务类别
 INTO @@temptable
 FROM sub a
 left join (
-select  distinct a.id,em.name,em.code from u_retail a
+select  a.id,max(em.name) as name,max(em.code) as code from u_retail a
 inner join u_retailsub sub on a.id=sub.code
 inner join b_employe em on sub.emp_id=em.id
 and a.sure_date between @filter_begdate and @filter_enddate
+group by a.id
 ) em on em.id=a.bill_id
 inner join u_retail b (NOLOCK) on a.bill_id=b.id
 inner join b_style c (NOLOCK) on a.style_id=c.id
@@ -426,10 +427,11 @@ SELECT e.formname,--业务类别
 INTO @@temptable
 FROM sub a
 left join (
-select  distinct a.id,em.name,em.code from u_retail a
+select  a.id,max(em.name) as name,max(em.code) as code from u_retail a
 inner join u_retailsub sub on a.id=sub.code
 inner join b_employe em on sub.emp_id=em.id
 and a.sure_date between @filter_begdate and @filter_enddate
+group by a.id
 ) em on em.id=a.bill_id
 inner join u_retail b (NOLOCK) on a.bill_id=b.id
 inner join b_style c (NOLOCK) on a.style_id=c.id
@@ -514,10 +516,11 @@ SELECT e.formname,--业务类别
 INTO @@temptable
 FROM sub a
 left join (
-select  distinct a.id,em.name,em.code from u_retail a
+select  a.id,max(em.name) as name,max(em.code) as code from u_retail a
 inner join u_retailsub sub on a.id=sub.code
 inner join b_employe em on sub.emp_id=em.id
 and a.sure_date between @filter_begdate and @filter_enddate
+group by a.id
 ) em on em.id=a.bill_id
 inner join u_retail b (NOLOCK) on a.bill_id=b.id
 inner join b_style c (NOLOCK) on a.style_id=c.id
@@ -600,10 +603,11 @@ SELECT e.formname,--业务类别
 INTO @@temptable
 FROM sub a
 left join (
-select  distinct a.id,em.name,em.code from u_retail a
+select  a.id,max(em.name) as name,max(em.code) as code from u_retail a
 inner join u_retailsub sub on a.id=sub.code
 inner join b_employe em on sub.emp_id=em.id
 and a.sure_date between @filter_begdate and @filter_enddate
+group by a.id
 ) em on em.id=a.bill_id
 inner join u_retail b (NOLOCK) on a.bill_id=b.id
 inner join b_style c (NOLOCK) on a.style_id=c.id
@@ -676,10 +680,11 @@ SELECT e.formname,--业务类别
 INTO @@temptable
 FROM sub a
 left join (
-select  distinct a.id,em.name,em.code from u_retail a
+select  a.id,max(em.name) as name,max(em.code) as code from u_retail a
 inner join u_retailsub sub on a.id=sub.code
 inner join b_employe em on sub.emp_id=em.id
 and a.sure_date between @filter_begdate and @filter_enddate
+group by a.id
 ) em on em.id=a.bill_id
 inner join u_retail b (NOLOCK) on a.bill_id=b.id
 inner join b_style c (NOLOCK) on a.style_id=c.id

@@ -28,6 +28,7 @@ namespace RENVAREX.DefineReport.DataAccess
         a.discount,a.s_price,a.nums*a.s_price as spsums
     FROM view_stock_records a,b_clothing b (NOLOCK)
     where a.formtype = 12 and a.clothing_id=b.id AND a.depot_id=@filter_depot AND b.style_id=@filter_style and b.color_id=@filter_color
+    and exists(SELECT 1 FROM #dpt t2 where a.depot_id=t2.id)
     and a.sure_date between @filter_begdate and @filter_enddate
 ) 
 SELECT e.formname,--业务类别
@@ -73,10 +74,11 @@ SELECT e.formname,--业务类别
 INTO @@temptable
 FROM sub a
 left join (
-select  distinct a.id,em.name,em.code from u_retail a
+select  a.id,max(em.name) as name,max(em.code) as code from u_retail a
 inner join u_retailsub sub on a.id=sub.code
 inner join b_employe em on sub.emp_id=em.id
 and a.sure_date between @filter_begdate and @filter_enddate
+group by a.id
 ) em on em.id=a.bill_id
 inner join u_retail b (NOLOCK) on a.bill_id=b.id
 inner join b_style c (NOLOCK) on a.style_id=c.id
@@ -113,6 +115,7 @@ where isnull(nums,0)!=0");
         a.discount,a.s_price,a.nums*a.s_price as spsums
     FROM view_stock_records a,b_clothing b (NOLOCK)
     where a.formtype = 12 and a.clothing_id=b.id AND a.depot_id=@filter_depot AND b.style_id=@filter_style and b.color_id=@filter_color and b.size_id=@filter_size
+    and exists(SELECT 1 FROM #dpt t2 where a.depot_id=t2.id)
     and a.sure_date between @filter_begdate and @filter_enddate
 ) 
 SELECT e.formname,--业务类别
@@ -158,10 +161,11 @@ SELECT e.formname,--业务类别
 INTO @@temptable
 FROM sub a
 left join (
-select  distinct a.id,em.name,em.code from u_retail a
+select  a.id,max(em.name) as name,max(em.code) as code from u_retail a
 inner join u_retailsub sub on a.id=sub.code
 inner join b_employe em on sub.emp_id=em.id
 and a.sure_date between @filter_begdate and @filter_enddate
+group by a.id
 ) em on em.id=a.bill_id
 inner join u_retail b (NOLOCK) on a.bill_id=b.id
 inner join b_style c (NOLOCK) on a.style_id=c.id
@@ -199,6 +203,7 @@ where isnull(nums,0)!=0");
     LEFT JOIN b_clothing b (NOLOCK) ON a.clothing_id=b.id
     LEFT JOIN b_depot c (NOLOCK) ON a.depot_id=c.id
 	where a.formtype = 12 AND c.merchant_id=@filter_merchant  AND b.style_id=@filter_style and b.color_id=@filter_color and b.size_id=@filter_size
+    and exists(SELECT 1 FROM #dpt t2 where a.depot_id=t2.id)
     and a.sure_date between @filter_begdate and @filter_enddate
 ) 
 SELECT e.formname,--业务类别
@@ -244,10 +249,11 @@ SELECT e.formname,--业务类别
 INTO @@temptable
 FROM sub a
 left join (
-select  distinct a.id,em.name,em.code from u_retail a
+select  a.id,max(em.name) as name,max(em.code) as code from u_retail a
 inner join u_retailsub sub on a.id=sub.code
 inner join b_employe em on sub.emp_id=em.id
 and a.sure_date between @filter_begdate and @filter_enddate
+group by a.id
 ) em on em.id=a.bill_id
 inner join u_retail b (NOLOCK) on a.bill_id=b.id
 inner join b_style c (NOLOCK) on a.style_id=c.id
@@ -281,6 +287,7 @@ where isnull(nums,0)!=0");
     LEFT JOIN b_clothing b (NOLOCK) ON a.clothing_id=b.id
     LEFT JOIN b_depot c (NOLOCK) ON a.depot_id=c.id
     where a.formtype = 12 AND c.st_province=@filter_province  AND b.style_id=@filter_style and b.color_id=@filter_color and b.size_id=@filter_size
+    and exists(SELECT 1 FROM #dpt t2 where a.depot_id=t2.id)
     and a.sure_date between @filter_begdate and @filter_enddate
 ) 
 SELECT e.formname,--业务类别
@@ -326,10 +333,11 @@ SELECT e.formname,--业务类别
 INTO @@temptable
 FROM sub a
 left join (
-select  distinct a.id,em.name,em.code from u_retail a
+select  a.id,max(em.name) as name,max(em.code) as code from u_retail a
 inner join u_retailsub sub on a.id=sub.code
 inner join b_employe em on sub.emp_id=em.id
 and a.sure_date between @filter_begdate and @filter_enddate
+group by a.id
 ) em on em.id=a.bill_id
 inner join u_retail b (NOLOCK) on a.bill_id=b.id
 inner join b_style c (NOLOCK) on a.style_id=c.id
@@ -410,10 +418,11 @@ select e.formname,--业务类别
 into @@temptable
 from sub a
 left join (
-select  distinct a.id,em.name,em.code from u_retail a
+select  a.id,max(em.name) as name,max(em.code) as code from u_retail a
 inner join u_retailsub sub on a.id=sub.code
 inner join b_employe em on sub.emp_id=em.id
 and a.sure_date between @filter_begdate and @filter_enddate
+group by a.id
 ) em on em.id=a.bill_id
 inner join u_retail b (NOLOCK) on a.bill_id=b.id
 inner join b_style c (NOLOCK) on a.style_id=c.id
@@ -494,10 +503,11 @@ select e.formname,--业务类别
 into @@temptable
 from sub a
 left join (
-select  distinct a.id,em.name,em.code from u_retail a
+select  a.id,max(em.name) as name,max(em.code) as code from u_retail a
 inner join u_retailsub sub on a.id=sub.code
 inner join b_employe em on sub.emp_id=em.id
 and a.sure_date between @filter_begdate and @filter_enddate
+group by a.id
 ) em on em.id=a.bill_id
 inner join u_retail b (NOLOCK) on a.bill_id=b.id
 inner join b_style c (NOLOCK) on a.style_id=c.id

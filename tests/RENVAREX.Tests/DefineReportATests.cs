@@ -100,6 +100,10 @@ namespace RENVAREX.Tests
             Assert.Equal("D1", P(money, 0, "filter_depot"));
             Assert.Equal("tb.sizeid", (string)JObject.Parse(Host.Run("report.define.jxc.sub.register", "fieldid=100016").Data)["cross_fields"][0]["FieldName"]);
 
+            Reply retail = Q("report.define.jxc.sub.register", "fieldid=100013", "filter_dtype=按店铺+款色汇总", Nov1, Nov30, row);
+            Assert.Contains("exists(SELECT 1 FROM #dpt t2 where a.depot_id=t2.id)", retail.Sql(0));
+            Assert.Contains("group by a.id", retail.Sql(0));
+
             Reply none = Host.Run("report.define.jxc.sub.register", "fieldid=1");
             Assert.Null((string)JObject.Parse(none.Data)["report_query"]);
         }
