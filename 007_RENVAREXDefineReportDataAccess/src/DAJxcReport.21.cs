@@ -452,7 +452,12 @@ SELECT a.formtype,a.bill_id,b.style_id,b.color_id,b.size_id,a.nums,a.j_price,a.x
 INTO #main" + p.UserId + @"
 FROM dbo.view_stock_transport a
 INNER JOIN dbo.b_clothing b (NOLOCK) ON a.clothing_id= b.id 
-WHERE a.sure_date <=@filter_enddate AND (a.get_sure= 0 OR a.getsure_date >@filter_enddate) AND a.depot_id=@filter_depot AND b.style_id=@filter_style
+WHERE a.sure_date <=@filter_enddate AND (a.get_sure= 0 OR a.getsure_date >@filter_enddate) AND a.depot_id=@filter_depot AND b.style_id=@filter_style");
+
+            // The store is limited to the #dpt list that AddPowerDepot builds.
+            s.AppendLine("and exists(SELECT 1 FROM #dpt t1 where a.depot_id=t1.id)");
+
+            s.AppendLine(@"
 
 INSERT INTO #temp" + p.UserId + @"(formtype,code,selltype,setdepot_id,depot_id,style_id,color_id,size_id,nums,j_price,x_price,discount,s_price,sure_name,sure_date,comment)
 SELECT a.formtype,b.code,b.selltype,b.setdepot_id,b.depot_id,a.style_id,a.color_id,a.size_id,a.nums,a.j_price,a.x_price,a.discount,a.s_price,b.sure_name,sure_date,comment
