@@ -36,6 +36,7 @@ namespace RENVAREX.DefineReport.DataAccess
             // these joins act as inner joins. The query keeps only sales records (formtype 5) for
             // a single merchant and a single style, colour and size.
             sql.AppendLine("    where a.formtype = 5 AND c.merchant_id=@filter_merchant AND b.style_id=@filter_style and b.color_id=@filter_color and b.size_id=@filter_size");
+            sql.AppendLine("    and exists(SELECT 1 FROM #dpt t1 where a.depot_id=t1.id)");
             // BETWEEN includes both ends. If the end date carries a midnight time part, records
             // confirmed later on that last day are left out.
             sql.AppendLine("    and a.sure_date between @filter_begdate and @filter_enddate");
@@ -124,8 +125,8 @@ namespace RENVAREX.DefineReport.DataAccess
         /// <returns></returns>
         public string querySellSubProvinceClothingSum(DbReport db, object where, CloudParamEntity p)
         {
-            // AddPowerDepot is called, but the SQL below never refers to #dpt, so depot rights do
-            // not narrow this province report beyond whatever the builder applies in Execute.
+            // AddPowerDepot builds #dpt, which the CTE below uses to limit this province report
+            // to the depots the user may see.
             SqlBuilderEntity sql = new SqlBuilderEntity(db);
             //---新增品牌访问权限 start---
             sql.AddPowerDepot(p);
@@ -142,6 +143,7 @@ namespace RENVAREX.DefineReport.DataAccess
             // effect. Filtering on c.st_province makes the depot join required in practice, as the
             // merchant report does, so sales records without a depot never appear.
             sql.AppendLine("    where a.formtype = 5 AND c.st_province=@filter_province and a.clothing_id=b.id AND b.style_id=@filter_style and b.color_id=@filter_color and b.size_id=@filter_size");
+            sql.AppendLine("    and exists(SELECT 1 FROM #dpt t1 where a.depot_id=t1.id)");
             sql.AppendLine("    and a.sure_date between @filter_begdate and @filter_enddate");
             sql.AppendLine(") ");
             sql.AppendLine("SELECT e.formname,--业务类别");
