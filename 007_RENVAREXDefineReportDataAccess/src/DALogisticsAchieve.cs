@@ -392,7 +392,7 @@ INTO
             #movetmbox
 FROM
             dbo.u_move a ( NOLOCK )
-INNER JOIN  dbo.u_movesub b ( NOLOCK ) ON a.id = b.code
+INNER JOIN  ( SELECT code, SUM ( nums ) AS nums FROM dbo.u_movesub ( NOLOCK ) GROUP BY code ) b ON a.id = b.code
 INNER JOIN  dbo.u_tmbox c ( NOLOCK ) ON c.cz_id = a.id
 WHERE
             EXISTS ( SELECT 1 FROM #dpt t1 WHERE t1.id = a.depot_id )
@@ -419,7 +419,7 @@ INTO
             #getmovetmbox
 FROM
             dbo.u_move a ( NOLOCK )
-INNER JOIN  dbo.u_movesub b ( NOLOCK ) ON a.id = b.code
+INNER JOIN  ( SELECT code, SUM ( nums ) AS nums FROM dbo.u_movesub ( NOLOCK ) GROUP BY code ) b ON a.id = b.code
 INNER JOIN  dbo.u_tmbox c ( NOLOCK ) ON c.cz_id = a.id
 WHERE
             EXISTS ( SELECT 1 FROM #dpt t1 WHERE t1.id = a.depot_id )
@@ -446,7 +446,7 @@ INTO
             #inventorytmbox
 FROM
             dbo.u_inventory a ( NOLOCK )
-INNER JOIN  dbo.u_inventorysub b ( NOLOCK ) ON a.id = b.code
+INNER JOIN  ( SELECT code, SUM ( nums ) AS nums FROM dbo.u_inventorysub ( NOLOCK ) GROUP BY code ) b ON a.id = b.code
 INNER JOIN  dbo.u_tmbox c ( NOLOCK ) ON c.cz_id = a.id
 WHERE
             EXISTS ( SELECT 1 FROM #dpt t1 WHERE t1.id = a.depot_id )
@@ -474,7 +474,7 @@ INTO
             #stylestocktztmbox
 FROM
             dbo.u_inventory a ( NOLOCK )
-INNER JOIN  dbo.u_inventorysub b ( NOLOCK ) ON a.id = b.code
+INNER JOIN  ( SELECT code, SUM ( nums ) AS nums FROM dbo.u_inventorysub ( NOLOCK ) GROUP BY code ) b ON a.id = b.code
 INNER JOIN  dbo.u_tmbox c ( NOLOCK ) ON c.cz_id = a.id
 WHERE
             EXISTS ( SELECT 1 FROM #dpt t1 WHERE t1.id = a.depot_id )
@@ -502,7 +502,7 @@ INTO
             #stocktztmbox
 FROM
             dbo.u_inventory a ( NOLOCK )
-INNER JOIN  dbo.u_inventorysub b ( NOLOCK ) ON a.id = b.code
+INNER JOIN  ( SELECT code, SUM ( nums ) AS nums FROM dbo.u_inventorysub ( NOLOCK ) GROUP BY code ) b ON a.id = b.code
 INNER JOIN  dbo.u_tmbox c ( NOLOCK ) ON c.cz_id = a.id
 WHERE
             EXISTS ( SELECT 1 FROM #dpt t1 WHERE t1.id = a.depot_id )
@@ -615,13 +615,13 @@ SELECT
           , c.sellpick_count
           , c.pick_box_count
           , c.sellpick_nums
+          , CASE ISNULL ( c.sellpick_tz_count, 0 )
+              WHEN 0 THEN 0
+              ELSE CONVERT ( NUMERIC(10, 2), ISNULL ( c.sellpick_count, 0 )) / c.sellpick_tz_count
+            END * 100 AS sell_comp_rate
           , CASE ISNULL ( c.sellpick_count, 0 )
               WHEN 0 THEN 0
-              ELSE CONVERT ( NUMERIC(10, 2), c.sellpick_tz_count ) / c.sellpick_count
-            END * 100 AS sell_comp_rate
-          , CASE ISNULL ( m.logistics_count, 0 )
-              WHEN 0 THEN 0
-              ELSE CONVERT ( NUMERIC(10, 2), c.sellpick_count ) / m.logistics_count
+              ELSE CONVERT ( NUMERIC(10, 2), ISNULL ( m.logistics_count, 0 )) / c.sellpick_count
             END * 100 AS logis_comp_rate
           , d.indepot_count
           , d.indepot_nums

@@ -339,6 +339,8 @@ namespace RENVAREX.Tests
             Assert.Equal("2026-11-01", P(r, 0, "filter_begdate"));
             Assert.Equal("2026-11-30", P(r, 0, "filter_enddate"));
             Assert.Contains("INTO " + r.Data.Substring(14), r.Sql(0));
+            Assert.Contains("CONVERT ( NUMERIC(10, 2), ISNULL ( c.sellpick_count, 0 )) / c.sellpick_tz_count", r.Sql(0));
+            Assert.DoesNotContain("INNER JOIN  dbo.u_movesub b", r.Sql(0));
         }
 
         [Fact]
