@@ -31,8 +31,8 @@ namespace RENVAREX.DefineReport.DataAccess
             // depot listed in #dpt.
             bool depotIf = param.UserType == EnumUserType.门店用户;
             string depotid = param.Depot_Id;
-            // This value is compared with "" in step 05. If it is null, that comparison is true
-            // and the vipcard_code filter is still added.
+            // This value is checked in step 05. If it is null or empty, the vipcard_code filter
+            // is not added.
             string vipcardCode = param.Get( "vipcard_code" ).Value;
 
             //表结构
@@ -127,7 +127,7 @@ SELECT   depot.id
         ,RIGHT('0' + CAST(DATEPART ( MONTH, ISNULL ( vipuser.st_birthday, '1900-01-01' )) AS varchar(2)), 2) + '-'
         + RIGHT('0' + CAST(DATEPART ( DAY, ISNULL ( vipuser.st_birthday, '1900-01-01' )) AS varchar(2)), 2) vipuser_birthday_monthday
         ,vipuser.st_sex as vipuser_st_sex
-        ,vipuser.cr_date
+        ,vipcard.cr_date
 FROM  b_depot depot (NOLOCK)
 LEFT JOIN b_merchant merchant1 (NOLOCK) ON merchant1.id = depot.parentid
 LEFT JOIN b_merchant merchant2 (NOLOCK) ON merchant2.id = depot.merchant_id
@@ -295,7 +295,7 @@ FROM {0}",
 
                 // The filter is added after FROM. It relies on the format string ending with the
                 // table name and nothing after it.
-                if (vipcardCode != "")
+                if (!string.IsNullOrEmpty(vipcardCode))
                 {
                     sql.Sql.AppendLine( @" where vipcard_code = @vipcard_code" );
                 }

@@ -350,6 +350,7 @@ namespace RENVAREX.Tests
             Assert.Equal("V1", P(first, 0, "vipcard_code"));
             Assert.Equal("D3", P(first, 0, "depot_id"));
             Assert.Contains(first.Data, first.Sql(0));
+            Assert.Contains(",vipcard.cr_date", first.Sql(0));
             Reply last = Q("report.fixedtype.memberconsumptionanalysis.get", Nov1, Nov30, "exec_step=05,VIP信息汇总", "exec_temptable=tmp_x");
             Assert.Equal(1, (int)last.Result["Tag"]);
         }
