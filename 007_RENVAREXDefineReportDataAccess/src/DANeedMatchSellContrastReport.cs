@@ -284,6 +284,7 @@ WHERE  a.depot_id = c.id
                AND a.clothing_id = u_quotasub.clothing_id
                AND sure_date >= '{0}'
                AND sure_date <= '{1}'
+               AND NOT EXISTS (SELECT 1 FROM #table t WHERE t.dtype = 4 AND t.clothing_id = a.clothing_id AND t.depot_id = c.id)
        )
 GROUP BY a.clothing_id,c.id;
 
@@ -316,6 +317,7 @@ WHERE  a.depot_id = c.id
                AND a.clothing_id = u_sellsub.clothing_id
                AND sure_date >= '{0}'
                AND sure_date <= '{1}'
+               AND NOT EXISTS (SELECT 1 FROM #table t WHERE t.dtype = 4 AND t.clothing_id = a.clothing_id AND t.depot_id = c.id)
       )  
 GROUP BY a.clothing_id,c.id;
 
