@@ -27,9 +27,8 @@ namespace RENVAREX.DefineReport.DataAccess
             var @filter_begdate = param.Get("filter_begdate").Value;
             var @filter_enddate = param.Get("filter_enddate").Value;
 
-            // In this early layout each notice and each shipped document is inserted separately.
-            // Shipped rows hold ordered minus shipped per line, and clothing with no matching plan
-            // line is dropped by the inner join.
+            // In this early layout each notice and the last shipped document of each plan are
+            // inserted separately. Shipped rows hold ordered minus all shipped per plan line.
             sql.Sql.AppendLine($@"IF OBJECT_ID('tempdb..#temp_kczy') <> 0 DROP TABLE #temp_kczy;
 
 CREATE TABLE #temp_kczy
@@ -51,18 +50,22 @@ SELECT mp.id,mp.code,'仓店调拨通知' AS d_type,mp.setdepot_id,mp.depot_id,m
 FROM dbo.u_moveplan mp (NOLOCK)
 INNER JOIN dbo.u_moveplansub mpsub (NOLOCK) ON mp.id = mpsub.code
 INNER JOIN #dpt dpt ON mp.setdepot_id = dpt.id
-LEFT OUTER JOIN dbo.u_move m (NOLOCK) ON mp.id = m.cz_id
-WHERE mp.sure >= 1 AND mp.d_type = 0 AND ISNULL(m.sure,0)<1
+WHERE mp.sure >= 1 AND mp.d_type = 0 AND NOT EXISTS(SELECT 1 FROM dbo.u_move m (NOLOCK) WHERE m.cz_id = mp.id AND m.sure >= 1)
 AND mp.sure_date BETWEEN @filter_begdate AND @filter_enddate AND ISNULL(mp.ov_sure, 0) = 0;
 
 INSERT INTO #temp_kczy(id,code,d_type,set_depotid,depot_id,sure_name,sure_date,clothing_id,nums)
-SELECT  s.id,s.code,'仓店调拨发货' d_type,s.setdepot_id,s.depot_id,s.sure_name,CAST(s.sure_date AS DATE) AS sure_date,ssub.clothing_id,(ISNULL(qsub.nums,0) - ISNULL(ssub.nums,0)) AS nums
+SELECT  s.id,s.code,'仓店调拨发货' d_type,s.setdepot_id,s.depot_id,s.sure_name,CAST(s.sure_date AS DATE) AS sure_date,qsub.clothing_id,(ISNULL(qsub.nums,0) - ISNULL(ssub.nums,0)) AS nums
 FROM dbo.u_move s (NOLOCK)
-        INNER JOIN dbo.u_movesub ssub (NOLOCK) ON s.id = ssub.code
         INNER JOIN #dpt dpt ON s.setdepot_id = dpt.id
         INNER JOIN dbo.u_moveplan q (NOLOCK) ON s.cz_id = q.id
-        INNER JOIN dbo.u_moveplansub qsub (NOLOCK) ON q.id = qsub.code AND ssub.clothing_id = qsub.clothing_id
-WHERE s.sure >= 1 AND ISNULL(q.ov_sure, 0) = 0 AND s.sure_date BETWEEN @filter_begdate AND @filter_enddate 
+        INNER JOIN dbo.u_moveplansub qsub (NOLOCK) ON q.id = qsub.code
+        LEFT JOIN (SELECT a.cz_id,b.clothing_id,SUM(b.nums) AS nums
+                   FROM dbo.u_move a (NOLOCK)
+                   INNER JOIN dbo.u_movesub b (NOLOCK) ON a.id = b.code
+                   WHERE a.sure >= 1
+                   GROUP BY a.cz_id,b.clothing_id) ssub ON q.id = ssub.cz_id AND qsub.clothing_id = ssub.clothing_id
+WHERE s.sure >= 1 AND s.id = (SELECT MAX(t.id) FROM dbo.u_move t (NOLOCK) WHERE t.cz_id = q.id AND t.sure >= 1)
+AND ISNULL(q.ov_sure, 0) = 0 AND s.sure_date BETWEEN @filter_begdate AND @filter_enddate 
 
 --跨区调拨通知  已审已登未发货(发货单未审核登账)
 INSERT INTO #temp_kczy(id,code,d_type,set_depotid,depot_id,sure_name,sure_date,clothing_id,nums)
@@ -70,18 +73,22 @@ SELECT mp.id,mp.code,'跨区调拨通知' AS d_type,mp.setdepot_id,mp.depot_id,m
 FROM dbo.u_moveplan mp (NOLOCK)
 INNER JOIN dbo.u_moveplansub mpsub (NOLOCK) ON mp.id = mpsub.code
 INNER JOIN #dpt dpt ON mp.setdepot_id = dpt.id
-LEFT OUTER JOIN dbo.u_msell ms (NOLOCK) ON mp.id = ms.cz_id
-WHERE mp.sure >= 1 AND mp.d_type = 1 AND ISNULL(ms.sure,0)<1
+WHERE mp.sure >= 1 AND mp.d_type = 1 AND NOT EXISTS(SELECT 1 FROM dbo.u_msell ms (NOLOCK) WHERE ms.cz_id = mp.id AND ms.sure >= 1)
 AND mp.sure_date BETWEEN @filter_begdate AND @filter_enddate AND ISNULL(mp.ov_sure, 0) = 0;  
 
 INSERT INTO #temp_kczy(id,code,d_type,set_depotid,depot_id,sure_name,sure_date,clothing_id,nums)
-SELECT  s.id,s.code,'跨区调拨发货' d_type,s.setdepot_id,s.depot_id,s.sure_name,CAST(s.sure_date AS DATE) AS sure_date,ssub.clothing_id,(ISNULL(qsub.nums,0) - ISNULL(ssub.nums,0)) AS nums
+SELECT  s.id,s.code,'跨区调拨发货' d_type,s.setdepot_id,s.depot_id,s.sure_name,CAST(s.sure_date AS DATE) AS sure_date,qsub.clothing_id,(ISNULL(qsub.nums,0) - ISNULL(ssub.nums,0)) AS nums
 FROM dbo.u_msell s (NOLOCK)
-        INNER JOIN dbo.u_msellsub ssub (NOLOCK) ON s.id = ssub.code
         INNER JOIN #dpt dpt ON s.setdepot_id = dpt.id
         INNER JOIN dbo.u_moveplan q (NOLOCK) ON s.cz_id = q.id
-        INNER JOIN dbo.u_moveplansub qsub (NOLOCK) ON q.id = qsub.code AND ssub.clothing_id = qsub.clothing_id
-WHERE s.sure >= 1 AND ISNULL(q.ov_sure, 0) = 0 AND s.sure_date BETWEEN @filter_begdate AND @filter_enddate 
+        INNER JOIN dbo.u_moveplansub qsub (NOLOCK) ON q.id = qsub.code
+        LEFT JOIN (SELECT a.cz_id,b.clothing_id,SUM(b.nums) AS nums
+                   FROM dbo.u_msell a (NOLOCK)
+                   INNER JOIN dbo.u_msellsub b (NOLOCK) ON a.id = b.code
+                   WHERE a.sure >= 1
+                   GROUP BY a.cz_id,b.clothing_id) ssub ON q.id = ssub.cz_id AND qsub.clothing_id = ssub.clothing_id
+WHERE s.sure >= 1 AND s.id = (SELECT MAX(t.id) FROM dbo.u_msell t (NOLOCK) WHERE t.cz_id = q.id AND t.sure >= 1)
+AND ISNULL(q.ov_sure, 0) = 0 AND s.sure_date BETWEEN @filter_begdate AND @filter_enddate 
 
 --1、配货单已审、已登、未结案、未发货
 --2、发货单未生成、已生成未审核登账
@@ -90,20 +97,24 @@ SELECT  q.id,q.code,'配货单' d_type,q.setdepot_id,q.depot_id,q.sure_name,CAST
 FROM dbo.u_quota q (NOLOCK)
 INNER JOIN dbo.u_quotasub qsub (NOLOCK) ON q.id = qsub.code
 INNER JOIN #dpt dpt ON q.setdepot_id = dpt.id
-LEFT OUTER JOIN dbo.u_sell s (NOLOCK) ON q.id = s.cz_id
-WHERE q.sure >= 1 AND ISNULL(s.sure,0)<1
+WHERE q.sure >= 1 AND NOT EXISTS(SELECT 1 FROM dbo.u_sell s (NOLOCK) WHERE s.cz_id = q.id AND s.sure >= 1)
 AND ISNULL(q.ov_sure, 0) = 0 AND q.sure_date BETWEEN @filter_begdate AND @filter_enddate
 
 --1、发货单已审核登账,
 --2、配货单未结案,显示差异数量
 INSERT INTO #temp_kczy(id,code,d_type,set_depotid,depot_id,sure_name,sure_date,clothing_id,nums)
-SELECT  s.id,s.code,'发货单' d_type,s.setdepot_id,s.depot_id,s.sure_name,CAST(s.sure_date AS DATE) AS sure_date,ssub.clothing_id,(ISNULL(qsub.nums,0) - ISNULL(ssub.nums,0)) AS nums
+SELECT  s.id,s.code,'发货单' d_type,s.setdepot_id,s.depot_id,s.sure_name,CAST(s.sure_date AS DATE) AS sure_date,qsub.clothing_id,(ISNULL(qsub.nums,0) - ISNULL(ssub.nums,0)) AS nums
 FROM dbo.u_sell s (NOLOCK)
-        INNER JOIN dbo.u_sellsub ssub (NOLOCK) ON s.id = ssub.code
         INNER JOIN #dpt dpt ON s.setdepot_id = dpt.id
         INNER JOIN dbo.u_quota q (NOLOCK) ON s.cz_id = q.id
-        INNER JOIN dbo.u_quotasub qsub (NOLOCK) ON q.id = qsub.code AND ssub.clothing_id = qsub.clothing_id
-WHERE s.sure >= 1 AND ISNULL(q.ov_sure, 0) = 0 AND s.sure_date BETWEEN @filter_begdate AND @filter_enddate 
+        INNER JOIN dbo.u_quotasub qsub (NOLOCK) ON q.id = qsub.code
+        LEFT JOIN (SELECT a.cz_id,b.clothing_id,SUM(b.nums) AS nums
+                   FROM dbo.u_sell a (NOLOCK)
+                   INNER JOIN dbo.u_sellsub b (NOLOCK) ON a.id = b.code
+                   WHERE a.sure >= 1
+                   GROUP BY a.cz_id,b.clothing_id) ssub ON q.id = ssub.cz_id AND qsub.clothing_id = ssub.clothing_id
+WHERE s.sure >= 1 AND s.id = (SELECT MAX(t.id) FROM dbo.u_sell t (NOLOCK) WHERE t.cz_id = q.id AND t.sure >= 1)
+AND ISNULL(q.ov_sure, 0) = 0 AND s.sure_date BETWEEN @filter_begdate AND @filter_enddate 
 
 SELECT  kczy.code,setdpt.depotid setdepotid,setdpt.s_name setdepotname,dpt.depotid,dpt.s_name depotname,kczy.d_type,
 		kczy.sure_name,kczy.sure_date,s.styleid,s.s_name stylename,cl.colorid,cl.colorname,sz.sizeid,sz.sizename,
