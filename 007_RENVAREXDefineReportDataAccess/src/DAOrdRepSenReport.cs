@@ -18,21 +18,21 @@ namespace RENVAREX.DefineReport.DataAccess
         public DbArray GetIndentTableSize(DbReport db, string indent_temp, string indent_sell, string indent_stock)
         {
             StringBuilder pSql = new StringBuilder();
-            pSql.AppendFormat(@"SELECT B.size_id FROM (
+            pSql.AppendFormat(@"SELECT A.sizeid FROM (
                                    SELECT DISTINCT '订补货' AS btype, B.sizeid AS sizeid FROM {0} AS A
                                    INNER JOIN dbo.b_size B ON A.size_id = B.id
                                    UNION
-                                   SELECT DISTINCT '发货' AS btype, B.size_id AS sizeid FROM {1} AS A
+                                   SELECT DISTINCT '发货' AS btype, B.sizeid AS sizeid FROM {1} AS A
                                    INNER JOIN dbo.b_size B ON A.size_id = B.id
                                    UNION
                                    SELECT DISTINCT '未发' AS btype, C.sizeid AS sizeid FROM {0} AS A
                                    LEFT JOIN {1} AS B ON A.style_id = B.style_id AND A.color_id = B.color_id AND A.size_id = B.size_id
-                                   INNER JOIN dbo.b_size C ON A.size_id = B.id
+                                   INNER JOIN dbo.b_size C ON A.size_id = C.id
                                    UNION
-                                   SELECT DISTINCT '库存' AS btype, B.size_id AS sizeid FROM {2} AS A
-                                   INNER JOIN dbo.b_size C ON A.size_id = B.id
+                                   SELECT DISTINCT '库存' AS btype, C.sizeid AS sizeid FROM {2} AS A
+                                   INNER JOIN dbo.b_size C ON A.size_id = C.id
                                ) AS A
-                               GROUP BY B.sizeid"
+                               GROUP BY A.sizeid"
                                 , indent_temp
                                 , indent_sell
                                 , indent_stock
@@ -54,14 +54,14 @@ namespace RENVAREX.DefineReport.DataAccess
 
             // The inner UNION tags each row with its source kind. UNION drops identical rows, so
             // the tag column keeps otherwise equal rows from different sources apart.
-            pSql.AppendFormat(@"SELECT a.styleid ,a.colorid,b.sizeid,SUM(a.nums) AS nums,SUM(a.nums * a.j_price) AS jsums,SUM(a.nums * a.x_price) AS xsums,SUM(a.nums * a.s_price) AS sums FROM (SELECT DISTINCT '订补货' AS btype, b.styleid ,b.colorid,b.sizeid,SUM(b.nums) AS nums,SUM(b.nums * b.j_price) AS jsums,SUM(b.nums * b.x_price) AS xsums,SUM(b.nums * b.s_price) AS ssums FROM {0} AS A
+            pSql.AppendFormat(@"SELECT B.styleid ,C.colorid,D.sizeid,SUM(A.nums) AS nums,SUM(A.jsums) AS jsums,SUM(A.xsums) AS xsums,SUM(A.ssums) AS sums FROM (SELECT DISTINCT '订补货' AS btype, A.style_id ,A.color_id,A.size_id,SUM(A.nums) AS nums,SUM(A.nums * A.j_price) AS jsums,SUM(A.nums * A.x_price) AS xsums,SUM(A.nums * A.s_price) AS ssums FROM {0} AS A GROUP BY A.style_id, A.color_id, A.size_id
                                  UNION
-                                 SELECT DISTINCT '发货' AS btype, b.styleid ,b.colorid,b.sizeid,SUM(b.nums) AS nums,SUM(b.nums * b.j_price) AS jsums,SUM(b.nums * b.x_price) AS xsums,SUM(b.nums * b.s_price) AS ssums FROM {1} AS A
+                                 SELECT DISTINCT '发货' AS btype, A.style_id ,A.color_id,A.size_id,SUM(A.nums) AS nums,SUM(A.nums * A.j_price) AS jsums,SUM(A.nums * A.x_price) AS xsums,SUM(A.nums * A.s_price) AS ssums FROM {1} AS A GROUP BY A.style_id, A.color_id, A.size_id
                                  UNION
-                                 SELECT DISTINCT '未发' AS btype, b.styleid ,b.colorid,b.sizeid,SUM(b.nums) AS nums,SUM(b.nums * b.j_price) AS jsums,SUM(b.nums * b.x_price) AS xsums,SUM(b.nums * b.s_price) AS ssums FROM {0} AS A
-                                 LEFT JOIN {1} AS B ON A.style_id = B.style_id AND A.color_id = B.color_id AND A.size_id = B.size_id
+                                 SELECT DISTINCT '未发' AS btype, A.style_id ,A.color_id,A.size_id,SUM(A.nums) AS nums,SUM(A.nums * A.j_price) AS jsums,SUM(A.nums * A.x_price) AS xsums,SUM(A.nums * A.s_price) AS ssums FROM {0} AS A
+                                 LEFT JOIN {1} AS B ON A.style_id = B.style_id AND A.color_id = B.color_id AND A.size_id = B.size_id WHERE B.size_id IS NULL GROUP BY A.style_id, A.color_id, A.size_id
                                  UNION
-                                 SELECT DISTINCT '库存' AS btype, b.styleid ,b.colorid,b.sizeid,SUM(b.nums) AS nums,SUM(b.nums * b.j_price) AS jsums,SUM(b.nums * b.x_price) AS xsums,SUM(b.nums * b.s_price) AS ssums FROM {2} AS A
+                                 SELECT DISTINCT '库存' AS btype, A.style_id ,A.color_id,A.size_id,SUM(A.nums) AS nums,SUM(A.nums * A.j_price) AS jsums,SUM(A.nums * A.x_price) AS xsums,SUM(A.nums * A.s_price) AS ssums FROM {2} AS A GROUP BY A.style_id, A.color_id, A.size_id
                                  ) AS A
                                  INNER JOIN dbo.b_style B ON A.style_id = B.id
                                  INNER JOIN dbo.b_color C ON A.color_id = C.id
