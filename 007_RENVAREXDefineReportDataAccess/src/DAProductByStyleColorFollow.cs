@@ -599,8 +599,8 @@ order by c.styleid,d.colorid;");
 					  a.clothing_id,
 					  a.plannums,a.makenums,a.planskednums,a.indepotplannums,a.indepotnums,a.outdepotplannums,a.outdepotnums,
 					  b.makeovsurenums ,c.planovsurenums,
-					  isnull(a.plannums-c.planovsurenums+a.indepotnums,0) as newplannums,
-					  isnull(a.makenums-b.makeovsurenums+a.indepotnums,0) as newmakenums
+					  isnull(a.plannums-isnull(c.planovsurenums,0)+a.indepotnums,0) as newplannums,
+					  isnull(a.makenums-isnull(b.makeovsurenums,0)+a.indepotnums,0) as newmakenums
 					  into #jhhzsub
 					  from #jhhz a 
 					  left join #makeovsure b on a.clothing_id=b.clothing_id

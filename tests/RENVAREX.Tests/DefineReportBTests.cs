@@ -516,6 +516,8 @@ namespace RENVAREX.Tests
             Assert.Equal("2026-11-01", (string)r.Parameters(0)["filter_begdate"]);
             Assert.Equal("select * from " + Into(r.Sql(0)), r.Data);
             Assert.Contains("colorid", Fields(r));
+            Reply sku = Host.Run("report.define.productbystylereport.get", "filter_begdate=2026-11-01", "filter_enddate=2026-11-30", "filter_dtype=按货号汇总", "--query");
+            Assert.Contains("isnull(a.plannums-isnull(c.planovsurenums,0)+a.indepotnums,0)", sku.AllSql);
         }
 
         [Fact]
