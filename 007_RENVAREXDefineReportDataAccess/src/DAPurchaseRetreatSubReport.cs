@@ -83,11 +83,11 @@ select a.id
       ,f.styleid
       ,c.id
       ,f.st_xl
-      ,b.nums nums
+      ,SUM(b.nums) nums
       ,MAX(f.x_price) x_price
       ,MAX(b.s_price) s_price
-      ,ISNULL(b.nums, 0) * ISNULL(MAX(b.s_price), 0) AS spsums
-      ,ISNULL(b.nums, 0) * ISNULL(MAX(f.x_price), 0) AS xpsums
+      ,SUM(ISNULL(b.nums, 0) * ISNULL(b.s_price, 0)) AS spsums
+      ,SUM(ISNULL(b.nums, 0)) * ISNULL(MAX(f.x_price), 0) AS xpsums
 from u_indepot a (NOLOCK)
 ,u_indepotsub b (NOLOCK)
 ,b_clothing c (NOLOCK)
@@ -104,7 +104,7 @@ AND a.supplier_id = e.id
 AND b.clothing_id = c.id
 AND c.style_id = f.id
 AND a.set_date BETWEEN @begdate AND @enddate
-GROUP BY a.id,b.nums,d.s_name,a.set_date,a.code,e.s_name,f.styleid,c.id,f.st_xl
+GROUP BY a.id,d.s_name,a.set_date,a.code,e.s_name,f.styleid,c.id,f.st_xl
 
 --退厂单
 INSERT  INTO #table
@@ -134,11 +134,11 @@ select
     , f.styleid
     , c.id
     , f.st_xl
-    , -1 * b.nums nums
+    , -1 * SUM(b.nums) nums
     , MAX(f.x_price) x_price
     , MAX(b.s_price) s_price
-    , -1 * (ISNULL(b.nums, 0)) * ISNULL(MAX(b.s_price), 0) spsums
-    , -1 * (ISNULL(b.nums, 0)) * ISNULL(MAX(f.x_price), 0) xpsums
+    , -1 * SUM(ISNULL(b.nums, 0) * ISNULL(b.s_price, 0)) spsums
+    , -1 * SUM(ISNULL(b.nums, 0)) * ISNULL(MAX(f.x_price), 0) xpsums
 from u_outdepot a (NOLOCK)
 ,u_outdepotsub b (NOLOCK)
 ,b_clothing c (NOLOCK)
@@ -151,7 +151,7 @@ where a.id = b.code and c.id = b.clothing_id and a.depot_id = d.id
 and a.supplier_id = e.id and c.style_id = f.id 
 AND a.depot_id = dpt.id AND a.supplier_id = supp.id
 AND a.set_date BETWEEN @begdate AND @enddate
-GROUP BY a.id,b.nums,d.s_name,a.set_date,a.code,e.s_name,f.styleid,c.id,f.st_xl;";
+GROUP BY a.id,d.s_name,a.set_date,a.code,e.s_name,f.styleid,c.id,f.st_xl;";
 
             #endregion
 

@@ -525,6 +525,7 @@ namespace RENVAREX.Tests
         {
             Reply r = Host.Run("report.define.purchaseretreatsub.get", "filter_begdate=2026-11-01", "filter_enddate=2026-11-30", "--query");
             ReadsTheDates(r, "a.set_date BETWEEN @begdate AND @enddate", "begdate");
+            Assert.DoesNotContain("GROUP BY a.id,b.nums", r.AllSql);
         }
 
         [Fact]
