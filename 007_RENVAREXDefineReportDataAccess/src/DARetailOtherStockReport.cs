@@ -46,14 +46,15 @@ namespace RENVAREX.DefineReport.DataAccess
         {
             SqlBuilderEntity qs = new SqlBuilderEntity(db);
             // When filter_dtype is non-empty, styles are matched by text on styleid, s_name or
-            // helpid instead of by the user's style rights, and #sty is built from those matches.
+            // helpid within the user's style rights, and #sty keeps only those matches.
             string filter_dtype = param.Get("filter_dtype").Value;
             if (filter_dtype != "")
             {
-                qs.AppendLine(@"select id into #sty from b_style 
+                qs.AddPowerStyle(param);
+                qs.AppendLine(@"delete from #sty where id not in (select id from b_style 
 where styleid like '%' + @dtype + '%'
 or s_name like '%' + @dtype + '%'
-or helpid like '%' + @dtype + '%'");
+or helpid like '%' + @dtype + '%')");
             }
             else
             {
