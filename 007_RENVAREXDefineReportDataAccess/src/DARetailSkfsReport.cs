@@ -857,8 +857,10 @@ EXEC(@Tech_Sql);");
 
             if (parmObject.GetInt32("P1021") > 0 && param.UserType == Cloud.Public.EnumUserType.DepotUser)
             {
+                var xjCol = "CAST(NULL AS NUMERIC(18,6))";
                 foreach (Cloud.Public.DbObject x in skfs)
                 {
+                    if (x.GetString("name") == "现金") xjCol = "[skfs_c现金]";
                     sqlSum = sqlSum + @"
 ,SUM(CASE WHEN ISNULL(a.skfs_id,'') = '" + x.GetString("skfs_id") + @"' AND a.dtype = '收款销售' THEN a.sums END) AS [skfs_x"+x.GetString("name")+@"],
 SUM(CASE WHEN ISNULL(a.skfs_id, '') = '" + x.GetString("skfs_id") + @"' AND a.dtype = '收款日结' THEN a.sums END) AS [skfs_c" + x.GetString("name") + @"],
@@ -1003,7 +1005,7 @@ UPDATE a SET brand_comment = (SELECT TOP 1 comment FROM dbo.u_depotknot_brand AS
 FROM #temp_main AS a
 
 IF OBJECT_ID('tempdb..#a') <> 0 DROP TABLE #a;
-SELECT a.*," + ss + @"
+SELECT a.*" + (ss == "" ? "" : "," + ss) + @"
 INTO #a 
 FROM #temp_main AS a
 
@@ -1052,7 +1054,7 @@ INNER JOIN #frist AS b ON a.dateday = b.dateday AND a.depot_id = b.depot_id
 
 IF OBJECT_ID('tempdb..#leijimoney') <> 0 DROP TABLE #leijimoney;
 SELECT MAX(leijimoney) AS money,a.depot_id,a.dateday,  
-       CONVERT(decimal(18,2),ISNULL((SELECT SUM(ISNULL(leijimoney,0)) + SUM(ISNULL([skfs_c现金],0)) - SUM(ISNULL (st_xj_price,0)) 
+       CONVERT(decimal(18,2),ISNULL((SELECT SUM(ISNULL(leijimoney,0)) + SUM(ISNULL(" + xjCol + @",0)) - SUM(ISNULL (st_xj_price,0)) 
 FROM #a t1 
 WHERE a.depot_id = t1.depot_id
 AND CONVERT(DATETIME,t1.dateday) <= CONVERT(DATETIME,a.dateday)),0))  AS st_leji_price
@@ -1063,7 +1065,7 @@ GROUP BY a.depot_id,a.dateday
 
 
 IF OBJECT_ID('tempdb..#temp_sub1')<>0 drop table #temp_sub1
-SELECT a.st_leji_price,b.*,[skfs_c现金] AS st_ss_xj,CAST(NULL AS numeric(18,2)) st_sj_sums,CAST(NULL AS numeric(18,6)) AS st_sj_cysums
+SELECT a.st_leji_price,b.*," + xjCol + @" AS st_ss_xj,CAST(NULL AS numeric(18,2)) st_sj_sums,CAST(NULL AS numeric(18,6)) AS st_sj_cysums
 INTO #temp_sub1
 FROM #leijimoney AS a 
 INNER JOIN #a AS b ON a.depot_id = b.depot_id AND a.dateday = b.dateday
@@ -1092,8 +1094,10 @@ FROM #temp_sub1");
             }
             else
             {
+                var xjCol = "CAST(NULL AS NUMERIC(18,6))";
                 foreach (Cloud.Public.DbObject x in skfs)
                 {
+                    if (x.GetString("name") == "现金") xjCol = "[skfs_c现金]";
                     sqlSum = sqlSum + @"
 ,SUM(CASE WHEN ISNULL(a.skfs_id,'') = '" + x.GetString("skfs_id") + @"' AND a.dtype = '收款销售' THEN a.sums END) AS [skfs_x" + x.GetString("name") + @"],
 SUM(CASE WHEN ISNULL(a.skfs_id, '') = '" + x.GetString("skfs_id") + @"' AND a.dtype = '收款日结' THEN a.sums END) AS [skfs_c" + x.GetString("name") + @"],
@@ -1235,7 +1239,7 @@ UPDATE a SET brand_comment = (SELECT TOP 1 comment FROM dbo.u_depotknot_brand AS
 FROM #temp_main AS a
 
 IF OBJECT_ID('tempdb..#a') <> 0 DROP TABLE #a;
-SELECT a.*," + ss + @"
+SELECT a.*" + (ss == "" ? "" : "," + ss) + @"
 INTO #a 
 FROM #temp_main AS a
 
@@ -1282,7 +1286,7 @@ INNER JOIN #frist AS b ON a.dateday = b.dateday AND a.depot_id = b.depot_id
 
 IF OBJECT_ID('tempdb..#leijimoney') <> 0 DROP TABLE #leijimoney;
 SELECT MAX(leijimoney) AS money,a.depot_id,a.dateday, 
-       CONVERT(decimal(18,2),ISNULL((SELECT SUM(ISNULL(leijimoney,0)) + SUM(ISNULL([skfs_c现金],0)) - SUM(ISNULL (st_xj_price,0)) 
+       CONVERT(decimal(18,2),ISNULL((SELECT SUM(ISNULL(leijimoney,0)) + SUM(ISNULL(" + xjCol + @",0)) - SUM(ISNULL (st_xj_price,0)) 
 FROM #a t1 
 WHERE a.depot_id = t1.depot_id
 AND CONVERT(DATETIME,t1.dateday) <= CONVERT(DATETIME,a.dateday)),0))  AS st_leji_price
@@ -1292,7 +1296,7 @@ GROUP BY a.depot_id,a.dateday
 
 
 IF OBJECT_ID('tempdb..#temp_sub1')<>0 drop table #temp_sub1
-SELECT a.st_leji_price,b.*,[skfs_c现金] AS st_ss_xj,CAST(NULL AS numeric(18,6)) st_sj_sums,CAST(NULL AS numeric(18,6)) AS st_sj_cysums
+SELECT a.st_leji_price,b.*," + xjCol + @" AS st_ss_xj,CAST(NULL AS numeric(18,6)) st_sj_sums,CAST(NULL AS numeric(18,6)) AS st_sj_cysums
 INTO #temp_sub1
 FROM #leijimoney AS a 
 INNER JOIN #a AS b ON a.depot_id = b.depot_id AND a.dateday = b.dateday

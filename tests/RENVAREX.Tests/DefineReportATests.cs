@@ -520,6 +520,7 @@ namespace RENVAREX.Tests
             Assert.Equal("2026-11-30", P(day, 0, "filter_enddate"));
             Assert.NotEqual(Norm(day), Norm(bill));
             Assert.NotEqual(Fields(day), Fields(bill));
+            Assert.DoesNotContain("[skfs_c现金]", Q("report.define.retailskfs.get", Nov1, Nov30, "filter_attr=日期+店铺+日结单汇总方式").AllSql);
         }
 
         [Fact]
