@@ -78,7 +78,7 @@ namespace RENVAREX.DefineReport.DataAccess
                                                 INNER JOIN dbo.b_clothing clt (NOLOCK) ON rsub.clothing_id = clt.id
                                                 INNER JOIN dbo.b_style s (NOLOCK) ON clt.style_id = s.id
                                         WHERE   r.sure > 0
-                                                AND r.depot_id = @user_id", parms.GetInt32("P1021") + 1, parms.GetInt32("P1021") + 1);
+                                                AND r.depot_id = @user_id ", parms.GetInt32("P1021") + 1, parms.GetInt32("P1021") + 1);
 
                 // Only these three labels add a date range. Any other filter_dtype value gives no
                 // date filter on either query, and the detail query gets no ORDER BY.
@@ -241,7 +241,7 @@ WHERE   r.sure > 0 AND r.depot_id = @user_id";
                                                 INNER JOIN dbo.b_clothing clt (NOLOCK) ON rsub.clothing_id = clt.id
                                                 INNER JOIN dbo.b_style s (NOLOCK) ON clt.style_id = s.id
                                         WHERE   r.sure > 0
-                                                AND r.depot_id = @user_id";
+                                                AND r.depot_id = @user_id ";
 
                if (filter_dtype == "按销售日期")
                {

@@ -535,6 +535,9 @@ namespace RENVAREX.Tests
             Reply emp = Q("report.define.retailsub.subemp.get", Nov1, Nov30, "user.Depot_Id=D3");
             Assert.Equal("D3", P(emp, 1, "user_id"));
             Assert.Equal("2026-11-01", P(emp, 1, "filter_begdate"));
+            Reply late = Q(new { b_depot = new[] { new { paramjson = "{\"P1021\":3}" } } }, "report.define.retailsub.get", Nov1, Nov30, "filter_dtype=x", "user.Depot_Id=D3", "user.UserType=b0069");
+            Assert.Equal("D3", P(late, 1, "depot_id"));
+            Assert.Contains("@user_id IF OBJECT_ID", late.Sql(1));
         }
     }
 }
