@@ -21,6 +21,11 @@ namespace RENVAREX.DefineReport.DataAccess
             var filter_begdate = param.Get("filter_begdate").Value;
             var filter_enddate = param.Get("filter_enddate").Value;
 
+            if (param.Get("exec_step").Value != "01,创建临时表")
+            {
+                CheckTableName(param.Get("exec_temptable").Value);
+            }
+
             if (param.Get("exec_step").Value == "01,创建临时表")
             {
                 //创建临时表并计算净入库
@@ -596,6 +601,14 @@ order by style_st_year,style_st_month,style_st_type,style_st_sex, style_st_pitch
 
             tab.Execute(new { filter_begdate, filter_enddate });
             return tab.TableName;
+        }
+
+        private static void CheckTableName(string name)
+        {
+            if (string.IsNullOrEmpty(name))
+                return;
+            if (!name.All(c => char.IsLetterOrDigit(c) || "_#.@$".IndexOf(c) >= 0))
+                throw new System.ArgumentException("exec_temptable");
         }
     }
 }
