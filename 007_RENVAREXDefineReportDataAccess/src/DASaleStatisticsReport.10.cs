@@ -182,9 +182,9 @@ set @begdate=case when DATEDIFF(day, '{sqlString}' ,DATEADD(DAY,-{pa.GetInt32("P
 	 retailemp,
 	 xscnt,retailnums,retailjsnums,retailxsnums,retailssnums,retailfssnums,retailysnums,zsxjnums,
 	 hzretailssnums,
-	 STR((retailssnums/ hzretailssnums) * 100, 6, 2) + '%' AS jssp,
+	 STR((retailssnums/ NULLIF(hzretailssnums, 0)) * 100, 6, 2) + '%' AS jssp,
 	 hzretailfssnums,
-	 STR((retailfssnums/ hzretailfssnums) * 100, 6, 2) + '%' AS fjssp
+	 STR((retailfssnums/ NULLIF(hzretailfssnums, 0)) * 100, 6, 2) + '%' AS fjssp
 	 INTO @@temptable
 	 from (
 	 select retailemp, xscnt,retailnums,retailjsnums,retailxsnums,retailssnums,retailfssnums,retailysnums,zsxjnums,
@@ -351,9 +351,9 @@ set @begdate=case when DATEDIFF(day, '{sqlString}' ,DATEADD(DAY,-{pa.GetInt32("P
 	 retailemp,
 	 xscnt,retailnums,retailjsnums,retailxsnums,retailssnums,retailfssnums,retailysnums,zsxjnums,
 	 hzretailssnums,
-	 STR((retailssnums/ hzretailssnums) * 100, 6, 2) + '%' AS jssp,
+	 STR((retailssnums/ NULLIF(hzretailssnums, 0)) * 100, 6, 2) + '%' AS jssp,
 	 hzretailfssnums,
-	 STR((retailfssnums/ hzretailfssnums) * 100, 6, 2) + '%' AS fjssp
+	 STR((retailfssnums/ NULLIF(hzretailfssnums, 0)) * 100, 6, 2) + '%' AS fjssp
 	 INTO @@temptable
 	 from (
 	 select retailemp, xscnt,retailnums,retailjsnums,retailxsnums,retailssnums,retailfssnums,retailysnums,zsxjnums,
