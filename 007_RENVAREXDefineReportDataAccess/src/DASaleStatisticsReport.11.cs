@@ -186,9 +186,9 @@ set @begdate=case when DATEDIFF(day, '{0}' ,DATEADD(DAY,-{1},'{2}'))<0 then '{3}
 	 retailemp,
 	 xscnt,retailnums,retailjsnums,retailxsnums,retailssnums,retailfssnums,retailysnums,zsxjnums,
 	 hzretailssnums,
-	 STR((retailssnums/ hzretailssnums) * 100, 6, 2) + '%' AS jssp,
+	 STR((retailssnums/ NULLIF(hzretailssnums, 0)) * 100, 6, 2) + '%' AS jssp,
 	 hzretailfssnums,
-	 STR((retailfssnums/ hzretailfssnums) * 100, 6, 2) + '%' AS fjssp
+	 STR((retailfssnums/ NULLIF(hzretailfssnums, 0)) * 100, 6, 2) + '%' AS fjssp
 	 INTO @@temptable
 	 from (
 	 select depotid,d_name,retailemp, xscnt,retailnums,retailjsnums,retailxsnums,retailssnums,retailfssnums,retailysnums,zsxjnums,
@@ -357,9 +357,9 @@ set @begdate=case when DATEDIFF(day, '{0}' ,DATEADD(DAY,-{1},'{2}'))<0 then '{3}
 	 retailemp,
 	 xscnt,retailnums,retailjsnums,retailxsnums,retailssnums,retailfssnums,retailysnums,zsxjnums,
 	 hzretailssnums,
-	 STR((retailssnums/ hzretailssnums) * 100, 6, 2) + '%' AS jssp,
+	 STR((retailssnums/ NULLIF(hzretailssnums, 0)) * 100, 6, 2) + '%' AS jssp,
 	 hzretailfssnums,
-	 STR((retailfssnums/ hzretailfssnums) * 100, 6, 2) + '%' AS fjssp
+	 STR((retailfssnums/ NULLIF(hzretailfssnums, 0)) * 100, 6, 2) + '%' AS fjssp
 	 INTO @@temptable
 	 from (
 	 select depotid,d_name,retailemp, xscnt,retailnums,retailjsnums,retailxsnums,retailssnums,retailfssnums,retailysnums,zsxjnums,

@@ -175,6 +175,7 @@ namespace RENVAREX.Tests
             Reply kind = Host.Run("report.define.salestatisticsreport.get", "filter_attr=按促销活动+店铺+种类", "--query");
             Assert.Contains("st_type", JArray.Parse(Fields(kind)).Select(f => (string)f["FieldName"]));
             Assert.Contains("/ NULLIF(hzretailssnums, 0)", Host.Run("report.define.salestatisticsreport.get", "filter_attr=按单营业员逗号隔开查询业绩", "--query").AllSql);
+            Assert.Contains("/ NULLIF(hzretailssnums, 0)", Host.Run("report.define.salestatisticsreport.get", "filter_attr=按店+按单营业员逗号隔开", "--query").AllSql);
         }
 
         [Fact]
