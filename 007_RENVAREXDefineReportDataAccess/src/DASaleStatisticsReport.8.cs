@@ -67,7 +67,7 @@ IF OBJECT_ID('tempdb..#tempxstj') <> 0
                                         AND clt.style_id = sty.id
                                           {8}
                                        AND r.sure > 0
-                                        AND r.sure_date BETWEEN DATEADD(DAY, -{9},'{10}') AND '{11}';
+                                        AND r.sure_date BETWEEN @begdate AND '{11}';
 
                 SELECT  ROW_NUMBER() OVER ( ORDER BY s.st_bd ) AS xuhao ,
                                         s.st_bd ,
@@ -320,7 +320,7 @@ IF OBJECT_ID('tempdb..#tempxstj') <> 0
                     {
                         if (dblist_size[i]["sizename"].ToString() != "")
                         {
-                            builder_detail.Sql.Append(@" sum(case sz.sizename when '").Append(EscapeSqlValue(dblist_size[i]["sizename"].ToString()))
+                            builder_detail.Sql.Append(@" sum(case sz.sizeid when '").Append(EscapeSqlValue(dblist_size[i]["sizename"].ToString()))
                                                   .Append(@"' then xstj.nums else null end) as '")
                                                   .Append(EscapeSqlValue(dblist_size[i]["sizename"].ToString()))
                                                   .Append(@"',")
@@ -457,7 +457,7 @@ IF OBJECT_ID('tempdb..#tempxstj') <> 0
                     {
                         if (dblist[i]["sizename"].ToString() != "")
                         {
-                            builder_detail.Sql.Append(@" sum(case sz.sizename when '").Append(EscapeSqlValue(dblist[i]["sizename"].ToString()))
+                            builder_detail.Sql.Append(@" sum(case sz.sizeid when '").Append(EscapeSqlValue(dblist[i]["sizename"].ToString()))
                                                   .Append(@"' then xstj.nums else null end) as '")
                                                   .Append(EscapeSqlValue(dblist[i]["sizename"].ToString()))
                                                   .Append(@"',")

@@ -121,7 +121,7 @@ LEFT JOIN vip_user vip (NOLOCK) ON vip.id = r.vipuser_id
                     {
                         if (((DbObject)arylist22[j])["sizename"].ToString() != "")
                         {
-                            sb.Sql.Append(" sum(case sz.sizename when '").Append(EscapeSqlLiteral(((DbObject)arylist22[j])["sizename"].ToString())).Append("' then xstj.nums else null end) as '").Append(EscapeSqlLiteral(((DbObject)arylist22[j])["sizename"].ToString())).Append("',").AppendLine(" ");
+                            sb.Sql.Append(" sum(case sz.sizeid when '").Append(EscapeSqlLiteral(((DbObject)arylist22[j])["sizename"].ToString())).Append("' then xstj.nums else null end) as '").Append(EscapeSqlLiteral(((DbObject)arylist22[j])["sizename"].ToString())).Append("',").AppendLine(" ");
                         }
                     }
                 }
@@ -270,7 +270,7 @@ LEFT JOIN vip_user vip (NOLOCK) ON vip.id = r.vipuser_id
                     {
                         if (((DbObject)arylist22[j])["sizename"].ToString() != "")
                         {
-                            sb.Sql.Append(" sum(case sz.sizename when '").Append(EscapeSqlLiteral(((DbObject)arylist22[j])["sizename"].ToString())).Append("' then xstj.nums else null end) as '").Append(EscapeSqlLiteral(((DbObject)arylist22[j])["sizename"].ToString())).Append("',").AppendLine(" ");
+                            sb.Sql.Append(" sum(case sz.sizeid when '").Append(EscapeSqlLiteral(((DbObject)arylist22[j])["sizename"].ToString())).Append("' then xstj.nums else null end) as '").Append(EscapeSqlLiteral(((DbObject)arylist22[j])["sizename"].ToString())).Append("',").AppendLine(" ");
                         }
                     }
                 }

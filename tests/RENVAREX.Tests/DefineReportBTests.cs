@@ -179,6 +179,18 @@ namespace RENVAREX.Tests
         }
 
         [Fact]
+        public void SaleStatisticsPivotsTheSizeIdsAndKeepsTheWindowWithinTheDates()
+        {
+            var sizes = new System.Collections.Generic.Dictionary<string, object> { ["view_user_style"] = new[] { new { sizename = "S01", showorder = 1 } } };
+            Reply sku = Host.Run(sizes, "report.define.salestatisticsreport.get", "filter_begdate=2026-11-01", "filter_enddate=2026-11-30", "filter_attr=按SKU汇总", "--query");
+            Assert.Contains("sum(case sz.sizeid when 'S01' then xstj.nums", sku.AllSql);
+
+            var window = new System.Collections.Generic.Dictionary<string, object> { ["b_depot"] = new[] { new { paramjson = "{\"P1021\":3}" } } };
+            Reply bd = Host.Run(window, "report.define.salestatisticsreport.get", "filter_begdate=2026-11-01", "filter_enddate=2026-11-30", "filter_attr=按款式波段汇总", "user.UserType=Staff", "user.Depot_Id=D1", "--query");
+            Assert.Equal(2, Regex.Matches(bd.AllSql, "r.sure_date BETWEEN @begdate AND '2026-11-30'").Count);
+        }
+
+        [Fact]
         public void SalesRatioFillsTheTableTheReportReads()
         {
             Reply r = Host.Run("report.define.salesratio.get", "--query");
