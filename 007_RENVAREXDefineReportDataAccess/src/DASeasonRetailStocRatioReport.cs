@@ -150,7 +150,7 @@ inner join b_clothing b on b.id = a.clothing_id
 inner join b_depot c on c.id = a.depot_id
 inner join #sty t1 on t1.id = b.style_id
 inner join #dpt t2 on t2.id = a.depot_id
-where c.d_type < 12 and isnull(a.k_num,0)<>0  
+where c.d_type > 1 and c.d_type < 12 and isnull(a.k_num,0)<>0  
 group by a.clothing_id,b.style_id,b.color_id,b.size_id
 
 --（仓库）在途库存
@@ -159,6 +159,7 @@ select a.clothing_id,b.style_id,b.color_id,b.size_id,sum(a.nums) as zt_nums
 from dbo.view_stock_transport a,dbo.b_clothing b (nolock)
 where a.clothing_id= b.id 
 	and exists(select 1 from #dpt t1 where a.depot_id=t1.id)
+	and exists(select 1 from b_depot c where a.depot_id=c.id and c.d_type > 1)
 	and exists(select 1 from #sty t2 where b.style_id=t2.id)
 	and a.sure_date <=@filter_enddate
 	and (a.get_sure=0 or a.getsure_date > @filter_enddate)
