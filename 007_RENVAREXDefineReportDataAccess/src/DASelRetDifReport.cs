@@ -140,7 +140,7 @@ WHERE {strBillFilter} {strCyFilter};");
                 sqlbuilder.Sql.AppendLine($@"
 --退货收货差异
 INSERT INTO #temp_cytable(id,code,cycode,setdepot_id,depot_id,d_type,style_id,color_id,size_id,set_nums,set_amts,ret_nums,ret_amts,cynums,cyamts)
-SELECT a.id,a.code,c.code,a.setdepot_id,a.depot_id,'退货收货' AS d_type,e.style_id,e.color_id,e.size_id,b.nums AS set_nums,(b.nums*b.s_price) AS set_amts,d.nums AS ret_nums,(d.nums*d.s_price) AS ret_amts,ISNULL(d.nums,0)-ISNULL(d.nums,0) AS cynums,ISNULL(d.nums*d.s_price,0)-ISNULL(d.nums*d.s_price,0) AS cyamts
+SELECT a.id,a.code,c.code,a.setdepot_id,a.depot_id,'退货收货' AS d_type,e.style_id,e.color_id,e.size_id,b.nums AS set_nums,(b.nums*b.s_price) AS set_amts,d.nums AS ret_nums,(d.nums*d.s_price) AS ret_amts,ISNULL(b.nums,0)-ISNULL(d.nums,0) AS cynums,ISNULL(b.nums*b.s_price,0)-ISNULL(d.nums*d.s_price,0) AS cyamts
 FROM dbo.u_outindent a
 INNER JOIN dbo.u_outindentsub b ON a.id = b.code
 LEFT OUTER JOIN dbo.u_sell c ON a.id = c.cybill_id
@@ -159,7 +159,7 @@ WHERE 1 = 1 {strBillFilter1} {strCyFilter};");
                 sqlbuilder.Sql.AppendLine($@"
 --退货发货差异
 INSERT INTO #temp_cytable(id,code,cycode,setdepot_id,depot_id,d_type,style_id,color_id,size_id,set_nums,set_amts,ret_nums,ret_amts,cynums,cyamts)
-SELECT a.id,a.code,c.code,a.setdepot_id,a.depot_id,'退货发货' AS d_type,e.style_id,e.color_id,e.size_id,b.nums AS set_nums,(b.nums*b.s_price) AS set_amts,d.nums AS ret_nums,(d.nums*d.s_price) AS ret_amts,ISNULL(d.nums,0)-ISNULL(d.nums,0) AS cynums,ISNULL(d.nums*d.s_price,0)-ISNULL(d.nums*d.s_price,0) AS cyamts
+SELECT a.id,a.code,c.code,a.setdepot_id,a.depot_id,'退货发货' AS d_type,e.style_id,e.color_id,e.size_id,b.nums AS set_nums,(b.nums*b.s_price) AS set_amts,d.nums AS ret_nums,(d.nums*d.s_price) AS ret_amts,ISNULL(b.nums,0)-ISNULL(d.nums,0) AS cynums,ISNULL(b.nums*b.s_price,0)-ISNULL(d.nums*d.s_price,0) AS cyamts
 FROM dbo.u_outindentset a
 INNER JOIN dbo.u_outindentsetsub b ON a.id = b.code
 LEFT OUTER JOIN dbo.u_outindent c ON a.id = c.cz_id

@@ -223,6 +223,7 @@ namespace RENVAREX.Tests
             Reply r = Host.Run("report.define.selretdif.get", "filter_begdate=2026-11-01", "filter_enddate=2026-11-30", "filter_sf=True", "--query");
             ReadsTheDates(r, "a.getsure_date BETWEEN @filter_begdate AND @filter_enddate");
             Assert.DoesNotContain("getsure_date", Host.Run("report.define.selretdif.get", "--query").AllSql);
+            Assert.DoesNotContain("ISNULL(d.nums,0)-ISNULL(d.nums,0)", Host.Run("report.define.selretdif.get", "filter_thsf=True", "filter_thff=True", "--query").AllSql);
         }
 
         [Fact]
