@@ -165,7 +165,7 @@ WHERE a.dtype='本期已回款' AND name='合计';");
 
 
             // Cost rows are computed per store as quantity times planned (h_cost) or actual
-            // (j_cost) style cost; they have no date or store filter.
+            // (j_cost) style cost over confirmed retail in the period; they have no store filter.
             t.AppendLine(@"--本期成本金额(计划成本)
 INSERT INTO #temp" + p.UserId + @"(type_number,dtype,depot_id,name,sums)
 SELECT 1007 as type_number,'本期成本金额' AS dtype,a.depot_id,'计划成本',SUM(b.nums*d.h_cost) AS hpsums
@@ -173,6 +173,7 @@ FROM dbo.u_retail a (NOLOCK)
 INNER JOIN dbo.u_retailsub b (NOLOCK) ON a.id=b.code
 INNER JOIN dbo.b_clothing c (NOLOCK) ON b.clothing_id=c.id
 INNER JOIN dbo.b_style d (NOLOCK) ON c.style_id=d.id
+WHERE a.sure_date BETWEEN @filter_begdate AND @filter_enddate AND isnull(a.sure,0)>=1
 GROUP BY a.depot_id
 
 INSERT INTO #temp" + p.UserId + @"(type_number,dtype,depot_id,name,sums)
@@ -181,6 +182,7 @@ FROM dbo.u_retail a (NOLOCK)
 INNER JOIN dbo.u_retailsub b (NOLOCK) ON a.id=b.code
 INNER JOIN dbo.b_clothing c (NOLOCK) ON b.clothing_id=c.id
 INNER JOIN dbo.b_style d (NOLOCK) ON c.style_id=d.id
+WHERE a.sure_date BETWEEN @filter_begdate AND @filter_enddate AND isnull(a.sure,0)>=1
 GROUP BY a.depot_id;
 
 --本期毛利--计划成本毛利
@@ -227,7 +229,7 @@ INSERT INTO #temp" + p.UserId + @"(type_number,dtype,depot_id,name,sums)
 SELECT 1013 as type_number,'本期费用' AS dtype,a.depot_id,b.st_km_name AS name,b.yssums
 FROM dbo.u_certdpt a (NOLOCK)
 INNER JOIN dbo.u_certsub b (NOLOCK) ON a.id=b.code
-WHERE d_type=1 AND a.sure_date BETWEEN @filter_begdate AND @filter_enddate
+WHERE d_type=1 AND a.sure_date BETWEEN @filter_begdate AND @filter_enddate AND isnull(a.sure,0)>=1
 
 --本期费用小计
 INSERT INTO #temp" + p.UserId + @"(type_number,dtype,depot_id,name,sums)
@@ -237,8 +239,8 @@ WHERE dtype='本期费用'
 GROUP BY depot_id;");
 
             // Net profit is period sales minus cost minus expenses, e.g. 10000 - 6000 - 1500 =
-            // 2500; because the joins are LEFT JOINs, a store with any of the three missing gets
-            // NULL.
+            // 2500; because the joins are LEFT JOINs, a store with no sales or cost gets NULL,
+            // while missing expenses count as zero.
             t.AppendLine(@"--本期净利
 WITH sub1 AS 
 (
@@ -253,7 +255,7 @@ FROM #temp" + p.UserId + @" a
 WHERE a.dtype='本期费用' AND a.name='合计'
 )
 INSERT INTO #temp" + p.UserId + @"(type_number,dtype,depot_id,name,sums)
-SELECT 1015 as type_number,'本期净利' AS dtype,a.id AS depot_id,'计划成本',b.bq_retail_sums-c.sums-d.sums AS bq_jh_profit
+SELECT 1015 as type_number,'本期净利' AS dtype,a.id AS depot_id,'计划成本',b.bq_retail_sums-c.sums-ISNULL(d.sums,0) AS bq_jh_profit
 FROM #dpt a
 LEFT JOIN #bq_retail" + p.UserId + @" b ON a.id=b.depot_id  
 LEFT JOIN sub1 c ON c.depot_id= a.id
@@ -273,7 +275,7 @@ FROM #temp" + p.UserId + @" a
 WHERE a.dtype='本期费用' AND a.name='合计'
 )
 INSERT INTO #temp" + p.UserId + @"(type_number,dtype,depot_id,name,sums)
-SELECT 1016 as type_number,'本期净利' AS dtype,a.id AS depot_id,'实际成本',b.bq_retail_sums-c.sums-d.sums AS bq_jh_profit
+SELECT 1016 as type_number,'本期净利' AS dtype,a.id AS depot_id,'实际成本',b.bq_retail_sums-c.sums-ISNULL(d.sums,0) AS bq_jh_profit
 FROM #dpt a
 LEFT JOIN #bq_retail" + p.UserId + @" b ON a.id=b.depot_id  
 LEFT JOIN sub1 c ON c.depot_id= a.id

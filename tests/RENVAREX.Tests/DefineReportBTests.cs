@@ -233,6 +233,8 @@ namespace RENVAREX.Tests
             Assert.Equal(0, r.Exit);
             Assert.Equal("2026-11-01", (string)r.Parameters(0)["filter_begdate"]);
             Assert.Contains("a.sure_date<@filter_begdate", r.Sql(0));
+            Assert.Equal(2, Regex.Matches(r.Sql(0), @"ON c\.style_id=d\.id\s+WHERE a\.sure_date BETWEEN @filter_begdate AND @filter_enddate").Count);
+            Assert.Equal(2, Regex.Matches(r.Sql(0), @"c\.sums-ISNULL\(d\.sums,0\)").Count);
             Assert.Equal("from " + Into(r.Sql(0)) + " as tb", r.Data);
         }
 
