@@ -135,18 +135,18 @@ ORDER BY MAX(sz.showorder)";
                 //不显示无库存的款号
                 if (param.Get("filter_less").ToBool())
                 {
-                    // Only styles with at least one movement where io_type times nums is below
-                    // zero, up to the chosen date, are kept in #Temp_sty; styles with no such row
-                    // drop out of the report.
+                    // Only styles whose summed io_type times nums, up to the chosen date, is below
+                    // zero are kept in #Temp_sty; other styles drop out of the report.
                     Sb.Sql.AppendLine(@" IF OBJECT_ID('tempdb..#Temp_sty') <> 0 DROP TABLE #Temp_sty;
 SELECT clt.style_id 
 into #Temp_sty
 FROM dbo.b_stock_records sk
 inner join dbo.b_clothing clt (NOLOCK) on sk.clothing_id = clt.id
-WHERE sk.byjxc = 1 and sk.depot_id = @depot_Id and ISNULL(sk.io_type * sk.nums,0)<0 and  cast(sk.sure_date as DATE) <= cast(@filter_date
+WHERE sk.byjxc = 1 and sk.depot_id = @depot_Id and  cast(sk.sure_date as DATE) <= cast(@filter_date
 as DATE) and exists ( select 1 from #sty tempsty where tempsty.id = clt.style_id )
 group by 
-clt.style_id;");
+clt.style_id
+having SUM(ISNULL(sk.io_type * sk.nums,0))<0;");
                 }
 
                 //查询条件处理

@@ -322,6 +322,7 @@ namespace RENVAREX.Tests
             Assert.Contains("\"FieldName\":\"S\"", sized);
             Assert.DoesNotContain("\"FieldName\":\"M\"", sized);
             Assert.Contains("\"FieldName\":\"colorname\"", sized);
+            Assert.Contains("having SUM(ISNULL(sk.io_type * sk.nums,0))<0", Host.Run("report.define.stocktwo.get", "filter_enddate=2026-11-30", "filter_zdrq=True", "filter_less=True", "--query").AllSql);
         }
 
         [Fact]
