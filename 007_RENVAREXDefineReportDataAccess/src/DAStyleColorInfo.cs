@@ -32,8 +32,8 @@ namespace RENVAREX.DefineReport.DataAccess
             // CASE returns NULL for any state mix it does not list. The first UPDATE counts
             // colours and sizes over every SKU of the style, not only the colours listed, so a
             // style with 3 colours and 5 sizes shows 3 and 5 on each of its rows. The size list
-            // UPDATE joins on style_id only, so each row receives whichever colour's list SQL
-            // Server applies for that style, not necessarily its own colour.
+            // UPDATE matches each row on style and colour code, so each row receives its own
+            // colour's list.
             auto.Append($@"
 IF OBJECT_ID('tempdb..{maintable}' ) <> 0 DROP TABLE {maintable};
 
@@ -210,7 +210,8 @@ FROM (
     FROM view_b_clothing main
     GROUP BY main.style_id,main.color_id
 ) AS main
-WHERE main.style_id = {maintable}.style_id;");
+WHERE main.style_id = {maintable}.style_id
+  AND EXISTS(SELECT 1 FROM view_b_color color WHERE color.id = main.color_id AND color.colorid = {maintable}.color_code);");
             // The date filters are passed, but the SQL above never reads them, so the table always
             // covers every permitted style regardless of the date range.
             auto.Execute(new { filter_begdate = param.Get("filter_begdate").Value, filter_enddate = param.Get("filter_enddate").Value });

@@ -330,6 +330,7 @@ namespace RENVAREX.Tests
         {
             Reply r = Host.Run("report.define.stylecolorinfo.register", "--query");
             Assert.Equal(0, r.Exit);
+            Assert.Contains("color.colorid = " + Into(r.Sql(0)) + ".color_code", r.Sql(0));
             Assert.Equal("select * from " + Into(r.Sql(0)), r.Data);
         }
 
