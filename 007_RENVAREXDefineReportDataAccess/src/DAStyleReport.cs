@@ -171,18 +171,18 @@ OR b.st_bd LIKE '%{0}%')", filter_code.Replace("'", "''")));
 UPDATE a SET a.count_color = b.count_color 
 FROM #sku AS a
 INNER JOIN (
-	SELECT style_id,color_id,COUNT(color_id) AS count_color
+	SELECT style_id,COUNT(DISTINCT color_id) AS count_color
 	FROM #sku 
-	GROUP BY style_id,color_id
-) AS b ON a.style_id = b.style_id AND b.color_id = a.color_id
+	GROUP BY style_id
+) AS b ON a.style_id = b.style_id
 
 UPDATE a SET a.count_size = b.count_size
 FROM #sku AS a
 INNER JOIN (
-	SELECT style_id,size_id,COUNT(size_id) AS count_size
+	SELECT style_id,COUNT(DISTINCT size_id) AS count_size
 	FROM #sku 
-	GROUP BY style_id,size_id
-) AS b ON a.style_id = b.style_id AND b.size_id = a.size_id");
+	GROUP BY style_id
+) AS b ON a.style_id = b.style_id");
 
             query.Sql.AppendLine(@"
 IF OBJECT_ID('tempdb..#sizegroup')<>0 DROP TABLE #sizegroup;

@@ -345,6 +345,15 @@ namespace RENVAREX.Tests
         }
 
         [Fact]
+        public void StyleReportBySkuCountsTheColoursAndSizesOfTheStyle()
+        {
+            Reply r = Host.Run("report.define.style.get", "filter_attr=按款号汇总方式", "--query");
+            Assert.Equal(0, r.Exit);
+            Assert.Contains("SELECT style_id,COUNT(DISTINCT color_id) AS count_color", r.Sql(0));
+            Assert.Contains("SELECT style_id,COUNT(DISTINCT size_id) AS count_size", r.Sql(0));
+        }
+
+        [Fact]
         public void StyleStockTargetFillsItsTable()
         {
             Reply r = Host.Run("report.define.style.stocktarget.get", "--query");
