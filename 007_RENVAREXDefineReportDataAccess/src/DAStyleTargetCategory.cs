@@ -630,7 +630,11 @@ INNER JOIN  dbo.b_merchant d ( NOLOCK ) ON c.parentid = d.id
 GROUP BY
             d.merchantid
           , d.s_name
-          , sty.st_mbtype
+          , ( CASE
+                WHEN isnull ( sty.st_mbtype, '' ) = '' THEN '未设置目标类别'
+                WHEN isnull ( sty.st_mbtype, '' ) != '' THEN sty.st_mbtype
+              END
+            )
 ;
 
 --汇总库存数据
@@ -699,7 +703,7 @@ SET
   zzday = ( CASE
               WHEN isnull ( style_ljretail_hcsums * queryday, 0 ) = 0 THEN 0
               WHEN isnull ( style_ljretail_hcsums * queryday, 0 ) != 0 THEN
-                kc_lj_hcsums / ( style_ljretail_hcsums * queryday )
+                kc_lj_hcsums * queryday / style_ljretail_hcsums
             END
           )
 ;
@@ -1040,7 +1044,7 @@ inner join dbo.b_clothing b (NOLOCK) on a.clothing_id=b.id
 inner join dbo.b_style sty (NOLOCK) on b.style_id=sty.id
 inner join dbo.b_depot c (NOLOCK) on a.depot_id=c.id
 inner join dbo.b_merchant d (NOLOCK) on c.parentid=d.id
-group by d.merchantid,d.s_name,sty.st_mbtype
+group by d.merchantid,d.s_name,(case when isnull(sty.st_mbtype,'')='' then '未设置目标类别' when isnull(sty.st_mbtype,'')!='' then sty.st_mbtype end)
 
 
 --汇总库存数据
@@ -1074,7 +1078,7 @@ update #jschz_hz set queryday= datediff(day, @filter_begdate,@filter_enddate);
 
 update #jschz_hz set zzday=
 (case when isnull(style_ljretail_hcsums*queryday,0)=0 then 0
-      when isnull(style_ljretail_hcsums*queryday,0)!=0 then kc_lj_hcsums/(style_ljretail_hcsums*queryday)
+      when isnull(style_ljretail_hcsums*queryday,0)!=0 then kc_lj_hcsums*queryday/style_ljretail_hcsums
  end 
 )
 

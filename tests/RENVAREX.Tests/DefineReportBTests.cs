@@ -366,6 +366,7 @@ namespace RENVAREX.Tests
         {
             Reply r = Host.Run("report.fixedtype.styletargetcategory.get", "filter_begdate=2026-11-01", "filter_enddate=2026-11-30", "filter_dtype=按结算方+款式目标类别", "--query");
             Assert.Equal(0, r.Exit);
+            Assert.Contains("kc_lj_hcsums * queryday / style_ljretail_hcsums", r.Sql(0));
             Assert.Equal("2026-11-01", (string)r.Parameters(0)["filter_begdate"]);
             Assert.Equal("select * from " + Into(r.Sql(0)), r.Data);
         }
