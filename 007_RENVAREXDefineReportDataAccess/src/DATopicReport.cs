@@ -1564,7 +1564,7 @@ WITH bq as(
  SUM(saleAmt2)/SUM(saleCount) AS unitPrice2
 ,{1} FROM 
   [topic_report_vip_rankgoods_analyze_metadata]
-  WHERE depot_id={0} AND date_type=20 AND group_type=1007 GROUP BY st_brand,st_type
+  WHERE depot_id={0} AND date_type=30 AND group_type=1007 GROUP BY st_brand,st_type
   )
   
   SELECT 
@@ -1674,7 +1674,7 @@ WITH bq as(
  SUM(saleAmt2)/SUM(saleCount) AS unitPrice2
 ,{1} FROM 
   [topic_report_vip_rankgoods_analyze_metadata]
-  WHERE depot_id={0} AND date_type=20 AND group_type=1007 GROUP BY vip_type,st_brand,st_type
+  WHERE depot_id={0} AND date_type=30 AND group_type=1007 GROUP BY vip_type,st_brand,st_type
   )
   
   SELECT 
@@ -1788,7 +1788,7 @@ WITH bq as(
  SUM(saleAmt2)/SUM(saleCount) AS unitPrice2
 ,{1} FROM 
   [topic_report_vip_rankgoods_analyze_metadata]
-  WHERE depot_id={0} AND date_type=20 AND group_type=1004 GROUP BY st_brand,st_type,st_dl,st_xl
+  WHERE depot_id={0} AND date_type=30 AND group_type=1004 GROUP BY st_brand,st_type,st_dl,st_xl
   )
   
   SELECT 
@@ -1906,7 +1906,7 @@ MAX(vip_type) AS vip_type,
  SUM(saleAmt2)/SUM(saleCount) AS unitPrice2
 ,{1} FROM 
   [topic_report_vip_rankgoods_analyze_metadata]
-  WHERE depot_id={0} AND date_type=20 AND group_type=1004 GROUP BY VIP_TYPE,st_brand,st_type,st_dl,st_xl
+  WHERE depot_id={0} AND date_type=30 AND group_type=1004 GROUP BY VIP_TYPE,st_brand,st_type,st_dl,st_xl
   )
   
   SELECT 
@@ -2039,7 +2039,7 @@ select * into @@temptable from bq;
   tb as(
   SELECT *,{1} FROM 
   [topic_report_emp_rankgoods_analyze_metadata]
-  WHERE depot_id={0} AND date_type=20 AND group_type=1000
+  WHERE depot_id={0} AND date_type=30 AND group_type=1000
   )
   
   SELECT 
@@ -2093,7 +2093,7 @@ select * into @@temptable from bq;
   tb as(
   SELECT *,{1} FROM 
   [topic_report_emp_rankgoods_analyze_metadata]
-  WHERE depot_id={0} AND date_type=20 AND group_type=1007
+  WHERE depot_id={0} AND date_type=30 AND group_type=1007
   )
   
   SELECT 
@@ -2148,7 +2148,7 @@ select * into @@temptable from bq;
   tb as(
   SELECT *,{1} FROM 
   [topic_report_emp_rankgoods_analyze_metadata]
-  WHERE depot_id={0} AND date_type=20 AND group_type=1003
+  WHERE depot_id={0} AND date_type=30 AND group_type=1003
   )
   
   SELECT 
@@ -2205,7 +2205,7 @@ bq.st_dl,
   tb as(
   SELECT *,{1} FROM 
   [topic_report_emp_rankgoods_analyze_metadata]
-  WHERE depot_id={0} AND date_type=20 AND group_type=1004
+  WHERE depot_id={0} AND date_type=30 AND group_type=1004
   )
   
   SELECT 

@@ -412,6 +412,8 @@ namespace RENVAREX.Tests
             }
             Reply level1 = Host.Run("report.topic.target.analyze", "user.Depot_Id=1001", "report_query=Query1", "--query");
             Assert.Contains("近7天销售金额", JArray.Parse(Fields(level1)).Select(f => (string)f["FieldName"]));
+            foreach (string api in new[] { "report.topic.vipgoods.analyze", "report.topic.empgoods.analyze" })
+                Assert.Contains("date_type=30 AND group_type", Host.Run(api, "user.Depot_Id=1001", "report_query=Query2", "--query").AllSql);
 
             Reply next = Host.Run("report.topic.target.analyze", "user.Depot_Id=1001", "filter_next=true",
                 "filter_nextbegdate=2026-11-01", "filter_nextenddate=2026-11-30", "--query");
