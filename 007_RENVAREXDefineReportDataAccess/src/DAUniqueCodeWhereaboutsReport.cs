@@ -290,7 +290,7 @@ FROM #temp1021012");
                 sqlBuilder.AppendLine(@"
 IF OBJECT_ID('tempdb..#temp1020108') <> 0 DROP TABLE #temp1020108
 --出库
-SELECT a.id,a.menu_name,a.tmid,a.cr_date,b.cr_date as billcrdate,b.cr_name,b.comment,b.code,b.depot_id AS setdepot_id,b.supplier_id AS depot_id,a.clothing_id,
+SELECT a.id,a.menu_name,a.tmid,a.cr_date,b.cr_date as billcrdate,b.cr_name,b.comment,b.code,b.supplier_id AS setdepot_id,b.depot_id,a.clothing_id,
        CONVERT(VARCHAR(50),b.sure_date,120) AS out_date,b.sure_name AS out_name,
        CONVERT(VARCHAR(50),'',120) AS in_date,CONVERT(VARCHAR(100),'') AS in_name
 INTO #temp1020108

@@ -433,6 +433,7 @@ namespace RENVAREX.Tests
             Assert.Equal("TM1", (string)r.Parameters(0)["filter_seach"]);
             Assert.Contains("AND a.menuid IN (1020109,2001014)", r.Sql(0));
             Assert.Equal("SELECT * FROM " + Into(r.Sql(0)) + " AS tb", r.Data);
+            Assert.Contains("b.code,b.supplier_id AS setdepot_id,b.depot_id,", Host.Run("report.fixedtype.uniquecodewhereabouts.get", "filter_1020108=True", "--query").Sql(0));
 
             Reply none = Host.Run("report.fixedtype.uniquecodewhereabouts.get", "--query");
             Assert.Equal(1, none.Exit);
