@@ -891,6 +891,12 @@ INNER JOIN dbo.u_retailsub AS b ON a.id = b.code
 INNER JOIN #dpt AS dpt ON dpt.id = a.depot_id
 INNER JOIN #cloth AS cloth ON cloth.clothing_id = b.clothing_id
 WHERE a.sure > 0 AND a.sure_date BETWEEN @filter_begdate and @filter_enddate
+");
+            if (param.Get("filter_exc_zs").ToBool())
+            {
+                p.AppendLine(" and isnull(b.states,0)<>-1 ");
+            }
+            p.AppendLine(@"
 GROUP BY a.sure_date,a.depot_id,d_type
 HAVING SUM(b.nums) >= 2");
 
@@ -1309,12 +1315,13 @@ INNER JOIN (
     GROUP BY CAST(a.sure_date AS DATE)
 ) AS b ON a.date_day = b.date_day;");
 
-            // Distinct members per day across all stores; a member buying at two stores on one day
-            // counts once.
+            // Distinct members per day across the stores in #dpt; a member buying at two stores on
+            // one day counts once.
             p.AppendLine(@"
 IF OBJECT_ID('tempdb..#temp_vipsale') <> 0 DROP TABLE #temp_vipsale;
 with b as(
 select distinct CAST(a.sure_Date as date)sure_date,a.vipuser_id from u_retail a
+INNER JOIN #dpt dpt ON dpt.id = a.depot_id
 WHERE a.sure_date BETWEEN  @filter_begdate AND @filter_enddate AND a.sure > 0 AND ISNULL(a.vipuser_id,'')!=''
 )
 select (select count(*) from b where b.sure_date=CAST(a.sure_Date as date)) vipsalenums,CAST(a.sure_Date as date)sure_Date
@@ -1497,6 +1504,7 @@ UPDATE #temp1 SET newvipnums = main.newvipnums
 FROM (
     SELECT CAST(cr_date AS DATE) date_day,COUNT(1) newvipnums
     FROM vip_user a (NOLOCK)
+    INNER JOIN #dpt dpt ON dpt.id = a.depot_id
     WHERE a.cr_date BETWEEN @filter_begdate and @filter_enddate
     GROUP BY cast(cr_date AS DATE)
 ) main
