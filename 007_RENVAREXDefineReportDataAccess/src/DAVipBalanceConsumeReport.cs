@@ -1,3 +1,5 @@
+using System;
+using System.Globalization;
 using Cloud.Public;
 using Cloud.Public.Entity;
 
@@ -67,9 +69,15 @@ INNER JOIN #dpt t1 ON a.depot_id = t1.id");
 
             string filter_begdate = p.Get("filter_begdate").Value;
             string filter_enddate = p.Get("filter_enddate").Value;
+            DateTime enddate;
+            bool endDayOnly = DateTime.TryParse(filter_enddate, out enddate) && enddate.TimeOfDay == TimeSpan.Zero;
+            if (endDayOnly)
+            {
+                filter_enddate = enddate.AddDays(1).ToString("yyyyMMdd", CultureInfo.InvariantCulture);
+            }
             // The date range is always applied. An empty begin or end date leaves BETWEEN with
             // nothing usable to match.
-            s.Sql.AppendLine(" AND a.sure_date BETWEEN @filter_begdate AND @filter_enddate");
+            s.Sql.AppendLine(endDayOnly ? " AND a.sure_date >= @filter_begdate AND a.sure_date < @filter_enddate" : " AND a.sure_date BETWEEN @filter_begdate AND @filter_enddate");
 
             string filter_text = p.Get("filter_text").Value;
             // An empty text adds no filter. Otherwise it matches any member code that contains the

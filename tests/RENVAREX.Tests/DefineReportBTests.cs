@@ -496,6 +496,9 @@ namespace RENVAREX.Tests
                 Assert.Equal("2026-11-01", (string)r.Parameters(0)["filter_begdate"]);
                 Assert.Equal("select * from " + Into(r.Sql(0)), r.Data);
             }
+            Reply consume = Host.Run("report.define.vipbalance.consume.get", "filter_begdate=2026-11-01", "filter_enddate=2026-11-30", "--query");
+            Assert.Equal("20261201", (string)consume.Parameters(0)["filter_enddate"]);
+            Assert.Contains("a.sure_date < @filter_enddate", consume.Sql(0));
         }
 
         [Fact]
