@@ -241,7 +241,7 @@ select  row_number()over(order by a.depot_id,CAST(a.sure_date AS date) )xuhao,c.
 into @@temptable from vip_balance a
 inner join vip_balancesub b on a.id=b.code
 left join b_depot c on a.depot_id=c.id
-left join #dpt dpt on a.depot_id=dpt.id
+inner join #dpt dpt on a.depot_id=dpt.id
 where ISNULL(sure,0)>0
  AND a.sure_date BETWEEN @filter_begdate AND @filter_enddate
 group by a.depot_id,c.depotid,c.s_name,CAST(a.sure_date AS date) ");

@@ -530,6 +530,7 @@ namespace RENVAREX.Tests
             Assert.Equal("2026-11-01", (string)r.Parameters(0)["filter_begdate"]);
             Assert.Contains("现金", Fields(r));
             Assert.Equal("select * from " + Into(r.AllSql) + " AS tb", r.Data);
+            Assert.Contains("inner join #dpt dpt on a.depot_id=dpt.id", Host.Run("report.define.viprecharge.record.get", "filter_summary=按店铺+日期汇总", "--query").Sql(0));
 
             Reply none = Host.Run("report.define.viprecharge.record.get", "filter_summary=按卡号汇总", "--query");
             Assert.Equal(1, none.Exit);
