@@ -24,10 +24,10 @@ namespace RENVAREX.DefineReport.DataAccess
             var filter_seach = param.Get("filter_seach").Value; //款号/名称/助记符
             if (filter_seach != "")
             {
-                // This branch fills #sty from every style whose code or name matches the search,
-                // not from the user's style permission table that the other branch and the other
-                // methods use.
-                b.AppendLine("select id into #sty from b_style where styleid like '%' + @filter_seach + '%' or s_name like '%' + @filter_seach + '%'");
+                // This branch fills #sty from the user's style permission table, limited to rows
+                // that are selected, accessible and match the search, as the other methods do.
+                b.AppendLine("select id into #sty from " + param.PowerDb_name + ".dbo.power_sty" + param.UserId +
+                    " where selection=1 AND access = 1 AND (name_id like '%' + @filter_seach + '%' or name like '%' + @filter_seach + '%' or helpid like '%' + @filter_seach + '%')");
             }
             else
             {
@@ -261,6 +261,7 @@ CREATE TABLE #tmp1
 )
 ");
 
+            var countTable = "##count_" + Guid.NewGuid().ToString("N");
             b.Sql.AppendLine(string.Format(
                 @"
 INSERT INTO #tmp1(depot_code,depot_name,supp_name,style_code,style_name,helpid,style_sex,style_pitch,style_patern,style_year,style_month,
@@ -285,7 +286,7 @@ AND EXISTS(SELECT 1 FROM #sty t1 WHERE b.style_id = t1.id)
 
 UPDATE a SET a.nums = NULL FROM #tmp1 a where a.nums = 0;
 
-if object_id('tempdb..##count')<>0 drop table ##count;
+if object_id('tempdb..{1}')<>0 drop table {1};
 DECLARE @sql varchar(max)
 SELECT @sql = isnull(@sql + ',' + CHAR(13), '') + 'sum(case when #tmp1.[sizeid]=''' + LTRIM(#tmp1.[sizeid]) + ''' then [nums] else NULL end) as ' + QUOTENAME(#tmp1.[sizeid])
 FROM #tmp1 
@@ -307,23 +308,23 @@ SELECT
        [depot_code],[depot_name],[supp_name],[style_code],[style_name],[helpid],
        [style_sex],[style_pitch],[style_patern],[style_year],[style_month],[style_dl],
        [style_xl],[style_type],[color_code],[color_name],[price],' + @sql + ' 
-INTO ##count
+INTO {1}
 FROM #tmp1 
 GROUP BY [depot_code],[depot_name],[supp_name],[style_code],[style_name],[helpid],[style_sex],
          [style_pitch],[style_patern],[style_year],[style_month],[style_dl],[style_xl],[style_type],
          [color_code],[color_name],[price]
 ORDER BY [depot_code],[style_code],[color_code] '
 
-EXEC(@sql)", getdpt));
+EXEC(@sql)", getdpt, countTable));
 
             // The option arrives as text and is only applied when it is exactly "True".
             if (param.Get("filter_zeronums").Value == "True")
             {
-                b.Sql.AppendLine(" \r\nDELETE FROM ##count WHERE nums IS NULL ");
+                b.Sql.AppendLine(" \r\nDELETE FROM " + countTable + " WHERE nums IS NULL ");
             }
 
             // Numbers the rows in a fixed order so the final table keeps a stable sequence.
-            b.Sql.AppendLine("select ROW_NUMBER() OVER(ORDER BY depot_code,style_code,color_code) AS xuhao,* into @@temptable from ##count");
+            b.Sql.AppendLine("select ROW_NUMBER() OVER(ORDER BY depot_code,style_code,color_code) AS xuhao,* into @@temptable from " + countTable + ";\r\ndrop table " + countTable);
 
             b.Execute(new { filter_seach = filter_seach });
 
@@ -372,6 +373,7 @@ CREATE TABLE #tmp1
 )
 ");
 
+            var countTable = "##count_" + Guid.NewGuid().ToString("N");
             b.Sql.AppendLine(string.Format(
                 @"
 INSERT INTO #tmp1(depot_code,depot_name,style_code,style_name,color_code,color_name,style_id,color_id,size_id,sizeid,nums,price)
@@ -394,7 +396,7 @@ AND EXISTS(SELECT 1 FROM #sty AS t1 WHERE b.style_id = t1.id)
 
 UPDATE a SET a.nums = NULL FROM #tmp1 a WHERE a.nums = 0;
 
-if object_id('tempdb..##count')<>0 drop table ##count;
+if object_id('tempdb..{1}')<>0 drop table {1};
 
 declare @sql varchar(max)
 SELECT @sql = ISNULL(@sql + ',' + CHAR(13), '') + 'sum(case when #tmp1.[sizeid]=''' + LTRIM(#tmp1.[sizeid]) + ''' then [nums] else NULL end) as ' + QUOTENAME(#tmp1.[sizeid])
@@ -415,19 +417,19 @@ select @sql=@sql+','+CHAR(13)+'sum([nums]*[price]) as '+QUOTENAME('sums')
 SELECT @sql = '
 SELECT 
        [depot_code],[depot_name],[style_code],[style_name],[color_code],[color_name],[price],' + @sql + ' 
-INTO ##count
+INTO {1}
 FROM #tmp1 
 GROUP BY [depot_code],[depot_name],[style_code],[style_name],[color_code],[color_name],[price] 
 ORDER BY [depot_code],[style_code],[color_code] '
 
-EXEC(@sql)", getdpt));
+EXEC(@sql)", getdpt, countTable));
 
             if (param.Get("filter_zeronums").Value == "True")
             {
-                b.Sql.AppendLine(" \r\nDELETE FROM ##count WHERE nums IS NULL ");
+                b.Sql.AppendLine(" \r\nDELETE FROM " + countTable + " WHERE nums IS NULL ");
             }
 
-            b.Sql.AppendLine("select ROW_NUMBER() OVER(ORDER BY depot_code,style_code,color_code) AS xuhao,* into @@temptable from ##count");
+            b.Sql.AppendLine("select ROW_NUMBER() OVER(ORDER BY depot_code,style_code,color_code) AS xuhao,* into @@temptable from " + countTable + ";\r\ndrop table " + countTable);
 
             b.Execute(new { filter_seach = filter_seach });
 
