@@ -511,7 +511,8 @@ WHERE a.code=@id
 INSERT INTO dbo.u_targetsetsub(id,code,depot_id,tar_type,base1,over1,base2,over2,base3,over3,base4,over4,base5,over5,base6,over6,base7,over7,base8,over8,base9,over9,base10,over10,base11,over11,base12,over12,cr_date,cr_name)
 SELECT dbo.func_id(),@id,b.id AS depot_id,tar_type,base1,over1,base2,over2,base3,over3,base4,over4,base5,over5,base6,over6,base7,over7,base8,over8,base9,over9,base10,over10,base11,over11,base12,over12,GETDATE(),@cr_name
 FROM " + invalid_temp + @" a
-INNER JOIN dbo.b_depot b ON a.depotid=b.depotid");
+INNER JOIN dbo.b_depot b ON a.depotid=b.depotid
+WHERE a.states!=-1");
             db.Execute(sb.ToString(), new { id = id, cr_name = p.UserName });
         }
 

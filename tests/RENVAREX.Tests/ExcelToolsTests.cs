@@ -263,6 +263,8 @@ namespace RENVAREX.Tests
             Assert.Equal("单据编号不能为空！", Host.Run("business.exceltools.plugin.add", "menuid=1010036", "bytype=2", "invalid_temp=tmp_t").Error);
             Reply add = Host.Run("business.exceltools.plugin.add", "menuid=1010036", "bytype=1", "invalid_temp=tmp_t", "id=T1", "depot_id=D1");
             Assert.Equal("D1", (string)Statement(add, "u_targetsetsub")["Parameters"]["depot_id"]);
+            Reply byDepot = Host.Run("business.exceltools.plugin.add", "menuid=1010036", "bytype=2", "invalid_temp=tmp_t", "id=T1");
+            Assert.Matches(@"ON a\.depotid=b\.depotid\s+WHERE a\.states!=-1\s*$", (string)Statement(byDepot, "INSERT INTO dbo.u_targetsetsub")["Sql"]);
         }
 
         [Fact]
