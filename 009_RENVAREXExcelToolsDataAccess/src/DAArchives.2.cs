@@ -482,7 +482,8 @@ order by states
 MERGE b_quotadp AS aa
 USING
 (
-	SELECT a.clothing_id,a.dp_clothing_id FROM {0} a where a.states=0
+	SELECT a.clothing_id FROM {0} a where a.states=0
+    GROUP BY a.clothing_id
 	) bb ON aa.clothing_id=bb.clothing_id
 WHEN NOT MATCHED THEN INSERT(clothing_id,sure,cr_date,cr_name,states)
 VALUES(bb.clothing_id,0,@cr_date,@cr_name,0);
@@ -524,7 +525,8 @@ VALUES(dbo.func_newid(),@code,S.clothing_id,S.dp_clothing_id,S.dp_nums);
 MERGE b_quotadp AS aa
 USING
 (
-	SELECT a.clothing_id,a.dp_clothing_id FROM {0} a where a.states=0
+	SELECT a.clothing_id FROM {0} a where a.states=0
+    GROUP BY a.clothing_id
 	) bb ON aa.clothing_id=bb.clothing_id
 WHEN NOT MATCHED THEN INSERT(clothing_id,sure,cr_date,cr_name,states)
 VALUES(bb.clothing_id,0,@cr_date,@cr_name,0);
