@@ -600,7 +600,7 @@ FROM " + temp + @" a
 INNER JOIN dbo.b_depot b ON a.depotid=b.depotid
 INNER JOIN dbo.vip_type c ON a.viptype_code=c.code
 LEFT JOIN dbo.b_employe e ON a.employe_code=e.code
-LEFT JOIN dbo.vip_user f ON a.expvip_code=f.code
+LEFT JOIN dbo.vip_user f ON a.expvip_code=f.vipcode
 WHERE a.states!=-1";
 
             // Only rows not marked -1 are returned.
@@ -624,7 +624,7 @@ WITH sub AS
            性别 AS st_sex,推荐人 AS expvip_code,职业 AS st_profession,生日 AS st_birthday,微信 AS st_weixin,
            QQ AS st_lx_qq,邮箱 AS st_lx_email,地址 AS st_address,备注 as comment
     FROM " + temp_excel + @" a
-    WHERE ISNULL(a.VIP卡号,0) != 0
+    WHERE ISNULL(CAST(a.VIP卡号 AS NVARCHAR(MAX)),'') NOT IN ('','0')
 ) 
 SELECT b.code AS isvipcode,c.code AS isexpvip,b.id as vipuser_id,c.id AS expvip_id,a.*
 INTO #temp

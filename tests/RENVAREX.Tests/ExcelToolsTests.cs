@@ -250,6 +250,9 @@ namespace RENVAREX.Tests
 
             Reply style = Host.Run("business.exceltools.archives.get", "menuid=1010006", "fileurl=" + Book("款式编码,款式名称", "ST1,衬衫"));
             Assert.Matches(@"^CREATE TABLE tmp_\w+\(\[styleid\] NVARCHAR\(500\),\[look_name\] NVARCHAR\(500\),\[name\] NVARCHAR\(500\),\[code\] NVARCHAR\(500\)\)$", style.Sql(2));
+
+            Reply vip = Host.Run("business.exceltools.archives.get", "menuid=1090003", "field_iscover=1", "fileurl=" + Book("姓名,VIP卡号", "张三,13800000000"));
+            Assert.Contains("WHERE ISNULL(CAST(a.VIP卡号 AS NVARCHAR(MAX)),'') NOT IN ('','0')", (string)Statement(vip, "'卡号重复'")["Sql"]);
         }
 
         [Fact]
