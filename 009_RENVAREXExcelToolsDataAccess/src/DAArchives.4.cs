@@ -200,8 +200,8 @@ order by states");
         /// Add mode: each row is one extra seat for a depot and style, plus that pair's default
         /// seat. A depot, style and seat already linked in b_seatstylesub is rejected. The
         /// self-join rejects every row of a depot and style whose rows name different default
-        /// seats. For example, two rows for the same style with default seats A and B both fail,
-        /// while two rows both naming A pass. Rows with a NULL default seat are not caught by this
+        /// seats or quantities. For example, two rows for the same style with default seats A and B both fail,
+        /// while two rows both naming A with the same quantity pass. Rows with a NULL default seat are not caught by this
         /// comparison.
         /// </summary>
         public void CheckSeatStyleArchivesDataValid(DbBase db, string invalid_temp, string temp_excel)
@@ -263,7 +263,7 @@ UPDATE #temp SET states=-1,states_text='款式仓位已存在' WHERE ISNULL(isst
 --校验默认仓位设置错误
 UPDATE a SET states=-1,states_text='默认仓位设置错误' 
 FROM #temp a 
-INNER JOIN #temp b ON b.depotid = a.depotid AND b.styleid = a.styleid AND b.defseatid != a.defseatid
+INNER JOIN #temp b ON b.depotid = a.depotid AND b.styleid = a.styleid AND (b.defseatid != a.defseatid OR b.defseatnums != a.defseatnums)
 
 SELECT * 
 INTO " + invalid_temp + @"
@@ -276,8 +276,8 @@ order by states");
         /// <summary>
         /// Builds two session-named tables from the validated rows. temp1 keeps one row per extra
         /// seat with internal ids. temp2 keeps one row per distinct depot, style, default seat and
-        /// quantity, with a new id. Because the check rejects rows whose default seat differs
-        /// within a depot and style, temp2 ends up with one row per depot and style.
+        /// quantity, with a new id. Because the check rejects rows whose default seat or quantity
+        /// differs within a depot and style, temp2 ends up with one row per depot and style.
         /// </summary>
         public void InsertSeatStyleArchives(DbBase db, string temp, string temp1, string temp2)
         {
@@ -583,7 +583,7 @@ UPDATE #temp SET states=-1,states_text='颜色编号不存在' WHERE ISNULL(isco
 --校验仓位编号是否存在
 UPDATE #temp SET states=-1,states_text='款色仓位已存在' WHERE ISNULL(isstyleseatid,'')!=''
 --校验默认仓位设置错误
-UPDATE a SET states=-1,states_text='默认仓位设置错误' FROM #temp a INNER JOIN #temp b ON b.depotid = a.depotid AND b.styleid = a.styleid AND b.colorid = a.colorid AND b.defseatid != a.defseatid
+UPDATE a SET states=-1,states_text='默认仓位设置错误' FROM #temp a INNER JOIN #temp b ON b.depotid = a.depotid AND b.styleid = a.styleid AND b.colorid = a.colorid AND (b.defseatid != a.defseatid OR b.defseatnums != a.defseatnums)
 
 SELECT * 
 INTO " + invalid_temp + @"
