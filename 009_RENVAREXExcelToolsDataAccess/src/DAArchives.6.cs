@@ -264,9 +264,9 @@ FROM " + invalid_temp + @" a
 INNER JOIN b_style b ON a.styleid=b.styleid
 INNER JOIN b_color c ON a.colorid=c.colorid
 INNER JOIN b_depot d on a.depotid=d.depotid
-WHERE a.states!=-1 AND NOT EXISTS(SELECT 1 FROM u_pricechangestytjdpt e WHERE e.depot_id=b.id)");
+WHERE a.states!=-1 AND NOT EXISTS(SELECT 1 FROM u_pricechangestytjdpt e WHERE e.depot_id=d.id and e.code=@id)");
             }
-            // id and depot_id are bound, but the query text shown does not reference them.
+            // id and depot_id are bound; only the store branch's query references id.
             return db.Query(strSql.ToString(), new { id, depot_id });
         }
         public void AddDepotRetailPriceTj(DbBase db, Object data) {
