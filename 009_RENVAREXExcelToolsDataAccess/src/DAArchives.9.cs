@@ -87,7 +87,7 @@ USING
 	    INNER JOIN b_looksub AS e ON b.brand_id = e.id AND ISNULL(e.value_bit,0) = 1
 	    WHERE b.id = @id
     ) AS t1
-) AS bb ON aa.tmid = bb.clothingid
+) AS bb ON aa.tmid = bb.tmid
 WHEN NOT MATCHED
 THEN INSERT(id,code,clothingid,styleid,colorid,sizeid,states,tmid)
 VALUES(dbo.func_newid(),bb.code,bb.clothingid,bb.styleid,bb.colorid,bb.sizeid,1,bb.tmid);");
