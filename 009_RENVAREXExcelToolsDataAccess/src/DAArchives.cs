@@ -484,6 +484,7 @@ INNER JOIN(
     WHERE a.states = 99
     GROUP BY styleid
 ) AS t2 ON t1.styleid = t2.styleid
+AND ISNULL(t2.name,'')!=''
 
 UPDATE t1 SET t1.states=-1,t1.states_text = '尺码未启用:'+LEFT(t2.name, LEN(t2.name) - 1)
 FROM #temp_data AS t1
