@@ -567,7 +567,7 @@ order by states
 DECLARE @sql VARCHAR(8000)
 SELECT @sql=isnull(@sql+',','')+quotename(Name)
 FROM {2}.sys.syscolumns
-WHERE ID=object_id('{0}')AND Name NOT IN('款式编码','颜色编码')
+WHERE ID=object_id('{0}')AND Name NOT IN('箱号','款式编码','颜色编码')
 ORDER BY Colid
 SET @sql='select [箱号],[款式编码],[颜色编码],[尺码编码],[数量] INTO {1} from {0} unpivot ([数量] for [尺码编码] in('+@sql+'))b'
 exec(@sql)
@@ -1544,7 +1544,7 @@ WHERE b.setdepot_id IS NULL;
 --EXCEL收货地是否是启用状态的区域
 WITH sub AS
 (
-    SELECT aa.regiondpt_id depot_id
+    SELECT aa.id depot_id
     FROM c_hr_virtual_regiondpt aa
     where aa.states=1
 )
@@ -2039,7 +2039,7 @@ using(
 )as bb on(aa.code=bb.code and aa.clothing_id=bb.clothing_id)
 when not matched then insert(id,code,clothing_id,get_nums,update_date)
 values(dbo.func_newid(),bb.code,bb.clothing_id,bb.nums,getdate())
-when matched then update set aa.nums=isnull(aa.nums,0)+isnull(bb.nums,0);
+when matched then update set aa.get_nums=isnull(aa.get_nums,0)+isnull(bb.nums,0);
 
 update a set a.znums=isnull(b.nums,0) 
 from u_tmbox a left join
@@ -2130,8 +2130,8 @@ using
     select a.getdepot_id,a.clothing_id,b.id as style_code,a.nums,b.style_id
     from {0} a inner join c_hr_first_fhstyle b on a.style_id=b.style_id
     where a.states=0 and b.code=@code
-) as s on t.code=@code and t.depot_id=s.getdepot_id and t.clothing_id=s.clothing_id
-when not matched then insert(id,code,style_code,depot_id,style_id,clothing_id,nums)
+) as s on t.code=@code and t.regiondpt_id=s.getdepot_id and t.clothing_id=s.clothing_id
+when not matched then insert(id,code,style_code,regiondpt_id,style_id,clothing_id,nums)
 values(dbo.func_newid(),@code,s.style_code,s.getdepot_id,s.style_id,s.clothing_id,s.nums);
 
 ", tablename);
@@ -2355,12 +2355,12 @@ exec(@sql)
             cmdText.AppendFormat(@"
 --u_salesplansub
       IF OBJECT_ID('tempdb..#saleplanday')<>0 DROP TABLE #saleplanday;
-      select distinct a.*,case  when  isnull(b.m_sums-a.nums,0)<0 then m_sums else a.nums end money
+      select distinct a.*,case  when  isnull(b.m_sums-a.money,0)<0 then m_sums else a.money end set_money
       into #saleplanday from {0} a 
       left join s_depotsaleplanday  b on a.id=b.depot_id and a.date=b.sale_date
      where states=0 
 
-update s_depotsaleplanday set m_sums=a.money from #saleplanday a left join s_depotsaleplanday b  on a.id=b.depot_id and a.date=b.sale_date
+update b set b.m_sums=a.set_money from #saleplanday a inner join s_depotsaleplanday b  on a.id=b.depot_id and a.date=b.sale_date
 ", tablename);
             db.Execute(cmdText.ToString(), new { code });
         }
@@ -2458,11 +2458,11 @@ insert into u_indentstyle(id,boxid,code,style_id) values(dbo.func_newid(),@sellb
                         da_.Add(str, 1);
                     }
                 }
-                if (i >= 100 && i < 1000)
+                if (i >= 100)
                 {
                     if (!da_.ContainsKey(str))
                     {
-                        string sellboxid = "L00" + i;
+                        string sellboxid = "L" + i.ToString("D5");
                         db.Execute(insertText, new { code, sellboxid, style_id = str });
                         da_.Add(str, 1);
                     }
