@@ -621,13 +621,13 @@ ORDER BY b.merchantid
 
 --订金凭证明细
 IF OBJECT_ID('tempdb..#merch_dj_sub')<>0 DROP TABLE #merch_dj_sub;
-SELECT a.id,CONVERT(DATE,a.sure_date) AS sure_date,a.bill,a.set_date,a.set_fktype,a.account_name,b.st_km_name,b.st_zy,a.yfsums,b.yssums,a.code,a.sure_name,a.sure_date as sure_datetime,b.comment
+SELECT a.id,CONVERT(DATE,a.sure_date) AS sure_date,a.bill,a.set_date,a.set_fktype,a.account_name,b.st_km_name,b.st_zy,b.yfsums,b.yssums,a.code,a.sure_name,a.sure_date as sure_datetime,b.comment
 INTO #merch_dj_sub
 FROM dbo.view_u_certmch a
 INNER JOIN dbo.view_u_certsub b ON a.id=b.code
 WHERE a.merchant_id=@filter_merchant
 	AND a.sure_date between @filter_begdate and @filter_enddate
-	AND a.d_type=1
+	AND a.d_type=1 AND a.sure>0
 ORDER BY a.sure_date
 
 IF OBJECT_ID('tempdb..#table')<>0 DROP TABLE #table;

@@ -103,6 +103,7 @@ namespace RENVAREX.Tests
             JObject p = (JObject)Statement(reply, "#merch_dj_main")["Parameters"];
             Assert.Equal("M1", (string)p["filter_merchant"]);
             Assert.Equal("U0001", (string)p["user_id"]);
+            Assert.Matches(@"b\.yfsums,b\.yssums,[^#]*INTO #merch_dj_sub[^#]*a\.d_type=1 AND a\.sure>0\s*ORDER BY", (string)Statement(reply, "INTO #merch_dj_sub")["Sql"]);
         }
 
         [Fact]
