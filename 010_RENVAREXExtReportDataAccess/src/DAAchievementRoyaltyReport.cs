@@ -28,7 +28,9 @@ namespace RENVAREX.ExtReport.DataAccess
   WHERE
           sure > 0
   GROUP BY
-          id;
+          id
+  ORDER BY
+          m DESC;
 ");
 
 

@@ -41,6 +41,7 @@ namespace RENVAREX.Tests
             Reply reply = Ok(new { c_ata_achievementroyalty = new[] { new { id = "R1", code = "C1" } } }, "report.fix.achievementroyalty.pagelist",
                 Body(new { pageindex = 2, states = "1", datetype = "2", begdate = "2026-01-01", enddate = "2026-01-31", own = true }));
             Assert.Equal("C1", (string)reply.DataJson["rows"][0]["code"]);
+            Assert.Matches(@"ORDER BY\s+m DESC", reply.Sql(0));
             string page = reply.Sql(2);
             Assert.Contains("states = 1 AND chk_sure = 1 AND sure = 0", page);
             Assert.Contains("AND chk_date BETWEEN @begdate AND @enddate", page);
