@@ -135,7 +135,7 @@ select merchant_id as id into #jms from b_depot where id={0}
 		cast(0 as decimal(12,2)) as bq_phfhje, --本期:本期铺货销售金额
 		cast(0 as decimal(12,4)) as bq_phfhbl, --本期:本期铺货销售比例
 
-		cast(0 as decimal(12,2)) as bq_wlfh, --本期:物料款=物料发货+物料退货
+		cast(0 as decimal(12,2)) as bq_wlfh, --本期:物料款=物料发货-物料退货
 		cast(0 as decimal(12,2)) as bq_qtyspz_zj, --本期:其他应收
 		cast(0 as decimal(12,2)) as bq_ysxj_zj, --本期:小计增加
 
@@ -930,10 +930,10 @@ select merchant_id as id into #jms from b_depot where id={0}
 		isnull(d.zssums,0) as phfh_je ,
 	    
 		isnull(e.znums,0) as wlfh_sl ,
-		isnull(e.zssums,0)+isnull(l.[zssums], 0) as wlfh_je,--本期物料款：物料发货+物料退货
+		isnull(e.zssums,0)-isnull(l.[zssums], 0) as wlfh_je,--本期物料款：物料发货-物料退货
 	    
 		isnull(f.[bedit],0) as qtys_bedit, --本期其他应收:本期订补调账+铺货调账的应收凭证，取正数，显示正数
-		isnull(b.zssums,0)+isnull(c.zssums,0)+isnull(d.zssums,0)+isnull(e.zssums,0)+isnull(l.[zssums], 0)+isnull(f.[bedit],0) as byys_zj_xj,	--本期应收账款增加小计
+		isnull(b.zssums,0)+isnull(c.zssums,0)+isnull(d.zssums,0)+isnull(e.zssums,0)-isnull(l.[zssums], 0)+isnull(f.[bedit],0) as byys_zj_xj,	--本期应收账款增加小计
 		isnull(b.zssums,0)+isnull(c.zssums,0)+isnull(e.zssums,0)+isnull(g.[bedit],0) as byyszk_zj_jy, --本期应收账款增加结余:本期订补销售金额+本期换货销售金额+本期物料款+本期收款凭证摘要为订补调账应收列正数
 		isnull(d.zssums,0)+isnull(h.[bedit],0) as wtdx_zj_jy --本期委托代销增加小计:本期铺货销售金额+本期收款凭证摘要为铺货调账应收列正数
 	into #tempbq_yszj
@@ -962,7 +962,7 @@ select merchant_id as id into #jms from b_depot where id={0}
 		a.[bq_hhfhje] = b.hhfh_je ,
 		a.[bq_phfhsl] = b.phfh_sl ,
 		a.[bq_phfhje] = b.phfh_je ,
-		a.[bq_wlfh] = b.[wlfh_je] ,--本期物料款：物料发货+物料退货
+		a.[bq_wlfh] = b.[wlfh_je] ,--本期物料款：物料发货-物料退货
 		a.[bq_qtyspz_zj] = b.[qtys_bedit] ,
 		a.bq_ysxj_zj = b.[byys_zj_xj]
 	from
@@ -997,9 +997,9 @@ select merchant_id as id into #jms from b_depot where id={0}
 		isnull(d.znums,0) as phfh_sl ,
 		isnull(d.zssums,0) as phfh_je ,
 		isnull(e.znums,0) as wlfh_sl ,
-		isnull(e.zssums,0)+isnull(l.[zssums], 0) as wlfh_je,--上期期物料款：上期物料发货+上期物料退货
+		isnull(e.zssums,0)-isnull(l.[zssums], 0) as wlfh_je,--上期期物料款：上期物料发货-上期物料退货
 		isnull(f.[bedit],0) as qtys_bedit, --上期其他应收:上期订补调账+铺货调账的应收凭证，取正数，显示正数
-		isnull(b.zssums,0)+isnull(c.zssums,0)+isnull(d.zssums,0)+isnull(e.zssums,0)+isnull(l.[zssums], 0)+isnull(f.[bedit],0) as byys_zj_xj,	--上期应收账款增加小计
+		isnull(b.zssums,0)+isnull(c.zssums,0)+isnull(d.zssums,0)+isnull(e.zssums,0)-isnull(l.[zssums], 0)+isnull(f.[bedit],0) as byys_zj_xj,	--上期应收账款增加小计
 		isnull(b.zssums,0)+isnull(c.zssums,0)+isnull(e.zssums,0)+isnull(g.[bedit],0) as byyszk_zj_jy, --上期应收账款增加结余：上期订补销售金额+上期换货销售金额+上期物料款+上期收款凭证摘要为订补调账应收列正数
 		isnull(d.zssums,0)+isnull(h.[bedit],0) as wtdx_zj_jy --上期委托代销增加小计:上期铺货销售金额+上期收款凭证摘要为铺货调账应收列正数
 	into #tempsq_yszj
@@ -1098,7 +1098,7 @@ select merchant_id as id into #jms from b_depot where id={0}
 		isnull(h.[credit], 0) as wlhk_sums,
 		isnull(f.[credit], 0) +isnull(g.[credit], 0)+isnull(h.[credit], 0) as hkzp_xj,--回款小计
 		abs(isnull(i.[bedit], 0)) as qtys_credit, --本期其他已收:本期订补调账+铺货调账的应收凭证，取负数，显示正数
-		isnull(b.[zssums], 0) +isnull(c.[zssums], 0) +isnull(d.[zssums], 0)+isnull(f.[credit], 0) +isnull(g.[credit], 0)+isnull(h.[credit], 0)+isnull(i.[bedit], 0) as byys_js_xj, --本期应收账款减少小计
+		isnull(b.[zssums], 0) +isnull(c.[zssums], 0) +isnull(d.[zssums], 0)+isnull(f.[credit], 0) +isnull(g.[credit], 0)+isnull(h.[credit], 0)+abs(isnull(i.[bedit], 0)) as byys_js_xj, --本期应收账款减少小计
 		isnull(b.[zssums], 0) -isnull(c.[zssums], 0) -isnull(f.[credit], 0)-isnull(h.[credit], 0) +isnull(k.[bedit], 0) as byyszk_js_jy, --本期应收账款减少结余：本期订补退货金额-本期换货退货金额-本期订补回款-本期物料回款+本期收款凭证摘要为订补调账应收列负数
 		isnull(d.[zssums], 0) -isnull(g.[credit], 0) +isnull(j.[bedit], 0) as wtdx_js_jy --本期委托代销减少小计:本期铺货退货金额-本期铺货回款凭证金额+本期收款凭证摘要为铺货调账应收列负数
 	into #tempbq_ysjs   
@@ -1206,7 +1206,7 @@ select merchant_id as id into #jms from b_depot where id={0}
 		isnull(h.[credit], 0) as wlhk_sums,
 		isnull(f.[credit], 0) +isnull(g.[credit], 0)+isnull(h.[credit], 0) as hkzp_xj,
 		abs(isnull(i.[bedit], 0)) as qtys_credit, --上期其他已收:上期订补调账+铺货调账的应收凭证，取负数，显示正数
-		isnull(b.[zssums], 0) +isnull(c.[zssums], 0) +isnull(d.[zssums], 0)+isnull(f.[credit], 0) +isnull(g.[credit], 0)+isnull(h.[credit], 0)+isnull(i.[bedit], 0) as byys_js_xj, --上期应收账款减少小计
+		isnull(b.[zssums], 0) +isnull(c.[zssums], 0) +isnull(d.[zssums], 0)+isnull(f.[credit], 0) +isnull(g.[credit], 0)+isnull(h.[credit], 0)+abs(isnull(i.[bedit], 0)) as byys_js_xj, --上期应收账款减少小计
 		isnull(b.[zssums], 0) -isnull(c.[zssums], 0) -isnull(f.[credit], 0) -isnull(h.[credit], 0)+isnull(k.[bedit], 0) as byyszk_js_jy, --上期应收账款减少结余：上期订补退货金额-上期换货退货金额-上期订补回款-上期物料回款+上期收款凭证摘要为订补调账应收列负数
 		isnull(d.[zssums], 0) -isnull(g.[credit], 0)+isnull(j.[bedit], 0) as wtdx_js_jy --上期委托代销减少小计:上期铺货退货金额-上期铺货回款凭证金额+上期收款凭证摘要为铺货调账应收列负数
 	into #tempsq_ysjs   
@@ -2403,7 +2403,7 @@ select merchant_id as id into #jms from b_depot where id={0}
 	declare @sq_dbye decimal(12,2),@sq_phye decimal(12,2);
 
 	--上期订货补货余额=上期订补销售+上期订补退货{负数}+上期物料发货+上期物料退货+其他{上期订补调账应收}-上期订补回款{收订补货款的已收+收物料款的已收}
-	set @sq_dbye=(select top 1 isnull(a.dbqk_qc,0) as dbqk_qc from lzj_jmsaccountqc_sub a where a.merchantid=@merchantid )+
+	set @sq_dbye=isnull((select top 1 isnull(a.dbqk_qc,0) as dbqk_qc from lzj_jmsaccountqc_sub a where a.merchantid=@merchantid ),0)+
 				 (select isnull(zssums,0) as zssums from #tempsellsq_dbfh)+
 				 (select isnull([zssums],0) as zssums from #tempsellsq_dbth )+
 				 (select isnull([zssums],0) as zssums from #tempsellsq_wlfh )+
@@ -2413,7 +2413,7 @@ select merchant_id as id into #jms from b_depot where id={0}
 				 (select isnull(credit,0) as credit from #tempsq_wlhk_credit );
 
 	--上期铺货余额=上期铺货发货+上期铺货退货{负数}-上期铺货回款已收凭证{凭证摘要为收铺货货款的已收}+收款凭证摘要为铺货调账应收列的正数+取收款凭证摘要为铺货调账应收列的负数
-	set @sq_phye=(select top 1 isnull(a.phqk_qc,0) as dbqk_qc from lzj_jmsaccountqc_sub a where a.merchantid=@merchantid )+
+	set @sq_phye=isnull((select top 1 isnull(a.phqk_qc,0) as dbqk_qc from lzj_jmsaccountqc_sub a where a.merchantid=@merchantid ),0)+
 				 (select isnull(zssums,0) as zssums from #tempsellsq_phfh)+
 				 (select isnull(zssums,0) as zssums from #tempsellsq_phth)-
 				 (select isnull(credit,0) as credit from #tempsq_phhk_credit )+

@@ -103,11 +103,13 @@ namespace RENVAREX.Tests
             Reply main = Ok(new { view_user_merchant = new[] { new { merchantid = "M1", sums = 5 } } }, "report.define.almerchantaccount.register", Body(January));
             Assert.Equal("M1", (string)main.DataJson[0]["merchantid"]);
             Assert.Contains("#jms", main.Sql(0));
+            Assert.Contains("isnull(e.zssums,0)-isnull(l.[zssums], 0) as wlfh_je", main.Sql(0));
             Assert.Equal("2026-01-31", (string)main.Parameters(0)["enddate"]);
 
             Reply sub = Ok(null, "report.define.almerchantaccountsub.register", Body(new { merchantid = "M7", begdate = "2026-01-01", enddate = "2026-01-31" }));
             Assert.Equal("[]", (string)sub.Result["Data"]);
             Assert.Equal("M7", (string)sub.Parameters(0)["merchantid"]);
+            Assert.Contains("set @sq_dbye=isnull((select top 1", sub.Sql(0));
         }
 
         [Fact]
