@@ -72,36 +72,36 @@ insert into #tempColumn(ColumnName,Caption,Width) values('merchant_name','加盟
 insert into #tempColumn(ColumnName,Caption,Width) values('depotid','仓店编号',100);
 insert into #tempColumn(ColumnName,Caption,Width) values('dtpname','仓店名称',200);
 
-insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('数量','数量',100,'数量');
-insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('原价金额','原价金额',100,'原价金额');
-insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('结算金额','净进货',100,'结算金额');
-insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('现价金额','净进货',100,'现价金额');
-insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('成本金额','净进货',100,'成本金额');
-insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('款式成本金额','净进货',100,'款式成本金额');
+--insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('数量','数量',100,'数量');
+--insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('原价金额','原价金额',100,'原价金额');
+--insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('结算金额','净进货',100,'结算金额');
+--insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('现价金额','净进货',100,'现价金额');
+--insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('成本金额','净进货',100,'成本金额');
+--insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('款式成本金额','净进货',100,'款式成本金额');
 
---insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('进货_数量','进货',100,'数量');
---insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('退货_数量','退货',100,'数量');
---insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('净进货_数量','净进货',100,'数量');
+insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('进货_数量','进货',100,'数量');
+insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('退货_数量','退货',100,'数量');
+insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('净进货_数量','净进货',100,'数量');
 
---insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('进货_原价金额','进货',100,'原价金额');
---insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('退货_原价金额','退货',100,'原价金额');
---insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('净进货_原价金额','净进货',100,'原价金额');
+insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('进货_原价金额','进货',100,'原价金额');
+insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('退货_原价金额','退货',100,'原价金额');
+insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('净进货_原价金额','净进货',100,'原价金额');
 
---insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('进货_结算金额','进货',100,'结算金额');
---insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('退货_结算金额','退货',100,'结算金额');
---insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('净进货_结算金额','净进货',100,'结算金额');
+insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('进货_结算金额','进货',100,'结算金额');
+insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('退货_结算金额','退货',100,'结算金额');
+insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('净进货_结算金额','净进货',100,'结算金额');
 
---insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('进货_现价金额','进货',100,'现价金额');
---insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('退货_现价金额','退货',100,'现价金额');
---insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('净进货_现价金额','净进货',100,'现价金额');
+insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('进货_现价金额','进货',100,'现价金额');
+insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('退货_现价金额','退货',100,'现价金额');
+insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('净进货_现价金额','净进货',100,'现价金额');
 
---insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('进货_成本金额','进货',100,'成本金额');
---insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('退货_成本金额','退货',100,'成本金额');
---insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('净进货_成本金额','净进货',100,'成本金额');
+insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('进货_成本金额','进货',100,'成本金额');
+insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('退货_成本金额','退货',100,'成本金额');
+insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('净进货_成本金额','净进货',100,'成本金额');
 
---insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('进货_款式成本金额','进货',100,'款式成本金额');
---insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('退货_款式成本金额','退货',100,'款式成本金额');
---insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('净进货_款式成本金额','净进货',100,'款式成本金额');
+insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('进货_款式成本金额','进货',100,'款式成本金额');
+insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('退货_款式成本金额','退货',100,'款式成本金额');
+insert into #tempColumn(ColumnName,Caption,Width,GroupName) values('净进货_款式成本金额','净进货',100,'款式成本金额');
     
 CREATE TABLE #tempList
 (

@@ -130,6 +130,7 @@ namespace RENVAREX.Tests
             Assert.Equal("进货_数量", (string)Message(reply)[0]["ColumnName"]);
             Assert.Equal("M1", (string)reply.DataJson[0]["merchantid"]);
             Assert.Equal(2, (int)reply.Parameters(0)["zbtype"]);
+            Assert.Matches(@"\ninsert into #tempColumn\(ColumnName,Caption,Width,GroupName\) values\('进货_数量'", reply.Sql(0));
             Assert.Equal("2026-01-01", (string)reply.Parameters(0)["begdate"]);
         }
 
