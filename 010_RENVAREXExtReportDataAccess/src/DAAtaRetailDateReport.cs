@@ -126,8 +126,8 @@ from
 	inner join [dbo].[b_style] b on a.[id]=b.[id]
 	left join [dbo].[b_looksub] c on b.st_mbtype=c.[name] and c.[code]='1035'
 where 1=1
-and isnull(b.[st_mbtype],'未知目标类别') !=''
-group by isnull(b.[st_mbtype],'未知目标类别')
+and (case when isnull(b.[st_mbtype],'未知目标类别') !='' then isnull(b.[st_mbtype],'未知目标类别') else '未知目标类别' end) !=''
+group by (case when isnull(b.[st_mbtype],'未知目标类别') !='' then isnull(b.[st_mbtype],'未知目标类别') else '未知目标类别' end)
 order by max(isnull(c.[showorder],0));
 
 --select * from #tempst_mbype;
@@ -642,8 +642,8 @@ select
 	sum(b.last_sums) as 同销_合计,
 	convert(varchar(50),CAST(ROUND(cast((case sum(b.last_sums) when 0 then 0 else (sum(b.times_sums)-sum(b.last_sums))/sum(b.last_sums) end)*100 as decimal(18,2)),0) AS BIGINT))+''%'' as 同期涨幅_合计,
 	
-	max(base_target_sumscount) as 基础目标_合计,
-	max(over_target_sumscount) as 争取目标_合计,
+	sum(b.base_target_sums) as 基础目标_合计,
+	sum(b.over_target_sums) as 争取目标_合计,
 	convert(varchar(50),CAST(ROUND(cast((case sum(b.base_target_sums) when 0 then 0 else sum(b.times_sums)/sum(b.base_target_sums) end)*100 as decimal(18,2)),0) AS BIGINT))+''%'' as 基础达标_合计,
 	convert(varchar(50),CAST(ROUND(cast((case sum(b.over_target_sums) when 0 then 0 else sum(b.times_sums)/sum(b.over_target_sums) end)*100 as decimal(18,2)),0) AS BIGINT))+''%'' as 争取达标_合计
 
@@ -681,8 +681,8 @@ select
 	sum(b.last_sums) as 同销_合计,
 	convert(varchar(50),CAST(ROUND(cast((case sum(b.last_sums) when 0 then 0 else (sum(b.times_sums)-sum(b.last_sums))/sum(b.last_sums) end)*100 as decimal(18,2)),0) AS BIGINT))+''%'' as 同期涨幅_合计,
 	
-	max(base_target_sumscount) as 基础目标_合计,
-	max(over_target_sumscount) as 争取目标_合计,
+	sum(b.base_target_sums) as 基础目标_合计,
+	sum(b.over_target_sums) as 争取目标_合计,
 	convert(varchar(50),CAST(ROUND(cast((case sum(b.base_target_sums) when 0 then 0 else sum(b.times_sums)/sum(b.base_target_sums) end)*100 as decimal(18,2)),0) AS BIGINT))+''%'' as 基础达标_合计,
 	convert(varchar(50),CAST(ROUND(cast((case sum(b.over_target_sums) when 0 then 0 else sum(b.times_sums)/sum(b.over_target_sums) end)*100 as decimal(18,2)),0) AS BIGINT))+''%'' as 争取达标_合计
 
@@ -718,8 +718,8 @@ select
 	sum(b.last_sums) as 同销_合计,
 	convert(varchar(50),CAST(ROUND(cast((case sum(b.last_sums) when 0 then 0 else (sum(b.times_sums)-sum(b.last_sums))/sum(b.last_sums) end)*100 as decimal(18,2)),0) AS BIGINT))+''%'' as 同期涨幅_合计,
 	
-	max(base_target_sumscount) as 基础目标_合计,
-	max(over_target_sumscount) as 争取目标_合计,
+	sum(b.base_target_sums) as 基础目标_合计,
+	sum(b.over_target_sums) as 争取目标_合计,
 	convert(varchar(50),CAST(ROUND(cast((case sum(b.base_target_sums) when 0 then 0 else sum(b.times_sums)/sum(b.base_target_sums) end)*100 as decimal(18,2)),0) AS BIGINT))+''%'' as 基础达标_合计,
 	convert(varchar(50),CAST(ROUND(cast((case sum(b.over_target_sums) when 0 then 0 else sum(b.times_sums)/sum(b.over_target_sums) end)*100 as decimal(18,2)),0) AS BIGINT))+''%'' as 争取达标_合计
 

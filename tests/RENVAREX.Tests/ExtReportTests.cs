@@ -143,6 +143,7 @@ namespace RENVAREX.Tests
             Assert.Equal("[]", (string)reply.Result["MessageInfo"]);
             Assert.Equal("2026-01-15", (string)reply.Parameters(0)["saledate"]);
             Assert.Contains("exec(@deptsql)", reply.Sql(0));
+            Assert.Contains("group by (case when isnull(b.[st_mbtype],'未知目标类别') !=''", reply.Sql(0));
         }
 
         [Fact]
