@@ -165,6 +165,8 @@ namespace RENVAREX.Tests
             Assert.Equal(88, (int)one.Result["Tag"]);
             Assert.Equal("zkyw", (string)Message(one)[1]["FieldName"]);
             Assert.Equal("2026-01-31 23:59:59.997", (string)one.Parameters(1)["enddater"]);
+            Assert.Matches(@"'跨区调发' jkyw[^;]*FROM\s+u_msell main", one.Sql(1));
+            Assert.DoesNotContain("WHEN main.sure_date <= @enddate THEN", one.Sql(1));
 
             Reply many = Ok(new { view_user_depot = new[] { new { num = 2 } } }, "report.define.collectpaydepositbilljcost.register", Body(January));
             Assert.Equal(9999999, (int)many.Result["RecordCount"]);
