@@ -180,6 +180,7 @@ namespace RENVAREX.Tests
             Assert.Equal(88, (int)one.Result["Tag"]);
             Assert.Contains("view_dpt_user_depot", one.Sql(1));
             Assert.Equal("2026-01-01", (string)one.Parameters(1)["begdater"]);
+            Assert.DoesNotContain("WHEN main.sure_date <= @enddate THEN", one.Sql(1));
             Assert.Equal(9999999, (int)Ok(null, "report.define.collectpaydepositbillxprice.register", Body(January), "user.UserType=Dpt").Result["RecordCount"]);
         }
 
