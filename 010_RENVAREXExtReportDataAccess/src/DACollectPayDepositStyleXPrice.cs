@@ -347,13 +347,13 @@ INSERT INTO
                     END * ISNULL ( style.x_price, 0 )
               ) stage_up_sums
             , SUM ( CASE
-                      WHEN ( main.sure > 0 AND main.sure_date >= @begdate AND main.getstates = 0 )
+                      WHEN ( main.sure > 0 AND main.sure_date <= @enddate AND main.getstates = 0 )
                            OR ( main.getstates > 0 AND main.getsure_date > @enddate ) THEN ISNULL ( mainsub.nums, 0 )
                       ELSE 0
                     END
               ) zt_nums
             , SUM ( CASE
-                      WHEN ( main.sure > 0 AND main.sure_date >= @begdate AND main.getstates = 0 )
+                      WHEN ( main.sure > 0 AND main.sure_date <= @enddate AND main.getstates = 0 )
                            OR ( main.getstates > 0 AND main.getsure_date > @enddate ) THEN ISNULL ( mainsub.nums, 0 )
                       ELSE 0
                     END * ISNULL ( style.x_price, 0 )
@@ -500,13 +500,13 @@ INSERT INTO
                     END * ISNULL ( style.x_price, 0 )
               ) stage_up_sums
             , SUM ( CASE
-                      WHEN ( main.sure > 0 AND main.sure_date >= @begdate AND main.getstates = 0 )
+                      WHEN ( main.sure > 0 AND main.sure_date <= @enddate AND main.getstates = 0 )
                            OR ( main.getstates > 0 AND main.getsure_date > @enddate ) THEN ISNULL ( mainsub.nums, 0 )
                       ELSE 0
                     END
               ) zt_nums
             , SUM ( CASE
-                      WHEN ( main.sure > 0 AND main.sure_date >= @begdate AND main.getstates = 0 )
+                      WHEN ( main.sure > 0 AND main.sure_date <= @enddate AND main.getstates = 0 )
                            OR ( main.getstates > 0 AND main.getsure_date > @enddate ) THEN ISNULL ( mainsub.nums, 0 )
                       ELSE 0
                     END * ISNULL ( style.x_price, 0 )
@@ -567,8 +567,8 @@ USING (
               ) stage_dn_sums
             , depot2.id lyxm_id2
   FROM
-              u_move main ( NOLOCK )
-  LEFT JOIN   u_movesub mainsub ( NOLOCK ) ON mainsub.code = main.id
+              u_msell main ( NOLOCK )
+  LEFT JOIN   u_msellsub mainsub ( NOLOCK ) ON mainsub.code = main.id
   INNER JOIN  b_depot depot ( NOLOCK ) ON depot.id = main.setdepot_id
   INNER JOIN  b_depot depot2 ( NOLOCK ) ON depot2.id = main.depot_id
   INNER JOIN  b_clothing sku ( NOLOCK ) ON sku.id = mainsub.clothing_id
@@ -612,9 +612,9 @@ INSERT INTO
   SELECT
               '店铺零售' zkyw
             , '店铺零售' jkyw
-            , SUM ( CASE WHEN main.sure_date <= @enddate THEN ISNULL ( mainsub.nums, 0 ) ELSE 0 END ) day_dn_nums
+            , SUM ( CASE WHEN CAST(main.sure_date AS DATE) = CAST(GETDATE () AS DATE) THEN ISNULL ( mainsub.nums, 0 ) ELSE 0 END ) day_dn_nums
             , SUM ( CASE
-                      WHEN main.sure_date <= @enddate THEN ISNULL ( mainsub.nums, 0 )
+                      WHEN CAST(main.sure_date AS DATE) = CAST(GETDATE () AS DATE) THEN ISNULL ( mainsub.nums, 0 )
                       ELSE 0
                     END * ISNULL ( style.x_price, 0 )
               ) day_dn_sums
@@ -636,7 +636,7 @@ INSERT INTO
   INNER JOIN  b_depot depot ( NOLOCK ) ON depot.id = main.depot_id
   INNER JOIN  b_clothing sku ( NOLOCK ) ON sku.id = mainsub.clothing_id
   INNER JOIN  b_style style ( NOLOCK ) ON style.id = sku.style_id
-  INNER JOIN  #dpt dpt ON dpt.id = main.setdepot_id
+  INNER JOIN  #dpt dpt ON dpt.id = main.depot_id
   INNER JOIN  #sty sty ON sty.id = sku.style_id
   WHERE
               main.sure > 0
@@ -650,7 +650,7 @@ INSERT INTO
               '零售折扣' zkyw
             , '零售折扣' jkyw
             , SUM ( CASE
-                      WHEN main.sure_date <= @enddate THEN ISNULL ( mainsub.nums, 0 )
+                      WHEN CAST(main.sure_date AS DATE) = CAST(GETDATE () AS DATE) THEN ISNULL ( mainsub.nums, 0 )
                       ELSE 0
                     END * ( ISNULL ( style.x_price, 0 ) - ISNULL ( mainsub.s_price, 0 ))
               ) day_dn_sums
@@ -666,7 +666,7 @@ INSERT INTO
   INNER JOIN  b_depot depot ( NOLOCK ) ON depot.id = main.depot_id
   INNER JOIN  b_clothing sku ( NOLOCK ) ON sku.id = mainsub.clothing_id
   INNER JOIN  b_style style ( NOLOCK ) ON style.id = sku.style_id
-  INNER JOIN  #dpt dpt ON dpt.id = main.setdepot_id
+  INNER JOIN  #dpt dpt ON dpt.id = main.depot_id
   INNER JOIN  #sty sty ON sty.id = sku.style_id
   WHERE
               main.sure > 0
@@ -690,15 +690,17 @@ INSERT INTO
   WHERE
               byjxc = 1
               AND formtype = 13
-              AND sure_date <= @enddate
+              AND sure_date BETWEEN @begdate AND @enddate
 ;
 
 ---期末库存
 INSERT
-  {14} ( zkyw, jkyw, stage_dn_nums, stage_dn_sums )
+  {14} ( zkyw, jkyw, lyxm, lydepot, stage_dn_nums, stage_dn_sums )
   SELECT
               '期末库存' zkyw
             , '期末库存' jkyw
+            , depot.depotid lyxm
+            , depot.s_name lydepot
             , SUM ( ISNULL ( vsr.io_type, 0 ) * ISNULL ( vsr.nums, 0 )) stage_dn_nums
             , SUM ( ISNULL ( vsr.io_type, 0 ) * ISNULL ( vsr.nums, 0 ) * ISNULL ( style.x_price, 0 )) stage_dn_sums
   FROM

@@ -190,6 +190,7 @@ namespace RENVAREX.Tests
             Reply admin = Ok(null, "report.define.collectpaydepositstylexprice.register", Body(January));
             Assert.Equal(2, admin.Statements.Length);
             Assert.Equal("2026-01-31 23:59:59.997", (string)admin.Parameters(1)["enddater"]);
+            Assert.DoesNotContain("main.sure_date >= @begdate AND main.getstates = 0", admin.Sql(1));
             Assert.Equal(9999999, (int)Ok(null, "report.define.collectpaydepositstylexprice.register", Body(January), "user.UserType=Depot").Result["RecordCount"]);
         }
 
