@@ -47,9 +47,9 @@ SELECT
   , MAX(ISNULL(style.x_price, 0)) x_price
   , MAX(ISNULL(style.h_cost, 0)) h_cost
   , MAX(ISNULL(style.j_cost, 0)) j_cost
-  , MAX(ISNULL(style.x_price, 0) * ISNULL(main.k_num, 0)) spsums
-  , MAX(ISNULL(style.h_cost, 0) * ISNULL(main.k_num, 0)) hcsums
-  , MAX(ISNULL(style.j_cost, 0) * ISNULL(main.k_num, 0)) jcsums
+  , SUM(ISNULL(style.x_price, 0) * ISNULL(main.k_num, 0)) spsums
+  , SUM(ISNULL(style.h_cost, 0) * ISNULL(main.k_num, 0)) hcsums
+  , SUM(ISNULL(style.j_cost, 0) * ISNULL(main.k_num, 0)) jcsums
 FROM
     view_b_stock main
     INNER JOIN b_depot depot ON depot.id = main.depot_id

@@ -203,6 +203,7 @@ namespace RENVAREX.Tests
             Assert.NotEqual("depot_code", (string)Message(byStyle)[1]["FieldName"]);
             Assert.Contains("depot.depotid ,", byDepot.Sql(0));
             Assert.DoesNotContain("depot.depotid ,", byStyle.Sql(0));
+            Assert.Contains("SUM(ISNULL(style.x_price, 0) * ISNULL(main.k_num, 0)) spsums", byStyle.Sql(0));
             Assert.Equal("2026-01-31 23:59:59.997", (string)byDepot.Parameters(0)["endDate"]);
         }
 
