@@ -270,7 +270,7 @@ FROM
     WHERE
         depot.d_type IN ( 0, 1 )
         AND depot.d_type IN ( 0, 1 )
-        AND main.sure_date <= '2019-05-31'
+        AND main.sure_date <= @enddate
     UNION ALL
     SELECT
         main.clothing_id
@@ -281,11 +281,11 @@ FROM
     INNER JOIN b_clothing sku ON sku.id = main.clothing_id
     WHERE
         depot.d_type IN ( 0, 1 )
-        AND main.sure_date <= '2019-05-31'
+        AND main.sure_date <= @enddate
         AND
         (
             main.getsure_date = 0
-            OR main.getsure_date > '2019-05-31'
+            OR main.getsure_date > @enddate
         )
 ) zc
 GROUP BY
