@@ -45,8 +45,8 @@ namespace RENVAREX.ExtReport.DataAccess
             return sqlbe.TableName;
         }
         /// <summary>
-        /// Same columns as GetStyleInfo, but keeps members for whom the days from st_birthday to
-        /// today are at most filter_code. A null birthday makes DATEDIFF null, so that member is
+        /// Same columns as GetStyleInfo, but keeps members whose next birthday falls within
+        /// filter_code days from today. A null birthday makes DATEDIFF null, so that member is
         /// left out.
         /// </summary>
         public string GetStyleInfo2(DbReport db, CloudParamEntity p)
@@ -66,7 +66,8 @@ namespace RENVAREX.ExtReport.DataAccess
                         on a.id=b.vipuser_id
                         inner join vip_cardvip c on a.vipcard_id=c.id
                         inner join vip_type d on c.viptype_id=d.id
-                        where DATEDIFF(DAY, a.st_birthday, GETDATE())<=@filter_code
+                        where (DATEDIFF(DAY, GETDATE(), DATEADD(YEAR, DATEDIFF(YEAR, a.st_birthday, GETDATE()), a.st_birthday)) between 0 and @filter_code
+                                or DATEDIFF(DAY, GETDATE(), DATEADD(YEAR, DATEDIFF(YEAR, a.st_birthday, GETDATE()) + 1, a.st_birthday)) between 0 and @filter_code)
                                 and a.depot_id=@depot_id
                 ");
 

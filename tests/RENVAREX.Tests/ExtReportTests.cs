@@ -334,6 +334,7 @@ namespace RENVAREX.Tests
             Assert.Equal("xhao", (string)points.Result["Value"]);
             Assert.Contains("b.centum>=@filter_code", points.Sql(0));
             Assert.Contains("st_birthday", birthday.Sql(0));
+            Assert.Contains("DATEADD(YEAR, DATEDIFF(YEAR, a.st_birthday, GETDATE()) + 1, a.st_birthday)", birthday.Sql(0));
             Assert.Equal("100", (string)points.Parameters(0)["filter_code"]);
             Assert.Equal("D3", (string)birthday.Parameters(0)["depot_id"]);
         }
