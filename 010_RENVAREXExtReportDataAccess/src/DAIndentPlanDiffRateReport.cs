@@ -318,9 +318,9 @@ SELECT
   , AVG(main.j_price) jprice
   , (SUM(   CASE WHEN main.dtype = '1jh' THEN main.nums
             END
-        ) - CAST(SUM(   CASE WHEN main.dtype = '3rk' THEN main.nums
-                        END
-                    ) AS NUMERIC(18, 6))
+        ) - CAST(ISNULL(SUM(   CASE WHEN main.dtype = '3rk' THEN main.nums
+                               END
+                           ), 0) AS NUMERIC(18, 6))
     ) * MAX(main.j_price) cysums
 INTO #asssaaa
 FROM
@@ -387,15 +387,6 @@ FROM
     #asssaaa main
 GROUP BY
     main.code
-  , main.sure_date
-  , main.supplierid
-  , main.supp_name
-  , main.styleid
-  , main.s_name
-  , main.st_dh_date
-  , main.st_cloth
-  , main.colorid
-  , main.colorname
 ;
 
 
@@ -466,6 +457,7 @@ INNER JOIN b_supplier supp ON supp.id = main.supplier_id
 INNER JOIN #supp sup ON sup.id = main.supplier_id
 LEFT JOIN u_indepotplan vice ON vice.id = main.cz_id
 LEFT JOIN u_indepotplansub vicesub ON vicesub.code = vice.id
+                                  AND vicesub.clothing_id = mainsub.clothing_id
 WHERE
     main.sure > 0
     AND main.sure_date BETWEEN @begdater AND @enddater
