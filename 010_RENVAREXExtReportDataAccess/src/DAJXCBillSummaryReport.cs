@@ -349,8 +349,8 @@ FROM
         }
         /// <summary>
         /// searchtype 1 joins depot and supplier permission tables. searchtype 2 joins the
-        /// receiving and sending depot permission tables. searchtype 3 joins b_depot in place of
-        /// any permission table, so no depot permission filter applies to it.
+        /// receiving and sending depot permission tables. searchtype 3 joins only the depot
+        /// permission table.
         /// </summary>
         private string GetTable(string tablename, int searchtype)
         {
@@ -373,7 +373,7 @@ LEFT JOIN s_print_info printinfo ON printinfo.code = main.id
 ", tablename));
             else if (searchtype == 3) s.Append(string.Format(@"
     {0} main
-INNER JOIN b_depot dpt ON dpt.id = main.depot_id
+INNER JOIN #dpt dpt ON dpt.id = main.depot_id
 INNER JOIN b_depot depot ON depot.id = main.depot_id
 LEFT JOIN s_print_info printinfo ON printinfo.code = main.id
 ", tablename));

@@ -284,6 +284,8 @@ namespace RENVAREX.Tests
             Reply more = Ok(null, "report.define.jxcbillsummaryreport.register",
                 Body(new { begdate = "2026-01-01", enddate = "2026-01-31", businesslist = new Dictionary<string, int> { ["0"] = 1, ["3"] = 1 }, billstates = 1 }));
             Assert.True(more.Sql(0).Length > reply.Sql(0).Length);
+            Assert.DoesNotContain("INNER JOIN b_depot dpt", Ok(null, "report.define.jxcbillsummaryreport.register",
+                Body(new { begdate = "2026-01-01", enddate = "2026-01-31", businesslist = new Dictionary<string, int> { ["10"] = 1 }, billstates = 1 })).Sql(0));
             Assert.Equal("2026-01-01", (string)reply.Parameters(0)["begdater"]);
             Assert.Equal("typecode", (string)Message(reply)[1]["FieldName"]);
         }
