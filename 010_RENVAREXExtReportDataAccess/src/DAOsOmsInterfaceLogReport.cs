@@ -98,13 +98,13 @@ where
             {
                 // crdate is compared as text in style-120 form (yyyy-mm-dd hh:mi:ss.mmm). A
                 // date-only end value such as 2024-01-31 sorts before any time on that day, so
-                // rows from that day fall outside the range.
+                // the end bound is compared against a prefix of the same length.
                 sql += " and convert(varchar(23), [crdate], 120)>=@begdate ";
             }
 
             if (!string.IsNullOrEmpty(p.GetString("enddate")))
             {
-                sql += " and convert(varchar(23), [crdate], 120)<=@enddate ";
+                sql += " and left(convert(varchar(23), [crdate], 120), len(@enddate))<=@enddate ";
             }
 			sql+=" order by a.[logid] desc ";
             sqlbuilder.Append(sql);

@@ -309,6 +309,8 @@ namespace RENVAREX.Tests
             Assert.Contains("isnull(a.status,0)=@status", reply.Sql(0));
             Assert.Contains("like '%' + @apicode + '%'", reply.Sql(0));
             Assert.DoesNotContain("<=@enddate", reply.Sql(0));
+            Assert.Contains("left(convert(varchar(23), [crdate], 120), len(@enddate))<=@enddate",
+                Ok(null, "report.define.osomsinterfacelogreport.register", Body(new { enddate = "2026-01-31" })).Sql(0));
             Assert.Equal("oms", (string)reply.Parameters(0)["apicode"]);
             Assert.Null(Ok(null, "report.define.osomsinterfacelogreport.register", Body(new { })).Result["Data"].ToObject<string>());
         }
