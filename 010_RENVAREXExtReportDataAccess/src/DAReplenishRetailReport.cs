@@ -21,6 +21,9 @@ namespace RENVAREX.ExtReport.DataAccess {
     /// <param name="tablename"></param>
     /// <returns></returns>
     public DataTable GetRepot(DbReport db, CloudParamEntity param, string tablename, DbObject sizes) {
+      if (string.IsNullOrEmpty(sizes.GetString("sb_pivot"))) {
+        return new DataTable();
+      }
       var sb = new SqlBuilderEntity(db);
 
       sb.AddPowerDepot(param);
@@ -361,9 +364,9 @@ ORDER BY
         // gives ddd.[x_100] = fff.[100].
         sb_matchedup.Append(string.Format(", ddd.[x_{0}] = fff.[{1}]", sizeid, sizeid));
 
-        // Rows inserted by the MERGE fill z_ columns with replenishment quantities, and their x_
+        // Rows inserted by the MERGE fill x_ columns with replenishment quantities, and their z_
         // columns stay NULL.
-        sb_matchedin.Append(string.Format(", [z_{0}]", sizeid));
+        sb_matchedin.Append(string.Format(", [x_{0}]", sizeid));
 
         sb_matchedva.Append(string.Format(", fff.[{0}]", sizeid));
 
@@ -376,14 +379,14 @@ ORDER BY
       data.Add("sb_insertz", sb_insertz.ToString());
       data.Add("sb_selectz", sb_selectz.ToString());
       data.Add("sb_selectx", sb_selectx.ToString());
-      // The leading comma is dropped because UPDATE SET has no column before it. Substring throws
-      // when there are no sizes.
-      data.Add("sb_matchedup", sb_matchedup.ToString().Substring(1, sb_matchedup.ToString().Length - 1));
+      // The leading comma is dropped because UPDATE SET has no column before it. With no sizes
+      // this is an empty string.
+      data.Add("sb_matchedup", sb_matchedup.ToString().TrimStart(','));
       data.Add("sb_matchedin", sb_matchedin.ToString());
       data.Add("sb_matchedva", sb_matchedva.ToString());
-      // The trailing comma is dropped, so sizes 100 and 110 give " [100], [110]". Substring throws
-      // when the list is empty.
-      data.Add("sb_pivot", sb_pivot.ToString().Substring(0, sb_pivot.ToString().Length - 1));
+      // The trailing comma is dropped, so sizes 100 and 110 give " [100], [110]". With no sizes
+      // this is an empty string.
+      data.Add("sb_pivot", sb_pivot.ToString().TrimEnd(','));
       // The raw size list is returned as well, so callers can label the size columns.
       data.Add("list", list);
 

@@ -452,6 +452,8 @@ namespace RENVAREX.Tests
             Reply reply = Ok(new { view_user_depot = new[] { new { sizeid = "S" }, new { sizeid = "M" } } }, "report.define.replenishretailreport.register", Body(days));
             Assert.Equal(new[] { "z_s", "z_m", "x_s", "x_m" }, Message(reply).Skip(7).Select(c => (string)c["FieldName"]));
             Assert.Contains("[S], [M]", reply.Sql(1));
+            Assert.Matches(@"--, z_110\s+, \[x_S\], \[x_M\]", reply.Sql(1));
+            Assert.Equal("[]", Ok(null, "report.define.replenishretailreport.register", Body(days)).Data);
             Assert.Equal("2026-02-28 23:59:59.997", (string)reply.Parameters(0)["endDate_replenish"]);
             Assert.Equal("2026-01-01", (string)reply.Parameters(1)["begdate_retail"]);
         }
