@@ -69,12 +69,12 @@ case  d.sure when 0 then null else d.znums end getznums
 INTO @@temptable
 from u_outindentsq a left join u_outindentchk b
 on a.id =b.cz_id
-left join u_outindentset c on b.id=c.cz_id
+left join u_outindentset c on b.id=c.cz_id and c.sure>=1
 left join u_outindent d on c.id=d.cz_id
 inner join b_depot setdep on a.setdepot_id=setdep.id 
 inner join #dpt setdep2 on setdep.id=setdep2.id
 inner join b_depot dep on a.depot_id=dep.id
-where a.sure>=1 and c.sure>=1 ");
+where a.sure>=1 ");
             // The date filter is applied to the dispatch confirmation date for this option and to
             // the request confirmation date otherwise.
             if (p.Get("filter_dtype").Value == "按退货发货时间查询")

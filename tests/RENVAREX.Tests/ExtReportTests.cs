@@ -372,6 +372,7 @@ namespace RENVAREX.Tests
             Reply reply = Query("report.fixedtype.returntracking.get", "filter_begdate=2026-01-01", "filter_enddate=2026-01-31", "filter_dtype=按单查询");
             Assert.Equal("sqcode", Field(reply, 1));
             Assert.Contains("CONVERT(varchar(10),a.sure_date,126) between @filter_begdate", reply.Sql(0));
+            Assert.Contains("on b.id=c.cz_id and c.sure>=1", reply.Sql(0));
             Assert.Equal("2026-01-31", (string)reply.Parameters(0)["filter_enddate"]);
             Assert.Contains("CONVERT(varchar(10),c.sure_date,126) between @filter_begdate",
                 Query("report.fixedtype.returntracking.get", "filter_begdate=2026-01-01", "filter_enddate=2026-01-31", "filter_dtype=按退货发货时间查询").Sql(0));
