@@ -180,7 +180,7 @@ ON a.depot_id=b.depot_id
 
 --汇总上上期、上期、本期
 IF OBJECT_ID('tempdb.dbo.#hznums')<>0 DROP TABLE #hznums;
-SELECT a.depot_id,
+SELECT COALESCE(a.depot_id,b.depot_id,c.depot_id) AS depot_id,
     --销售数量
     c.onenums AS sonenums,
     b.onenums,
@@ -522,7 +522,7 @@ INNER JOIN #twold AS b ON a.depot_id=b.depot_id
 
 --汇总上上期、上期、本期
 IF OBJECT_ID('tempdb.dbo.#hznums')<>0 DROP TABLE #hznums;
-SELECT a.depot_id,
+SELECT COALESCE(a.depot_id,b.depot_id,c.depot_id) AS depot_id,
     --销售数量
 	c.onenums AS sonenums,
 	b.onenums,
@@ -846,7 +846,7 @@ INNER JOIN #twold b ON a.depot_id=b.depot_id
 
 --汇总上上期、上期、本期
 IF OBJECT_ID('tempdb.dbo.#hznums')<>0 DROP TABLE #hznums;
-SELECT  a.depot_id,
+SELECT  COALESCE(a.depot_id,b.depot_id,c.depot_id) AS depot_id,
 		--销售数量
 		c.onenums AS sonenums,
 		b.onenums,
