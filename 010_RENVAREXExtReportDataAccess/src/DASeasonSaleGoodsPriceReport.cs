@@ -37,7 +37,7 @@ namespace RENVAREX.ExtReport.DataAccess
 
 SELECT
     style.st_dh_date
-  , COUNT(style.id) style_count
+  , COUNT(DISTINCT style.id) style_count
   , SUM(   CASE WHEN depot.d_type > 79 THEN mainsub.nums
            END
        ) jmdhnums
@@ -108,7 +108,7 @@ IF OBJECT_ID('tempdb..#kc') <> 0
 
 SELECT
     style.st_dh_date
-  , COUNT(style.id) style_count
+  , COUNT(DISTINCT style.id) style_count
   , SUM(main.nums) kc_nums
   , SUM(main.nums * main.j_cost) kc_jums
   , SUM(main.nums * main.x_price) kc_xums
