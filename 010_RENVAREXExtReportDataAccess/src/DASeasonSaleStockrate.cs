@@ -190,6 +190,7 @@ WHERE
     )
     AND a.sure > 0
     AND cc.id = b.clothing_id
+    AND cc.style_id = sty.id
 GROUP BY
     cc.styleid
   , cc.colorid
@@ -514,8 +515,8 @@ FROM
   , b_depot b
   , #sty sty
 WHERE
-    a.styleid = sty.id
-    AND a.depotid = b.depotid
+    EXISTS (SELECT 1 FROM b_clothing sc WHERE sc.styleid = a.styleid AND sc.style_id = sty.id)
+    AND a.depotid = b.id
     AND b.d_type < 12
 GROUP BY
     a.styleid
@@ -569,9 +570,9 @@ FROM
   , b_depot b
   , #sty sty
 WHERE
-    a.styleid = sty.id
+    EXISTS (SELECT 1 FROM b_clothing sc WHERE sc.styleid = a.styleid AND sc.style_id = sty.id)
     AND b.d_type < 2
-    AND a.depotid = b.depotid
+    AND a.depotid = b.id
 GROUP BY
     a.styleid
   , a.colorid
@@ -686,7 +687,9 @@ SELECT
   , SUM(zyxs)zyxs
   , SUM(kc)kc
   , SUM(zkc)zkc
-  , SUM(xcb)xcb
+  , CASE WHEN SUM(kc) = 0 THEN '0'
+         ELSE CAST(CAST(ROUND(SUM(zyxs) * 1.0 / SUM(kc), 4) * 100 AS NUMERIC(12, 2)) AS VARCHAR) + '%'
+    END xcb
   , SUM(yxdwrk)yxdwrk
 FROM
     {tablename5}
@@ -713,7 +716,9 @@ SELECT
   , SUM(zyxs)zyxs
   , SUM(kc)kc
   , SUM(zkc)zkc
-  , SUM(xcb)xcb
+  , CASE WHEN SUM(kc) = 0 THEN '0'
+         ELSE CAST(CAST(ROUND(SUM(zyxs) * 1.0 / SUM(kc), 4) * 100 AS NUMERIC(12, 2)) AS VARCHAR) + '%'
+    END xcb
   , SUM(yxdwrk)yxdwrk
 FROM
     {tablename5}
@@ -743,7 +748,9 @@ SELECT
   , SUM(zyxs)zyxs
   , SUM(kc)kc
   , SUM(zkc)zkc
-  , SUM(xcb)xcb
+  , CASE WHEN SUM(kc) = 0 THEN '0'
+         ELSE CAST(CAST(ROUND(SUM(zyxs) * 1.0 / SUM(kc), 4) * 100 AS NUMERIC(12, 2)) AS VARCHAR) + '%'
+    END xcb
   , SUM(yxdwrk)yxdwrk
 FROM
     {tablename5}
