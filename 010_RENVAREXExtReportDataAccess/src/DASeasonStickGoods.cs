@@ -194,11 +194,11 @@ FROM view_stock_transport main
 INNER JOIN #dpt dpt ON dpt.id = main.depot_id
 INNER JOIN b_clothing sku ON sku.id = main.clothing_id
 INNER JOIN #sty sty ON sty.id = sku.style_id
-WHERE main.sure_date <= '2019-01-01'
+WHERE main.sure_date <= @enddate
       AND
       (
           main.get_sure = 0
-          OR main.getsure_date > '2019-01-01'
+          OR main.getsure_date > @enddate
       )
 ;
 
