@@ -24,9 +24,24 @@ namespace RENVAREX.ExtReport.DataAccess
 
             month = new DbArray();
 
-            // SELECT INTO creates the table, so the name in tablename must not already exist in
-            // this session when this runs. The same name fills {0} to {2} because each placeholder
-            // appears only once in the text.
+            // The table is created here at session level, so the name in tablename must not already
+            // exist in this session when this runs. The same name fills {0} to {2} because each
+            // placeholder appears only once in the text.
+            db.QueryTable(@"
+CREATE TABLE {0}
+(
+    merchant_code VARCHAR(200)
+  , merchant_name VARCHAR(200)
+  , depotid VARCHAR(200)
+  , s_name VARCHAR(200)
+  , nums INT
+  , x_price NUMERIC(18, 6)
+  , s_price NUMERIC(18, 6)
+  , st_month VARCHAR(200)
+)
+;
+".F(tablename));
+
             query.Append(@"
 --IF OBJECT_ID('tempdb..{0}') <> 0
 --    DROP TABLE {1}
@@ -35,10 +50,10 @@ DECLARE
     @begdate DATETIME = @begdater
   , @enddate DATETIME = @enddater
 ;
+INSERT INTO
+    {2}
 SELECT
     *
-INTO
-    {2}
 FROM
 (
 --别人发来

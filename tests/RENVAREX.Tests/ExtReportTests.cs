@@ -519,8 +519,12 @@ namespace RENVAREX.Tests
             {
                 Reply depot = Ok(null, api, Body(new { begdate = "2026-01-01", enddate = "2026-01-31", summary = 1 }));
                 Reply color = Ok(null, api, Body(new { begdate = "2026-01-01", enddate = "2026-01-31", summary = 2 }));
-                Assert.Equal("2026-01-01", (string)depot.Parameters(0)["begdater"]);
-                Assert.Equal("2026-01-31 23:59:59.997", (string)depot.Parameters(0)["enddater"]);
+                // The first report creates its temp table in a batch of its own, so that the
+                // parameterised fill does not drop it when it ends.
+                int fill = api == "report.define.selloutmsell.register" ? 1 : 0;
+                Assert.Equal(fill == 1, depot.Sql(0).Trim().StartsWith("CREATE TABLE"));
+                Assert.Equal("2026-01-01", (string)depot.Parameters(fill)["begdater"]);
+                Assert.Equal("2026-01-31 23:59:59.997", (string)depot.Parameters(fill)["enddater"]);
                 Assert.Contains(Message(depot), c => ((string)c["FieldName"]).Contains("depot_code"));
                 Assert.DoesNotContain(Message(color), c => ((string)c["FieldName"]).Contains("depot_code"));
             }
