@@ -365,8 +365,8 @@ set @deptsql = 'select  row_number() over(order by b.depotid) as rid,
 						SUM(znums) as znums,
 						SUM(zssums) as zssums '
 	select @deptsql = @deptsql + ',
-	SUM(case selltype when '''+a.selltype+''' then isnull(b.znums,0) else 0 end) as ''数量_'+a.selltype+''',
-	SUM(case selltype when '''+a.selltype+''' then isnull(b.zssums,0) else 0 end) as ''金额_'+a.selltype+''''
+	SUM(case selltype when '''+REPLACE(a.selltype,'''','''''')+''' then isnull(b.znums,0) else 0 end) as ''数量_'+REPLACE(a.selltype,'''','''''')+''',
+	SUM(case selltype when '''+REPLACE(a.selltype,'''','''''')+''' then isnull(b.zssums,0) else 0 end) as ''金额_'+REPLACE(a.selltype,'''','''''')+''''
 	from #tempSellShowOrder as a
 	select @deptsql = @deptsql+'
 	from #tempMain b 
