@@ -41,7 +41,7 @@ namespace RENVAREX.ExtReport.DataAccess
                 // into the SQL text rather than bound. For example, " 0, 1,x,4" becomes "0,1,4".
                 if (int.TryParse(item.Trim(), out value)) ordertypes.Add(value.ToString());
             }
-            ordertype = string.Join(",", ordertypes);
+            ordertype = ordertypes.Count > 0 ? string.Join(",", ordertypes) : "null";
 
             // Allocations are counted only from confirmed quotas whose cz_id matches an id kept in
             // #tempxq. That id is the largest order id per SKU. The shortfall is demand minus
@@ -244,10 +244,10 @@ set @deptsql = 'select  row_number() over(order by styleid,colorid) as rid,
 						max(colorname) as colorname,
 						max(j_price) as j_price '
 	select @deptsql = @deptsql + ',
-	max(case sizename when '''+a.sizeid+''' then isnull(b.sku_num,0) else 0 end) as ''需求数量_'+a.[sizeid]+''',
-	max(case sizename when '''+a.sizeid+''' then isnull(b.sku_ph_num,0) else 0 end) as ''实配数量_'+a.[sizeid]+''',
-	max(case sizename when '''+a.sizeid+''' then isnull(b.sku_cy_num,0) else 0 end) as ''实际补配差_'+a.[sizeid]+''''
-	from #tempsize as a
+	max(case b.sizeid when '''+a.sizeid+''' then isnull(b.sku_num,0) else 0 end) as ''需求数量_'+a.[sizeid]+''',
+	max(case b.sizeid when '''+a.sizeid+''' then isnull(b.sku_ph_num,0) else 0 end) as ''实配数量_'+a.[sizeid]+''',
+	max(case b.sizeid when '''+a.sizeid+''' then isnull(b.sku_cy_num,0) else 0 end) as ''实际补配差_'+a.[sizeid]+''''
+	from (select replace(sizeid,'''','''''') as sizeid from #tempsize) as a
 	select @deptsql = @deptsql+',
 					max(color_nums) as color_nums,
 					max(color_ph_num) as color_ph_num,
