@@ -168,7 +168,7 @@ SELECT ROW_NUMBER() OVER (ORDER BY t3.brand_name,t3.st_depotarea,t3.depotid) xuh
 t3.brand_name,t3.st_depotarea,t3.depotid,t3.depot_name,t3.styleid,t3.style_name,
 t3.st_year,t3.st_month,t3.nums,t3.fcalcsums,
 t2.thnums,t1.fhnums,(ISNULL(t1.fhnums,0) - ISNULL(t2.thnums,0)) as jfnums,
-t3.dpmoney,(t1.fhxj - t2.thxj) as jfmoney,t3.xsdis,t1.fhdis
+t3.dpmoney,(ISNULL(t1.fhxj,0) - ISNULL(t2.thxj,0)) as jfmoney,t3.xsdis,t1.fhdis
 INTO @@temptable
 FROM #temp3 t3
 left join #temp2 t2 on t3.style_id = t2.style_id and t3.depot_id=t2.setdepot_id
