@@ -22,7 +22,7 @@ FROM
 b_style a (NOLOCK)
 LEFT JOIN 
 (
-    SELECT aa.depotid,aa.s_name as depotname
+    SELECT aa.id,aa.depotid,aa.s_name as depotname
     FROM b_depot aa (NOLOCK)
     WHERE EXISTS(SELECT 1 FROM #dpt t1 WHERE t1.id=aa.id)
 )b on 1=1
@@ -33,7 +33,7 @@ LEFT JOIN
     INNER JOIN b_clothing bb (NOLOCK) on aa.clothing_id=bb.id
     WHERE EXISTS(SELECT 1 FROM #dpt t1 WHERE t1.id=aa.depot_id)
     GROUP BY aa.depot_id,bb.style_id
-)c on a.id=c.style_id
+)c on a.id=c.style_id AND c.depot_id=b.id
 WHERE 1=1
 AND EXISTS(SELECT 1 FROM #sty t2 WHERE t2.id=a.id)
 AND ISNULL({0},'')<>''
