@@ -173,9 +173,9 @@ group by dday,suredate,weekdate;");
             {
                 sbSubtract.AppendLine("\r\n-sum(d"+ b.GetString("xuhao") + ") as d" + b.GetString("xuhao") + ",\r\n-sum(js" + b.GetString("xuhao") + ") as js" + b.GetString("xuhao") + ",\r\n-sum(sx" + b.GetString("xuhao") + ") as sx" + b.GetString("xuhao") + ",");
             }
-            // Each pair of consecutive weeks gives one comparison row, so n weeks give n-1 rows
-            // and a single week gives none; the loop assumes week numbers are consecutive, since
-            // it uses dday+1 rather than the next entry in Lt.
+            // Each week in Lt after the first gives one comparison row, so n weeks give n-1 rows
+            // and a single week gives none; a week is compared with the calendar week before it,
+            // which counts as empty when it had no sales.
             for (int a = 0; a < (Lt.Count - 1); a++)
             {
                 // The current week's sums and the previous week's negated sums are stored under
@@ -186,12 +186,12 @@ select dday,max(suredate) as suredate,max(weekdate) as weekdate,
 {sbAdd}
 SUM(num) AS num,SUM(jsnums) AS jsnums,SUM(sxnums) AS sxnums
        INTO #tempst{a}
-	   FROM #temp2 where dday={Lt[a].GetInt32("dday") + 1} group by dday 
+	   FROM #temp2 where dday={Lt[a + 1].GetInt32("dday")} group by dday 
 	   UNION 
-select {Lt[a].GetInt32("dday") + 1},max(suredate) as suredate,max(weekdate) as weekdate,
+select {Lt[a + 1].GetInt32("dday")},max(suredate) as suredate,max(weekdate) as weekdate,
 {sbSubtract}
 -sum(num) as num ,-sum(jsnums) as jsnums,-sum(sxnums) as sxnums 
-from #temp2 where dday={Lt[a].GetInt32("dday")} group by dday;");
+from #temp2 where dday={Lt[a + 1].GetInt32("dday") - 1} group by dday;");
                 // The '2' suffix places the comparison row after the week's subtotal row ('1')
                 // when rows are ordered by suredate.
                 sb.AppendLine($@"
