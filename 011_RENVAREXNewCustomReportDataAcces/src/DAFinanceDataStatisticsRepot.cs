@@ -75,8 +75,8 @@ CREATE TABLE #table
     depot_id VARCHAR(50)
 );");
 
-// Payments received are keyed by merchant and joined to each of that merchant's depots in #dpt,
-// with d_type 0 and a confirmed sure. These rows have no clothing_id, as do the expense rows
+// Payments received are keyed by merchant and credited to the lowest-id depot of that merchant in
+// #dpt, with d_type 0 and a confirmed sure. These rows have no clothing_id, as do the expense rows
 // below. Any grouping that inner-joins b_clothing therefore drops them. Returns and transfers-out
 // are attributed to setdepot_id, and transfers-in to depot_id. Transfers-in count only when
 // get_sure > 0, transfers-out when sure > 0. Expenses use d_type 0 for receipts and 1 for
@@ -87,10 +87,8 @@ INSERT INTO #table(hk_price,sure_date,depot_id)
 SELECT  SUM(s.yssums) hk_price,CONVERT(varchar(100), s.set_date, 23),
         m.id
 FROM    dbo.u_certmch s(NOLOCK),
-		dbo.b_depot m(NOLOCK),
-		#dpt dpt 
+		(SELECT b.merchant_id,MIN(b.id) id FROM dbo.b_depot b(NOLOCK),#dpt d WHERE b.id=d.id GROUP BY b.merchant_id) m
 WHERE   s.merchant_id=m.merchant_id
-		AND m.id=dpt.id
 		AND s.d_type=0
         AND s.sure > 0
         AND s.set_date BETWEEN @filter_begdate AND @filter_enddate
@@ -242,8 +240,8 @@ GROUP BY s.depot_id,CONVERT(varchar(100), s.set_date, 23);");
 // on a 500 receipt with 200 of this clothing gives 20. A missing or zero spsums yields 0, and
 // NULLIF turns that into NULL. The MERGE then adds every other receipt line with a NULL coupon
 // amount, matching on code, clothing and depot. It must run after the coupon insert; otherwise
-// those lines would enter without coupon values and be inserted twice. The MERGE source carries no
-// set_date, so its rows have a NULL sure_date until #table_all is built.
+// those lines would enter without coupon values and be inserted twice. The MERGE source carries
+// each receipt's set_date as its sure_date.
 sql.Sql.AppendLine(@"
 IF OBJECT_ID('tempdb..#table1') <> 0 DROP TABLE #table1; 
 CREATE TABLE #table1
@@ -297,6 +295,7 @@ USING(SELECT s.code,SUM(ssub.nums) AS lsnums,
 	   SUM(ssub.nums * a.j_cost) AS lsj_cost,
        SUM(ssub.nums * ssub.fcalcprice) AS lsfcalcsums,
        SUM(ssub.nums * ssub.s_price) AS lss_price,
+	   CONVERT(varchar(100), s.set_date, 23) AS sure_date,
 	   clt.id AS clothing_id,
 	   s.depot_id
 FROM dbo.u_retail AS s (NOLOCK),
@@ -312,10 +311,10 @@ WHERE s.id = ssub.code
       AND s.depot_id = dpt.id
       AND s.sure > 0
       AND s.set_date BETWEEN @filter_begdate AND @filter_enddate
-	  GROUP BY s.code,clt.id,s.depot_id
+	  GROUP BY s.code,clt.id,s.depot_id,CONVERT(varchar(100), s.set_date, 23)
 	  )bb ON aa.code=bb.code AND aa.clothing_id=bb.clothing_id AND aa.depot_id=bb.depot_id
-	  WHEN NOT MATCHED THEN INSERT (code,lsnums,lsx_price,lsce_price,lszk_price,lsq_price,lsj_cost,lsfcalcsums,lss_price,clothing_id,depot_id)
-	  VALUES(code,lsnums,lsx_price,lsce_price,lszk_price,lsq_price,lsj_cost,lsfcalcsums,lss_price,clothing_id,depot_id);
+	  WHEN NOT MATCHED THEN INSERT (code,lsnums,lsx_price,lsce_price,lszk_price,lsq_price,lsj_cost,lsfcalcsums,lss_price,sure_date,clothing_id,depot_id)
+	  VALUES(code,lsnums,lsx_price,lsce_price,lszk_price,lsq_price,lsj_cost,lsfcalcsums,lss_price,sure_date,clothing_id,depot_id);
 INSERT INTO #table(lsnums,lsx_price,lsce_price,lszk_price,lsq_price,lsj_cost,lsfcalcsums,lss_price,sure_date,clothing_id,depot_id)
 SELECT SUM(lsnums) AS lsnums,
        SUM(lsx_price) AS lsx_price,
@@ -425,7 +424,7 @@ FROM #tempbq a
 // below recomputes it from the summed values. The discount comes from brands with looksub code
 // '1000' and states 1, taking the largest merchant discount per clothing and depot. The closing
 // UPDATE gives every row whose sure_date is NULL the latest date in #table_all. Those are the
-// stock rows and the retail rows added by the MERGE. Date-based groupings therefore report them on
+// stock rows. Date-based groupings therefore report them on
 // the last date present.
 sql.Sql.AppendLine(@"
          SELECT SUM(a.fhnums) fhnums,       --期间发货数量
