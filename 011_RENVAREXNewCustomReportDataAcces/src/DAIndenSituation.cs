@@ -52,8 +52,8 @@ CREATE TABLE #tmp1
             // Statement order matters. Each shipped query takes the ids of the request rows
             // already in #tmp1 and follows them through u_quota to u_sell, so the ordered,
             // restocked and distributed inserts must run before their shipped counterparts. The
-            // last block, d_type 4, reads every row in #tmp1 at that point, including shipped rows
-            // already inserted.
+            // last block, d_type 4, reads only the request rows in #tmp1, those carrying an
+            // ordered, restocked or distributed quantity.
             sql.Append(@"
 --订货
 insert into #tmp1(id,merchant_id,d_type,d_num,d_jsnums)
@@ -138,7 +138,7 @@ FROM dbo.u_sell a,u_sellsub b,b_clothing c
 WHERE a.id = b.code
 and b.clothing_id=c.id
 and ISNULL(a.sure, 0) > 0
-and a.cz_id IN (SELECT id FROM dbo.u_quota WHERE cz_id IN (SELECT id FROM #tmp1))
+and a.cz_id IN (SELECT id FROM dbo.u_quota WHERE cz_id IN (SELECT id FROM #tmp1 WHERE d_num IS NOT NULL OR b_num IS NOT NULL OR p_num IS NOT NULL))
 and exists(select 1 from #jms jms where jms.id=a.merchant_id)
 and exists(select 1 from #sty sty where sty.id=c.style_id)
 GROUP BY a.id,a.merchant_id;
@@ -310,7 +310,7 @@ FROM dbo.u_sell a,u_sellsub b,b_clothing c
 WHERE a.id = b.code
 and b.clothing_id=c.id
 and ISNULL(a.sure, 0) > 0
-and a.cz_id IN (SELECT id FROM dbo.u_quota WHERE cz_id IN (SELECT id FROM #tmp1))
+and a.cz_id IN (SELECT id FROM dbo.u_quota WHERE cz_id IN (SELECT id FROM #tmp1 WHERE d_num IS NOT NULL OR b_num IS NOT NULL OR p_num IS NOT NULL))
 and exists(select 1 from #jms jms where jms.id=a.merchant_id)
 and exists(select 1 from #sty sty where sty.id=c.style_id)
 GROUP BY a.id,a.merchant_id,style_id,color_id,size_id;
