@@ -12,7 +12,7 @@ namespace RENVAREX.NewCustomReport.DataAccess
        //获取visize
        public DbArray QueryData_Size(DbReport db, string temp1)
        {
-           string sql = @"SELECT a.size_id,b.sizeid,'size'+CONVERT(VARCHAR(10),ROW_NUMBER() OVER(ORDER BY b.showorder)) AS sizegroup 
+           string sql = @"SELECT a.size_id,b.sizeid,'size'+CONVERT(VARCHAR(10),ROW_NUMBER() OVER(ORDER BY b.showorder,a.size_id)) AS sizegroup 
 FROM " + temp1 + @" a
 INNER JOIN dbo.b_size b (NOLOCK) ON a.size_id=b.id
 GROUP BY a.size_id,b.sizeid,b.showorder;";
@@ -116,7 +116,7 @@ GROUP BY a.getdepot_id,a.style_id,a.color_id,a.size_id;
            // GROUP BY adds the sizes together.
            sbe.AppendLine(@"
 if object_id('tempdb..#temp_sizegroup') <> 0 drop table #temp_sizegroup;
-SELECT a.size_id,b.sizeid,'size'+CONVERT(VARCHAR(10),ROW_NUMBER() OVER(ORDER BY b.showorder)) AS sizegroup 
+SELECT a.size_id,b.sizeid,'size'+CONVERT(VARCHAR(10),ROW_NUMBER() OVER(ORDER BY b.showorder,a.size_id)) AS sizegroup 
 INTO  #temp_sizegroup
 FROM " + temp1 + @" a
 INNER JOIN dbo.b_size b (NOLOCK) ON a.size_id=b.id
@@ -378,7 +378,7 @@ GROUP BY i.d_type,a.setdepot_id,a.depot_id,clo.style_id,clo.color_id,clo.size_id
 INSERT INTO #temp1(d_type,setdepot_id,getdepot_id,style_id,color_id,size_id,
 xqnums,phnums,fhnums,k_nums)
 SELECT
-(CASE WHEN a.d_type=0 then '订货' when a.d_type=1 then '补货'when a.d_type=2 then '铺货' END) AS d_type,a.setdepot_id,a.depot_id AS getdepot_id,clo.style_id,clo.color_id,clo.size_id,0,0,0,SUM(s.p_num) AS k_nums
+(CASE WHEN a.d_type=0 then '订货' when a.d_type=1 then '补货'when a.d_type=2 then '铺货' END) AS d_type,a.setdepot_id,a.depot_id AS getdepot_id,clo.style_id,clo.color_id,clo.size_id,0,0,0,SUM(s.k_num) AS k_nums
 FROM dbo.u_indent a
 INNER JOIN dbo.u_indentsub sub ON a.id=sub.code
 INNER JOIN dbo.b_clothing clo ON sub.clothing_id=clo.id
@@ -415,7 +415,7 @@ GROUP BY a.d_type,a.getdepot_id,a.style_id,a.color_id,a.size_id;
            SqlBuilderEntity sbe = new SqlBuilderEntity(db);
            sbe.AppendLine(@"
 if object_id('tempdb..#temp_sizegroup') <> 0 drop table #temp_sizegroup;
-SELECT a.size_id,b.sizeid,'size'+CONVERT(VARCHAR(10),ROW_NUMBER() OVER(ORDER BY b.showorder)) AS sizegroup 
+SELECT a.size_id,b.sizeid,'size'+CONVERT(VARCHAR(10),ROW_NUMBER() OVER(ORDER BY b.showorder,a.size_id)) AS sizegroup 
 INTO  #temp_sizegroup
 FROM " + temp1 + @" a
 INNER JOIN dbo.b_size b (NOLOCK) ON a.size_id=b.id
