@@ -301,11 +301,11 @@ from {1} a inner join
 (
     select aa.merchant_id,
     sum(aa.yssums) as cutsums
-    from u_certmch_retail aa left join u_certmch_retailsub bb on aa.id=bb.code
+    from u_certmch_retail aa
     where aa.sure>0
     and CONVERT(CHAR(7),aa.set_date,126)=@set_yearmonth
     and exists(select 1 from #jms jms where jms.id=aa.merchant_id)
-    and bb.st_zy='折让'
+    and exists(select 1 from u_certmch_retailsub bb where bb.code=aa.id and bb.st_zy='折让')
     group by aa.merchant_id
 ) b on a.merchant_id=b.merchant_id
 
