@@ -70,7 +70,7 @@ namespace RENVAREX.NewCustomReport.DataAccess
   /*盘点单*/
   insert into #tmpjxc
     (billname,billid,code,setdate,setdepotid,getdepotid,nums,sums,j_price,jsums,sort,tbname)
-  SELECT billname='盘点',a.id,a.code,Sure_Date,0,a.depot_id,sum(b.dnums),sum(b.dnums*b.x_price),MAX(b.j_price),sum(b.nums*b.j_price),3,'u_inventorysub'  
+  SELECT billname='盘点',a.id,a.code,Sure_Date,0,a.depot_id,sum(b.dnums),sum(b.dnums*b.x_price),MAX(b.j_price),sum(b.dnums*b.j_price),3,'u_inventorysub'  
   FROM  u_inventory a,u_inventorysub b,dbo.b_clothing c 
   where  b.code = a.id  
   and b.clothing_id = c.id
@@ -127,7 +127,7 @@ namespace RENVAREX.NewCustomReport.DataAccess
   /*退货收货*/
   insert into #tmpjxc
     (billname,billid,code,setdate,setdepotid,getdepotid,nums,sums,j_price,jsums,sort,tbname)
-  SELECT '收货',a.id,a.code,a.Sure_Date,a.setdepot_id,a.depot_id,sum(b.nums),sum(b.nums*b.x_price),MAX(b.j_price),sum(b.nums*b.j_price),4,'d_outindentsub'
+  SELECT '收货',a.id,a.code,a.Sure_Date,a.setdepot_id,a.depot_id,sum(b.nums),sum(b.nums*b.x_price),MAX(b.j_price),sum(b.nums*b.j_price),4,'u_outindentsub'
   FROM u_outindentsub b,u_outindent a ,dbo.b_clothing c  
   where b.code = a.id  
   and b.clothing_id = c.id
@@ -170,8 +170,8 @@ namespace RENVAREX.NewCustomReport.DataAccess
 
   /*跨区调拨发货*/
   INSERT INTO #tmpjxc
-    (billname,billid,setdate,setdepotid,getdepotid,nums,sums,j_price,jsums,sort,tbname)
-  SELECT '发货',a.id AS msellid,a.Sure_Date,a.setdepot_id,a.depot_id,SUM(b.nums),SUM(b.nums*b.j_price),MAX(b.j_price),SUM(b.nums*b.j_price),5,'u_msellsub'    
+    (billname,billid,code,setdate,setdepotid,getdepotid,nums,sums,j_price,jsums,sort,tbname)
+  SELECT '发货',a.id AS msellid,a.code,a.Sure_Date,a.setdepot_id,a.depot_id,SUM(b.nums),SUM(b.nums*b.x_price),MAX(b.j_price),SUM(b.nums*b.j_price),5,'u_msellsub'    
   FROM  dbo.u_msell a,u_msellsub b,dbo.b_clothing c   
   WHERE a.id = b.code  
   AND b.clothing_id = c.id
@@ -240,7 +240,7 @@ ORDER BY c.showorder,c.sizeid
                 throw new ArgumentException("Invalid table name.");
             // Strips the last three characters of the detail table name to get its header table,
             // so tbname must end in "sub": "u_sellsub" gives "u_sell". The tbname values produced
-            // by getList follow this except "d_outindentsub", which yields "d_outindent".
+            // by getList all follow this.
             string table = tbname.Substring(0, tbname.Length - 3);
             SqlBuilderEntity ssql = new SqlBuilderEntity(db);
             string sql = $@"
