@@ -163,7 +163,7 @@ WHERE CONVERT(varchar(10),a.sure_date,120)=CONVERT(varchar(10),GETDATE(),120) AN
 GROUP BY f.st_take,f.st_commissioner,e.name
 
 --累销(EITIE)
-INSERT INTO #temp1(st_take,st_commissioner,lx_snums1,lx_fcanums3)
+INSERT INTO #temp1(st_take,st_commissioner,lx_snums1,lx_fcanums1)
 SELECT f.st_take,f.st_commissioner,SUM(b.s_price * b.nums) AS lx_snums1,SUM(b.nums * b.fcalcprice) AS lx_fcanums1
 FROM dbo.u_retail a (NOLOCK) 
 INNER JOIN dbo.u_retailsub b (NOLOCK) ON a.id=b.code
@@ -221,12 +221,12 @@ GROUP BY f.st_take,f.st_commissioner,e.name
             {
                 sqlbase.AppendLine(string.Format(@"
 --销售目标
-SUM({0}) as jc{1},
-SUM({2}) as zq{3}
+,SUM({0}) as [jc{1}]
+,SUM({2}) as [zq{3}]
 ", "base" + month.GetString("months").Substring(month.GetString("months").Length-1), month.GetString("months"), "over" + month.GetString("months").Substring(month.GetString("months").Length - 1), month.GetString("months")));
             }
             sqlbuilder.Append(string.Format(@"
-SELECT a.depot_id,
+SELECT a.depot_id
 {0}
 into  #temp2
 FROM dbo.s_targetset a
@@ -480,7 +480,10 @@ SUM(tqlx_fcanums3) AS tqlx_fcanums3,
 NULLIF(ISNULL(SUM(tqlx_fcanums1),0) + ISNULL(SUM(tqlx_fcanums3),0),0) as tqlx_fcanumshj
 {0}
 into #tempall
-from #temp1 main
+from (select depot_id,SUM(rx_snums1) rx_snums1,SUM(rx_snums3) rx_snums3,SUM(rx_fcanums1) rx_fcanums1,SUM(rx_fcanums3) rx_fcanums3,
+SUM(lx_snums1) lx_snums1,SUM(lx_snums3) lx_snums3,SUM(lx_fcanums1) lx_fcanums1,SUM(lx_fcanums3) lx_fcanums3,
+SUM(tqlx_snums1) tqlx_snums1,SUM(tqlx_snums3) tqlx_snums3,SUM(tqlx_fcanums1) tqlx_fcanums1,SUM(tqlx_fcanums3) tqlx_fcanums3
+from #temp1 group by depot_id) main
 INNER JOIN b_depot a on main.depot_id=a.id
 LEFT JOIN #temp3 t3 ON a.st_commissioner=t3.st_commissioner and a.st_take=t3.st_take
 LEFT JOIN #temp2 t2 on main.depot_id=t2.depot_id
