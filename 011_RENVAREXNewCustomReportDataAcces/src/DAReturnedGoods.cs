@@ -90,11 +90,11 @@ INNER JOIN dbo.b_color e ON c.color_id=e.id
             if (param.UserType != EnumUserType.Db)
             {
                 sqlBuilder.Sql.AppendLine(@" INNER JOIN #dpt dpt ON a.depot_id=dpt.id");
-                sqlBuilder.Sql.AppendLine(" WHERE (a.d_type not in (7,8,13,14) OR not EXISTS (SELECT sub.code FROM dbo.u_retailsub sub WHERE a.id = sub.code AND ISNULL(states,0) = -2)) and EXISTS(SELECT * FROM " + temp1 + " t WHERE d.styleid=t.styleid and a.depot_id=t.depot_id) and a.sure_date BETWEEN @filter_begdate AND @filter_enddate");
+                sqlBuilder.Sql.AppendLine(" WHERE (a.d_type not in (7,8,13,14) AND not EXISTS (SELECT sub.code FROM dbo.u_retailsub sub WHERE a.id = sub.code AND ISNULL(states,0) = -2)) and EXISTS(SELECT * FROM " + temp1 + " t WHERE d.styleid=t.styleid and a.depot_id=t.depot_id) and a.sure_date BETWEEN @filter_begdate AND @filter_enddate");
             }
             else
             {
-                sqlBuilder.Sql.AppendLine(@" where (a.d_type not in (7,8,13,14) OR not EXISTS (SELECT sub.code FROM dbo.u_retailsub sub WHERE a.id = sub.code AND ISNULL(states,0) = -2)) and EXISTS(SELECT * FROM " + temp1 + " t WHERE d.styleid=t.styleid) and a.depot_id=@depot_id AND a.sure_date BETWEEN @filter_begdate AND @filter_enddate");
+                sqlBuilder.Sql.AppendLine(@" where (a.d_type not in (7,8,13,14) AND not EXISTS (SELECT sub.code FROM dbo.u_retailsub sub WHERE a.id = sub.code AND ISNULL(states,0) = -2)) and EXISTS(SELECT * FROM " + temp1 + " t WHERE d.styleid=t.styleid) and a.depot_id=@depot_id AND a.sure_date BETWEEN @filter_begdate AND @filter_enddate");
             }
 
             sqlBuilder.Execute(new
