@@ -300,8 +300,8 @@ group by clt.id,s.depot_id;");
             // #table holds one row per source and per (clothing_id, depot_id), with only that
             // source's column filled and the rest NULL. Grouping collapses these into one row per
             // clothing and depot, and SUM skips the NULLs. wrknums is SUM(dhtznums) - SUM(rknums)
-            // after grouping. If either side has no rows for that clothing and depot, the result
-            // is NULL rather than the other figure.
+            // after grouping. A missing receipt sum counts as 0, so with no receipts it equals the
+            // notice total. With no notices for that clothing and depot, the result is NULL.
             s.Sql.AppendLine(@"
 SELECT  min(f.shdata) shdata,     --上货期
         SUM(f.sczznums) sczznums,     --生产制造
@@ -324,7 +324,7 @@ INTO    #table_all
 FROM    (SELECT min(shdata) shdata,     --上货期
 	            SUM(sczznums) sczznums, --生产制造
 	            SUM(dhtznums) dhtznums, --到货通知
-	            (SUM(dhtznums) - SUM(rknums)) wrknums,   --未入库
+	            (SUM(dhtznums) - ISNULL(SUM(rknums),0)) wrknums,   --未入库
 	            SUM(rknums) rknums,     --入库数
 	            SUM(dtpch) dtpch,	  --店铺出货
 	            SUM(ljch) ljch,		  --累计出货
