@@ -267,7 +267,7 @@ where a.states>0
 --更新 当季/跨季 可退金额=退货率*订货发货金额  总可退金额=当季可退金额+跨季可退金额
 update a set a.djkt_sums=a.fh_sums*a.rate1,a.kjkt_sums=a.fh_sums*a.rate2,
 a.total_sums=isnull(a.fh_sums*a.rate1,0)+isnull(a.fh_sums*a.rate2,0),
-a.totalsykt_sums=isnull(a.fh_sums*a.rate1+a.fh_sums*a.rate2,0)-isnull(a.djyt_sums,0)-isnull(a.kjyt_sums,0)
+a.totalsykt_sums=isnull(a.fh_sums*a.rate1,0)+isnull(a.fh_sums*a.rate2,0)-isnull(a.djyt_sums,0)-isnull(a.kjyt_sums,0)
 from #data a
 where a.states>0
 
