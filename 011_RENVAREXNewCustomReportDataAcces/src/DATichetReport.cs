@@ -4,8 +4,8 @@ using Cloud.Public.Entity;
 namespace RENVAREX.NewCustomReport.DataAccess
 {
     /// <summary>
-    /// Coupon report over a validity window; filter_text both selects cash coupons and filters the
-    /// code.
+    /// Coupon report over a validity window; filter_dtype selects cash coupons and filter_text
+    /// filters the code.
     /// </summary>
     public class DATichetReport
     {
@@ -30,9 +30,8 @@ namespace RENVAREX.NewCustomReport.DataAccess
                 INTO #data
                 FROM dbo.view_vip_ticketsub a,dbo.view_vip_ticket b,dbo.view_vip_ticktype c
                 WHERE a.code = b.id AND b.ticktype_id = c.id");
-            // The text "现金券" restricts to coupon type dtype 1, but is then also used below as a
-            // LIKE on the code, so both conditions apply together.
-            if (filter_text == "现金券")
+            // The type "现金券" restricts to coupon type dtype 1.
+            if (filter_dtype == "现金券")
             {
                 dtype = 1;
                 builder.Sql.AppendLine(string.Format(" AND c.dtype ='{0}'", dtype));
@@ -48,7 +47,7 @@ namespace RENVAREX.NewCustomReport.DataAccess
                 LEFT JOIN view_vip_user b ON a.vipuser_id = b.id
                 LEFT JOIN dbo.view_u_retail c ON a.use_retail_id = c.id
                 LEFT JOIN dbo.view_b_depot d ON a.use_depot_id = d.id
-                WHERE a.begdate > @filter_begdate AND a.enddate < @filter_enddate
+                WHERE a.begdate >= @filter_begdate AND a.enddate <= @filter_enddate
                 ");
 
             if (!string.IsNullOrEmpty(filter_text))
