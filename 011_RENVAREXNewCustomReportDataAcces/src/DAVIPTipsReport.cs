@@ -55,8 +55,8 @@ AND EXISTS(select 1 from #data_dpt aa where aa.id=a.depot_id)
             }
             else if (typename.Equals("临近生日顾客"))
             {
-                // st_birthday is compared with the full date including the year, so only birthdays
-                // stored within the next value days match.
+                // st_birthday is moved to its next anniversary (today or later), so members whose
+                // birthday falls within the next value days match regardless of birth year.
                 sb.Sql.AppendLine(string.Format(@"
 select a.lastbuydate,a.mobtel,a.vipcode,b.code as cardcode,c.name as cardtype,
 a.name,a.st_sex,d.centum,(d.balance+d.waysums) as balance,a.st_birthday
@@ -65,7 +65,7 @@ from vip_user a
 left join vip_type c on a.viptype_id=c.id
 left join vip_cardvip b on a.vipcard_id=b.id and a.viptype_id=b.viptype_id
 left join vip_account d on a.id=d.vipuser_id
-where a.st_birthday between getdate() and DATEADD(day,{0},getdate())
+where DATEDIFF(day,CAST(getdate() AS date),DATEADD(year,DATEDIFF(year,a.st_birthday,getdate())+CASE WHEN DATEADD(year,DATEDIFF(year,a.st_birthday,getdate()),a.st_birthday)<CAST(getdate() AS date) THEN 1 ELSE 0 END,a.st_birthday)) between 0 and {0}
 AND EXISTS(select 1 from #data_dpt aa where aa.id=a.depot_id)
 ", value));
             }
