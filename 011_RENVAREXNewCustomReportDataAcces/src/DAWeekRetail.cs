@@ -214,7 +214,7 @@ INNER JOIN u_retailsub b (NOLOCK) ON a.id=b.code
 INNER JOIN b_clothing clo ON b.clothing_id=clo.id
 INNER JOIN #dpt dpt ON a.depot_id = dpt.id
 INNER JOIN #sty sty ON clo.style_id = sty.id
-WHERE ISNULL(a.sure, 0) > 0 AND a.sure_date BETWEEN @month_bg AND @month_ed
+WHERE ISNULL(a.sure, 0) > 0 AND a.sure_date >= @month_bg AND a.sure_date < dateadd(day, 1, @month_ed)
 GROUP BY a.depot_id,clo.style_id,clo.color_id;
 ");
             #endregion
