@@ -97,9 +97,8 @@ CREATE TABLE #table_jh
 
             // Each of the five sales inserts fills only its own four columns and leaves the rest
             // NULL, so one store and item can have up to five rows in #table; they are merged only
-            // by the later GROUP BY, and SUM there skips the NULLs. All five use BETWEEN on both
-            // ends, so a receipt dated exactly on a boundary day can be counted in two adjacent
-            // windows.
+            // by the later GROUP BY, and SUM there skips the NULLs. The previous and following
+            // windows end before the next one begins (>= and <), so no sale is counted twice.
             property.Sql.AppendLine(@"
 --本期销
 INSERT INTO #table(bxnums,bxj_cost,bxfcalcsums,bxx_price,clothing_id,depot_id)
@@ -135,7 +134,7 @@ WHERE s.id = ssub.code
       AND clt.style_id = sty.id
       AND s.depot_id = dpt.id
       AND s.sure > 0
-      AND s.sure_date BETWEEN DATEADD(dd,-@ts,@filter_begdate) AND @filter_begdate
+      AND s.sure_date >= DATEADD(dd,-@ts,@filter_begdate) AND s.sure_date < @filter_begdate
 GROUP BY clt.id,s.depot_id;
 --同期销
 INSERT INTO #table(txnums,txj_cost,txfcalcsums,txx_price,clothing_id,depot_id)
@@ -171,7 +170,7 @@ WHERE s.id = ssub.code
       AND clt.style_id = sty.id
       AND s.depot_id = dpt.id
       AND s.sure > 0
-      AND s.sure_date BETWEEN @sdrq AND DATEADD(dd,@ts,@sdrq)
+      AND s.sure_date >= @sdrq AND s.sure_date < DATEADD(dd,@ts,@sdrq)
 GROUP BY clt.id,s.depot_id;
 --同下下期销
 INSERT INTO #table(txxxnums,txxxj_cost,txxxfcalcsums,txxxx_price,clothing_id,depot_id)
@@ -189,7 +188,7 @@ WHERE s.id = ssub.code
       AND clt.style_id = sty.id
       AND s.depot_id = dpt.id
       AND s.sure > 0
-      AND s.sure_date BETWEEN DATEADD(dd,@ts,@sdrq) AND DATEADD(dd,@ts,DATEADD(dd,@ts,@sdrq))
+      AND s.sure_date >= DATEADD(dd,@ts,@sdrq) AND s.sure_date < DATEADD(dd,@ts,DATEADD(dd,@ts,@sdrq))
 GROUP BY clt.id,s.depot_id;
 ");
 
@@ -388,9 +387,9 @@ WHERE   s.id = ssub.code
 GROUP BY clt.id,s.depot_id;
             --商品退厂
 insert into #table_jh(jh_nums,jh_price,jh_cost,clothing_id,depot_id)
-SELECT  SUM(ssub.nums) jh_nums ,
-        SUM(ssub.nums * ssub.s_price) jh_price,
-        SUM(ssub.nums * ssub.j_cost) jh_cost,
+SELECT  -SUM(ssub.nums) jh_nums ,
+        -SUM(ssub.nums * ssub.s_price) jh_price,
+        -SUM(ssub.nums * ssub.j_cost) jh_cost,
         clt.id,
 	    s.depot_id
 FROM    dbo.u_outdepot s (NOLOCK),
@@ -572,9 +571,9 @@ WHERE   s.id = ssub.code
 GROUP BY clt.id,s.depot_id;
             --商品退厂
 INSERT  INTO #table_jh(bjh_nums,bjh_price,bjh_cost,clothing_id,depot_id)
-SELECT  SUM(ssub.nums) jh_nums ,
-        SUM(ssub.nums * ssub.s_price) jh_price,
-        SUM(ssub.nums * ssub.j_cost) jh_cost,
+SELECT  -SUM(ssub.nums) jh_nums ,
+        -SUM(ssub.nums * ssub.s_price) jh_price,
+        -SUM(ssub.nums * ssub.j_cost) jh_cost,
         clt.id,
 	    s.depot_id
 FROM    dbo.u_outdepot s (NOLOCK),
@@ -1027,7 +1026,7 @@ WHERE s.id = ssub.code
       AND clt.style_id = sty.id
       AND s.depot_id = dpt.id
       AND s.sure > 0
-      AND s.sure_date BETWEEN DATEADD(dd,-@ts,@filter_begdate) AND @filter_begdate
+      AND s.sure_date >= DATEADD(dd,-@ts,@filter_begdate) AND s.sure_date < @filter_begdate
 GROUP BY clt.id,s.depot_id;
 --同期销
 INSERT INTO #table(txnums,txj_cost,txfcalcsums,txx_price,clothing_id,depot_id)
@@ -1063,7 +1062,7 @@ WHERE s.id = ssub.code
       AND clt.style_id = sty.id
       AND s.depot_id = dpt.id
       AND s.sure > 0
-      AND s.sure_date BETWEEN @sdrq AND DATEADD(dd,@ts,@sdrq)
+      AND s.sure_date >= @sdrq AND s.sure_date < DATEADD(dd,@ts,@sdrq)
 GROUP BY clt.id,s.depot_id;
 --同下下期销
 INSERT INTO #table(txxxnums,txxxj_cost,txxxfcalcsums,txxxx_price,clothing_id,depot_id)
@@ -1081,7 +1080,7 @@ WHERE s.id = ssub.code
       AND clt.style_id = sty.id
       AND s.depot_id = dpt.id
       AND s.sure > 0
-      AND s.sure_date BETWEEN DATEADD(dd,@ts,@sdrq) AND DATEADD(dd,@ts,DATEADD(dd,@ts,@sdrq))
+      AND s.sure_date >= DATEADD(dd,@ts,@sdrq) AND s.sure_date < DATEADD(dd,@ts,DATEADD(dd,@ts,@sdrq))
 GROUP BY clt.id,s.depot_id;
 ");
 
@@ -1270,9 +1269,9 @@ WHERE   s.id = ssub.code
 GROUP BY clt.id,s.depot_id;
             --商品退厂
 insert into #table_jh(jh_nums,jh_price,jh_cost,clothing_id,depot_id)
-SELECT  SUM(ssub.nums) jh_nums ,
-        SUM(ssub.nums * ssub.s_price) jh_price,
-        SUM(ssub.nums * ssub.j_cost) jh_cost,
+SELECT  -SUM(ssub.nums) jh_nums ,
+        -SUM(ssub.nums * ssub.s_price) jh_price,
+        -SUM(ssub.nums * ssub.j_cost) jh_cost,
         clt.id,
 	    s.depot_id
 FROM    dbo.u_outdepot s (NOLOCK),
@@ -1450,9 +1449,9 @@ WHERE   s.id = ssub.code
 GROUP BY clt.id,s.depot_id;
             --商品退厂
 INSERT  INTO #table_jh(bjh_nums,bjh_price,bjh_cost,clothing_id,depot_id)
-SELECT  SUM(ssub.nums) jh_nums ,
-        SUM(ssub.nums * ssub.s_price) jh_price,
-        SUM(ssub.nums * ssub.j_cost) jh_cost,
+SELECT  -SUM(ssub.nums) jh_nums ,
+        -SUM(ssub.nums * ssub.s_price) jh_price,
+        -SUM(ssub.nums * ssub.j_cost) jh_cost,
         clt.id,
 	    s.depot_id
 FROM    dbo.u_outdepot s (NOLOCK),
