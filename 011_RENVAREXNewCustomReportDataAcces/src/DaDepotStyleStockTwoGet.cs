@@ -44,11 +44,15 @@ WHERE a.tmid = @filter_style;");
             {
                 // An empty filter_style means #sty comes from the user's style permissions.
                 // Otherwise the text is matched by LIKE against style code, name and help code,
-                // and the permission set is not applied.
+                // within the permission set.
                 sql.AddPowerStyle(p);
             }
             else
             {
+                sql.AppendLine(@"
+DELETE c FROM #cloth AS c
+INNER JOIN dbo.b_clothing AS b (NOLOCK) ON c.clothing_id = b.id
+WHERE NOT EXISTS(" + p.GetStyle(1, "b.style_id") + ")");
                 // The parameter is concatenated inside the SQL with '%' wildcards, so any % or _
                 // in the user text still acts as a wildcard.
                 sql.AppendLine(@"
@@ -56,7 +60,8 @@ IF OBJECT_ID('tempdb..#sty') <> 0 DROP TABLE #sty
 SELECT a.id
 INTO #sty 
 FROM b_style AS a (NOLOCK)
-WHERE a.styleid LIKE '%'+@filter_style+'%' OR a.s_name LIKE '%'+@filter_style+'%' OR a.helpid LIKE '%'+@filter_style+'%'");
+WHERE (a.styleid LIKE '%'+@filter_style+'%' OR a.s_name LIKE '%'+@filter_style+'%' OR a.helpid LIKE '%'+@filter_style+'%')
+AND EXISTS(" + p.GetStyle(1, "a.id") + ")");
             }
             //取#sty、#cloth包含的所有颜色尺码
             sql.AppendLine(@"
@@ -111,7 +116,7 @@ INNER JOIN #screen AS t2 ON a.clothing_id = t2.clothing_id");
         {
             // For example, sizes with showorder 3, 1, 2 become size3, size1, size2. The ranking
             // runs after GROUP BY, so each size gets exactly one number.
-            string sql = $@"SELECT a.size_id,b.sizeid,'size'+CONVERT(VARCHAR(10),ROW_NUMBER() OVER(ORDER BY b.showorder)) AS sizegroup 
+            string sql = $@"SELECT a.size_id,b.sizeid,'size'+CONVERT(VARCHAR(10),ROW_NUMBER() OVER(ORDER BY b.showorder,a.size_id)) AS sizegroup 
 FROM {temp1} a
 INNER JOIN dbo.b_size b (NOLOCK) ON a.size_id=b.id
 GROUP BY a.size_id,b.sizeid,b.showorder;";
@@ -131,7 +136,7 @@ GROUP BY a.size_id,b.sizeid,b.showorder;";
             // hold names taken from arr_size.
             sql.AppendLine(@"
 IF OBJECT_ID('tempdb..#temp_sizegroup') <> 0 DROP TABLE #temp_sizegroup
-SELECT a.size_id,b.sizeid,'size'+CONVERT(VARCHAR(10),ROW_NUMBER() OVER(ORDER BY b.showorder)) AS sizegroup
+SELECT a.size_id,b.sizeid,'size'+CONVERT(VARCHAR(10),ROW_NUMBER() OVER(ORDER BY b.showorder,a.size_id)) AS sizegroup
 INTO #temp_sizegroup
 FROM " + temp1 + @" a
 INNER JOIN dbo.b_size b (NOLOCK) ON a.size_id=b.id
