@@ -15,9 +15,8 @@ namespace RENVAREX.DefineReport.DataAccess
             // #supp and #sty; a user with no permitted supplier or style gets no rows.
             sql.AddPowerSupplier(p);
             sql.AddPowerStyle(p);
-            // Grouping also by b.s_price and b.nums gives one row per distinct price and quantity
-            // pair of an order, not one row per order, so SUM(b.nums) and SUM(a.znums) only total
-            // lines that share both values.
+            // One row per order: SUM(b.nums) totals the permitted lines, while the header
+            // quantity a.znums is taken once per order.
             sql.AppendLine(@"SELECT
                                         a.states states,
                                         a.id id,
@@ -28,8 +27,8 @@ namespace RENVAREX.DefineReport.DataAccess
                                         c.s_name suppname,
                                         d.depotid depotid, 
                                         d.s_name depotname,
-                                        ISNULL(SUM(a.znums),0)   jhnums  ,
-                                       ISNULL(b.s_price,0)  s_price, 
+                                        ISNULL(a.znums,0)   jhnums  ,
+                                       ISNULL(MAX(b.s_price),0)  s_price, 
                                         SUM(b.nums) zdnums,
                                            ISNULL(a.refnums,0)  refnums,
                                         a.salestype salestype,
@@ -50,7 +49,7 @@ namespace RENVAREX.DefineReport.DataAccess
                                         INNER JOIN #supp e ON e.id = a.supplier_id
                                         INNER JOIN #sty f on f.id = g.style_id
                                         GROUP BY  a.code  ,a.selltype ,a.set_date  ,c.supplierid  ,c.s_name  ,
-                                        d.depotid  , d.s_name  ,a.znums  ,b.s_price  ,b.nums  ,
+                                        d.depotid  , d.s_name  ,a.znums  ,
                                         a.salestype  ,a.cr_name  ,a.cr_date  ,a.chk_name  ,a.chk_date  , 
                                         a.sure_name  ,a.sure_date  , a.cz_code  ,a.bill  , a.comment  ,a.refnums,a.id,a.states "
                                        );
