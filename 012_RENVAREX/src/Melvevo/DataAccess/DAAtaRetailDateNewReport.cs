@@ -605,6 +605,7 @@ into #tempdptlist
 		sum(times_sums) as times_count ,
 		--sum(times_fcalcsums) as times_f_count ,
 		sum(last_sums) as last_count ,
+		sum(upmonth_sums) as upmonth_count ,
 		--sum(last_fcalcsums) as last_f_count, 
 		sum(base_target_sums) as base_target_count,
 		sum(over_target_sums) as over_target_count
@@ -622,6 +623,8 @@ into #tempdptlist
 			a.times_count=b.times_count,
 			--a.times_f_count=b.times_f_count,
 			a.last_count=b.last_count,
+			a.upmonth_count=b.upmonth_count,
+			a.chain_ratio_scalecount=convert(varchar(50),CAST(ROUND(cast((case ISNULL(b.upmonth_count,0) when 0 then 0 else b.times_count/isnull(b.upmonth_count,0)-1 end)*100 as decimal(18,2)),0) AS BIGINT))+'%',--环比涨幅增长率汇总
 			--a.last_f_count=b.last_f_count,
 		
 			a.zzl_count=(case ISNULL(b.last_count,0) when 0 then 0 else (b.times_count- isnull(b.last_count,0))/isnull(b.last_count,0) end), --同期涨幅汇总
@@ -791,7 +794,7 @@ group by
 	
 union all
 
---老店合计
+--店铺类型合计
 select  
 	st_depotclassify,	
 	dpt_showorder,	
@@ -846,7 +849,7 @@ group by
 
 union all
 
---店铺类型合计
+--老店合计
 select  
 	st_depotclassify,	
 	dpt_showorder,	
@@ -895,6 +898,7 @@ select
 	max(over_target_scalecount) as 争取达标
 
 from #tempretaillist b 
+where new_old_dpttype = 2
 group by
 	st_depotclassify,	
 	dpt_showorder
