@@ -170,7 +170,7 @@ LEFT JOIN dbo.b_clothing b ON a.clothing_id = b.id
 LEFT JOIN dbo.b_depot c ON c.id = a.depot_id
 INNER JOIN #sty d ON d.id = b.style_id
 WHERE 1 = 1 
-AND a.cr_date>='{1}' 
+AND a.cr_date<='{1}' 
 GROUP BY b.style_id,a.depot_id
 
 
