@@ -24,9 +24,8 @@ namespace RENVAREX.Melvevo.DataAccess
                 sb.AddPowerStyle(p);
                 // Dates are compared as yyyy-mm-dd text (style 23), so the filter values must use
                 // that form for the range to hold. daynums counts days from style creation to the
-                // first confirmed delivery. Size columns come from a dynamic PIVOT written into
-                // the global ##s table, because a local table created inside EXEC is gone when
-                // EXEC returns.
+                // first confirmed delivery. Size columns come from a dynamic PIVOT, so the final
+                // join runs inside EXEC, which can still see the local temp tables made here.
                 sb.AppendLine( @"
 -- 款式助记码，款式编号，款式风格，款式波段，款色，款式名称，款式科目，零售价，颜色编码，颜色名称，
 IF OBJECT_ID('tempdb..#main')<>0 DROP TABLE #main;
@@ -56,23 +55,21 @@ IF OBJECT_ID('tempdb..#size')<>0 DROP TABLE #size;
  LEFT JOIN dbo.b_clothing c ON c.id = b.clothing_id
  LEFT JOIN dbo.b_color d ON d.id = c.color_id
 INNER JOIN #sty e on e.id = c.style_id
+INNER JOIN #dpt g on g.id = a.depot_id
 LEFT JOIN dbo.b_size f ON f.id = c.size_id
 WHERE CONVERT(VARCHAR(100),a.sure_date,23) >= @filer_date AND CONVERT(VARCHAR(100),a.sure_date,23)<= @filer_date_end and a.sure>0
  group by c.sizeid,d.colorname,f.showorder,c.styleid
  order by f.showorder
   
-IF OBJECT_ID('tempdb..##s')<>0 DROP TABLE ##s;
 DECLARE @sql_str VARCHAR(8000)
 DECLARE @sql_col VARCHAR(8000)
 SELECT @sql_col = ISNULL(@sql_col + ',','') + QUOTENAME(sizeid) FROM #size GROUP BY sizeid
 SET @sql_str = 'SELECT *  FROM (SELECT colorname,sizeid,nums,styleid  FROM #size) p PIVOT (SUM(nums) FOR sizeid IN ('+@sql_col+')) AS pvt'						
-
-EXEC ('select * into ##s from ('+@sql_str+') t')
-
-SELECT DISTINCT ROW_NUMBER()OVER(ORDER BY a.helpid) AS xuhao,* 
+IF @sql_col IS NULL RAISERROR(N'暂无款式数据!',16,1)
+EXEC ('SELECT DISTINCT ROW_NUMBER()OVER(ORDER BY a.helpid) AS xuhao,* 
 FROM #main a
-LEFT	 JOIN ##s b ON a.styleid = b.styleid AND a.color_name = colorname
-order by xuhao
+LEFT	 JOIN ('+@sql_str+') b ON a.styleid = b.styleid AND a.color_name = b.colorname
+order by xuhao')
  
 
   SELECT DISTINCT showorder, sizeid FROM #size ORDER BY showorder ");
