@@ -16,6 +16,7 @@ namespace RENVAREX.Melvevo.DataAccess
             try
             {
                 SqlBuilderEntity sb = new SqlBuilderEntity(db);
+                string tableSuffix = Guid.NewGuid().ToString("N");
                 // The three permission calls supply #getdpt, #setdpt and #sty; the script inner
                 // joins all three, so each must run first.
                 sb.AddPowerGetdpt(p);
@@ -90,19 +91,19 @@ INNER JOIN dbo.b_size c ON c.id=b.size_id
 WHERE  a.form_type='1003'
 GROUP BY a.id,b.style_id,b.color_id,c.sizeid 
 
-if object_id('tempdb..##fh_size')<>0 drop table ##fh_size;
+if object_id('tempdb..##fh_size_" + tableSuffix + @"')<>0 drop table ##fh_size_" + tableSuffix + @";
 declare @sql_str varchar(MAX	)
 declare @sql_col varchar(MAX)
 select @sql_col = ISNULL(@sql_col + ',','') +quotename(sizeid)   from #main group by  sizeid
 set @sql_str = 'select *  from #fh p pivot (sum(fh_nums) for sizeid in ('+@sql_col+')) as pvt'						
-exec ('select * into ##fh_size  from ('+@sql_str+') t')
+exec ('select * into ##fh_size_" + tableSuffix + @"  from ('+@sql_str+') t')
 
-if object_id('tempdb..##th_size')<>0 drop table ##th_size;
+if object_id('tempdb..##th_size_" + tableSuffix + @"')<>0 drop table ##th_size_" + tableSuffix + @";
 declare @th_sql_str varchar(MAX)
 declare @th_sql_col varchar(MAX)
 select @th_sql_col = isnull(@th_sql_col + ',','') + quotename('退货数量_'+sizeid)   from #main group by  sizeid
 set @th_sql_str = 'select *  from (select *  from #th) p pivot (sum(th_nums) for sizeid in ('+@th_sql_col+')) as pvt'						
-exec ('select * into ##th_size  from ('+@th_sql_str+') t')
+exec ('select * into ##th_size_" + tableSuffix + @"  from ('+@th_sql_str+') t')
   
 SELECT  
 ROW_NUMBER()OVER	(ORDER BY d.styleid) xuhao,
@@ -120,13 +121,16 @@ a.thnums AS th_znums,
 a.th_x_price,a.th_discount,a.thnums *  th_s_price as th_s_price,
 a.code,a.selltype,a.comment 
 FROM #data_main a
-LEFT JOIN  ##fh_size b ON b.id = a.id AND b.style_id = a.style_id AND b.color_id = a.color_id
-LEFT  JOIN  ##th_size c ON c.id = a.id AND c.style_id = a.style_id AND c.color_id = a.color_id
+LEFT JOIN  ##fh_size_" + tableSuffix + @" b ON b.id = a.id AND b.style_id = a.style_id AND b.color_id = a.color_id
+LEFT  JOIN  ##th_size_" + tableSuffix + @" c ON c.id = a.id AND c.style_id = a.style_id AND c.color_id = a.color_id
 LEFT JOIN dbo.b_style d ON d.id = a.style_id  
 LEFT JOIN dbo.b_depot e  ON e.id = a.depot_id
 LEFT JOIN dbo.b_color f ON f.id = a.color_id 
 LEFT JOIN dbo.b_depot g ON g.id = a.setdepot_id
 ORDER BY xuhao, d.styleid,f.showorder,a.code,a.set_date
+
+if object_id('tempdb..##fh_size_" + tableSuffix + @"')<>0 drop table ##fh_size_" + tableSuffix + @";
+if object_id('tempdb..##th_size_" + tableSuffix + @"')<>0 drop table ##th_size_" + tableSuffix + @";
   
 
  
