@@ -27,7 +27,7 @@ namespace RENVAREX.Melvevo.DataAccess
             string orderby = "formtype,sure_date";
             if (p.Get("filter_date_order").Value == "按时间")
             {
-                orderby = "sure_date";
+                orderby = "sure_date,formtype";
             }
             // Rows are named per bill type by successive updates matched on bill_id; then an
             // opening row (formtype 0, bill_id 0) and a closing row (formtype 14) are added. The
@@ -78,7 +78,7 @@ UPDATE #temptable SET code = b.code,setdepot_id = d.merchantid,setdepot_name = d
 --商品入库
 UPDATE #temptable SET code = b.code,depot_id = c.depotid , depot_name = c.s_name,setdepot_id = d.supplierid,setdepot_name = d.s_name FROM #temptable a ,dbo.u_indepot b LEFT JOIN dbo.b_depot c ON b.depot_id = c.id  LEFT JOIN dbo.b_supplier d ON d.id = b.supplier_id  WHERE a.bill_id = b.id 
 --退货发货
- UPDATE #temptable SET code = b.code , setdepot_id = c.depotid,setdepot_name = c.s_name , depot_id = d.depotid ,depot_name = d.s_name FROM #temptable a ,u_outindentset b LEFT JOIN dbo.b_depot c ON c.id =b.setdepot_id LEFT JOIN dbo.b_depot d ON d.id = b.setdepot_id  WHERE a.bill_id = b.id
+ UPDATE #temptable SET code = b.code , setdepot_id = c.depotid,setdepot_name = c.s_name , depot_id = d.depotid ,depot_name = d.s_name FROM #temptable a ,u_outindentset b LEFT JOIN dbo.b_depot c ON c.id =b.setdepot_id LEFT JOIN dbo.b_depot d ON d.id = b.depot_id  WHERE a.bill_id = b.id
 --退货收货
  UPDATE #temptable SET code = b.code , setdepot_id = c.depotid,setdepot_name = c.s_name , depot_id = d.depotid ,depot_name = d.s_name FROM #temptable a ,u_outindent b LEFT JOIN dbo.b_depot c ON c.id =b.setdepot_id LEFT JOIN dbo.b_depot d ON d.id = b.depot_id  WHERE a.bill_id = b.id
  --商品退厂
