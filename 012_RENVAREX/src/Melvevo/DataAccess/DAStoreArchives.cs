@@ -100,13 +100,14 @@ FROM dbo.b_merchant a
 LEFT JOIN dbo.b_depot b ON a.id = b.merchant_id
 INNER JOIN #dpt c ON c.id = b.id
 WHERE 1=1  
-AND b.states =1 
 AND	b.s_name LIKE '%{0}%' 
+AND (b.states =1 
 ", depotName));
             if (p.Get("states").Value == "0")
             {
                 sb.Append(@" OR b.states<0 ");
             }
+            sb.Append(") ");
 
 
             return sb.Query(new GridEx());
