@@ -149,7 +149,7 @@ insert into u_salesplandayemp (id,depot_id,emp_id,sale_date,sale_year,sale_month
                                        halfyear_first=m1+m2+m3+m4+m5+m6,
                                        halfyear_second=m7+m8+m9+m10+m11+m12,
                                        m_year_all=m1+m2+m3+m4+m5+m6+m7+m8+m9+m10+m11+m12
-            from  u_salesplansub a left join u_salesplan b on a.id=b.id 
+            from  u_salesplansub a left join u_salesplan b on a.code=b.id 
             where depot_id=@depot_id and b.set_year=@sale_year  
 ";
                 db.Execute(sql, new { m_sums = data.Rows[i]["m_sums"], depot_id = data.Rows[i]["depot_id"], sale_year = data.Rows[i]["sale_year"] });
