@@ -20,7 +20,7 @@ namespace RENVAREX.Melvevo.DataAccess.Practice
             // Labels each size in the report as size1..sizeN in showorder order. QueryData
             // rebuilds #temp_sizegroup with this same query, so the labels returned here must
             // match the pivot values used there.
-            string sql = @"SELECT a.size_id,b.sizeid,'size'+CONVERT(VARCHAR(10),ROW_NUMBER() OVER(ORDER BY b.showorder)) AS sizegroup 
+            string sql = @"SELECT a.size_id,b.sizeid,'size'+CONVERT(VARCHAR(10),ROW_NUMBER() OVER(ORDER BY b.showorder,a.size_id)) AS sizegroup 
 FROM " + temp1 + @" a
 INNER JOIN dbo.b_size b (NOLOCK) ON a.size_id=b.id
 GROUP BY a.size_id,b.sizeid,b.showorder;";
@@ -61,7 +61,7 @@ group by depot_id,style_id,color_id");
             // size3 becomes stock_size3 and retail_size3.
             tsql.AppendLine(@"
 if object_id('tempdb..#temp_sizegroup') <> 0 drop table #temp_sizegroup;
-SELECT a.size_id,b.sizeid,'size'+CONVERT(VARCHAR(10),ROW_NUMBER() OVER(ORDER BY b.showorder)) AS sizegroup 
+SELECT a.size_id,b.sizeid,'size'+CONVERT(VARCHAR(10),ROW_NUMBER() OVER(ORDER BY b.showorder,a.size_id)) AS sizegroup 
 INTO  #temp_sizegroup
 FROM " + temp1 + @" a
 INNER JOIN dbo.b_size b (NOLOCK) ON a.size_id=b.id
@@ -207,7 +207,7 @@ GROUP BY c.styleid
         {
             StringBuilder tsql = new StringBuilder();
             tsql.AppendLine(@"
-SELECT a.code,a.name,c.sizeid,'size'+CONVERT(VARCHAR(10),ROW_NUMBER() OVER(PARTITION BY a.id ORDER BY a.id,c.showorder)) AS sizegroup
+SELECT a.code,a.name,c.sizeid,'size'+CONVERT(VARCHAR(10),ROW_NUMBER() OVER(PARTITION BY a.id ORDER BY a.id,c.showorder,c.sizeid)) AS sizegroup
 FROM dbo.b_sizegroup a
 INNER JOIN dbo.b_sizegroups b ON a.id=b.code 
 INNER JOIN dbo.b_size c ON b.size_id=c.id
@@ -261,7 +261,7 @@ from dbo.b_stock_records a,dbo.b_clothing b
                             FROM dbo.b_stock sk,b_clothing clt,#dpt t1,#sty t2
                             WHERE sk.depot_id = t1.id and sk.clothing_id = clt.id and clt.style_id = t2.id");
                 }
-                if (p.Get("filter_noretail_visible").Value == "False")
+                if (p.Get("filter_noretail_visible").Value == "False" && (p.Get("filter_kc").Value == "目前库存" || p.Get("filter_kc").Value == "可配库存"))
                 {
                     tsql.AppendLine(@" AND EXISTS(SELECT 1 FROM #temp1 t3 WHERE t3.depot_id=sk.depot_id AND t3.style_id=clt.style_id AND t3.color_id=clt.color_id AND t3.size_id=clt.size_id AND t3.retail_nums!=0)");
                 }
@@ -345,7 +345,7 @@ GROUP BY b.rptsizegrp_id,a.depot_id,a.style_id,a.color_id,a.size_id,b.id,c.showo
             tsql.AddPowerDepot(p);
             tsql.AddPowerStyle(p);
             tsql.AppendLine(@"
-SELECT a.rptsizegrp_id,d.id AS size_id,'size'+CAST(ROW_NUMBER() OVER(PARTITION BY rptsizegrp_id ORDER BY rptsizegrp_id,d.showorder) AS VARCHAR(10)) AS sizegroup
+SELECT a.rptsizegrp_id,d.id AS size_id,'size'+CAST(ROW_NUMBER() OVER(PARTITION BY rptsizegrp_id ORDER BY rptsizegrp_id,d.showorder,d.sizeid) AS VARCHAR(10)) AS sizegroup
 INTO @@temptable
 FROM (
     SELECT rptsizegrp_id 
