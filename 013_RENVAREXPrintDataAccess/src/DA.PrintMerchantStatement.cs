@@ -22,8 +22,8 @@ namespace RENVAREX.Print.DataAccess
             // date. It splits them into opening balance, in-period paid and received, and closing
             // balance. #table then adds account-view totals per category. formtype 0 and 8 count
             // as receivable, 1 and 2 as returns with the sign reversed, and 4 as receipts. The
-            // WHERE on the left-joined view drops a customer with no matching rows, so the header
-            // can come out empty.
+            // view conditions sit in the left join, so a customer with only deposit vouchers
+            // still gets a header row.
             string sql = @"--报表计算
 --计算订金
 IF OBJECT_ID('tempdb..#merch_dj')<>0 DROP TABLE #merch_dj;
@@ -59,10 +59,10 @@ SELECT b.id as merchant_id,b.merchantid,b.s_name,MAX(b.helpid) AS helpid,
 INTO #table
 FROM dbo.b_merchant b
 LEFT JOIN view_merchant_account_data a ON a.merchant_id=b.id
-LEFT JOIN #merch_dj c ON b.id=c.merchant_id
-where a.formtype in(0,1,2,4,8)
+    and a.formtype in(0,1,2,4,8)
     and a.sure_date <= @filter_enddate
-     AND a.merchant_id=@filter_merchant_id
+LEFT JOIN #merch_dj c ON b.id=c.merchant_id
+where b.id=@filter_merchant_id
 GROUP BY b.id,b.merchantid,b.s_name;
 
 SELECT @company AS company,ROW_NUMBER()OVER(ORDER BY merchantid) AS xuhao,merchant_id,merchantid,s_name,helpid,st_fax,
@@ -148,7 +148,7 @@ select b.sure_date,b.id as bill_id,c.st_zy as st_zy,null as setdepotid,null as s
 	null as discount,
 	c.yfsums,c.yssums,b.code,b.sure_name,b.comment,'订金凭证' as selltype,b.set_fktype as skfs
 from dbo.u_certmch b (NOLOCK),u_certsub c (NOLOCK)
-where b.id=c.code and b.merchant_id=@filter_merchant_id
+where b.id=c.code and b.merchant_id=@filter_merchant_id and b.sure>0
 	and b.sure_date between @filter_begdate and @filter_enddate
 	and b.d_type=1;
 	
