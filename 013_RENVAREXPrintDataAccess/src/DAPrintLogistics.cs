@@ -38,7 +38,7 @@ namespace RENVAREX.Print.DataAccess
     from view_stock_business_unsure a
     left join view_formtype b on a.formtype = b.formtype
     left join dbo.u_express c on a.id = c.cz_id
-    where a.id IN (@id) 
+    where CHARINDEX(''',''' + REPLACE(CONVERT(nvarchar(max), a.id), '''', '''''') + ''',''', ''',''' + @id + ''',''') > 0 
 ),
 sub1 AS (
 	SELECT t1.cz_id,t3.code,t3.znums,t2.cr_date,t2.st_weight,t2.express_code,t2.express_company
