@@ -449,7 +449,7 @@ INNER JOIN dbo.b_size AS d ON c.size_id = d.id
 GROUP BY b.rptsizegrp_id,d.id, d.showorder
 ORDER BY b.rptsizegrp_id,d.showorder
 
-DELETE A FROM #Temp AS A WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 7 
+UPDATE #Temp SET KeyId = 'Size7' WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 7 
 
 IF OBJECT_ID('tempdb..#temp_seat')<>0 DROP TABLE #temp_seat
 select d1.style_id,d1.color_id,d2.seatid 
@@ -484,10 +484,12 @@ WITH sub AS
 	FROM #Temp1 AS a 
 	INNER JOIN
 	(
-		SELECT styleid,a.colorid,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
+		SELECT styleid,a.colorid,a.discount,a.s_price,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
 		FROM #Temp1 a
-		GROUP BY a.styleid,a.colorid
+		GROUP BY a.styleid,a.colorid,a.discount,a.s_price
 	) AS b ON a.styleid = b.styleid AND a.colorid = b.colorid
+		AND (a.discount = b.discount OR (a.discount IS NULL AND b.discount IS NULL))
+		AND (a.s_price = b.s_price OR (a.s_price IS NULL AND b.s_price IS NULL))
 )
 SELECT ROW_NUMBER() OVER(ORDER BY a.seatid,styleid,colorid) AS system_xuhao, 
        a.styleid AS 款式编号,s_name AS 款式名称,helpid AS 助记码,a.colorid AS 颜色编号,a.colorname AS 颜色名称,
@@ -596,7 +598,7 @@ INNER JOIN dbo.b_size AS d ON c.size_id = d.id
 GROUP BY b.rptsizegrp_id,d.id, d.showorder
 ORDER BY b.rptsizegrp_id,d.showorder
 
-DELETE A FROM #Temp AS A WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 10 
+UPDATE #Temp SET KeyId = 'Size10' WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 10 
 
 IF OBJECT_ID('tempdb..#temp_seat')<>0 DROP TABLE #temp_seat
 select d1.style_id,d1.color_id,d2.seatid 
@@ -631,10 +633,12 @@ WITH sub AS
 	FROM #Temp1 AS a 
 	INNER JOIN
 	(
-		SELECT a.styleid,a.colorid,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
+		SELECT a.styleid,a.colorid,a.discount,a.s_price,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
 		FROM #Temp1 a
-		GROUP BY a.styleid,a.colorid
+		GROUP BY a.styleid,a.colorid,a.discount,a.s_price
 	) AS b ON a.styleid = b.styleid AND a.colorid = b.colorid
+		AND (a.discount = b.discount OR (a.discount IS NULL AND b.discount IS NULL))
+		AND (a.s_price = b.s_price OR (a.s_price IS NULL AND b.s_price IS NULL))
 )
 SELECT ROW_NUMBER() OVER(ORDER BY a.seatid,styleid,colorid) AS system_xuhao, 
        a.styleid AS 款式编号,s_name AS 款式名称,helpid AS 助记码,a.colorid AS 颜色编号,a.colorname AS 颜色名称,'[' + a.colorid + '] ' + a.colorname AS 颜色,
@@ -746,7 +750,7 @@ INNER JOIN dbo.b_size AS d ON c.size_id = d.id
 GROUP BY b.rptsizegrp_id,d.id, d.showorder
 ORDER BY b.rptsizegrp_id,d.showorder
 
-DELETE A FROM #Temp AS A WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 15 
+UPDATE #Temp SET KeyId = 'Size15' WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 15 
 
 IF OBJECT_ID('tempdb..#temp_seat')<>0 DROP TABLE #temp_seat
 select d1.style_id,d1.color_id,d2.seatid 
@@ -781,10 +785,12 @@ WITH sub AS
 	FROM #Temp1 AS a 
 	INNER JOIN
 	(
-		SELECT styleid,a.colorid,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
+		SELECT styleid,a.colorid,a.discount,a.s_price,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
 		FROM #Temp1 a
-		GROUP BY a.styleid,a.colorid
+		GROUP BY a.styleid,a.colorid,a.discount,a.s_price
 	) AS b ON a.styleid = b.styleid AND a.colorid = b.colorid
+		AND (a.discount = b.discount OR (a.discount IS NULL AND b.discount IS NULL))
+		AND (a.s_price = b.s_price OR (a.s_price IS NULL AND b.s_price IS NULL))
 )
 SELECT ROW_NUMBER() OVER(ORDER BY a.seatid,styleid,colorid) AS system_xuhao, 
        a.styleid AS 款式编号,s_name AS 款式名称,helpid AS 助记码,a.colorid AS 颜色编号,a.colorname AS 颜色名称,'[' + a.colorid + '] ' + a.colorname AS 颜色,
@@ -839,6 +845,8 @@ SELECT '" + (company ?? string.Empty).Replace("'", "''") + @"' AS company,a.* ,
        c.depotid ,
        c.s_name AS depot_name,
        (SELECT SUM(t1.nums) FROM u_movesub t1 WHERE t1.code=a.id) AS sub_znums,
+       (SELECT SUM(t1.x_price * t1.nums) FROM u_movesub t1 WHERE t1.code=a.id) AS sub_xpsums,
+       (SELECT SUM(t1.s_price * t1.nums) FROM u_movesub t1 WHERE t1.code=a.id) AS sub_spsums,
        (SELECT SUM(t2.d_nums) FROM u_tmtake t2 WhERE t2.code=a.id) AS take_znums
 INTO {0}
 FROM dbo.u_move a
@@ -1050,6 +1058,8 @@ SELECT '" + (company ?? string.Empty).Replace("'", "''") + @"' AS company,a.* ,
        c.depotid ,
        c.s_name AS depot_name,
        (SELECT SUM(t1.nums) FROM u_movesub t1 WHERE t1.code=a.id) AS sub_znums,
+       (SELECT SUM(t1.x_price * t1.nums) FROM u_movesub t1 WHERE t1.code=a.id) AS sub_xpsums,
+       (SELECT SUM(t1.s_price * t1.nums) FROM u_movesub t1 WHERE t1.code=a.id) AS sub_spsums,
        (SELECT SUM(t2.d_nums) FROM u_tmtake t2 WhERE t2.code=a.id) AS take_znums
 INTO {0}
 FROM dbo.u_move a
@@ -1359,6 +1369,8 @@ SELECT '" + (company ?? string.Empty).Replace("'", "''") + @"' AS company,a.* ,
        c.depotid ,
        c.s_name AS depot_name,
        (SELECT SUM(t1.nums) FROM u_movesub t1 WHERE t1.code=a.id) AS sub_znums,
+       (SELECT SUM(t1.x_price * t1.nums) FROM u_movesub t1 WHERE t1.code=a.id) AS sub_xpsums,
+       (SELECT SUM(t1.s_price * t1.nums) FROM u_movesub t1 WHERE t1.code=a.id) AS sub_spsums,
        (SELECT SUM(t2.d_nums) FROM u_tmtake t2 WhERE t2.code=a.id) AS take_znums
 INTO {0}
 FROM {1} a
@@ -1583,6 +1595,8 @@ SELECT '" + (company ?? string.Empty).Replace("'", "''") + @"' AS company,a.* ,
        c.depotid ,
        c.s_name AS depot_name,
        (SELECT SUM(t1.nums) FROM u_movesub t1 WHERE t1.code=a.id) AS sub_znums,
+       (SELECT SUM(t1.x_price * t1.nums) FROM u_movesub t1 WHERE t1.code=a.id) AS sub_xpsums,
+       (SELECT SUM(t1.s_price * t1.nums) FROM u_movesub t1 WHERE t1.code=a.id) AS sub_spsums,
        (SELECT SUM(t2.d_nums) FROM u_tmtake t2 WhERE t2.code=a.id) AS take_znums
 INTO {0}
 FROM {1} a
