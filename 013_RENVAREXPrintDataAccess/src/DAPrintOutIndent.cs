@@ -312,12 +312,12 @@ create clustered index idx_xuhao on {0}(xuhao)";
                 db.Update(sub_table, new { 成本价 = 0, 成本金额 = 0 }, null);
             }
 
-            // Without price rights, the unit prices are zeroed. The line amount columns 原价金额, 现价金额
-            // and 结算金额 are not named in this update.
+            // Without price rights, the unit prices and the line amount columns 原价金额, 现价金额
+            // and 结算金额 are zeroed.
             if (!byviewpirce)
             {
                 db.Update(main_table, new { mpsums = 0 }, null);
-                db.Update(sub_table, new { 原价 = 0, 现价 = 0, 结算价 = 0 }, null);
+                db.Update(sub_table, new { 原价 = 0, 现价 = 0, 结算价 = 0, 原价金额 = 0, 现价金额 = 0, 结算金额 = 0 }, null);
             }
             #endregion
         }
@@ -399,7 +399,7 @@ create clustered index idx_xuhao on {0}(xuhao)";
             if (!byviewpirce)
             {
                 db.Update(main_table, new { mpsums = 0 }, null);
-                db.Update(sub_table, new { 原价 = 0, 现价 = 0, 结算价 = 0 }, null);
+                db.Update(sub_table, new { 原价 = 0, 现价 = 0, 结算价 = 0, 原价金额 = 0, 现价金额 = 0, 结算金额 = 0 }, null);
             }
             #endregion
         }
@@ -482,7 +482,7 @@ create clustered index idx_xuhao on {0}(xuhao)";
             if (!byviewpirce)
             {
                 db.Update(main_table, new { mpsums = 0 }, null);
-                db.Update(sub_table, new { 原价 = 0, 现价 = 0, 结算价 = 0 }, null);
+                db.Update(sub_table, new { 原价 = 0, 现价 = 0, 结算价 = 0, 原价金额 = 0, 现价金额 = 0, 结算金额 = 0 }, null);
             }
             #endregion
         }
@@ -542,10 +542,9 @@ FROM #Temp PIVOT(MAX(SizeId) FOR KeyId IN (Size1,Size2,Size3,Size4,Size5,Size6,S
             db.Execute(string.Format(strSql, size_table), new { id = id });
 
             #region
-            // Positions past seven are deleted, so the INNER JOIN to #Temp drops any line whose
-            // size is not among the first seven of its style's report group. Such quantities are
-            // also missing from the total and the amounts. Lines whose style has no rptsizegrp_id
-            // match are dropped the same way.
+            // Positions past seven are numbered Size7, so a line whose size is past the first seven
+            // of its style's report group counts in Size7, the total and the amounts. The INNER
+            // JOIN to #Temp drops lines whose style has no rptsizegrp_id match.
             strSql = @"
 IF OBJECT_ID('tempdb..#Temp')<>0 DROP TABLE #Temp;
 IF OBJECT_ID('tempdb..#Temp1')<>0 DROP TABLE #Temp1;
@@ -570,7 +569,7 @@ INNER JOIN dbo.b_size AS d ON c.size_id = d.id
 GROUP BY b.rptsizegrp_id,d.id, d.showorder
 ORDER BY b.rptsizegrp_id,d.showorder
 
-DELETE A FROM #Temp AS A WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 7 
+UPDATE #Temp SET KeyId = 'Size7' WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 7 
 
 IF OBJECT_ID('tempdb..#temp_seat')<>0 DROP TABLE #temp_seat
 select d1.style_id,d1.color_id,d2.seatid 
@@ -605,10 +604,12 @@ WITH sub AS
 	FROM #Temp1 AS a 
 	INNER JOIN
 	(
-		SELECT styleid,a.colorid,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
+		SELECT styleid,a.colorid,a.discount,a.s_price,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
 		FROM #Temp1 a
-		GROUP BY a.styleid,a.colorid
+		GROUP BY a.styleid,a.colorid,a.discount,a.s_price
 	) AS b ON a.styleid = b.styleid AND a.colorid = b.colorid
+		AND (a.discount = b.discount OR (a.discount IS NULL AND b.discount IS NULL))
+		AND (a.s_price = b.s_price OR (a.s_price IS NULL AND b.s_price IS NULL))
 )
 SELECT ROW_NUMBER() OVER(ORDER BY styleid,colorid) AS xuhao,a.styleid AS 款式编号,s_name AS 款式名称,helpid AS 助记码,a.colorid AS 颜色编号,a.colorname AS 颜色名称,'[' + a.colorid + '] ' + a.colorname AS 颜色,j_cost AS 成本,j_price AS 原价,x_price AS 现价,discount AS 折扣,s_price AS 结算价,a.jcsums AS 成本金额,a.jpsums AS 原价金额,a.xpsums AS 现价金额,a.spsums AS 结算金额,Size1,Size2,Size3,Size4,Size5,Size6,total-(ISNULL(Size1,0)+ISNULL(Size2,0)+ISNULL(Size3,0)+ISNULL(Size4,0)+ISNULL(Size5,0)+ISNULL(Size6,0)) AS Size7,total AS 小计,a.seatid
 into {0}
@@ -634,15 +635,15 @@ create clustered index idx_xuhao on {0}(xuhao)";
             if (!byviewpirce)
             {
                 db.Update(main_table, new { mpsums = 0 }, null);
-                db.Update(sub_table, new { 原价 = 0, 现价 = 0, 结算价 = 0 }, null);
+                db.Update(sub_table, new { 原价 = 0, 现价 = 0, 结算价 = 0, 原价金额 = 0, 现价金额 = 0, 结算金额 = 0 }, null);
             }
             #endregion
         }
 
         /// <summary>
         /// Same as the seven-column group layout, with positions up to ten. Size10 is the total
-        /// minus Size1 to Size9. Because positions past ten are deleted before the join, Size10
-        /// holds only position-10 quantities.
+        /// minus Size1 to Size9. Because positions past ten are numbered Size10 before the join,
+        /// Size10 holds position 10 and every later one.
         /// </summary>
         public void GetPrintOutIndentRisesTenSizeTable(DbBase db, string main_table, string size_table, string sub_table, string id, string company,
             bool byviewcost, bool byviewpirce)
@@ -690,10 +691,10 @@ FROM #Temp PIVOT(MAX(SizeId) FOR KeyId IN (Size1,Size2,Size3,Size4,Size5,Size6,S
             db.Execute(string.Format(strSql, size_table), new { id = id });
 
             #region
-            // Per-style-colour totals (jcsums, jpsums, xpsums, spsums, total) are joined onto
-            // every line before the PIVOT. That way each pivoted row carries the whole colour's
-            // amounts, and Size10 can be derived as total minus the pivoted slots. For example, a
-            // total of 30 with 26 in Size1 to Size9 gives Size10 = 4.
+            // Totals per style, colour, discount and settlement price (jcsums, jpsums, xpsums,
+            // spsums, total) are joined onto every line before the PIVOT. That way each pivoted row
+            // carries its own amounts, and Size10 can be derived as total minus the pivoted
+            // slots. For example, a total of 30 with 26 in Size1 to Size9 gives Size10 = 4.
             strSql = @"
 IF OBJECT_ID('tempdb..#Temp')<>0 DROP TABLE #Temp;
 IF OBJECT_ID('tempdb..#Temp1')<>0 DROP TABLE #Temp1;
@@ -718,7 +719,7 @@ INNER JOIN dbo.b_size AS d ON c.size_id = d.id
 GROUP BY b.rptsizegrp_id,d.id, d.showorder
 ORDER BY b.rptsizegrp_id,d.showorder
 
-DELETE A FROM #Temp AS A WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 10 
+UPDATE #Temp SET KeyId = 'Size10' WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 10 
 
 IF OBJECT_ID('tempdb..#temp_seat')<>0 DROP TABLE #temp_seat
 select d1.style_id,d1.color_id,d2.seatid 
@@ -753,10 +754,12 @@ WITH sub AS
 	FROM #Temp1 AS a 
 	INNER JOIN
 	(
-		SELECT styleid,a.colorid,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
+		SELECT styleid,a.colorid,a.discount,a.s_price,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
 		FROM #Temp1 a
-		GROUP BY a.styleid,a.colorid
+		GROUP BY a.styleid,a.colorid,a.discount,a.s_price
 	) AS b ON a.styleid = b.styleid AND a.colorid = b.colorid
+		AND (a.discount = b.discount OR (a.discount IS NULL AND b.discount IS NULL))
+		AND (a.s_price = b.s_price OR (a.s_price IS NULL AND b.s_price IS NULL))
 )
 SELECT ROW_NUMBER() OVER(ORDER BY styleid,colorid) AS xuhao,a.styleid AS 款式编号,s_name AS 款式名称,helpid AS 助记码,a.colorid AS 颜色编号,a.colorname AS 颜色名称,'[' + a.colorid + '] ' + a.colorname AS 颜色,j_cost AS 成本,j_price AS 原价,x_price AS 现价,discount AS 折扣,s_price AS 结算价,a.jcsums AS 成本金额,a.jpsums AS 原价金额,a.xpsums AS 现价金额,a.spsums AS 结算金额,Size1,Size2,Size3,Size4,Size5,Size6,Size7,Size8,Size9,total-(ISNULL(Size1,0)+ISNULL(Size2,0)+ISNULL(Size3,0)+ISNULL(Size4,0)+ISNULL(Size5,0)+ISNULL(Size6,0)+ISNULL(Size7,0)+ISNULL(Size8,0)+ISNULL(Size9,0)) AS Size10,total AS 小计,seatid
 into {0}
@@ -778,14 +781,14 @@ create clustered index idx_xuhao on {0}(xuhao)";
             if (!byviewpirce)
             {
                 db.Update(main_table, new { mpsums = 0 }, null);
-                db.Update(sub_table, new { 原价 = 0, 现价 = 0, 结算价 = 0 }, null);
+                db.Update(sub_table, new { 原价 = 0, 现价 = 0, 结算价 = 0, 原价金额 = 0, 现价金额 = 0, 结算金额 = 0 }, null);
             }
             #endregion
         }
 
         /// <summary>
-        /// Fifteen-column group layout. Positions past 15 are deleted. Size1 to Size14 are pivoted,
-        /// and Size15 is the total minus those fourteen.
+        /// Fifteen-column group layout. Positions past 15 count in Size15. Size1 to Size14 are
+        /// pivoted, and Size15 is the total minus those fourteen.
         /// </summary>
         public void GetPrintOutIndentRisesTenFiveSizeTable(DbBase db, string main_table, string size_table, string sub_table, string id, string company,
             bool byviewcost, bool byviewpirce)
@@ -860,7 +863,7 @@ INNER JOIN dbo.b_size AS d ON c.size_id = d.id
 GROUP BY b.rptsizegrp_id,d.id, d.showorder
 ORDER BY b.rptsizegrp_id,d.showorder
 
-DELETE A FROM #Temp AS A WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 15 
+UPDATE #Temp SET KeyId = 'Size15' WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 15 
 
 IF OBJECT_ID('tempdb..#temp_seat')<>0 DROP TABLE #temp_seat
 select d1.style_id,d1.color_id,d2.seatid 
@@ -895,10 +898,12 @@ WITH sub AS
 	FROM #Temp1 AS a 
 	INNER JOIN
 	(
-		SELECT styleid,a.colorid,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
+		SELECT styleid,a.colorid,a.discount,a.s_price,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
 		FROM #Temp1 a
-		GROUP BY a.styleid,a.colorid
+		GROUP BY a.styleid,a.colorid,a.discount,a.s_price
 	) AS b ON a.styleid = b.styleid AND a.colorid = b.colorid
+		AND (a.discount = b.discount OR (a.discount IS NULL AND b.discount IS NULL))
+		AND (a.s_price = b.s_price OR (a.s_price IS NULL AND b.s_price IS NULL))
 )
 SELECT ROW_NUMBER() OVER(ORDER BY styleid,colorid) AS xuhao, a.styleid AS 款式编号,s_name AS 款式名称,helpid AS 助记码,a.colorid AS 颜色编号,a.colorname AS 颜色名称,'[' + a.colorid + '] ' + a.colorname AS 颜色,j_cost AS 成本,j_price AS 原价,x_price AS 现价,discount AS 折扣,s_price AS 结算价,a.jcsums AS 成本金额,a.jpsums AS 原价金额,a.xpsums AS 现价金额,a.spsums AS 结算金额,Size1,Size2,Size3,Size4,Size5,Size6,Size7,Size8,Size9,Size10,Size11,Size12,Size13,Size14,total-(ISNULL(Size1,0)+ISNULL(Size2,0)+ISNULL(Size3,0)+ISNULL(Size4,0)+ISNULL(Size5,0)+ISNULL(Size6,0)+ISNULL(Size7,0)+ISNULL(Size8,0)+ISNULL(Size9,0)+ISNULL(Size10,0)+ISNULL(Size11,0)+ISNULL(Size12,0)+ISNULL(Size13,0)+ISNULL(Size14,0)) AS Size15,total AS 小计,a.seatid
 into {0}
@@ -920,7 +925,7 @@ create clustered index idx_xuhao on {0}(xuhao)";
             if (!byviewpirce)
             {
                 db.Update(main_table, new { mpsums = 0 }, null);
-                db.Update(sub_table, new { 原价 = 0, 现价 = 0, 结算价 = 0 }, null);
+                db.Update(sub_table, new { 原价 = 0, 现价 = 0, 结算价 = 0, 原价金额 = 0, 现价金额 = 0, 结算金额 = 0 }, null);
             }
             #endregion
         }
@@ -1009,8 +1014,8 @@ ORDER BY cc.styleid,dd.colorid,ee.showorder,ee.sizeid;";
             db.Execute(string.Format(strSql, sub_table), new { id = id });
 
 
-            // Only the header totals are zeroed here. The report table holds 现价 but no cost
-            // column.
+            // The header totals are zeroed here, and 现价 as well without price rights. The report
+            // table holds 现价 but no cost column.
             if (!byviewcost)
             {
                 db.Update(main_table, new { mjsums = 0 }, null);
@@ -1019,6 +1024,7 @@ ORDER BY cc.styleid,dd.colorid,ee.showorder,ee.sizeid;";
             if (!byviewpirce)
             {
                 db.Update(main_table, new { mpsums = 0 }, null);
+                db.Update(sub_table, new { 现价 = 0 }, null);
             }
             #endregion
         }
