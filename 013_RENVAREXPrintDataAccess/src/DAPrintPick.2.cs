@@ -57,12 +57,12 @@ WHERE a.id=@id";
 '' AS 快递公司,
 '' AS 快递单号,
 '' AS 快递备注,
-CASE WHEN ISNULL(b.f_name,'')!='' THEN b.s_name ELSE b.f_name END AS 寄件公司,
+CASE WHEN ISNULL(b.f_name,'')!='' THEN b.f_name ELSE b.s_name END AS 寄件公司,
 b.st_lx_name AS 寄件人,
 b.st_province AS 寄件省份,
 b.st_phone AS 寄件电话,
 b.st_add AS 寄件地址,
-CASE WHEN ISNULL(c.f_name,'')!='' THEN c.s_name ELSE c.f_name END AS 收件公司,
+CASE WHEN ISNULL(c.f_name,'')!='' THEN c.f_name ELSE c.s_name END AS 收件公司,
 c.st_lx_name AS 收件人,
 c.st_province AS 收件省份,
 c.st_phone AS 收件电话,
@@ -308,12 +308,12 @@ WHERE a.id=@id";
 '' AS 快递公司,
 '' AS 快递单号,
 '' AS 快递备注,
-CASE WHEN ISNULL(b.f_name,'')!='' THEN b.s_name ELSE b.f_name END AS 寄件公司,
+CASE WHEN ISNULL(b.f_name,'')!='' THEN b.f_name ELSE b.s_name END AS 寄件公司,
 b.st_lx_name AS 寄件人,
 b.st_province AS 寄件省份,
 b.st_phone AS 寄件电话,
 b.st_add AS 寄件地址,
-CASE WHEN ISNULL(c.f_name,'')!='' THEN c.s_name ELSE c.f_name END AS 收件公司,
+CASE WHEN ISNULL(c.f_name,'')!='' THEN c.f_name ELSE c.s_name END AS 收件公司,
 c.st_lx_name AS 收件人,
 c.st_province AS 收件省份,
 c.st_phone AS 收件电话,
@@ -378,7 +378,7 @@ FROM #Temp PIVOT(MAX(SizeId) FOR KeyId IN (Size1,Size2,Size3,Size4,Size5,Size6,S
             #region 查询结果列取回备用
             // Rebuilds the same numbering, this time keyed on b_size.id so it can join to
             // b_clothing.size_id. The INNER JOIN to #Temp keeps only lines whose size is in the
-            // style's report group and within the first fifteen.
+            // style's report group; positions past fifteen are numbered Size15.
             sql = @"
 IF OBJECT_ID('tempdb..#Temp')<>0 DROP TABLE #Temp;
 IF OBJECT_ID('tempdb..#Temp1')<>0 DROP TABLE #Temp1;
@@ -403,7 +403,7 @@ INNER JOIN dbo.b_size AS d ON c.size_id = d.id
 GROUP BY b.rptsizegrp_id,d.id, d.showorder
 ORDER BY b.rptsizegrp_id,d.showorder
 
-DELETE A FROM #Temp AS A WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 15 
+UPDATE #Temp SET KeyId = 'Size15' WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 15 
 
 IF OBJECT_ID('tempdb..#temp_seat') <> 0 DROP TABLE #temp_seat;
 SELECT d1.style_id,d1.color_id,s1.seatid,s2.seatid AS defseatid
@@ -458,11 +458,13 @@ WITH sub AS
 	FROM #Temp1 AS a 
 	INNER JOIN
 	(
-		SELECT a.styleid,a.colorid,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,
-               SUM(a.nums*a.j_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
+		SELECT a.styleid,a.colorid,a.discount,a.s_price,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,
+               SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
 		FROM #Temp1 a
-		GROUP BY a.styleid,a.colorid
+		GROUP BY a.styleid,a.colorid,a.discount,a.s_price
 	) AS b ON a.styleid = b.styleid AND a.colorid = b.colorid
+		AND (a.discount = b.discount OR (a.discount IS NULL AND b.discount IS NULL))
+		AND (a.s_price = b.s_price OR (a.s_price IS NULL AND b.s_price IS NULL))
 )
 SELECT ROW_NUMBER() OVER(ORDER BY " + orderby + @") AS system_xuhao,a.styleid AS 款式编号,s_name AS 款式名称,helpid AS 助记码,style_label as 款式说明,a.st_bd AS 款式波段,a.st_type AS 种类,a.st_dl AS 大类,a.st_xl AS 小类,a.colorid AS 颜色编号,a.colorname AS 颜色名称,'[' + a.colorid + '] ' + a.colorname AS 颜色,j_cost AS 成本,j_price AS 原价,x_price AS 现价,discount AS 折扣,s_price AS 结算价,a.jcsums AS 成本金额,a.jpsums AS 原价金额,a.xpsums AS 现价金额,a.spsums AS 结算金额,Size1,Size2,Size3,Size4,Size5,Size6,Size7,Size8,Size9,Size10,Size11,Size12,Size13,Size14,total-(ISNULL(Size1,0)+ISNULL(Size2,0)+ISNULL(Size3,0)+ISNULL(Size4,0)+ISNULL(Size5,0)+ISNULL(Size6,0)+ISNULL(Size7,0)+ISNULL(Size8,0)+ISNULL(Size9,0)+ISNULL(Size10,0)+ISNULL(Size11,0)+ISNULL(Size12,0)+ISNULL(Size13,0)+ISNULL(Size14,0)) AS Size15,total AS 小计,a.seatid AS 仓位,a.defseatid AS 默认仓位,a.库存
 INTO {0}
