@@ -65,12 +65,12 @@ WHERE a.id=@id";
 '' AS 快递公司,
 '' AS 快递单号,
 '' AS 快递备注,
-CASE WHEN ISNULL(b.f_name,'')!='' THEN b.s_name ELSE b.f_name END AS 寄件公司,
+CASE WHEN ISNULL(b.f_name,'')!='' THEN b.f_name ELSE b.s_name END AS 寄件公司,
 b.st_lx_name AS 寄件人,
 b.st_province AS 寄件省份,
 b.st_phone AS 寄件电话,
 b.st_add AS 寄件地址,
-CASE WHEN ISNULL(c.f_name,'')!='' THEN c.s_name ELSE c.f_name END AS 收件公司,
+CASE WHEN ISNULL(c.f_name,'')!='' THEN c.f_name ELSE c.s_name END AS 收件公司,
 c.st_lx_name AS 收件人,
 c.st_province AS 收件省份,
 c.st_phone AS 收件电话,
@@ -198,7 +198,7 @@ create clustered index idx_xuhao on {0}(xuhao)";
             }
             if (!byviewpirce)
             {
-                db.Update(main_table, new { spsums = 0 });
+                db.Update(main_table, new { spsums = 0, 大写总额 = "" });
             }
         }
     }
