@@ -213,12 +213,11 @@ GROUP BY A.style_id,A.款式编号,A.款式名称,A.助记码,A.颜色编号,A.�
 CREATE CLUSTERED INDEX idx_system_xuhao ON {0}(system_xuhao)";
             db.Execute(string.Format(sql, sub_table), new { id });
 
-            // Only the unit-price columns named here are set to 0. The amount columns computed
-            // above are not changed.
+            // The unit-price columns named here and the cost amount are set to 0.
             if (!byviewcost)
             {
                 db.Update(main_table, new { j_cost = 0 }, null);
-                db.Update(sub_table, new { 成本价 = 0, 原价 = 0 }, null);
+                db.Update(sub_table, new { 成本价 = 0, 原价 = 0, 成本金额 = 0 }, null);
             }
 
             // byviewpirce controls the current price, discount and settlement price. Cost is
@@ -298,7 +297,7 @@ CREATE CLUSTERED INDEX idx_system_xuhao ON {0}(system_xuhao)";
             if (!byviewcost)
             {
                 db.Update(main_table, new { j_cost = 0 }, null);
-                db.Update(sub_table, new { 成本价 = 0, 原价 = 0 }, null);
+                db.Update(sub_table, new { 成本价 = 0, 原价 = 0, 成本金额 = 0 }, null);
             }
 
             if (!byviewpirce)
@@ -357,10 +356,9 @@ FROM #Temp PIVOT(MAX(SizeId) FOR KeyId IN (Size1,Size2,Size3,Size4,Size5,Size6,S
             // sizeid, because it joins on f.id.
             db.Execute(string.Format(sql, size_table), new { id });
 
-            // Lines whose size falls outside the first seven positions of its group fail the INNER
-            // JOIN to #Temp. They are then missing from every column and from the total. Prices
-            // come from b_style, while discount, settlement price and quantity come from the plan
-            // line.
+            // Lines whose size falls past the first seven positions of its group are numbered
+            // Size7 in #Temp, so they count in Size7 and in the total. Prices come from b_style,
+            // while discount, settlement price and quantity come from the plan line.
             sql = @"
 IF OBJECT_ID('tempdb..#Temp')<>0 DROP TABLE #Temp;
 IF OBJECT_ID('tempdb..#Temp1')<>0 DROP TABLE #Temp1;
@@ -385,7 +383,7 @@ INNER JOIN dbo.b_size AS d ON c.size_id = d.id
 GROUP BY b.rptsizegrp_id,d.id, d.showorder
 ORDER BY b.rptsizegrp_id,d.showorder
 
-DELETE A FROM #Temp AS A WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 7 
+UPDATE #Temp SET KeyId = 'Size7' WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 7 
 
 SELECT d.id AS style_id,d.styleid,d.s_name,d.helpid,e.colorid,e.colorname,d.j_cost,d.j_price,
        d.x_price,b.discount,b.s_price,b.nums,g.KeyId,'" + EscapeLiteral(file_url) + @"'+d.image_url AS 图片,d.st_buyer AS 买手
@@ -404,10 +402,12 @@ WITH sub AS
 	FROM #Temp1 AS a 
 	INNER JOIN
 	(
-		SELECT styleid,colorid,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
+		SELECT styleid,colorid,a.discount,a.s_price,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
 		FROM #Temp1 a
-		GROUP BY a.styleid,a.colorid
+		GROUP BY a.styleid,a.colorid,a.discount,a.s_price
 	) AS b ON a.styleid = b.styleid AND a.colorid = b.colorid
+		AND (a.discount = b.discount OR (a.discount IS NULL AND b.discount IS NULL))
+		AND (a.s_price = b.s_price OR (a.s_price IS NULL AND b.s_price IS NULL))
 )
 SELECT ROW_NUMBER() OVER(ORDER BY styleid,colorid) AS system_xuhao,a.style_id,a.styleid AS 款式编号,s_name AS 款式名称,helpid AS 助记码,a.colorid AS 颜色编号,a.colorname AS 颜色名称,'[' + a.colorid + '] ' + a.colorname AS 颜色,j_cost AS 成本,j_price AS 原价,x_price AS 现价,discount AS 折扣,s_price AS 结算价,a.jcsums AS 成本金额,a.jpsums AS 原价金额,a.xpsums AS 现价金额,a.spsums AS 结算金额,Size1,Size2,Size3,Size4,Size5,Size6,total-(ISNULL(Size1,0)+ISNULL(Size2,0)+ISNULL(Size3,0)+ISNULL(Size4,0)+ISNULL(Size5,0)+ISNULL(Size6,0)) AS Size7,total AS 小计,图片,买手
 into {0}
@@ -416,17 +416,17 @@ PIVOT(SUM(nums) FOR KeyId IN (Size1,Size2,Size3,Size4,Size5,Size6)) AS A
 ORDER BY styleid,colorid
 
 CREATE CLUSTERED INDEX idx_system_xuhao ON {0}(system_xuhao)";
-            // The totals are computed per style and colour and joined onto every row before PIVOT.
-            // This way each row carries the same values, and the pivot collapses them to one row.
-            // Size7 is the total minus Size1 to Size6. With 10 in Size1 to Size6 and a total of
-            // 12, Size7 is 2, which is the Size7 quantity only.
+            // The totals are computed per style, colour, discount and settlement price and joined
+            // onto every row before PIVOT. This way the rows of each carry the same values, and the
+            // pivot collapses them to one row. Size7 is the total minus Size1 to Size6. With 10 in
+            // Size1 to Size6 and a total of 12, Size7 is 2, from position 7 onward.
             db.Execute(string.Format(sql, sub_table), new { id });
 
             // The cost column here is named 成本, not 成本价 as in the non-group layouts.
             if (!byviewcost)
             {
                 db.Update(main_table, new { j_cost = 0 }, null);
-                db.Update(sub_table, new { 成本 = 0, 原价 = 0 }, null);
+                db.Update(sub_table, new { 成本 = 0, 原价 = 0, 成本金额 = 0 }, null);
             }
 
             if (!byviewpirce)
@@ -481,8 +481,8 @@ INTO {0}
 FROM #Temp PIVOT(MAX(SizeId) FOR KeyId IN (Size1,Size2,Size3,Size4,Size5,Size6,Size7,Size8,Size9,Size10)) AS A ORDER BY SType";
             db.Execute(string.Format(sql, size_table), new { id });
 
-            // Size ids beyond position 10 are removed from #Temp, which drops their plan lines
-            // from #Temp1 and from the 小计 total.
+            // Size ids beyond position 10 are numbered Size10 in #Temp, so their plan lines count
+            // in Size10 and in the 小计 total.
             sql = @"
 IF OBJECT_ID('tempdb..#Temp')<>0 DROP TABLE #Temp;
 IF OBJECT_ID('tempdb..#Temp1')<>0 DROP TABLE #Temp1;
@@ -507,7 +507,7 @@ INNER JOIN dbo.b_size AS d ON c.size_id = d.id
 GROUP BY b.rptsizegrp_id,d.id, d.showorder
 ORDER BY b.rptsizegrp_id,d.showorder
 
-DELETE A FROM #Temp AS A WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 10 
+UPDATE #Temp SET KeyId = 'Size10' WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 10 
 
 SELECT d.id AS style_id,d.styleid,d.s_name,d.helpid,e.colorid,e.colorname,d.j_cost,d.j_price,
        d.x_price,b.discount,b.s_price,b.nums,g.KeyId,'" + EscapeLiteral(file_url) + @"'+d.image_url AS 图片,d.st_buyer AS 买手
@@ -526,10 +526,12 @@ WITH sub AS
 	FROM #Temp1 AS a 
 	INNER JOIN
 	(
-		SELECT styleid,colorid,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
+		SELECT styleid,colorid,a.discount,a.s_price,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
 		FROM #Temp1 a
-		GROUP BY a.styleid,a.colorid
+		GROUP BY a.styleid,a.colorid,a.discount,a.s_price
 	) AS b ON a.styleid = b.styleid AND a.colorid = b.colorid
+		AND (a.discount = b.discount OR (a.discount IS NULL AND b.discount IS NULL))
+		AND (a.s_price = b.s_price OR (a.s_price IS NULL AND b.s_price IS NULL))
 )
 SELECT ROW_NUMBER() OVER(ORDER BY styleid,colorid) AS system_xuhao,a.style_id,a.styleid AS 款式编号,s_name AS 款式名称,helpid AS 助记码,a.colorid AS 颜色编号,a.colorname AS 颜色名称,'[' + a.colorid + '] ' + a.colorname AS 颜色,j_cost AS 成本,j_price AS 原价,x_price AS 现价,discount AS 折扣,s_price AS 结算价,a.jcsums AS 成本金额,a.jpsums AS 原价金额,a.xpsums AS 现价金额,a.spsums AS 结算金额,Size1,Size2,Size3,Size4,Size5,Size6,Size7,Size8,Size9,total-(ISNULL(Size1,0)+ISNULL(Size2,0)+ISNULL(Size3,0)+ISNULL(Size4,0)+ISNULL(Size5,0)+ISNULL(Size6,0)+ISNULL(Size7,0)+ISNULL(Size8,0)+ISNULL(Size9,0)) AS Size10,total AS 小计,图片,买手
 into {0}
@@ -545,7 +547,7 @@ CREATE CLUSTERED INDEX idx_system_xuhao ON {0}(system_xuhao)";
             if (!byviewcost)
             {
                 db.Update(main_table, new { j_cost = 0 }, null);
-                db.Update(sub_table, new { 成本 = 0, 原价 = 0 }, null);
+                db.Update(sub_table, new { 成本 = 0, 原价 = 0, 成本金额 = 0 }, null);
             }
 
             if (!byviewpirce)
