@@ -287,9 +287,9 @@ FROM #Temp PIVOT(MAX(SizeId) FOR KeyId IN (Size1,Size2,Size3,Size4,Size5,Size6,S
             db.Execute(string.Format(sql, size_table), new { id });
 
             // This #Temp repeats the numbering but keeps b_size.id rather than sizeid, so it can
-            // join clothing.size_id. The inner join drops every line whose size is not in its
-            // style's group or sits past the seventh place. Those quantities are missing from the
-            // detail rows and from total as well. Unit prices j_cost, j_price and x_price come
+            // join clothing.size_id. Positions past the seventh are numbered Size7, so those lines
+            // count in Size7 and in total. The inner join drops every line whose size is not in its
+            // style's group. Unit prices j_cost, j_price and x_price come
             // from b_style; discount and s_price come from the quotation line.
             sql =
                 @"
@@ -316,7 +316,7 @@ INNER JOIN dbo.b_size AS d ON c.size_id = d.id
 GROUP BY b.rptsizegrp_id,d.id, d.showorder
 ORDER BY b.rptsizegrp_id,d.showorder
 
-DELETE A FROM #Temp AS A WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 7 
+UPDATE #Temp SET KeyId = 'Size7' WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 7 
 
 SELECT d.styleid,d.s_name,d.helpid,d.style_label,e.colorid,e.colorname,d.j_cost, d.j_price,d.x_price,b.discount,b.s_price,b.nums,g.KeyId
 INTO #Temp1
@@ -334,20 +334,19 @@ WITH sub AS
 	FROM #Temp1 AS a 
 	INNER JOIN
 	(
-		SELECT styleid,colorid,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
+		SELECT styleid,colorid,discount,s_price,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
 		FROM #Temp1 a
-		GROUP BY a.styleid,a.colorid
-	) AS b ON a.styleid = b.styleid AND a.colorid = b.colorid
+		GROUP BY a.styleid,a.colorid,a.discount,a.s_price
+	) AS b ON a.styleid = b.styleid AND a.colorid = b.colorid AND (a.discount = b.discount OR (a.discount IS NULL AND b.discount IS NULL)) AND (a.s_price = b.s_price OR (a.s_price IS NULL AND b.s_price IS NULL))
 )
 SELECT a.styleid AS 款式编号,s_name AS 款式名称,helpid AS 助记码,style_label AS 款式说明,a.colorid AS 颜色编号,a.colorname AS 颜色名称,'[' + a.colorid + '] ' + a.colorname AS 颜色,j_cost AS 成本,j_price AS 原价,x_price AS 现价,discount AS 折扣,s_price AS 结算价,a.jcsums AS 成本金额,a.jpsums AS 原价金额,a.xpsums AS 现价金额,a.spsums AS 结算金额,Size1,Size2,Size3,Size4,Size5,Size6,total-(ISNULL(Size1,0)+ISNULL(Size2,0)+ISNULL(Size3,0)+ISNULL(Size4,0)+ISNULL(Size5,0)+ISNULL(Size6,0)) AS Size7,total AS 小计
 into {0}
 FROM sub a
 PIVOT(SUM(nums) FOR KeyId IN (Size1,Size2,Size3,Size4,Size5,Size6)) AS A 
 ORDER BY styleid,colorid";
-            // Amounts and total are per style and colour, and they are joined back onto each row.
+            // Amounts and total are per style, colour, discount and settlement price, and they are joined back onto each row.
             // This keeps them intact when PIVOT groups by all the columns that are not pivoted.
-            // Because only nonzero lines inside the first seven positions reach total, Size7 here
-            // equals the quantity in position 7 alone.
+            // Size7 is total minus Size1 to Size6, so it holds position 7 and every later one.
             db.Execute(string.Format(sql, sub_table), new { id });
 
             // This layout names its cost column 成本, so the update uses that name instead of 成本价.
@@ -405,9 +404,9 @@ INTO {0}
 FROM #Temp PIVOT(MAX(SizeId) FOR KeyId IN (Size1,Size2,Size3,Size4,Size5,Size6,Size7,Size8,Size9,Size10)) AS A ORDER BY SType";
             db.Execute(string.Format(sql, size_table), new { id });
 
-            // As in the seven-size version, lines whose size falls outside the group or past the
-            // tenth place are left out entirely. Size10 is total minus Size1–Size9, which here is
-            // the quantity at position 10.
+            // As in the seven-size version, lines whose size falls outside the group are left out
+            // entirely. Size10 is total minus Size1–Size9, so it holds position 10 and every later
+            // one.
             sql =
                 @"
 IF OBJECT_ID('tempdb..#Temp')<>0 DROP TABLE #Temp;
@@ -433,7 +432,7 @@ INNER JOIN dbo.b_size AS d ON c.size_id = d.id
 GROUP BY b.rptsizegrp_id,d.id, d.showorder
 ORDER BY b.rptsizegrp_id,d.showorder
 
-DELETE A FROM #Temp AS A WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 10 
+UPDATE #Temp SET KeyId = 'Size10' WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 10 
 
 SELECT d.styleid,d.s_name,d.helpid,d.style_label,e.colorid,e.colorname,d.j_cost, d.j_price,d.x_price,b.discount,b.s_price,b.nums,g.KeyId
 INTO #Temp1
@@ -451,10 +450,10 @@ WITH sub AS
 	FROM #Temp1 AS a 
 	INNER JOIN
 	(
-		SELECT styleid,colorid,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
+		SELECT styleid,colorid,discount,s_price,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
 		FROM #Temp1 a
-		GROUP BY a.styleid,a.colorid
-	) AS b ON a.styleid = b.styleid AND a.colorid = b.colorid
+		GROUP BY a.styleid,a.colorid,a.discount,a.s_price
+	) AS b ON a.styleid = b.styleid AND a.colorid = b.colorid AND (a.discount = b.discount OR (a.discount IS NULL AND b.discount IS NULL)) AND (a.s_price = b.s_price OR (a.s_price IS NULL AND b.s_price IS NULL))
 )
 SELECT a.styleid AS 款式编号,s_name AS 款式名称,helpid AS 助记码,style_label AS 款式说明,a.colorid AS 颜色编号,a.colorname AS 颜色名称,'[' + a.colorid + '] ' + a.colorname AS 颜色,j_cost AS 成本,j_price AS 原价,x_price AS 现价,discount AS 折扣,s_price AS 结算价,a.jcsums AS 成本金额,a.jpsums AS 原价金额,a.xpsums AS 现价金额,a.spsums AS 结算金额,Size1,Size2,Size3,Size4,Size5,Size6,Size7,Size8,Size9,total-(ISNULL(Size1,0)+ISNULL(Size2,0)+ISNULL(Size3,0)+ISNULL(Size4,0)+ISNULL(Size5,0)+ISNULL(Size6,0)+ISNULL(Size7,0)+ISNULL(Size8,0)+ISNULL(Size9,0)) AS Size10,total AS 小计
 into {0}
