@@ -222,7 +222,7 @@ WHERE a.sure > 0 AND a.sure_date BETWEEN @filter_begdate AND @filter_enddate AND
 GROUP BY a.sure_date,a.code,a.znums,a.cr_name,a.cr_date,a.sure_name,a.comment,a.id
 
 INSERT INTO #sub(sure_date,d_type,code,st_zy,znums,yfsums,yssums,cr_name,cr_date,sure_name,comment,bill_id,formtype)
-SELECT a.sure_date,'收款凭证' AS d_type,a.code,b.st_zy,0 AS znums,a.yfsums,a.yssums,a.cr_name,a.cr_date,a.sure_name,a.comment,a.id as bill_id, '0' as formtype
+SELECT a.sure_date,'收款凭证' AS d_type,a.code,b.st_zy,0 AS znums,b.yfsums,b.yssums,a.cr_name,a.cr_date,a.sure_name,a.comment,a.id as bill_id, '0' as formtype
 FROM dbo.u_certsup a
 INNER JOIN dbo.u_certsub b ON a.id=b.code
 WHERE a.sure > 0 AND a.sure_date BETWEEN @filter_begdate AND @filter_enddate AND a.supplier_id=@filter_supplier");
