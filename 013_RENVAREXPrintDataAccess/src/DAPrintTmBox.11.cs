@@ -205,12 +205,12 @@ ORDER BY A.款式编号,A.款式名称,A.颜色
 create clustered index idx_xuhao on {0}(system_xuhao)";
             // sub_table is created by SELECT INTO, so it must not exist before this call.
             db.Execute(string.Format(sql, sub_table), new { id = id });
-            // Users who may not see prices get 原价 and 现价 zeroed after the table is built. The
-            // amount columns, 结算价 and 结算金额 keep their values.
+            // Users who may not see prices get 原价, 现价, 原价金额 and 现价金额 zeroed after the
+            // table is built. 结算价 and 结算金额 keep their values.
             if (!byviewpirce)
             {
                 // A null condition updates every row of sub_table.
-                db.Update(sub_table, new { 原价 = 0, 现价 = 0 }, null);
+                db.Update(sub_table, new { 原价 = 0, 现价 = 0, 原价金额 = 0, 现价金额 = 0 }, null);
             }
         }
 
@@ -421,12 +421,12 @@ order BY A.款式编号,A.款式名称,A.颜色
 create clustered index idx_xuhao on {0}(system_xuhao)";
             // sub_table must not exist yet, because SELECT INTO creates it.
             db.Execute(string.Format(sql, sub_table), new { id = id });
-            // Hides 原价 and 现价 after the build when byviewpirce is false. The amount columns stay
-            // filled.
+            // Hides 原价, 现价, 原价金额 and 现价金额 after the build when byviewpirce is false.
+            // 结算价 and 结算金额 stay filled.
             if (!byviewpirce)
             {
                 // A null condition applies the update to all rows.
-                db.Update(sub_table, new { 原价 = 0, 现价 = 0 }, null);
+                db.Update(sub_table, new { 原价 = 0, 现价 = 0, 原价金额 = 0, 现价金额 = 0 }, null);
             }
         }
     }
