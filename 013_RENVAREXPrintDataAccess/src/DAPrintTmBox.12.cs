@@ -153,13 +153,13 @@ create clustered index idx_xuhao on {0}(system_xuhao)";
             // still shows only the seventh size name.
             db.Execute(string.Format(sql_sub, sub_table), new object[] { new { id } });
 
-            // When prices are hidden, only the two unit price columns 原价 and 现价 are set to 0, in
-            // every row, because the filter is null. This runs after the table is filled, so it
-            // must stay after the Execute.
+            // When prices are hidden, the unit price columns 原价 and 现价 and the amount columns
+            // 原价金额 and 现价金额 are set to 0, in every row, because the filter is null. This runs
+            // after the table is filled, so it must stay after the Execute.
             if (!byviewpirce)
             {
                 // Zero rather than null, so the report still has a number to print.
-                db.Update(sub_table, new { 原价 = 0, 现价 = 0 }, null);
+                db.Update(sub_table, new { 原价 = 0, 现价 = 0, 原价金额 = 0, 现价金额 = 0 }, null);
             }
         }
 
@@ -319,11 +319,11 @@ create clustered index idx_xuhao on {0}(system_xuhao)";
             // sizes, sizes 10 to 12 all add into size10, while 尺码10 names only the tenth.
             db.Execute(string.Format(sql_sub, sub_table), new object[] { new { id } });
 
-            // When prices are hidden, 原价 and 现价 are zeroed in every row after the table is filled.
+            // When prices are hidden, 原价, 现价, 原价金额 and 现价金额 are zeroed in every row after the table is filled.
             if (!byviewpirce)
             {
                 // Zero rather than null, so the report still has a number to print.
-                db.Update(sub_table, new { 原价 = 0, 现价 = 0 }, null);
+                db.Update(sub_table, new { 原价 = 0, 现价 = 0, 原价金额 = 0, 现价金额 = 0 }, null);
             }
         }
     }
