@@ -76,7 +76,7 @@ WHERE a.id=@id";
 '' AS 寄件省份,
 '' AS 寄件电话,
 '' AS 寄件地址,
-CASE WHEN ISNULL(c.f_name,'')!='' THEN c.s_name ELSE c.f_name END AS 收件公司,
+CASE WHEN ISNULL(c.f_name,'')!='' THEN c.f_name ELSE c.s_name END AS 收件公司,
 c.st_lx_name AS 收件人,
 c.st_province AS 收件省份,
 c.st_phone AS 收件电话,
@@ -226,12 +226,12 @@ create clustered index idx_xuhao on {0}(system_xuhao)";
 			// gets KeyID 11 and is counted in size11. system_xuhao follows the GROUP BY order, and
 			// the clustered index on it keeps that order available for printing.
 			db.Execute(string.Format(sqlsub,sub_table),new { id });
-            // Must run after the table has been created. It sets 原价 and 现价 to 0 in every row of
-            // sub_table (no filter is passed). The other price and amount columns are left as
+            // Must run after the table has been created. It sets 原价, 现价 and their amounts to 0
+            // in every row of sub_table (no filter is passed). 结算价 and 结算金额 are left as
             // computed.
             if (!byviewpirce)
             {
-                db.Update(sub_table, new { 原价 = 0, 现价 = 0 }, null);
+                db.Update(sub_table, new { 原价 = 0, 现价 = 0, 原价金额 = 0, 现价金额 = 0 }, null);
             }
 			
 		}
@@ -296,7 +296,7 @@ WHERE a.id=@id";
 '' AS 寄件省份,
 '' AS 寄件电话,
 '' AS 寄件地址,
-CASE WHEN ISNULL(c.f_name,'')!='' THEN c.s_name ELSE c.f_name END AS 收件公司,
+CASE WHEN ISNULL(c.f_name,'')!='' THEN c.f_name ELSE c.s_name END AS 收件公司,
 c.st_lx_name AS 收件人,
 c.st_province AS 收件省份,
 c.st_phone AS 收件电话,
@@ -384,11 +384,10 @@ create clustered index idx_xuhao on {0}(system_xuhao)";
             // Copies #Temp1 into sub_table unchanged. Row order on the sheet comes from the
             // clustered index on system_xuhao, not from the ORDER BY used when filling #Temp1.
             db.Execute(string.Format(sqlsub, sub_table), new { id });
-            // Zeroes 原价 and 现价 on every row once the table exists. The precomputed 现价金额 column is
-            // not touched here.
+            // Zeroes 原价, 现价 and the precomputed 现价金额 on every row once the table exists.
             if (!byviewpirce)
             {
-                db.Update(sub_table, new { 原价 = 0, 现价 = 0 }, null);
+                db.Update(sub_table, new { 原价 = 0, 现价 = 0, 现价金额 = 0 }, null);
             }
 
         }
@@ -452,12 +451,12 @@ WHERE a.id=@id";
 '' AS 快递公司,
 '' AS 快递单号,
 '' AS 快递备注,
-CASE WHEN ISNULL(d.f_name,'')!='' THEN d.s_name ELSE d.f_name END AS 寄件公司,
+CASE WHEN ISNULL(d.f_name,'')!='' THEN d.f_name ELSE d.s_name END AS 寄件公司,
 d.st_lx_name AS 寄件人,
 d.st_province AS 寄件省份,
 d.st_phone AS 寄件电话,
 d.st_add AS 寄件地址,
-CASE WHEN ISNULL(c.f_name,'')!='' THEN c.s_name ELSE c.f_name END AS 收件公司,
+CASE WHEN ISNULL(c.f_name,'')!='' THEN c.f_name ELSE c.s_name END AS 收件公司,
 c.st_lx_name AS 收件人,
 c.st_province AS 收件省份,
 c.st_phone AS 收件电话,
@@ -584,9 +583,14 @@ order by a.styleid,a.colorid
 create clustered index idx_xuhao on {0}(system_xuhao)";
             #endregion
 
-            // This layout does no price zeroing after creating sub_table, so 现价 and 现价金额 keep
-            // their computed values whatever byviewpirce is.
+            // Once sub_table exists, 现价 and 现价金额 are set to 0 on every row, and the header's
+            // xpsums too, when byviewpirce is false.
             db.Execute(string.Format(sqlsub, sub_table), new { id });
+            if (!byviewpirce)
+            {
+                db.Update(sub_table, new { 现价 = 0, 现价金额 = 0 }, null);
+                db.Update(main_table, new { xpsums = 0 }, null);
+            }
         }
 	}
 }
