@@ -11,8 +11,8 @@ namespace RENVAREX.Print.DataAccess
     {
         /// <summary>
         /// Fills main_table with one header row for a box and sub_table with quantities and amounts
-        /// grouped by unit price. byviewcost and byviewpirce are not read here, so prices are
-        /// written whatever their values.
+        /// grouped by unit price. Without byviewpirce, prices and amounts are set to zero;
+        /// byviewcost is not read here.
         /// </summary>
         public void GetPrintXjEvlaLiaTable2(DbBase db, string main_table, string sub_table, string id, string company, string depot_id, bool byviewcost, bool byviewpirce)
         {
@@ -65,18 +65,18 @@ WHERE a.id=@id";
             else
             {
                     // Sender comes from the set depot d and receiver from the depot c. When f_name
-                    // is non-empty the CASE returns s_name, and otherwise it returns f_name.
+                    // is non-empty the CASE returns f_name, and otherwise it returns s_name.
                     strSql += @"
 '' AS 寄件日期,
 '' AS 快递公司,
 '' AS 快递单号,
 '' AS 快递备注,
-CASE WHEN ISNULL(d.f_name,'')!='' THEN d.s_name ELSE d.f_name END AS 寄件公司,
+CASE WHEN ISNULL(d.f_name,'')!='' THEN d.f_name ELSE d.s_name END AS 寄件公司,
 d.st_lx_name AS 寄件人,
 d.st_province AS 寄件省份,
 d.st_phone AS 寄件电话,
 d.st_add AS 寄件地址,
-CASE WHEN ISNULL(c.f_name,'')!='' THEN c.s_name ELSE c.f_name END AS 收件公司,
+CASE WHEN ISNULL(c.f_name,'')!='' THEN c.f_name ELSE c.s_name END AS 收件公司,
 c.st_lx_name AS 收件人,
 c.st_province AS 收件省份,
 c.st_phone AS 收件电话,
@@ -167,6 +167,12 @@ group by a.x_price
             // depot_id selects the depot's follow-price rows (d_type=1). When a style and colour
             // has such a row, its s_price replaces the style's x_price.
             db.Execute(string.Format(strSql, sub_table), new { id, depot_id });
+
+            if (!byviewpirce)
+            {
+                db.Update(sub_table, new { x_price = 0, xpsums = 0 }, null);
+                db.Update(main_table, new { xpsums = 0 }, null);
+            }
         }
         /// <summary>
         /// 输出临时表单据头
@@ -180,8 +186,9 @@ group by a.x_price
             // A plain StringBuilder is used only to hold the single statement.
             StringBuilder sbSql = new StringBuilder();
 
-            // @id is a comma-separated list of bill ids. Wrapping both sides in commas makes the
-            // CHARINDEX match whole ids only, so "12" does not match inside "112". For each SKU,
+            // @id is a list of bill ids joined with ',' (quote, comma, quote), as the caller joins
+            // them. Wrapping both sides in that delimiter makes the CHARINDEX match whole ids only,
+            // so "12" does not match inside "112". For each SKU,
             // cynums is the shipped quantity minus the packed quantity. The packed sum is NULL
             // when no box holds the SKU.
             sbSql.AppendLine(@"
@@ -206,7 +213,7 @@ SELECT  @company AS company,ROW_NUMBER () OVER ( ORDER BY main.code, style.style
         ,size.sizename size_name
         ,mainsub.nums fhnums
         ,SUM(tmboxsub.nums) zxnums
-        ,mainsub.nums - SUM ( tmboxsub.nums ) cynums
+        ,mainsub.nums - ISNULL(SUM ( tmboxsub.nums ), 0) cynums
         ,mainsub.x_price
         ,mainsub.discount
         ,mainsub.s_price
@@ -252,11 +259,11 @@ ORDER BY main.code,style.styleid,color.colorid,size.sizeid;");
 
             db.Execute(string.Format(sbSql.ToString(), main_table), new { id, company = company ?? "" });
 
-            // Without price permission, all price columns in the filled table are set to zero. The
-            // null condition applies this to every row.
+            // Without price permission, all price columns and spsums in the filled table are set to
+            // zero. The null condition applies this to every row.
             if (!byviewpirce)
             {
-                db.Update(main_table, new { x_price = 0, discount = 0, s_price = 0 }, null);
+                db.Update(main_table, new { x_price = 0, discount = 0, s_price = 0, spsums = 0 }, null);
             }
         }
 
