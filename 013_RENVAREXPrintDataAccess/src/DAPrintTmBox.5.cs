@@ -64,12 +64,12 @@ WHERE a.id=@id";
 '' AS 快递公司,
 '' AS 快递单号,
 '' AS 快递备注,
-CASE WHEN ISNULL(d.f_name,'')!='' THEN d.s_name ELSE d.f_name END AS 寄件公司,
+CASE WHEN ISNULL(d.f_name,'')!='' THEN d.f_name ELSE d.s_name END AS 寄件公司,
 d.st_lx_name AS 寄件人,
 d.st_province AS 寄件省份,
 d.st_phone AS 寄件电话,
 d.st_add AS 寄件地址,
-CASE WHEN ISNULL(c.f_name,'')!='' THEN c.s_name ELSE c.f_name END AS 收件公司,
+CASE WHEN ISNULL(c.f_name,'')!='' THEN c.f_name ELSE c.s_name END AS 收件公司,
 c.st_lx_name AS 收件人,
 c.st_province AS 收件省份,
 c.st_phone AS 收件电话,
@@ -191,11 +191,15 @@ order by A.款式编号,A.款式名称,A.颜色
 create clustered index idx_xuhao on {0}(system_xuhao)";
             (db as DbFactory).Execute(string.Format(sql, sub_table),new {id = id});
 
-            // When the user may not view prices, 原价 and 现价 are set to 0 across the whole sub_table
+            // When the user may not view prices, 原价, 现价 and their amounts are set to 0 across the whole sub_table
             // after it has been built. The null filter applies the update to every row.
             if (!byviewpirce)
             {
-                (db as DbFactory).Update(sub_table, new { 原价 = 0, 现价 = 0 }, null);
+                (db as DbFactory).Update(sub_table, new { 原价 = 0, 现价 = 0, 原价金额 = 0, 现价金额 = 0 }, null);
+            }
+            if (!byviewcost)
+            {
+                (db as DbFactory).Update(sub_table, new { 结算价 = 0, 结算金额 = 0 }, null);
             }
         }
         public void GetPrintOutindentSetTenFiveSizeTable(DbBase db,string main_table,string sub_table, string id, string company, bool byviewcost, bool byviewpirce)
@@ -247,12 +251,12 @@ WHERE a.id=@id";
 '' AS 快递公司,
 '' AS 快递单号,
 '' AS 快递备注,
-CASE WHEN ISNULL(d.f_name,'')!='' THEN d.s_name ELSE d.f_name END AS 寄件公司,
+CASE WHEN ISNULL(d.f_name,'')!='' THEN d.f_name ELSE d.s_name END AS 寄件公司,
 d.st_lx_name AS 寄件人,
 d.st_province AS 寄件省份,
 d.st_phone AS 寄件电话,
 d.st_add AS 寄件地址,
-CASE WHEN ISNULL(c.f_name,'')!='' THEN c.s_name ELSE c.f_name END AS 收件公司,
+CASE WHEN ISNULL(c.f_name,'')!='' THEN c.f_name ELSE c.s_name END AS 收件公司,
 c.st_lx_name AS 收件人,
 c.st_province AS 收件省份,
 c.st_phone AS 收件电话,
@@ -397,7 +401,11 @@ create clustered index idx_xuhao on {0}(system_xuhao)";
 
             if (!byviewpirce)
             {
-                (db as DbFactory).Update(sub_table, new { 原价 = 0, 现价 = 0 }, null);
+                (db as DbFactory).Update(sub_table, new { 原价 = 0, 现价 = 0, 原价金额 = 0, 现价金额 = 0 }, null);
+            }
+            if (!byviewcost)
+            {
+                (db as DbFactory).Update(sub_table, new { 结算价 = 0, 结算金额 = 0 }, null);
             }
         }
     }
