@@ -196,12 +196,12 @@ create clustered index idx_xuhao on {0}(system_xuhao)";
             db.Execute (string.Format(sql, sub_table), new { id });
 
 
-            // This runs after the table is filled, so the amounts computed from the real prices
-            // stay as they were. Only 原价 and 结算价 are overwritten.
+            // This runs after the table is filled. 原价 and 结算价 are overwritten together with
+            // the amounts computed from them.
             if (!byviewpirce)
             {
                 // No condition is passed, so the update is meant to cover every line of sub_table.
-                db.Update(sub_table,new{原价=0,结算价=0}, null);
+                db.Update(sub_table,new{原价=0,结算价=0,原价金额=0,结算金额=0}, null);
             }
         }
         #endregion
@@ -393,11 +393,11 @@ create clustered index idx_xuhao on {0}(system_xuhao)";
              db.Execute(string.Format(sql, sub_table), new { id });
 
 
-             // Zeroing happens after the amounts are computed, so the amount columns keep the
-             // values from the real prices.
+             // Zeroing happens after the amounts are computed, so the amount columns built from
+             // those prices are zeroed as well.
              if (!byviewpirce)
              {
-                 db.Update(sub_table, new { 原价 = 0, 结算价 = 0 }, null);
+                 db.Update(sub_table, new { 原价 = 0, 结算价 = 0, 原价金额 = 0, 结算金额 = 0 }, null);
              }
          }
          #endregion
