@@ -89,8 +89,8 @@ WHERE a.id=@id";
             else
             {
                 // With no logistics data, the courier and sender fields are empty strings, and the
-                // receiver fields come from the warehouse record. Note that 收件公司 takes s_name when
-                // f_name is non-empty and takes f_name, which is then empty or NULL, otherwise.
+                // receiver fields come from the warehouse record. Note that 收件公司 takes f_name when
+                // it is non-empty and falls back to s_name otherwise.
                 sql += @"
 '' AS 寄件日期,
 '' AS 快递公司,
@@ -101,7 +101,7 @@ WHERE a.id=@id";
 '' AS 寄件省份,
 '' AS 寄件电话,
 '' AS 寄件地址,
-CASE WHEN ISNULL(c.f_name,'')!='' THEN c.s_name ELSE c.f_name END AS 收件公司,
+CASE WHEN ISNULL(c.f_name,'')!='' THEN c.f_name ELSE c.s_name END AS 收件公司,
 c.st_lx_name AS 收件人,
 c.st_province AS 收件省份,
 c.st_phone AS 收件电话,
@@ -327,7 +327,7 @@ WHERE a.id=@id";
 '' AS 寄件省份,
 '' AS 寄件电话,
 '' AS 寄件地址,
-CASE WHEN ISNULL(c.f_name,'')!='' THEN c.s_name ELSE c.f_name END AS 收件公司,
+CASE WHEN ISNULL(c.f_name,'')!='' THEN c.f_name ELSE c.s_name END AS 收件公司,
 c.st_lx_name AS 收件人,
 c.st_province AS 收件省份,
 c.st_phone AS 收件电话,
@@ -568,7 +568,7 @@ WHERE a.id=@id";
 '' AS 寄件省份,
 '' AS 寄件电话,
 '' AS 寄件地址,
-CASE WHEN ISNULL(c.f_name,'')!='' THEN c.s_name ELSE c.f_name END AS 收件公司,
+CASE WHEN ISNULL(c.f_name,'')!='' THEN c.f_name ELSE c.s_name END AS 收件公司,
 c.st_lx_name AS 收件人,
 c.st_province AS 收件省份,
 c.st_phone AS 收件电话,
