@@ -209,13 +209,24 @@ create clustered index idx_xuhao on {0}(system_xuhao)";
             // Hiding prices runs only after the detail table has been filled.
             if (!byviewpirce)
             {
-                // Only the two unit price columns are set to 0 on every row. The settlement price
-                // and the amount columns are left as they are.
+                // The two unit price columns and their amounts are set to 0 on every row. The
+                // settlement price and its amount are left to byviewcost.
                 db.Update(sub_table,
                     new
                     {
                         原价 = 0,
-                        现价 = 0
+                        现价 = 0,
+                        原价金额 = 0,
+                        现价金额 = 0
+                    });
+            }
+            if (!byviewcost)
+            {
+                db.Update(sub_table,
+                    new
+                    {
+                        结算价 = 0,
+                        结算金额 = 0
                     });
             }
 
@@ -434,13 +445,24 @@ create clustered index idx_xuhao on {0}(system_xuhao)";
             // Hiding prices runs after the detail table has been built.
             if (!byviewpirce)
             {
-                // This sets only 原价 and 现价 to 0 on every row. The other price and amount columns
-                // keep their values.
+                // This sets 原价, 现价, 原价金额 and 现价金额 to 0 on every row. The settlement
+                // columns are left to byviewcost.
                 db.Update(sub_table,
                     new
                     {
                         原价 = 0,
-                        现价 = 0
+                        现价 = 0,
+                        原价金额 = 0,
+                        现价金额 = 0
+                    });
+            }
+            if (!byviewcost)
+            {
+                db.Update(sub_table,
+                    new
+                    {
+                        结算价 = 0,
+                        结算金额 = 0
                     });
             }
         }
