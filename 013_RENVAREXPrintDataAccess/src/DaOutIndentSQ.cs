@@ -175,7 +175,7 @@ CREATE CLUSTERED INDEX idx_system_xuhao ON {0}(system_xuhao)";
             if (!byviewpirce)
             {
                 // Price masking clears the header total_x_price and the three unit-price columns.
-                // The line amount columns 原价金额, 现价金额 and 结算金额 are not included in this update.
+                // The line amount columns 原价金额, 现价金额 and 结算金额 are cleared in the same update.
                 db.Update(main_table, new
                 {
                     total_x_price = 0
@@ -184,7 +184,10 @@ CREATE CLUSTERED INDEX idx_system_xuhao ON {0}(system_xuhao)";
                 {
                     原价 = 0,
                     现价 = 0,
-                    结算价 = 0
+                    结算价 = 0,
+                    原价金额 = 0,
+                    现价金额 = 0,
+                    结算金额 = 0
                 }, null);
             }
         }
@@ -286,7 +289,10 @@ create clustered index idx_system_xuhao on {0}(system_xuhao)";
                 {
                     原价 = 0,
                     现价 = 0,
-                    结算价 = 0
+                    结算价 = 0,
+                    原价金额 = 0,
+                    现价金额 = 0,
+                    结算金额 = 0
                 }, null);
             }
         }
@@ -395,7 +401,10 @@ create clustered index idx_system_xuhao on {0}(system_xuhao)";
                 {
                     原价 = 0,
                     现价 = 0,
-                    结算价 = 0
+                    结算价 = 0,
+                    原价金额 = 0,
+                    现价金额 = 0,
+                    结算金额 = 0
                 }, null);
             }
         }
@@ -484,7 +493,7 @@ INNER JOIN dbo.b_size AS d ON c.size_id = d.id
 GROUP BY b.rptsizegrp_id,d.id, d.showorder
 ORDER BY b.rptsizegrp_id,d.showorder
 
-DELETE A FROM #Temp AS A WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 7 
+UPDATE #Temp SET KeyId = 'Size7' WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 7 
 
 SELECT d.styleid,d.s_name,d.helpid,e.colorid,e.colorname,d.j_cost, d.j_price,d.x_price,b.discount,b.s_price,b.nums,g.KeyId
 INTO #Temp1
@@ -502,18 +511,19 @@ WITH sub AS
 	FROM #Temp1 AS a 
 	INNER JOIN
 	(
-		SELECT styleid,a.colorid,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
+		SELECT styleid,a.colorid,a.discount,a.s_price,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
 		FROM #Temp1 a
-		GROUP BY a.styleid,a.colorid
-	) AS b ON a.styleid = b.styleid AND a.colorid = b.colorid
+		GROUP BY a.styleid,a.colorid,a.discount,a.s_price
+	) AS b ON a.styleid = b.styleid AND a.colorid = b.colorid AND (a.discount = b.discount OR (a.discount IS NULL AND b.discount IS NULL)) AND (a.s_price = b.s_price OR (a.s_price IS NULL AND b.s_price IS NULL))
 )
 SELECT a.styleid AS 款式编号,s_name AS 款式名称,helpid AS 助记码,a.colorid AS 颜色编号,a.colorname AS 颜色名称,'[' + a.colorid + '] ' + a.colorname AS 颜色,j_cost AS 成本,j_price AS 原价,x_price AS 现价,discount AS 折扣,s_price AS 结算价,a.jcsums AS 成本金额,a.jpsums AS 原价金额,a.xpsums AS 现价金额,a.spsums AS 结算金额,Size1,Size2,Size3,Size4,Size5,Size6,total-(ISNULL(Size1,0)+ISNULL(Size2,0)+ISNULL(Size3,0)+ISNULL(Size4,0)+ISNULL(Size5,0)+ISNULL(Size6,0)) AS Size7,total AS 小计
 into {0}
 FROM sub a
 PIVOT(SUM(nums) FOR KeyId IN (Size1,Size2,Size3,Size4,Size5,Size6)) AS A 
 ORDER BY styleid,colorid";
-            // PIVOT groups by every remaining column, so one style and colour can still split into
-            // several rows if discount or s_price differ.
+            // PIVOT groups by every remaining column, so one style and colour splits into several
+            // rows if discount or s_price differ; amounts and total are summed per style, colour,
+            // discount and s_price, so each row carries only its own.
             db.Execute(string.Format(fldName, sub_table), new { id = id });
 
             //查看成本权限
@@ -543,7 +553,10 @@ ORDER BY styleid,colorid";
                 {
                     原价 = 0,
                     现价 = 0,
-                    结算价 = 0
+                    结算价 = 0,
+                    原价金额 = 0,
+                    现价金额 = 0,
+                    结算金额 = 0
                 }, null);
             }
         }
@@ -632,7 +645,7 @@ INNER JOIN dbo.b_size AS d ON c.size_id = d.id
 GROUP BY b.rptsizegrp_id,d.id, d.showorder
 ORDER BY b.rptsizegrp_id,d.showorder
 
-DELETE A FROM #Temp AS A WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 10 
+UPDATE #Temp SET KeyId = 'Size10' WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 10 
 
 SELECT d.styleid,d.s_name,d.helpid,e.colorid,e.colorname,d.j_cost, d.j_price,d.x_price,b.discount,b.s_price,b.nums,g.KeyId
 INTO #Temp1
@@ -650,10 +663,10 @@ WITH sub AS
 	FROM #Temp1 AS a 
 	INNER JOIN
 	(
-		SELECT styleid,a.colorid,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
+		SELECT styleid,a.colorid,a.discount,a.s_price,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
 		FROM #Temp1 a
-		GROUP BY a.styleid,a.colorid
-	) AS b ON a.styleid = b.styleid AND a.colorid = b.colorid
+		GROUP BY a.styleid,a.colorid,a.discount,a.s_price
+	) AS b ON a.styleid = b.styleid AND a.colorid = b.colorid AND (a.discount = b.discount OR (a.discount IS NULL AND b.discount IS NULL)) AND (a.s_price = b.s_price OR (a.s_price IS NULL AND b.s_price IS NULL))
 )
 SELECT a.styleid AS 款式编号,s_name AS 款式名称,helpid AS 助记码,a.colorid AS 颜色编号,a.colorname AS 颜色名称,'[' + a.colorid + '] ' + a.colorname AS 颜色,j_cost AS 成本,j_price AS 原价,x_price AS 现价,discount AS 折扣,s_price AS 结算价,a.jcsums AS 成本金额,a.jpsums AS 原价金额,a.xpsums AS 现价金额,a.spsums AS 结算金额,Size1,Size2,Size3,Size4,Size5,Size6,Size7,Size8,Size9,total-(ISNULL(Size1,0)+ISNULL(Size2,0)+ISNULL(Size3,0)+ISNULL(Size4,0)+ISNULL(Size5,0)+ISNULL(Size6,0)+ISNULL(Size7,0)+ISNULL(Size8,0)+ISNULL(Size9,0)) AS Size10,total AS 小计
 into {0}
@@ -689,7 +702,10 @@ ORDER BY styleid,colorid";
                 {
                     原价 = 0,
                     现价 = 0,
-                    结算价 = 0
+                    结算价 = 0,
+                    原价金额 = 0,
+                    现价金额 = 0,
+                    结算金额 = 0
                 }, null);
             }
         }
