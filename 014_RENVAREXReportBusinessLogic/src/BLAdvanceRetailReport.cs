@@ -278,13 +278,13 @@ namespace RENVAREX.Report.BusinessLogic
                 new CustomReportFields(99999919, 0, "data_table.size_name", "尺码名称", 80, EnumFieldSummany.no, "MAX(data_table.size_showorder)", true, true, false, "", ""),
                 new CustomReportFields(99999922, 0, "data_table.form_type", "业务类型", 80, EnumFieldSummany.no, "data_table.form_type", true, true, false, "", "")
             });
-            // Overrides the computed-discount column after the permission pass, so this replaces
-            // any "null" blanking set earlier for 99999907 when the user lacks settlement-price
-            // rights. Moving this call above the permission block would let the blanking win
-            // instead. The guard returns 0 when the summed current-price amount is null or zero,
+            // Sets the computed-discount column after the permission pass, only for users with
+            // settlement-price rights, so the "null" blanking set earlier for 99999907 stays for
+            // users without them. The guard returns 0 when the summed current-price amount is null or zero,
             // avoiding a divide-by-zero; for example settlement total 850 over current-price total
             // 1000 gives 0.85, cast to two decimals.
-            fields.SetCalcField(99999907, "cast(case isnull(sum(data_table.xpsums),0) when 0 then 0 else sum(data_table.spsums) / sum(data_table.xpsums) end as numeric(18,2))", "取值：SUM(结算金额)/SUM(现价金额)，保留2位小数");
+            if (byviewprice)
+                fields.SetCalcField(99999907, "cast(case isnull(sum(data_table.xpsums),0) when 0 then 0 else sum(data_table.spsums) / sum(data_table.xpsums) end as numeric(18,2))", "取值：SUM(结算金额)/SUM(现价金额)，保留2位小数");
 
             return fields;
         }
