@@ -80,7 +80,7 @@ namespace RENVAREX.Report.BusinessLogic
                 // 5 and s_price 80 give s_sums 400. These amounts are not wrapped in ISNULL, so a
                 // null price gives a null amount. Negative quantities give negative amounts.
                 fields.Add(new CustomReportFields(1107, 0, "s_sums", "单据结算价金额", 80, EnumFieldSummany.合计值, "", false, false, true, "", ""));
-                fields.Add(new CustomReportFields(1108, 0, "sx_price", "单据实销价", 80, EnumFieldSummany.合计值, "", false, false, true, "", ""));
+                fields.Add(new CustomReportFields(1108, 0, "sx_price", "单据实销价", 80, EnumFieldSummany.最大值, "", false, false, true, "", ""));
                 fields.Add(new CustomReportFields(1109, 0, "spsums", "单据实销价金额", 80, EnumFieldSummany.合计值, "", false, false, true, "", ""));
             }
             //----供应商信息列显视---------
@@ -554,7 +554,7 @@ FROM (
         ,main.nums * main.j_price j_sums
         ,main.nums * main.x_price x_sums
         ,main.nums * main.s_price s_sums
-        ,main.nums * main.x_price sx_price
+        ,main.fcalcprice sx_price
         ,main.nums * main.fcalcprice spsums
         ,main.out_id main_out_id
         ,fdepot.depotid fdepot_depotid
