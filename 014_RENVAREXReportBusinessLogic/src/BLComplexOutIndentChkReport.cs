@@ -122,7 +122,7 @@ namespace RENVAREX.Report.BusinessLogic
             new CustomReportFields(3017, 0,"data_table.colorname","颜色名称",77,EnumFieldSummany.noSummary,"data_table.colorname",true,true,false),            
             new CustomReportFields(3018, 0,"data_table.sizeid","款式尺码",80,EnumFieldSummany.noSummary,"MAX(data_table.size_showorder)",true,true,false),
             new CustomReportFields(3019, 0, "data_table.nums", "审批数量",100,EnumFieldSummany.Sums, "", false, false, true),
-            new CustomReportFields (3020, 0,"data_table.x_price","现价",88 ,EnumFieldSummany.Sums,"", false, false, true),
+            new CustomReportFields (3020, 0,"data_table.x_price","现价",88 ,EnumFieldSummany.Rep,"", false, false, true),
             new CustomReportFields (3023, 0,"data_table.j_price","原价",88 ,EnumFieldSummany.Rep,"", false, false, true),
             new CustomReportFields (3024, 0,"data_table.xpsums","现价金额",88 ,EnumFieldSummany.Sums,"", false, false, true),
             new CustomReportFields (3027, 0,"data_table.jpsums","原价金额",88 ,EnumFieldSummany.Sums,"", false, false, true),
