@@ -95,12 +95,13 @@ namespace RENVAREX.Report.BusinessLogic
             // above them would bring the figures back.
             if (!viewcost)
             {
-                // Only 3024, 3028 and 3033 are blanked. The style actual and planned cost columns
-                // 99999026 and 99999027 have no override here and stay visible whatever the cost
-                // right.
+                // 3024, 3028 and 3033 are blanked, together with the style actual and planned cost
+                // columns 99999026 and 99999027.
                 rv.SetCalcField(3024, "null", "无成本价权限，显示为空");
                 rv.SetCalcField(3028, "null", "无成本价权限，显示为空");
                 rv.SetCalcField(3033, "null", "无成本价权限，显示为空");
+                rv.SetCalcField(99999026, "null", "无成本价权限，显示为空");
+                rv.SetCalcField(99999027, "null", "无成本价权限，显示为空");
             }
             // Without the price right, every settlement-based column is blanked, including the
             // computed discounts 99999010–99999013, since those would reveal settlement amounts
