@@ -56,7 +56,7 @@ namespace RENVAREX.Report.BusinessLogic
             // Only the settlement fields are gated here, and only on byviewprice. Blanking with
             // SetCalcField happens after this AddRange so the ids are present.
             list.AddRange(new CustomReportFields[] {
-                new CustomReportFields(3026,0,"data_table.discount","折扣",60,EnumFieldSummany.SummanyDiscount,"",false,false,true,"",""),
+                new CustomReportFields(3038,0,"data_table.discount","折扣",60,EnumFieldSummany.SummanyDiscount,"",false,false,true,"",""),
                 new CustomReportFields(3037,0,"data_table.s_price","结算价",60,EnumFieldSummany.SummanyDiscount,"",false,false,true,"",""),
                 new CustomReportFields(3039,0,"data_table.spsums","结算金额",60,EnumFieldSummany.SummanySum,"",false,false,true,"",""),
             });
@@ -65,7 +65,7 @@ namespace RENVAREX.Report.BusinessLogic
             // columns still appear but carry no values.
             if (!byViewPrice)
             {
-                list.SetCalcField(3026, "null", "无结算价权限，显示为空");
+                list.SetCalcField(3038, "null", "无结算价权限，显示为空");
                 list.SetCalcField(3037, "null", "无结算价权限，显示为空");
                 list.SetCalcField(3039, "null", "无结算价权限，显示为空");
             }
