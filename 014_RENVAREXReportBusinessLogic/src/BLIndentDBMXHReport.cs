@@ -87,9 +87,7 @@ namespace RENVAREX.Report.BusinessLogic
             if (!byviewcost)
             {
                 // SetCalcField is keyed by field id and runs before the later AddRange calls, so
-                // it acts on the cost and settlement columns added just above; ids 3025, 3028 to
-                // 3030 are added again further down for other columns, and a change to the ids
-                // here touches both sets.
+                // it acts on the cost and settlement columns added just above.
                 result.SetCalcField(3025, "null", "无成本价权限，显示为空");
                 result.SetCalcField(3030, "null", "无成本价权限，显示为空");
                 result.SetCalcField(3036, "null", "无成本价权限，显示为空");
@@ -132,21 +130,26 @@ namespace RENVAREX.Report.BusinessLogic
                     new CustomReportFields(3022, 0, "data_table.colorname", "颜色名称", 80, EnumFieldSummany.SAME, "data_table.colorname",true,true),
                     new CustomReportFields(3023, 0, "data_table.sizeid", "款式尺码", 80, EnumFieldSummany.SAME, "MAX(data_table.size_showorder)", true, true),
                     new CustomReportFields(3024, 0, "data_table.nums", "需求数量", 80, EnumFieldSummany.SUM,"",false,false,true),
-                    new CustomReportFields(3025, 0, "data_table.y_nums", "调整前数量", 80, EnumFieldSummany.SUM, "", false, false, true),
+                    new CustomReportFields(3039, 0, "data_table.y_nums", "调整前数量", 80, EnumFieldSummany.SUM, "", false, false, true),
                     new CustomReportFields(3026, 0, "data_table.j_price", "原价", 60, EnumFieldSummany.SAME, "", false, false, true), 
                     new CustomReportFields(3027, 0, "data_table.x_price", "现价", 60, EnumFieldSummany.SAME,"",false,false,true),
-                    new CustomReportFields(3028, 0, "data_table.cynums", "调整数量", 80, EnumFieldSummany.SUM,"",false,false,true),
-                    new CustomReportFields(3029, 0, "data_table.yxpsums", "调整前现价金额", 100, EnumFieldSummany.SUM, "", false, false, true),
-                    new CustomReportFields(3030, 0, "data_table.yspsums", "调整前结算金额", 100, EnumFieldSummany.SUM, "", false, false, true),
+                    new CustomReportFields(3040, 0, "data_table.cynums", "调整数量", 80, EnumFieldSummany.SUM,"",false,false,true),
+                    new CustomReportFields(3041, 0, "data_table.yxpsums", "调整前现价金额", 100, EnumFieldSummany.SUM, "", false, false, true),
+                    new CustomReportFields(3042, 0, "data_table.yspsums", "调整前结算金额", 100, EnumFieldSummany.SUM, "", false, false, true),
                     new CustomReportFields(3031, 0, "data_table.cyxprice", "调整现价金额", 85, EnumFieldSummany.SUM,"",false,false,true),
                     new CustomReportFields(3032, 0, "data_table.cysprice", "调整结算金额", 85,EnumFieldSummany.SUM,"",false,false,true),
-                    new CustomReportFields(3031, 0, "data_table.jpsums", "原价金额", 80,EnumFieldSummany.SUM,"",false,false,true),
-                    new CustomReportFields(3032, 0, "data_table.xpsums", "现价金额", 80,EnumFieldSummany.SUM,"",false,false,true),
+                    new CustomReportFields(3037, 0, "data_table.jpsums", "原价金额", 80,EnumFieldSummany.SUM,"",false,false,true),
+                    new CustomReportFields(3038, 0, "data_table.xpsums", "现价金额", 80,EnumFieldSummany.SUM,"",false,false,true),
                     
                     new CustomReportFields(3034, 0, "data_table.st_xpsums", "款式现价金额", 100, EnumFieldSummany.SUM, "", false, false, true),
                     new CustomReportFields(3035, 0, "data_table.st_jpsums", "款式原价金额", 100, EnumFieldSummany.SUM, "", false, false, true),
                 });
                 #endregion
+            if (!byviewprice)
+            {
+                result.SetCalcField(3042, "null", "无结算价权限，显示为空");
+                result.SetCalcField(3032, "null", "无结算价权限，显示为空");
+            }
             result.AddRange(bl.GetDepotFields());
             // The cost flag is passed on so the shared style fields can apply the same cost
             // permission as the amount columns here.
