@@ -111,7 +111,7 @@ namespace RENVAREX.Report.BusinessLogic
                 new CustomReportFields(3022, 0, "data_table.colorname", "颜色名称", 60, EnumFieldSummany.完整, "data_table.colorname", true, true, false),
                 new CustomReportFields(3023, 0, "data_table.sizeid", "款式尺码", 40, EnumFieldSummany.完整, "MAX(data_table.size_showorder)", true, true, false),
                 new CustomReportFields(3024, 0, "data_table.nums", "盘点数量", 60, EnumFieldSummany.求和),
-                new CustomReportFields(3024, 0, "data_table.dnums", "差异数量", 60, EnumFieldSummany.求和),
+                new CustomReportFields(3038, 0, "data_table.dnums", "差异数量", 60, EnumFieldSummany.求和),
                 new CustomReportFields(3026, 0, "data_table.j_price", "原价", 60, EnumFieldSummany.完整),
                 new CustomReportFields(3027, 0, "data_table.x_price", "现价", 60, EnumFieldSummany.完整),
                 new CustomReportFields(3031, 0, "data_table.jpsums", "原价金额", 60, EnumFieldSummany.求和),
