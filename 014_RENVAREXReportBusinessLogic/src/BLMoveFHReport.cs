@@ -40,16 +40,16 @@ namespace RENVAREX.Report.BusinessLogic
                 new CustomReportFields(3030,0,"data_table.jcsums","成本金额",60,EnumFieldSummany.Sum,"",false,false,true),
                 new CustomReportFields(3037,0,"data_table.st_jcsums","款式实际成本金额",80,EnumFieldSummany.Sum,"",false,false,true),
 
-                new CustomReportFields(3039,0,"data_table.st_h_cost","款式计划成本价",100,EnumFieldSummany.Sum,"",false,false,true),
+                new CustomReportFields(3039,0,"data_table.st_h_cost","款式计划成本价",100,EnumFieldSummany.Group,"",false,false,true),
                 new CustomReportFields(3040,0,"data_table.st_hcsums","款式计划成本金额",100,EnumFieldSummany.Sum,"",false,false,true),
 
                 new CustomReportFields(3028,0,"data_table.s_price","结算价",60,EnumFieldSummany.Group,"",false,false,true),
                 new CustomReportFields(3029,0,"data_table.discount","折扣",60,EnumFieldSummany.Average,"",false,false,true),
                 new CustomReportFields(3033,0,"data_table.spsums","结算金额",60,EnumFieldSummany.Sum,"",false,false,true),
 
-                new CustomReportFields(3038,0,"data_table.get_s_price","收货方结算价",100,EnumFieldSummany.Sum,"",false,false,true),
-                new CustomReportFields(3039,0,"data_table.get_discount","收货方折扣",90,EnumFieldSummany.Sum,"",false,false,true),
-                new CustomReportFields(3040,0,"data_table.getspsums","收货方结算金额",110,EnumFieldSummany.Sum,"",false,false,true)});
+                new CustomReportFields(3038,0,"data_table.get_s_price","收货方结算价",100,EnumFieldSummany.Group,"",false,false,true),
+                new CustomReportFields(3042,0,"data_table.get_discount","收货方折扣",90,EnumFieldSummany.Average,"",false,false,true),
+                new CustomReportFields(3043,0,"data_table.getspsums","收货方结算金额",110,EnumFieldSummany.Sum,"",false,false,true)});
 
             // Without cost permission, the cost columns stay in the list so saved layouts still
             // resolve, but their expression becomes the literal null and the column shows empty.
@@ -81,9 +81,9 @@ namespace RENVAREX.Report.BusinessLogic
 
                 fieldsArray.SetCalcField(3038, "null", "无结算价权限，显示为空");
 
-                fieldsArray.SetCalcField(3039, "null", "无结算价权限，显示为空");
+                fieldsArray.SetCalcField(3042, "null", "无结算价权限，显示为空");
 
-                fieldsArray.SetCalcField(3040, "null", "无结算价权限，显示为空");
+                fieldsArray.SetCalcField(3043, "null", "无结算价权限，显示为空");
             }
 
             // The grouping columns here carry their own sort expression. Selling type sorts by
@@ -129,7 +129,7 @@ namespace RENVAREX.Report.BusinessLogic
                 new CustomReportFields(3034,0,"data_table.st_xpsums","款式现价金额",100,EnumFieldSummany.Sum,"",false,false,true),
                 new CustomReportFields(3035,0,"data_table.st_jpsums","款式原价金额",100,EnumFieldSummany.Sum,"",false,false,true),
 
-                new CustomReportFields(3037,0,"data_table.get_x_price","收货方现价",90,EnumFieldSummany.Sum,"",false,false,true),
+                new CustomReportFields(3036,0,"data_table.get_x_price","收货方现价",90,EnumFieldSummany.Group,"",false,false,true),
                 
                 new CustomReportFields(3041,0,"data_table.getxpsums","收货方现价金额",110,EnumFieldSummany.Sum,"",false,false,true),
                 
