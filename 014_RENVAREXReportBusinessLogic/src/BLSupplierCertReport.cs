@@ -24,9 +24,9 @@ namespace RENVAREX.Report.BusinessLogic
             CustomReportFieldsArray field_array = new CustomReportFieldsArray();
             var methodClass = new BLPublicReportFields();
 
-            // Ids 3007 to 3010 and 3024 are not used, and id 3023 appears twice, on subject name
-            // and on summary. Any code that looks up a column by its id will find two matches for
-            // 3023. The payable and paid columns, 3025 and 3026, are the only summed columns. The
+            // Ids 3007 to 3010 are not used, and subject name and summary use 3023 and 3024.
+            // Any code that looks up a column by its id will find one match. The payable and
+            // paid columns, 3025 and 3026, are the only summed columns. The
             // document and line remarks, 3006 and 3027, are the only columns that pass false for
             // all three flags.
             field_array.AddRange(new CustomReportFields[]{   
@@ -49,7 +49,7 @@ namespace RENVAREX.Report.BusinessLogic
                new CustomReportFields(3021,0,"data_table.boxid", "序号",80, EnumFieldSummany.none, "data_table.boxid",true, true, false),
                new CustomReportFields(3022,0,"data_table.st_km_code", "科目编号",80, EnumFieldSummany.none, "data_table.st_km_code",true, true, false),
                new CustomReportFields(3023,0,"data_table.st_km_name", "科目名称",80, EnumFieldSummany.none, "data_table.st_km_name",true, true, false),
-               new CustomReportFields(3023,0,"data_table.st_zy", "摘要",55, EnumFieldSummany.none, "data_table.st_zy",true, true, false),
+               new CustomReportFields(3024,0,"data_table.st_zy", "摘要",55, EnumFieldSummany.none, "data_table.st_zy",true, true, false),
                new CustomReportFields(3025,0,"data_table.yfsums", "应付",55, EnumFieldSummany.sum, "data_table.yfsums",false, false, true),
                new CustomReportFields(3026,0,"data_table.yssums", "已付",55, EnumFieldSummany.sum, "data_table.yssums",false, false, true),
             new CustomReportFields(3027,0,"data_table.sub_comment" ,"备注",60, EnumFieldSummany.none, "data_table.sub_comment",false, false, false)
