@@ -91,11 +91,11 @@ namespace RENVAREX.Report.DataAccess
                 t.AppendLine("        and isnull(a.nums,0)<>0");
                 t.AppendLine("        and ");
                 t.AppendLine("\t\t(");
-                // A transfer counts as in transit at the end date if it was confirmed by then but
-                // not yet received, or if its receipt came after the end date.
+                // A transfer counts as in transit at the end date if it was confirmed by then and
+                // either not yet received or received only after the end date.
                 t.AppendLine("\t\t\t(a.sure_date<=@filter_enddate AND ISNULL(a.get_sure,0)=0)");
                 t.AppendLine("\t\t\tOR");
-                t.AppendLine("            (a.getsure_date>@filter_enddate AND a.get_sure>0)");
+                t.AppendLine("            (a.sure_date<=@filter_enddate AND a.getsure_date>@filter_enddate AND a.get_sure>0)");
                 t.AppendLine("\t\t\t)");
                 t.AppendLine("    group by a.depot_id,a.clothing_id,b.style_id");
                 t.AppendLine(") as bb on aa.id = bb.depot_id and aa.clothing_id = bb.clothing_id");
