@@ -190,7 +190,7 @@ INTO #temp3
 FROM dbo.u_outindent AS a (NOLOCK)
 INNER JOIN dbo.u_outindentsub AS b (NOLOCK) ON a.id = b.code
 INNER JOIN #temp_sh AS c ON a.id = c.sh_id
-INNER JOIN #temp_sm AS d ON a.id = d.sh_id AND b.clothing_id = d.clothing_id
+LEFT JOIN #temp_sm AS d ON a.id = d.sh_id AND b.clothing_id = d.clothing_id
 WHERE a.sure > 0
 GROUP BY c.chk_id,b.clothing_id;
 
