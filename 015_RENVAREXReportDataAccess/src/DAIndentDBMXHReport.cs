@@ -33,7 +33,7 @@ namespace RENVAREX.Report.DataAccess
             if (Convert.ToBoolean(p.Get("filter_md").Value)) { StrSure += "4,"; }
 
             // This drops the trailing comma after the last chosen type and closes the list.
-            StrSure = StrSure.Substring(0, StrSure.Length - 1) + ")";
+            StrSure = (StrSure.Length > 1 ? StrSure.Substring(0, StrSure.Length - 1) : "(NULL") + ")";
 
             // The join to u_indentsub is LEFT, but the INNER join on b_clothing needs
             // b.clothing_id, so headers without lines do not appear. cynums treats a null y_nums
