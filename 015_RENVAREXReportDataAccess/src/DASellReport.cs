@@ -40,42 +40,42 @@ WHERE 1 = 1");
             // "1" to "5" also adds none, so every status is kept.
             if (p.Get("filter_all_form").Value != "True")
             {
-                // Values 1 to 5 map to chk_sure and sure flags on the indent header here, while
-                // the second block tests the same flags on the shipment itself.
+                // Values 1 to 5 map to chk_sure and sure flags on the shipment here, the same
+                // flags the second block tests on the shipment itself.
                 if (p.Get("filter_formtype").Value == "1")
                 {
-                    b.Sql.AppendLine("AND a.chk_sure > 0");
+                    b.Sql.AppendLine("AND c.chk_sure > 0");
                 }
                 else if (p.Get("filter_formtype").Value == "2")
                 {
-                    b.Sql.AppendLine("AND a.sure > 0");
+                    b.Sql.AppendLine("AND c.sure > 0");
                 }
                 else if (p.Get("filter_formtype").Value == "3")
                 {
-                    b.Sql.AppendLine("AND a.chk_sure > 0 AND a.sure = 0");
+                    b.Sql.AppendLine("AND c.chk_sure > 0 AND c.sure = 0");
                 }
                 else if (p.Get("filter_formtype").Value == "4")
                 {
-                    b.Sql.AppendLine("AND a.sure = 0");
+                    b.Sql.AppendLine("AND c.sure = 0");
                 }
                 else if (p.Get("filter_formtype").Value == "5")
                 {
-                    b.Sql.AppendLine("AND a.chk_sure = 0 AND a.sure = 0");
+                    b.Sql.AppendLine("AND c.chk_sure = 0 AND c.sure = 0");
                 }
             }
             // The date type picks one date column; any other value adds no date condition, and the
             // begin and end parameters are then passed but never used. BETWEEN includes both ends.
             if (p.Get("filter_datetype").Value == "0")
             {
-                b.Sql.AppendLine("AND a.sure_date BETWEEN @filter_begdate AND @filter_enddate");
+                b.Sql.AppendLine("AND c.sure_date BETWEEN @filter_begdate AND @filter_enddate");
             }
             if (p.Get("filter_datetype").Value == "1")
             {
-                b.Sql.AppendLine("AND a.chk_date BETWEEN @filter_begdate AND @filter_enddate");
+                b.Sql.AppendLine("AND c.chk_date BETWEEN @filter_begdate AND @filter_enddate");
             }
             if (p.Get("filter_datetype").Value == "2")
             {
-                b.Sql.AppendLine("AND a.cr_date BETWEEN @filter_begdate AND @filter_enddate");
+                b.Sql.AppendLine("AND c.cr_date BETWEEN @filter_begdate AND @filter_enddate");
             }
 
 
