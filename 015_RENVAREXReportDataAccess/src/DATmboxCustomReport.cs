@@ -385,7 +385,7 @@ INNER JOIN " + sub_id + @" AS t1 ON a.id = t1.id");
             {
                 select_import_columns = new Regex("a.style_comment").Replace(select_import_columns, "c.comment AS style_comment");
             }
-            if (oldSelectSql.Contains("exp_set_name"))
+            if (oldSelectSql.Contains("exp_set_name") || oldSelectSql.Contains("exp_set_date"))
             {
                 select_import_columns = new Regex("a.exp_set_name").Replace(select_import_columns, "f.set_name AS exp_set_name");
                 select_import_columns = new Regex("a.exp_set_date").Replace(select_import_columns, "f.set_date AS exp_set_date");
