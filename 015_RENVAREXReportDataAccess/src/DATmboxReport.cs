@@ -497,7 +497,7 @@ INNER JOIN dbo.b_size AS d ON a.size_id = d.id
 --更新入库单和退厂单的供应商信息
 UPDATE a SET a.setdepotid = b.supplierid,a.setdepot_name = b.s_name
 FROM #temp_summery AS a
-INNER JOIN dbo.b_supplier AS b ON a.setdepot_id = b.id
+INNER JOIN dbo.b_supplier AS b ON a.setdepot_id = b.id AND a.dtype IN (1,2)
 
 --更新发货地
 UPDATE a SET a.setdepotid = b.depotid,
@@ -513,7 +513,7 @@ UPDATE a SET a.setdepotid = b.depotid,
              a.setst_mcharea = c.st_mcharea,
              a.setst_mchcommissioner = c.st_mchcommissioner
 FROM #temp_summery AS a
-INNER JOIN dbo.b_depot AS b (NOLOCK) ON a.setdepot_id = b.id
+INNER JOIN dbo.b_depot AS b (NOLOCK) ON a.setdepot_id = b.id AND a.dtype NOT IN (1,2)
 INNER JOIN dbo.b_merchant AS c (NOLOCK) ON b.merchant_id = c.id
 
 --更新收货地
