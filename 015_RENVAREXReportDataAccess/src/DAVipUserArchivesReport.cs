@@ -132,6 +132,7 @@ INNER JOIN (
 		INNER JOIN u_retailsub AS b (NOLOCK) ON a.id = b.code
 		INNER JOIN b_depot AS c (NOLOCK) ON a.depot_id = c.id
 		WHERE ISNULL(a.vipuser_id, '') != ''
+		AND ISNULL(a.sure, 0) > 0
 		GROUP BY a.id
 	) AS k1
 	WHERE k1.xuhao = 1
