@@ -108,10 +108,10 @@ LEFT JOIN dbo.b_supplier AS c (NOLOCK) ON c.id = a.supplier_id
 WHERE 1=1 AND EXISTS(SELECT * FROM #sty b WHERE a.id = b.id)");
             
 #region 报表呈现
-            // size_contain tests whether the whole joined size list, e.g. "S,M", appears as a
-            // substring of the group list, e.g. "S,M,L"; a null size list or group gives "不包含".
+            // size_contain tests whether every enabled size of the style, e.g. "S" and "L", is a
+            // whole entry of the group list, e.g. "S,M,L"; a null size list or group gives "不包含".
             sqlBuilder.Sql.AppendLine(@"
-SELECT *,ISNULL((SELECT CAST('包含' AS VARCHAR(6)) FROM #styleinfo b WHERE sizegroup LIKE '%'+b.sizeid_join+'%' AND b.id=a.id),'不包含') AS size_contain
+SELECT *,CASE WHEN a.sizeid_join IS NOT NULL AND a.sizegroup IS NOT NULL AND NOT EXISTS(SELECT 1 FROM dbo.b_stylesubs AS s (NOLOCK) INNER JOIN dbo.b_size AS z (NOLOCK) ON s.size_id=z.id WHERE s.style_id=a.id AND s.states=1 AND ','+a.sizegroup+',' NOT LIKE '%,'+z.sizeid+',%') THEN CAST('包含' AS VARCHAR(6)) ELSE '不包含' END AS size_contain
 INTO " + data_table + @"
 FROM #styleinfo a
 WHERE 1=1");
