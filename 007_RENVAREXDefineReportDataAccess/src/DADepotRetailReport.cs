@@ -55,12 +55,12 @@ ORDER BY a.d_type,MAX(CASE ISNULL(b.showorder,0) WHEN 0 THEN 99999 ELSE b.showor
 MAX(a.code),MAX(a.name)
 
 if OBJECT_ID('tempdb..#merchant')<>0 drop table #merchant
-SELECT distinct ISNULL(by3,0) AS bynum,
+SELECT distinct ISNULL(s1.by3,0) AS bynum,
    s1.id
 into #merchant FROM dbo.b_merchant a
 LEFT JOIN s_datahtysub b ON a.id=b.data_id AND b.code in (select data_id from #user ) AND b.d_type=2
 LEFT JOIN dbo.b_merchant s1 ON a.parentid = s1.id
-where isnull(a.states,0) <> 0  and by3=1
+where isnull(a.states,0) <> 0  and s1.by3=1
 
 if OBJECT_ID('tempdb..#get')<>0 drop table #get
 SELECT distinct ISNULL(by1,0) AS bynum,
@@ -98,12 +98,12 @@ ORDER BY a.d_type,MAX(CASE ISNULL(b.showorder,0) WHEN 0 THEN 99999 ELSE b.showor
 MAX(a.code),MAX(a.name)
 
 if OBJECT_ID('tempdb..#merchant')<>0 drop table #merchant
-SELECT distinct ISNULL(by3,0) AS bynum,
+SELECT distinct ISNULL(s1.by3,0) AS bynum,
    s1.id
 into #merchant FROM dbo.b_merchant a
 LEFT JOIN s_datahtysub b ON a.id=b.data_id AND b.code in (select data_id from #user ) AND b.d_type=2
 LEFT JOIN dbo.b_merchant s1 ON a.parentid = s1.id
-where isnull(a.states,0) <> 0  and by3=1
+where isnull(a.states,0) <> 0  and s1.by3=1
 
 if OBJECT_ID('tempdb..#get')<>0 drop table #get
 SELECT distinct ISNULL(by1,0) AS bynum,

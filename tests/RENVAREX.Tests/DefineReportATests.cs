@@ -403,6 +403,7 @@ namespace RENVAREX.Tests
             Reply attr = Q("report.define.otherdepotstock.register", "filter_attr=True", "filter_seach=ABC");
             Assert.Equal("ABC", P(plain, 2, "filter_seach"));
             Assert.NotEqual(Norm(plain), Norm(attr));
+            Assert.DoesNotContain(" by3", attr.AllSql.Replace(".by3", ""));
         }
 
         [Fact]
