@@ -79,6 +79,7 @@ namespace RENVAREX.Tests
             Assert.Equal("2026-01-20", (string)r.Parameters(0)["filter_enddate"]);
             Assert.Contains("a.sure_date BETWEEN @filter_begdate AND @filter_enddate", r.Sql(0));
             Assert.Contains("INTO " + r.Data.Substring("select * from ".Length), r.Sql(0));
+            Assert.Contains("(ISNULL(t1.fhxj,0) - ISNULL(t2.thxj,0)) as jfmoney", r.Sql(0));
         }
 
         [Fact]
@@ -139,6 +140,7 @@ namespace RENVAREX.Tests
             Reply r = Host.Run("report.newcustom.depotstockgroup.get", "filter_dtype=按季节汇总", "--query");
             Assert.Equal(0, r.Exit);
             Assert.Contains("[a].[st_month] as itemname", r.Sql(0));
+            Assert.Contains("c on a.id=c.style_id AND c.depot_id=b.id", r.Sql(0));
             Assert.Equal("itemname", (string)r.Result["Value"]);
         }
 
@@ -197,6 +199,17 @@ namespace RENVAREX.Tests
         }
 
         [Fact]
+        public void DtpMonthRetailComparesEachWeekWithTheWeekBefore()
+        {
+            var weeks = new Dictionary<string, object> { ["tmp_*"] = new[] { new { xuhao = 1, depotname = "D1", dday = 1 }, new { xuhao = 2, depotname = "D2", dday = 2 }, new { xuhao = 3, depotname = "D3", dday = 4 } } };
+            Reply r = Host.Run(weeks, "report.newcustom.dtpmonthretail.repot", "filter_begdate=2026-01-01", "filter_enddate=2026-01-31", "filter_dtype=结算金额", "--query");
+            Assert.Equal(0, r.Exit);
+            string sql = Statement(r, "#tempst1");
+            Assert.Contains("FROM #temp2 where dday=4 group by dday", sql);
+            Assert.Contains("from #temp2 where dday=3 group by dday;", sql);
+        }
+
+        [Fact]
         public void EmpAchievementSkfsPivotsThePaymentMethods()
         {
             var rows = new Dictionary<string, object>
@@ -223,6 +236,8 @@ namespace RENVAREX.Tests
             Assert.Equal(0, r.Exit);
             Assert.Equal("2026-01-01", (string)r.Parameters(0)["filter_begdate"]);
             Assert.Contains("ROW_NUMBER() OVER (ORDER BY c.depotid) AS xuhao", r.Sql(0));
+            Assert.Contains("MIN(b.id) id FROM dbo.b_depot b(NOLOCK),#dpt d WHERE b.id=d.id GROUP BY b.merchant_id) m", r.Sql(0));
+            Assert.Contains("INSERT (code,lsnums,lsx_price,lsce_price,lszk_price,lsq_price,lsj_cost,lsfcalcsums,lss_price,sure_date,", r.Sql(0));
             Assert.DoesNotContain("ORDER BY c.merchantid", r.Sql(0));
         }
 
@@ -246,6 +261,8 @@ namespace RENVAREX.Tests
             Assert.Equal(new JObject { ["begdate"] = "2026-01-01", ["enddate"] = "2026-01-20", ["power_user_id"] = "U0001" }, merchant.Parameters(0));
             Assert.NotEqual(merchant.Sql(0), sku.Sql(0));
             Assert.NotEqual(Fields(merchant), Fields(sku));
+            Assert.DoesNotContain("cz_id IN (SELECT id FROM #tmp1))", merchant.Sql(0));
+            Assert.DoesNotContain("cz_id IN (SELECT id FROM #tmp1))", sku.Sql(0));
         }
 
         [Fact]
@@ -255,6 +272,7 @@ namespace RENVAREX.Tests
             Reply r = Host.Run(sizes, "report.newcustom.indentanalysis.repot", "filter_begdate=2026-01-01", "filter_enddate=2026-01-20", "filter_dh=True", "filter_ph=True", "filter_pfc=True", "--query");
             Assert.Equal(0, r.Exit);
             Assert.Contains("a.d_type IN(0,2)", r.Sql(0));
+            Assert.Contains("SUM(s.k_num) AS k_nums", r.Sql(0));
             Assert.Equal("2026-01-20", (string)r.Parameters(0)["filter_enddate"]);
             Assert.Contains("size1", Fields(r));
 
@@ -269,6 +287,7 @@ namespace RENVAREX.Tests
             Assert.Equal(0, r.Exit);
             Assert.Contains("main.id IN ( 101,102 )", r.Sql(0));
             Assert.Contains("[S] AS cy_3", Statement(r, "PIVOT"));
+            Assert.Contains("#temp_pivot3 c ON a.id=c.id AND", Statement(r, "PIVOT"));
             Assert.Contains("cy_3", Fields(r));
             Assert.Equal(88, (int)r.Result["Tag"]);
 
@@ -338,6 +357,8 @@ namespace RENVAREX.Tests
             Reply list = Host.Run("report.newcustom.stybytrack.pos.get", "data={\"begdt\":\"2026-01-01\",\"enddt\":\"2026-01-20\",\"styleid\":\"ST1\"}", "user.Depot_Id=D5");
             Assert.Equal(0, list.Exit);
             Assert.Equal(new JObject { ["begdt"] = "2026-01-01 00:00:00.001", ["enddt"] = "2026-01-20 23:59:59.997", ["depotid"] = "D5", ["styleid"] = "ST1" }, list.Parameters(0));
+            Assert.DoesNotContain("'d_outindentsub'", list.Sql(0));
+            Assert.Contains("SELECT '发货',a.id AS msellid,a.code,", list.Sql(0));
 
             var sizes = new { u_sell = new[] { new { sizeid = "M" } } };
             Reply sub = Host.Run(sizes, "report.newcustom.stybytracksub.pos.get", "data={\"tbname\":\"u_sellsub\",\"code\":\"C1\",\"styleid\":\"ST1\"}");
@@ -370,6 +391,7 @@ namespace RENVAREX.Tests
             Assert.Equal("D5", (string)ParametersOf(r, "@depot_Id")["depot_Id"]);
             Assert.Equal("2026-01-20", (string)ParametersOf(r, "@depot_Id")["filter_date"]);
             Assert.Contains("\"FieldName\":\"XL\"", Fields(r));
+            Assert.Contains("and s1.by3=1", Statement(r, "#merchant"));
         }
 
         [Fact]
@@ -588,6 +610,10 @@ namespace RENVAREX.Tests
             Assert.Equal(tables, next.Data);
             Assert.Equal("2026-01", (string)next.Parameters(0)["set_yearmonth"]);
             Assert.Contains("FROM " + tables.Split('@')[0] + " aa,c_jhhy_stysprice_bymonth bb", next.Sql(0));
+
+            Reply cut = Host.Run("report.define.merchantprofit.query", "exec_step=06,折扣&物料&折让", "exec_temptable=" + tables, "filter_begdate=2026-01-15", "--query");
+            Assert.Equal(0, cut.Exit);
+            Assert.DoesNotContain("left join u_certmch_retailsub", cut.Sql(0));
         }
 
         [Fact]
