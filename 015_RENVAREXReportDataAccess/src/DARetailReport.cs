@@ -95,7 +95,7 @@ using
 		(
 			(a.sure_date<=@filter_enddate AND ISNULL(a.get_sure,0)=0)
 			OR
-            (a.getsure_date>@filter_enddate AND a.get_sure>0)
+            (a.sure_date<=@filter_enddate AND a.getsure_date>@filter_enddate AND a.get_sure>0)
 			)
     group by a.depot_id,a.clothing_id,b.style_id
 ) as bb on aa.id = bb.depot_id and aa.clothing_id = bb.clothing_id
