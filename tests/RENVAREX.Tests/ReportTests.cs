@@ -94,6 +94,24 @@ namespace RENVAREX.Tests
             }
         }
 
+        // Scripts of single jobs, under plain filters: no order kind ticked still gives an IN
+        // list, receipts without scans keep their lines, in transit needs a shipment by the end
+        // date, suppliers are named only on receipts and returns, the first purchase is a
+        // confirmed bill, and sizes fit their group entry by entry.
+        [Theory]
+        [InlineData("report.customdhbget.data.register", @"a\.d_type in \(null\)", "filter_dh=false filter_bh=false filter_ph=false filter_dx=false filter_md=false")]
+        [InlineData("report.complex.outindentchk.register", @"left join #temp_sm as d", "")]
+        [InlineData("report.custom.depotclothing.register", @"or \(a\.sure_date<=@filter_enddate and a\.getsure_date>@filter_enddate", "data=[{\"FieldId\":30232}]")]
+        [InlineData("report.custom.tmbox.data.register", @"a\.dtype in \(1,2\) .*on a\.setdepot_id = b\.id and a\.dtype not in \(1,2\)", "")]
+        [InlineData("report.archives.vipuser.retail.data.register", @"--首次购买 ((?!--最后购买).)*isnull\(a\.sure, 0\) > 0", "")]
+        [InlineData("report.archives.style.data.register", @"not like '%,'\+z\.sizeid\+',%'", "")]
+        public void DataJobScriptKeepsItsRowsRight(string api, string pattern, string filters)
+        {
+            Reply r = Run(null, api, filters.Split(new[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries).Concat(new[] { "--query" }).ToArray());
+            Assert.True(r.Exit == 0, r.Error);
+            Assert.Matches(pattern, Flat(r.AllSql));
+        }
+
         [Fact]
         public void ReportDataFollowsTheChosenDateKind()
         {
@@ -102,6 +120,7 @@ namespace RENVAREX.Tests
             Assert.Contains("a.chk_date between", Flat((string)Filling(chk)["Sql"]));
             Assert.Contains("a.cr_date between", Flat((string)Filling(cr)["Sql"]));
             Assert.DoesNotContain("a.chk_date between", Flat((string)Filling(cr)["Sql"]));
+            Assert.Contains("c.cr_date between", Flat((string)Filling(cr)["Sql"]));
         }
 
         [Fact]
@@ -156,6 +175,8 @@ namespace RENVAREX.Tests
             Assert.Contains(r.Statements, s => Regex.IsMatch((string)s["Sql"], @"SELECT\s+a\.id\s*,\s*a\.code", RegexOptions.IgnoreCase));
             Assert.Contains("AS business", r.Data);
             Assert.DoesNotContain("AS data_table", r.Data);
+            Reply date = Run(null, "report.custom.tmbox2.data.register", "data=[{\"FieldName\":\"business.exp_set_date\"}]", "--query");
+            Assert.Contains("f.set_date AS exp_set_date", date.AllSql);
         }
 
         [Fact]
