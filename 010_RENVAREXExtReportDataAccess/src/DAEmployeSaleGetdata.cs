@@ -119,7 +119,7 @@ set @sql1 = ''
 if object_id('tempdb.dbo.#sql')<>0 drop table #sql
 create table #sql(sqlstr varchar(8000))
 insert into #sql
-select 'sum(case when disname='''+disname+''' then sums else 0 end) as ['+disname+'],sum(case when disname='''+disname+''' then cast(sums*descale as numeric(18,2)) else 0 end) as ['+disname+'提成金额],'
+select 'sum(case when disname='''+replace(disname,'''','''''')+''' then sums else 0 end) as ['+disname+'],sum(case when disname='''+replace(disname,'''','''''')+''' then cast(sums*descale as numeric(18,2)) else 0 end) as ['+disname+'提成金额],'
 from #dis
 select @sql1=@sql1+sqlstr from #sql
 
