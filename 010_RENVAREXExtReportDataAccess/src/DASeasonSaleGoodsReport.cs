@@ -199,7 +199,7 @@ SELECT
   , SUM(   CASE WHEN depot.d_type BETWEEN 2 AND 79 THEN mainsub.nums
            END
        ) zynums
-  , COUNT(style.id) style_nums
+  , COUNT(DISTINCT style.id) style_nums
   , SUM(   CASE WHEN main.selltype = '首单' THEN mainsub.nums
            END
        ) sdnums
@@ -210,7 +210,7 @@ SELECT
                      OR main.selltype = '追单' THEN mainsub.nums
            END
        ) ljnums
-  , COUNT(vice.style_id) sdc_style_nums
+  , COUNT(DISTINCT vice.style_id) sdc_style_nums
   , SUM(vice.nums) sdc_nums
   , SUM(   CASE WHEN yp.depot_id = 0 THEN yp.nums
            END
