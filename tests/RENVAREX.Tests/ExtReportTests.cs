@@ -406,6 +406,7 @@ namespace RENVAREX.Tests
             Assert.Equal("xhao", (string)reply.Result["Value"]);
             Assert.Equal("2026-01-01 00:00:00.000", (string)reply.Parameters(0)["onefilter_begdate"]);
             Assert.Equal("2025-01-31 23:59:59.996", (string)reply.Parameters(0)["twofilter_enddate"]);
+            Assert.Contains("SELECT COALESCE(a.depot_id,b.depot_id,c.depot_id) AS depot_id", reply.Sql(0));
             Assert.NotEqual(reply.Sql(0), Query("report.fixedtype.SalesCycleComparison.get", "onefilter_begdate=2026-01-01", "onefilter_enddate=2026-01-31",
                 "twofilter_begdate=2025-01-01", "twofilter_enddate=2025-01-31", "filter_dtype=按店查询").Sql(0));
         }
@@ -465,6 +466,7 @@ namespace RENVAREX.Tests
             Reply reply = Ok(null, "report.define.seasonsalegoodspricereport.register", Body(new { begdate = "2026-01-01", enddate = "2026-01-31", summary = 1 }));
             Assert.Equal("st_dh_date", Field(reply, 1));
             Assert.Contains("u_indentsub", reply.Sql(0));
+            Assert.Contains("COUNT(DISTINCT style.id) style_count", reply.Sql(0));
             Assert.Equal("2026-01-31 23:59:59.997", (string)reply.Parameters(0)["enddater"]);
         }
 
@@ -476,6 +478,7 @@ namespace RENVAREX.Tests
             Assert.Equal("2026-01-01", (string)reply.Parameters(0)["begdater"]);
             Assert.Equal("2026-01-31 23:59:59.997", (string)reply.Parameters(0)["enddater"]);
             Assert.Contains(Message(reply), c => (string)c["FieldName"] == "D1");
+            Assert.Contains("COUNT(DISTINCT style.id) style_nums", reply.AllSql);
         }
 
         [Fact]
@@ -497,6 +500,8 @@ namespace RENVAREX.Tests
             Assert.Contains(Message(size), c => (string)c["FieldName"] == "sizeid");
             Assert.DoesNotContain(Message(style), c => (string)c["FieldName"] == "colorid");
             Assert.NotEqual(size.Sql(0), style.Sql(0));
+            Assert.DoesNotContain("SUM(xcb)", style.Sql(0));
+            Assert.DoesNotContain("depotid = b.depotid", style.Sql(0));
             Assert.Equal("2026-01-31 23:59:59.997", (string)size.Parameters(0)["enddater"]);
         }
 
@@ -509,6 +514,7 @@ namespace RENVAREX.Tests
             Assert.DoesNotContain(Message(color), c => (string)c["FieldName"] == "sizeid");
             Assert.Contains(Message(size), c => (string)c["FieldName"] == "sizeid");
             Assert.Contains("view_stock_records", color.Sql(0));
+            Assert.DoesNotContain("'2019-01-01'", color.Sql(0));
             Assert.Equal("2026-01-01", (string)color.Parameters(0)["begdater"]);
         }
 
@@ -566,6 +572,8 @@ namespace RENVAREX.Tests
             var rows = new Dictionary<string, object> { ["#tempsize"] = new[] { new { sizeid = "S" } }, ["#tempxq"] = new[] { new { depotid = "D1" } } };
             Reply reply = Ok(rows, "report.define.blsmneedmatchsellcontrastreport.register", Body(January));
             Assert.Equal("S", (string)Message(reply)[0]["sizeid"]);
+            Assert.DoesNotContain("a.[d_type] in ()", reply.Sql(0));
+            Assert.Contains("case b.sizeid when", reply.Sql(0));
             Assert.Equal("D1", (string)reply.DataJson[0]["depotid"]);
             Assert.Equal("2026-01-01", (string)reply.Parameters(0)["begdate"]);
         }
