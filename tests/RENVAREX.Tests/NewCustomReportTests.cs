@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -153,6 +154,9 @@ namespace RENVAREX.Tests
             Assert.Equal("ST9", (string)r.Parameters(0)["filter_style"]);
             Assert.Contains("a.styleid LIKE '%'+@filter_style+'%'", r.Sql(0));
             Assert.Contains("OR ISNULL(a.p_num,0) <> 0", r.Sql(0));
+            Assert.Contains("pw.style_id = a.id", r.Sql(0));
+            Assert.Single(Regex.Matches(r.Sql(0), @"INTO #sty\b").Cast<Match>());
+            Assert.Contains("ORDER BY b.showorder,a.size_id", r.Sql(1));
             Assert.Contains("size1", r.Sql(2));
             Assert.StartsWith("SELECT * FROM tmp_", r.Data);
 
@@ -426,6 +430,7 @@ namespace RENVAREX.Tests
             Assert.Equal("2025-03-10 23:59:59.888", (string)p["enddatetq"]);
             Assert.Equal("2026", (string)p["year"]);
             Assert.Contains("BETWEEN @begdatetq AND @enddatetq", r.Sql(1));
+            Assert.Contains("from #temp1 group by depot_id) main", r.Sql(1));
 
             Reply cross = Host.Run("report.newcustom.retail.achievements.get", "filter_begdate=2025-12-01", "filter_enddate=2026-01-10", "--query");
             Assert.Equal("查询时间段不能跨年份！", cross.Error);
@@ -452,6 +457,7 @@ namespace RENVAREX.Tests
             Assert.Equal("2026-01-01", (string)r.Parameters(0)["filter_begdate"]);
             Assert.Equal("2025-12-01", (string)r.Parameters(1)["filter_begdate"]);
             Assert.Equal("2025-12-31", (string)r.Parameters(1)["filter_enddate"]);
+            Assert.Contains("(a.d_type not in (7,8,13,14) AND not EXISTS", r.Sql(1));
             Assert.Contains(" xuhao,* from tmp_", r.Data);
         }
 
@@ -517,6 +523,7 @@ namespace RENVAREX.Tests
             Assert.Equal(0, r.Exit);
             Assert.Equal("2026-01-20", (string)r.Parameters(0)["filter_enddate"]);
             Assert.Contains("st_year", Fields(r));
+            Assert.Contains("(SUM(dhtznums) - ISNULL(SUM(rknums),0)) wrknums", r.Sql(0));
         }
 
         [Fact]
@@ -531,6 +538,7 @@ namespace RENVAREX.Tests
             Assert.Equal("春", (string)p["st_month"]);
             Assert.Equal("上衣", (string)p["st_dl"]);
             Assert.Equal("D005", (string)p["depotid"]);
+            Assert.Contains("a.totalsykt_sums=isnull(a.fh_sums*a.rate1,0)+isnull(a.fh_sums*a.rate2,0)-", r.AllSql);
         }
 
         [Fact]
@@ -549,6 +557,16 @@ namespace RENVAREX.Tests
             Assert.Equal(0, r.Exit);
             Assert.Equal("Q1", (string)r.Parameters(0)["filter_text"]);
             Assert.Equal("begdate,ticket_name,code", (string)r.Result["Value"]);
+            Assert.Contains("a.begdate >= @filter_begdate AND a.enddate <= @filter_enddate", r.Sql(0));
+        }
+
+        [Fact]
+        public void TichetReportTakesTheCashTypeAndTheTicketCode()
+        {
+            Reply r = Host.Run("report.newcustom.ticket.sub.get", "filter_begdate=2026-01-01", "filter_enddate=2026-01-20", "filter_text=Q1", "filter_dtype=现金券", "--query");
+            Assert.Equal(0, r.Exit);
+            Assert.Contains("AND c.dtype ='1'", r.Sql(0));
+            Assert.Contains("a.code like '%'+@filter_text+'%'", r.Sql(0));
         }
 
         [Fact]
@@ -562,6 +580,7 @@ namespace RENVAREX.Tests
             Assert.Contains("\"FieldName\":\"lastbuydate\"", Fields(r));
             Assert.Contains("AS xuhao,* from tmp_", r.Data);
             Assert.DoesNotContain("st_birthday between", Host.Run("report.newcustomer.viptips.query", "filter_dtype=未消费顾客", "filter_value=30", "--query").Sql(0));
+            Assert.Contains("a.st_birthday)) between 0 and 7", Host.Run("report.newcustomer.viptips.query", "filter_dtype=临近生日顾客", "filter_value=7", "--query").Sql(0));
         }
 
         [Fact]
@@ -579,6 +598,7 @@ namespace RENVAREX.Tests
             Reply r = Host.Run("report.newcustom.weekretail.repot", "filter_begdate=2026-01-05", "filter_enddate=2026-01-11", "comboBox=按店");
             Assert.Equal(0, r.Exit);
             Assert.Contains("SET DATEFIRST 1;", r.Sql(0));
+            Assert.Contains("a.sure_date >= @month_bg AND a.sure_date < dateadd(day, 1, @month_ed)", r.Sql(0));
             Assert.Contains("2026", r.Sql(0));
             Assert.Contains("\"depotid\"", Fields(r));
             Reply style = Host.Run("report.newcustom.weekretail.repot", "filter_begdate=2026-01-05", "filter_enddate=2026-01-11", "comboBox=按款式汇总");
@@ -594,6 +614,12 @@ namespace RENVAREX.Tests
             Assert.Equal("2026-01-11", (string)area.Parameters(0)["filter_enddate"]);
             Assert.NotEqual(area.Sql(0), store.Sql(0));
             Assert.NotEqual(Fields(area), Fields(store));
+            foreach (Reply w in new[] { area, store })
+            {
+                Assert.Contains("s.sure_date >= DATEADD(dd,-@ts,@filter_begdate) AND s.sure_date < @filter_begdate", w.Sql(0));
+                Assert.Contains("s.sure_date >= @sdrq AND s.sure_date < DATEADD(dd,@ts,@sdrq)", w.Sql(0));
+                Assert.Equal(2, Regex.Matches(w.Sql(0), @"SELECT  -SUM\(ssub.nums\) jh_nums").Count);
+            }
         }
 
         [Fact]
