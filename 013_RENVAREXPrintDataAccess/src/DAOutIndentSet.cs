@@ -576,7 +576,7 @@ INNER JOIN dbo.b_size AS d ON c.size_id = d.id
 GROUP BY b.rptsizegrp_id,d.id, d.showorder
 ORDER BY b.rptsizegrp_id,d.showorder
 
-DELETE A FROM #Temp AS A WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 7 
+UPDATE #Temp SET KeyId = 'Size7' WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 7 
 
 IF OBJECT_ID('tempdb..#temp_seat')<>0 DROP TABLE #temp_seat
 select d1.style_id,d1.color_id,d2.seatid 
@@ -611,10 +611,12 @@ WITH sub AS
 	FROM #Temp1 AS a 
 	INNER JOIN
 	(
-		SELECT styleid,a.colorid,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.j_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
+		SELECT styleid,a.colorid,a.discount,a.s_price,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
 		FROM #Temp1 a
-		GROUP BY a.styleid,a.colorid
+		GROUP BY a.styleid,a.colorid,a.discount,a.s_price
 	) AS b ON a.styleid = b.styleid AND a.colorid = b.colorid
+		AND (a.discount = b.discount OR (a.discount IS NULL AND b.discount IS NULL))
+		AND (a.s_price = b.s_price OR (a.s_price IS NULL AND b.s_price IS NULL))
 )
 SELECT ROW_NUMBER() OVER(ORDER BY a.seatid,a.styleid,colorid) AS system_xuhao, 
        a.styleid AS 款式编号,s_name AS 款式名称,helpid AS 助记码,a.colorid AS 颜色编号,a.colorname AS 颜色名称,'[' + a.colorid + '] ' + a.colorname AS 颜色,j_cost AS 成本,j_price AS 原价,x_price AS 现价,discount AS 折扣,s_price AS 结算价,a.jcsums AS 成本金额,a.jpsums AS 原价金额,a.xpsums AS 现价金额,a.spsums AS 结算金额,Size1,Size2,Size3,Size4,Size5,Size6,total-(ISNULL(Size1,0)+ISNULL(Size2,0)+ISNULL(Size3,0)+ISNULL(Size4,0)+ISNULL(Size5,0)+ISNULL(Size6,0)) AS Size7,total AS 小计,a.seatid
@@ -710,7 +712,7 @@ INNER JOIN dbo.b_size AS d ON c.size_id = d.id
 GROUP BY b.rptsizegrp_id,d.id, d.showorder
 ORDER BY b.rptsizegrp_id,d.showorder
 
-DELETE A FROM #Temp AS A WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 10 
+UPDATE #Temp SET KeyId = 'Size10' WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 10 
 
 IF OBJECT_ID('tempdb..#temp_seat')<>0 DROP TABLE #temp_seat
 select d1.style_id,d1.color_id,d2.seatid 
@@ -745,10 +747,12 @@ WITH sub AS
 	FROM #Temp1 AS a 
 	INNER JOIN
 	(
-		SELECT styleid,a.colorid,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.j_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
+		SELECT styleid,a.colorid,a.discount,a.s_price,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
 		FROM #Temp1 a
-		GROUP BY a.styleid,a.colorid
+		GROUP BY a.styleid,a.colorid,a.discount,a.s_price
 	) AS b ON a.styleid = b.styleid AND a.colorid = b.colorid
+		AND (a.discount = b.discount OR (a.discount IS NULL AND b.discount IS NULL))
+		AND (a.s_price = b.s_price OR (a.s_price IS NULL AND b.s_price IS NULL))
 )
 SELECT ROW_NUMBER() OVER(ORDER BY a.seatid,a.styleid,colorid) AS system_xuhao,a.styleid AS 款式编号,s_name AS 款式名称,helpid AS 助记码,a.colorid AS 颜色编号,a.colorname AS 颜色名称,'[' + a.colorid + '] ' + a.colorname AS 颜色,j_cost AS 成本,j_price AS 原价,x_price AS 现价,discount AS 折扣,s_price AS 结算价,a.jcsums AS 成本金额,a.jpsums AS 原价金额,a.xpsums AS 现价金额,a.spsums AS 结算金额,Size1,Size2,Size3,Size4,Size5,Size6,Size7,Size8,Size9,total-(ISNULL(Size1,0)+ISNULL(Size2,0)+ISNULL(Size3,0)+ISNULL(Size4,0)+ISNULL(Size5,0)+ISNULL(Size6,0)+ISNULL(Size7,0)+ISNULL(Size8,0)+ISNULL(Size9,0)) AS Size10,total AS 小计,a.seatid
 into {0}
@@ -841,7 +845,7 @@ INNER JOIN dbo.b_size AS d ON c.size_id = d.id
 GROUP BY b.rptsizegrp_id,d.id, d.showorder
 ORDER BY b.rptsizegrp_id,d.showorder
 
-DELETE A FROM #Temp AS A WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 15
+UPDATE #Temp SET KeyId = 'Size15' WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 15
 
 IF OBJECT_ID('tempdb..#temp_seat')<>0 DROP TABLE #temp_seat
 select d1.style_id,d1.color_id,d2.seatid 
@@ -876,10 +880,12 @@ WITH sub AS
 	FROM #Temp1 AS a 
 	INNER JOIN
 	(
-		SELECT styleid,a.colorid,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.j_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
+		SELECT styleid,a.colorid,a.discount,a.s_price,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
 		FROM #Temp1 a
-		GROUP BY a.styleid,a.colorid
+		GROUP BY a.styleid,a.colorid,a.discount,a.s_price
 	) AS b ON a.styleid = b.styleid AND a.colorid = b.colorid
+		AND (a.discount = b.discount OR (a.discount IS NULL AND b.discount IS NULL))
+		AND (a.s_price = b.s_price OR (a.s_price IS NULL AND b.s_price IS NULL))
 )
 SELECT ROW_NUMBER() OVER(ORDER BY a.seatid,a.styleid,colorid) AS system_xuhao,
        a.styleid AS 款式编号,s_name AS 款式名称,helpid AS 助记码,a.colorid AS 颜色编号,a.colorname AS 颜色名称,'[' + a.colorid + '] ' + a.colorname AS 颜色,j_cost AS 成本,j_price AS 原价,x_price AS 现价,discount AS 折扣,s_price AS 结算价,a.jcsums AS 成本金额,a.jpsums AS 原价金额,a.xpsums AS 现价金额,a.spsums AS 结算金额,Size1,Size2,Size3,Size4,Size5,Size6,Size7,Size8,Size9,Size10,Size11,Size12,Size13,Size14,total-(ISNULL(Size1,0)+ISNULL(Size2,0)+ISNULL(Size3,0)+ISNULL(Size4,0)+ISNULL(Size5,0)+ISNULL(Size6,0)+ISNULL(Size7,0)+ISNULL(Size8,0)+ISNULL(Size9,0)+ISNULL(Size10,0)+ISNULL(Size11,0)+ISNULL(Size12,0)+ISNULL(Size13,0)+ISNULL(Size14,0)) AS Size15,total AS 小计,a.seatid
