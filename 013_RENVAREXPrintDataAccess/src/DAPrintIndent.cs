@@ -309,7 +309,7 @@ FROM #Temp PIVOT(MAX(SizeId) FOR KeyId IN (Size1,Size2,Size3,Size4,Size5,Size6,S
 
             // This #Temp stores b_size.id instead of the size code because the lines are joined on
             // f.id. All of the joins are inner, so a line whose style, colour, size or group slot
-            // is missing, or whose size falls past the seventh in its group, is dropped. Lines
+            // is missing is dropped; a size past the seventh in its group is numbered Size7. Lines
             // with zero or null quantity are excluded too.
             strSql = @"
 IF OBJECT_ID('tempdb..#Temp')<>0 DROP TABLE #Temp;
@@ -335,7 +335,7 @@ INNER JOIN dbo.b_size AS d ON c.size_id = d.id
 GROUP BY b.rptsizegrp_id,d.id, d.showorder
 ORDER BY b.rptsizegrp_id,d.showorder
 
-DELETE A FROM #Temp AS A WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 7 
+UPDATE #Temp SET KeyId = 'Size7' WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 7 
 
 SELECT d.styleid,d.s_name,d.helpid,d.style_label,e.colorid,e.colorname,d.j_cost, d.j_price,d.x_price,b.discount,b.s_price,b.nums,g.KeyId
 INTO #Temp1
@@ -353,10 +353,12 @@ WITH sub AS
 	FROM #Temp1 AS a 
 	INNER JOIN
 	(
-		SELECT styleid,a.colorid,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
+		SELECT styleid,a.colorid,a.discount,a.s_price,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
 		FROM #Temp1 a
-		GROUP BY a.styleid,a.colorid
+		GROUP BY a.styleid,a.colorid,a.discount,a.s_price
 	) AS b ON a.styleid = b.styleid AND a.colorid = b.colorid
+		AND (a.discount = b.discount OR (a.discount IS NULL AND b.discount IS NULL))
+		AND (a.s_price = b.s_price OR (a.s_price IS NULL AND b.s_price IS NULL))
 )
 SELECT a.styleid AS 款式编号,s_name AS 款式名称,helpid AS 助记码,style_label as 款式说明,a.colorid AS 颜色编号,a.colorname AS 颜色名称,'[' + a.colorid + '] ' + a.colorname AS 颜色,j_cost AS 成本,j_price AS 原价,x_price AS 现价,discount AS 折扣,s_price AS 结算价,a.jcsums AS 成本金额,a.jpsums AS 原价金额,a.xpsums AS 现价金额,a.spsums AS 结算金额,Size1,Size2,Size3,Size4,Size5,Size6,total-(ISNULL(Size1,0)+ISNULL(Size2,0)+ISNULL(Size3,0)+ISNULL(Size4,0)+ISNULL(Size5,0)+ISNULL(Size6,0)) AS Size7,total AS 小计
 into {0}
@@ -390,8 +392,8 @@ ORDER BY styleid,colorid";
 
         #region [起码数量10码销售单]
         /// <summary>
-        /// Ten-column version of the report-size-group layout. Sizes past the tenth in a group are
-        /// discarded, and Size10 is computed as the total minus sizes 1-9.
+        /// Ten-column version of the report-size-group layout. Sizes past the tenth in a group get
+        /// no heading and count in Size10, computed as the total minus sizes 1-9.
         /// </summary>
         public void GetPrintIndentRisesTenSizeTable(DbBase db, string main_table, string size_table, string sub_table, string id, string company, bool byviewcost, bool byviewpirce)
         {
@@ -457,7 +459,7 @@ INNER JOIN dbo.b_size AS d ON c.size_id = d.id
 GROUP BY b.rptsizegrp_id,d.id, d.showorder
 ORDER BY b.rptsizegrp_id,d.showorder
 
-DELETE A FROM #Temp AS A WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 10 
+UPDATE #Temp SET KeyId = 'Size10' WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 10 
 
 SELECT d.styleid,d.s_name,d.helpid,e.colorid,e.colorname,d.j_cost, d.j_price,d.x_price,b.discount,b.s_price,b.nums,g.KeyId
 INTO #Temp1
@@ -475,10 +477,12 @@ WITH sub AS
 	FROM #Temp1 AS a 
 	INNER JOIN
 	(
-		SELECT styleid,a.colorid,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
+		SELECT styleid,a.colorid,a.discount,a.s_price,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
 		FROM #Temp1 a
-		GROUP BY a.styleid,a.colorid
+		GROUP BY a.styleid,a.colorid,a.discount,a.s_price
 	) AS b ON a.styleid = b.styleid AND a.colorid = b.colorid
+		AND (a.discount = b.discount OR (a.discount IS NULL AND b.discount IS NULL))
+		AND (a.s_price = b.s_price OR (a.s_price IS NULL AND b.s_price IS NULL))
 )
 SELECT a.styleid AS 款式编号,s_name AS 款式名称,helpid AS 助记码,a.colorid AS 颜色编号,a.colorname AS 颜色名称,'[' + a.colorid + '] ' + a.colorname AS 颜色,j_cost AS 成本,j_price AS 原价,x_price AS 现价,discount AS 折扣,s_price AS 结算价,a.jcsums AS 成本金额,a.jpsums AS 原价金额,a.xpsums AS 现价金额,a.spsums AS 结算金额,Size1,Size2,Size3,Size4,Size5,Size6,Size7,Size8,Size9,total-(ISNULL(Size1,0)+ISNULL(Size2,0)+ISNULL(Size3,0)+ISNULL(Size4,0)+ISNULL(Size5,0)+ISNULL(Size6,0)+ISNULL(Size7,0)+ISNULL(Size8,0)+ISNULL(Size9,0)) AS Size10,total AS 小计
 into {0}
