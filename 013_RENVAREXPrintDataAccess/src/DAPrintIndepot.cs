@@ -371,7 +371,7 @@ INNER JOIN dbo.b_size AS d ON c.size_id = d.id
 GROUP BY b.rptsizegrp_id,d.id, d.showorder
 ORDER BY b.rptsizegrp_id,d.showorder
 
-DELETE A FROM #Temp AS A WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 7 
+UPDATE #Temp SET KeyId = 'Size7' WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 7 
 
 IF OBJECT_ID('tempdb..#temp_seat')<>0 DROP TABLE #temp_seat
 select d1.style_id,d1.color_id,d2.seatid 
@@ -413,12 +413,14 @@ WITH sub AS
 	FROM #Temp1 AS a 
 	INNER JOIN
 	(
-		SELECT styleid,a.colorid,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total,
+		SELECT styleid,a.colorid,a.discount,a.s_price,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total,
         SUM(a.nums*a.h_cost) AS hcsums       
 		
         FROM #Temp1 a
-		GROUP BY a.styleid,a.colorid
+		GROUP BY a.styleid,a.colorid,a.discount,a.s_price
 	) AS b ON a.styleid = b.styleid AND a.colorid = b.colorid
+		AND (a.discount = b.discount OR (a.discount IS NULL AND b.discount IS NULL))
+		AND (a.s_price = b.s_price OR (a.s_price IS NULL AND b.s_price IS NULL))
 )
 SELECT ROW_NUMBER() OVER(ORDER BY a.seatid,a.styleid,a.colorid) AS system_xuhao,
        a.styleid AS 款式编号,s_name AS 款式名称,helpid AS 助记码,
@@ -519,7 +521,7 @@ INNER JOIN dbo.b_size AS d ON c.size_id = d.id
 GROUP BY b.rptsizegrp_id,d.id, d.showorder
 ORDER BY b.rptsizegrp_id,d.showorder
 
-DELETE A FROM #Temp AS A WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 10
+UPDATE #Temp SET KeyId = 'Size10' WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 10
 
 IF OBJECT_ID('tempdb..#temp_seat')<>0 DROP TABLE #temp_seat
 select d1.style_id,d1.color_id,d2.seatid 
@@ -560,10 +562,12 @@ WITH sub AS
 	FROM #Temp1 AS a 
 	INNER JOIN
 	(
-		SELECT styleid,a.colorid,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
+		SELECT styleid,a.colorid,a.discount,a.s_price,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
 		FROM #Temp1 a
-		GROUP BY a.styleid,a.colorid
+		GROUP BY a.styleid,a.colorid,a.discount,a.s_price
 	) AS b ON a.styleid = b.styleid AND a.colorid = b.colorid
+		AND (a.discount = b.discount OR (a.discount IS NULL AND b.discount IS NULL))
+		AND (a.s_price = b.s_price OR (a.s_price IS NULL AND b.s_price IS NULL))
 )
 SELECT ROW_NUMBER() OVER(ORDER BY a.seatid,a.styleid,a.colorid) AS system_xuhao,
        a.styleid AS 款式编号,s_name AS 款式名称,helpid AS 助记码,
@@ -662,7 +666,7 @@ INNER JOIN dbo.b_size AS d ON c.size_id = d.id
 GROUP BY b.rptsizegrp_id,d.id, d.showorder
 ORDER BY b.rptsizegrp_id,d.showorder
 
-DELETE A FROM #Temp AS A WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 15
+UPDATE #Temp SET KeyId = 'Size15' WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 15
 
 IF OBJECT_ID('tempdb..#temp_seat')<>0 DROP TABLE #temp_seat
 select d1.style_id,d1.color_id,d2.seatid 
@@ -703,10 +707,12 @@ WITH sub AS
 	FROM #Temp1 AS a 
 	INNER JOIN
 	(
-		SELECT styleid,a.colorid,a.colorname,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
+		SELECT styleid,a.colorid,a.colorname,a.discount,a.s_price,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
 		FROM #Temp1 a
-		GROUP BY a.styleid,a.colorid,a.colorname
+		GROUP BY a.styleid,a.colorid,a.colorname,a.discount,a.s_price
 	) AS b ON a.styleid = b.styleid AND a.colorid = b.colorid
+		AND (a.discount = b.discount OR (a.discount IS NULL AND b.discount IS NULL))
+		AND (a.s_price = b.s_price OR (a.s_price IS NULL AND b.s_price IS NULL))
 )
 SELECT ROW_NUMBER() OVER(ORDER BY a.seatid,a.styleid,a.colorid) AS system_xuhao,
        a.styleid AS 款式编号,s_name AS 款式名称,helpid AS 助记码,
