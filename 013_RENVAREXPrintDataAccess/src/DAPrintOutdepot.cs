@@ -370,7 +370,7 @@ INNER JOIN dbo.b_size AS d ON c.size_id = d.id
 GROUP BY b.rptsizegrp_id,d.id, d.showorder
 ORDER BY b.rptsizegrp_id,d.showorder
 
-DELETE A FROM #Temp AS A WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 7 
+UPDATE #Temp SET KeyId = 'Size7' WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 7 
 
 IF OBJECT_ID('tempdb..#temp_seat')<>0 DROP TABLE #temp_seat
 SELECT d1.style_id,d1.color_id,d2.seatid 
@@ -413,10 +413,12 @@ WITH sub AS
 	FROM #Temp1 AS a 
 	INNER JOIN
 	(
-		SELECT styleid,a.colorid,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
+		SELECT styleid,a.colorid,a.discount,a.s_price,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
 		FROM #Temp1 a
-		GROUP BY a.styleid,a.colorid
+		GROUP BY a.styleid,a.colorid,a.discount,a.s_price
 	) AS b ON a.styleid = b.styleid AND a.colorid = b.colorid
+		AND (a.discount = b.discount OR (a.discount IS NULL AND b.discount IS NULL))
+		AND (a.s_price = b.s_price OR (a.s_price IS NULL AND b.s_price IS NULL))
 )
 SELECT ROW_NUMBER() OVER(ORDER BY a.seatid,a.styleid,colorid) AS system_xuhao,a.styleid AS 款式编号,s_name AS 款式名称,helpid AS 助记码,
        a.供应商款式编号,a.供应商款式吊牌价,a.供应商供货折扣,a.供应商包装卡片,
@@ -485,14 +487,14 @@ FROM #Temp PIVOT(MAX(SizeId) FOR KeyId IN (Size1,Size2,Size3,Size4,Size5,Size6,S
             // Runs as its own batch. The #Temp used for the lines is rebuilt in the next batch.
             db.Execute(string.Format(strSql, size_table), new { id = id });
 
-            // The inner join to #Temp drops any line whose size ranks above 10 in its group, or
-            // whose style has no u_outdepotstyle row. Those quantities are left out of the size
-            // columns and also out of total and the amounts, because both come from #Temp1. Size10
-            // is total minus Size1 to Size9, so it holds exactly the tenth size. For example,
-            // total 20 with 18 in Size1 to Size9 gives 2. Unit cost and original and current
+            // The inner join to #Temp drops any line whose style has no u_outdepotstyle row. Those
+            // quantities are left out of the size columns and also out of total and the amounts,
+            // because both come from #Temp1. Sizes ranking above 10 are numbered Size10, and Size10
+            // is total minus Size1 to Size9, so it holds the tenth size and every later one. For
+            // example, total 20 with 18 in Size1 to Size9 gives 2. Unit cost and original and current
             // prices come from b_style, while discount and settlement price come from the line.
-            // The per-colour amounts are joined in before PIVOT, because PIVOT groups by every
-            // column it does not pivot.
+            // The amounts per colour, discount and settlement price are joined in before PIVOT,
+            // because PIVOT groups by every column it does not pivot.
             strSql = @"
 IF OBJECT_ID('tempdb..#Temp')<>0 DROP TABLE #Temp;
 IF OBJECT_ID('tempdb..#Temp1')<>0 DROP TABLE #Temp1;
@@ -517,7 +519,7 @@ INNER JOIN dbo.b_size AS d ON c.size_id = d.id
 GROUP BY b.rptsizegrp_id,d.id, d.showorder
 ORDER BY b.rptsizegrp_id,d.showorder
 
-DELETE A FROM #Temp AS A WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 10 
+UPDATE #Temp SET KeyId = 'Size10' WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 10 
 
 IF OBJECT_ID('tempdb..#temp_seat')<>0 DROP TABLE #temp_seat
 SELECT d1.style_id,d1.color_id,d2.seatid 
@@ -560,10 +562,12 @@ WITH sub AS
 	FROM #Temp1 AS a 
 	INNER JOIN
 	(
-		SELECT styleid,a.colorid,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
+		SELECT styleid,a.colorid,a.discount,a.s_price,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
 		FROM #Temp1 a
-		GROUP BY a.styleid,a.colorid
+		GROUP BY a.styleid,a.colorid,a.discount,a.s_price
 	) AS b ON a.styleid = b.styleid AND a.colorid = b.colorid
+		AND (a.discount = b.discount OR (a.discount IS NULL AND b.discount IS NULL))
+		AND (a.s_price = b.s_price OR (a.s_price IS NULL AND b.s_price IS NULL))
 )
 SELECT ROW_NUMBER() OVER(ORDER BY a.seatid,a.styleid,colorid) AS system_xuhao,a.styleid AS 款式编号,s_name AS 款式名称,helpid AS 助记码,
        a.供应商款式编号,a.供应商款式吊牌价,a.供应商供货折扣,a.供应商包装卡片,
@@ -659,7 +663,7 @@ INNER JOIN dbo.b_size AS d ON c.size_id = d.id
 GROUP BY b.rptsizegrp_id,d.id, d.showorder
 ORDER BY b.rptsizegrp_id,d.showorder
 
-DELETE A FROM #Temp AS A WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 15 
+UPDATE #Temp SET KeyId = 'Size15' WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 15 
 
 IF OBJECT_ID('tempdb..#temp_seat')<>0 DROP TABLE #temp_seat
 SELECT d1.style_id,d1.color_id,d2.seatid 
@@ -702,10 +706,12 @@ WITH sub AS
 	FROM #Temp1 AS a 
 	INNER JOIN
 	(
-		SELECT styleid,a.colorid,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
+		SELECT styleid,a.colorid,a.discount,a.s_price,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
 		FROM #Temp1 a
-		GROUP BY a.styleid,a.colorid
+		GROUP BY a.styleid,a.colorid,a.discount,a.s_price
 	) AS b ON a.styleid = b.styleid AND a.colorid = b.colorid
+		AND (a.discount = b.discount OR (a.discount IS NULL AND b.discount IS NULL))
+		AND (a.s_price = b.s_price OR (a.s_price IS NULL AND b.s_price IS NULL))
 )
 SELECT ROW_NUMBER() OVER(ORDER BY a.seatid,a.styleid,colorid) AS system_xuhao,a.styleid AS 款式编号,s_name AS 款式名称,helpid AS 助记码,
        a.供应商款式编号,a.供应商款式吊牌价,a.供应商供货折扣,a.供应商包装卡片,
