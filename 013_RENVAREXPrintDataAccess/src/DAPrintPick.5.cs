@@ -217,9 +217,8 @@ FROM #Temp PIVOT(MAX(SizeId) FOR KeyId IN (Size1,Size2,Size3,Size4,Size5,Size6,S
             #region 01一明细
             // Detail rows are pivoted into fourteen size columns, and Size15 is the style/colour
             // total minus Size1 to Size14. For example, a total of 40 with 12, 10 and 8 in the
-            // first three sizes gives Size15 = 40 - 30 = 10. A style whose size group has more
-            // than fifteen sizes never reaches this sum, because the inner join to #Temp drops
-            // those rows before the total is taken.
+            // first three sizes gives Size15 = 40 - 30 = 10. In a size group of more than fifteen
+            // sizes, #Temp numbers the later ones Size15, so they land there too.
             string subSql = @"
 IF OBJECT_ID('tempdb..#Temp')<>0 DROP TABLE #Temp;
 IF OBJECT_ID('tempdb..#Temp1')<>0 DROP TABLE #Temp1;
@@ -245,7 +244,7 @@ INNER JOIN dbo.b_size AS d ON c.size_id = d.id
 GROUP BY b.rptsizegrp_id,d.id, d.showorder
 ORDER BY b.rptsizegrp_id,d.showorder
 
-DELETE A FROM #Temp AS A WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 15 
+UPDATE #Temp SET KeyId = 'Size15' WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 15 
 
 IF OBJECT_ID('tempdb..#temp_seat') <> 0 DROP TABLE #temp_seat;
 SELECT d1.style_id,d1.color_id,s1.seatid,s2.seatid AS defseatid
@@ -284,10 +283,12 @@ WITH sub AS
 	FROM #Temp1 AS a 
 	INNER JOIN
 	(
-		SELECT styleid,colorid,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums, SUM(a.nums) AS total,sum(nums * s_price) spsums
+		SELECT styleid,colorid,a.discount,a.s_price,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums, SUM(a.nums) AS total,sum(nums * s_price) spsums
 		FROM #Temp1 a
-		GROUP BY a.styleid,a.colorid
+		GROUP BY a.styleid,a.colorid,a.discount,a.s_price
 	) AS b ON a.styleid = b.styleid AND a.colorid = b.colorid
+		AND (a.discount = b.discount OR (a.discount IS NULL AND b.discount IS NULL))
+		AND (a.s_price = b.s_price OR (a.s_price IS NULL AND b.s_price IS NULL))
 )
 SELECT ROW_NUMBER() OVER(ORDER BY styleid,colorid) AS xuhao,a.styleid AS 款式编号,s_name AS 款式名称,helpid AS 助记码,style_label as 款式说明,st_bd as 款式波段,a.st_type AS 种类,a.st_xl AS 小类,supplierid AS 款式供应商编号,supplier_s_name AS 款式供应商简称,supplier_f_name AS 款式供应商全称,a.colorid AS 颜色编号,a.colorname AS 颜色名称,'[' + a.colorid + '] ' + a.colorname AS 颜色,a.seatid,a.defseatid AS 默认仓位,j_cost AS 成本,j_price AS 原价,x_price AS 现价,s_price 结算价,a.discount 折扣,a.jcsums AS 成本金额,a.jpsums AS 原价金额,a.xpsums AS 现价金额,a.spsums 结算金额,Size1,Size2,Size3,Size4,Size5,Size6,Size7,Size8,Size9,Size10,Size11,Size12,Size13,Size14,total-(ISNULL(Size1,0)+ISNULL(Size2,0)+ISNULL(Size3,0)+ISNULL(Size4,0)+ISNULL(Size5,0)+ISNULL(Size6,0)+ISNULL(Size7,0)+ISNULL(Size8,0)+ISNULL(Size9,0)+ISNULL(Size10,0)+ISNULL(Size11,0)+ISNULL(Size12,0)+ISNULL(Size13,0)+ISNULL(Size14,0)) AS Size15,total AS 小计
 into {0}
