@@ -614,11 +614,11 @@ ORDER BY SType";
             db.Execute(string.Format(printSql, size_table), new { id });
 
             // The detail rebuilds #Temp keyed by b_size.id rather than the size code, so it can
-            // join each line's size directly. Sizes numbered past 7 are removed by the INNER JOIN
-            // to #Temp, so those lines are dropped from the detail and from 小计. Lines with a zero
-            // quantity are skipped. Amounts and total are computed per style and colour before the
-            // pivot. Size7 is the total minus Size1–6, e.g. a total of 10 with 1+1+2+2+1+1 pivoted
-            // gives Size7 = 2.
+            // join each line's size directly. Sizes numbered past 7 are numbered Size7, so those
+            // lines count in Size7 and in 小计. Lines with a zero quantity are skipped. Amounts and
+            // total are computed per style, colour, discount and settlement price before the pivot.
+            // Size7 is the total minus Size1–6, e.g. a total of 10 with 1+1+2+2+1+1 pivoted gives
+            // Size7 = 2.
             printSql = @"
 IF OBJECT_ID('tempdb..#Temp')<>0 DROP TABLE #Temp;
 IF OBJECT_ID('tempdb..#Temp1')<>0 DROP TABLE #Temp1;
@@ -640,7 +640,7 @@ INNER JOIN dbo.b_size AS d ON c.size_id = d.id
 GROUP BY b.rptsizegrp_id,d.id, d.showorder
 ORDER BY b.rptsizegrp_id,d.showorder
 
-DELETE A FROM #Temp AS A WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 7 
+UPDATE #Temp SET KeyId = 'Size7' WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 7 
 
 IF OBJECT_ID('tempdb..#temp_seat')<>0 DROP TABLE #temp_seat
 select d1.style_id,d1.color_id,d2.seatid 
@@ -675,10 +675,12 @@ WITH sub AS
 	FROM #Temp1 AS a 
 	INNER JOIN
 	(
-		SELECT styleid,colorid,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
+		SELECT styleid,colorid,a.discount,a.s_price,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
 		FROM #Temp1 a
-		GROUP BY a.styleid,a.colorid
+		GROUP BY a.styleid,a.colorid,a.discount,a.s_price
 	) AS b ON a.styleid = b.styleid AND a.colorid = b.colorid
+		AND (a.discount = b.discount OR (a.discount IS NULL AND b.discount IS NULL))
+		AND (a.s_price = b.s_price OR (a.s_price IS NULL AND b.s_price IS NULL))
 )
 SELECT  row_number() over(ORDER BY a.seatid,styleid,colorid) as system_xuhao,a.styleid AS 款式编号,s_name AS 款式名称,helpid AS 助记码,style_label AS 款式说明,a.colorid AS 颜色编号,a.colorname AS 颜色名称,'[' + a.colorid + '] ' + a.colorname AS 颜色,j_cost AS 成本,j_price AS 原价,x_price AS 现价,discount AS 折扣,s_price AS 结算价,a.jcsums AS 成本金额,a.jpsums AS 原价金额,a.xpsums AS 现价金额,a.spsums AS 结算金额,Size1,Size2,Size3,Size4,Size5,Size6,total-(ISNULL(Size1,0)+ISNULL(Size2,0)+ISNULL(Size3,0)+ISNULL(Size4,0)+ISNULL(Size5,0)+ISNULL(Size6,0)) AS Size7,total AS 小计,a.seatid AS 仓位
 into {0}
@@ -767,7 +769,7 @@ FROM #Temp PIVOT(MAX(SizeId) FOR KeyId IN (Size1,Size2,Size3,Size4,Size5,Size6,S
             // the same ten.
             db.Execute(string.Format(printSql, size_table), new { id });
             // The same detail build with a limit of ten. It adds the 种类 and 小类 style fields.
-            // Size10 is the total minus Size1–9, and sizes past the tenth are dropped by the join.
+            // Size10 is the total minus Size1–9, and sizes past the tenth are numbered Size10.
             printSql = @"
 IF OBJECT_ID('tempdb..#Temp')<>0 DROP TABLE #Temp;
 IF OBJECT_ID('tempdb..#Temp1')<>0 DROP TABLE #Temp1;
@@ -792,7 +794,7 @@ INNER JOIN dbo.b_size AS d ON c.size_id = d.id
 GROUP BY b.rptsizegrp_id,d.id, d.showorder
 ORDER BY b.rptsizegrp_id,d.showorder
 
-DELETE A FROM #Temp AS A WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 10 
+UPDATE #Temp SET KeyId = 'Size10' WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 10 
 
 IF OBJECT_ID('tempdb..#temp_seat')<>0 DROP TABLE #temp_seat
 select d1.style_id,d1.color_id,d2.seatid 
@@ -827,10 +829,12 @@ WITH sub AS
 	FROM #Temp1 AS a 
 	INNER JOIN
 	(
-		SELECT styleid,colorid,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
+		SELECT styleid,colorid,a.discount,a.s_price,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
 		FROM #Temp1 a
-		GROUP BY a.styleid,a.colorid
+		GROUP BY a.styleid,a.colorid,a.discount,a.s_price
 	) AS b ON a.styleid = b.styleid AND a.colorid = b.colorid
+		AND (a.discount = b.discount OR (a.discount IS NULL AND b.discount IS NULL))
+		AND (a.s_price = b.s_price OR (a.s_price IS NULL AND b.s_price IS NULL))
 )
 SELECT row_number() over(ORDER BY a.seatid,styleid,colorid) as system_xuhao,a.styleid AS 款式编号,s_name AS 款式名称,helpid AS 助记码,style_label AS 款式说明,a.st_type AS 种类,a.st_xl AS 小类,a.colorid AS 颜色编号,a.colorname AS 颜色名称,'[' + a.colorid + '] ' + a.colorname AS 颜色,j_cost AS 成本,j_price AS 原价,x_price AS 现价,discount AS 折扣,s_price AS 结算价,a.jcsums AS 成本金额,a.jpsums AS 原价金额,a.xpsums AS 现价金额,a.spsums AS 结算金额,Size1,Size2,Size3,Size4,Size5,Size6,Size7,Size8,Size9,total-(ISNULL(Size1,0)+ISNULL(Size2,0)+ISNULL(Size3,0)+ISNULL(Size4,0)+ISNULL(Size5,0)+ISNULL(Size6,0)+ISNULL(Size7,0)+ISNULL(Size8,0)+ISNULL(Size9,0)) AS Size10,total AS 小计,a.seatid AS 仓位
 into {0}
@@ -911,7 +915,7 @@ INTO {0}
 FROM #Temp PIVOT(MAX(SizeId) FOR KeyId IN (Size1,Size2,Size3,Size4,Size5,Size6,Size7,Size8,Size9,Size10,Size11,Size12,Size13,Size14,Size15)) AS A ORDER BY SType";
             db.Execute(string.Format(printSql, size_table), new { id });
             // The same detail build with a limit of fifteen. Size15 is the total minus Size1–14,
-            // and sizes past the fifteenth are dropped by the join.
+            // and sizes past the fifteenth are numbered Size15.
             printSql = @"
 IF OBJECT_ID('tempdb..#Temp')<>0 DROP TABLE #Temp;
 IF OBJECT_ID('tempdb..#Temp1')<>0 DROP TABLE #Temp1;
@@ -936,7 +940,7 @@ INNER JOIN dbo.b_size AS d ON c.size_id = d.id
 GROUP BY b.rptsizegrp_id,d.id, d.showorder
 ORDER BY b.rptsizegrp_id,d.showorder
 
-DELETE A FROM #Temp AS A WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 15 
+UPDATE #Temp SET KeyId = 'Size15' WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 15 
 
 IF OBJECT_ID('tempdb..#temp_seat')<>0 DROP TABLE #temp_seat
 select d1.style_id,d1.color_id,d2.seatid 
@@ -971,10 +975,12 @@ WITH sub AS
 	FROM #Temp1 AS a 
 	INNER JOIN
 	(
-		SELECT styleid,colorid,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
+		SELECT styleid,colorid,a.discount,a.s_price,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
 		FROM #Temp1 a
-		GROUP BY a.styleid,a.colorid
+		GROUP BY a.styleid,a.colorid,a.discount,a.s_price
 	) AS b ON a.styleid = b.styleid AND a.colorid = b.colorid
+		AND (a.discount = b.discount OR (a.discount IS NULL AND b.discount IS NULL))
+		AND (a.s_price = b.s_price OR (a.s_price IS NULL AND b.s_price IS NULL))
 )
 SELECT row_number() over(ORDER BY a.seatid,styleid,colorid) as system_xuhao,a.styleid AS 款式编号,s_name AS 款式名称,helpid AS 助记码,style_label AS 款式说明,a.st_type AS 种类,a.st_xl AS 小类,a.colorid AS 颜色编号,a.colorname AS 颜色名称,'[' + a.colorid + '] ' + a.colorname AS 颜色,j_cost AS 成本,j_price AS 原价,x_price AS 现价,discount AS 折扣,s_price AS 结算价,a.jcsums AS 成本金额,a.jpsums AS 原价金额,a.xpsums AS 现价金额,a.spsums AS 结算金额,Size1,Size2,Size3,Size4,Size5,Size6,Size7,Size8,Size9,Size10,Size11,Size12,Size13,Size14,total-(ISNULL(Size1,0)+ISNULL(Size2,0)+ISNULL(Size3,0)+ISNULL(Size4,0)+ISNULL(Size5,0)+ISNULL(Size6,0)+ISNULL(Size7,0)+ISNULL(Size8,0)+ISNULL(Size9,0)+ISNULL(Size10,0)+ISNULL(Size11,0)+ISNULL(Size12,0)+ISNULL(Size13,0)+ISNULL(Size14,0)) AS Size15,total AS 小计,a.seatid AS 仓位
 into {0}
