@@ -144,8 +144,8 @@ FROM #Temp PIVOT(MAX(SizeId) FOR KeyId IN (Size1,Size2,Size3,Size4,Size5,Size6,S
 
             #region # 取得装箱单明细表 #            
             // The numbering matches the size-name grid, but it keys on b_size.id so #Temp1 can
-            // join on f.id. Because that join is an INNER JOIN, lines in a size numbered above 15
-            // drop out of both the total and the grid. Size15 is the style/colour total minus
+            // join on f.id. Sizes numbered above 15 are numbered Size15 instead, so those lines
+            // count in the total and in Size15. Size15 is the style/colour total minus
             // Size1 to Size14, with ISNULL because the pivot leaves missing sizes null. For
             // example, a total of 20 with 17 in the first fourteen sizes gives Size15 = 3. Rows
             // are numbered by style then colour, and system_xuhao gets a clustered index for print
@@ -174,7 +174,7 @@ INNER JOIN dbo.b_size AS d ON c.size_id = d.id
 GROUP BY b.rptsizegrp_id,d.id, d.showorder
 ORDER BY b.rptsizegrp_id,d.showorder
 
-DELETE A FROM #Temp AS A WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 15 
+UPDATE #Temp SET KeyId = 'Size15' WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 15 
 
 SELECT d.styleid,d.s_name,d.helpid,d.st_weight,e.colorid,e.colorname,d.j_cost,
        d.j_price,d.x_price,sell.s_price,d.st_type,d.st_xl,b.nums,g.KeyId
