@@ -194,7 +194,7 @@ INNER JOIN dbo.b_size AS d ON c.size_id = d.id
 GROUP BY b.rptsizegrp_id,d.id, d.showorder
 ORDER BY b.rptsizegrp_id,d.showorder
 
-DELETE A FROM #Temp AS A WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 15 
+UPDATE #Temp SET KeyId = 'Size15' WHERE CAST(REPLACE(KeyId, 'Size', '') AS INT) > 15 
 
 SELECT d.styleid,d.s_name,d.helpid,d.st_weight,e.colorid,e.colorname,d.j_cost,d.j_price,d.x_price,d.st_type,d.st_xl,b.nums,g.KeyId
 INTO #Temp1
