@@ -152,7 +152,7 @@ ORDER BY A.仓位,A.款式编号";
             if (!byviewcost)
             {
                 db.Update(main_table, new { chk_user = 0 }, null);
-                db.Update(sub_table, new { 成本价 = 0, 原价 = 0 }, null);
+                db.Update(sub_table, new { 成本价 = 0, 原价 = 0, 成本金额 = 0 }, null);
             }
             // When the user may not see prices, current price, settlement price and discount are
             // zeroed in the same way.
