@@ -131,6 +131,40 @@ namespace RENVAREX.Tests
             else Assert.Equal(bound.Substring(bound.IndexOf('=') + 1), (string)fill["Parameters"][bound.Split('=')[0]]);
         }
 
+        [Fact]
+        public void MerchantStatementKeepsACustomerWithoutAccountRowsAndListsConfirmedDepositsOnly()
+        {
+            Reply reply = Ok(null, "business.print.merchant.statement.get", "id={\"filter_merchant\":\"M1\",\"filter_begdate\":\"2026-01-01\",\"filter_enddate\":\"2026-01-31\"}");
+            string head = (string)Filling(reply, (string)reply.DataJson["main_table"])["Sql"];
+            Assert.Contains("where b.id=@filter_merchant_id", head);
+            Assert.DoesNotContain("where a.formtype", head);
+            Assert.Contains("b.merchant_id=@filter_merchant_id and b.sure>0", (string)Filling(reply, (string)reply.DataJson["sub_table"])["Sql"]);
+        }
+
+        [Fact]
+        public void LogisticsSheetMatchesEachIdOfTheList()
+        {
+            Reply reply = Ok(null, "business.print.logisticsset.get", "id=" + Ids);
+            Assert.Contains("''',''' + @id + ''','''", (string)Filling(reply, (string)reply.DataJson["main_table"])["Sql"]);
+        }
+
+        /// <summary>A size past the group's last column lands in that column, and a style and colour
+        /// split by discount or settlement price carries its own amounts on each row.</summary>
+        [Theory]
+        [InlineData("business.print.plansked.seven.risesget", "7")]
+        [InlineData("business.print.indepotplan.seven.risesget", "7")]
+        [InlineData("business.print.outindentchk.ten.risesget", "10")]
+        [InlineData("business.print.msell.seven.risesget", "7")]
+        public void SizeGroupPrintKeepsEveryLineAndTotalsEachPriceRow(string api, string last)
+        {
+            Reply reply = Ok(null, api, "id=B1");
+            string fill = (string)Filling(reply, (string)reply.DataJson["sub_table"])["Sql"];
+            Assert.Contains("UPDATE #Temp SET KeyId = 'Size" + last + "'", fill);
+            Assert.DoesNotContain("DELETE A FROM #Temp", fill);
+            Assert.Contains("a.colorid,a.discount,a.s_price", fill);
+            Assert.Contains("SUM(a.nums*a.x_price) AS xpsums", fill);
+        }
+
         // ---- the template register and lookup ----
 
         [Fact]
@@ -276,6 +310,7 @@ namespace RENVAREX.Tests
             string unshipped = Ok(null, "business.print.pick.tenfive.get", "id=B1").Sql(2);
             Assert.DoesNotContain("u_logistics", unshipped);
             Assert.Contains("c.st_lx_name AS 收件人", unshipped);
+            Assert.Contains("CASE WHEN ISNULL(c.f_name,'')!='' THEN c.f_name ELSE c.s_name END AS 收件公司", unshipped);
         }
 
         [Fact]
@@ -312,6 +347,22 @@ namespace RENVAREX.Tests
                 foreach (string column in blank.Groups[2].Value.Split(',').Select(a => a.Split('=')[0]))
                     Assert.True(Regex.IsMatch(fill, @"(\bAS\s+|[.,]\s*)\[?" + column + @"\]?\s*(,|$)", RegexOptions.Multiline | RegexOptions.IgnoreCase), api + ": " + column + " is not a column of " + blank.Groups[1].Value);
             }
+        }
+
+        /// <summary>Without the rights, an amount that shows a hidden cost or price is blanked too,
+        /// in a column its table holds.</summary>
+        [Theory]
+        [InlineData("business.print.outindent.seven.get", "B1", "现价金额")]
+        [InlineData("business.print.plan.seven.get", "B1", "成本金额")]
+        [InlineData("business.print.plan.ten.get", "B1", "成本金额")]
+        [InlineData("business.print.selljhcy.get", "{\"id\":\"B1\"}", "大写总额")]
+        [InlineData("business.print.moveget.tenfive.get", "B1", "sub_xpsums")]
+        public void PrintBlanksEachAmountThatShowsAHiddenCostOrPrice(string api, string id, string column)
+        {
+            Reply reply = Ok(null, api, "id=" + id, "user.byViewcost=false", "user.byViewpirce=false");
+            Match blank = reply.Statements.Select(s => Regex.Match((string)s["Sql"], @"^UPDATE (\w+) SET (.*,)?" + column + "=@")).FirstOrDefault(m => m.Success);
+            Assert.True(blank != null, column + " is not blanked");
+            Assert.Matches(new Regex(@"\bAS\s+" + column + @"\b", RegexOptions.IgnoreCase), (string)Filling(reply, blank.Groups[1].Value)["Sql"]);
         }
 
         [Fact]
