@@ -145,7 +145,7 @@ FROM #Temp PIVOT(MAX(SizeId) FOR KeyId IN (Size1,Size2,Size3,Size4,Size5,Size6,S
             #region # 取得装箱单明细表 #            
             // The numbering matches the size-name grid, but it keys on b_size.id so #Temp1 can
             // join on f.id. Sizes numbered above 15 are numbered Size15 instead, so those lines
-            // count in the total and in Size15. Size15 is the style/colour total minus
+            // count in the total and in Size15. Size15 is the style/colour/settlement-price total minus
             // Size1 to Size14, with ISNULL because the pivot leaves missing sizes null. For
             // example, a total of 20 with 17 in the first fourteen sizes gives Size15 = 3. Rows
             // are numbered by style then colour, and system_xuhao gets a clustered index for print
@@ -195,10 +195,10 @@ WITH sub AS
 	FROM #Temp1 AS a 
 	INNER JOIN
 	(
-		SELECT styleid,colorid,SUM(a.nums) AS total
+		SELECT styleid,colorid,s_price,SUM(a.nums) AS total
 		FROM #Temp1 a
-		GROUP BY a.styleid,a.colorid
-	) AS b ON a.styleid = b.styleid AND a.colorid = b.colorid
+		GROUP BY a.styleid,a.colorid,a.s_price
+	) AS b ON a.styleid = b.styleid AND a.colorid = b.colorid AND (a.s_price = b.s_price OR (a.s_price IS NULL AND b.s_price IS NULL))
 )
 SELECT row_number() over(ORDER BY styleid,colorid) as system_xuhao,a.styleid AS 款式编号,s_name AS 款式名称,helpid AS 助记码,
        st_weight AS 克重,a.st_type AS 种类,a.st_xl AS 小类,a.colorid AS 颜色编号,a.colorname AS 颜色名称,
