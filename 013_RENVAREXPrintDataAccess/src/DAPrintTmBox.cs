@@ -407,12 +407,11 @@ namespace RENVAREX.Print.DataAccess
                 create clustered index idx_xuhao on {0}(system_xuhao)";
             // This works as in the seven-size version, but with ten columns:
             db.Execute(string.Format(sql, sub_table), new { id = id });
-            // Prices are blanked only after all sums are stored, so the amount columns are not
-            // recomputed.
+            // Prices are blanked only after all sums are stored, so 现价金额 is blanked with them.
             if (byviewpirce == false)
             {
                 // The update has no condition, so it changes every row of sub_table.
-                db.Update(sub_table, new { j_price = 0, 现价 = 0 }, null);
+                db.Update(sub_table, new { j_price = 0, 现价 = 0, 现价金额 = 0 }, null);
             }
             #endregion
         }
