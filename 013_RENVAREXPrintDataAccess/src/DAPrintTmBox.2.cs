@@ -179,7 +179,7 @@ create clustered index idx_xuhao on {0}(system_xuhao)";
 
             if (!byviewpirce)
             {
-                db.Update(sub_table, new { j_price = 0, 现价 = 0 });
+                db.Update(sub_table, new { j_price = 0, 现价 = 0, 现价金额 = 0 });
             }
         }
 
@@ -378,7 +378,7 @@ create clustered index idx_xuhao on {0}(system_xuhao)";
 
             if (!byviewpirce)
             {
-                db.Update(sub_table, new { j_price = 0, 现价 = 0 });
+                db.Update(sub_table, new { j_price = 0, 现价 = 0, 现价金额 = 0 });
             }
         }
     }
