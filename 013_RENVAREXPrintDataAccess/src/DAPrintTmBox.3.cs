@@ -458,7 +458,7 @@ create clustered index idx_xuhao on {0}(system_xuhao)";
 
             if (!byviewpirce)
             {
-                db.Update(sub_table, new { 现价 = 0 }, null);
+                db.Update(sub_table, new { 现价 = 0, 现价金额 = 0 }, null);
             }
         }
              
