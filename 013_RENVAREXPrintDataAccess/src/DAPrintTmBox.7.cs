@@ -75,7 +75,7 @@ WHERE a.id=@id";
 '' AS 寄件省份,
 '' AS 寄件电话,
 '' AS 寄件地址,
-CASE WHEN ISNULL(c.f_name,'')!='' THEN c.s_name ELSE c.f_name END AS 收件公司,
+CASE WHEN ISNULL(c.f_name,'')!='' THEN c.f_name ELSE c.s_name END AS 收件公司,
 c.st_lx_name AS 收件人,
 c.st_province AS 收件省份,
 c.st_phone AS 收件电话,
@@ -218,9 +218,9 @@ create clustered index idx_xuhao on {0}(system_xuhao)";
             // found in #TempSize gets KeyID 11. Lines with a null or zero quantity are dropped
             // before grouping.
             db.Execute(string.Format(strsql, sub_table), new { id });
-            // With byviewpirce false, 原价 and 结算价 are set to 0 on every row of sub_table, so
-            // the label prints no price.
-            if (!byviewpirce) db.Update(sub_table, new { 原价 = 0, 结算价 = 0 }, null);
+            // With byviewpirce false, 原价, 结算价 and their amounts are set to 0 on every row of
+            // sub_table, so the label prints no price.
+            if (!byviewpirce) db.Update(sub_table, new { 原价 = 0, 结算价 = 0, 原价金额 = 0, 结算金额 = 0 }, null);
         }
         #endregion
 
@@ -290,7 +290,7 @@ WHERE a.id=@id";
 '' AS 寄件省份,
 '' AS 寄件电话,
 '' AS 寄件地址,
-CASE WHEN ISNULL(c.f_name,'')!='' THEN c.s_name ELSE c.f_name END AS 收件公司,
+CASE WHEN ISNULL(c.f_name,'')!='' THEN c.f_name ELSE c.s_name END AS 收件公司,
 c.st_lx_name AS 收件人,
 c.st_province AS 收件省份,
 c.st_phone AS 收件电话,
@@ -373,8 +373,8 @@ create clustered index idx_xuhao on {0}(system_xuhao)";
             // The detail rows are copied straight from #Temp1. The temp-table drops at the start
             // of the batch keep repeated runs on one connection from failing.
             db.Execute(string.Format(strsql, sub_table), new { id });
-            // With byviewpirce false, 原价 and 结算价 are blanked to 0 on every row.
-            if (!byviewpirce) db.Update(sub_table, new { 原价 = 0, 结算价 = 0 }, null);
+            // With byviewpirce false, 原价, 结算价 and 结算金额 are blanked to 0 on every row.
+            if (!byviewpirce) db.Update(sub_table, new { 原价 = 0, 结算价 = 0, 结算金额 = 0 }, null);
         }
         #endregion
 
@@ -433,7 +433,7 @@ WHERE a.id=@id"
 '' AS 寄件省份,
 '' AS 寄件电话,
 '' AS 寄件地址,
-CASE WHEN ISNULL(c.f_name,'')!='' THEN c.s_name ELSE c.f_name END AS 收件公司,
+CASE WHEN ISNULL(c.f_name,'')!='' THEN c.f_name ELSE c.s_name END AS 收件公司,
 c.st_lx_name AS 收件人,
 c.st_province AS 收件省份,
 c.st_phone AS 收件电话,
@@ -542,8 +542,8 @@ create clustered index idx_xuhao on {0}(system_xuhao)";
             // columns 1 to 14. In this 7-column layout, a line with KeyID 11 always falls into
             // size7.
             db.Execute(string.Format(strsql, sub_table), new { id });
-            // With byviewpirce false, 原价 and 结算价 are set to 0 on every row of sub_table.
-            if (!byviewpirce) db.Update(sub_table, new { 原价 = 0, 结算价 = 0 }, null);
+            // With byviewpirce false, 原价, 结算价 and their amounts are set to 0 on every row of sub_table.
+            if (!byviewpirce) db.Update(sub_table, new { 原价 = 0, 结算价 = 0, 原价金额 = 0, 结算金额 = 0 }, null);
         }
         #endregion
     }
