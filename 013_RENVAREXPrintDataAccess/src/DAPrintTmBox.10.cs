@@ -65,12 +65,12 @@ WHERE a.id=@id";
 '' AS 快递公司,
 '' AS 快递单号,
 '' AS 快递备注,
-CASE WHEN ISNULL(d.f_name,'')!='' THEN d.s_name ELSE d.f_name END AS 寄件公司,
+CASE WHEN ISNULL(d.f_name,'')!='' THEN d.f_name ELSE d.s_name END AS 寄件公司,
 d.st_lx_name AS 寄件人,
 d.st_province AS 寄件省份,
 d.st_phone AS 寄件电话,
 d.st_add AS 寄件地址,
-CASE WHEN ISNULL(c.f_name,'')!='' THEN c.s_name ELSE c.f_name END AS 收件公司,
+CASE WHEN ISNULL(c.f_name,'')!='' THEN c.f_name ELSE c.s_name END AS 收件公司,
 c.st_lx_name AS 收件人,
 c.st_province AS 收件省份,
 c.st_phone AS 收件电话,
@@ -223,8 +223,12 @@ create clustered index idx_xuhao on {0}(system_xuhao)";
             // Runs only when prices are not to be shown.
             if (!byviewpirce)
             {
-                // Sets 原价 and 现价 to 0 in the line table, passing no condition.
-                db.Update(sub_table, new { 原价 = 0, 现价 = 0 }, null);
+                // Sets 原价, 现价 and their amounts to 0 in the line table, passing no condition.
+                db.Update(sub_table, new { 原价 = 0, 现价 = 0, 原价金额 = 0, 现价金额 = 0 }, null);
+            }
+            if (!byviewcost)
+            {
+                db.Update(sub_table, new { 结算价 = 0, 结算金额 = 0 }, null);
             }
         }
 
@@ -279,12 +283,12 @@ WHERE a.id=@id";
 '' AS 快递公司,
 '' AS 快递单号,
 '' AS 快递备注,
-CASE WHEN ISNULL(d.f_name,'')!='' THEN d.s_name ELSE d.f_name END AS 寄件公司,
+CASE WHEN ISNULL(d.f_name,'')!='' THEN d.f_name ELSE d.s_name END AS 寄件公司,
 d.st_lx_name AS 寄件人,
 d.st_province AS 寄件省份,
 d.st_phone AS 寄件电话,
 d.st_add AS 寄件地址,
-CASE WHEN ISNULL(c.f_name,'')!='' THEN c.s_name ELSE c.f_name END AS 收件公司,
+CASE WHEN ISNULL(c.f_name,'')!='' THEN c.f_name ELSE c.s_name END AS 收件公司,
 c.st_lx_name AS 收件人,
 c.st_province AS 收件省份,
 c.st_phone AS 收件电话,
@@ -399,7 +403,7 @@ create clustered index idx_xuhao on {0}(system_xuhao)";
             // Runs only when prices are not to be shown.
             if (!byviewpirce)
             {
-                db.Update(sub_table, new { 原价 = 0, 现价 = 0 }, null);
+                db.Update(sub_table, new { 原价 = 0, 现价 = 0, 原价金额 = 0, 现价金额 = 0 }, null);
             }
         }
     }
