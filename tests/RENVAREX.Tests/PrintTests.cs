@@ -165,6 +165,54 @@ namespace RENVAREX.Tests
             Assert.Contains("SUM(a.nums*a.x_price) AS xpsums", fill);
         }
 
+        [Fact]
+        public void StyleGroupPrintSumsEachRowOfAStyleAndColourOnItsOwn()
+        {
+            foreach (string api in new[] { "business.print.quota.seven.risesget", "business.print.outindentsq.seven.risesget" })
+            {
+                Reply reply = Ok(null, api, "id=B1");
+                Assert.Contains("GROUP BY a.styleid,a.colorid,a.discount,a.s_price", (string)Filling(reply, (string)reply.DataJson["sub_table"])["Sql"]);
+            }
+        }
+
+        [Fact]
+        public void SupplierStatementTakesEachVoucherLineItsOwnAmounts()
+        {
+            Reply reply = Ok(null, "business.print.supplier.statement.get", "id={\"filter_supplier\":\"P1\",\"filter_begdate\":\"2026-01-01\",\"filter_enddate\":\"2026-01-31\"}");
+            Assert.Contains("b.st_zy,0 AS znums,b.yfsums,b.yssums,", (string)Filling(reply, (string)reply.DataJson["sub_table"])["Sql"]);
+        }
+
+        [Fact]
+        public void BoxPrintNamesEachDepotByItsFullNameElseItsShortName()
+        {
+            Reply reply = Ok(null, "business.print.tftmbox.ten.get", "id=B1");
+            string header = (string)Filling(reply, (string)reply.DataJson["main_table"])["Sql"];
+            Assert.Contains("CASE WHEN ISNULL(d.f_name,'')!='' THEN d.f_name ELSE d.s_name END AS 寄件公司", header);
+            Assert.Contains("CASE WHEN ISNULL(c.f_name,'')!='' THEN c.f_name ELSE c.s_name END AS 收件公司", header);
+        }
+
+        [Fact]
+        public void BoxPrintBlanksThePricesAndTheirAmountsTheUserMayNotSee()
+        {
+            Reply box = Ok(null, "business.print.kftmbox.ten.get", "id=B1", "user.byViewpirce=false");
+            Assert.Contains("UPDATE " + (string)box.DataJson["sub_table"] + " SET 原价=@原价,现价=@现价,原价金额=@原价金额,现价金额=@现价金额 WHERE 1=1", box.AllSql);
+            Reply bySalePrice = Ok(null, "business.print.xjselltmbox.ten2.get", "id=B1", "user.byViewpirce=false");
+            Assert.Contains("UPDATE " + (string)bySalePrice.DataJson["sub_table"] + " SET x_price=@x_price,xpsums=@xpsums WHERE 1=1", bySalePrice.AllSql);
+            Reply move = Ok(null, "business.print.dftmbox.seven.get", "id=B1", "user.byViewcost=false");
+            Assert.Contains("UPDATE " + (string)move.DataJson["sub_table"] + " SET 结算价=@结算价,结算金额=@结算金额 WHERE 1=1", move.AllSql);
+        }
+
+        [Fact]
+        public void MergedBoxPrintsMatchEachIdOfTheQuotedList()
+        {
+            Reply diff = Ok(null, "business.print.selltmboxdiffdata.get", "id=" + Ids);
+            string fill = (string)Filling(diff, (string)diff.DataJson["main_table"])["Sql"];
+            Assert.Contains("''',''' + CONVERT(NVARCHAR(MAX), main.id) + ''',''', ''',''' + @id + ''','''", fill);
+            Assert.Contains("mainsub.nums - ISNULL(SUM ( tmboxsub.nums ), 0) cynums", fill);
+            Reply label = Ok(null, "business.print.pick.label.get", "id=" + Ids);
+            Assert.Contains("''',''' + @id + ''','''", (string)Filling(label, (string)label.DataJson["main_table"])["Sql"]);
+        }
+
         // ---- the template register and lookup ----
 
         [Fact]
