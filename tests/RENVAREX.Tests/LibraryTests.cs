@@ -98,6 +98,8 @@ namespace RENVAREX.Tests
             DbArray rows = new DAPanOutPotReport().GetReportData(new DbReport(), p);
             Assert.Equal("S1", rows.Single().GetString("id"));
             Assert.Contains("u_make", AllSql);
+            Assert.DoesNotContain("SUM(a.znums)", AllSql);
+            Assert.DoesNotMatch(@"GROUP BY[\s\S]*b\.nums", AllSql);
         }
 
         [Fact]
@@ -145,6 +147,8 @@ namespace RENVAREX.Tests
             CloudContext p = Request(null, "data={\"begdate\":\"2026-12-01\",\"enddate\":\"2026-12-13 10:00\",\"mb_edate\":\"2026-12-31\",\"up_month_end\":\"2026-11-30\"}");
             new DAAtaRetailDateNewReport().GetReport(new DbReport(), p, null);
             Assert.Contains(Sent.SelectMany(s => s.Parameters.Values), v => Equals(v, "2026-12-13 23:59:59"));
+            Assert.Contains("a.upmonth_count=b.upmonth_count", AllSql);
+            Assert.Contains("where new_old_dpttype = 2", AllSql);
         }
 
         [Fact]
@@ -154,6 +158,14 @@ namespace RENVAREX.Tests
             new DABranchSystemReport().GetData(new DbBase(), p);
             Assert.Contains("#getdpt", AllSql);
             Assert.Contains("#setdpt", AllSql);
+        }
+
+        [Fact]
+        public void BranchSystemReportTakesClosingStockUpToTheEndDate()
+        {
+            CloudContext p = Request(null, "filer_date=2026-12-01", "filer_date_end=2026-12-13");
+            new DABranchSystemReport().GetData(new DbBase(), p);
+            Assert.Contains("a.cr_date<='2026-12-13'", AllSql);
         }
 
         [Fact]
@@ -182,6 +194,8 @@ namespace RENVAREX.Tests
             DataSet set = new DADelveryAnalysis().GetTable(new DbBase(), p);
             Assert.NotEmpty(set.Tables);
             Assert.Contains("#main", AllSql);
+            Assert.DoesNotContain("##", AllSql);
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(AllSql, "join #dpt g on g.id = a.depot_id", System.Text.RegularExpressions.RegexOptions.IgnoreCase).Count);
         }
 
         [Fact]
@@ -219,6 +233,7 @@ namespace RENVAREX.Tests
             CloudContext p = Request(null, "filer_date=2026-12-01", "filer_date_end=2026-12-13");
             new DAGoodsPurchaseRepot().GetTable(new DbBase(), p);
             Assert.Equal("2026-12-13", Sent[0].Parameters["filer_date_end"]);
+            Assert.DoesNotMatch(@"##(fh|th)_size\b", Sent[0].Sql);
         }
 
         [Fact]
@@ -291,6 +306,15 @@ namespace RENVAREX.Tests
         }
 
         [Fact]
+        public void SingleTrackByDateStartsFromTheOpeningRowAndNamesTheReturnReceiver()
+        {
+            CloudContext p = Request(null, "styleid=ST1", "filter_date_order=按时间");
+            new DASingleTrackRepot().GetTable(new DbBase(), p);
+            Assert.Contains("ROW_NUMBER()OVER (ORDER BY sure_date,formtype)", Sent[0].Sql);
+            Assert.Contains("u_outindentset b LEFT JOIN dbo.b_depot c ON c.id =b.setdepot_id LEFT JOIN dbo.b_depot d ON d.id = b.depot_id ", Sent[0].Sql);
+        }
+
+        [Fact]
         public void StoreArchivesSortsByTheGridField()
         {
             CloudContext p = Request(null, "sort=fileName", "order=desc");
@@ -303,12 +327,31 @@ namespace RENVAREX.Tests
         }
 
         [Fact]
+        public void StoreArchivesByNameKeepsTheNameFilterForClosedDepots()
+        {
+            CloudContext p = Request(null, "depot_name=东", "states=0");
+            new DAStoreArchives().GetTable2(new DbBase(), p);
+            Assert.Matches(@"LIKE '%东%'\s+AND \(b\.states =1\s+OR b\.states<0\s*\)", Sent[0].Sql);
+        }
+
+        [Fact]
         public void StoreSalesPlanUpdatesTheBill()
         {
             Request(null);
             new DAStoreSalesPlan().UpdateBill(new DbBase(), new { comment = "月计划" }, "B1");
             Assert.StartsWith("UPDATE u_salesplan", Sent[0].Sql);
             Assert.Equal("B1", Sent[0].Parameters["where_id"]);
+        }
+
+        [Fact]
+        public void StoreSalesPlanTotalsThePlanLinesOfTheYear()
+        {
+            Request(null);
+            DataTable t = new DataTable();
+            foreach (string c in new[] { "sale_month", "m_sums", "depot_id", "sale_year" }) t.Columns.Add(c);
+            t.Rows.Add("3", "100", "D1", "2026");
+            new DAStoreSalesPlan().Editsalesplansub(new DbBase(), t);
+            Assert.DoesNotContain("a.id=b.id", Sent[0].Sql);
         }
 
         [Fact]
@@ -335,6 +378,14 @@ namespace RENVAREX.Tests
             Request(new { tmp1 = new[] { new { sizeid = "S" }, new { sizeid = "M" } } });
             DbArray sizes = new DASalesSubRepot().QueryData_Size(new DbReport(), "tmp1");
             Assert.Equal(new[] { "S", "M" }, sizes.Select(r => r.GetString("sizeid")));
+        }
+
+        [Fact]
+        public void SalesSubRisesMainWithoutAStockChoiceAddsNoStockFilter()
+        {
+            CloudContext p = Request(null, "filter_zt_visible=False", "filter_noretail_visible=False");
+            new DASalesSubRepot().QueryData_Rises_Main(new DbReport(), p);
+            Assert.DoesNotContain("#temp1 t3", AllSql);
         }
     }
 }
