@@ -36,7 +36,7 @@ namespace RENVAREX.Report.BusinessLogic
                 new CustomReportFields(3025, 0, "data_table.j_cost", "成本价", 60, EnumFieldSummany.Count, "", false,false, true,"",""),
                 new CustomReportFields(3030, 0, "data_table.jcsums", "成本金额", 60, EnumFieldSummany.Sum, "", false,false, true,"",""),
                 new CustomReportFields(3036, 0, "data_table.st_jcsums", "款式实际成本金额", 80, EnumFieldSummany.Sum, "", false,false, true,"",""),
-                new CustomReportFields(3037, 0, "data_table.st_h_cost", "款式计划成本价", 120, EnumFieldSummany.Sum, "", false,false, true,"",""),
+                new CustomReportFields(3037, 0, "data_table.st_h_cost", "款式计划成本价", 120, EnumFieldSummany.Count, "", false,false, true,"",""),
                 new CustomReportFields(3038, 0, "data_table.st_hcsums", "款式计划成本金额", 120, EnumFieldSummany.Sum, "", false,false, true,"",""),
 
                 new CustomReportFields(3028, 0, "data_table.s_price", "结算价", 60, EnumFieldSummany.Count, "", false,false, true,"",""),
