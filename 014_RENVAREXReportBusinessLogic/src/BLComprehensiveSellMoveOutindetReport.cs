@@ -62,7 +62,7 @@ namespace RENVAREX.Report.BusinessLogic
                 new CustomReportFields(9413,0,"data_table.get_s_price","收货结算价",66,EnumFieldSummany.SummanyMerge,"",true,true,false,"",""),
                 new CustomReportFields(9414,0,"data_table.getspsums","收货结算金额",88,EnumFieldSummany.SummanySum,"",true,true,false,"",""),
                 new CustomReportFields(9415,0,"data_table.js_discount","计算折扣",60,EnumFieldSummany.SummanyDiscount,"",true,true,false,"",""),
-                new CustomReportFields(9416,0,"data_table.js_get_discount","计算收货折扣",88,EnumFieldSummany.SummanySum,"",true,true,false,"","")});
+                new CustomReportFields(9416,0,"data_table.js_get_discount","计算收货折扣",88,EnumFieldSummany.SummanyDiscount,"",true,true,false,"","")});
             // The ratio is guarded twice: ISNULL turns an all-null sum into 0, and a zero sum of
             // current-price amounts returns 0 instead of dividing by zero. For example, settlement
             // 800 over current price 1000 gives 0.80, rounded to 2 decimals.
