@@ -217,7 +217,7 @@ namespace RENVAREX.Report.BusinessLogic
                 new CustomReportFields(999005,0,"data_table.style_comment","单据款式备注",120,
                     EnumFieldSummany.文本,"data_table.style_comment",true,
                     true,false,"",""),
-                new CustomReportFields(999005,0,"data_table.getdepotst_area","收货店铺地区",100,
+                new CustomReportFields(999021,0,"data_table.getdepotst_area","收货店铺地区",100,
                     EnumFieldSummany.文本,"data_table.getdepotst_area",true,
                     true,false,"",""),
                 new CustomReportFields(999006,0,"data_table.getdepotst_level","收货店铺等级",100,
