@@ -63,9 +63,7 @@ namespace RENVAREX.Report.BusinessLogic
                     });
             }
 
-            // Settlement price and discount columns are added only with price permission. Field id
-            // 3036 is reused here for two_discount, so it matches the cost column st_jcsums when
-            // both permissions are held.
+            // Settlement price and discount columns are added only with price permission.
             if (byViewPrice)
             {
                 customFields.AddRange(
@@ -73,7 +71,7 @@ namespace RENVAREX.Report.BusinessLogic
                       new CustomReportFields(3029,0,"data_table.discount","折扣",60,EnumFieldSummany.orderByDesc)
                     , new CustomReportFields(3028,0,"data_table.s_price","结算价",60,EnumFieldSummany.noSumOrder)
                     , new CustomReportFields(3033,0,"data_table.spsums","结算金额",60,EnumFieldSummany.sum)
-                    , new CustomReportFields(3036,0,"data_table.two_discount","两位折扣",60,EnumFieldSummany.orderByDesc)
+                    , new CustomReportFields(3037,0,"data_table.two_discount","两位折扣",60,EnumFieldSummany.orderByDesc)
                 });
             }
             #endregion
