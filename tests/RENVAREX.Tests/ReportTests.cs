@@ -112,6 +112,33 @@ namespace RENVAREX.Tests
             Assert.Matches(pattern, Flat(r.AllSql));
         }
 
+        static JArray Fields(string api, params string[] args) { Reply r = Host.Run(new[] { api }.Concat(args).ToArray()); Assert.True(r.Exit == 0, r.Error); return JArray.Parse(r.Data); }
+
+        [Fact]
+        public void RegisteredFieldsStayBlankWithoutTheirPower()
+        {
+            JArray advance = Fields("report.custom.advance.retail.item.register", "byviewcost=true");
+            Assert.Equal("null", (string)advance.Single(f => (int)f["FieldId"] == 99999907)["Expression"]);
+            JArray stock = Fields("report.complex.sellretailstock.register", "byviewprice=true");
+            foreach (int id in new[] { 99999026, 99999027 })
+                Assert.Equal("null", (string)stock.Single(f => (int)f["FieldId"] == id)["Expression"]);
+        }
+
+        [Theory]
+        [InlineData("report.depotcertreport.fields.get")]
+        [InlineData("report.suppliercertreport.fields.get")]
+        [InlineData("report.custom.depotclothing.register")]
+        [InlineData("report.customdhbget.data.register")]
+        [InlineData("report.custominventoryfields.get")]
+        [InlineData("report.custommovefh.fields.get")]
+        [InlineData("report.customoutindent.item.register")]
+        [InlineData("report.customreport.item.register")]
+        public void EachFieldHasAnIdOfItsOwn(string api)
+        {
+            JArray fields = Fields(api, "byviewcost=true", "byviewprice=true");
+            Assert.Empty(fields.GroupBy(f => (int)f["FieldId"]).Where(g => g.Count() > 1).Select(g => g.Key));
+        }
+
         [Fact]
         public void ReportDataFollowsTheChosenDateKind()
         {
@@ -189,6 +216,7 @@ namespace RENVAREX.Tests
             Assert.All(added, s => Assert.Contains("a.shk_date BETWEEN @filter_begdate", (string)s["Sql"]));
             Assert.Contains("DELETE FROM", r.AllSql);
             Assert.Contains("main.nums <> 0", r.Data);
+            Assert.Matches(@",main\.fcalcprice sx_price\s", r.Data);
             Reply all = Host.Run("report.business.alldata.register", "1002=true", "--query");
             Assert.DoesNotContain("DELETE FROM", all.AllSql);
             Assert.DoesNotContain("main.nums <> 0", all.Data);
