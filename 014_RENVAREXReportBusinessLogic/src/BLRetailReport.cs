@@ -318,6 +318,11 @@ namespace RENVAREX.Report.BusinessLogic
                 new CustomReportFields(99999949,0,"data_table.g_cost","减值成本",88, EnumFieldSummany.Sum , "data_table.g_cost" ,true,true,false,"",""),
                 new CustomReportFields(99999950,0,"data_table.gcsums","减值成本金额",88, EnumFieldSummany.Sum , "data_table.gcsums" ,false,false,true,"","")
             });
+            if (!p_cost)
+            {
+                fieldlist.SetCalcField(99999949, "null", "无成本价权限，显示为空");
+                fieldlist.SetCalcField(99999950, "null", "无成本价权限，显示为空");
+            }
             #endregion
 
             #region 会员手机号码权限判断
