@@ -122,6 +122,12 @@ namespace RENVAREX.Tests
             JArray stock = Fields("report.complex.sellretailstock.register", "byviewprice=true");
             foreach (int id in new[] { 99999026, 99999027 })
                 Assert.Equal("null", (string)stock.Single(f => (int)f["FieldId"] == id)["Expression"]);
+            JArray indent = Fields("report.customdhbget.data.register", "byviewcost=true");
+            foreach (int id in new[] { 3032, 3042 })
+                Assert.Equal("null", (string)indent.Single(f => (int)f["FieldId"] == id)["Expression"]);
+            JArray retail = Fields("report.customretail.fields.get", "byviewprice=true");
+            foreach (int id in new[] { 99999949, 99999950 })
+                Assert.Equal("null", (string)retail.Single(f => (int)f["FieldId"] == id)["Expression"]);
         }
 
         [Theory]
