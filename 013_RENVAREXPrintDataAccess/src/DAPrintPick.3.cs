@@ -238,10 +238,10 @@ WITH sub AS
 	FROM #Temp1 AS a 
 	INNER JOIN
 	(
-		SELECT a.code,a.depotid,a.depot_name,a.styleid,a.colorid,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
+		SELECT a.code,a.depotid,a.depot_name,a.styleid,a.colorid,a.discount,a.s_price,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums, SUM(a.nums) AS total
 		FROM #Temp1 a
-		GROUP BY a.code,a.depotid,a.depot_name,a.styleid,a.colorid
-	) AS b ON b.code = a.code AND a.styleid = b.styleid AND a.colorid = b.colorid
+		GROUP BY a.code,a.depotid,a.depot_name,a.styleid,a.colorid,a.discount,a.s_price
+	) AS b ON b.code = a.code AND a.styleid = b.styleid AND a.colorid = b.colorid AND (a.discount = b.discount OR (a.discount IS NULL AND b.discount IS NULL)) AND (a.s_price = b.s_price OR (a.s_price IS NULL AND b.s_price IS NULL))
 )
 SELECT ROW_NUMBER() OVER(ORDER BY a.seatid,styleid,colorid,a.depotid,a.depot_name,a.code,total desc) AS xuhao,selltype as 单据类型,a.depotid AS 店铺编号,a.depot_name AS 店铺名称,a.code AS 单号,a.st_type AS 款式种类,a.st_xl AS 小类,a.styleid AS 款式编号,s_name AS 款式名称,style_label as 款式说明,st_bd AS 款式波段,helpid AS 助记码,supplierid AS 款式供应商编号,supplier_s_name AS 款式供应商简称,supplier_f_name AS 款式供应商全称,a.colorid AS 颜色编号,a.colorname AS 颜色名称,'[' + a.colorid + '] ' + a.colorname AS 颜色,a.seatid,a.defseatid AS 默认仓位,j_cost AS 成本,j_price AS 原价,x_price AS 现价,discount AS 折扣,s_price AS 结算价,a.jcsums AS 成本金额,a.jpsums AS 原价金额,a.xpsums AS 现价金额,a.spsums AS 结算金额
 ,Size1,Size2,Size3,Size4,Size5,Size6,Size7,Size8,Size9,Size10,Size11,Size12,Size13,Size14,
@@ -376,10 +376,10 @@ WITH sub AS
 	FROM #Temp1 AS a 
 	INNER JOIN
 	(
-		SELECT a.code,a.depotid,a.depot_name,a.styleid,a.colorid,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums,SUM(a.nums) AS total
+		SELECT a.code,a.depotid,a.depot_name,a.styleid,a.colorid,a.discount,a.s_price,SUM(a.nums*a.j_cost) AS jcsums,SUM(a.nums*a.j_price) AS jpsums,SUM(a.nums*a.x_price) AS xpsums,SUM(a.nums*a.s_price) AS spsums,SUM(a.nums) AS total
 		FROM #Temp1 a
-		GROUP BY a.code,a.depotid,a.depot_name,a.styleid,a.colorid
-	) AS b ON b.code = a.code AND a.styleid = b.styleid AND a.colorid = b.colorid
+		GROUP BY a.code,a.depotid,a.depot_name,a.styleid,a.colorid,a.discount,a.s_price
+	) AS b ON b.code = a.code AND a.styleid = b.styleid AND a.colorid = b.colorid AND (a.discount = b.discount OR (a.discount IS NULL AND b.discount IS NULL)) AND (a.s_price = b.s_price OR (a.s_price IS NULL AND b.s_price IS NULL))
 )
 SELECT ROW_NUMBER() OVER(ORDER BY {2}) AS xuhao,selltype as 单据类型,a.depotid AS 店铺编号,a.depot_name AS 店铺名称,a.code AS 单号,a.st_type AS 款式种类,a.st_xl AS 小类,a.styleid AS 款式编号,s_name AS 款式名称,style_label as 款式说明,st_bd AS 款式波段,helpid AS 助记码,supplierid AS 款式供应商编号,supplier_s_name AS 款式供应商简称,supplier_f_name AS 款式供应商全称,a.colorid AS 颜色编号,a.colorname AS 颜色名称,'[' + a.colorid + '] ' + a.colorname AS 颜色,a.seatid,a.defseatid AS 默认仓位,j_cost AS 成本,j_price AS 原价,x_price AS 现价,discount AS 折扣,s_price AS 结算价,a.jcsums AS 成本金额,a.jpsums AS 原价金额,a.xpsums AS 现价金额,a.spsums AS 结算金额
 ,Size1,Size2,Size3,Size4,Size5,Size6,Size7,Size8,Size9,Size10,Size11,Size12,Size13,Size14,
