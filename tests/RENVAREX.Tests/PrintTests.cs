@@ -171,8 +171,12 @@ namespace RENVAREX.Tests
             foreach (string api in new[] { "business.print.quota.seven.risesget", "business.print.outindentsq.seven.risesget" })
             {
                 Reply reply = Ok(null, api, "id=B1");
-                Assert.Contains("GROUP BY a.styleid,a.colorid,a.discount,a.s_price", (string)Filling(reply, (string)reply.DataJson["sub_table"])["Sql"]);
+                string fill = (string)Filling(reply, (string)reply.DataJson["sub_table"])["Sql"];
+                Assert.Contains("GROUP BY a.styleid,a.colorid,a.discount,a.s_price", fill);
+                Assert.Contains("UPDATE #Temp SET KeyId = 'Size7'", fill);
             }
+            Reply merged = Ok(null, "business.print.merge.pick.twodimen.get", "id=" + Ids);
+            Assert.Contains("GROUP BY a.code,a.depotid,a.depot_name,a.styleid,a.colorid,a.discount,a.s_price", (string)Filling(merged, (string)merged.DataJson["sub_table"])["Sql"]);
         }
 
         [Fact]
