@@ -148,7 +148,7 @@ WHERE kczy.set_depotid = setdpt.id AND kczy.depot_id = dpt.id AND kczy.clothing_
         {
             // The names size1..sizeN follow showorder across every size found in temp1. QueryData
             // builds the same numbering, and its pivot columns depend on this matching.
-            string sql = $@"SELECT a.size_id,b.sizeid,'size'+CONVERT(VARCHAR(100),ROW_NUMBER() OVER(ORDER BY b.showorder)) AS sizegroup 
+            string sql = $@"SELECT a.size_id,b.sizeid,'size'+CONVERT(VARCHAR(100),ROW_NUMBER() OVER(ORDER BY b.showorder,a.size_id)) AS sizegroup 
 FROM {temp1} a
 INNER JOIN dbo.b_size b (NOLOCK) ON a.size_id=b.id
 GROUP BY a.size_id,b.sizeid,b.showorder;";
@@ -461,7 +461,7 @@ WHERE a.nums != 0");
             // and 6 sizes yield size1..size4 and size1..size6, so sizeN means a different size in
             // each group while sharing one column.
             sql.AppendLine($@"
-SELECT a.rptsizegrp_id,d.id AS size_id,'size'+CAST(ROW_NUMBER() OVER(PARTITION BY rptsizegrp_id ORDER BY rptsizegrp_id,d.showorder) AS VARCHAR(100)) AS sizegroup
+SELECT a.rptsizegrp_id,d.id AS size_id,'size'+CAST(ROW_NUMBER() OVER(PARTITION BY rptsizegrp_id ORDER BY rptsizegrp_id,d.showorder,d.sizeid) AS VARCHAR(100)) AS sizegroup
 INTO @@temptable
 FROM (
     SELECT rptsizegrp_id 
@@ -511,7 +511,7 @@ ORDER BY CAST(RIGHT(sizegroup,len(sizegroup)-4) AS INT) DESC";//把尺码的出�
             // The numbering must match QueryData_Rises_SizeGroup, which partitions by group and
             // orders by showorder, so these headers line up with the stockN columns of the pivot.
             sb.AppendLine($@"
-SELECT a.code,a.name,c.sizeid,'size'+CONVERT(VARCHAR(100),ROW_NUMBER() OVER(PARTITION BY a.id ORDER BY a.id,c.showorder)) AS sizegroup
+SELECT a.code,a.name,c.sizeid,'size'+CONVERT(VARCHAR(100),ROW_NUMBER() OVER(PARTITION BY a.id ORDER BY a.id,c.showorder,c.sizeid)) AS sizegroup
 FROM dbo.b_sizegroup a
 INNER JOIN dbo.b_sizegroups b ON a.id=b.code 
 INNER JOIN dbo.b_size c ON b.size_id=c.id
@@ -618,7 +618,7 @@ PIVOT(SUM(nums) FOR sizegroup IN (");
             // names match.
             sql.AppendLine($@"
 if object_id('tempdb..#temp_sizegroup') <> 0 drop table #temp_sizegroup;
-SELECT a.size_id,b.sizeid,'size'+CONVERT(VARCHAR(100),ROW_NUMBER() OVER(ORDER BY b.showorder)) AS sizegroup 
+SELECT a.size_id,b.sizeid,'size'+CONVERT(VARCHAR(100),ROW_NUMBER() OVER(ORDER BY b.showorder,a.size_id)) AS sizegroup 
 INTO  #temp_sizegroup
 FROM {temp1} a
 INNER JOIN dbo.b_size b (NOLOCK) ON a.size_id=b.id
