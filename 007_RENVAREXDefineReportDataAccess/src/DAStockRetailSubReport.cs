@@ -75,7 +75,7 @@ WHERE 1 = 1");
                 }
                 // The stock rows for one depot, style, color and size are kept only if that same
                 // key has non-zero sales in #temp1. The match here is at size level.
-                if (p.Get("filter_noretail_visible").Value == "False")
+                if (p.Get("filter_noretail_visible").Value == "False" && (p.Get("filter_kc").Value == "目前库存" || p.Get("filter_kc").Value == "可配库存"))
                 {
                     sql.AppendLine(@"
 AND EXISTS(SELECT 1 
@@ -85,7 +85,10 @@ AND k.color_id = t2.color_id AND k.size_id = t2.size_id AND ISNULL(k.retail_nums
                 }
                 // One GROUP BY closes whichever stock SELECT was appended above, so it has to
                 // follow the optional EXISTS line.
-                sql.AppendLine("GROUP BY a.depot_id,t2.style_id,t2.color_id,t2.size_id;");
+                if (p.Get("filter_kc").Value == "目前库存" || p.Get("filter_kc").Value == "可配库存")
+                {
+                    sql.AppendLine("GROUP BY a.depot_id,t2.style_id,t2.color_id,t2.size_id;");
+                }
             }
             else
             {
@@ -163,7 +166,7 @@ GROUP BY b.rptsizegrp_id,a.depot_id,a.style_id,a.color_id,a.size_id,b.id,c.showo
             // numbering restarts at 1, so the same label can mean different sizes in different
             // groups.
             sql.AppendLine(@"
-SELECT a.rptsizegrp_id,d.id AS size_id,'size'+CAST(ROW_NUMBER() OVER(PARTITION BY rptsizegrp_id ORDER BY rptsizegrp_id,d.showorder) AS VARCHAR(10)) AS sizegroup
+SELECT a.rptsizegrp_id,d.id AS size_id,'size'+CAST(ROW_NUMBER() OVER(PARTITION BY rptsizegrp_id ORDER BY rptsizegrp_id,d.showorder,d.sizeid) AS VARCHAR(10)) AS sizegroup
 INTO @@temptable
 FROM (
     SELECT rptsizegrp_id 
@@ -221,7 +224,7 @@ GROUP BY a.size_id,b.sizeid,b.showorder;";
             // The PARTITION BY and ORDER BY follow the same rule as QueryData_Rises_SizeGroup, so
             // label N here points to the same size as label N there.
             sb.AppendLine(@"
-SELECT a.code,a.name,c.sizeid,'size'+CONVERT(VARCHAR(10),ROW_NUMBER() OVER(PARTITION BY a.id ORDER BY a.id,c.showorder)) AS sizegroup
+SELECT a.code,a.name,c.sizeid,'size'+CONVERT(VARCHAR(10),ROW_NUMBER() OVER(PARTITION BY a.id ORDER BY a.id,c.showorder,c.sizeid)) AS sizegroup
 FROM dbo.b_sizegroup a
 INNER JOIN dbo.b_sizegroups b ON a.id=b.code 
 INNER JOIN dbo.b_size c ON b.size_id=c.id
@@ -813,7 +816,7 @@ WHERE 1 = 1");
                 }
                 // This filter is at depot and style level. Any non-zero weekly sale of the style
                 // at the depot keeps all of that style's stock rows, whatever the color or size.
-                if (p.Get("filter_noretail_visible").Value == "False")
+                if (p.Get("filter_noretail_visible").Value == "False" && (p.Get("filter_kc").Value == "目前库存" || p.Get("filter_kc").Value == "可配库存"))
                 {
                     sql.AppendLine(@"
 AND EXISTS(SELECT 1 
@@ -822,7 +825,10 @@ WHERE k.depot_id = a.depot_id AND k.style_id = t2.style_id AND ISNULL(k.retail_n
                 }
                 // The HAVING clause repeats the filter_kc choice so that it sums the same column
                 // the SELECT used. Zero-stock rows are dropped.
-                sql.AppendLine(@"GROUP BY a.depot_id,t2.clothing_id,t2.style_id,t2.color_id,t2.size_id");
+                if (p.Get("filter_kc").Value == "目前库存" || p.Get("filter_kc").Value == "可配库存")
+                {
+                    sql.AppendLine(@"GROUP BY a.depot_id,t2.clothing_id,t2.style_id,t2.color_id,t2.size_id");
+                }
                 if (p.Get("filter_kc").Value == "目前库存")
                 {
                     sql.AppendLine(@"HAVING SUM(a.k_num) != 0;");
@@ -1083,14 +1089,17 @@ WHERE 1 = 1");
                 }
                 // Sales-based filter at depot and style level, the same as in Query_WeekData1. It
                 // is looser than the size-level filter in QueryData_Rises_Main.
-                if (p.Get("filter_noretail_visible").Value == "False")
+                if (p.Get("filter_noretail_visible").Value == "False" && (p.Get("filter_kc").Value == "目前库存" || p.Get("filter_kc").Value == "可配库存"))
                 {
                     sql.AppendLine(@"
 AND EXISTS(SELECT 1 
 FROM #temp1 AS k 
 WHERE k.depot_id = a.depot_id AND k.style_id = t2.style_id AND ISNULL(k.retail_nums,0) != 0)");
                 }
-                sql.AppendLine(@"GROUP BY a.depot_id,t2.clothing_id,t2.style_id,t2.color_id,t2.size_id");
+                if (p.Get("filter_kc").Value == "目前库存" || p.Get("filter_kc").Value == "可配库存")
+                {
+                    sql.AppendLine(@"GROUP BY a.depot_id,t2.clothing_id,t2.style_id,t2.color_id,t2.size_id");
+                }
                 if (p.Get("filter_kc").Value == "目前库存")
                 {
                     sql.AppendLine(@"HAVING SUM(a.k_num) != 0;");
