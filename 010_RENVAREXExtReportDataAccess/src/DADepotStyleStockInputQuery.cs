@@ -47,7 +47,8 @@ LEFT JOIN dbo.b_color c1 ON c.color_id = c1.id
 LEFT JOIN dbo.b_size s1 ON c.size_id = s1.id
 LEFT JOIN dbo.b_supplier p1 ON d.supplier_id = p1.id
 WHERE a.depot_id IN(SELECT id FROM #dpt)
-	AND (d.id IN(SELECT id FROM #sty) or c.id in(select id from #cloth))");
+	AND (d.id IN(SELECT id FROM #sty) or c.id in(select id from #cloth))
+	AND EXISTS(" + p.GetStyle(1, "c.style_id") + ")");
 
 		// With filter_by1, rows where stock, in-transit and pending quantities are all zero are
 		// dropped.
