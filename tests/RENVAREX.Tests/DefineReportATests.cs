@@ -389,6 +389,7 @@ namespace RENVAREX.Tests
         {
             Reply r = Q(OneColumn, "report.define.occupystock.get", Nov1, Nov30, "filter_rises_visible=False");
             Assert.Equal("2026-11-01", P(r, 0, "filter_begdate"));
+            Assert.Contains("ORDER BY b.showorder,a.size_id", r.Sql(2));
             Assert.StartsWith("select * from tmp_", r.Data);
             Assert.Equal("xuhao", (string)r.Result["Value"]);
             Reply empty = Q("report.define.occupystock.new.register", "filter_rises_visible=False");

@@ -301,6 +301,7 @@ namespace RENVAREX.Tests
             Assert.Equal("2026-11-01", (string)r.Parameters(1)["filter_begdate"]);
             Assert.Contains("a.sure_date BETWEEN @filter_begdate AND @filter_enddate", r.Sql(1));
             Assert.Equal("SELECT * FROM " + Into(r.Sql(1)) + " AS tb", r.Data);
+            Assert.DoesNotMatch(@"!= 0;\s*(AND EXISTS|GROUP BY)", Host.Run("report.define.stockretailsub.get", "filter_begdate=2026-11-01", "filter_enddate=2026-11-30", "filter_zt_visible=False", "filter_noretail_visible=False", "--query").Sql(1));
         }
 
         [Fact]

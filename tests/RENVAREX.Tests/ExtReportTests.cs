@@ -227,6 +227,7 @@ namespace RENVAREX.Tests
             Assert.StartsWith("select * from tmp_", (string)own.Result["Data"]);
             Assert.Contains("select id into #dpt from b_depot where id = @filter_depot", own.Sql(0));
             Assert.Contains("isnull(a.k_num,0)<>0", own.Sql(0));
+            Assert.Contains("pw.style_id = c.style_id", own.Sql(0));
             Assert.Equal("ST1", (string)own.Parameters(0)["filter_style"]);
             Assert.Equal("D5", (string)own.Parameters(0)["filter_depot"]);
 

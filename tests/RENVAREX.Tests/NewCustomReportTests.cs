@@ -279,6 +279,7 @@ namespace RENVAREX.Tests
             Assert.Contains("SUM(s.k_num) AS k_nums", r.Sql(0));
             Assert.Equal("2026-01-20", (string)r.Parameters(0)["filter_enddate"]);
             Assert.Contains("size1", Fields(r));
+            Assert.Contains("ORDER BY b.showorder,a.size_id", r.Sql(2));
 
             Reply none = Host.Run("report.newcustom.indentanalysis.repot", "filter_pfc=False", "--query");
             Assert.Equal("请选择一种单据类型！", none.Error);
