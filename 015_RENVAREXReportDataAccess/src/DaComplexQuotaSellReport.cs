@@ -166,8 +166,9 @@ ALTER TABLE #temp1 ADD getsure_datetime DATETIME;
 UPDATE a SET a.fh_nums = b.fh_nums,a.fh_xpsums = b.fh_xpsums,a.fh_spsums = b.fh_spsums,a.getsure_date = b.getsure_date,a.getsure_datetime = b.getsure_datetime
 FROM #temp1 AS a
 INNER JOIN (
-	SELECT t1.quota_id,t1.clothing_id,t1.fh_nums,t1.fh_xpsums,t1.fh_spsums,getsure_date,getsure_datetime
+	SELECT t1.quota_id,t1.clothing_id,SUM(t1.fh_nums) AS fh_nums,SUM(t1.fh_xpsums) AS fh_xpsums,SUM(t1.fh_spsums) AS fh_spsums,MAX(getsure_date) AS getsure_date,MAX(getsure_datetime) AS getsure_datetime
 	FROM #temp2 AS t1
+	GROUP BY t1.quota_id,t1.clothing_id
 ) AS b ON a.id = b.quota_id AND b.clothing_id = a.clothing_id
 
 IF OBJECT_ID('tempdb.dbo.#temp4')<>0 DROP TABLE #temp4;
