@@ -49,7 +49,7 @@ WHERE 1 = 1");
             // style data and null amounts.
             sqlBuilder.Sql.AppendLine(@"
 SELECT t1.depot_id,d.id AS style_id,a.boxid,a.cr_date,a.cr_name,a.sure_date,a.sure_name,a.comment,
-       t1.depotid AS setdepotid,t1.setdepot_name,t1.depotid,t1.depot_name,
+       t1.setdepotid AS setdepotid,t1.setdepot_name,t1.depotid,t1.depot_name,
        c.clothingid,d.styleid,d.s_name AS style_name,d.helpid AS style_help,
        e.colorid,e.colorname,f.sizeid,f.showorder AS size_showorder,b.nums,
        b.nums * c.x_price AS sty_xpsums,
