@@ -1119,11 +1119,11 @@ FROM " + temp + @"
 WHERE color_id = @new_color_id
 
 IF OBJECT_ID('tempdb..#temp2')<>0 DROP TABLE #temp2
-SELECT t1.id,t1.code,t2.style_id,t1.color_id,t1.size_id
+SELECT t1.id,t1.code,t1.style_id,t2.color_id,t1.size_id
 INTO #temp2
 FROM #temp_old AS t1
 INNER JOIN #temp_new AS t2 ON t1.code = t2.code
-LEFT JOIN dbo.b_clothing AS t3 ON t3.style_id=t2.style_id AND t3.color_id = t1.color_id AND t3.size_id=t1.size_id
+LEFT JOIN dbo.b_clothing AS t3 ON t3.style_id=t1.style_id AND t3.color_id = t2.color_id AND t3.size_id=t1.size_id
 WHERE t3.id IS NULL");
                 b.AppendLine("SELECT top 1 1 FROM #temp2");
                 if (db.ExistsSql(b.ToString(), new { old_color = old_color_id, new_color = new_color_id }))
@@ -1149,11 +1149,11 @@ FROM " + temp + @"
 WHERE color_id = @new_color_id
 
 IF OBJECT_ID('tempdb..#temp2')<>0 DROP TABLE #temp2
-SELECT t1.id,t1.code,t2.style_id,t1.color_id,t1.size_id
+SELECT t1.id,t1.code,t1.style_id,t2.color_id,t1.size_id
 INTO #temp2
 FROM #temp_old AS t1
 INNER JOIN #temp_new AS t2 ON t1.code = t2.code
-LEFT JOIN dbo.b_clothing AS t3 ON t3.style_id=t2.style_id AND t3.color_id = t1.color_id AND t3.size_id=t1.size_id
+LEFT JOIN dbo.b_clothing AS t3 ON t3.style_id=t1.style_id AND t3.color_id = t2.color_id AND t3.size_id=t1.size_id
 WHERE t3.id IS NULL");
                     b.AppendLine(@"
 SELECT a.id,a.code,b.styleid+c.colorid+d.sizeid AS clothingid
@@ -1161,7 +1161,7 @@ FROM #temp2 AS a
 INNER JOIN dbo.b_style AS b ON a.style_id = b.id
 INNER JOIN dbo.b_color AS c ON a.color_id = c.id
 INNER JOIN dbo.b_size AS d ON a.size_id = d.id
-GROUP by a.code,b.styleid,c.colorid,d.sizeid");
+GROUP by a.id,a.code,b.styleid,c.colorid,d.sizeid");
                     arr = db.Query(b.ToString(), new { old_color = old_color_id, new_color = new_color_id });
                 }
             }
@@ -1190,11 +1190,11 @@ FROM " + temp + @"
 WHERE size_id = @new_size_id
 
 IF OBJECT_ID('tempdb..#temp2')<>0 DROP TABLE #temp2
-SELECT t1.id,t1.code,t2.style_id,t1.color_id,t1.size_id
+SELECT t1.id,t1.code,t1.style_id,t1.color_id,t2.size_id
 INTO #temp2
 FROM #temp_old AS t1
 INNER JOIN #temp_new AS t2 ON t1.code = t2.code
-LEFT JOIN dbo.b_clothing AS t3 ON t3.style_id=t2.style_id AND t3.color_id = t1.color_id AND t3.size_id=t1.size_id
+LEFT JOIN dbo.b_clothing AS t3 ON t3.style_id=t1.style_id AND t3.color_id = t1.color_id AND t3.size_id=t2.size_id
 WHERE t3.id IS NULL");
                 b.AppendLine("SELECT top 1 1 FROM #temp2");
                 if (db.ExistsSql(b.ToString(), new { old_size = old_size_id, new_size = new_size_id }))
@@ -1220,11 +1220,11 @@ FROM " + temp + @"
 WHERE size_id = @new_size_id
 
 IF OBJECT_ID('tempdb..#temp2')<>0 DROP TABLE #temp2
-SELECT t1.id,t1.code,t2.style_id,t1.color_id,t1.size_id
+SELECT t1.id,t1.code,t1.style_id,t1.color_id,t2.size_id
 INTO #temp2
 FROM #temp_old AS t1
 INNER JOIN #temp_new AS t2 ON t1.code = t2.code
-LEFT JOIN dbo.b_clothing AS t3 ON t3.style_id=t2.style_id AND t3.color_id = t1.color_id AND t3.size_id=t1.size_id
+LEFT JOIN dbo.b_clothing AS t3 ON t3.style_id=t1.style_id AND t3.color_id = t1.color_id AND t3.size_id=t2.size_id
 WHERE t3.id IS NULL");
                     b.AppendLine(@"
 SELECT a.id,a.code,b.styleid+c.colorid+d.sizeid AS clothingid
@@ -1232,7 +1232,7 @@ FROM #temp2 AS a
 INNER JOIN dbo.b_style AS b ON a.style_id = b.id
 INNER JOIN dbo.b_color AS c ON a.color_id = c.id
 INNER JOIN dbo.b_size AS d ON a.size_id = d.id
-GROUP by a.code,b.styleid,c.colorid,d.sizeid");
+GROUP by a.id,a.code,b.styleid,c.colorid,d.sizeid");
                     arr = db.Query(b.ToString(), new { old_size = old_size_id, new_size = new_size_id });
                 }
             }
@@ -1278,11 +1278,11 @@ FROM " + temp + @"
 WHERE style_id = @new_style_id AND color_id = @new_color_id
 
 IF OBJECT_ID('tempdb..#temp2')<>0 DROP TABLE #temp2
-SELECT t1.id,t1.code,t2.style_id,t1.color_id,t1.size_id
+SELECT t1.id,t1.code,t2.style_id,t2.color_id,t1.size_id
 INTO #temp2
 FROM #temp_old AS t1
 INNER JOIN #temp_new AS t2 ON t1.code = t2.code
-LEFT JOIN dbo.b_clothing AS t3 ON t3.style_id=t2.style_id AND t3.color_id = t1.color_id AND t3.size_id=t1.size_id
+LEFT JOIN dbo.b_clothing AS t3 ON t3.style_id=t2.style_id AND t3.color_id = t2.color_id AND t3.size_id=t1.size_id
 WHERE t3.id IS NULL");
                 b.AppendLine("SELECT top 1 1 FROM #temp2");
                 if (db.ExistsSql(b.ToString(), new { old_style = old_style_id, old_color = old_color_id, new_style = new_style_id, new_color = new_color_id }))
@@ -1311,11 +1311,11 @@ FROM " + temp + @"
 WHERE style_id = @new_style_id AND color_id = @new_color_id
 
 IF OBJECT_ID('tempdb..#temp2')<>0 DROP TABLE #temp2
-SELECT t1.id,t1.code,t2.style_id,t1.color_id,t1.size_id
+SELECT t1.id,t1.code,t2.style_id,t2.color_id,t1.size_id
 INTO #temp2
 FROM #temp_old AS t1
 INNER JOIN #temp_new AS t2 ON t1.code = t2.code
-LEFT JOIN dbo.b_clothing AS t3 ON t3.style_id=t2.style_id AND t3.color_id = t1.color_id AND t3.size_id=t1.size_id
+LEFT JOIN dbo.b_clothing AS t3 ON t3.style_id=t2.style_id AND t3.color_id = t2.color_id AND t3.size_id=t1.size_id
 WHERE t3.id IS NULL");
                     // Unlike the single-value modes, this listing has no GROUP BY. A plan with
                     // several matching lines can repeat a row.
@@ -1573,10 +1573,10 @@ FROM " + tempsub + @" AS a
 INNER JOIN dbo.b_clothing AS b ON a.style_id = b.style_id AND a.color_id = b.color_id AND a.size_id = b.size_id
 INNER JOIN " + temp_style + @" AS c ON a.id = c.code AND a.style_id = c.style_id AND a.color_id = c.color_id AND a.size_id = c.size_id
 INNER JOIN (
-	SELECT id,style_id,j_cost,j_price,x_price,discount,s_price
+	SELECT id,style_id,MAX(j_cost) AS j_cost,MAX(j_price) AS j_price,MAX(x_price) AS x_price,MAX(discount) AS discount,MAX(s_price) AS s_price
 	FROM " + tempsub + @"
 	WHERE dtype = " + rep_price + @"
-	GROUP BY id,style_id,j_cost,j_price,x_price,discount,s_price
+	GROUP BY id,style_id
 ) AS d ON a.id = d.id AND a.style_id = d.style_id
 GROUP BY a.id,b.id,c.id", style, new_style));
             return db.Execute(b.ToString(), new { old_style_id = obj_old.GetString("old_style_id"), old_color_id = obj_old.GetString("old_color_id"), old_size_id = obj_old.GetString("old_size_id"), new_style_id = obj_new.GetString("new_style_id"), new_color_id = obj_new.GetString("new_color_id"), new_size_id = obj_new.GetString("new_size_id") });
