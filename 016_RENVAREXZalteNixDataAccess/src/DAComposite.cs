@@ -84,8 +84,8 @@ WHERE a.style_id=b.id AND a.color_id=c.id AND a.size_id=d.id and b.brand_id=e.id
 
 if object_id('tempdb..#DHD')<>0 drop table #DHD;
 select max(a.clothingid)clothingid,a.styleid,a.colorid,a.sizeid,MAX(a.color_name)color_name,b.s_name AS setdepot_name ,c.s_name AS depot_name,
-max(a.discount)discount,max(a.nums)nums,max(a.selltype)selltype,max(a.setdepot_id)setdepot_id,max(a.size_order)size_order,
-max(a.spsums)spsums,max(a.style_name)style_name,max(a.x_price)x_price,max(a.xpsums)xpsums
+max(a.discount)discount,sum(a.nums)nums,max(a.selltype)selltype,max(a.setdepot_id)setdepot_id,max(a.size_order)size_order,
+sum(a.spsums)spsums,max(a.style_name)style_name,max(a.x_price)x_price,sum(a.xpsums)xpsums
 into #DHD from #DH a
 INNER JOIN dbo.b_depot b ON a.setdepot_id = b.id
 INNER JOIN dbo.b_depot c ON a.depot_id = c.id
@@ -122,8 +122,8 @@ WHERE a.style_id=b.id AND a.color_id=c.id AND a.size_id=d.id and b.brand_id=e.id
 
 if object_id('tempdb..#BHD')<>0 drop table #BHD;
 select max(a.clothingid)clothingid,a.styleid,a.colorid,a.sizeid,MAX(a.color_name)color_name,b.s_name AS setdepot_name ,c.s_name AS depot_name,
-max(a.discount)discount,max(a.nums)nums,max(a.selltype)selltype,max(a.setdepot_id)setdepot_id,max(a.size_order)size_order,
-max(a.spsums)spsums,max(a.style_name)style_name,max(a.x_price)x_price,max(a.xpsums)xpsums
+max(a.discount)discount,sum(a.nums)nums,max(a.selltype)selltype,max(a.setdepot_id)setdepot_id,max(a.size_order)size_order,
+sum(a.spsums)spsums,max(a.style_name)style_name,max(a.x_price)x_price,sum(a.xpsums)xpsums
 into #BHD from #BH a
 INNER JOIN dbo.b_depot b ON a.setdepot_id = b.id
 INNER JOIN dbo.b_depot c ON a.depot_id = c.id
@@ -159,8 +159,8 @@ WHERE a.style_id=b.id AND a.color_id=c.id AND a.size_id=d.id and b.brand_id=e.id
 
 if object_id('tempdb..#PHD')<>0 drop table #PHD;
 select max(a.clothingid)clothingid,a.styleid,a.colorid,a.sizeid,MAX(a.color_name)color_name,b.s_name AS setdepot_name ,c.s_name AS depot_name,
-max(a.discount)discount,max(a.nums)nums,max(a.selltype)selltype,max(a.setdepot_id)setdepot_id,max(a.size_order)size_order,
-max(a.spsums)spsums,max(a.style_name)style_name,max(a.x_price)x_price,max(a.xpsums)xpsums
+max(a.discount)discount,sum(a.nums)nums,max(a.selltype)selltype,max(a.setdepot_id)setdepot_id,max(a.size_order)size_order,
+sum(a.spsums)spsums,max(a.style_name)style_name,max(a.x_price)x_price,sum(a.xpsums)xpsums
 into #PHD from #PH a
 INNER JOIN dbo.b_depot b ON a.setdepot_id = b.id
 INNER JOIN dbo.b_depot c ON a.depot_id = c.id
@@ -196,8 +196,8 @@ WHERE a.style_id=b.id AND a.color_id=c.id AND a.size_id=d.id and b.brand_id=e.id
 
 if object_id('tempdb..#MDD')<>0 drop table #MDD;
 select max(a.clothingid)clothingid,a.styleid,a.colorid,a.sizeid,MAX(a.color_name)color_name,b.s_name AS setdepot_name ,c.s_name AS depot_name,
-max(a.discount)discount,max(a.nums)nums,max(a.selltype)selltype,max(a.setdepot_id)setdepot_id,max(a.size_order)size_order,
-max(a.spsums)spsums,max(a.style_name)style_name,max(a.x_price)x_price,max(a.xpsums)xpsums
+max(a.discount)discount,sum(a.nums)nums,max(a.selltype)selltype,max(a.setdepot_id)setdepot_id,max(a.size_order)size_order,
+sum(a.spsums)spsums,max(a.style_name)style_name,max(a.x_price)x_price,sum(a.xpsums)xpsums
 into #MDD from #MD a
 INNER JOIN dbo.b_depot b ON a.setdepot_id = b.id
 INNER JOIN dbo.b_depot c ON a.depot_id = c.id
