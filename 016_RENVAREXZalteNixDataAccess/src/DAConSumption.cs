@@ -97,7 +97,7 @@ namespace RENVAREX.ZalteNix.DataAccess
    inner join #sty sty on sty.id=clo.style_id
    inner join #dpt dpt on dpt.id=a.depot_id
    where a.sure>0 and a.sure_date between @filter_begdate and @filter_enddate
-   group by a.depot_id,c.st_birthday
+   group by a.depot_id,c.st_birthday,c.id
 
     if OBJECT_ID('tempdb..#Dpt_count')<>0 drop table #Dpt_count;
 	select depot_id,SUM(sums_20)sums_20,case when COUNT(distinct nums_20)=0 then null else COUNT(distinct nums_20) end nums_20,
