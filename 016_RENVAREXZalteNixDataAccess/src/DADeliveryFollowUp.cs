@@ -47,7 +47,7 @@ group by a.id,s.styleid,r.colorname,b.j_price,a.sure_date,a.ov_sure,a.comment ,p
 
 
 if object_id('tempdb..#style')<>0 drop table #style
-select s.st_pitch, s.st_month,st_patern,st_sex,st_xl,supp.s_name,s.styleid,r.colorname,a.id,s.j_cost,s.s_name stylename
+select distinct s.st_pitch, s.st_month,st_patern,st_sex,st_xl,supp.s_name,s.styleid,r.colorname,a.id,s.j_cost,s.s_name stylename
 into #style from b_clothing c 
 left join u_plansub b   on c.id=b.clothing_id
 left join u_plan a on  a.id=b.code
@@ -99,7 +99,7 @@ create table #Count
  comment varchar(50)
 )insert into #Count (selltype,st_month,st_pitch,st_patern,st_sex,st_xl,suppliername,plan_id,styleid,colorname,stylename,j_price,j_cost,z_cost,nums,sure_date,get_date,innum,cynum,ovsure,comment)
 select max(a.selltype),max(b.st_month),max(b.st_pitch),max(b.st_patern),max(b.st_sex),max(b.st_xl),max(b.s_name),max(a.id),max(b.styleid),max(b.colorname),max(b.stylename),max(a.j_price),max(b.j_cost), sum(b.j_cost*a.num),
-max(a.num),convert(varchar(100),a.sure_date,23),convert(varchar(10),a.get_date),max(c.nums),max(a.num-c.nums),case a.ov_sure when null then '未结案'else '已结案'end ,max(a.comment)
+max(a.num),convert(varchar(100),a.sure_date,23),convert(varchar(10),a.get_date),max(c.nums),max(a.num-c.nums),case when isnull(a.ov_sure,0)=0 then '未结案'else '已结案'end ,max(a.comment)
 from #plan a left join #style b on (a.styleid=b.styleid and a.colorname=b.colorname and a.id=b.id)
 left join #indepot c on (a.styleid=c.styleid and a.colorname=c.colorname and a.id=c.id)
 group by a.id,a.styleid,a.colorname,a.ov_sure,a.sure_date,a.get_date
