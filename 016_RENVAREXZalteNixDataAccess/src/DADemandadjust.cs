@@ -192,7 +192,7 @@ create table #order
                 ss.AppendLine(@"
 insert into #order (code,bill,plantc,setdepotid,setdepot_name,depotid,depot_name,selltype,sure_date,sure_name,nums,spsums,refnums,cynums,fhnums,get_date,cr_name,comment,chk_name,chk_date,y_nums,typeindex)
 select a.code,max(a.bill)bill,'订货单' as plantc, max(b.depotid) AS setdepotid ,max(b.s_name) AS setdepot_name ,max(c.depotid) AS depotid ,max(c.s_name) AS depot_name,
-max(a.selltype)selltype,convert(varchar(10),a.sure_date,126) sure_date,max(a.sure_name)sure_name,isnull(sum(f.nums),0)nums,isnull(max(a.spsums),0)spsums,isnull(max(d.refnums),0)refnums, isnull(sum(f.nums)-max(d.refnums),0) cynums,isnull(max(e.fhnums),0)fhnums,
+max(a.selltype)selltype,convert(varchar(10),a.sure_date,126) sure_date,max(a.sure_name)sure_name,isnull(sum(f.nums),0)nums,isnull(max(a.spsums),0)spsums,isnull(max(d.refnums),0)refnums, isnull(sum(f.nums),0)-isnull(max(d.refnums),0) cynums,isnull(max(e.fhnums),0)fhnums,
 max(a.get_date)get_date,max(a.cr_name)cr_name,max(a.comment)comment,max(a.chk_name)chk_name,max(a.chk_date)chk_date,isnull(sum(f.y_nums),0) y_nums,1
 from u_indent a  
 INNER JOIN dbo.b_depot b ON a.setdepot_id = b.id
@@ -252,7 +252,7 @@ order by a.sure_date
                 ss.AppendLine(@"
 insert into #order (code,bill, plantc,setdepotid,setdepot_name,depotid,depot_name,selltype,sure_date,sure_name,nums,spsums,refnums,cynums,fhnums,get_date,cr_name,comment,chk_name,chk_date,y_nums,typeindex)
 select a.code,max(a.bill)bill,'补货单' as plantc, max(b.depotid) AS setdepotid ,max(b.s_name) AS setdepot_name ,max(c.depotid) AS depotid ,max(c.s_name) AS depot_name,
-max(a.selltype)selltype,convert(varchar(10),a.sure_date,126) sure_date,max(a.sure_name)sure_name,isnull(sum(f.nums),0)nums,isnull(max(a.spsums),0)spsums,isnull(max(d.refnums),0)refnums, isnull(sum(f.nums)-max(d.refnums),0) cynums,isnull(max(e.fhnums),0)fhnums,
+max(a.selltype)selltype,convert(varchar(10),a.sure_date,126) sure_date,max(a.sure_name)sure_name,isnull(sum(f.nums),0)nums,isnull(max(a.spsums),0)spsums,isnull(max(d.refnums),0)refnums, isnull(sum(f.nums),0)-isnull(max(d.refnums),0) cynums,isnull(max(e.fhnums),0)fhnums,
 max(a.get_date)get_date,max(a.cr_name)cr_name,max(a.comment)comment,max(a.chk_name)chk_name,max(a.chk_date)chk_date,isnull(sum(f.y_nums),0) y_nums,2
 from u_indent a  
 INNER JOIN dbo.b_depot b ON a.setdepot_id = b.id
@@ -307,7 +307,7 @@ order by a.sure_date
                 ss.AppendLine(@"
 insert into #order (code,bill,plantc,setdepotid,setdepot_name,depotid,depot_name,selltype,sure_date,sure_name,nums,spsums,refnums,cynums,fhnums,get_date,cr_name,comment,chk_name,chk_date,y_nums,typeindex)
 select a.code,max(a.bill)bill,'铺场单' as plantc, max(b.depotid) AS setdepotid ,max(b.s_name) AS setdepot_name ,max(c.depotid) AS depotid ,max(c.s_name) AS depot_name,
-max(a.selltype)selltype,convert(varchar(10),a.sure_date,126) sure_date,max(a.sure_name)sure_name,isnull(sum(f.nums),0)nums,isnull(max(a.spsums),0)spsums,isnull(max(d.refnums),0)refnums, isnull(sum(f.nums)-max(d.refnums),0) cynums,isnull(max(e.fhnums),0)fhnums,
+max(a.selltype)selltype,convert(varchar(10),a.sure_date,126) sure_date,max(a.sure_name)sure_name,isnull(sum(f.nums),0)nums,isnull(max(a.spsums),0)spsums,isnull(max(d.refnums),0)refnums, isnull(sum(f.nums),0)-isnull(max(d.refnums),0) cynums,isnull(max(e.fhnums),0)fhnums,
 max(a.get_date)get_date,max(a.cr_name)cr_name,max(a.comment)comment,max(a.chk_name)chk_name,max(a.chk_date)chk_date,isnull(sum(f.y_nums),0) y_nums,3
 from u_indent a  
 INNER JOIN dbo.b_depot b ON a.setdepot_id = b.id
@@ -363,7 +363,7 @@ order by a.sure_date
                 ss.AppendLine(@"
 insert into #order (code,bill,plantc,setdepotid,setdepot_name,depotid,depot_name,selltype,sure_date,sure_name,nums,spsums,refnums,cynums,fhnums,get_date,cr_name,comment,chk_name,chk_date,y_nums,typeindex)
 select a.code,max(a.bill)bill,'代销单' as plantc, max(b.depotid) AS setdepotid ,max(b.s_name) AS setdepot_name ,max(c.depotid) AS depotid ,max(c.s_name) AS depot_name,
-max(a.selltype)selltype,convert(varchar(10),a.sure_date,126) sure_date,max(a.sure_name)sure_name,isnull(sum(f.nums),0)nums,isnull(max(a.spsums),0)spsums,isnull(max(d.refnums),0)refnums, isnull(sum(f.nums)-max(d.refnums),0) cynums,isnull(max(e.fhnums),0)fhnums,
+max(a.selltype)selltype,convert(varchar(10),a.sure_date,126) sure_date,max(a.sure_name)sure_name,isnull(sum(f.nums),0)nums,isnull(max(a.spsums),0)spsums,isnull(max(d.refnums),0)refnums, isnull(sum(f.nums),0)-isnull(max(d.refnums),0) cynums,isnull(max(e.fhnums),0)fhnums,
 max(a.get_date)get_date,max(a.cr_name)cr_name,max(a.comment)comment,max(a.chk_name)chk_name,max(a.chk_date)chk_date,isnull(sum(f.y_nums),0) y_nums,4
 from u_indent a  
 INNER JOIN dbo.b_depot b ON a.setdepot_id = b.id
@@ -419,7 +419,7 @@ order by a.sure_date
                 ss.AppendLine(@"
 insert into #order (code,bill,plantc,setdepotid,setdepot_name,depotid,depot_name,selltype,sure_date,sure_name,nums,spsums,refnums,cynums,fhnums,get_date,cr_name,comment,chk_name,chk_date,y_nums,typeindex)
 select a.code,max(a.bill)bill,'买断单' as plantc, max(b.depotid) AS setdepotid ,max(b.s_name) AS setdepot_name ,max(c.depotid) AS depotid ,max(c.s_name) AS depot_name,
-max(a.selltype)selltype,convert(varchar(10),a.sure_date,126) sure_date,max(a.sure_name)sure_name,isnull(sum(f.nums),0)nums,isnull(max(a.spsums),0)spsums,isnull(max(d.refnums),0)refnums, isnull(sum(f.nums)-max(d.refnums),0) cynums,isnull(max(e.fhnums),0)fhnums,
+max(a.selltype)selltype,convert(varchar(10),a.sure_date,126) sure_date,max(a.sure_name)sure_name,isnull(sum(f.nums),0)nums,isnull(max(a.spsums),0)spsums,isnull(max(d.refnums),0)refnums, isnull(sum(f.nums),0)-isnull(max(d.refnums),0) cynums,isnull(max(e.fhnums),0)fhnums,
 max(a.get_date)get_date,max(a.cr_name)cr_name,max(a.comment)comment,max(a.chk_name)chk_name,max(a.chk_date)chk_date,isnull(sum(f.y_nums),0) y_nums,5
 from u_indent a  
 INNER JOIN dbo.b_depot b ON a.setdepot_id = b.id
@@ -560,10 +560,11 @@ inner join #sty  h on c.style_id=h.id;
 
 with sub AS
 (
-SELECT c.id as clothing_id,b.nums FROM u_make a
+SELECT c.id as clothing_id,SUM(b.nums) AS nums FROM u_make a
 INNER JOIN u_makesub b on a.id=b.code
 INNER JOIN b_clothing c on b.clothing_id=c.id
 WHERE a.cz_code=@code
+GROUP BY c.id
 )
 UPDATE aa
 SET aa.phnums=bb.nums
@@ -738,9 +739,9 @@ select * from #sub where 1=1
             // select into; the second must not exist yet, or the batch fails.
             ss.AppendLine(string.Format(@"
   if object_id('tempdb..#sub')<>0 drop table #sub
-select b.id,sub.clothing_id,sub.nums 
+select b.id,sub.clothing_id,sum(sub.nums) nums 
 into #sub from u_quota a left join u_indent b on a.cz_id=b.id 
-left join u_quotasub sub on a.id=sub.code where b.code=@code;
+left join u_quotasub sub on a.id=sub.code where b.code=@code group by b.id,sub.clothing_id;
 
   if object_id('tempdb..#count')<>0 drop table #count;
 with sub as(
@@ -761,7 +762,7 @@ update {1} set x_nums=x_nums-tznums ;
       
 update b set b.nums=a.x_nums from {1} a ,ice b where a.clothing_id=b.clothing_id
 
-select *from {1} where (tznums<>0 or comment<>null)
+select *from {1} where (tznums<>0 or comment is not null)
 ", temp, table));
             return ss.QueryDataSet(new {
                     code = p.Get("code").Value, 
@@ -834,9 +835,9 @@ insert into #a (clothing_id, tznums,codeid) values({0},{1},{2});
            )
          select a.*,b.comment,b.nums into #main from #a a left join ice b on a.clothing_id=b.clothing_id
   if object_id('tempdb..#sub')<>0 drop table #sub
-select b.id,sub.clothing_id,sub.nums 
+select b.id,sub.clothing_id,sum(sub.nums) nums 
 into #sub from u_quota a left join u_indent b on a.cz_id=b.id 
-left join u_quotasub sub on a.id=sub.code where b.code=@code;
+left join u_quotasub sub on a.id=sub.code where b.code=@code group by b.id,sub.clothing_id;
 
   if object_id('tempdb..#count')<>0 drop table #count;
 with sub as(
@@ -874,7 +875,7 @@ select * into {0} from #count  where nums>=0
                 ss.AppendLine(string.Format(@"
 select *from {0} where tznums=0
 
-select *from {0} where (tznums<>0 or comment<>null);
+select *from {0} where (tznums<>0 or comment is not null);
 
         with ice as 
         (
@@ -899,7 +900,7 @@ inner join   u_plan c   on  b.code=c.id and  c.code=@code
                 ss.AppendLine(string.Format(@"
 select *from {0} where tznums=0
 
-select *from {0} where (tznums<>0 or comment<>null);
+select *from {0} where (tznums<>0 or comment is not null);
 
         with ice as 
         (
