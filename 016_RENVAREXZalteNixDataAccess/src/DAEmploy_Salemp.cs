@@ -52,7 +52,7 @@ group by a.depot_id,c.id
 
 --销售单数
 insert into #main(depot_id,employ_id,sale_ds) 
-select a.depot_id,c.id,COUNT(a.id)
+select a.depot_id,c.id,COUNT(distinct a.id)
 from u_retail a 
 left join u_retailsub b on a.id=b.code
 inner join b_employe c on b.emp_id=c.id
@@ -93,7 +93,7 @@ group by a.depot_id,b.emp_id
 insert into #main(depot_id,employ_id,djxf)
 select  depot_id,sub.emp_id,sum(isnull(b.sums,0))
 from u_retail a 
-inner join u_retailsub sub on a.id=sub.code
+inner join (select distinct code,emp_id from u_retailsub) sub on a.id=sub.code
 inner join u_retailskfs b on a.id=b.code
 where exists(select top 1 1 from #dpt where a.depot_id=#dpt.id)
 and b.skfs_id='2009' and ISNULL(a.sure, 0) > 0 and a.d_type=0 and a.sure_date between   @filter_begdate and @filter_enddate
@@ -102,7 +102,7 @@ group by depot_id,sub.emp_id
 insert into #main(depot_id,employ_id,tdjxf)
 select  depot_id,sub.emp_id,sum(isnull(b.sums,0)*-1)
 from u_retail a 
-inner join u_retailsub sub on a.id=sub.code
+inner join (select distinct code,emp_id from u_retailsub) sub on a.id=sub.code
 inner join u_retailskfs b on a.id=b.code
 where exists(select top 1 1 from #dpt where a.depot_id=#dpt.id)
 and b.skfs_id='2009' and ISNULL(a.sure, 0) > 0 and a.d_type=7 and a.sure_date between   @filter_begdate and @filter_enddate
