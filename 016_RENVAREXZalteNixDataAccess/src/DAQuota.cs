@@ -36,6 +36,8 @@ namespace RENVAREX.ZalteNix.DataAccess
             builder.AddPowerGetdpt(p);
             builder.AddPowerSetdpt(p);
             builder.AddPowerStyle(p);    
+            int dateType = p.Get("filter_datetype").AsInt32;
+            string dateField = dateType == 1 ? "a.chk_date" : dateType == 2 ? "a.sure_date" : "a.cr_date";
             builder.AppendLine($@"
 if object_id('tempdb..#quota_sub')<>0 drop table #quota_sub;
 			select a.id,style.id style_id,max(style.s_name)stylename,max(style.styleid)styleid,max(color.colorid)colorid,max(colorname)colorname,sub.discount,SUM(sub.x_price*sub.nums) xpsums,SUM(sub.s_price*sub.nums) spsums,	
@@ -54,7 +56,7 @@ into #quota_sub from  dbo.u_quota a
             Inner join #getdpt gett on a.depot_id=gett.id
             Inner join #sty sty on style.id=sty.id
 			left join b_color color on clo.color_id=color.id
-			where a.cr_date between @begdate and @enddate
+			where {dateField} between @begdate and @enddate
 			group by  a.id,style.id,color.id,sub.s_price,sub.discount
 ");
             builder.AppendLine(@"SELECT ROW_NUMBER()OVER(ORDER BY a.set_date DESC) AS system_xuhao,a.code,b.depotid AS setdepotid ,b.s_name AS setdepot_name ,sub.*
@@ -66,8 +68,6 @@ convert(varchar(10),a.set_date,120)set_date
             Inner join #getdpt gett on a.depot_id=gett.id
             left JOIN dbo.b_depot b ON a.setdepot_id = b.id
             left JOIN dbo.b_depot c ON a.depot_id = c.id
-            left JOIN dbo.u_form_refsub AS ufr ON ufr.code=a.id
-            left JOIN dbo.u_form_ref d ON a.id = d.code
             WHERE 1=1
 
 ");
