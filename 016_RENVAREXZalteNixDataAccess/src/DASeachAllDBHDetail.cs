@@ -117,8 +117,21 @@ INNER JOIN #sty sty on c.style_id=sty.id
 INNER JOIN #getdpt ( nolock ) gdpt ON gdpt.id = a.depot_id
 INNER JOIN #setdpt ( nolock ) sdpt ON sdpt.id = a.setdepot_id
 
- where a.sure>0 and a.d_type in (0,1)
- and  a.sure_date between @filter_begdate and @filter_enddate
+");
+            if (p.Get("checkstates").Value == "all")//审核状态
+            {
+                b.Sql.AppendLine(@" where a.sure>0 and a.d_type in (0,1)");
+            }
+            else if (p.Get("checkstates").Value == "dh")
+            {
+                b.Sql.AppendLine(@" where a.sure>0 and a.d_type=0");
+            }
+            else 
+            {
+                b.Sql.AppendLine(@" where a.sure>0 and a.d_type=1");
+            }
+
+            b.Sql.AppendLine(@" and  a.sure_date between @filter_begdate and @filter_enddate
  group by c.style_id,c.color_id,b.s_price ,b.x_price,b.j_price,c.size_id)
 select 
  b.style_id ,b.color_id , b.size_id, sum(znums)znums,sum(b.s_price*b.znums) s_price,sum(b.x_price*b.znums)x_price,sum(b.j_price*b.znums)j_price
