@@ -110,9 +110,9 @@ SELECT c.merchantid,c.s_name as merchantname,a.form_type,CASE a.form_type WHEN 1
 		END form_type_name,
 	a.sure_date,a.selltype,a.code,s2.styleid,s2.s_name as style_name,s2.st_year,s2.st_month,s3.colorid,s3.colorname,a.comment,
 	MAX(a.x_price)x_price,MAX(a.discount)discount,MAX(a.s_price)s_price,-1*SUM(a.nums)nums,-1*SUM(a.s_price*a.nums)spsums ,
-    max(a.sure_name)cr_name,cast(0 AS varchar) merchant_f_name  into #main
+    max(a.sure_name)cr_name,cast(0 AS varchar(300)) merchant_f_name  into #main
 FROM [view_report_parent_selloutindentmsell] a,#jms b,dbo.view_b_merchant c,dbo.view_b_clothing s1,dbo.view_b_style s2,dbo.view_b_color s3,#sty p1
-WHERE a.setparent_id = b.id AND b.id = c.id AND a.getsure_date BETWEEN @begdate AND @enddate
+WHERE a.setparent_id = b.id AND b.id = c.id AND a.sure_date BETWEEN @begdate AND @enddate
 	AND a.clothing_id = s1.id AND s1.style_id=s2.id AND s2.id = p1.id AND s3.id=s1.color_id
 GROUP BY c.merchantid,c.s_name,a.form_type,a.form_type_name,a.sure_date,a.selltype,a.code,s2.styleid,s2.s_name,s2.st_year,s2.st_month,s3.colorid,s3.colorname,a.comment;
 
@@ -142,16 +142,23 @@ FROM #aaa a,b_merchant b where a.merchantid = b.merchantid;
 if object_id('tempdb..#size')<>0 drop table #size
 select s2.styleid,s3.colorid,size.sizeid,size.showorder, sum(a.nums) nums into #size from  
  [view_report_parent_selloutindentmsell] a,#jms b,dbo.view_b_merchant c,dbo.view_b_clothing s1,dbo.view_b_style s2,dbo.view_b_color s3,#sty p1,b_size size
-WHERE a.setparent_id = b.id AND b.id = c.id  and s1.size_id=size.id  AND a.getsure_date BETWEEN @begdate AND @enddate
+WHERE a.setparent_id = b.id AND b.id = c.id  and s1.size_id=size.id  AND a.sure_date BETWEEN @begdate AND @enddate
 	AND a.clothing_id = s1.id AND s1.style_id=s2.id AND s2.id = p1.id AND s3.id=s1.color_id
 	group by s2.styleid,s3.colorid,size.sizeid,size.showorder
 
-if object_id('tempdb..##sub')<>0 drop table ##sub
+if object_id('tempdb..#sub')<>0 drop table #sub
+select top 0 styleid,colorid into #sub from #size
 declare @sql varchar(8000)
 declare @size varchar(8000)
+declare @cols varchar(8000)
 select @size=ISNULL(@size+',','')+QUOTENAME(sizeid) from #size  GROUP BY sizeid
+select @cols=ISNULL(@cols+',','')+QUOTENAME(sizeid)+' int' from #size  GROUP BY sizeid
 set @sql='select * from (select styleid,colorid,sizeid,nums from #size)a PIVOT(SUM(nums) FOR sizeid in('+@size+')) AS pvt'
-EXEC ('select * into ##sub from ('+@sql+')t ')
+if @size is not null
+begin
+EXEC ('alter table #sub add '+@cols)
+EXEC ('insert into #sub(styleid,colorid,'+@size+') select styleid,colorid,'+@size+' from ('+@sql+')t ')
+end
 
 if object_id('tempdb..#nums')<>0 drop table #nums
 	select styleid,colorid,sum(nums) nums into #nums from #size group by styleid ,colorid
@@ -160,7 +167,7 @@ if object_id('tempdb..#nums')<>0 drop table #nums
 if object_id('tempdb..#ccc')<>0 drop table #ccc
 
 SELECT ROW_NUMBER() OVER(ORDER BY merchantid,form_type,code,a.styleid) AS system_xuhao,a.code,a.colorname,a.comment,a.discount,a.form_type,a.form_type_name,a.merchant_f_name,a.merchantid,a.merchantname,a.nums,
-a.style_name,a.s_price,a.selltype,a.spsums,a.st_month,a.st_year,a.sure_date,a.x_price,a.cr_name,c.nums as znums, b.* into #ccc  from #aaa a left join ##sub b  on a.styleid=b.styleid and a.colorid=b.colorid left join #nums c on c.styleid=b.styleid and c.colorid=b.colorid
+a.style_name,a.s_price,a.selltype,a.spsums,a.st_month,a.st_year,a.sure_date,a.x_price,a.cr_name,c.nums as znums, b.* into #ccc  from #aaa a left join #sub b  on a.styleid=b.styleid and a.colorid=b.colorid left join #nums c on c.styleid=b.styleid and c.colorid=b.colorid
 
 select * from #ccc
 
@@ -194,7 +201,7 @@ select DISTINCT showorder,sizeid from #size order by showorder
 if object_id('tempdb..#size')<>0 drop table #size
 select s2.styleid,s3.colorid,size.sizeid,size.showorder, sum(a.nums) nums into #size from  
  [view_report_parent_selloutindentmsell] a,#jms b,dbo.view_b_merchant c,dbo.view_b_clothing s1,dbo.view_b_style s2,dbo.view_b_color s3,#sty p1,b_size size
-WHERE a.setparent_id = b.id AND b.id = c.id  and s1.size_id=size.id  AND a.getsure_date BETWEEN @begdate AND @enddate
+WHERE a.setparent_id = b.id AND b.id = c.id  and s1.size_id=size.id  AND a.sure_date BETWEEN @begdate AND @enddate
 	AND a.clothing_id = s1.id AND s1.style_id=s2.id AND s2.id = p1.id AND s3.id=s1.color_id
 	group by s2.styleid,s3.colorid,size.sizeid,size.showorder
 
