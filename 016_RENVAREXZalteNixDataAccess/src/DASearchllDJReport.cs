@@ -122,13 +122,13 @@ SELECT a.skfs_id,c.name
 FROM u_retaildj AS a
 INNER JOIN b_looksub c ON c.id = a.skfs_id
 INNER JOIN #dpt dpt ON dpt.id = a.depot_id
-WHERE a.set_date BETWEEN @begdate AND @enddate 
+WHERE CAST(a.set_date as date) BETWEEN CAST(@begdate as date) AND CAST(@enddate as date) 
 GROUP BY a.skfs_id,c.name,c.showorder
 ORDER BY c.showorder;");
 
             // The columns built in getDepotDJReport come from these rows, so both calls need the
-            // same dates and depot. Here set_date is compared as a full datetime, while the report
-            // compares it cast to a date.
+            // same dates and depot. Here set_date is compared cast to a date, as the report
+            // compares it.
             return builder.Query(new { begdater = p.Get("filter_begdate").Value, enddater = p.Get("filter_enddate").Value, depot_id = p.Depot_Id });
         }
     }
