@@ -244,8 +244,8 @@ case when image_url is not null then 1 else 0 end states ,image_url img_url,b.st
         /// <returns></returns>
         public DbArray QueryDpt(DbBase db, CloudParamEntity p)
         {
-            // Returns one row per store that has stock or confirmed sales in the date range; union
-            // removes a store seen in both.
+            // Returns one row per store that has stock or confirmed sales in the date range; rows
+            // for a store seen in both are merged into one.
             SqlBuilderEntity builder = new SqlBuilderEntity(db);
             builder.AddPowerDepot(p);
             builder.AddPowerStyle(p);
@@ -253,7 +253,7 @@ case when image_url is not null then 1 else 0 end states ,image_url img_url,b.st
             // pure store code.
             builder.AppendLine(@"
 IF OBJECT_ID('tempdb.dbo.#stock')<>0 DROP TABLE #stock;
-select   MAX(c.depotid+b.styleid)depotid,MAX(c.s_name)depotname into #stock from b_stock a
+select   MAX(c.depotid+b.styleid)depotid,MAX(c.s_name)depotname,depot_id into #stock from b_stock a
 left join b_clothing b on a.clothing_id=b.id
 left join b_depot c on a.depot_id=c.id
 inner join #dpt dpt on a.depot_id=dpt.id
@@ -261,7 +261,7 @@ inner join #sty sty on b.style_id=sty.id
 group by depot_id
 
 IF OBJECT_ID('tempdb.dbo.#sale')<>0 DROP TABLE #sale;
-select  MAX(c.depotid+b.styleid)depotid,MAX(c.s_name)depotname into #sale from u_retail a
+select  MAX(c.depotid+b.styleid)depotid,MAX(c.s_name)depotname,depot_id into #sale from u_retail a
 left join u_retailsub sub on a.id=sub.code
 left join b_clothing b on sub.clothing_id=b.id
 left join b_depot c on a.depot_id=c.id
@@ -270,9 +270,11 @@ inner join #sty sty on b.style_id=sty.id
 WHERE a.sure > 0 AND a.sure_date BETWEEN @Begdate AND @Enddate
 group by depot_id
 
+select MAX(depotid)depotid,MAX(depotname)depotname from (
 select * from #stock 
-union 
-select * from #sale
+union all
+select * from #sale) t
+group by depot_id
 
 ");
             return builder.Query(new
@@ -442,7 +444,7 @@ group by depot_id, style_id,color_id
             builder.AppendLine(string.Format(@"
  select CASE when ISNULL(depot_id,'')='' then 9999 else 0 end as area_order,
 CASE when ISNULL(depot_id,'')='' then '未知店铺' else depot_id end as depot_id,
-'size' + cast(row_number() over(order by CASE when ISNULL(depot_id,'')='' then 9999 else 0 end) AS varchar(10)) as sizegroup
+'size' + cast(row_number() over(order by CASE when ISNULL(depot_id,'')='' then 9999 else 0 end, depot_id) AS varchar(10)) as sizegroup
 INTO @@temptable from {0} 
 where isnull(k_num,0)!=0 or isnull(sale_nums,0)!=0
 GROUP BY CASE when ISNULL(depot_id,'')='' then 9999 else 0 END,CASE when ISNULL(depot_id,'')='' then '未知区域' else depot_id END, depot_id
@@ -465,7 +467,7 @@ GROUP BY CASE when ISNULL(depot_id,'')='' then 9999 else 0 END,CASE when ISNULL(
             builder.AppendLine(string.Format(@"
  select CASE when ISNULL(depot_id,'')='' then 9999 else 0 end as area_order,max(b.s_name) depot_name,
 CASE when ISNULL(depot_id,'')='' then '未知店铺' else depot_id end as depot_id,
-'size' + cast(row_number() over(order by CASE when ISNULL(depot_id,'')='' then 9999 else 0 end) AS varchar(10)) as sizegroup
+'size' + cast(row_number() over(order by CASE when ISNULL(depot_id,'')='' then 9999 else 0 end, depot_id) AS varchar(10)) as sizegroup
 from {0} a left join b_depot b on a.depot_id=b.id
 where isnull(k_num,0)!=0 or isnull(sale_nums,0)!=0
 GROUP BY CASE when ISNULL(depot_id,'')='' then 9999 else 0 END,CASE when ISNULL(depot_id,'')='' then '未知区域' else depot_id END, depot_id
