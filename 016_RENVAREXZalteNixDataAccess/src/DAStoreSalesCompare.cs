@@ -34,10 +34,10 @@ declare @begin datetime =@filer_date_first
 declare @end datetime =@filer_date_end_last
 declare @filer_date datetime =@begin
 
-declare @filer_datebegin datetime =DATEADD(ms,-3,DATEADD(day,31,DATEADD(mm,11,@begin)))
+declare @filer_datebegin datetime =DATEADD(ms,-3,DATEADD(mm,12,@begin))
 
 declare @filer_date_end datetime=@end
-declare @filer_dateend datetime =DATEADD(ms,-3,DATEADD(day,31,DATEADD(mm,11,@end)))
+declare @filer_dateend datetime =DATEADD(ms,-3,DATEADD(mm,12,@end))
 
 
 
@@ -162,8 +162,8 @@ if object_id ('tempdb..#stock_sum')<>0 drop table #stock_sum
 select a.style_id,sum(a.ck18_num)ck18_num,sum(a.ck19_num)ck19_num,sum(a.mk18_num)mk18_num,
 sum(a.mk19_num)mk19_num,sum(b.j_cost)j_cost,sum(b.x_price)x_price,sum(a.ck18_num*b.j_cost)ck18price,
 sum(a.ck19_num*b.j_cost)ck19price,sum(a.mk18_num*b.j_cost)mk18price,sum(a.mk19_num*b.j_cost)mk19price,
-sum(ck18_num+mk18_num) sumnums18,sum(ck19_num+mk19_num) sumnums19,sum(case b.j_cost when 0 then 0 else b.x_price/b.j_cost end) '定价倍率',
-sum(a.ck18_num*b.j_cost)+sum(a.mk18_num*b.j_cost) cmkznums18,sum(a.ck19_num*b.j_cost)+sum(a.mk19_num*b.j_cost) cmkznums19
+sum(isnull(ck18_num,0)+isnull(mk18_num,0)) sumnums18,sum(isnull(ck19_num,0)+isnull(mk19_num,0)) sumnums19,sum(case b.j_cost when 0 then 0 else b.x_price/b.j_cost end) '定价倍率',
+isnull(sum(a.ck18_num*b.j_cost),0)+isnull(sum(a.mk18_num*b.j_cost),0) cmkznums18,isnull(sum(a.ck19_num*b.j_cost),0)+isnull(sum(a.mk19_num*b.j_cost),0) cmkznums19
 into #stock_sum from #stock_type a  
 left join b_style b on a.style_id=b.id
 group by a.style_id
