@@ -53,6 +53,7 @@ select * into @@temptable FROM #boxstyle");
 			{
 				SqlBuilderEntity SB = new SqlBuilderEntity(db);
 				SB.AddPowerDepot(p);
+				SB.AddPowerStyle(p);
 				string type_id = p.Get("filter_dtype").Value;
 				#region 加载默认数据
 				if (p.Get("exec_step").Value == "01,加载信息")
