@@ -54,10 +54,10 @@ select ROW_NUMBER()over(order by styleid,colorid,sizeid)xuhao, *,case when upnum
             else
             {
                 // The size pivot is built with dynamic SQL because the size columns are only known
-                // at run time. QUOTENAME makes each sizeid a valid column name. The pivot result
-                // goes into the global ##sub because a local temp table made inside EXEC is
-                // dropped when EXEC returns. Two sessions running this at once share the one ##sub
-                // name. In the main query, upnums and downnums are summed over every stock row of
+                // at run time. QUOTENAME makes each sizeid a valid column name. The local #sub is
+                // made outside EXEC, because a local temp table made inside EXEC is dropped when
+                // EXEC returns; EXEC adds its size columns and fills it. In the main query, upnums
+                // and downnums are summed over every stock row of
                 // the style and colour, so each limit is counted once per depot and size that
                 // holds stock.
                 entity.AppendLine(@"
@@ -85,15 +85,22 @@ left join b_size f on c.size_id=f.id
 group by e.styleid,d.colorid,f.showorder,f.sizeid
 order by f.showorder 
 
-if object_id('tempdb..##sub')<>0 drop table ##sub
+if object_id('tempdb..#sub')<>0 drop table #sub
+select top 0 styleid,colorid into #sub from #size
 Declare @sql varchar(8000)
 Declare @size varchar(8000)
+Declare @cols varchar(8000)
 Select @size=isnull(@size+',','')+QUOTENAME(sizeid) from #size GROUP BY sizeid
+Select @cols=isnull(@cols+',','')+QUOTENAME(sizeid)+' int' from #size GROUP BY sizeid
 Set @sql='select * from (select styleid,colorid,sizeid,znums from #size) a PIVOT (SUM(znums) FOR sizeid IN  ('+@size+')) AS pvt'
-EXEC ('select * into ##sub from ('+@sql+') t ')
+if @size is not null
+begin
+EXEC ('alter table #sub add '+@cols)
+EXEC ('insert into #sub(styleid,colorid,'+@size+') select styleid,colorid,'+@size+' from ('+@sql+') t ')
+end
 
 
-select  ROW_NUMBER()over(order by a.styleid)xuhao,*,case when upnums<nums then '超出'  when nums<downnums then '低于' else '正常'end states from #main a left join ##sub b 
+select  ROW_NUMBER()over(order by a.styleid)xuhao,*,case when upnums<nums then '超出'  when nums<downnums then '低于' else '正常'end states from #main a left join #sub b 
 on a.styleid=b.styleid and a.colorid=b.colorid
 
 
