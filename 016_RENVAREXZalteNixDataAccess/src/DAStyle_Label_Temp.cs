@@ -56,7 +56,7 @@ update c_stylelabel_tempsizesub set {0}=@value where code=@code and  tempid=@tem
 end
 else
 begin
-insert into c_stylelabel_tempsizesub(id,code,{1}) values(@newid,@code,@value)
+insert into c_stylelabel_tempsizesub(id,code,tempid,{1}) values(@newid,@code,@tempid,@value)
 end
  ", QuoteName(p.Get("fieldName").Value), QuoteName(p.Get("fieldName").Value)));
             msql.Execute(new { code = id, tempid = p.Get("tempid").Value, value = p.Get("value").Value, newid = newid });
