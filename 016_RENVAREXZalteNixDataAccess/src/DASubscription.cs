@@ -27,7 +27,7 @@ select  CASE b.d_type WHEN 0 THEN '订金退款'
     WHEN 1 THEN '使用订金'
     WHEN 2 THEN '整单退货'
     END AS d_type_name, a.code,st_name,
-	case when bill_date<>null then bill_date else b.cr_date end bill_date,
+	case when bill_date is not null then bill_date else b.cr_date end bill_date,
 	a.sums,
 	case when isnull(b.yt_sums,0)=0 then b.su_sums else b.yt_sums end  usemoney,
 	bill_code
