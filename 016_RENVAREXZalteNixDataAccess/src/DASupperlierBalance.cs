@@ -48,7 +48,8 @@ WITH sub AS
 	SELECT CAST(a.sure_date AS DATE) AS sure_date,a.supplier_id,@s AS in_sums,@s AS tc_sums,
 		b.yfsums,b.yssums,@n AS nums
 	FROM dbo.view_u_certsup a,dbo.view_u_certsub b
-        where a.supplier_id in(select id from #supp)
+        where a.id = b.code
+        and a.supplier_id in(select id from #supp)
 	) 
 SELECT b.supplierid,b.s_name as suppliername,max(b.st_tel)st_tel,max(b.comment)comment,
 	SUM(ISNULL(a.in_sums,0)-ISNULL(a.tc_sums,0)+ISNULL(a.yfsums,0)-ISNULL(a.yssums,0)) AS qmsums
