@@ -73,11 +73,11 @@ namespace RENVAREX.ZalteNix.DataAccess
 FROM dbo.u_msell a
 INNER JOIN dbo.b_depot b ON a.setdepot_id=b.id  
 INNER JOIN dbo.b_depot c ON a.depot_id=c.id
-LEFT JOIN dbo.u_form_refsub AS ufr ON ufr.code = a.id 
-LEFT JOIN dbo.u_form_ref d ON a.id = d.code 
+LEFT JOIN (SELECT DISTINCT code FROM dbo.u_form_refsub) AS ufr ON ufr.code = a.id 
+LEFT JOIN (SELECT DISTINCT code FROM dbo.u_form_ref) AS d ON a.id = d.code 
 LEFT JOIN dbo.view_wms_states f ON f.wms_states = a.wms_states
 LEFT JOIN dbo.u_moveplan g ON g.id = a.cz_id
-LEFT JOIN s_print_info e on e.code=a.id
+OUTER APPLY (SELECT TOP 1 * FROM s_print_info WHERE code=a.id) AS e
 WHERE a.sure > 0
 ");
             // Any other filter_states value adds no receipt filter, so both received and
