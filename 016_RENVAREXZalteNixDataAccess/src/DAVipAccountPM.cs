@@ -88,12 +88,14 @@ group by c.id ,dd.depotid
             {
                 sbe.AppendLine(string.Format(@"
 select top {0} ROW_NUMBER()over(order by b_nums desc)xuhao, *  INTO @@temptable from  #RetailTail a left join #Vip b on a.vipuser_id=b.id
+order by b_nums desc
 ", salepm));
             }
             else
             {
                 sbe.AppendLine(string.Format(@"
  select top {0} ROW_NUMBER()over(partition by depotid order by b_nums desc)xuhao,*  INTO @@temptable from #RetailTail a left join #Vip b on a.vipuser_id=b.id 
+order by b_nums desc
 ", salepm));
             }
             // Only the dates are bound as parameters; salepm is formatted into the text as an int,
