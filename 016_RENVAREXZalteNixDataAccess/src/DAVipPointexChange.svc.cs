@@ -101,7 +101,7 @@ WHERE aa.xuhao = 1
             // row with lookid 2001; the others keep a null amount.
             sb.AppendLine(@"
 if object_id('tempdb..#a')<>0 drop table #a;
-select top 15 null as ope,name,lookid, null as money,CONVERT(varchar, null) as comment into #a  from view_skfs  order by showorder
+select top 15 null as ope,name,lookid, CONVERT(decimal(18,2), null) as money,CONVERT(varchar, null) as comment into #a  from view_skfs  order by showorder
 
 update  #a set money=CONVERT(decimal(18,2),@money),comment=' ' where lookid='2001' 
 
