@@ -75,11 +75,11 @@ if object_id('tempdb..#move')<>0 drop table #move
                                         FROM dbo.u_move a
                                         INNER JOIN dbo.b_depot b ON a.setdepot_id=b.id
                                         INNER JOIN dbo.b_depot c ON a.depot_id=c.id
-                                        LEFT JOIN dbo.u_form_refsub AS ufr ON ufr.code = a.id 
-                                        LEFT JOIN dbo.u_form_ref d ON a.id = d.code 
+                                        OUTER APPLY (SELECT TOP 1 * FROM dbo.u_form_refsub WHERE code = a.id) AS ufr
+                                        OUTER APPLY (SELECT TOP 1 * FROM dbo.u_form_ref WHERE code = a.id) AS d
                                         LEFT JOIN dbo.view_wms_states f ON f.wms_states = a.wms_states
 										LEFT JOIN dbo.u_moveplan g ON g.id = a.cz_id
-                                        LEFT JOIN s_print_info e on e.code=a.id
+                                        OUTER APPLY (SELECT TOP 1 * FROM s_print_info WHERE code=a.id) AS e
                                         WHERE 1=1  and a.sure>0" );
             // Any other value, including an empty one, adds no receipt-state condition, so both
             // received and unreceived transfers are returned.
