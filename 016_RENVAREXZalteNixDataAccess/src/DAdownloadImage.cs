@@ -49,9 +49,9 @@ where isnull(states,0)>0
 
 // UNION removes duplicate addresses found in both the style table and the image table.
 sb.Sql.AppendLine(@"
-select image_url image from b_style where styleid=@styleid
+select image_url image from b_style a inner join  #sty b on a.id=b.id where styleid=@styleid
 union 
-select image_url image from b_styleimage where style_code=@styleid
+select image_url image from b_styleimage a inner join  #sty b on a.style_id=b.id where style_code=@styleid
 ");
 			return sb.QueryTable(new { styleid = p.Get("styleid").Value });
 		}
