@@ -202,6 +202,15 @@ namespace RENVAREX.Tests
         }
 
         [Fact]
+        public void CompositeSumsAnItemOrderedAtSeveralPrices()
+        {
+            // an item ordered at two prices for one pair of depots gives two lines; each kind adds them up
+            string sql = Ok(null, "report.evrirex.composite.searchall", "filter_dtype0=true", "filter_dtype1=true", "filter_dtype2=true", "filter_dtype3=true").Sql(0);
+            foreach (string kind in new[] { "DH", "BH", "PH", "MD" })
+                Assert.Matches(@"sum\(a\.nums\)nums,[^;]*sum\(a\.spsums\)spsums,[^;]*sum\(a\.xpsums\)xpsums\s+into #" + kind + "D from", sql);
+        }
+
+        [Fact]
         public void ConSumptionShowsTheAgeBandsThatSold()
         {
             var totals = new JObject { ["tmp_*"] = JArray.FromObject(new[] { new { total = 3, sums_20 = 5, sums_21 = 0, sums_26 = 0, sums_31 = 1, sums_36 = 0, sums_41 = 0, sums_46 = 0, sums_56 = 0 } }) };
