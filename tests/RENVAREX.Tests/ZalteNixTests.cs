@@ -119,6 +119,20 @@ namespace RENVAREX.Tests
         }
 
         [Fact]
+        public void ArrangePlanorderReplacesAColourCheckingTheNewItemsAndSummingEachLineOnce()
+        {
+            var rows = new JObject { ["tmp_*"] = JArray.FromObject(new[] { new { id = 5 } }), ["b_color"] = JArray.FromObject(new[] { new { id = "C2" } }) };
+            Reply done = Ok(rows, "business.planorder.subplan.replace", "data=[{\"id\":\"5\"}]", "rep_states=1", "txt_old=RED", "txt_new=BLUE", "ckbox_screen=1");
+            // the missing-item listing looks up the line's style and size in the NEW colour, and groups what it selects
+            string listing = done.Statements.Select(s => (string)s["Sql"]).Last(s => s.Contains("AS clothingid"));
+            Assert.Contains("t3.style_id=t1.style_id AND t3.color_id = t2.color_id AND t3.size_id=t1.size_id", listing);
+            Assert.Contains("GROUP by a.id,a.code,", listing);
+            // the price rows join once per plan and style, so SUM(a.nums) is not multiplied
+            string insert = done.Statements.Select(s => (string)s["Sql"]).First(s => s.Contains("INSERT INTO dbo.u_plansub"));
+            Assert.Matches(@"GROUP BY id,style_id\s*\) AS d", insert);
+        }
+
+        [Fact]
         public void ArrangePlanorderDeletesAStyleColour()
         {
             var rows = new JObject { ["tmp_*"] = JArray.FromObject(new[] { new { id = 5 } }), ["b_style"] = JArray.FromObject(new[] { new { id = "S1" } }) };
