@@ -259,6 +259,16 @@ namespace RENVAREX.Tests
             Assert.Equal("2026-02-01", (string)reply.Parameters(0)["filer_date_end"]);
         }
 
+        [Fact]
+        public void DeliveryFollowUpCostsEachPlanOnceAndShowsOpenPlans()
+        {
+            string sql = Ok(null, "report.evrirex.deliverytime.getmessage", "filer_date=2026-01-01", "filer_date_end=2026-02-01").Sql(0);
+            // #style keeps one row per plan, style and colour (not one per size), so z_cost is not multiplied.
+            Assert.Contains("select distinct s.st_pitch", sql);
+            // A plan with no close flag (null or 0) is open.
+            Assert.Contains("case when isnull(a.ov_sure,0)=0 then '未结案'", sql);
+        }
+
         // ---- demand adjustment ----
 
         [Fact]
