@@ -357,6 +357,15 @@ namespace RENVAREX.Tests
         }
 
         [Fact]
+        public void EmploySalempCountsADepositOncePerSaleNotPerLine()
+        {
+            string sql = Ok(null, "report.zaltenix.searchemploymp.get", "--query", "filter_begdate=2026-01-01", "filter_enddate=2026-01-31").AllSql;
+            // Deposit use (sale) and its refund (return) join each sale's employees, not its lines.
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(sql, @"inner join \(select distinct code,emp_id from u_retailsub\) sub on a\.id=sub\.code").Count);
+            Assert.Contains("COUNT(distinct a.id)", sql);
+        }
+
+        [Fact]
         public void DjcountSeachListsSettledDeposits()
         {
             Reply reply = Ok(null, "report.zaltenix.searchdjdepot.get", "--query", "filter_ov_states=所有已结", "filter_begdate=2026-01-01", "user.Depot_Id=D1");
