@@ -735,6 +735,13 @@ namespace RENVAREX.Tests
             Assert.Contains("@filter_search_text", reply.Sql(0));
         }
 
+        [Fact]
+        public void SupperlierBalanceJoinsEachCertificateToItsOwnLines()
+        {
+            string sql = Ok(null, "business.supplierbalance.item.searchall").Sql(0);
+            Assert.Matches(@"FROM dbo\.view_u_certsup a,dbo\.view_u_certsub b\s+where a\.id = b\.code", sql);
+        }
+
         // ---- labels, tracking, receipts against plans ----
 
         [Fact]
