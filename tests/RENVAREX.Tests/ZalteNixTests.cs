@@ -294,6 +294,16 @@ namespace RENVAREX.Tests
         }
 
         [Fact]
+        public void DemandadjustBatchSumsAllocationsAndKeepsCommentedRows()
+        {
+            Reply reply = Ok(new { u_indentsub = new[] { new { znums = 10, spsums = 1, jcsums = 2, xpsums = 3, jpsums = 4 } } }, "report.define.DeMdijust.update", "codeid=66", "code=IND1", "obj=[{\"clothing_id\":\"33\",\"tznums\":\"0\"}]");
+            // several allocations of one item count once, summed; a row with only a comment is written too
+            Assert.Contains("select b.id,sub.clothing_id,sum(sub.nums) nums", reply.Sql(1));
+            Assert.Contains("group by b.id,sub.clothing_id", reply.Sql(1));
+            Assert.Contains("where (tznums<>0 or comment is not null)", reply.Sql(2));
+        }
+
+        [Fact]
         public void DemandadjustAddsToAnExistingAdjustment()
         {
             Reply none = Ok(new { u_indentsub_tz = new[] { new { n = 0 } } }, "report.define.DeMdijust.insert", "codeid=66", "clothing_id=33", "tznums=4");
@@ -318,6 +328,15 @@ namespace RENVAREX.Tests
             Assert.Equal("33", (string)sub.Parameters(0)["clothingid"]);
             Assert.Equal("Select id from u_indent where code=@code", sub.Sql(1).Trim());
             Assert.Equal("22", (string)Ok(null, "report.define.DeMdijust.subtznums", "code=22").Parameters(0)["code"]);
+        }
+
+        [Fact]
+        public void DemandadjustShowsTheFullRemainderOfAnUnallocatedOrder()
+        {
+            Reply head = Ok(null, "report.define.Demanadjust.query", "filter_dtype0=true", "filter_dtype4=true", "filter_begdate=2026-01-01", "filter_enddate=2026-01-31");
+            // no allocation yet (refnums null) must leave cynums at the ordered quantity, not 0
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(head.Sql(0), @"isnull\(sum\(f\.nums\),0\)-isnull\(max\(d\.refnums\),0\) cynums").Count);
+            Assert.DoesNotContain("sum(f.nums)-max(d.refnums)", head.Sql(0));
         }
 
         // ---- price changes, depot and staff reports, images ----
