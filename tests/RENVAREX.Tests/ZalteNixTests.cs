@@ -494,6 +494,15 @@ namespace RENVAREX.Tests
         }
 
         [Fact]
+        public void QuotaSizeDetailFiltersOnTheChosenDate()
+        {
+            Reply reply = Ok(null, "report.evrirex.quotaquery.summy", "filter_states=0", "filter_datetype=1", "filter_begdate=2026-01-01", "filter_enddate=2026-01-31");
+            // the per-size detail must follow the check-date filter, or quotas created outside the range lose their sizes
+            Assert.Contains("where a.chk_date between @begdate and @enddate", reply.Sql(1));
+            Assert.DoesNotContain("a.cr_date", reply.Sql(1));
+        }
+
+        [Fact]
         public void SaleDefineReportPivotsSalesAndStockBySize()
         {
             Reply reply = Ok(new { view_user_depot = new[] { new { size_id = 1, sizeid = "M" }, new { size_id = 2, sizeid = "L" } } }, "report.zaltenix.saledefinereport.get", "--query",
