@@ -729,6 +729,13 @@ namespace RENVAREX.Tests
         }
 
         [Fact]
+        public void SubscriptionKeepsTheBillDateOfAUse()
+        {
+            Reply reply = Ok(null, "report.define.subscription.query", "filter_begdate=2026-01-01", "filter_enddate=2026-01-31");
+            Assert.Contains("case when bill_date is not null then bill_date else b.cr_date end bill_date", reply.Sql(0));
+        }
+
+        [Fact]
         public void SummaryScanChoosesColumnsBySummary()
         {
             Reply reply = Ok(null, "report.define.sunmmaryscan.get", "--query", "filter_dtype=按扫描人汇总", "filter_begdate=2026-01-01", "filter_enddate=2026-01-31");
