@@ -690,7 +690,7 @@ namespace RENVAREX.Tests
             Reply reply = Ok(rows, "report.define.stylewhidwaterline.query", "id=2");
             Assert.Equal("超出", (string)reply.DataJson[0]["states"]);
             Assert.Equal("M", (string)JArray.Parse(Message(reply))[0]["sizeid"]);
-            Assert.Contains("EXEC ('select * into ##sub from ('+@sql+') t ')", reply.Sql(1));
+            Assert.DoesNotContain("##sub", reply.Sql(1));
             Assert.Equal("[]", Message(Ok(null, "report.define.stylewhidwaterline.query", "id=2")));
         }
         [Fact]
