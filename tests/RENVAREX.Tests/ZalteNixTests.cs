@@ -543,6 +543,14 @@ namespace RENVAREX.Tests
             Assert.Equal(4, reply.Statements.Length);
             Assert.Equal("2026-01-31", (string)reply.Parameters(3)["filter_enddate"]);
         }
+
+        [Fact]
+        public void SeachAllDBHDetailCountsOnlyTheChosenOrderType()
+        {
+            Reply reply = Ok(new { view_user_depot = new[] { new { sizeid = "m" } } }, "business.seachalldbh.item.searchall", "checkstates=dh", "width=45", "visible=true");
+            Assert.DoesNotContain("a.d_type in (0,1)", reply.Sql(3));
+            Assert.Equal(3, System.Text.RegularExpressions.Regex.Matches(reply.Sql(3), @"where a\.sure>0 and a\.d_type=0").Count);
+        }
         // ---- merchants, deposits, sell-out, stock reports ----
 
         [Fact]
