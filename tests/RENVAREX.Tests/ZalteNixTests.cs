@@ -573,6 +573,16 @@ namespace RENVAREX.Tests
         }
 
         [Fact]
+        public void SearchAllMerchantSizeReportTakesSentRowsBySendDate()
+        {
+            Reply reply = Ok(new { view_user_merchant = new[] { new { id = 1 } } }, "report.zaltenix.parentselloutindentmsell.query", "filter_size=true");
+            Assert.DoesNotContain("a.setparent_id = b.id AND b.id = c.id  and s1.size_id=size.id  AND a.getsure_date", reply.Sql(0));
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(reply.Sql(1), @"a\.setparent_id = b\.id AND b\.id = c\.id +(and s1\.size_id=size\.id +)?AND a\.sure_date BETWEEN").Count);
+            Assert.Contains("cast(0 AS varchar(300)) merchant_f_name  into #main", reply.Sql(1));
+            Assert.DoesNotContain("##sub", reply.Sql(1));
+        }
+
+        [Fact]
         public void SearchllDJReportSpreadsDepositsByPayment()
         {
             Reply reply = Ok(new { u_retaildj = new[] { new { skfs_id = 1, name = "现金" } } }, "report.define.depotdj.register", "--query", "filter_begdate=2026-01-01", "filter_enddate=2026-01-31", "user.Depot_Id=D1", "user.UserType=具体用户");
