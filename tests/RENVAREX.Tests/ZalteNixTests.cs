@@ -594,6 +594,13 @@ namespace RENVAREX.Tests
         }
 
         [Fact]
+        public void SearchllDJReportListsPaymentsOfTheWholeEndDay()
+        {
+            Reply reply = Ok(null, "report.define.depotdj.register", "--query", "filter_begdate=2026-01-01", "filter_enddate=2026-01-31");
+            Assert.Contains("WHERE CAST(a.set_date as date) BETWEEN CAST(@begdate as date) AND CAST(@enddate as date)", reply.Sql(0));
+        }
+
+        [Fact]
         public void SellOutRepotFiltersTheChosenPeriods()
         {
             string[] dates = { "setbegindate=2026-01-01", "getbegindate=2026-01-31", "fhbegindate=2026-02-01", "fhenddate=2026-02-28", "xsbegindate=2026-03-01", "xsenddate=2026-03-31", "jzbegindate=2026-04-01" };
