@@ -626,6 +626,16 @@ namespace RENVAREX.Tests
         }
 
         [Fact]
+        public void StockSaleWhilNumbersStoresAlikeForDataAndHeaders()
+        {
+            var rows = new JObject { ["tmp_*"] = JArray.FromObject(new[] { new { number = 2, sizegroup = "size2" } }) };
+            Reply reply = Ok(rows, "report.evrirex.searchstock.select", "filter_count=按款式汇总");
+            var labels = reply.Statements.Select(st => (string)st["Sql"]).Where(q => q.Contains("as sizegroup")).ToList();
+            Assert.Equal(2, labels.Count);
+            Assert.All(labels, q => Assert.Contains("else 0 end, depot_id) AS varchar(10)) as sizegroup", q));
+        }
+
+        [Fact]
         public void StockSeachallPosGroupsStockBySeason()
         {
             Reply reply = Ok(null, "report.define.stock.zaltenix.get", "--query", "filter_dtype=按季节汇总", "user.Depot_Id=D1");
@@ -668,6 +678,7 @@ namespace RENVAREX.Tests
             Assert.Contains("2026", titles);
             Assert.Contains("xhv", JArray.Parse(Message(reply)).Select(f => (string)f["FieldName"]));
         }
+
 
         // ---- styles ----
 
@@ -742,6 +753,7 @@ namespace RENVAREX.Tests
             Assert.DoesNotContain("tempid", Ok(null, "report.zaltenix.gettempsub.data.del", "code=T1", "states=all").Sql(0));
             Assert.Equal("[c_proc_stylabeltempsub] @code,@tempid,@fieldName,@value", Ok(null, "report.zaltenix.gettemp.data.add", "type=sub", "code=7", "tempid=3", "fieldName=f", "value=v").Sql(0));
         }
+
 
         // ---- deposits, scans, suppliers ----
 
