@@ -679,6 +679,14 @@ namespace RENVAREX.Tests
             Assert.Contains("xhv", JArray.Parse(Message(reply)).Select(f => (string)f["FieldName"]));
         }
 
+        [Fact]
+        public void StoreSalesCompareCountsOneYearAndAllStock()
+        {
+            string sql = Ok(null, "repot.evrirex.StoreSalesreport.get", "filer_date=2025-03-01", "filer_date_end=2026-03-01").Sql(0);
+            Assert.Contains("@filer_datebegin datetime =DATEADD(ms,-3,DATEADD(mm,12,@begin))", sql);
+            Assert.Contains("@filer_dateend datetime =DATEADD(ms,-3,DATEADD(mm,12,@end))", sql);
+            Assert.Contains("sum(isnull(ck18_num,0)+isnull(mk18_num,0)) sumnums18", sql);
+        }
 
         // ---- styles ----
 
