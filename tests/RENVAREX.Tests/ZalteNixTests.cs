@@ -762,6 +762,13 @@ namespace RENVAREX.Tests
             Assert.Equal("[c_proc_stylabeltempsub] @code,@tempid,@fieldName,@value", Ok(null, "report.zaltenix.gettemp.data.add", "type=sub", "code=7", "tempid=3", "fieldName=f", "value=v").Sql(0));
         }
 
+        [Fact]
+        public void StyleLabelTempSizeRowKeepsItsTemplate()
+        {
+            Reply reply = Ok(new { c_stylelabel_tempsize = new[] { new { id = "TS1" } } }, "report.zaltenix.labelsize.datasub.edit", "code=T1", "tempid=3", "fieldName=s1", "value=M");
+            Assert.Contains("insert into c_stylelabel_tempsizesub(id,code,tempid,[s1]) values(@newid,@code,@tempid,@value)", reply.Sql(1));
+            Assert.Equal("3", (string)reply.Parameters(1)["tempid"]);
+        }
 
         // ---- deposits, scans, suppliers ----
 
