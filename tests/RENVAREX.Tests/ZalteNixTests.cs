@@ -78,6 +78,14 @@ namespace RENVAREX.Tests
             Assert.Contains("FROM dbo.u_msellsub a", Ok(null, "business.takeovergoods.item.detail", "id=3").Sql(0));
             Assert.Equal("", Message(Ok(null, "business.takeovergoods.item.power", "user.byViewpirce=false", "user.byViewcost=false")));
         }
+
+        [Fact]
+        public void ReceiptListsJoinNoPerBillRowsThatRepeatTheBill()
+        {
+            // a bill may have several reference-line, reference or print-info rows; joined as they are, it is listed once per row
+            foreach (string api in new[] { "business.takeovergoods.item.searchall", "business.allocatethegoods.item.searchall" })
+                Assert.DoesNotMatch(@"JOIN (dbo\.)?(u_form_refsub|u_form_ref|s_print_info) ", Ok(null, api, "filter_cr_user=False").Sql(0));
+        }
         // ---- order planning, coupons, transit documents ----
 
         [Fact]
@@ -404,6 +412,14 @@ namespace RENVAREX.Tests
             Assert.Equal("S1", (string)style.Parameters(0)["styleid"]);
             Assert.Equal(0, (int)Ok(null, "report.define.download.style", "user.byExport=false").Result["Tag"]);
             Assert.Contains("from b_styleimage a inner join  #sty b", Ok(null, "report.define.download.exportimage").Sql(0));
+        }
+
+        [Fact]
+        public void StyleImagesKeepToTheUsersStyles()
+        {
+            string sql = Ok(null, "report.define.download.styleimage", "styleid=S1").Sql(0);
+            Assert.Contains("from b_style a inner join  #sty b on a.id=b.id where styleid=@styleid", sql);
+            Assert.Contains("from b_styleimage a inner join  #sty b on a.style_id=b.id where style_code=@styleid", sql);
         }
         // ---- plans, margins, discounts, transfers, returns, allocations ----
 
@@ -919,6 +935,14 @@ namespace RENVAREX.Tests
             Assert.Contains("select top 5 ROW_NUMBER()over(order by b_nums desc)xuhao", reply.Sql(0));
             Assert.Equal("2026-01-01", (string)reply.Parameters(0)["filter_begdate"]);
             Assert.DoesNotContain("and isnull(b.states,0)<>-1", Ok(null, "report.evrirex.vipaccount.select", "--query", "filter_present=true", "filter_group=true").Sql(0));
+        }
+
+        [Fact]
+        public void VipAccountPMKeepsTheMostFrequentCustomers()
+        {
+            // top N takes the N highest purchase counts, with or without the per-depot numbering
+            foreach (string group in new[] { "false", "true" })
+                Assert.Matches(@"#Vip b on a\.vipuser_id=b\.id\s*order by b_nums desc", Ok(null, "report.evrirex.vipaccount.select", "--query", "filter_present=true", "filter_group=" + group, "filter_salepm=5").Sql(0));
         }
 
         [Fact]
