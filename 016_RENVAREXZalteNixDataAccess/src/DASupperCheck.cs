@@ -458,10 +458,15 @@ FROM #main
 GROUP BY styleid,colorid,sizename,showorder
 ORDER BY showorder; 
 
-IF OBJECT_ID('tempdb..##sub')<>0 DROP TABLE ##sub;
+IF OBJECT_ID('tempdb..#sub')<>0 DROP TABLE #sub;
+SELECT TOP 0 styleid,colorid INTO #sub FROM #size;
 DECLARE @sql VARCHAR(8000);
 DECLARE @size VARCHAR(8000);
+DECLARE @cols VARCHAR(8000);
 SELECT @size=ISNULL(@size+',','')+QUOTENAME(sizename)
+FROM #size
+GROUP BY sizename;
+SELECT @cols=ISNULL(@cols+',','')+QUOTENAME(sizename)+' INT'
 FROM #size
 GROUP BY sizename;
 
@@ -472,13 +477,16 @@ GROUP BY sizename;
 
 SET @sql='
 SELECT *,'+ @size_sums +' AS znums
-INTO ##sub
 FROM (
     SELECT styleid,colorid,sizename,nums 
     FROM #size
 ) AS a 
 PIVOT (SUM(nums) FOR sizename IN  ('+@size+')) AS pvt';
-EXEC (@sql);
+IF @size IS NOT NULL
+BEGIN
+EXEC ('ALTER TABLE #sub ADD '+@cols+',znums INT');
+EXEC ('INSERT INTO #sub(styleid,colorid,'+@size+',znums) SELECT styleid,colorid,'+@size+',znums FROM ('+@sql+') t');
+END
 
 IF OBJECT_ID('tempdb..#Count')<>0 DROP TABLE #Count;
 SELECT a.code,a.d_type,a.setdepotid,a.setdepotname,a.depotid,a.depotname,a.stylename,a.colorname,b.*,a.h_cost,a.hcsums,a.j_price,a.jpsums,a.x_price,
@@ -499,7 +507,7 @@ FROM (
     FROM #main AS k1
     GROUP BY k1.code,k1.styleid,colorid
 ) AS a
-INNER JOIN ##sub b ON ( a.styleid=b.styleid AND a.colorid=b.colorid );
+INNER JOIN #sub b ON ( a.styleid=b.styleid AND a.colorid=b.colorid );
 
 SELECT ROW_NUMBER() OVER ( ORDER BY styleid, colorid ) xuhao,*
 FROM #Count
