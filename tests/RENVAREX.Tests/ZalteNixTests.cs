@@ -519,6 +519,13 @@ namespace RENVAREX.Tests
         }
 
         [Fact]
+        public void QuotaListsEachBillOnceWhateverItsReferenceRows()
+        {
+            // a quota with several reference-line or reference rows would be listed once per row
+            Assert.DoesNotMatch(@"JOIN (dbo\.)?(u_form_refsub|u_form_ref) ", Ok(null, "report.evrirex.quotaquery.summy", "filter_states=0").Sql(1));
+        }
+
+        [Fact]
         public void SaleDefineReportPivotsSalesAndStockBySize()
         {
             Reply reply = Ok(new { view_user_depot = new[] { new { size_id = 1, sizeid = "M" }, new { size_id = 2, sizeid = "L" } } }, "report.zaltenix.saledefinereport.get", "--query",
@@ -828,6 +835,13 @@ namespace RENVAREX.Tests
             Assert.Empty(Ok(null, "report.evrirex.suppercheck.getweeknoe").Statements);
             Assert.Contains("@filter_supplier_id", Ok(null, "report.evrirex.suppercheck.supperdetail", "filter_supplier_id=8").Sql(0));
             Assert.Contains("@filter_begdate", Ok(null, "report.evrirex.suppercheck.suppercount", "filter_begdate=2026-01-01").Sql(0));
+        }
+
+        [Fact]
+        public void SupperCheckBillSizesKeepToTheSession()
+        {
+            // a global ##sub is shared by every session, so two users opening bills at once collide
+            Assert.DoesNotContain("##sub", Ok(null, "report.define.supplierbill.sub.getparms", "id=5", "formtype=1", "filter_supplier_id=8").Sql(0));
         }
 
         [Fact]
