@@ -17,7 +17,7 @@ namespace RENVAREX.Print.BusinessLogic
         [ApiAttr("business.printdesigner.item.get", "按界面获取默认打印格式")]
         public CloudDataEntity QueryItem()
         {
-            CloudDataEntity ques = new CloudDataEntity();
+            CloudDataEntity result = new CloudDataEntity();
             using (DbBase db = this.self.GetDbBase())
             {
                 DAPrintDesigner da = new DAPrintDesigner();
@@ -33,8 +33,8 @@ namespace RENVAREX.Print.BusinessLogic
                     DbObject dbo = da.queryDptdefaultPrint(db, intCode, this.self.Params);
                     if (dbo.Count != 0)
                     {
-                        ques.Data = JsonHelper.ModelToJson(dbo);
-                        return ques;
+                        result.Data = JsonHelper.ModelToJson(dbo);
+                        return result;
                     }
                 }
 
@@ -67,15 +67,15 @@ namespace RENVAREX.Print.BusinessLogic
                 DbObject obj = da.QueryUserDefaultPrint(db, intCode, this.self.Params);
                 if (!obj.IsEmpty())
                 {
-                    ques.Data = JsonHelper.ModelToJson(obj);
-                    return ques;
+                    result.Data = JsonHelper.ModelToJson(obj);
+                    return result;
                 }
 
                 // If no system default exists either, the result of this lookup is returned as is.
                 DbObject answer = da.QuerySysDefaultPrint(db, intCode);
-                ques.Data = JsonHelper.ModelToJson(answer);
+                result.Data = JsonHelper.ModelToJson(answer);
             }
-            return ques;
+            return result;
         }
 
         #endregion 单项查询    
@@ -85,7 +85,7 @@ namespace RENVAREX.Print.BusinessLogic
         [ApiAttr("business.printdesigner.list.get", "按类别查询打印格式")]
         public CloudDataEntity Query()
         {
-            CloudDataEntity ques = new CloudDataEntity();
+            CloudDataEntity result = new CloudDataEntity();
             using (DbBase db = this.self.GetDbBase())
             {
                 DAPrintDesigner da = new DAPrintDesigner();
@@ -100,8 +100,8 @@ namespace RENVAREX.Print.BusinessLogic
                     DbObject dbo = da.queryDptdefaultPrint(db, intCode, this.self.Params);
                     if (dbo.Count != 0)
                     {
-                        ques.Data = JsonHelper.ModelToJson(dbo);
-                        return ques;
+                        result.Data = JsonHelper.ModelToJson(dbo);
+                        return result;
                     }
                 }
 
@@ -124,9 +124,9 @@ namespace RENVAREX.Print.BusinessLogic
                 // The list is filtered by the remapped code, so these menus list templates of the
                 // mapped document type.
                 DataTable dt = da.query(db, intCode, this.self.Params);
-                ques.Data = JsonHelper.ModelToJson(dt);
+                result.Data = JsonHelper.ModelToJson(dt);
             }
-            return ques;
+            return result;
         }
         #endregion 多项查询 
 

@@ -16,7 +16,7 @@ namespace RENVAREX.Print.BusinessLogic
         [ApiAttr("business.print.indepot.seven.get", "打印商品入库单（七尺码）")]
         public CloudDataEntity GetPrintIndepotSevenSizeTable()
         {
-            CloudDataEntity ques = new CloudDataEntity();
+            CloudDataEntity result = new CloudDataEntity();
             // The tables must be filled before the connection is disposed, so every step stays
             // inside this using block.
             using (DbBase db = this.self.GetDbBase())
@@ -48,11 +48,11 @@ namespace RENVAREX.Print.BusinessLogic
                 DbObject objQgty = new DbObject();
                 objQgty.Add("main_table", tableM);
                 objQgty.Add("sub_table", tableS);
-                ques.Data = JsonHelper.ModelToJson(objQgty);
+                result.Data = JsonHelper.ModelToJson(objQgty);
 
                 #endregion
             }
-            return ques;
+            return result;
         }
         #endregion
 
@@ -60,7 +60,7 @@ namespace RENVAREX.Print.BusinessLogic
         [ApiAttr("business.print.indepot.ten.get", "打印商品入库单（十尺码）")]
         public CloudDataEntity GetPrintIndepotTenSizeTable()
         {
-            CloudDataEntity ques = new CloudDataEntity();
+            CloudDataEntity result = new CloudDataEntity();
             using (DbBase db = this.self.GetDbBase())
             {
                 #region 获取参数
@@ -85,10 +85,10 @@ namespace RENVAREX.Print.BusinessLogic
                 DbObject objQgty = new DbObject();
                 objQgty.Add("main_table", tableM);
                 objQgty.Add("sub_table", tableS);
-                ques.Data = JsonHelper.ModelToJson(objQgty);
+                result.Data = JsonHelper.ModelToJson(objQgty);
                 #endregion
             }
-            return ques;
+            return result;
         }
         #endregion
 
@@ -96,7 +96,7 @@ namespace RENVAREX.Print.BusinessLogic
         [ApiAttr("business.print.indepot.seven.risesget", "打印商品入库单(多抬头七尺码)")]
         public CloudDataEntity GetPrintIndepotRisesSevenSizeTable()
         {
-            CloudDataEntity ques = new CloudDataEntity();
+            CloudDataEntity result = new CloudDataEntity();
             using (DbBase db = this.self.GetDbBase())
             {
                 #region 获取参数
@@ -125,10 +125,10 @@ namespace RENVAREX.Print.BusinessLogic
                 objQgty.Add("sub_table", tableS);
                 // sub_table is still the "S" table, and G is the extra sub_table2.
                 objQgty.Add("sub_table2", tableG);
-                ques.Data = JsonHelper.ModelToJson(objQgty);
+                result.Data = JsonHelper.ModelToJson(objQgty);
                 #endregion
             }
-            return ques;
+            return result;
         }
         #endregion
 
@@ -136,7 +136,7 @@ namespace RENVAREX.Print.BusinessLogic
         [ApiAttr("business.print.indepot.ten.risesget", "打印商品入库单(多抬头十尺码)")]
         public CloudDataEntity GetPrintIndepotRisesTenSizeTable()
         {
-            CloudDataEntity ques = new CloudDataEntity();
+            CloudDataEntity result = new CloudDataEntity();
             using (DbBase db = this.self.GetDbBase())
             {
                 #region 获取参数
@@ -161,10 +161,10 @@ namespace RENVAREX.Print.BusinessLogic
                 objQgty.Add("main_table", tableM);
                 objQgty.Add("sub_table", tableS);
                 objQgty.Add("sub_table2", tableG);
-                ques.Data = JsonHelper.ModelToJson(objQgty);
+                result.Data = JsonHelper.ModelToJson(objQgty);
                 #endregion
             }
-            return ques;
+            return result;
         }
         #endregion
 
@@ -172,7 +172,7 @@ namespace RENVAREX.Print.BusinessLogic
         [ApiAttr("business.print.indepot.tenfive.risesget", "打印商品入库单(多抬头十五尺码)")]
         public CloudDataEntity GetPrintIndepotRisesTenFiveSizeTable()
         {
-            CloudDataEntity ques = new CloudDataEntity();
+            CloudDataEntity result = new CloudDataEntity();
             using (DbBase db = this.self.GetDbBase())
             {
                 #region 获取参数
@@ -199,10 +199,10 @@ namespace RENVAREX.Print.BusinessLogic
                 objQgty.Add("main_table", tableM);
                 objQgty.Add("sub_table", tableS);
                 objQgty.Add("sub_table2", tableG);
-                ques.Data = JsonHelper.ModelToJson(objQgty);
+                result.Data = JsonHelper.ModelToJson(objQgty);
                 #endregion
             }
-            return ques;
+            return result;
         }
         #endregion
 
@@ -210,7 +210,7 @@ namespace RENVAREX.Print.BusinessLogic
         [ApiAttr("business.print.indepot.style.get", "打印商品入库单按款汇总")]
         public CloudDataEntity GetPrintIndepotByStyleTable()
         {
-            CloudDataEntity ques = new CloudDataEntity();
+            CloudDataEntity result = new CloudDataEntity();
             using (DbBase db = this.self.GetDbBase())
             {
                 #region 获取参数
@@ -235,10 +235,10 @@ namespace RENVAREX.Print.BusinessLogic
                 DbObject objQgty = new DbObject();
                 objQgty.Add("main_table", tableM);
                 objQgty.Add("sub_table", tableS);
-                ques.Data = JsonHelper.ModelToJson(objQgty);
+                result.Data = JsonHelper.ModelToJson(objQgty);
                 #endregion
             }
-            return ques;
+            return result;
         }
         #endregion
     }

@@ -16,7 +16,7 @@ namespace RENVAREX.Print.BusinessLogic
         [ApiAttr("business.print.outdepot.seven.get", "打印商品退厂单（七尺码）")]
         public CloudDataEntity GetPrintOutdepotSevenSizeTable()
         {
-            CloudDataEntity ques = new CloudDataEntity();
+            CloudDataEntity result = new CloudDataEntity();
             // The connection must stay open until the tables are filled, so the temp table names
             // are built and used inside this using block.
             using (DbBase db = this.self.GetDbBase())
@@ -48,10 +48,10 @@ namespace RENVAREX.Print.BusinessLogic
                 DbObject objQgty = new DbObject();
                 objQgty.Add("main_table", tableM);
                 objQgty.Add("sub_table", tableS);
-                ques.Data = JsonHelper.ModelToJson(objQgty);
+                result.Data = JsonHelper.ModelToJson(objQgty);
                 #endregion
             }
-            return ques;
+            return result;
         }
         #endregion
 
@@ -59,7 +59,7 @@ namespace RENVAREX.Print.BusinessLogic
         [ApiAttr("business.print.outdepot.ten.get", "打印商品退厂单（十尺码）")]
         public CloudDataEntity GetPrintOutdepotTenSizeTable()
         {
-            CloudDataEntity ques = new CloudDataEntity();
+            CloudDataEntity result = new CloudDataEntity();
             using (DbBase db = this.self.GetDbBase())
             {
                 #region 获取参数
@@ -84,10 +84,10 @@ namespace RENVAREX.Print.BusinessLogic
                 DbObject objQgty = new DbObject();
                 objQgty.Add("main_table", tableM);
                 objQgty.Add("sub_table", tableS);
-                ques.Data = JsonHelper.ModelToJson(objQgty);
+                result.Data = JsonHelper.ModelToJson(objQgty);
                 #endregion
             }
-            return ques;
+            return result;
         }
         #endregion
 
@@ -97,7 +97,7 @@ namespace RENVAREX.Print.BusinessLogic
         [ApiAttr("business.print.outdepot.seven.risesget", "打印商品退厂单(多抬头七尺码)")]
         public CloudDataEntity GetPrintOutdepotRisesSevenSizeTable()
         {
-            CloudDataEntity ques = new CloudDataEntity();
+            CloudDataEntity result = new CloudDataEntity();
             using (DbBase db = this.self.GetDbBase())
             {
                 #region 获取参数
@@ -127,10 +127,10 @@ namespace RENVAREX.Print.BusinessLogic
                 // The G table is exposed as sub_table2, and sub_table still refers to the "S"
                 // table.
                 objQgty.Add("sub_table2", tableG);
-                ques.Data = JsonHelper.ModelToJson(objQgty);
+                result.Data = JsonHelper.ModelToJson(objQgty);
                 #endregion
             }
-            return ques;
+            return result;
         }
         #endregion
 
@@ -138,7 +138,7 @@ namespace RENVAREX.Print.BusinessLogic
         [ApiAttr("business.print.outdepot.ten.risesget", "打印商品退厂单(多抬头十尺码)")]
         public CloudDataEntity GetPrintOutdepotRisesTenSizeTable()
         {
-            CloudDataEntity ques = new CloudDataEntity();
+            CloudDataEntity result = new CloudDataEntity();
             using (DbBase db = this.self.GetDbBase())
             {
                 #region 获取参数
@@ -163,10 +163,10 @@ namespace RENVAREX.Print.BusinessLogic
                 objQgty.Add("main_table", tableM);
                 objQgty.Add("sub_table", tableS);
                 objQgty.Add("sub_table2", tableG);
-                ques.Data = JsonHelper.ModelToJson(objQgty);
+                result.Data = JsonHelper.ModelToJson(objQgty);
                 #endregion
             }
-            return ques;
+            return result;
         }
         #endregion
 
@@ -174,7 +174,7 @@ namespace RENVAREX.Print.BusinessLogic
         [ApiAttr("business.print.outdepot.tenfive.risesget", "打印商品退厂单(多抬头十五尺码)")]
         public CloudDataEntity GetPrintOutdepotRisesTenFveSizeTable()
         {
-            CloudDataEntity ques = new CloudDataEntity();
+            CloudDataEntity result = new CloudDataEntity();
             using (DbBase db = this.self.GetDbBase())
             {
                 #region 获取参数
@@ -201,17 +201,17 @@ namespace RENVAREX.Print.BusinessLogic
                 objQgty.Add("main_table", tableM);
                 objQgty.Add("sub_table", tableS);
                 objQgty.Add("sub_table2", tableG);
-                ques.Data = JsonHelper.ModelToJson(objQgty);
+                result.Data = JsonHelper.ModelToJson(objQgty);
                 #endregion
             }
-            return ques;
+            return result;
         }
         #endregion
         #region 按款汇总
         [ApiAttr("business.print.outdepot.style.get", "打印商品退厂单按款汇总")]
         public CloudDataEntity GetPrintOutdepotByStyleTable()
         {
-            CloudDataEntity ques = new CloudDataEntity();
+            CloudDataEntity result = new CloudDataEntity();
             using (DbBase db = this.self.GetDbBase())
             {
                 #region 获取参数
@@ -236,10 +236,10 @@ namespace RENVAREX.Print.BusinessLogic
                 DbObject objQgty = new DbObject();
                 objQgty.Add("main_table", tableM);
                 objQgty.Add("sub_table", tableS);
-                ques.Data = JsonHelper.ModelToJson(objQgty);
+                result.Data = JsonHelper.ModelToJson(objQgty);
                 #endregion
             }
-            return ques;
+            return result;
         }
         #endregion
     
