@@ -45,10 +45,10 @@ namespace RENVAREX.Print.BusinessLogic
 
                 // The client binds on the key names main_table and sub_table, so they must stay as
                 // they are.
-                DbObject objQgty = new DbObject();
-                objQgty.Add("main_table", tableM);
-                objQgty.Add("sub_table", tableS);
-                result.Data = JsonHelper.ModelToJson(objQgty);
+                DbObject obj = new DbObject();
+                obj.Add("main_table", tableM);
+                obj.Add("sub_table", tableS);
+                result.Data = JsonHelper.ModelToJson(obj);
 
                 #endregion
             }
@@ -82,10 +82,10 @@ namespace RENVAREX.Print.BusinessLogic
 
                 #region 返回数据
 
-                DbObject objQgty = new DbObject();
-                objQgty.Add("main_table", tableM);
-                objQgty.Add("sub_table", tableS);
-                result.Data = JsonHelper.ModelToJson(objQgty);
+                DbObject obj = new DbObject();
+                obj.Add("main_table", tableM);
+                obj.Add("sub_table", tableS);
+                result.Data = JsonHelper.ModelToJson(obj);
                 #endregion
             }
             return result;
@@ -120,12 +120,12 @@ namespace RENVAREX.Print.BusinessLogic
 
                 #region 返回数据
 
-                DbObject objQgty = new DbObject();
-                objQgty.Add("main_table", tableM);
-                objQgty.Add("sub_table", tableS);
+                DbObject obj = new DbObject();
+                obj.Add("main_table", tableM);
+                obj.Add("sub_table", tableS);
                 // sub_table is still the "S" table, and G is the extra sub_table2.
-                objQgty.Add("sub_table2", tableG);
-                result.Data = JsonHelper.ModelToJson(objQgty);
+                obj.Add("sub_table2", tableG);
+                result.Data = JsonHelper.ModelToJson(obj);
                 #endregion
             }
             return result;
@@ -157,11 +157,11 @@ namespace RENVAREX.Print.BusinessLogic
 
                 #region 返回数据
 
-                DbObject objQgty = new DbObject();
-                objQgty.Add("main_table", tableM);
-                objQgty.Add("sub_table", tableS);
-                objQgty.Add("sub_table2", tableG);
-                result.Data = JsonHelper.ModelToJson(objQgty);
+                DbObject obj = new DbObject();
+                obj.Add("main_table", tableM);
+                obj.Add("sub_table", tableS);
+                obj.Add("sub_table2", tableG);
+                result.Data = JsonHelper.ModelToJson(obj);
                 #endregion
             }
             return result;
@@ -195,11 +195,11 @@ namespace RENVAREX.Print.BusinessLogic
 
                 #region 返回数据
 
-                DbObject objQgty = new DbObject();
-                objQgty.Add("main_table", tableM);
-                objQgty.Add("sub_table", tableS);
-                objQgty.Add("sub_table2", tableG);
-                result.Data = JsonHelper.ModelToJson(objQgty);
+                DbObject obj = new DbObject();
+                obj.Add("main_table", tableM);
+                obj.Add("sub_table", tableS);
+                obj.Add("sub_table2", tableG);
+                result.Data = JsonHelper.ModelToJson(obj);
                 #endregion
             }
             return result;
@@ -232,10 +232,10 @@ namespace RENVAREX.Print.BusinessLogic
 
                 #region 返回数据
 
-                DbObject objQgty = new DbObject();
-                objQgty.Add("main_table", tableM);
-                objQgty.Add("sub_table", tableS);
-                result.Data = JsonHelper.ModelToJson(objQgty);
+                DbObject obj = new DbObject();
+                obj.Add("main_table", tableM);
+                obj.Add("sub_table", tableS);
+                result.Data = JsonHelper.ModelToJson(obj);
                 #endregion
             }
             return result;

@@ -45,10 +45,10 @@ namespace RENVAREX.Print.BusinessLogic
 
                 // The keys main_table and sub_table are what the client reads the table names
                 // from. Renaming them breaks the print template binding.
-                DbObject objQgty = new DbObject();
-                objQgty.Add("main_table", tableM);
-                objQgty.Add("sub_table", tableS);
-                result.Data = JsonHelper.ModelToJson(objQgty);
+                DbObject obj = new DbObject();
+                obj.Add("main_table", tableM);
+                obj.Add("sub_table", tableS);
+                result.Data = JsonHelper.ModelToJson(obj);
                 #endregion
             }
             return result;
@@ -81,10 +81,10 @@ namespace RENVAREX.Print.BusinessLogic
 
                 #region 返回数据
 
-                DbObject objQgty = new DbObject();
-                objQgty.Add("main_table", tableM);
-                objQgty.Add("sub_table", tableS);
-                result.Data = JsonHelper.ModelToJson(objQgty);
+                DbObject obj = new DbObject();
+                obj.Add("main_table", tableM);
+                obj.Add("sub_table", tableS);
+                result.Data = JsonHelper.ModelToJson(obj);
                 #endregion
             }
             return result;
@@ -121,13 +121,13 @@ namespace RENVAREX.Print.BusinessLogic
 
                 #region 返回数据
 
-                DbObject objQgty = new DbObject();
-                objQgty.Add("main_table", tableM);
-                objQgty.Add("sub_table", tableS);
+                DbObject obj = new DbObject();
+                obj.Add("main_table", tableM);
+                obj.Add("sub_table", tableS);
                 // The G table is exposed as sub_table2, and sub_table still refers to the "S"
                 // table.
-                objQgty.Add("sub_table2", tableG);
-                result.Data = JsonHelper.ModelToJson(objQgty);
+                obj.Add("sub_table2", tableG);
+                result.Data = JsonHelper.ModelToJson(obj);
                 #endregion
             }
             return result;
@@ -159,11 +159,11 @@ namespace RENVAREX.Print.BusinessLogic
 
                 #region 返回数据
 
-                DbObject objQgty = new DbObject();
-                objQgty.Add("main_table", tableM);
-                objQgty.Add("sub_table", tableS);
-                objQgty.Add("sub_table2", tableG);
-                result.Data = JsonHelper.ModelToJson(objQgty);
+                DbObject obj = new DbObject();
+                obj.Add("main_table", tableM);
+                obj.Add("sub_table", tableS);
+                obj.Add("sub_table2", tableG);
+                result.Data = JsonHelper.ModelToJson(obj);
                 #endregion
             }
             return result;
@@ -197,11 +197,11 @@ namespace RENVAREX.Print.BusinessLogic
 
                 #region 返回数据
 
-                DbObject objQgty = new DbObject();
-                objQgty.Add("main_table", tableM);
-                objQgty.Add("sub_table", tableS);
-                objQgty.Add("sub_table2", tableG);
-                result.Data = JsonHelper.ModelToJson(objQgty);
+                DbObject obj = new DbObject();
+                obj.Add("main_table", tableM);
+                obj.Add("sub_table", tableS);
+                obj.Add("sub_table2", tableG);
+                result.Data = JsonHelper.ModelToJson(obj);
                 #endregion
             }
             return result;
@@ -233,10 +233,10 @@ namespace RENVAREX.Print.BusinessLogic
 
                 #region 返回数据
 
-                DbObject objQgty = new DbObject();
-                objQgty.Add("main_table", tableM);
-                objQgty.Add("sub_table", tableS);
-                result.Data = JsonHelper.ModelToJson(objQgty);
+                DbObject obj = new DbObject();
+                obj.Add("main_table", tableM);
+                obj.Add("sub_table", tableS);
+                result.Data = JsonHelper.ModelToJson(obj);
                 #endregion
             }
             return result;
