@@ -116,7 +116,7 @@ namespace RENVAREX.Print.BusinessLogic
                 //子表
                 string tableSub = self.GetTempTable + "S";
                 // 抬头颜色尺码规格代码表
-                string tableRant = self.GetTempTable + "G";
+                string tableSize = self.GetTempTable + "G";
 
                 string tableSupplier = self.GetTempTable + "SUP";
 
@@ -126,7 +126,7 @@ namespace RENVAREX.Print.BusinessLogic
 
                 // The header table name is passed before the detail table name in this call. The
                 // argument order differs from the single-header methods.
-                da.GetPrintPlanRisesSevenSizeTable(db, tableMain, tableRant, tableSub, strMasterID, GetCompany(), byViewcost, byViewpirce, GetFileServerUrl());
+                da.GetPrintPlanRisesSevenSizeTable(db, tableMain, tableSize, tableSub, strMasterID, GetCompany(), byViewcost, byViewpirce, GetFileServerUrl());
                 da.GetPrintSupplier(db, tableSupplier, strMasterID);
 
 
@@ -136,7 +136,7 @@ namespace RENVAREX.Print.BusinessLogic
                 // With a header table present, sub_table2 is the header table and the supplier
                 // table moves to sub_table3. Templates for this layout must read the keys this
                 // way.
-                ob.Add("sub_table2", tableRant);
+                ob.Add("sub_table2", tableSize);
                 ob.Add("sub_table3", tableSupplier);
                 ret.Data = JsonHelper.ModelToJson(ob);
             }
@@ -161,19 +161,19 @@ namespace RENVAREX.Print.BusinessLogic
                 //子表
                 string tableSub = self.GetTempTable + "S";
                 //大项表
-                string tableRant = self.GetTempTable + "G";
+                string tableSize = self.GetTempTable + "G";
                 string tableSupplier = self.GetTempTable + "SUP";
                 var byViewcost = self.GetMenuPower.byViewcost;
                 var byViewpirce = self.GetMenuPower.byViewpirce;
                 DAPrintPlan da = new DAPrintPlan();
-                da.GetPrintPlanRisesTenSizeTable(db, tableMain, tableRant, tableSub, strMasterID, GetCompany(), byViewcost, byViewpirce, GetFileServerUrl());
+                da.GetPrintPlanRisesTenSizeTable(db, tableMain, tableSize, tableSub, strMasterID, GetCompany(), byViewcost, byViewpirce, GetFileServerUrl());
                 da.GetPrintSupplier(db, tableSupplier, strMasterID);
 
 
                 DbObject ob = new DbObject();
                 ob.Add("main_table", tableMain);
                 ob.Add("sub_table", tableSub);
-                ob.Add("sub_table2", tableRant);
+                ob.Add("sub_table2", tableSize);
                 ob.Add("sub_table3", tableSupplier);
                 ret.Data = JsonHelper.ModelToJson(ob);
             }

@@ -91,18 +91,18 @@ namespace RENVAREX.Print.BusinessLogic
                 //子表
                 string tableSub = self.GetTempTable + "S";
                 // 抬头颜色尺码规格代码表
-                string tableRant = self.GetTempTable + "G";
+                string tableSize = self.GetTempTable + "G";
 
                 var byViewcost = self.GetMenuPower.byViewcost;
                 var byViewpirce = self.GetMenuPower.byViewpirce;
                 DAPrintPlanSked da = new DAPrintPlanSked();
                 // The header table argument comes before the detail table argument in this call.
-                da.GetPrintPlanSkedRisesSevenSizeTable(db, tableMain, tableRant, tableSub, strMasterID, GetCompany(), byViewcost, byViewpirce);
+                da.GetPrintPlanSkedRisesSevenSizeTable(db, tableMain, tableSize, tableSub, strMasterID, GetCompany(), byViewcost, byViewpirce);
 
                 DbObject ob = new DbObject();
                 ob.Add("main_table", tableMain);
                 ob.Add("sub_table", tableSub);
-                ob.Add("sub_table2", tableRant);
+                ob.Add("sub_table2", tableSize);
                 ret.Data = JsonHelper.ModelToJson(ob);
             }
             return ret;
@@ -126,17 +126,17 @@ namespace RENVAREX.Print.BusinessLogic
                 //子表
                 string tableSub = self.GetTempTable + "S";
                 //大项表
-                string tableRant = self.GetTempTable + "G";
+                string tableSize = self.GetTempTable + "G";
 
                 var byViewcost = self.GetMenuPower.byViewcost;
                 var byViewpirce = self.GetMenuPower.byViewpirce;
                 DAPrintPlanSked da = new DAPrintPlanSked();
-                da.GetPrintPlanSkedRisesTenSizeTable(db, tableMain, tableRant, tableSub, strMasterID, GetCompany(), byViewcost, byViewpirce);
+                da.GetPrintPlanSkedRisesTenSizeTable(db, tableMain, tableSize, tableSub, strMasterID, GetCompany(), byViewcost, byViewpirce);
 
                 DbObject ob = new DbObject();
                 ob.Add("main_table", tableMain);
                 ob.Add("sub_table", tableSub);
-                ob.Add("sub_table2", tableRant);
+                ob.Add("sub_table2", tableSize);
                 ret.Data = JsonHelper.ModelToJson(ob);
             }
             return ret;

@@ -124,18 +124,18 @@ namespace RENVAREX.Print.BusinessLogic
                 //子表
                 string tableSub = self.GetTempTable + "S";
                 // 抬头颜色尺码规格代码表
-                string tableRant = self.GetTempTable + "G";
+                string tableSize = self.GetTempTable + "G";
 
                 var byViewcost = self.GetMenuPower.byViewcost;
                 var byViewpirce = self.GetMenuPower.byViewpirce;
                 DAPrintSell da = new DAPrintSell();
                 // The header table argument comes before the detail table argument.
-                da.GetPrintSellRisesSevenSizeTable(db, tableMain, tableRant, tableSub, strMasterID, GetCompany(), byViewcost, byViewpirce);
+                da.GetPrintSellRisesSevenSizeTable(db, tableMain, tableSize, tableSub, strMasterID, GetCompany(), byViewcost, byViewpirce);
 
                 DbObject ob = new DbObject();
                 ob.Add("main_table", tableMain);
                 ob.Add("sub_table", tableSub);
-                ob.Add("sub_table2", tableRant);
+                ob.Add("sub_table2", tableSize);
                 ret.Data = JsonHelper.ModelToJson(ob);
             }
             return ret;
@@ -159,17 +159,17 @@ namespace RENVAREX.Print.BusinessLogic
                 //子表
                 string tableSub = self.GetTempTable + "S";
                 //大项表
-                string tableRant = self.GetTempTable + "G";
+                string tableSize = self.GetTempTable + "G";
 
                 var byViewcost = self.GetMenuPower.byViewcost;
                 var byViewpirce = self.GetMenuPower.byViewpirce;
                 DAPrintSell da = new DAPrintSell();
-                da.GetPrintSellRisesTenSizeTable(db, tableMain, tableRant, tableSub, strMasterID, GetCompany(), byViewcost, byViewpirce);
+                da.GetPrintSellRisesTenSizeTable(db, tableMain, tableSize, tableSub, strMasterID, GetCompany(), byViewcost, byViewpirce);
 
                 DbObject ob = new DbObject();
                 ob.Add("main_table", tableMain);
                 ob.Add("sub_table", tableSub);
-                ob.Add("sub_table2", tableRant);
+                ob.Add("sub_table2", tableSize);
                 ret.Data = JsonHelper.ModelToJson(ob);
             }
             return ret;
@@ -193,19 +193,19 @@ namespace RENVAREX.Print.BusinessLogic
                 //子表
                 string tableSub = self.GetTempTable + "S";
                 //大项表
-                string tableRant = self.GetTempTable + "G";
+                string tableSize = self.GetTempTable + "G";
 
                 var byViewcost = self.GetMenuPower.byViewcost;
                 var byViewpirce = self.GetMenuPower.byViewpirce;
                 DAPrintSell da = new DAPrintSell();
                 // The fifteen-size fill method is used here. The rest of the flow is the same as
                 // the ten-size multi-header endpoint.
-                da.GetPrintSellRisesTenFiveSizeTable(db, tableMain, tableRant, tableSub, strMasterID, GetCompany(), byViewcost, byViewpirce);
+                da.GetPrintSellRisesTenFiveSizeTable(db, tableMain, tableSize, tableSub, strMasterID, GetCompany(), byViewcost, byViewpirce);
 
                 DbObject ob = new DbObject();
                 ob.Add("main_table", tableMain);
                 ob.Add("sub_table", tableSub);
-                ob.Add("sub_table2", tableRant);
+                ob.Add("sub_table2", tableSize);
                 ret.Data = JsonHelper.ModelToJson(ob);
             }
             return ret;
