@@ -32,11 +32,11 @@ namespace RENVAREX.Print.BusinessLogic
                 bool _byViewcost = this.self.GetMenuPower.byViewcost;
                 bool _byViewpirce = this.self.GetMenuPower.byViewpirce;
 
-                var dbb = new DAPrintMSell();
+                var da = new DAPrintMSell();
                 // This endpoint is exposed as the one-dimensional layout but calls the data-access
                 // method named for seven sizes and one dimension. What it fills is decided by that
                 // method.
-                dbb.GetPrintMSellSevenSizeByOneDime(dbBase, _temptablem, _temptables, _id, this.GetCompany(), _byViewcost, _byViewpirce);
+                da.GetPrintMSellSevenSizeByOneDime(dbBase, _temptablem, _temptables, _id, this.GetCompany(), _byViewcost, _byViewpirce);
                 var datas = new DbObject();
                 datas.Add("main_table", _temptablem);
                 datas.Add("sub_table", _temptables);
@@ -64,8 +64,8 @@ namespace RENVAREX.Print.BusinessLogic
                 bool _byViewcost = this.self.GetMenuPower.byViewcost;
                 bool _byViewpirce = this.self.GetMenuPower.byViewpirce;
 
-                var dbb = new DAPrintMSell();
-                dbb.GetPrintMSellSevenSizeTable(dbBase, _temptablem, _temptables, _id, this.GetCompany(), _byViewcost, _byViewpirce);
+                var da = new DAPrintMSell();
+                da.GetPrintMSellSevenSizeTable(dbBase, _temptablem, _temptables, _id, this.GetCompany(), _byViewcost, _byViewpirce);
                 var datas = new DbObject();
                 datas.Add("main_table", _temptablem);
                 datas.Add("sub_table", _temptables);
@@ -92,8 +92,8 @@ namespace RENVAREX.Print.BusinessLogic
                 bool _byViewcost = this.self.GetMenuPower.byViewcost;
                 bool _byViewpirce = this.self.GetMenuPower.byViewpirce;
 
-                var dbb = new DAPrintMSell();
-                dbb.GetPrintMSellTenSizeTable(dbBase, _temptablem, _temptables, _id, this.GetCompany(), _byViewcost, _byViewpirce);
+                var da = new DAPrintMSell();
+                da.GetPrintMSellTenSizeTable(dbBase, _temptablem, _temptables, _id, this.GetCompany(), _byViewcost, _byViewpirce);
                 var datas = new DbObject();
                 datas.Add("main_table", _temptablem);
                 datas.Add("sub_table", _temptables);
@@ -120,10 +120,10 @@ namespace RENVAREX.Print.BusinessLogic
                 bool _byViewcost = this.self.GetMenuPower.byViewcost;
                 bool _byViewpirce = this.self.GetMenuPower.byViewpirce;
 
-                var dbb = new DAPrintMSell();
+                var da = new DAPrintMSell();
                 // For multi-header forms the G table is passed before the S table. The response
                 // still lists S first under "sub_table" and G under "sub_table2".
-                dbb.GetPrintMSellRisesSevenSizeTable(dbBase, _temptablem, _temptableg, _temptables, _id, this.GetCompany(), _byViewcost, _byViewpirce);
+                da.GetPrintMSellRisesSevenSizeTable(dbBase, _temptablem, _temptableg, _temptables, _id, this.GetCompany(), _byViewcost, _byViewpirce);
                 var datas = new DbObject();
                 datas.Add("main_table", _temptablem);
                 datas.Add("sub_table", _temptables);
@@ -151,10 +151,10 @@ namespace RENVAREX.Print.BusinessLogic
 
                 bool _byViewcost = this.self.GetMenuPower.byViewcost;
                 bool _byViewpirce = this.self.GetMenuPower.byViewpirce;
-                var dbb = new DAPrintMSell();
+                var da = new DAPrintMSell();
                 // The argument order is main, G, then S, just as in the seven-size multi-header
                 // call above.
-                dbb.GetPrintMSellRisesTenSizeTable(dbBase, _temptablem, _temptableg, _temptables, _id, this.GetCompany(), _byViewcost, _byViewpirce);
+                da.GetPrintMSellRisesTenSizeTable(dbBase, _temptablem, _temptableg, _temptables, _id, this.GetCompany(), _byViewcost, _byViewpirce);
                 var datas = new DbObject();
                 datas.Add("main_table", _temptablem);
                 datas.Add("sub_table", _temptables);
@@ -181,9 +181,9 @@ namespace RENVAREX.Print.BusinessLogic
                 string _temptableg = this.self.GetTempTable + "G";
                 bool _byViewcost = this.self.GetMenuPower.byViewcost;
                 bool _byViewpirce = this.self.GetMenuPower.byViewpirce;
-                var dbb = new DAPrintMSell();
+                var da = new DAPrintMSell();
                 // The fifteen-size multi-header call uses the same three tables in the same order.
-                dbb.GetPrintMSellRisesTenFiveSizeTable(dbBase, _temptablem, _temptableg, _temptables, _id, this.GetCompany(), _byViewcost, _byViewpirce);
+                da.GetPrintMSellRisesTenFiveSizeTable(dbBase, _temptablem, _temptableg, _temptables, _id, this.GetCompany(), _byViewcost, _byViewpirce);
                 var datas = new DbObject();
                 datas.Add("main_table", _temptablem);
                 datas.Add("sub_table", _temptables);
@@ -209,10 +209,10 @@ namespace RENVAREX.Print.BusinessLogic
                 string _temptables = this.self.GetTempTable + "S";
                 bool _byViewcost = this.self.GetMenuPower.byViewcost;
                 bool _byViewpirce = this.self.GetMenuPower.byViewpirce;
-                var dbb = new DAPrintMSell();
+                var da = new DAPrintMSell();
                 // The receipt form returns only the main and detail tables, with no G table. Its
                 // id is the same "id" parameter used by the transfer form endpoints.
-                dbb.GetPrintMSellShTenFiveSizeTable(dbBase, _temptablem, _temptables, _id, this.GetCompany(), _byViewcost, _byViewpirce);
+                da.GetPrintMSellShTenFiveSizeTable(dbBase, _temptablem, _temptables, _id, this.GetCompany(), _byViewcost, _byViewpirce);
                 var datas = new DbObject();
                 datas.Add("main_table", _temptablem);
                 datas.Add("sub_table", _temptables);
@@ -237,10 +237,10 @@ namespace RENVAREX.Print.BusinessLogic
                 string _temptables = this.self.GetTempTable + "S";
                 bool _byViewcost = this.self.GetMenuPower.byViewcost;
                 bool _byViewpirce = this.self.GetMenuPower.byViewpirce;
-                var dbb = new DAPrintMSell();
+                var da = new DAPrintMSell();
                 // This variant prints the receipt using scanned quantities. Apart from the
                 // data-access method it calls, it is the same as the receipt endpoint above.
-                dbb.GetPrintMSellShBySMTenFiveSizeTable(dbBase, _temptablem, _temptables, _id, this.GetCompany(), _byViewcost, _byViewpirce);
+                da.GetPrintMSellShBySMTenFiveSizeTable(dbBase, _temptablem, _temptables, _id, this.GetCompany(), _byViewcost, _byViewpirce);
                 var datas = new DbObject();
                 datas.Add("main_table", _temptablem);
                 datas.Add("sub_table", _temptables);
@@ -265,10 +265,10 @@ namespace RENVAREX.Print.BusinessLogic
                 string _temptables = this.self.GetTempTable + "S";
                 bool _byViewcost = this.self.GetMenuPower.byViewcost;
                 bool _byViewpirce = this.self.GetMenuPower.byViewpirce;
-                var dbb = new DAPrintMSell();
+                var da = new DAPrintMSell();
                 // The discrepancy report uses a ten-size layout with two tables. Its method name
                 // says "Get", while its route says "msellcy".
-                dbb.GetPrintMSellGetTenSizeTable(dbBase, _temptablem, _temptables, _id, this.GetCompany(), _byViewcost, _byViewpirce);
+                da.GetPrintMSellGetTenSizeTable(dbBase, _temptablem, _temptables, _id, this.GetCompany(), _byViewcost, _byViewpirce);
 
                 var datas = new DbObject();
                 datas.Add("main_table", _temptablem);

@@ -34,8 +34,8 @@ namespace RENVAREX.Print.BusinessLogic
                 bool _byViewcost = this.self.GetMenuPower.byViewcost;
                 bool _byViewpirce = this.self.GetMenuPower.byViewpirce;
 
-                var dbb = new DAPrintMSellPlan();
-                dbb.GetPrintMSellPlanSevenSizeTable(dbBase, _temptablem, _temptables, _id, this.GetCompany(), _byViewcost, _byViewpirce);
+                var da = new DAPrintMSellPlan();
+                da.GetPrintMSellPlanSevenSizeTable(dbBase, _temptablem, _temptables, _id, this.GetCompany(), _byViewcost, _byViewpirce);
                 var datas = new DbObject();
                 datas.Add("main_table", _temptablem);
                 datas.Add("sub_table", _temptables);
@@ -60,8 +60,8 @@ namespace RENVAREX.Print.BusinessLogic
                 string _temptables = this.self.GetTempTable + "S";
                 bool _byViewcost = this.self.GetMenuPower.byViewcost;
                 bool _byViewpirce = this.self.GetMenuPower.byViewpirce;
-                var dbb = new DAPrintMSellPlan();
-                dbb.GetPrintMSellPlanTenSizeTable(dbBase, _temptablem, _temptables, _id, this.GetCompany(), _byViewcost, _byViewpirce);
+                var da = new DAPrintMSellPlan();
+                da.GetPrintMSellPlanTenSizeTable(dbBase, _temptablem, _temptables, _id, this.GetCompany(), _byViewcost, _byViewpirce);
                 var datas = new DbObject();
                 datas.Add("main_table", _temptablem);
                 datas.Add("sub_table", _temptables);
@@ -88,10 +88,10 @@ namespace RENVAREX.Print.BusinessLogic
                 bool _byViewcost = this.self.GetMenuPower.byViewcost;
                 bool _byViewpirce = this.self.GetMenuPower.byViewpirce;
 
-                var dbb = new DAPrintMSellPlan();
+                var da = new DAPrintMSellPlan();
                 // G is passed before S, the same as the other multi-header calls. The response
                 // keys still map S to "sub_table" and G to "sub_table2".
-                dbb.GetPrintMSellPlanRisesSevenSizeTable(dbBase, _temptablem, _temptableg, _temptables, _id, this.GetCompany(), _byViewcost, _byViewpirce);
+                da.GetPrintMSellPlanRisesSevenSizeTable(dbBase, _temptablem, _temptableg, _temptables, _id, this.GetCompany(), _byViewcost, _byViewpirce);
                 var datas = new DbObject();
                 datas.Add("main_table", _temptablem);
                 datas.Add("sub_table", _temptables);
@@ -118,10 +118,10 @@ namespace RENVAREX.Print.BusinessLogic
                 string _temptableg = this.self.GetTempTable + "G";
                 bool _byViewcost = this.self.GetMenuPower.byViewcost;
                 bool _byViewpirce = this.self.GetMenuPower.byViewpirce;
-                var dbb = new DAPrintMSellPlan();
+                var da = new DAPrintMSellPlan();
                 // The ten-size multi-header notice uses the same table order as the seven-size
                 // one.
-                dbb.GetPrintMSellPlanRisesTenSizeTable(dbBase, _temptablem, _temptableg, _temptables, _id, this.GetCompany(), _byViewcost, _byViewpirce);
+                da.GetPrintMSellPlanRisesTenSizeTable(dbBase, _temptablem, _temptableg, _temptables, _id, this.GetCompany(), _byViewcost, _byViewpirce);
                 var datas = new DbObject();
                 datas.Add("main_table", _temptablem);
                 datas.Add("sub_table", _temptables);
@@ -148,10 +148,10 @@ namespace RENVAREX.Print.BusinessLogic
                 string _temptableg = this.self.GetTempTable + "G";
                 bool _byViewcost = this.self.GetMenuPower.byViewcost;
                 bool _byViewpirce = this.self.GetMenuPower.byViewpirce;
-                var dbb = new DAPrintMSellPlan();
+                var da = new DAPrintMSellPlan();
                 // The fifteen-size notice exists only in a multi-header form here, so it always
                 // returns three table names.
-                dbb.GetPrintMSellPlanRisesTenFiveSizeTable(dbBase, _temptablem, _temptableg, _temptables, _id, this.GetCompany(), _byViewcost, _byViewpirce);
+                da.GetPrintMSellPlanRisesTenFiveSizeTable(dbBase, _temptablem, _temptableg, _temptables, _id, this.GetCompany(), _byViewcost, _byViewpirce);
                 var datas = new DbObject();
                 datas.Add("main_table", _temptablem);
                 datas.Add("sub_table", _temptables);

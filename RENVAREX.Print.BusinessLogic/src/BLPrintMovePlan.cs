@@ -42,8 +42,8 @@ namespace RENVAREX.Print.BusinessLogic
                 bool _byViewcost = this.self.GetMenuPower.byViewcost;
                 bool _byViewpirce = this.self.GetMenuPower.byViewpirce;
 
-                var dbb = new DAPrintMovePlan();
-                dbb.GetPrintMovePlanSevenSizeTable(dbBase, _temptablem, _temptables, _id, this.GetCompany(), _byViewcost, _byViewpirce);
+                var da = new DAPrintMovePlan();
+                da.GetPrintMovePlanSevenSizeTable(dbBase, _temptablem, _temptables, _id, this.GetCompany(), _byViewcost, _byViewpirce);
                 var datas = new DbObject();
                 // The keys "main_table" and "sub_table" are the names the print side reads.
                 // Renaming them breaks every layout that uses this response.
@@ -70,8 +70,8 @@ namespace RENVAREX.Print.BusinessLogic
                 string _temptables = this.self.GetTempTable + "S";
                 bool _byViewcost = this.self.GetMenuPower.byViewcost;
                 bool _byViewpirce = this.self.GetMenuPower.byViewpirce;
-                var dbb = new DAPrintMovePlan();
-                dbb.GetPrintMovePlanTenSizeTable(dbBase, _temptablem, _temptables, _id, this.GetCompany(), _byViewcost, _byViewpirce);
+                var da = new DAPrintMovePlan();
+                da.GetPrintMovePlanTenSizeTable(dbBase, _temptablem, _temptables, _id, this.GetCompany(), _byViewcost, _byViewpirce);
                 var datas = new DbObject();
                 datas.Add("main_table", _temptablem);
                 datas.Add("sub_table", _temptables);
@@ -99,10 +99,10 @@ namespace RENVAREX.Print.BusinessLogic
                 bool _byViewcost = this.self.GetMenuPower.byViewcost;
                 bool _byViewpirce = this.self.GetMenuPower.byViewpirce;
 
-                var dbb = new DAPrintMovePlan();
+                var da = new DAPrintMovePlan();
                 // In this call the G table comes before the S table, while the response lists S
                 // first. Swapping the arguments would fill each table with the other's rows.
-                dbb.GetPrintMovePlanRisesSevenSizeTable(dbBase, _temptablem, _temptableg, _temptables, _id, this.GetCompany(), _byViewcost, _byViewpirce);
+                da.GetPrintMovePlanRisesSevenSizeTable(dbBase, _temptablem, _temptableg, _temptables, _id, this.GetCompany(), _byViewcost, _byViewpirce);
                 var datas = new DbObject();
                 datas.Add("main_table", _temptablem);
                 datas.Add("sub_table", _temptables);
@@ -131,10 +131,10 @@ namespace RENVAREX.Print.BusinessLogic
                 string _temptableg = this.self.GetTempTable + "G";
                 bool _byViewcost = this.self.GetMenuPower.byViewcost;
                 bool _byViewpirce = this.self.GetMenuPower.byViewpirce;
-                var dbb = new DAPrintMovePlan();
+                var da = new DAPrintMovePlan();
                 // The argument order is the same as in the seven-size multi-header call: main, G,
                 // then S.
-                dbb.GetPrintMovePlanRisesTenSizeTable(dbBase, _temptablem, _temptableg, _temptables, _id, this.GetCompany(), _byViewcost, _byViewpirce);
+                da.GetPrintMovePlanRisesTenSizeTable(dbBase, _temptablem, _temptableg, _temptables, _id, this.GetCompany(), _byViewcost, _byViewpirce);
                 var datas = new DbObject();
                 datas.Add("main_table", _temptablem);
                 datas.Add("sub_table", _temptables);
@@ -161,10 +161,10 @@ namespace RENVAREX.Print.BusinessLogic
                 string _temptableg = this.self.GetTempTable + "G";
                 bool _byViewcost = this.self.GetMenuPower.byViewcost;
                 bool _byViewpirce = this.self.GetMenuPower.byViewpirce;
-                var dbb = new DAPrintMovePlan();
+                var da = new DAPrintMovePlan();
                 // The fifteen-size multi-header layout fills the same three tables, in the same
                 // argument order as the seven- and ten-size versions.
-                dbb.GetPrintMovePlanRisesTenFiveSizeTable(dbBase, _temptablem, _temptableg, _temptables, _id, this.GetCompany(), _byViewcost, _byViewpirce);
+                da.GetPrintMovePlanRisesTenFiveSizeTable(dbBase, _temptablem, _temptableg, _temptables, _id, this.GetCompany(), _byViewcost, _byViewpirce);
                 var datas = new DbObject();
                 datas.Add("main_table", _temptablem);
                 datas.Add("sub_table", _temptables);
