@@ -60,11 +60,11 @@ namespace RENVAREX.Print.BusinessLogic
                 string Maintable = self.GetTempTable + "M";
 
                 // 零售子表
-                string suMaintable = self.GetTempTable + "S";
+                string Subtable = self.GetTempTable + "S";
                 var byViewcost = self.GetMenuPower.byViewcost;
                 var byViewpirce = self.GetMenuPower.byViewpirce;
                 // The same "id" parameter as the two-dimensional endpoint identifies the receipt.
-                da.GetPrintRetailOneTable(sysDb, Maintable, suMaintable, id, GetCompany(), byViewcost, byViewpirce);
+                da.GetPrintRetailOneTable(sysDb, Maintable, Subtable, id, GetCompany(), byViewcost, byViewpirce);
 
                 DbObject ob = new DbObject();
                 // Only main_table is put into the JSON. A template for this layout can therefore
