@@ -51,7 +51,7 @@ namespace RENVAREX.Print.BusinessLogic
         {
 
             CloudDataEntity ret = new CloudDataEntity();
-            using (DbBase sysDb = self.GetDbBase())
+            using (DbBase db = self.GetDbBase())
             {
                 DAPrintRetail da = new DAPrintRetail();
 
@@ -64,7 +64,7 @@ namespace RENVAREX.Print.BusinessLogic
                 var byViewcost = self.GetMenuPower.byViewcost;
                 var byViewpirce = self.GetMenuPower.byViewpirce;
                 // The same "id" parameter as the two-dimensional endpoint identifies the receipt.
-                da.GetPrintRetailOneTable(sysDb, Maintable, Subtable, id, GetCompany(), byViewcost, byViewpirce);
+                da.GetPrintRetailOneTable(db, Maintable, Subtable, id, GetCompany(), byViewcost, byViewpirce);
 
                 DbObject ob = new DbObject();
                 // Only main_table is put into the JSON. A template for this layout can therefore
