@@ -20,7 +20,7 @@ namespace RENVAREX.Print.DataAccess
             // The inner joins to b_depot mean a bill whose setdepot_id or depot_id has no depot
             // row produces an empty header table. sub_znums is the sum of nums across all line
             // rows of the bill.
-            string fldName = @"SELECT  '" + (company ?? string.Empty).Replace("'", "''") + @"' AS company,a.* ,
+            string sql = @"SELECT  '" + (company ?? string.Empty).Replace("'", "''") + @"' AS company,a.* ,
                                     b.depotid AS setdepotid ,
                                     b.s_name AS setdepot_name ,
                                     c.depotid ,
@@ -32,7 +32,7 @@ namespace RENVAREX.Print.DataAccess
                                    INNER JOIN dbo.b_depot c ON a.depot_id = c.id
                            where a.id=@id";
             // The bill id is not in the text; it is bound as @id by the caller's Execute.
-            return fldName;
+            return sql;
         }
 
         /// <summary>
@@ -47,7 +47,7 @@ namespace RENVAREX.Print.DataAccess
             // every numbered column. Bin locations are joined per style and colour with commas;
             // STUFF strips the leading comma that FOR XML PATH leaves, so "A1,B2" rather than
             // ",A1,B2". Lines with null or zero nums are excluded.
-            string fldName = @"IF OBJECT_ID('tempdb..#TempSize')<>0 DROP TABLE #TempSize;	   
+            string sql = @"IF OBJECT_ID('tempdb..#TempSize')<>0 DROP TABLE #TempSize;	   
 IF OBJECT_ID('tempdb..#Temp1')<>0 DROP TABLE #Temp1;	
 IF OBJECT_ID('tempdb..#Temp2')<>0 DROP TABLE #Temp2;	    
 DECLARE @BillID VARCHAR(50)
@@ -112,7 +112,7 @@ FROM  dbo.u_outindentsqsub a
 WHERE ISNULL(a.nums,0)!=0 AND a.code=@BillID";
             // The temp tables are dropped first so the script can be re-run on the same connection
             // without a "table already exists" error.
-            return fldName;
+            return sql;
         }
 
         /// <summary>
@@ -430,12 +430,12 @@ create clustered index idx_system_xuhao on {0}(system_xuhao)";
             , bool byviewpirce)
         {
             //主表sql
-            string fldName = this.GetPrintOutIndentSQMainSql(company);
+            string sql = this.GetPrintOutIndentSQMainSql(company);
             // Header table, shared with the other layouts.
-            db.Execute(string.Format(fldName, main_table), new { id = id });
+            db.Execute(string.Format(sql, main_table), new { id = id });
 
             //尺码表
-            fldName = @"IF OBJECT_ID('tempdb..#Temp')<>0 DROP TABLE #Temp;
+            sql = @"IF OBJECT_ID('tempdb..#Temp')<>0 DROP TABLE #Temp;
 
 DECLARE @BillID VARCHAR(50)
 SELECT @BillID = @id
@@ -466,10 +466,10 @@ SELECT *
 INTO {0}
 FROM #Temp PIVOT(MAX(SizeId) FOR KeyId IN (Size1,Size2,Size3,Size4,Size5,Size6,Size7)) AS A ORDER BY SType";
             // size_table must be written before the line table, which relies on the same ranking.
-            db.Execute(string.Format(fldName, size_table), new { id = id });
+            db.Execute(string.Format(sql, size_table), new { id = id });
 
             //子表sql
-            fldName = @"
+            sql = @"
 IF OBJECT_ID('tempdb..#Temp')<>0 DROP TABLE #Temp;
 IF OBJECT_ID('tempdb..#Temp1')<>0 DROP TABLE #Temp1;
 
@@ -524,7 +524,7 @@ ORDER BY styleid,colorid";
             // PIVOT groups by every remaining column, so one style and colour splits into several
             // rows if discount or s_price differ; amounts and total are summed per style, colour,
             // discount and s_price, so each row carries only its own.
-            db.Execute(string.Format(fldName, sub_table), new { id = id });
+            db.Execute(string.Format(sql, sub_table), new { id = id });
 
             //查看成本权限
             if (!byviewcost)
@@ -582,12 +582,12 @@ ORDER BY styleid,colorid";
             , bool byviewpirce)
         {
             //主表sql
-            string fldName = this.GetPrintOutIndentSQMainSql(company);
+            string sql = this.GetPrintOutIndentSQMainSql(company);
             // Header table, shared with the other layouts.
-            db.Execute(string.Format(fldName, main_table), new { id = id });
+            db.Execute(string.Format(sql, main_table), new { id = id });
 
             //尺码表
-            fldName = @"IF OBJECT_ID('tempdb..#Temp')<>0 DROP TABLE #Temp;
+            sql = @"IF OBJECT_ID('tempdb..#Temp')<>0 DROP TABLE #Temp;
 
 DECLARE @BillID VARCHAR(50)
 SELECT @BillID = @id
@@ -618,10 +618,10 @@ SELECT *
 INTO {0}
 FROM #Temp PIVOT(MAX(SizeId) FOR KeyId IN (Size1,Size2,Size3,Size4,Size5,Size6,Size7,Size8,Size9,Size10)) AS A ORDER BY SType";
             // Written before the line table, as in the seven-size rises layout.
-            db.Execute(string.Format(fldName, size_table), new { id = id });
+            db.Execute(string.Format(sql, size_table), new { id = id });
 
             //子表sql
-            fldName = @"
+            sql = @"
 IF OBJECT_ID('tempdb..#Temp')<>0 DROP TABLE #Temp;
 IF OBJECT_ID('tempdb..#Temp1')<>0 DROP TABLE #Temp1;
 
@@ -674,7 +674,7 @@ FROM sub a
 PIVOT(SUM(nums) FOR KeyId IN (Size1,Size2,Size3,Size4,Size5,Size6,Size7,Size8,Size9)) AS A 
 ORDER BY styleid,colorid";
             // Fills sub_table with the pivoted ten-column lines.
-            db.Execute(string.Format(fldName, sub_table), new { id = id });
+            db.Execute(string.Format(sql, sub_table), new { id = id });
 
             //查看成本权限
             if (!byviewcost)
