@@ -11,7 +11,7 @@ namespace RENVAREX.Print.DataAccess
         /// 创建打印单据临时表(合并单据)
         /// </summary>
         public void GetPrintMergePickTable(DbBase db, string main_table, string sub_table, string id, string company, bool byviewcost, bool byviewpirce) {
-            var step_id = string.Format(@"IF OBJECT_ID('tempdb..#temp')<>0 DROP TABLE #temp
+            var sql = string.Format(@"IF OBJECT_ID('tempdb..#temp')<>0 DROP TABLE #temp
 SELECT a.[code],a.znums
 INTO #temp
 FROM dbo.u_sell a
@@ -34,7 +34,7 @@ f.st_type AS 种类,f.st_xl AS 小类,f.styleid AS 款式编号,f.s_name AS 款�
 e.sizeid as 尺码,SUM(b.nums) AS 数量,a.code AS 单号,h.seatid AS 仓位,h.defseatid AS 默认仓位,'{1}' AS 公司名称,(SELECT (SELECT STUFF((SELECT '，' + a.[code] FROM #temp a FOR XML PATH('')), 1, 1, ''))) AS 合计单据编号,(SELECT SUM(a.znums) FROM #temp a) AS 合计单据数量,MAX(i.prn_count) as prn_count,MAX(i.prn_name) as prn_name,MAX(i.prn_date) as prn_date,", id, (company ?? string.Empty).Replace("'", "''"));
             if (db.ExistsSql(string.Format("select top 1 1 from u_logistics where code IN ('{0}')", id), new { id }))
             {
-                step_id += string.Format(@"
+                sql += string.Format(@"
 MAX(j.set_date) AS 寄件日期,
 MAX(j.exp_name) AS 快递公司,
 MAX(j.exp_number) AS 快递单号,
@@ -79,7 +79,7 @@ order by f.st_type,f.st_xl,f.styleid,a.code
 create clustered index idx_system_xuhao on {0}(system_xuhao)", main_table, id);
             }
             else {
-                step_id += string.Format(@"
+                sql += string.Format(@"
 '' AS 寄件日期,
 '' AS 快递公司,
 '' AS 快递单号,
@@ -123,15 +123,15 @@ order by f.st_type,f.st_xl,f.styleid,a.code
 create clustered index idx_system_xuhao on {0}(system_xuhao)", main_table, id);
             }
 
-            db.Execute(step_id, new { id });
+            db.Execute(sql, new { id });
         }
         /// <summary>
         /// 创建打印单据临时表(合并单据二维)
         /// </summary>
         public void GetPrintMergePickTableTwoDimen(DbBase db, string main_table, string sub_table, string id, string company, bool byviewcost, bool byviewpirce) {
-            string step_id = null;
+            string sql = null;
 
-            step_id = @"IF OBJECT_ID('tempdb..#Temp')<>0 DROP TABLE #Temp;
+            sql = @"IF OBJECT_ID('tempdb..#Temp')<>0 DROP TABLE #Temp;
 
 CREATE TABLE #Temp(SType VARCHAR(50), SizeId VARCHAR(50), KeyId VARCHAR(10));
 WITH sub AS
@@ -158,9 +158,9 @@ UPDATE #Temp SET [SizeId]=rtrim([SizeId]);
 SELECT * 
 INTO {0}
 FROM #Temp PIVOT(MAX(SizeId) FOR KeyId IN (Size1,Size2,Size3,Size4,Size5,Size6,Size7,Size8,Size9,Size10,Size11,Size12,Size13,Size14,Size15)) AS A ORDER BY SType";
-            db.Execute(string.Format(step_id, main_table, id), new { id });
+            db.Execute(string.Format(sql, main_table, id), new { id });
 
-            step_id = @"
+            sql = @"
 IF OBJECT_ID('tempdb..#Temp')<>0 DROP TABLE #Temp;
 IF OBJECT_ID('tempdb..#Temp1')<>0 DROP TABLE #Temp1;
 
@@ -253,7 +253,7 @@ ORDER BY a.seatid,styleid,colorid,a.depotid,a.depot_name,a.code,total desc
 
 create clustered index idx_{1} on {0}(xuhao)";
 
-            db.Execute(string.Format(step_id, sub_table, Cloud.Public.CloudHelper.NewId(), id), new { id });
+            db.Execute(string.Format(sql, sub_table, Cloud.Public.CloudHelper.NewId(), id), new { id });
             if (!byviewcost)
             {
                 db.Update(sub_table, new { 成本金额 = 0, 成本 = 0 }, null);
@@ -267,9 +267,9 @@ create clustered index idx_{1} on {0}(xuhao)";
         /// 创建打印单据临时表(合并单据二维--指定排序字段)
         /// </summary>
         public void GetPrintMergePickTableTwoDimenOrder1(DbBase db, string main_table, string sub_table, string id, string company, string orderby, bool byviewcost, bool byviewpirce) {
-            string step_id = null;
+            string sql = null;
 
-            step_id = @"IF OBJECT_ID('tempdb..#Temp')<>0 DROP TABLE #Temp;
+            sql = @"IF OBJECT_ID('tempdb..#Temp')<>0 DROP TABLE #Temp;
 
 CREATE TABLE #Temp(SType VARCHAR(50), SizeId VARCHAR(50), KeyId VARCHAR(10));
 WITH sub AS
@@ -296,9 +296,9 @@ UPDATE #Temp SET [SizeId]=rtrim([SizeId]);
 SELECT * 
 INTO {0}
 FROM #Temp PIVOT(MAX(SizeId) FOR KeyId IN (Size1,Size2,Size3,Size4,Size5,Size6,Size7,Size8,Size9,Size10,Size11,Size12,Size13,Size14,Size15)) AS A ORDER BY SType";
-            db.Execute(string.Format(step_id, main_table, id), new { id });
+            db.Execute(string.Format(sql, main_table, id), new { id });
 
-            step_id = @"
+            sql = @"
 IF OBJECT_ID('tempdb..#Temp')<>0 DROP TABLE #Temp;
 IF OBJECT_ID('tempdb..#Temp1')<>0 DROP TABLE #Temp1;
 
@@ -391,7 +391,7 @@ ORDER BY {2}
 
 create clustered index idx_{1} on {0}(xuhao)";
 
-            db.Execute(string.Format(step_id, sub_table, Cloud.Public.CloudHelper.NewId(), orderby, id), new { id });
+            db.Execute(string.Format(sql, sub_table, Cloud.Public.CloudHelper.NewId(), orderby, id), new { id });
             if (!byviewcost)
             {
                 db.Update(main_table, new { jcsums = 0 }, null);
