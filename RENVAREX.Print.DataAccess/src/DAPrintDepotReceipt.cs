@@ -250,7 +250,7 @@ ORDER BY b.lookid";
         public void GetPrintPlanTowDiomTable(DbBase db, string main_table, string sub_table, string emp_table, string skfs_table, string id, string company)
         {
             //内存表
-            string mainTable = @"
+            string main_table_queryParams = @"
 IF OBJECT_ID('tempdb..#temp')<>0 DROP TABLE #temp
 SELECT b.code,c.code AS empcode,c.name AS empname 
 INTO #temp
@@ -281,7 +281,7 @@ LEFT JOIN (
 WHERE a.id=@id";
             // The header here has fewer depot columns than the list and summary sheets; the fields
             // after st_fax are not included.
-            db.Execute(string.Format(mainTable, main_table), new { id, company });
+            db.Execute(string.Format(main_table_queryParams, main_table), new { id, company });
 
 
             //明细参数
@@ -414,7 +414,7 @@ ORDER BY b.lookid";
         public void GetPrintPlanTableByOneDime(DbBase db, string main_table, string sub_table, string emp_table, string skfs_table, string id, string company)
         {
             //内存表
-            string mainTable = @"
+            string main_table_queryParams = @"
 IF OBJECT_ID('tempdb..#temp')<>0 DROP TABLE #temp
 SELECT b.code,c.code AS empcode,c.name AS empname 
 INTO #temp
@@ -445,7 +445,7 @@ LEFT JOIN (
 WHERE a.id=@id";
             // This header has no balance or waysums columns, so a layout used with the single-size
             // sheet cannot bind them.
-            db.Execute(string.Format(mainTable, main_table), new { id, company });
+            db.Execute(string.Format(main_table_queryParams, main_table), new { id, company });
 
 
             //明细参数
@@ -719,7 +719,7 @@ ORDER BY b.lookid";
         public void GetPrintDepotAdvenceTowDiomTable(DbBase db, string main_table, string sub_table, string emp_table, string skfs_table, string id, string company)
         {
             //内存表
-            string mainTable = @"
+            string main_table_queryParams = @"
 IF OBJECT_ID('tempdb..#temp')<>0 DROP TABLE #temp
 SELECT b.code,c.code AS empcode,c.name AS empname 
 INTO #temp
@@ -749,7 +749,7 @@ LEFT JOIN (
 ) emp on emp.code = a.id
 WHERE a.id=@id";
             // The header is the same as the retail size sheet but read from u_order.
-            db.Execute(string.Format(mainTable, main_table), new { id, company });
+            db.Execute(string.Format(main_table_queryParams, main_table), new { id, company });
 
 
             //明细参数
