@@ -24,8 +24,8 @@ namespace RENVAREX.NewCustomReport.BusinessLogic
                 string date_end = self.Get("filter_dateend").Value;
                 // Per the existing notes, "0" means the box is checked; the value is passed on
                 // unconverted, so the data layer must share that convention.
-                string i_Y_1 = self.Get("checkBoxgc").Value;//一吕汇总 0表示选中
-                string i_Y_2 = self.Get("checkBoxdy").Value;//调用过程   0
+                string checkBoxgc = self.Get("checkBoxgc").Value;//一吕汇总 0表示选中
+                string checkBoxdy = self.Get("checkBoxdy").Value;//调用过程   0
                 // dbObject is parsed from the request body but not used afterwards; parsing still
                 // fails if self.Data is not valid JSON.
                 DbObject dbObject = JsonHelper.JsonToDbObject(self.Data);
@@ -34,7 +34,7 @@ namespace RENVAREX.NewCustomReport.BusinessLogic
 
                 // Argument order matters: the start date precedes the end date, and the two flags
                 // follow in the order gc, then dy.
-                returnData.Data = JsonHelper.ModelToJson(dbHandle.GetReport(report, self.Params, selectSql, date_start, date_end, i_Y_1, i_Y_2));
+                returnData.Data = JsonHelper.ModelToJson(dbHandle.GetReport(report, self.Params, selectSql, date_start, date_end, checkBoxgc, checkBoxdy));
                 returnData.MessageInfo = JsonHelper.ModelToJson(GetFields());
                 // Tag is a fixed value returned with every response of this report; the client may
                 // rely on it, so keep it stable.
