@@ -30,11 +30,11 @@ namespace RENVAREX.NewCustomReport.BusinessLogic
                 // fails if self.Data is not valid JSON.
                 DbObject dbObject = JsonHelper.JsonToDbObject(self.Data);
 
-                string selectSql = self.GetTempTable;
+                string tablename = self.GetTempTable;
 
                 // Argument order matters: the start date precedes the end date, and the two flags
                 // follow in the order gc, then dy.
-                returnData.Data = JsonHelper.ModelToJson(dbHandle.GetReport(report, self.Params, selectSql, date_start, date_end, checkBoxgc, checkBoxdy));
+                returnData.Data = JsonHelper.ModelToJson(dbHandle.GetReport(report, self.Params, tablename, date_start, date_end, checkBoxgc, checkBoxdy));
                 returnData.MessageInfo = JsonHelper.ModelToJson(GetFields());
                 // Tag is a fixed value returned with every response of this report; the client may
                 // rely on it, so keep it stable.
