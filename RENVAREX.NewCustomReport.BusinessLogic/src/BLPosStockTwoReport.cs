@@ -44,25 +44,25 @@ namespace RENVAREX.NewCustomReport.BusinessLogic
 
                 string giftlistvie = da_break.GetStockTwo(dbReport, depotid, filter_date, filter_code, self.Params, GiftListView,temptable);
 
-                List<DevGridViewColumns> ss = GetFields();
+                List<DevGridViewColumns> columns = GetFields();
 
                 // One sample row is read so the column list can be compared against the columns
                 // that really exist. It is null when the view is empty.
-                DbObject d_d = dbReport.Single("SELECT TOP 1 * FROM "+giftlistvie+"");
+                DbObject sampleRow = dbReport.Single("SELECT TOP 1 * FROM "+giftlistvie+"");
 
                 // Walks backwards so RemoveAt does not shift the indexes still to be visited. It
                 // stops before index 0, so the first column, xuhao, is never checked.
-                for (int i = ss.Count - 1; i > 0; i--)
+                for (int i = columns.Count - 1; i > 0; i--)
                 {
-                    string field = ss[i].FieldName;
+                    string field = columns[i].FieldName;
 
                     // Only columns with no field name are removed. A column that is missing from
                     // the sample row is kept, since the existence check just continues.
                     if (field == null)
                     {//去除为空的值
-                        ss.RemoveAt(i);
+                        columns.RemoveAt(i);
                     }//判断视图里面是否有值
-                    else if (d_d != null && d_d.Keys.Contains(field))
+                    else if (sampleRow != null && sampleRow.Keys.Contains(field))
                     {
                         continue;
                     }
@@ -70,7 +70,7 @@ namespace RENVAREX.NewCustomReport.BusinessLogic
 
                 result.Data = JsonHelper.ModelToJson(dbReport.QueryTable("select * from " + GiftListView + ""));
                 
-                result.MessageInfo = JsonHelper.ModelToJson(ss);
+                result.MessageInfo = JsonHelper.ModelToJson(columns);
 
                 return result;
             }
@@ -404,7 +404,7 @@ namespace RENVAREX.NewCustomReport.BusinessLogic
             // depot filters as the data query.
             DbArray r = GetStockSizeType();
 
-            foreach (var rr in r)
+            foreach (var size in r)
             {
                 fields1.AddRange(
                     new Cloud.Public.Entity.DevGridViewColumns[]{
@@ -412,8 +412,8 @@ namespace RENVAREX.NewCustomReport.BusinessLogic
                        // The field name is upper-cased to match the query's size column names,
                        // while the caption keeps the original text. A null sizename would throw
                        // here.
-                       FieldName = string.Format("{0}", rr.GetString("sizename").ToUpper()),
-                       Caption = string.Format("{0}", rr.GetString("sizename")),
+                       FieldName = string.Format("{0}", size.GetString("sizename").ToUpper()),
+                       Caption = string.Format("{0}", size.GetString("sizename")),
                        Visible =true,
                        Width =80,
                        SummaryItem = Cloud.Public.Entity.SummaryItem.Sum
