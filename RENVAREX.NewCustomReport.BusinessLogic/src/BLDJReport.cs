@@ -66,9 +66,9 @@ namespace RENVAREX.NewCustomReport.BusinessLogic
                     }
                     foreach (String p in prices)
                     {
-                        decimal ss;
+                        decimal price;
                         // Every piece must parse as a decimal; values such as "12.5" pass.
-                        if (!decimal.TryParse(p, out ss))
+                        if (!decimal.TryParse(p, out price))
                         {
                             self.ShowRaiseMessage("定价价格必须是整数或者小数,且以英文逗号,分隔");
                         }
