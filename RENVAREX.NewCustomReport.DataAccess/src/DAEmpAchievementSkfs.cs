@@ -205,26 +205,26 @@ ORDER BY CAST(RIGHT(col_field,len(col_field)-6) AS INT) DESC";
 
             SqlBuilderEntity sbe = new SqlBuilderEntity(db);
             //单行头
-            string str1 = "column1";
+            string columnList = "column1";
             // For example, with number = 3 this builds "column1,column2,column3", the IN list and
             // select list for the pivot.
             for (int i = 2; i <= number; i++)
             {
-                str1 = str1 + ",column" + i;
+                columnList = columnList + ",column" + i;
             }
-            string str2 = "SUM(ISNULL(column1,null)) as column1";
+            string columnSums = "SUM(ISNULL(column1,null)) as column1";
             for (int i = 2; i <= number; i++)
             {
-                str2 = str2 + ",SUM(ISNULL(column" + i + ",null)) as column" + i;
+                columnSums = columnSums + ",SUM(ISNULL(column" + i + ",null)) as column" + i;
             }
-            // str3 adds up all the payment columns with nulls as zero, giving an employee's total
+            // totalSum adds up all the payment columns with nulls as zero, giving an employee's total
             // takings.
-            string str3 = "(SUM(ISNULL(column1,0))";
+            string totalSum = "(SUM(ISNULL(column1,0))";
             for (int i = 2; i <= number; i++)
             {
-                str3 = str3 + "+SUM(ISNULL(column" + i + ",0))";
+                totalSum = totalSum + "+SUM(ISNULL(column" + i + ",0))";
             }
-            str3 = str3 + ")";
+            totalSum = totalSum + ")";
 
             // Pivot rows still carry skfs_total, so an employee may get several rows. These are
             // merged by the GROUP BY in the next statement.
@@ -235,10 +235,10 @@ SELECT a.depot_id,a.stroke_number,a.nums,a.skfs_id,a.skfs_name,a.skfs_sums,a.skf
 FROM "+temp1+@" a
 INNER JOIN "+temp2+ @" b ON b.skfs_id = a.skfs_id
 )
-SELECT depot_id,stroke_number,nums,empcode,empname,skfs_name,skfs_total,"+str1+@"
+SELECT depot_id,stroke_number,nums,empcode,empname,skfs_name,skfs_total,"+columnList+@"
 INTO #temp_pivot1
 FROM sub a
-PIVOT(SUM(skfs_sums) FOR col_field IN("+ str1 +@")) AS t1;");
+PIVOT(SUM(skfs_sums) FOR col_field IN("+ columnList +@")) AS t1;");
 
             // Join rate is items divided by receipts; MAX is taken because these values repeat on
             // every row for the employee. A receipt count of zero gives 0.
@@ -246,17 +246,17 @@ PIVOT(SUM(skfs_sums) FOR col_field IN("+ str1 +@")) AS t1;");
 (
 SELECT depot_id,a.empcode,a.empname,
 ISNULL(CASE ISNULL(MAX(a.stroke_number),0) WHEN 0 THEN 0 ELSE CAST(MAX(a.nums)*1.00/MAX(a.stroke_number) AS NUMERIC(18,2)) END ,0) AS join_rate, --【连带率】
-" + str2 + "," + str3 + @" AS skfs_total
+" + columnSums + "," + totalSum + @" AS skfs_total
 FROM #temp_pivot1 a
 GROUP BY depot_id,a.empcode,a.empname
 )
-SELECT row_number() over(order by b.depotid,a.skfs_total desc) as xuhao,b.depotid,b.s_name AS depot_name,a.empcode,a.empname,a.join_rate," + str1 + @",a.skfs_total,
+SELECT row_number() over(order by b.depotid,a.skfs_total desc) as xuhao,b.depotid,b.s_name AS depot_name,a.empcode,a.empname,a.join_rate," + columnList + @",a.skfs_total,
 ISNULL(CASE ISNULL(c.snums,0) WHEN 0 THEN 0 ELSE CAST(a.skfs_total*1.00/c.snums AS NUMERIC(18,2)) END ,0) AS money_rate --【金额占比】
 INTO @@temptable
 FROM sub a
 INNER JOIN dbo.b_depot b (NOLOCK) ON a.depot_id=b.id
 LEFT JOIN (
-SELECT depot_id," + str3 + @" AS snums
+SELECT depot_id," + totalSum + @" AS snums
 FROM #temp_pivot1 a
 GROUP BY depot_id
 ) c ON a.depot_id = c.depot_id
