@@ -190,7 +190,7 @@ ORDER BY CAST(RIGHT(col_field,len(col_field)-6) AS INT) DESC";
         public DbObject Getparms(DbFactory db,string id)
         {
             string sql = "SELECT paramjson FROM dbo.b_depot where id=@id";
-            return db.QueryItem(sql.ToString(),new{ id });
+            return db.QueryItem(sql,new{ id });
         }
 
         /// <summary>
