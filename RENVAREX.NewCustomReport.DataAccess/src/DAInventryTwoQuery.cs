@@ -48,8 +48,7 @@ GROUP BY id
 ORDER BY showorder
 ;
 ", IdList(ids)));
-            var datasizeie = builder.Query();
-            return datasizeie;
+            return builder.Query();
         }
 
         /// <summary>
