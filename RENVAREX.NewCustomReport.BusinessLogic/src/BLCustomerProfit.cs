@@ -81,8 +81,7 @@ namespace RENVAREX.NewCustomReport.BusinessLogic
                 entity.MessageInfo = JsonHelper.ModelToJson<List<CloudFieldEntity>>(get_report_fields());
                 // Returns a table name or subquery; the select prefix is added here and the caller
                 // runs it.
-                string sql = da.GetSeatStyCol1(db, self.Params);
-                entity.Data = "select * from "+sql;
+                entity.Data = "select * from "+da.GetSeatStyCol1(db, self.Params);
                 entity.Value = "xuhao";
             }
             return entity;

@@ -71,10 +71,9 @@ namespace RENVAREX.NewCustomReport.BusinessLogic
             using (DbReport db = self.GetDbReport())
             {
                 DADepotExpress da = new DADepotExpress();
-                string sql = da.GetSeatStyCol(db, self.Params);
                 // Data is SQL text over the name the data layer returns; Value names the
                 // row-number column.
-                entity.Data = "select * from "+sql;
+                entity.Data = "select * from "+da.GetSeatStyCol(db, self.Params);
                 entity.Value = "xuhao";
             }
             return entity;
