@@ -142,25 +142,25 @@ FROM " + temp1 + @" a
 INNER JOIN dbo.b_size b (NOLOCK) ON a.size_id=b.id
 GROUP BY a.size_id,b.sizeid,b.showorder;");
 
-            string sql1 = "", sql2 = "";
-            string sSql1, sSql2, sSql3, sSql4, sSql5, sSql6, sSql7, sSql8, sSql9;
+            string pivotColumns = "", pivotInList = "";
+            string knumColumnDefs, pnumColumnDefs, ztnumColumnDefs, knumColumns, pnumColumns, ztnumColumns, knumSums, pnumSums, ztnumSums;
             // Each enabled measure is pivoted into one column per size group. knum_total carries
             // the raw quantity per row, so summing it later gives the colour total.
             if (p.Get("filter_knum").Value == "True")
             {
                 foreach (DbObject o in arr_size)
                 {
-                    sql1 = sql1 + "," + o.GetString("sizegroup") + " AS knum_" + o.GetString("sizegroup");
+                    pivotColumns = pivotColumns + "," + o.GetString("sizegroup") + " AS knum_" + o.GetString("sizegroup");
                     // The first size group has no leading comma, so the result is a valid PIVOT IN
                     // list such as "size1,size2". An empty arr_size gives an empty IN list and
                     // invalid SQL.
                     if (arr_size.IndexOf(o) == 0)
                     {
-                        sql2 = sql2 + o.GetString("sizegroup");
+                        pivotInList = pivotInList + o.GetString("sizegroup");
                     }
                     else
                     {
-                        sql2 = sql2 + "," + o.GetString("sizegroup");
+                        pivotInList = pivotInList + "," + o.GetString("sizegroup");
                     }
                 }
                 sql.AppendLine(@"
@@ -172,24 +172,24 @@ WITH sub AS
     INNER JOIN #temp_sizegroup b ON a.size_id=b.size_id
     WHERE ISNULL(a.k_num,0) <> 0
 )
-SELECT depot_id,style_id,color_id,size_id,knum_total" + sql1 + @"
+SELECT depot_id,style_id,color_id,size_id,knum_total" + pivotColumns + @"
 INTO #temp_pivot1
 FROM sub
-PIVOT(SUM(k_num) FOR sizegroup IN (" + sql2 + ")) AS a");
+PIVOT(SUM(k_num) FOR sizegroup IN (" + pivotInList + ")) AS a");
             }
-            sql1 = ""; sql2 = "";
+            pivotColumns = ""; pivotInList = "";
             if (p.Get("filter_pnum").Value == "True")
             {
                 foreach (DbObject o in arr_size)
                 {
-                    sql1 = sql1 + "," + o.GetString("sizegroup") + " AS pnum_" + o.GetString("sizegroup");
+                    pivotColumns = pivotColumns + "," + o.GetString("sizegroup") + " AS pnum_" + o.GetString("sizegroup");
                     if (arr_size.IndexOf(o) == 0)
                     {
-                        sql2 = sql2 + o.GetString("sizegroup");
+                        pivotInList = pivotInList + o.GetString("sizegroup");
                     }
                     else
                     {
-                        sql2 = sql2 + "," + o.GetString("sizegroup");
+                        pivotInList = pivotInList + "," + o.GetString("sizegroup");
                     }
                 }
                 sql.AppendLine(@"
@@ -201,24 +201,24 @@ WITH sub AS
     INNER JOIN #temp_sizegroup b ON a.size_id=b.size_id
     WHERE ISNULL(a.p_num,0) <> 0
 )
-SELECT depot_id,style_id,color_id,size_id,pnum_total" + sql1 + @"
+SELECT depot_id,style_id,color_id,size_id,pnum_total" + pivotColumns + @"
 INTO #temp_pivot2
 FROM sub
-PIVOT(SUM(p_num) FOR sizegroup IN (" + sql2 + ")) AS a");
+PIVOT(SUM(p_num) FOR sizegroup IN (" + pivotInList + ")) AS a");
             }
-            sql1 = ""; sql2 = "";
+            pivotColumns = ""; pivotInList = "";
             if (p.Get("filter_ztnum").Value == "True")
             {
                 foreach (DbObject o in arr_size)
                 {
-                    sql1 = sql1 + "," + o.GetString("sizegroup") + " AS ztnum_" + o.GetString("sizegroup");
+                    pivotColumns = pivotColumns + "," + o.GetString("sizegroup") + " AS ztnum_" + o.GetString("sizegroup");
                     if (arr_size.IndexOf(o) == 0)
                     {
-                        sql2 = sql2 + o.GetString("sizegroup");
+                        pivotInList = pivotInList + o.GetString("sizegroup");
                     }
                     else
                     {
-                        sql2 = sql2 + "," + o.GetString("sizegroup");
+                        pivotInList = pivotInList + "," + o.GetString("sizegroup");
                     }
                 }
                 sql.AppendLine(@"
@@ -230,35 +230,35 @@ WITH sub AS
     INNER JOIN #temp_sizegroup b ON a.size_id=b.size_id
     WHERE ISNULL(a.zt_num,0) <> 0
 )
-SELECT depot_id,style_id,color_id,size_id,ztnum_total" + sql1 + @"
+SELECT depot_id,style_id,color_id,size_id,ztnum_total" + pivotColumns + @"
 INTO #temp_pivot3
 FROM sub
-PIVOT(SUM(zt_num) FOR sizegroup IN (" + sql2 + ")) AS a");
+PIVOT(SUM(zt_num) FOR sizegroup IN (" + pivotInList + ")) AS a");
             }
 
 
-            sSql1 = "";
-            sSql2 = "";
-            sSql3 = "";
-            sSql4 = "";
-            sSql5 = "";
-            sSql6 = "";
-            sSql7 = "";
-            sSql8 = "";
-            sSql9 = "";
+            knumColumnDefs = "";
+            pnumColumnDefs = "";
+            ztnumColumnDefs = "";
+            knumColumns = "";
+            pnumColumns = "";
+            ztnumColumns = "";
+            knumSums = "";
+            pnumSums = "";
+            ztnumSums = "";
             // These nine strings drive the column definitions, the insert column lists and the
             // per-size SUMs for #temp_main, one entry per size group.
             foreach (DbObject r in arr_size)
             {
-                sSql1 = sSql1 + ",knum_" + r.GetString("sizegroup") + " INT";
-                sSql2 = sSql2 + ",pnum_" + r.GetString("sizegroup") + " INT";
-                sSql3 = sSql3 + ",ztnum_" + r.GetString("sizegroup") + " INT";
-                sSql4 = sSql4 + ",knum_" + r.GetString("sizegroup");
-                sSql5 = sSql5 + ",pnum_" + r.GetString("sizegroup");
-                sSql6 = sSql6 + ",ztnum_" + r.GetString("sizegroup");
-                sSql7 = sSql7 + ",SUM(ISNULL(knum_" + r.GetString("sizegroup") + ",null)) AS knum_" + r.GetString("sizegroup");
-                sSql8 = sSql8 + ",SUM(ISNULL(pnum_" + r.GetString("sizegroup") + ",null)) AS pnum_" + r.GetString("sizegroup");
-                sSql9 = sSql9 + ",SUM(ISNULL(ztnum_" + r.GetString("sizegroup") + ",null)) AS ztnum_" + r.GetString("sizegroup");
+                knumColumnDefs = knumColumnDefs + ",knum_" + r.GetString("sizegroup") + " INT";
+                pnumColumnDefs = pnumColumnDefs + ",pnum_" + r.GetString("sizegroup") + " INT";
+                ztnumColumnDefs = ztnumColumnDefs + ",ztnum_" + r.GetString("sizegroup") + " INT";
+                knumColumns = knumColumns + ",knum_" + r.GetString("sizegroup");
+                pnumColumns = pnumColumns + ",pnum_" + r.GetString("sizegroup");
+                ztnumColumns = ztnumColumns + ",ztnum_" + r.GetString("sizegroup");
+                knumSums = knumSums + ",SUM(ISNULL(knum_" + r.GetString("sizegroup") + ",null)) AS knum_" + r.GetString("sizegroup");
+                pnumSums = pnumSums + ",SUM(ISNULL(pnum_" + r.GetString("sizegroup") + ",null)) AS pnum_" + r.GetString("sizegroup");
+                ztnumSums = ztnumSums + ",SUM(ISNULL(ztnum_" + r.GetString("sizegroup") + ",null)) AS ztnum_" + r.GetString("sizegroup");
             }
             // #temp_main always has every measure's columns. Each enabled measure inserts its own
             // rows, so a depot/style/colour can have up to three rows, each filling only its own
@@ -270,9 +270,9 @@ CREATE TABLE #temp_main
     depot_id BIGINT,
     style_id BIGINT,
     color_id BIGINT
-    " + sSql1 + @"
-    " + sSql2 + @"
-    " + sSql3 + @",
+    " + knumColumnDefs + @"
+    " + pnumColumnDefs + @"
+    " + ztnumColumnDefs + @",
     knum_total INT,
     pnum_total INT,
     ztnum_total INT
@@ -280,8 +280,8 @@ CREATE TABLE #temp_main
             if (p.Get("filter_knum").Value == "True")
             {
                 sql.AppendLine(@"
-INSERT INTO #temp_main(depot_id,style_id,color_id" + sSql4 + @",knum_total)
-SELECT a.depot_id,a.style_id,a.color_id" + sSql7 + @",SUM(a.knum_total) AS knum_total
+INSERT INTO #temp_main(depot_id,style_id,color_id" + knumColumns + @",knum_total)
+SELECT a.depot_id,a.style_id,a.color_id" + knumSums + @",SUM(a.knum_total) AS knum_total
 FROM #temp_pivot1 AS a
 GROUP BY a.depot_id,a.style_id,a.color_id");
             }
@@ -289,16 +289,16 @@ GROUP BY a.depot_id,a.style_id,a.color_id");
             if (p.Get("filter_pnum").Value == "True")
             {
                 sql.AppendLine(@"
-INSERT INTO #temp_main(depot_id,style_id,color_id" + sSql5 + @",pnum_total)
-SELECT a.depot_id,a.style_id,a.color_id" + sSql8 + @",SUM(a.pnum_total) AS pnum_total
+INSERT INTO #temp_main(depot_id,style_id,color_id" + pnumColumns + @",pnum_total)
+SELECT a.depot_id,a.style_id,a.color_id" + pnumSums + @",SUM(a.pnum_total) AS pnum_total
 FROM #temp_pivot2 AS a
 GROUP BY a.depot_id,a.style_id,a.color_id");
             }
             if (p.Get("filter_ztnum").Value == "True")
             {
                 sql.AppendLine(@"
-INSERT INTO #temp_main(depot_id,style_id,color_id" + sSql6 + @",ztnum_total)
-SELECT a.depot_id,a.style_id,a.color_id" + sSql9 + @",SUM(a.ztnum_total) AS ztnum_total
+INSERT INTO #temp_main(depot_id,style_id,color_id" + ztnumColumns + @",ztnum_total)
+SELECT a.depot_id,a.style_id,a.color_id" + ztnumSums + @",SUM(a.ztnum_total) AS ztnum_total
 FROM #temp_pivot3 AS a
 GROUP BY a.depot_id,a.style_id,a.color_id");
             }
@@ -314,15 +314,15 @@ FROM (
             // filter flags.
             if (p.Get("filter_knum").Value == "True")
             {
-                sql.AppendLine(sSql7 + ",SUM(a.knum_total) AS knum_total");
+                sql.AppendLine(knumSums + ",SUM(a.knum_total) AS knum_total");
             }
             if (p.Get("filter_pnum").Value == "True")
             {
-                sql.AppendLine(sSql8 + ",SUM(a.pnum_total) AS pnum_total");
+                sql.AppendLine(pnumSums + ",SUM(a.pnum_total) AS pnum_total");
             }
             if (p.Get("filter_ztnum").Value == "True")
             {
-                sql.AppendLine(sSql9 + ",SUM(a.ztnum_total) AS ztnum_total");
+                sql.AppendLine(ztnumSums + ",SUM(a.ztnum_total) AS ztnum_total");
             }
             sql.AppendLine(@"
 FROM #temp_main AS a
