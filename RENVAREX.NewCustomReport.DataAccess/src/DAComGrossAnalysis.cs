@@ -118,13 +118,13 @@ ORDER BY id
             SqlBuilderEntity cmd = new SqlBuilderEntity(db);
             cmd.AddPowerDepot(param);
             cmd.AddPowerStyle(param);
-            StringBuilder s1 = new StringBuilder();
+            StringBuilder monthColumns = new StringBuilder();
             foreach (DbObject month in months)
             {
                 // Every month row adds four columns, sales, cost, margin and margin rate, each
                 // suffixed with the yyyy-MM label, so the column set depends on the months passed
                 // in.
-                s1.AppendLine($@"
+                monthColumns.AppendLine($@"
   , SUM(   CASE
                WHEN main.sure_date BETWEEN '{month.GetString("begdate")}' AND '{month.GetString("enddate")}' THEN
                    CONVERT(decimal(18,2),main.fcalcsums) --实销
@@ -142,7 +142,7 @@ ORDER BY id
        ) [ml{month.GetString("months")}]");
                 // The margin rate is margin divided by sales times 100, with 0 when that month's
                 // sales sum to 0. Example: sales 200 and cost 150 give 25.00.
-                s1.AppendLine($@"
+                monthColumns.AppendLine($@"
   , CAST(CASE
              WHEN SUM(   CASE
                              WHEN main.sure_date BETWEEN '{month.GetString("begdate")}' AND '{month.GetString("enddate")}' THEN
@@ -202,7 +202,7 @@ SELECT
   , main.depot_name
   , main.depot_cla
   , main.depot_com
-  {s1.ToString()}
+  {monthColumns.ToString()}
   ,SUM(main.fcalcsums) AS totalxs
   ,SUM(main.nums * main.j_cost) AS totalcb
   ,SUM(main.fcalcsums) -  SUM(main.nums * main.j_cost) AS totalml
@@ -238,12 +238,12 @@ ORDER BY main.depot_code
             SqlBuilderEntity cmd = new SqlBuilderEntity(db);
             cmd.AddPowerDepot(param);
             cmd.AddPowerStyle(param);
-            StringBuilder s1 = new StringBuilder();
+            StringBuilder monthColumns = new StringBuilder();
             foreach (DbObject month in months)
             {
                 // For each month this adds quantity, sales and tag value, that is quantity times
                 // x_price, labelled sl, xs and dp plus the month.
-                s1.AppendLine($@"
+                monthColumns.AppendLine($@"
   , SUM(   CASE
                WHEN main.sure_date BETWEEN '{month.GetString("begdate")}' AND '{month.GetString("enddate")}' THEN
                    main.nums --销售数量
@@ -299,7 +299,7 @@ SELECT
   , main.depot_name
   , main.depot_cla
   , main.depot_com
-  {s1.ToString()}
+  {monthColumns.ToString()}
   ,SUM(main.nums) AS totalsl
   ,SUM(main.fcalcsums) AS totalxs
   ,SUM(main.nums * main.x_price) AS totaldp

@@ -123,11 +123,11 @@ ORDER BY id
             SqlBuilderEntity sql = new SqlBuilderEntity(db);
             sql.AddPowerDepot(param);
             sql.AddPowerStyle(param);           
-            StringBuilder str1 = new StringBuilder();
+            StringBuilder monthColumns = new StringBuilder();
             //计算sql
             foreach (DbObject o in months)
             {
-                str1.AppendLine($@"
+                monthColumns.AppendLine($@"
   , SUM(   CASE
                WHEN main.sure_date BETWEEN '{o.GetString("begdate")}' AND '{o.GetString("enddate")}' THEN
                    CONVERT(decimal(18,2),main.fcalcsums) --实销
@@ -146,7 +146,7 @@ ORDER BY id
                 // If a month's sales sum is 0 the percent is 0. If the month has no sales, the sum
                 // is NULL, which leads to a NULL percent. The margin is multiplied by 100 and
                 // rounded to 2 decimals, so 25 sales and 5 margin give 20.00.
-                str1.AppendLine($@"
+                monthColumns.AppendLine($@"
   , CAST(CASE
              WHEN SUM(   CASE
                              WHEN main.sure_date BETWEEN '{o.GetString("begdate")}' AND '{o.GetString("enddate")}' THEN
@@ -208,7 +208,7 @@ SELECT
   , main.st_year
   , main.st_month
   , main.st_xl
-  {str1.ToString()}
+  {monthColumns.ToString()}
   ,SUM(main.fcalcsums) AS totalxs
   ,SUM(main.nums * main.j_cost) AS totalcb
   ,SUM(main.fcalcsums) -  SUM(main.nums * main.j_cost) AS totalml
@@ -246,11 +246,11 @@ GROUP BY
             SqlBuilderEntity sql = new SqlBuilderEntity(db);
             sql.AddPowerDepot(param);
             sql.AddPowerStyle(param);           
-            StringBuilder str1 = new StringBuilder();
+            StringBuilder monthColumns = new StringBuilder();
             //计算sql
             foreach (DbObject o in months)
             {
-                str1.AppendLine($@"
+                monthColumns.AppendLine($@"
   , SUM(   CASE
                WHEN main.sure_date BETWEEN '{o.GetString("begdate")}' AND '{o.GetString("enddate")}' THEN
                    CONVERT(decimal(18,2),main.fcalcsums) --实销
@@ -303,7 +303,7 @@ SELECT
   , main.st_year
   , main.st_month
   , main.st_xl
-  {str1.ToString()}
+  {monthColumns.ToString()}
   ,SUM(main.fcalcsums) AS totalxs
   ,SUM(main.nums * main.x_price) AS totaldp
 INTO @@temptable
