@@ -11,15 +11,15 @@ namespace RENVAREX.NewCustomReport.DataAccess
         #region 周销售查询
         public string GetWeeklyReport(DbReport db, CloudParamEntity param)
         {
-            SqlBuilderEntity property = new SqlBuilderEntity(db);
+            SqlBuilderEntity builder = new SqlBuilderEntity(db);
 
-            property.AddPowerStyle(param);
-            property.AddPowerDepot(param);
+            builder.AddPowerStyle(param);
+            builder.AddPowerDepot(param);
 
             string begindate = param.Get("filter_begdate").Value;
             string enddate = param.Get("filter_enddate").Value;           
 
-            property.Sql.AppendLine(@"
+            builder.Sql.AppendLine(@"
 IF OBJECT_ID('tempdb..#table') <> 0 DROP TABLE #table; 
 IF OBJECT_ID('tempdb..#table_all') <> 0 DROP TABLE #table_all; 
 IF OBJECT_ID('tempdb..#table_jh') <> 0 DROP TABLE #table_jh; 
@@ -99,7 +99,7 @@ CREATE TABLE #table_jh
             // NULL, so one store and item can have up to five rows in #table; they are merged only
             // by the later GROUP BY, and SUM there skips the NULLs. The previous and following
             // windows end before the next one begins (>= and <), so no sale is counted twice.
-            property.Sql.AppendLine(@"
+            builder.Sql.AppendLine(@"
 --本期销
 INSERT INTO #table(bxnums,bxj_cost,bxfcalcsums,bxx_price,clothing_id,depot_id)
 SELECT SUM(ssub.nums) AS bxnums,SUM(ssub.nums * ssub.j_cost) AS bxj_cost,
@@ -195,7 +195,7 @@ GROUP BY clt.id,s.depot_id;
             // Closing stock equals opening stock, meaning all signed movements with sure_date2
             // before the begin date, plus the signed movements with sure_date inside the period;
             // io_type gives each row its sign, so a receipt of 10 and an issue of 4 give 6.
-            property.Sql.AppendLine(@"
+            builder.Sql.AppendLine(@"
 if object_id('tempdb..#qc_kc')<>0 drop table #qc_kc;
 --计算期初
 select a.depot_id,a.clothing_id,sum(a.io_type*a.nums) as nums,sum(a.io_type*a.nums*a.x_price) as qcx_price,sum(a.io_type*a.nums*c.j_cost) as qcj_cost
@@ -279,7 +279,7 @@ FROM #tempbq a
             // begin minus one year, plus the movements between the two dates shifted back a year,
             // written into the tknums columns. It uses its own temp tables #qc_kc1 and #tempbq1 so
             // it does not collide with the current-year ones.
-            property.Sql.AppendLine(@"
+            builder.Sql.AppendLine(@"
 if object_id('tempdb..#qc_kc1')<>0 drop table #qc_kc1;
 --计算期初
 select a.depot_id,a.clothing_id,sum(a.io_type*a.nums) as nums,sum(a.io_type*a.nums*a.x_price) as qcx_price,sum(a.io_type*a.nums*c.j_cost) as qcj_cost
@@ -362,7 +362,7 @@ FROM #tempbq1 a
             // Cumulative goods received add everything dated before the end date, with no lower
             // bound. The < on the end date leaves out records from the end day itself, unlike the
             // BETWEEN used in the in-period block below.
-            property.Sql.AppendLine(@"
+            builder.Sql.AppendLine(@"
             --入库单
 INSERT  INTO #table_jh(jh_nums,jh_price,jh_cost,clothing_id,depot_id)
 SELECT  SUM(ssub.nums) jh_nums ,
@@ -547,7 +547,7 @@ SELECT  SUM(a.jh_nums) jh_nums ,
             // block but filter on BETWEEN the two dates and write the bjh columns. They share
             // #table_jh, and the jh rows added earlier carry NULL in bjh, so summing bjh picks up
             // only this block's rows.
-            property.Sql.AppendLine(@"
+            builder.Sql.AppendLine(@"
             --入库单
 INSERT  INTO #table_jh(bjh_nums,bjh_price,bjh_cost,clothing_id,depot_id)
 SELECT  SUM(ssub.nums) jh_nums ,
@@ -730,7 +730,7 @@ SELECT  SUM(a.bjh_nums) jh_nums ,
             // The inner query folds each store and item's separate section rows into one; the
             // outer GROUP BY on the same keys gives the same result again, so #table_all ends with
             // exactly one row per store and item.
-            property.Sql.AppendLine(@"
+            builder.Sql.AppendLine(@"
 SELECT  SUM(f.bxnums) bxnums,       --本销数量
 	    SUM(f.bxj_cost) bxj_cost,	  --本销成本金额
 	    SUM(f.bxfcalcsums) bxfcalcsums,  --本销销售金额
@@ -827,7 +827,7 @@ GROUP BY f.clothing_id,f.depot_id;");
             // is lost here. The INNER JOINs drop any store or item that has no matching clothing,
             // style or store record. xuhao is numbered in st_area order, and rows with the same
             // area get an arbitrary order among themselves.
-            property.Sql.AppendLine(@"
+            builder.Sql.AppendLine(@"
 select  ROW_NUMBER() OVER (ORDER BY c.st_area) AS xuhao,
         SUM(a.bxnums) bxnums,       --本销数量
 	    SUM(a.bxj_cost) bxj_cost,	  --本销成本金额
@@ -891,12 +891,12 @@ GROUP BY c.st_area,c.f_name,b.st_type,b.st_dl,b.st_xl,b.st_year,b.st_month,c.s_n
             // Only the two date strings are passed as parameters; the caller must give dates SQL
             // Server can convert, and an empty or bad value makes the batch fail at the first
             // DATEDIFF.
-            property.Execute(new
+            builder.Execute(new
             {
                 filter_begdate = begindate,
                 filter_enddate = enddate
             });
-            return property.TableName;
+            return builder.TableName;
 
         }
 
@@ -907,15 +907,15 @@ GROUP BY c.st_area,c.f_name,b.st_type,b.st_dl,b.st_xl,b.st_year,b.st_month,c.s_n
         /// </summary>
         public string GetWeeklyReport1(DbReport db, CloudParamEntity param)
         { 
-              SqlBuilderEntity property = new SqlBuilderEntity(db);
+              SqlBuilderEntity builder = new SqlBuilderEntity(db);
 
-            property.AddPowerStyle(param);
-            property.AddPowerDepot(param);
+            builder.AddPowerStyle(param);
+            builder.AddPowerDepot(param);
 
             string begindate = param.Get("filter_begdate").Value;
             string enddate = param.Get("filter_enddate").Value;           
 
-            property.Sql.AppendLine(@"
+            builder.Sql.AppendLine(@"
 IF OBJECT_ID('tempdb..#table') <> 0 DROP TABLE #table; 
 IF OBJECT_ID('tempdb..#table_all') <> 0 DROP TABLE #table_all; 
 IF OBJECT_ID('tempdb..#table_jh') <> 0 DROP TABLE #table_jh; 
@@ -991,7 +991,7 @@ CREATE TABLE #table_jh
 );
 ");
 
-            property.Sql.AppendLine(@"
+            builder.Sql.AppendLine(@"
 --本期销
 INSERT INTO #table(bxnums,bxj_cost,bxfcalcsums,bxx_price,clothing_id,depot_id)
 SELECT SUM(ssub.nums) AS bxnums,SUM(ssub.nums * ssub.j_cost) AS bxj_cost,
@@ -1084,7 +1084,7 @@ WHERE s.id = ssub.code
 GROUP BY clt.id,s.depot_id;
 ");
 
-            property.Sql.AppendLine(@"
+            builder.Sql.AppendLine(@"
 if object_id('tempdb..#qc_kc')<>0 drop table #qc_kc;
 --计算期初
 select a.depot_id,a.clothing_id,sum(a.io_type*a.nums) as nums,sum(a.io_type*a.nums*a.x_price) as qcx_price,sum(a.io_type*a.nums*c.j_cost) as qcj_cost
@@ -1164,7 +1164,7 @@ SELECT isnull(qc_kc,0)+isnull(qm_kc2,0) as qm_kc,isnull(qcx_price,0)+isnull(qmx_
 FROM #tempbq a
 ");
 
-            property.Sql.AppendLine(@"
+            builder.Sql.AppendLine(@"
 if object_id('tempdb..#qc_kc1')<>0 drop table #qc_kc1;
 --计算期初
 select a.depot_id,a.clothing_id,sum(a.io_type*a.nums) as nums,sum(a.io_type*a.nums*a.x_price) as qcx_price,sum(a.io_type*a.nums*c.j_cost) as qcj_cost
@@ -1244,7 +1244,7 @@ SELECT isnull(qc_kc,0)+isnull(qm_kc2,0) as qm_kc,isnull(qcx_price,0)+isnull(qmx_
 FROM #tempbq1 a
 ");
 
-            property.Sql.AppendLine(@"
+            builder.Sql.AppendLine(@"
             --入库单
 INSERT  INTO #table_jh(jh_nums,jh_price,jh_cost,clothing_id,depot_id)
 SELECT  SUM(ssub.nums) jh_nums ,
@@ -1425,7 +1425,7 @@ SELECT  SUM(a.jh_nums) jh_nums ,
         FROM #table_jh a
         GROUP BY a.clothing_id,a.depot_id;");
 
-            property.Sql.AppendLine(@"
+            builder.Sql.AppendLine(@"
             --入库单
 INSERT  INTO #table_jh(bjh_nums,bjh_price,bjh_cost,clothing_id,depot_id)
 SELECT  SUM(ssub.nums) jh_nums ,
@@ -1605,7 +1605,7 @@ SELECT  SUM(a.bjh_nums) jh_nums ,
         FROM #table_jh a
         GROUP BY a.clothing_id,a.depot_id");
 
-            property.Sql.AppendLine(@"
+            builder.Sql.AppendLine(@"
 SELECT  SUM(f.bxnums) bxnums,       --本销数量
 	    SUM(f.bxj_cost) bxj_cost,	  --本销成本金额
 	    SUM(f.bxfcalcsums) bxfcalcsums,  --本销销售金额
@@ -1700,7 +1700,7 @@ GROUP BY f.clothing_id,f.depot_id;");
 
             // Grouped only by store fields, so each store gives one row summing all its items; a
             // store missing from b_depot is dropped by the INNER JOIN.
-            property.Sql.AppendLine(@"
+            builder.Sql.AppendLine(@"
 select  ROW_NUMBER() OVER (ORDER BY c.depotid) AS xuhao,
         SUM(a.bxnums) bxnums,       --本销数量
 	    SUM(a.bxj_cost) bxj_cost,	  --本销成本金额
@@ -1751,12 +1751,12 @@ from #table_all a
 INNER JOIN dbo.b_depot c ON a.depot_id = c.id
 GROUP BY c.depotid,c.s_name,c.helpid;");
 
-            property.Execute(new
+            builder.Execute(new
             {
                 filter_begdate = begindate,
                 filter_enddate = enddate
             });
-            return property.TableName;
+            return builder.TableName;
         }
         #endregion
     }
