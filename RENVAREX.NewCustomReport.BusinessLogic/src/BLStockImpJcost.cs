@@ -31,10 +31,10 @@ namespace RENVAREX.NewCustomReport.BusinessLogic
                 // Two separate temporary tables are used: the first for the month list and the
                 // second for the report rows. The name of the second is returned in Fields.
                 var tablename = this.self.GetTempTable;
-                DbArray vipdate = sys.GetMonth(dbreport, this.self.Params, dateb, datee, tablename);
+                DbArray monthRows = sys.GetMonth(dbreport, this.self.Params, dateb, datee, tablename);
                 var tablename2 = this.self.GetTempTable;
-                ret.Data = JsonHelper.ModelToJson(sys.GetReport(dbreport, this.self.Params, dateb, datee, vipdate, costxs, tablename2));
-                ret.MessageInfo = JsonHelper.ModelToJson(this.GetFields(vipdate));
+                ret.Data = JsonHelper.ModelToJson(sys.GetReport(dbreport, this.self.Params, dateb, datee, monthRows, costxs, tablename2));
+                ret.MessageInfo = JsonHelper.ModelToJson(this.GetFields(monthRows));
                 ret.Fields = tablename2;
                 ret.Tag = 88;
             }
@@ -49,7 +49,7 @@ namespace RENVAREX.NewCustomReport.BusinessLogic
             new DevGridViewColumns()  {FieldName ="bianhao",Caption = "上年成衣",Visible = true,Width = 120,SummaryItem = SummaryItem.None}
 		});
             // Each month row adds a field named "money"+months. These names must match the columns
-            // GetReport builds from the same vipdate.
+            // GetReport builds from the same monthRows.
             foreach (DbObject row in arr)
             {
                 ret.AddRange(new DevGridViewColumns[]{
@@ -83,10 +83,10 @@ namespace RENVAREX.NewCustomReport.BusinessLogic
                 string costxs = sys.QueryXs(dbreport, years).GetString("costxs");
                 this.self.CheckStringParams("系数为空,请先设置年份系数！", costxs, true, 301);
                 var tablename = this.self.GetTempTable;
-                DbArray vipdate = sys.GetMonth(dbreport, this.self.Params, dateb, datee, tablename);
+                DbArray monthRows = sys.GetMonth(dbreport, this.self.Params, dateb, datee, tablename);
                 var tablename2 = this.self.GetTempTable;
-                ret.Data = JsonHelper.ModelToJson(sys.GetReport1(dbreport, this.self.Params, dateb, datee, vipdate, costxs, tablename2));
-                ret.MessageInfo = JsonHelper.ModelToJson(this.GetFields2(vipdate));
+                ret.Data = JsonHelper.ModelToJson(sys.GetReport1(dbreport, this.self.Params, dateb, datee, monthRows, costxs, tablename2));
+                ret.MessageInfo = JsonHelper.ModelToJson(this.GetFields2(monthRows));
                 ret.Fields = tablename2;
                 ret.Tag = 88;
             }

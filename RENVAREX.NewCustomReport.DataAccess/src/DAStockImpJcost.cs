@@ -58,25 +58,25 @@ CREATE TABLE {tablename} (id BIGINT IDENTITY, begdate DATETIME, enddate DATETIME
         /// <summary>
         /// The last year's garments (style year one before the write-down year).
         /// </summary>
-        public DbArray GetReport(DbReport db, CloudParamEntity param, string dateb, string datee, DbArray vipdate, string costxs, string tablename)
+        public DbArray GetReport(DbReport db, CloudParamEntity param, string dateb, string datee, DbArray monthRows, string costxs, string tablename)
         {
-            return Report(db, param, dateb, datee, vipdate, costxs, tablename, Convert.ToDateTime(dateb, CultureInfo.InvariantCulture).Year - 1);
+            return Report(db, param, dateb, datee, monthRows, costxs, tablename, Convert.ToDateTime(dateb, CultureInfo.InvariantCulture).Year - 1);
         }
 
         /// <summary>
         /// The garments of the write-down year itself.
         /// </summary>
-        public DbArray GetReport1(DbReport db, CloudParamEntity param, string dateb, string datee, DbArray vipdate, string costxs, string tablename)
+        public DbArray GetReport1(DbReport db, CloudParamEntity param, string dateb, string datee, DbArray monthRows, string costxs, string tablename)
         {
-            return Report(db, param, dateb, datee, vipdate, costxs, tablename, Convert.ToDateTime(dateb, CultureInfo.InvariantCulture).Year);
+            return Report(db, param, dateb, datee, monthRows, costxs, tablename, Convert.ToDateTime(dateb, CultureInfo.InvariantCulture).Year);
         }
 
         /// <summary>
-        /// One row per style of st_year (bianhao = styleid): for each month of vipdate the column
+        /// One row per style of st_year (bianhao = styleid): for each month of monthRows the column
         /// money+months holds the stock left at the month's end times j_cost times costxs, and
         /// moneytotal their sum. The rows are kept in tablename for the export.
         /// </summary>
-        DbArray Report(DbReport db, CloudParamEntity param, string dateb, string datee, DbArray vipdate, string costxs, string tablename, int st_year)
+        DbArray Report(DbReport db, CloudParamEntity param, string dateb, string datee, DbArray monthRows, string costxs, string tablename, int st_year)
         {
             SqlBuilderEntity cmd = new SqlBuilderEntity(db);
             cmd.AddPowerDepot(param);
@@ -87,11 +87,11 @@ CREATE TABLE {tablename} (id BIGINT IDENTITY, begdate DATETIME, enddate DATETIME
 
             StringBuilder columns = new StringBuilder();
             List<string> money = new List<string>();
-            for (int i = 0; i < vipdate.Count; i++)
+            for (int i = 0; i < monthRows.Count; i++)
             {
-                string column = "money" + vipdate[i].GetString("months");
+                string column = "money" + monthRows[i].GetString("months");
                 columns.AppendLine($@"  , CONVERT(DECIMAL(18,2), SUM(CASE WHEN a.sure_date <= @enddate{i} THEN a.io_type*a.nums ELSE 0 END) * MAX(ISNULL(s.j_cost,0)) * CONVERT(DECIMAL(18,6), @costxs)) AS {column}");
-                values["enddate" + i] = vipdate[i].GetString("enddate");
+                values["enddate" + i] = monthRows[i].GetString("enddate");
                 money.Add("t." + column);
             }
 
