@@ -100,14 +100,14 @@ namespace RENVAREX.NewCustomReport.BusinessLogic
             // comment columns.
             if (Type == "结算金额")
             {
-                foreach (DbObject db in arry)
+                foreach (DbObject depot in arry)
                 {
                     fields.AddRange
                     (
                         new CloudFieldEntity[]
                         {
-                            new CloudFieldEntity(1,"d" + db.GetString("xuhao"),"数量",80, db.GetString("depotname"),"",true,false,0),
-                            new CloudFieldEntity(1,"js" + db.GetString("xuhao"),"结算金额",80,db.GetString("depotname"),"",true,false,0)
+                            new CloudFieldEntity(1,"d" + depot.GetString("xuhao"),"数量",80, depot.GetString("depotname"),"",true,false,0),
+                            new CloudFieldEntity(1,"js" + depot.GetString("xuhao"),"结算金额",80,depot.GetString("depotname"),"",true,false,0)
                         }
                     );
                 }
@@ -119,14 +119,14 @@ namespace RENVAREX.NewCustomReport.BusinessLogic
             }
             if (Type == "实销金额")
             {
-                foreach (DbObject db in arry)
+                foreach (DbObject depot in arry)
                 {
                     fields.AddRange
                    (
                        new CloudFieldEntity[]
                        {
-                            new CloudFieldEntity(1,"d" + db.GetString("xuhao"),"数量",80, db.GetString("depotname"),"",true,false,0),
-                            new CloudFieldEntity(1,"sx" + db.GetString("xuhao"),"实销金额",80, db.GetString("depotname"),"",true,false,0)
+                            new CloudFieldEntity(1,"d" + depot.GetString("xuhao"),"数量",80, depot.GetString("depotname"),"",true,false,0),
+                            new CloudFieldEntity(1,"sx" + depot.GetString("xuhao"),"实销金额",80, depot.GetString("depotname"),"",true,false,0)
                        }
                    );
                 }

@@ -66,30 +66,30 @@ namespace RENVAREX.NewCustomReport.BusinessLogic
             DbArray dba = GetStockSizeType();
 
             ///盘点数量
-            foreach (DbObject db in dba)
+            foreach (DbObject size in dba)
             {
                 list.AddRange(new DevGridViewColumns[] 
                 {
-                    new DevGridViewColumns(){FieldName=string.Format("pd_{0}",db.GetString("id")),Caption=string.Format("{0}",db.GetString("sizeid")),Visible=true,Width=80,SummaryItem=SummaryItem.SUM,GroupTitle="盘点数量"},
+                    new DevGridViewColumns(){FieldName=string.Format("pd_{0}",size.GetString("id")),Caption=string.Format("{0}",size.GetString("sizeid")),Visible=true,Width=80,SummaryItem=SummaryItem.SUM,GroupTitle="盘点数量"},
                 });
             }
 
             ///库存数量
-            foreach (DbObject db in dba)
+            foreach (DbObject size in dba)
             {
                 list.AddRange(new DevGridViewColumns[] 
                 {
-                    new DevGridViewColumns(){FieldName=string.Format("kc_{0}",db.GetString("id")),Caption=string.Format("{0}",db.GetString("sizeid")),Visible=true,Width=80,SummaryItem=SummaryItem.SUM,GroupTitle="库存数量"},
+                    new DevGridViewColumns(){FieldName=string.Format("kc_{0}",size.GetString("id")),Caption=string.Format("{0}",size.GetString("sizeid")),Visible=true,Width=80,SummaryItem=SummaryItem.SUM,GroupTitle="库存数量"},
                 });
 
             }
 
             ///差异数量
-            foreach (DbObject db in dba)
+            foreach (DbObject size in dba)
             {
                 list.AddRange(new DevGridViewColumns[] 
                 {
-                    new DevGridViewColumns(){FieldName=string.Format("cy_{0}",db.GetString("id")),Caption=string.Format("{0}",db.GetString("sizeid")),Visible=true,Width=80,SummaryItem=SummaryItem.SUM,GroupTitle="差异数量"},
+                    new DevGridViewColumns(){FieldName=string.Format("cy_{0}",size.GetString("id")),Caption=string.Format("{0}",size.GetString("sizeid")),Visible=true,Width=80,SummaryItem=SummaryItem.SUM,GroupTitle="差异数量"},
                 });
             }
             #endregion
