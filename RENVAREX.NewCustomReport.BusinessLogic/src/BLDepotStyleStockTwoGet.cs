@@ -145,8 +145,8 @@ namespace RENVAREX.NewCustomReport.BusinessLogic
                 DADepotStyleStockTwoGet da = new DADepotStyleStockTwoGet();
                 // One shared SQL fragment feeds both the size lookup and the data query, so the
                 // column names and data columns come from the same rows.
-                string sql = da.QueryDepotStyleStockInput(db, self.Params, styleid);
-                DbArray arr_size = da.QueryData_Size(db, sql);
+                string tablename = da.QueryDepotStyleStockInput(db, self.Params, styleid);
+                DbArray arr_size = da.QueryData_Size(db, tablename);
                 // With no sizes the column list would be empty. The report refuses instead of
                 // returning a table without measures.
                 if (arr_size.Count > 0)
@@ -154,7 +154,7 @@ namespace RENVAREX.NewCustomReport.BusinessLogic
                     default_entity.MessageInfo = JsonHelper.ModelToJson(get_report_fields(arr_size));
                     // An alias is required because SQL Server needs one for a derived table in
                     // FROM.
-                    default_entity.Data = "SELECT * FROM " + da.QueryData(db, sql, arr_size, self.Params) + " AS tb";
+                    default_entity.Data = "SELECT * FROM " + da.QueryData(db, tablename, arr_size, self.Params) + " AS tb";
                     default_entity.Value = "xuhao";
                 }
                 else

@@ -66,10 +66,10 @@ namespace RENVAREX.NewCustomReport.BusinessLogic
                 // query and a layout without demand or difference columns other than 配发差.
                 if (this.self.Params.Get("filter_pfc").Value == "True" && type == "" && this.self.Params.Get("filter_xpc").Value == "False" && this.self.Params.Get("filter_xfc").Value == "False")
                 {
-                    string cmd = daSituationRisesRepor.QueryData_Rises(dbRepot, this.self.Params);
+                    string tablename = daSituationRisesRepor.QueryData_Rises(dbRepot, this.self.Params);
                     // One row per size. It drives both the column list and the query, so both must
                     // be built from the same arr_size.
-                    DbArray arr_size = daSituationRisesRepor.QueryData_Size(dbRepot, cmd);
+                    DbArray arr_size = daSituationRisesRepor.QueryData_Size(dbRepot, tablename);
                     // No sizes means no data. The report is refused rather than shown with only
                     // fixed columns.
                     if (arr_size.Count > 0)
@@ -77,7 +77,7 @@ namespace RENVAREX.NewCustomReport.BusinessLogic
                         cloudData.MessageInfo = JsonHelper.ModelToJson(get_report_fields2(arr_size));
                         // The derived table gets the alias "tb" because a subquery in a FROM
                         // clause needs one.
-                        cloudData.Data = @"select * from " + daSituationRisesRepor.QueryData2(dbRepot, cmd, arr_size, this.self.Params) + " as tb";
+                        cloudData.Data = @"select * from " + daSituationRisesRepor.QueryData2(dbRepot, tablename, arr_size, this.self.Params) + " as tb";
                         cloudData.Value = "xuhao";
                     }
                     else
@@ -89,12 +89,12 @@ namespace RENVAREX.NewCustomReport.BusinessLogic
                 {
                     // The type string, such as "0,2", is passed on together with the fixed values
                     // 1012 and 1013.
-                    string cmd = daSituationRisesRepor.QueryData_Rises_Main(dbRepot, this.self.Params, 1012, 1013, type);
-                    DbArray arr_size = daSituationRisesRepor.QueryData_Size(dbRepot, cmd);
+                    string tablename = daSituationRisesRepor.QueryData_Rises_Main(dbRepot, this.self.Params, 1012, 1013, type);
+                    DbArray arr_size = daSituationRisesRepor.QueryData_Size(dbRepot, tablename);
                     if (arr_size.Count > 0)
                     {
                         cloudData.MessageInfo = JsonHelper.ModelToJson(get_report_fields(arr_size));
-                        cloudData.Data = @"select * from " + daSituationRisesRepor.QueryData(dbRepot, cmd, arr_size, this.self.Params) + " as tb";
+                        cloudData.Data = @"select * from " + daSituationRisesRepor.QueryData(dbRepot, tablename, arr_size, this.self.Params) + " as tb";
                         cloudData.Value = "xuhao";
                     }
                     else
