@@ -51,7 +51,7 @@ namespace RENVAREX.NewCustomReport.BusinessLogic
             CloudDataEntity cloudData = new CloudDataEntity();
             using (DbReport dbRepot = this.self.GetDbReport())
             {
-                DAIndentAnalysisRepot daSituationRisesRepor = new DAIndentAnalysisRepot();
+                DAIndentAnalysisRepot da = new DAIndentAnalysisRepot();
                 string type = Gettype();
                 // With no document type ticked, the only combination allowed is 配发差 alone. Any
                 // other combination stops here with a message.
@@ -66,10 +66,10 @@ namespace RENVAREX.NewCustomReport.BusinessLogic
                 // query and a layout without demand or difference columns other than 配发差.
                 if (this.self.Params.Get("filter_pfc").Value == "True" && type == "" && this.self.Params.Get("filter_xpc").Value == "False" && this.self.Params.Get("filter_xfc").Value == "False")
                 {
-                    string tablename = daSituationRisesRepor.QueryData_Rises(dbRepot, this.self.Params);
+                    string tablename = da.QueryData_Rises(dbRepot, this.self.Params);
                     // One row per size. It drives both the column list and the query, so both must
                     // be built from the same arr_size.
-                    DbArray arr_size = daSituationRisesRepor.QueryData_Size(dbRepot, tablename);
+                    DbArray arr_size = da.QueryData_Size(dbRepot, tablename);
                     // No sizes means no data. The report is refused rather than shown with only
                     // fixed columns.
                     if (arr_size.Count > 0)
@@ -77,7 +77,7 @@ namespace RENVAREX.NewCustomReport.BusinessLogic
                         cloudData.MessageInfo = JsonHelper.ModelToJson(get_report_fields2(arr_size));
                         // The derived table gets the alias "tb" because a subquery in a FROM
                         // clause needs one.
-                        cloudData.Data = @"select * from " + daSituationRisesRepor.QueryData2(dbRepot, tablename, arr_size, this.self.Params) + " as tb";
+                        cloudData.Data = @"select * from " + da.QueryData2(dbRepot, tablename, arr_size, this.self.Params) + " as tb";
                         cloudData.Value = "xuhao";
                     }
                     else
@@ -89,12 +89,12 @@ namespace RENVAREX.NewCustomReport.BusinessLogic
                 {
                     // The type string, such as "0,2", is passed on together with the fixed values
                     // 1012 and 1013.
-                    string tablename = daSituationRisesRepor.QueryData_Rises_Main(dbRepot, this.self.Params, 1012, 1013, type);
-                    DbArray arr_size = daSituationRisesRepor.QueryData_Size(dbRepot, tablename);
+                    string tablename = da.QueryData_Rises_Main(dbRepot, this.self.Params, 1012, 1013, type);
+                    DbArray arr_size = da.QueryData_Size(dbRepot, tablename);
                     if (arr_size.Count > 0)
                     {
                         cloudData.MessageInfo = JsonHelper.ModelToJson(get_report_fields(arr_size));
-                        cloudData.Data = @"select * from " + daSituationRisesRepor.QueryData(dbRepot, tablename, arr_size, this.self.Params) + " as tb";
+                        cloudData.Data = @"select * from " + da.QueryData(dbRepot, tablename, arr_size, this.self.Params) + " as tb";
                         cloudData.Value = "xuhao";
                     }
                     else
