@@ -147,15 +147,14 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                     string tempTable1 = self.GetTempTable;
                     string tempTable2 = self.GetTempTable;
 
-                    string tempTable = bll.GetData1(vDbReport, self.Params, tempTable1, tempTable2, yearmonth);
-                    result.Data = tempTable;
+                    result.Data = bll.GetData1(vDbReport, self.Params, tempTable1, tempTable2, yearmonth);
                 }
                 else
                 {
                     string acttemptable = self.Get("exec_temptable").Value; //临时表@零售业态取值表
                     string tempTable1 = acttemptable.Split('@')[0];
                     string tempTable2 = acttemptable.Split('@')[1];
-                    string tempTable = bll.GetData1(vDbReport, self.Params,  tempTable1, tempTable2, yearmonth);
+                    bll.GetData1(vDbReport, self.Params,  tempTable1, tempTable2, yearmonth);
 
                     result.Data = acttemptable;
                 }

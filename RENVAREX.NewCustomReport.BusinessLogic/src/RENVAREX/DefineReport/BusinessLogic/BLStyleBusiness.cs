@@ -235,7 +235,7 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
                 }
                 else
                 {
-                    string tempTable = bll.GetData1(vDbReport, self.Params, acttemptable);
+                    bll.GetData1(vDbReport, self.Params, acttemptable);
                     result.Data = acttemptable;
                 }
             }
