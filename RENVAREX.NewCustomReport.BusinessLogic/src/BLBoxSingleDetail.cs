@@ -29,21 +29,21 @@ namespace RENVAREX.NewCustomReport.BusinessLogic
                 string filter_code = self.Get("filter_code").Value;//单据编号
                 string cz_id = self.Get("cz_id").Value;
                 string itemid = self.Get("itemid").Value;
-                string other = "";
+                string detailTable = "";
                 // Only these item ids choose a detail table name for the data layer; any other id
                 // passes an empty string.
                 if (itemid == "1024117" || itemid == "1024116") 
                 {
-                    other = "u_movesub";
+                    detailTable = "u_movesub";
                 }
                 if (itemid == "1024127") 
                 {
-                    other = "u_sellsub";
+                    detailTable = "u_sellsub";
                 }
                 string temp_stock = self.GetTempTable;
                 // The data layer fills temp_stock; the returned main_table is only sampled below,
                 // while the data sent back is always read from temp_stock.
-                string main_table = da.GetStockTwo(db, filter_code, self.Params, temp_stock, cz_id,other);
+                string main_table = da.GetStockTwo(db, filter_code, self.Params, temp_stock, cz_id,detailTable);
                 List<DevGridViewColumns> columns = GetFields();
                 DbObject tablelook = db.Single(@"SELECT TOP 1 * FROM " + main_table);
                 // Walks backwards so RemoveAt does not shift entries not yet visited; index 0
@@ -51,12 +51,12 @@ namespace RENVAREX.NewCustomReport.BusinessLogic
                 // missing from the sampled row is kept as is.
                 for (int i = columns.Count - 1; i > 0; i--)
                 {
-                    string temp = columns[i].FieldName;
-                    if (temp == null)
+                    string field = columns[i].FieldName;
+                    if (field == null)
                     {
                         columns.RemoveAt(i);
                     }
-                    else if (tablelook == null || !tablelook.Keys.Contains(temp))
+                    else if (tablelook == null || !tablelook.Keys.Contains(field))
                     {
                         continue;
                     }
