@@ -23,7 +23,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
         {
             // The report connection is disposed when this block ends. Everything that needs it,
             // including filling the temp table, has to happen inside.
-            using (var self = this.self.GetDbReport())
+            using (var db = this.self.GetDbReport())
             {
                 CloudDataEntity data = new CloudDataEntity();
                 DADifferenceQuantity da = new DADifferenceQuantity();
@@ -38,7 +38,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
                 string  bill_id = da.GetParams(bill_ids);
                  // This fills tableName as a side effect; nothing is returned. It must run before
                  // the select text below is used.
-                 da.GetSellDiffRepot(self,this.self.Params,bill_id,tableName);
+                 da.GetSellDiffRepot(db,this.self.Params,bill_id,tableName);
                  // Data holds SQL text, not rows. It is run after this method returns, so the temp
                  // table filled above must still be readable then. No cynums filter is applied
                  // here, so lines with no difference are listed too.
@@ -96,7 +96,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
         [ApiAttr("report.define.selldiffdata.plugin.register", "查看配发差异-插件")]
         public CloudDataEntity SellpluginReport()
         {
-            using (var self = this.self.GetDbReport())
+            using (var db = this.self.GetDbReport())
             {
                 CloudDataEntity data = new CloudDataEntity();
                 DADifferenceQuantity da = new DADifferenceQuantity();
@@ -105,7 +105,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
                 // Plugins return the summary rows themselves, serialised to JSON, instead of a SQL
                 // text. So they run their query inside this using block while the report
                 // connection is open.
-                data.Data = JsonHelper.ModelToJson<DbArray>(da.GetSellpluginRepot(self, this.self.Params, bill_id));
+                data.Data = JsonHelper.ModelToJson<DbArray>(da.GetSellpluginRepot(db, this.self.Params, bill_id));
                 return data;
             }
 
@@ -120,7 +120,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
         [ApiAttr("report.define.quotadiffdata.register","查看需求配货差异-数据")]
         public CloudDataEntity QuotaDiffReportRegister()
         {
-            using (var self = this.self.GetDbReport())
+            using (var db = this.self.GetDbReport())
             {
                 CloudDataEntity data = new CloudDataEntity();
                 DADifferenceQuantity da = new DADifferenceQuantity();
@@ -129,7 +129,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
                 string  bill_id = da.GetParams(bill_ids);
                  // All columns named in QuotaDiffReportFilter, including sj_phnums, have to exist
                  // in the table this call fills.
-                 da.GetQuotaDiffRepot(self,this.self.Params,bill_id,tableName);
+                 da.GetQuotaDiffRepot(db,this.self.Params,bill_id,tableName);
                  data.Data = string.Format("select * from {0} order by oid;",tableName);
                 return data;
             }
@@ -185,13 +185,13 @@ namespace RENVAREX.ExtReport.BusinessLogic
         [ApiAttr("report.define.indetdata.plugin.register", "查看需求配货差异-插件")]
         public CloudDataEntity Quotapluginunit()
         {
-            using (var self = this.self.GetDbReport())
+            using (var db = this.self.GetDbReport())
             {
                 CloudDataEntity data = new CloudDataEntity();
                 DADifferenceQuantity da = new DADifferenceQuantity();
                 DbArray bill_ids = JsonHelper.JsonToDbArray(this.self.Get("data").Value);
                 string bill_id = da.GetParams(bill_ids);
-                data.Data = JsonHelper.ModelToJson<DbArray>(da.GetQuotapluginRepot(self, this.self.Params, bill_id));
+                data.Data = JsonHelper.ModelToJson<DbArray>(da.GetQuotapluginRepot(db, this.self.Params, bill_id));
                 return data;
             }
 
@@ -202,7 +202,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
         [ApiAttr("report.define.tqmovediffdata.register","查看同区通知调拨差异-数据")]
         public CloudDataEntity TQMoveDiffReportRegister()
         {
-            using (var self = this.self.GetDbReport())
+            using (var db = this.self.GetDbReport())
             {
                 CloudDataEntity data = new CloudDataEntity();
                 DADifferenceQuantity da = new DADifferenceQuantity();
@@ -211,7 +211,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
                 string  bill_id = da.GetParams(bill_ids);
                  // Same shape as the cross-area transfer report, but built by GetTQMoveDiffRepot.
                  // The two share one field layout.
-                 da.GetTQMoveDiffRepot(self,this.self.Params,bill_id,tableName);
+                 da.GetTQMoveDiffRepot(db,this.self.Params,bill_id,tableName);
                  data.Data = string.Format("select * from {0} order by oid;",tableName);
                 return data;
             }
@@ -260,7 +260,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
         [ApiAttr("report.define.kqmovediffdata.register","查看跨区通知调拨差异-数据")]
         public CloudDataEntity KQMoveDiffReportRegister()
         {
-            using (var self = this.self.GetDbReport())
+            using (var db = this.self.GetDbReport())
             {
                 CloudDataEntity data = new CloudDataEntity();
                 DADifferenceQuantity da = new DADifferenceQuantity();
@@ -268,7 +268,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
                 DbArray bill_ids = JsonHelper.JsonToDbArray(this.self.Get("data").Value);
                 string  bill_id = da.GetParams(bill_ids);
                  // Uses the same columns as the same-area report: tznums, dbnums and cynums.
-                 da.GetKQMoveDiffRepot(self,this.self.Params,bill_id,tableName);
+                 da.GetKQMoveDiffRepot(db,this.self.Params,bill_id,tableName);
                  data.Data = string.Format("select * from {0} order by oid;",tableName);
                 return data;
             }
@@ -318,14 +318,14 @@ namespace RENVAREX.ExtReport.BusinessLogic
         [ApiAttr("report.define.indepotdiffdata.register","查看到货通知入库差异-数据")]
         public CloudDataEntity IndepotDiffReportRegister()
         {
-            using (var self = this.self.GetDbReport())
+            using (var db = this.self.GetDbReport())
             {
                 CloudDataEntity data = new CloudDataEntity();
                 DADifferenceQuantity da = new DADifferenceQuantity();
                 string tableName = this.self.GetTempTable;
                 DbArray bill_ids = JsonHelper.JsonToDbArray(this.self.Get("data").Value);
                 string  bill_id = da.GetParams(bill_ids);
-                 da.GetIndepotDiffRepot(self,this.self.Params,bill_id,tableName);
+                 da.GetIndepotDiffRepot(db,this.self.Params,bill_id,tableName);
                  // Only lines with a real difference are shown. isnull makes a missing cynums
                  // count as 0, so those lines are dropped too.
                  data.Data = string.Format("select * from {0} where isnull(cynums,0)<>0 order by oid;",tableName);
@@ -375,7 +375,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
         [ApiAttr("report.define.plandiffdata.register","查看商品计划和制单差异-数据")]
         public CloudDataEntity PlanDiffReportRegister()
         {
-            using (var self = this.self.GetDbReport())
+            using (var db = this.self.GetDbReport())
             {
                 CloudDataEntity data = new CloudDataEntity();
                 DADifferenceQuantity da = new DADifferenceQuantity();
@@ -385,7 +385,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
                 // Here the table name comes back from the data layer instead of GetTempTable. The
                 // select below must use that returned name, or it reads a table this call never
                 // filled.
-                string tableName = da.GetPlanDiffRepot(self, this.self.Params , bill_id);
+                string tableName = da.GetPlanDiffRepot(db, this.self.Params , bill_id);
                  // Rows whose cynums is zero or null are left out, since isnull turns null into 0.
                  // This table is ordered by xuhao because it has no oid column; the field list
                  // also uses xuhao as its first column.
@@ -437,14 +437,14 @@ namespace RENVAREX.ExtReport.BusinessLogic
         [ApiAttr("report.define.makediffdata.register","查看生产制造和裁床差异-数据")]
         public CloudDataEntity MakeDiffReportRegister()
         {
-            using (var self = this.self.GetDbReport())
+            using (var db = this.self.GetDbReport())
             {
                 CloudDataEntity data = new CloudDataEntity();
                 DADifferenceQuantity da = new DADifferenceQuantity();
               
                 DbArray bill_ids = JsonHelper.JsonToDbArray(this.self.Get("data").Value);
                 string  bill_id = da.GetParams(bill_ids);
-                string tableName = da.GetMakeDiffRepot(self, this.self.Params , bill_id);
+                string tableName = da.GetMakeDiffRepot(db, this.self.Params , bill_id);
                  // Same rules as the plan report: the table name comes from GetMakeDiffRepot, only
                  // rows with a non-zero cynums (null counts as 0) are kept, and rows are ordered
                  // by xuhao.
@@ -496,14 +496,14 @@ namespace RENVAREX.ExtReport.BusinessLogic
         [ApiAttr("report.define.outindentchkdiffdata.register","查看审批退货差异-数据")]
         public CloudDataEntity OutindentChkDiffReportRegister()
         {
-            using (var self = this.self.GetDbReport())
+            using (var db = this.self.GetDbReport())
             {
                 CloudDataEntity data = new CloudDataEntity();
                 DADifferenceQuantity da = new DADifferenceQuantity();
                 string tableName = this.self.GetTempTable;
                 DbArray bill_ids = JsonHelper.JsonToDbArray(this.self.Get("data").Value);
                 string  bill_id = da.GetParams(bill_ids);
-                 da.GetOutindentChkDiffRepot(self,this.self.Params,bill_id,tableName);
+                 da.GetOutindentChkDiffRepot(db,this.self.Params,bill_id,tableName);
                  // Only lines with a non-zero cynums are returned. A missing value counts as zero.
                  data.Data = string.Format("select * from {0} where isnull(cynums,0)<>0 order by oid;",tableName);
                 return data;
@@ -555,13 +555,13 @@ namespace RENVAREX.ExtReport.BusinessLogic
         [ApiAttr("report.define.outindentchkdiffdata.plugin.register", "查看审批退货差异-插件")]
         public CloudDataEntity OutindentpluginReportRegister()
         {
-            using (var self = this.self.GetDbReport())
+            using (var db = this.self.GetDbReport())
             {
                 CloudDataEntity data = new CloudDataEntity();
                 DADifferenceQuantity da = new DADifferenceQuantity();
                 DbArray bill_ids = JsonHelper.JsonToDbArray(this.self.Get("data").Value);
                 string bill_id = da.GetParams(bill_ids);
-                data.Data = JsonHelper.ModelToJson<DbArray>(da.GetOutindentpluginRepot(self, this.self.Params, bill_id));
+                data.Data = JsonHelper.ModelToJson<DbArray>(da.GetOutindentpluginRepot(db, this.self.Params, bill_id));
                 return data;
             }
 
@@ -575,7 +575,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
         [ApiAttr("report.define.outindentapplydiffdata.register","查看审批申请差异-数据")]
         public CloudDataEntity OutindentApplyDiffReportRegister()
         {
-            using (var self = this.self.GetDbReport())
+            using (var db = this.self.GetDbReport())
             {
                 CloudDataEntity data = new CloudDataEntity();
                 DADifferenceQuantity da = new DADifferenceQuantity();
@@ -585,7 +585,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
                  // This request report is filled by GetOutindentChkDiff, not
                  // GetOutindentChkDiffRepot. The two are separate data-layer calls with the same
                  // arguments.
-                 da.GetOutindentChkDiff(self,this.self.Params,bill_id,tableName);
+                 da.GetOutindentChkDiff(db,this.self.Params,bill_id,tableName);
                  data.Data = string.Format("select * from {0} where isnull(cynums,0)<>0 order by oid;",tableName);
                 return data;
             }
@@ -635,7 +635,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
         [ApiAttr("report.define.outindentapplydiffdata.plugin.register", "查看审批申请差异-插件")]
         public CloudDataEntity OutindentApplypluginReportRegister()
         {
-            using (var self = this.self.GetDbReport())
+            using (var db = this.self.GetDbReport())
             {
                 CloudDataEntity data = new CloudDataEntity();
                 DADifferenceQuantity da = new DADifferenceQuantity();
@@ -644,7 +644,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
                 string bill_id = da.GetParams(bill_ids);
                 // The summary comes from GetOutindentChkplugin for the same bill string the data
                 // method uses.
-                data.Data = JsonHelper.ModelToJson<DbArray>(da.GetOutindentChkplugin(self, this.self.Params, bill_id));
+                data.Data = JsonHelper.ModelToJson<DbArray>(da.GetOutindentChkplugin(db, this.self.Params, bill_id));
                 return data;
             }
 
@@ -659,14 +659,14 @@ namespace RENVAREX.ExtReport.BusinessLogic
         [ApiAttr("report.define.outindentsqdiffdata.plugin.register", "查看申请差异-插件")]
         public CloudDataEntity OutindentsqpluginReportRegister()
         {
-            using (var self = this.self.GetDbReport())
+            using (var db = this.self.GetDbReport())
             {
                 CloudDataEntity data = new CloudDataEntity();
                 DADifferenceQuantity da = new DADifferenceQuantity();
                 // This plugin reads one bill id straight from "bill_id" and does no JSON array
                 // parsing or GetParams step, unlike the other plugins here.
                 string bill_id = this.self.Get("bill_id").Value;
-                data.Data = JsonHelper.ModelToJson<DbArray>(da.Getoutindentsqplugin(self, this.self.Params, bill_id));
+                data.Data = JsonHelper.ModelToJson<DbArray>(da.Getoutindentsqplugin(db, this.self.Params, bill_id));
                 return data;
             }
 
@@ -682,14 +682,14 @@ namespace RENVAREX.ExtReport.BusinessLogic
         [ApiAttr("report.define.selltmboxdiffdata.register", "查看发货装箱差异-数据")]
         public CloudDataEntity SellTmboxDiffReportRegister()
         {
-            using (var self = this.self.GetDbReport())
+            using (var db = this.self.GetDbReport())
             {
                 CloudDataEntity data = new CloudDataEntity();
                 DADifferenceQuantity da = new DADifferenceQuantity();
                 string tableName = this.self.GetTempTable;
                 DbArray bill_ids = JsonHelper.JsonToDbArray(this.self.Get("data").Value);
                 string  bill_id = da.GetParams(bill_ids);
-                 da.GetSellTmboxDiffRepot(self,this.self.Params,bill_id,tableName);
+                 da.GetSellTmboxDiffRepot(db,this.self.Params,bill_id,tableName);
                  // Only box lines whose shipped and packed quantities differ are kept. A null
                  // cynums is treated as zero.
                  data.Data = string.Format("select * from {0} where isnull(cynums,0) <>0 order by oid;",tableName);
@@ -735,7 +735,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
         [ApiAttr("report.define.selljhtmboxdiffdata.register", "合并捡货单查看发货装箱差异-数据")]
         public CloudDataEntity SelljhTmboxDiffReportRegister()
         {
-            using (var self = this.self.GetDbReport())
+            using (var db = this.self.GetDbReport())
             {
                 CloudDataEntity data = new CloudDataEntity();
                 DADifferenceQuantity da = new DADifferenceQuantity();
@@ -744,7 +744,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
                 string bill_id = da.GetParams(bill_ids);
                 // The merged picking version adds a box number column, tm_code, which its field
                 // list shows. The table filled here must carry it.
-                da.GetSelljhTmboxDiffRepot(self, this.self.Params, bill_id, tableName);
+                da.GetSelljhTmboxDiffRepot(db, this.self.Params, bill_id, tableName);
                 data.Data = string.Format("select * from {0} where isnull(cynums,0) <> 0 order by oid;", tableName);
                 return data;
             }
@@ -789,7 +789,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
         [ApiAttr("report.define.inventrydiffdata.register","查看差异明细盘点-数据")]
         public CloudDataEntity InventoryDiffReportRegister()
         {
-            using (var self = this.self.GetDbReport())
+            using (var db = this.self.GetDbReport())
             {
                 CloudDataEntity data = new CloudDataEntity();
                 DADifferenceQuantity da = new DADifferenceQuantity();
@@ -798,7 +798,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
                 string  bill_id = da.GetParams(bill_ids);
                  // The stocktake table is returned in full, including lines with no difference.
                  // The field list expects cysums and sub_comment beside the quantities.
-                 da.GetInventoryDiffRepot(self,this.self.Params,bill_id,tableName);
+                 da.GetInventoryDiffRepot(db,this.self.Params,bill_id,tableName);
                  data.Data = string.Format("select * from {0} order by oid;",tableName);
                 return data;
             }
@@ -847,7 +847,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
         [ApiAttr("report.define.inventrydiff2ddata.register","查看差异明细盘点2D-数据")]
         public CloudDataEntity InventoryDiff2DReportRegister()
         {
-            using (var self = this.self.GetDbReport())
+            using (var db = this.self.GetDbReport())
             {
                 CloudDataEntity data = new CloudDataEntity();
                 DADifferenceQuantity da = new DADifferenceQuantity();
@@ -857,8 +857,8 @@ namespace RENVAREX.ExtReport.BusinessLogic
                 // The size list is fetched first and passed in, so the temp table gets one column
                 // per size. The field method asks for the same list again, which keeps the dynamic
                 // columns on both sides in the same set and order.
-                DbArray sizes = da.GetInventoryDiff2DSize(self, bill_id, this.self.Params);
-                 da.GetInventoryDiff2DRepot(self,this.self.Params,bill_id,tableName,sizes);
+                DbArray sizes = da.GetInventoryDiff2DSize(db, bill_id, this.self.Params);
+                 da.GetInventoryDiff2DRepot(db,this.self.Params,bill_id,tableName,sizes);
                  // A filter_visible param of exactly "1" returns every row. Any other value, or
                  // none, drops rows whose total nums is zero, so items with no difference in any
                  // size are hidden by default.
@@ -879,7 +879,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
         [ApiAttr("report.define.inventrydiff2dfilter.register", "查看差异明细盘点2D-字段")]
         public CloudDataEntity InventoryDiff2DReportFilter()
         {
-            using (var self = this.self.GetDbReport())
+            using (var db = this.self.GetDbReport())
             {
                 DADifferenceQuantity da = new DADifferenceQuantity();
                 DbArray bill_ids = JsonHelper.JsonToDbArray(this.self.Get("data").Value);
@@ -887,7 +887,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
                 // This call must take the same bill ids and params as the one in the data method.
                 // The size columns built below have to match the cy columns that
                 // GetInventoryDiff2DRepot wrote, or the grid shows empty or missing size columns.
-                DbArray sizes = da.GetInventoryDiff2DSize(self, bill_id, this.self.Params);
+                DbArray sizes = da.GetInventoryDiff2DSize(db, bill_id, this.self.Params);
                 CloudDataEntity data = new CloudDataEntity();
                 List<CloudFieldEntity> fields = new List<CloudFieldEntity>();
 
@@ -943,7 +943,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
         [ApiAttr("report.define.indepotcznoticediff.data", "入库通知单查看入库单参照通知单差异数据-数据")]
         public CloudDataEntity InDepotCZNoticeDiffData()
         {
-            using (var self = this.self.GetDbReport())
+            using (var db = this.self.GetDbReport())
             {
                 CloudDataEntity data = new CloudDataEntity();
                 DADifferenceQuantity da = new DADifferenceQuantity();
@@ -952,7 +952,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
                 string bill_id = da.GetParams(bill_ids);
                 // The notice-against-receipt table is filled here and returned with no filter on
                 // cynums.
-                da.InDepotCZNoticeDiff(self, this.self.Params, bill_id, tableName);
+                da.InDepotCZNoticeDiff(db, this.self.Params, bill_id, tableName);
                 data.Data = string.Format("select * from {0} order by oid;", tableName);
                 return data;
             }
@@ -1000,14 +1000,14 @@ namespace RENVAREX.ExtReport.BusinessLogic
         [ApiAttr("report.define.outindentsetdiffdata.register","查看退货发货差异-数据")]
         public  CloudDataEntity  outindentsetDiffReportRegister()
         {
-            using (var self = this.self.GetDbReport())
+            using (var db = this.self.GetDbReport())
             {
                 CloudDataEntity data = new CloudDataEntity();
                 DADifferenceQuantity da = new DADifferenceQuantity();
                 string tableName = this.self.GetTempTable;
                 DbArray bill_ids = JsonHelper.JsonToDbArray(this.self.Get("data").Value);
                 string  bill_id = da.GetParams(bill_ids);
-                 da.GetOutindentsetDiff(self,this.self.Params,bill_id,tableName);
+                 da.GetOutindentsetDiff(db,this.self.Params,bill_id,tableName);
                  // Return lines with no difference between returned and received quantities are
                  // left out. Null cynums counts as 0.
                  data.Data = string.Format("select * from {0} where isnull(cynums,0)<>0 order by oid;",tableName);
@@ -1055,14 +1055,14 @@ namespace RENVAREX.ExtReport.BusinessLogic
         [ApiAttr("report.define.outindentsetdiffdata.plugin.register", "查看退货发货差异-插件")]
         public CloudDataEntity outindentsetpluginReportRegister()
         {
-            using (var self = this.self.GetDbReport())
+            using (var db = this.self.GetDbReport())
             {
                 CloudDataEntity data = new CloudDataEntity();
                 DADifferenceQuantity da = new DADifferenceQuantity();
                 // As with the request plugin, a single bill_id is taken as is and passed through
                 // unchanged.
                 string bill_id = this.self.Get("bill_id").Value;
-                data.Data = JsonHelper.ModelToJson<DbArray>(da.GetOutindentsetplugin(self, this.self.Params, bill_id));
+                data.Data = JsonHelper.ModelToJson<DbArray>(da.GetOutindentsetplugin(db, this.self.Params, bill_id));
                 return data;
             }
 
