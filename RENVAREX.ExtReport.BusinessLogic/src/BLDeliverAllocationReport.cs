@@ -31,13 +31,13 @@ namespace RENVAREX.ExtReport.BusinessLogic
                 // The three temp table names are handed to the data layer for this query, and the
                 // string it returns is passed on unchanged to both the size list and the final
                 // report, so all three calls read the same prepared data.
-                string println=da.GetRepot(db, self.Params, tttable_Report, tttable_CKXS, tttable_sizeSummary, queryParams);
+                string reportTable=da.GetRepot(db, self.Params, tttable_Report, tttable_CKXS, tttable_sizeSummary, queryParams);
 
                 // The size list must be loaded before GetFields runs, because the per-size column
                 // names are built from it and have to match the columns in the report rows.
-                DbArray sizelist = da.Getsizelist(db,println);
+                DbArray sizelist = da.Getsizelist(db,reportTable);
 
-                ret.Data = JsonHelper.ModelToJson(da.GetReport(db, sizelist, println, queryParams));
+                ret.Data = JsonHelper.ModelToJson(da.GetReport(db, sizelist, reportTable, queryParams));
 
 
                 ret.MessageInfo = JsonHelper.ModelToJson(GetFields(queryParams, sizelist));
