@@ -23,14 +23,14 @@ namespace RENVAREX.ExtReport.BusinessLogic
             using (DbReport db = self.GetDbReport())
             {
                 CloudDataEntity result = new CloudDataEntity();
-                DACurrentlyStockReport day = new DACurrentlyStockReport();
+                DACurrentlyStockReport da = new DACurrentlyStockReport();
                 // The column layout goes in MessageInfo and the rows in Data, so the grid's
                 // FieldName values must match the column names the data access layer returns.
                 result.MessageInfo = JsonHelper.ModelToJson(GetFields(self.Params));
                 var table = self.GetTempTable;
                 // The temporary table from the request context is passed through to the data
                 // access layer, which fills the rows for the current filter parameters.
-                result.Data = JsonHelper.ModelToJson(day.GetRepot(db, self.Params, table));
+                result.Data = JsonHelper.ModelToJson(da.GetRepot(db, self.Params, table));
                 // Tag 88 is set on every response from this report; the shown code never varies
                 // it.
                 result.Tag = 88;

@@ -22,11 +22,11 @@ namespace RENVAREX.ExtReport.BusinessLogic
             using (Cloud.Public.DbReport db = self.GetDbReport())
             {
                 CloudDataEntity result = new CloudDataEntity();
-                DataAccess.DAReplenishRetailReport day = new DataAccess.DAReplenishRetailReport();
+                DataAccess.DAReplenishRetailReport da = new DataAccess.DAReplenishRetailReport();
                 var table = self.GetTempTable;
                 // Sizes are read once and shared by the column layout and the row query, so both
                 // see the same size list in the same order.
-                Cloud.Public.DbObject sizes = day.Sizes(db, self.Params);
+                Cloud.Public.DbObject sizes = da.Sizes(db, self.Params);
                 List<DevGridViewColumns> ls = GetFields(sizes);
                 //所有列定义 转小写
                 foreach (var field in ls) { field.FieldName = field.FieldName.ToLower(); }  
@@ -34,7 +34,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
                 result.MessageInfo = Cloud.Public.JsonHelper.ModelToJson(ls);
                 // The same sizes object drives the pivot, so the row columns line up with the z_
                 // and x_ columns built above.
-                result.Data = Cloud.Public.JsonHelper.ModelToJson(day.GetRepot(db, self.Params, table, sizes));
+                result.Data = Cloud.Public.JsonHelper.ModelToJson(da.GetRepot(db, self.Params, table, sizes));
                 result.Tag = 88;
                 return result;
             }
