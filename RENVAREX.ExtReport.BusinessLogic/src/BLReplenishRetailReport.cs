@@ -57,10 +57,10 @@ namespace RENVAREX.ExtReport.BusinessLogic
                                                     new DevGridViewColumns(){FieldName = "color_code" , Caption = "颜色编码" , Visible = true , Width = 80, SummaryItem = SummaryItem.None },
                                                     new DevGridViewColumns(){FieldName = "color_name" , Caption = "颜色名称" , Visible = true , Width = 80 , SummaryItem = SummaryItem.None}});
             //列生成
-            var sheeps = sizes.GetArray("list");
+            var sizelist = sizes.GetArray("list");
             // All sales columns are added before any replenishment column, so each group stays
             // contiguous in the grid. An empty list leaves only the seven fixed columns.
-            foreach (Cloud.Public.DbObject size in sheeps)
+            foreach (Cloud.Public.DbObject size in sizelist)
             {
                 columns.Add(new DevGridViewColumns()
                 {
@@ -72,7 +72,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
                     SummaryItem = SummaryItem.Sum
                 });
             }
-            foreach (Cloud.Public.DbObject size in sheeps)
+            foreach (Cloud.Public.DbObject size in sizelist)
             {
                 columns.Add(new DevGridViewColumns()
                 {
