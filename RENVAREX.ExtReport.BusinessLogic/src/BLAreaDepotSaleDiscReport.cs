@@ -24,8 +24,8 @@ namespace RENVAREX.ExtReport.BusinessLogic
                 // The column layout goes in MessageInfo and the rows go in Data, so the client
                 // gets both in one response.
                 ret.MessageInfo = JsonHelper.ModelToJson(GetFields());
-                string sql = self.GetTempTable;
-                ret.Data = JsonHelper.ModelToJson<DataTable>(_da.GetRepot(o, self.Params, sql));
+                string tablename = self.GetTempTable;
+                ret.Data = JsonHelper.ModelToJson<DataTable>(_da.GetRepot(o, self.Params, tablename));
                 // Tag is always 88 for these report responses.
                 ret.Tag = 88;
                 return ret;

@@ -22,14 +22,14 @@ namespace RENVAREX.ExtReport.BusinessLogic
                 DASeasonSaleStock _da = new DASeasonSaleStock();
                 // Each GetTempTable read is used as a separate table name: one for the week list,
                 // two for the report query.
-                string sql = self.GetTempTable;
-                string sql1 = self.GetTempTable;
-                string sql3 = self.GetTempTable;
+                string weekTable = self.GetTempTable;
+                string mainTable = self.GetTempTable;
+                string resultTable = self.GetTempTable;
                 DbObject data = JsonHelper.JsonToDbObject(self.Data);
                 // The week list is fetched before the rows and the columns, because both the rows
                 // and the weekly column groups are built from it.
-                DbArray arr = _da.GetWeek(o, self.Params, sql);
-                ret.Data = JsonHelper.ModelToJson<DataTable>(_da.GetRepot(o, self.Params, sql1, sql3, arr, data));
+                DbArray arr = _da.GetWeek(o, self.Params, weekTable);
+                ret.Data = JsonHelper.ModelToJson<DataTable>(_da.GetRepot(o, self.Params, mainTable, resultTable, arr, data));
                 // GetFields receives the same data and arr used for the query, so the weekly
                 // columns line up with the weekly fields in the rows.
                 ret.MessageInfo = JsonHelper.ModelToJson(GetFields(data, arr));
