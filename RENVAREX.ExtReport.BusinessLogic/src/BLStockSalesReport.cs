@@ -51,10 +51,10 @@ namespace RENVAREX.ExtReport.BusinessLogic
             // Each store adds two columns whose names embed the depot_id. For example, depot_id 12
             // gives xs12 for sales and kc12 for stock, and both are grouped under that store's
             // depot_name. Data columns must use the same names for values to appear.
-            foreach (DbObject obj2 in (List<DbObject>) dba)
+            foreach (DbObject depot in (List<DbObject>) dba)
             {
-                list.Add(new DevGridViewColumns { FieldName = string.Format("xs{0}", obj2.GetString("depot_id")), Caption = "销售", Visible = true, Width = 80, SummaryItem = SummaryItem.Sum, GroupTitle = obj2.GetString("depot_name") });
-                list.Add(new DevGridViewColumns { FieldName = string.Format("kc{0}", obj2.GetString("depot_id")), Caption = "库存", Visible = true, Width = 80, SummaryItem = SummaryItem.Sum, GroupTitle = obj2.GetString("depot_name") });
+                list.Add(new DevGridViewColumns { FieldName = string.Format("xs{0}", depot.GetString("depot_id")), Caption = "销售", Visible = true, Width = 80, SummaryItem = SummaryItem.Sum, GroupTitle = depot.GetString("depot_name") });
+                list.Add(new DevGridViewColumns { FieldName = string.Format("kc{0}", depot.GetString("depot_id")), Caption = "库存", Visible = true, Width = 80, SummaryItem = SummaryItem.Sum, GroupTitle = depot.GetString("depot_name") });
             }
             // Total columns are added last so they always sit after every per-store pair.
             list.AddRange(new DevGridViewColumns[] { new DevGridViewColumns { FieldName = "salesums", Caption = "总销售", Visible = true, Width = 80, SummaryItem = SummaryItem.Sum, GroupTitle = "总计" }, new DevGridViewColumns { FieldName = "stocksums", Caption = "总库存", Visible = true, Width = 80, SummaryItem = SummaryItem.Sum, GroupTitle = "总计" }, new DevGridViewColumns { FieldName = "warehousesums", Caption = "总仓库存", Visible = true, Width = 80, SummaryItem = SummaryItem.Sum, GroupTitle = "总计" } });
