@@ -62,7 +62,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
             };
             // Columns render in list order, so these level-specific columns always sit between
             // document type and document number.
-            if (summary == (short)2)
+            if (summary == 2)
             { 
                 fields.AddRange(new DevGridViewColumns[]
                     {
@@ -72,7 +72,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
                         new DevGridViewColumns{FieldName = "depot_name",Caption = "收货机构名称",Visible = true,Width = 100,SummaryItem = SummaryItem.NO}
                     });
             }
-            if (summary == (short)1)
+            if (summary == 1)
             {
                 fields.AddRange(new DevGridViewColumns[]
                     {
