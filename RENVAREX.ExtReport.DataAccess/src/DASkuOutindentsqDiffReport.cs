@@ -245,13 +245,11 @@ ORDER BY
 
             // Tables[0] holds the column layout and Tables[1] holds the data, following the order
             // of the SELECTs in the batch.
-            DataSet ds = sql.QueryDataSet(new
+            return sql.QueryDataSet(new
             {
                 id = obj.GetInt64("order_id"),
                 code = obj.GetString("order_code"),
             });
-
-            return ds;
         }
     }
 }

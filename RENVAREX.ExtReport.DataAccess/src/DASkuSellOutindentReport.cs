@@ -369,13 +369,11 @@ order by aid,[getmerchantid],bid,[getdepotid],cid
 
             // The SQL reads @order_id and @merchant_id. A changed key name here must also change
             // in the SQL text.
-            DataSet ds = sql.QueryDataSet(new
+            return sql.QueryDataSet(new
             {
                 order_id = obj.GetInt64("order_id"),
                 merchant_id = obj.GetInt64("merchant_id"),
             });
-
-            return ds;
         }
     }
 }

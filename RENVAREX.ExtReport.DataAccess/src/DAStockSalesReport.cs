@@ -239,13 +239,11 @@ FROM {10} main
 , sb1.ToString()
 , tablename, tablename, tablename, tablename
 , sb3.ToString(), sb2.ToString(), tablename));
-            DataTable dt = sb.QueryTable(new
+            return sb.QueryTable(new
             {
                 begdater = obj.GetString("begdate"),
                 enddater = obj.GetString("enddate") + " 23:59:59.997"
             });
-
-            return dt;
         }
 
         /// <summary>
