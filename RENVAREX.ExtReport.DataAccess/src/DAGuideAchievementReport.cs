@@ -177,14 +177,13 @@ WHERE
             // The #dpt and #sty temp tables added earlier by the builder are joined by every
             // statement, so they must stay in the same batch. Only the date range is passed as a
             // parameter; the other values are already part of the SQL text.
-            DbArray dba = builder.Query(
+            return builder.Query(
                 new
                 {
                     filter_begdate = data.GetString("filter_begdate"),
                     filter_enddate = data.GetString("filter_enddate"),
                 }
             );
-            return dba;
         }
 
         /// <summary>
@@ -523,14 +522,13 @@ WHERE
 
             builder.AppendLine($@"SELECT  * FROM {tablename}");
 
-            DbArray dba = builder.Query(
+            return builder.Query(
                 new
                 {
                     filter_begdate = data.GetString("filter_begdate"),
                     filter_enddate = data.GetString("filter_enddate"),
                 }
             );
-            return dba;
         }
         /// <summary>
         /// Seven-band variant: 1 or more or NULL, 0.8 to below 1, 0.6 to below 0.8, 0.5, 0.4 and
@@ -896,14 +894,13 @@ WHERE
 
             builder.AppendLine($@"SELECT  * FROM {tablename}");
 
-            DbArray dba = builder.Query(
+            return builder.Query(
                 new
                 {
                     filter_begdate = data.GetString("filter_begdate"),
                     filter_enddate = data.GetString("filter_enddate"),
                 }
             );
-            return dba;
         }
     }
 }
