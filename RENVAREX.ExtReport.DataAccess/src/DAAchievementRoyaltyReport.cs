@@ -204,7 +204,7 @@ FROM
             // Editing tiers deletes every row matching where and then writes the whole DataTable,
             // so the table must hold the complete tier set; rows left out of it are lost. The two
             // calls share db, so any transaction must come from the caller.
-            int iResult = db.Delete("c_ata_achievementroyaltysub", where);
+            db.Delete("c_ata_achievementroyaltysub", where);
             db.UpdateBatch("c_ata_achievementroyaltysub", data);
 
         }
