@@ -220,11 +220,11 @@ GROUP BY merchant_code
 {3}
 ORDER BY merchant_code
 ;
-".F(data.GetInt16("summary") < 2 ? @"
+".F(data.GetInt16("summary") < (int)enumReportSummaryType.SummaryColor ? @"
   , depotid depot_code
   , s_name depot_name
 " : "", totalcolumn.ToString(), tablename
-  , data.GetInt16("summary") < 2 ? @"
+  , data.GetInt16("summary") < (int)enumReportSummaryType.SummaryColor ? @"
        , depotid
        , s_name
 " : ""));
@@ -439,11 +439,11 @@ GROUP BY ISNULL(selltype, '')
 ORDER BY smerchant_code
 ;
 ".F(tablename, tablename, tablename, tablename, tablename, tablename, tablename
-  , data.GetInt16("summary") < 2 ? @"
+  , data.GetInt16("summary") < (int)enumReportSummaryType.SummaryColor ? @"
   , sdepot_code
   , sdepot_name
 " : "", tablename   
-  , data.GetInt16("summary") < 2 ? @"
+  , data.GetInt16("summary") < (int)enumReportSummaryType.SummaryColor ? @"
        , sdepot_code
        , sdepot_name
 " : ""));
@@ -619,11 +619,11 @@ ORDER BY merchant_code
 ;
 ".F(tablename, tablename, tablename, tablename, "sure_date", tablename, "sure_date", tablename, "sure_date", tablename, "sure_date"
 
- , data.GetInt16("summary") < 2 ? @"
+ , data.GetInt16("summary") < (int)enumReportSummaryType.SummaryColor ? @"
   , sdepot_code
   , sdepot_name
 " : "", tablename   
-  , data.GetInt16("summary") < 2 ? @"
+  , data.GetInt16("summary") < (int)enumReportSummaryType.SummaryColor ? @"
        , sdepot_code
        , sdepot_name
 " : ""));
