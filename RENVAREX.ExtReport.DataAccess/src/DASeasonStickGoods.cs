@@ -328,25 +328,25 @@ HAVING SUM(   CASE
                 tablename, tablename, tablename, tablename, tablename,
                 tablename, tablename, tablename, tablename, tablename,
                 tablename, tablename,
-                summary == 2
-                    || summary == 3
+                summary == (int)enumReportSummaryType.SummaryColor
+                    || summary == (int)enumReportSummaryType.SummarySize
                     ? @"
   , color.colorid
   , color.colorname
 ": "",
-                summary == 3
+                summary == (int)enumReportSummaryType.SummarySize
                     ? @"
   , size.sizeid
   , size.sizename
 ": "",
                 tablename,
-                summary == 2
-                    || summary == 3
+                summary == (int)enumReportSummaryType.SummaryColor
+                    || summary == (int)enumReportSummaryType.SummarySize
                     ? @"
        , color.colorid
        , color.colorname
      ": "",
-                summary == 3
+                summary == (int)enumReportSummaryType.SummarySize
                     ? @"
        , size.sizeid
        , size.sizename
