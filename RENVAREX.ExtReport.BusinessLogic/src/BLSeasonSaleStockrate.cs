@@ -65,7 +65,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
 
             // A summary of 2 adds color columns, and 3 adds color and size columns. Any other
             // value, including a missing one read as 0, leaves rows at style level only.
-            if (data.GetInt16("summary") == 2 || data.GetInt16("summary") == 3)
+            if (data.GetInt16("summary") == (int)enumReportSummaryType.SummaryColor || data.GetInt16("summary") == (int)enumReportSummaryType.SummarySize)
             {
                 fields.AddRange(new DevGridViewColumns[] //表字段
                 {
@@ -73,7 +73,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
                     new DevGridViewColumns{FieldName="colorname",Caption="颜色名称",Visible=true, Width=80,SummaryItem= SummaryItem.None },
                 });
             }
-            if (data.GetInt16("summary") == 3)
+            if (data.GetInt16("summary") == (int)enumReportSummaryType.SummarySize)
             {
                 fields.AddRange(new DevGridViewColumns[] //表字段
                 {

@@ -698,7 +698,7 @@ GROUP BY
   , s_name
 ;
 ");
-            } else if (summary == 2) {
+            } else if (summary == (int)enumReportSummaryType.SummaryColor) {
               // Grouping by style and colour adds up all sizes within each colour.
               sqlbuilder.Append($@"
 SELECT
@@ -729,7 +729,7 @@ GROUP BY
   , colorname
 ;
 ");
-            } else if (summary == 3) {
+            } else if (summary == (int)enumReportSummaryType.SummarySize) {
               // Grouping by style, colour and size keeps one row per size, as in the fifth table.
               sqlbuilder.Append($@"
 SELECT
