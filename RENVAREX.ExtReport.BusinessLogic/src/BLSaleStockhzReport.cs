@@ -123,11 +123,11 @@ namespace RENVAREX.ExtReport.BusinessLogic
         /// </summary>
         public DbArray get_filter_dtype()
         {
-            DbArray ip = new DbArray();
+            DbArray arr = new DbArray();
 
-            ip.Add(new DbObject("value", "按店查询原价实销折扣"));
+            arr.Add(new DbObject("value", "按店查询原价实销折扣"));
 
-            return ip;
+            return arr;
         }
 
         /// <summary>

@@ -343,12 +343,12 @@ namespace RENVAREX.ExtReport.BusinessLogic
         /// </summary>
         public DbArray get_filter_dtype()
         {
-            DbArray da = new DbArray();
+            DbArray arr = new DbArray();
 
-            da.Add(new DbObject("value", "按店查询"));
-            da.Add(new DbObject("value", "按分公司查询"));
-            da.Add(new DbObject("value", "按分公司+店查询"));
-            return da;
+            arr.Add(new DbObject("value", "按店查询"));
+            arr.Add(new DbObject("value", "按分公司查询"));
+            arr.Add(new DbObject("value", "按分公司+店查询"));
+            return arr;
         }
 
         /// <summary>
