@@ -34,12 +34,12 @@ namespace RENVAREX.ExtReport.BusinessLogic
        public CloudDataEntity Query()
        {
            CloudDataEntity obj = new CloudDataEntity();
-           using (DbBase data = this.self.GetDbBase())
+           using (DbBase db = this.self.GetDbBase())
            {
                DAEmployeSaleGetdata da = new DAEmployeSaleGetdata();
                // No column definitions are returned, so the layout comes from the selected table.
                // getQueryDataTable's result must be a table or derived-table source after "from".
-               obj.Data = "select * from " + da.getQueryDataTable(data,this.self.Params);
+               obj.Data = "select * from " + da.getQueryDataTable(db,this.self.Params);
            }
            return obj;
        }

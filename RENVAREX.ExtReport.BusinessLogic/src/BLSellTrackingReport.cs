@@ -144,7 +144,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
             CloudDataEntity obj = new CloudDataEntity();
             // The report connection is disposed when the block ends, so the DA call must run
             // inside it.
-            using (DbReport data = self.GetDbReport())
+            using (DbReport db = self.GetDbReport())
             {
                 DASellTrackingReport da = new DASellTrackingReport();
                 // Any other filter_dtype value leaves MessageInfo, Data and Value unset, so an
@@ -154,7 +154,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
                     obj.MessageInfo = JsonHelper.ModelToJson(get_report_fields());
                     // GetStyleInfo's result is appended after "select * from", so it has to be a
                     // table name or a derived-table expression.
-                    obj.Data = "select * from " + da.GetStyleInfo(data, self.Params);
+                    obj.Data = "select * from " + da.GetStyleInfo(db, self.Params);
                     // Sets xhao, the sequence-number column, as the report's key field.
                     obj.Value = "xhao";
                 }
