@@ -132,35 +132,35 @@ namespace RENVAREX.ExtReport.BusinessLogic
             // plus a month value of "03" gives "nums03". The data rows must use the same suffix.
             // GroupTitle puts the three columns under one month heading. If the same month appears
             // twice, duplicate field names are produced.
-            foreach (Cloud.Public.DbObject co in dba)
+            foreach (Cloud.Public.DbObject month in dba)
             {
                 columns.Add(new DevGridViewColumns()
                 {
-                    FieldName = "nums"+ co.GetString("st_month"),
+                    FieldName = "nums"+ month.GetString("st_month"),
                     Caption = "净发数量",
                     Visible = true,
                     Width = 80,
                     SummaryItem = SummaryItem.Sum,
-                    GroupTitle = co.GetString("st_month")
+                    GroupTitle = month.GetString("st_month")
                 });
 
                 columns.Add(new DevGridViewColumns()
                 {
-                    FieldName = "xpsums"+ co.GetString("st_month"),
+                    FieldName = "xpsums"+ month.GetString("st_month"),
                     Caption = "现价金额",
                     Visible = true,
                     Width = 80,
                     SummaryItem = SummaryItem.Sum,
-                    GroupTitle = co.GetString("st_month")
+                    GroupTitle = month.GetString("st_month")
                 });
                 columns.Add(new DevGridViewColumns()
                 {
-                    FieldName = "spsums"+ co.GetString("st_month"),
+                    FieldName = "spsums"+ month.GetString("st_month"),
                     Caption = "结算价金额",
                     Visible = true,
                     Width = 80,
                     SummaryItem = SummaryItem.Sum,
-                    GroupTitle = co.GetString("st_month")
+                    GroupTitle = month.GetString("st_month")
                 });
             }
             return columns;
