@@ -671,32 +671,32 @@ GROUP BY
 
             // These four strings are pasted into the SQL text as they are, so each must list the
             // same key columns in the same order.
-            string arg1 = "";
-            string arg2 = "";
-            string arg3 = "";
-            string arg4 = "";
+            string insertColumns = "";
+            string selectColumns = "";
+            string groupColumns = "";
+            string joinCondition = "";
             if (filter_summarymode == "按款式汇总")
             {
-                arg1 = "style_id";
-                arg2 = "b.style_id";
-                arg3 = "b.style_id";
-                arg4 = "b.style_id=t.style_id";
+                insertColumns = "style_id";
+                selectColumns = "b.style_id";
+                groupColumns = "b.style_id";
+                joinCondition = "b.style_id=t.style_id";
             }
             else if (filter_summarymode == "按款色汇总")
             {
-                arg1 = "style_id,color_id";
-                arg2 = "b.style_id,b.color_id";
-                arg3 = "b.style_id,b.color_id";
-                arg4 = "b.style_id=t.style_id and b.color_id=t.color_id";
+                insertColumns = "style_id,color_id";
+                selectColumns = "b.style_id,b.color_id";
+                groupColumns = "b.style_id,b.color_id";
+                joinCondition = "b.style_id=t.style_id and b.color_id=t.color_id";
             }
             else if (filter_summarymode == "按款号汇总")
             {
                 // In size mode clothingid is carried as text and is grouped on but left out of the
                 // join condition, so style, color and size alone must pick out the row.
-                arg1 = "style_id,color_id,size_id,clothingid";
-                arg2 = "b.style_id,b.color_id,b.size_id,b.clothingid";
-                arg3 = "b.style_id,b.color_id,b.size_id,b.clothingid";
-                arg4 = "b.style_id=t.style_id and b.color_id=t.color_id and b.size_id=t.size_id";
+                insertColumns = "style_id,color_id,size_id,clothingid";
+                selectColumns = "b.style_id,b.color_id,b.size_id,b.clothingid";
+                groupColumns = "b.style_id,b.color_id,b.size_id,b.clothingid";
+                joinCondition = "b.style_id=t.style_id and b.color_id=t.color_id and b.size_id=t.size_id";
             }
 
             // Stage every movement into #tmp1 with one signed column per business type. Opening
@@ -932,9 +932,9 @@ and a.sure_date between @begdate and @enddate
 and exists(select 1 from #dpt dpt where dpt.id=a.depot_id)
 and exists(select 1 from #sty sty where sty.id=b.style_id)
 group by a.depot_id,{2},a.sure_date,c.code,c.bill,c.comment
-", arg1, arg2, arg3, arg4));
+", insertColumns, selectColumns, groupColumns, joinCondition));
 
-            // The branch chosen here must match the one that filled arg1 to arg4. Each branch
+            // The branch chosen here must match the one that filled insertColumns to joinCondition. Each branch
             // orders xuhao by depot, then its own key, then date, and the running balance depends
             // on that order.
             if (filter_summarymode == "按款式汇总")
