@@ -52,8 +52,8 @@ namespace RENVAREX.ExtReport.BusinessLogic
         /// </summary>
         private List<DevGridViewColumns> GetFields(DbObject data, DbArray tempdata)
         {
-            List<DevGridViewColumns> print = new List<DevGridViewColumns>();
-            print.AddRange(new[]
+            List<DevGridViewColumns> fields = new List<DevGridViewColumns>();
+            fields.AddRange(new[]
             {
                 new DevGridViewColumns()
                 {
@@ -159,7 +159,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
                 if (headitem.GetString("dtype") == "1jh")
                 {
                     m++;
-                    print.AddRange(new[]
+                    fields.AddRange(new[]
                      {
                         new DevGridViewColumns()
                           {
@@ -175,7 +175,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
                 }
                 }
             // The subtotal is added after the size columns, so it always closes its band.
-            print.AddRange(new[]
+            fields.AddRange(new[]
             {
                 new DevGridViewColumns()
                 {
@@ -193,7 +193,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
                 if (headitem.GetString("dtype") == "2cc")
                 {
                     m++;
-                    print.AddRange(new[]
+                    fields.AddRange(new[]
                      {
                         new DevGridViewColumns()
                           {
@@ -206,7 +206,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
                     });
                 }
             }
-            print.AddRange(new[]
+            fields.AddRange(new[]
             {
                 new DevGridViewColumns()
                 {
@@ -224,7 +224,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
                 if (headitem.GetString("dtype") == "3rk")
                 {
                     m++;
-                    print.AddRange(new[]
+                    fields.AddRange(new[]
                      {
                         new DevGridViewColumns()
                           {
@@ -237,7 +237,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
                     });
                 }
                 }
-            print.AddRange(new[]
+            fields.AddRange(new[]
             {
                 new DevGridViewColumns()
                 {
@@ -255,7 +255,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
                 if (headitem.GetString("dtype") == "4cyl")
                 {
                     m++;
-                    print.AddRange(new[]
+                    fields.AddRange(new[]
                      {
                         new DevGridViewColumns()
                           {
@@ -268,7 +268,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
                     });
                 }
             }
-            print.AddRange(new[]
+            fields.AddRange(new[]
             {
                 new DevGridViewColumns()
                 {
@@ -281,7 +281,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
                 }
             });
 
-            print.AddRange(new[]
+            fields.AddRange(new[]
             {
                 new DevGridViewColumns()
                 {
@@ -300,7 +300,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
                     SummaryItem=SummaryItem.Custom
                 }
             });
-            return print;
+            return fields;
         }
 
 

@@ -53,8 +53,8 @@ namespace RENVAREX.ExtReport.BusinessLogic
         /// </summary>
         private List<DevGridViewColumns> GetFields(DbObject data, DbArray tempname)
         {
-            List<DevGridViewColumns> print = new List<DevGridViewColumns>();
-            print.AddRange(new[]
+            List<DevGridViewColumns> fields = new List<DevGridViewColumns>();
+            fields.AddRange(new[]
             {
                 new DevGridViewColumns()
                 {
@@ -226,7 +226,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
                // titles.
                foreach(DbObject headitem in  tempname)
                 {
-                    print.AddRange(new[]
+                    fields.AddRange(new[]
                     {
                         new DevGridViewColumns()
                           {
@@ -242,7 +242,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
                     });
                 }
 
-            return print;
+            return fields;
         }
     }
 }
