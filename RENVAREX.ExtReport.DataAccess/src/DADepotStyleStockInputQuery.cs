@@ -11,28 +11,28 @@ namespace RENVAREX.ExtReport.DataAccess {
 	  /// table.
 	  /// </summary>
 	  public string getQueryDepotStyleStockInput(DbBase db, CloudParamEntity p, string filter_style) {
-		SqlBuilderEntity temptable = new SqlBuilderEntity(db);
+		SqlBuilderEntity builder = new SqlBuilderEntity(db);
 
 		///dpt表
 		if (p.UserType == EnumUserType.挂靠用户) {
 		  // Users of this user type see only their own depot, taken from p.Depot_Id; other users
 		  // get the depot list their permissions allow.
-		  temptable.AppendLine("select id into #dpt from b_depot where id = @filter_depot");
+		  builder.AppendLine("select id into #dpt from b_depot where id = @filter_depot");
 		}
 		else {
-		  temptable.AddPowerDepot(p);
+		  builder.AddPowerDepot(p);
 		}
 
 		// An exact barcode match is kept apart from the partial style matches, so a barcode search
 		// still finds the SKU when no style text contains it.
-		temptable.AppendLine("select code as id into #cloth from b_clothingsub where tmid = @filter_style;");
-		temptable.AppendLine(@"select id into #sty from b_style 
+		builder.AppendLine("select code as id into #cloth from b_clothingsub where tmid = @filter_style;");
+		builder.AppendLine(@"select id into #sty from b_style 
 where styleid like '%'+@filter_style+'%' or 
 s_name like '%'+@filter_style+'%' or 
 helpid like '%'+@filter_style+'%'
 ");
 
-		temptable.AppendLine(@"SELECT top 100000 b.depotid,b.s_name AS depot_name,
+		builder.AppendLine(@"SELECT top 100000 b.depotid,b.s_name AS depot_name,
 	c.clothingid,d.styleid,d.s_name AS style_name,
 	d.helpid,c1.colorid,c1.colorname AS color_name,
 	s1.sizeid,p1.s_name AS supplier_name,
@@ -53,14 +53,14 @@ WHERE a.depot_id IN(SELECT id FROM #dpt)
 		// With filter_by1, rows where stock, in-transit and pending quantities are all zero are
 		// dropped.
 		if (p.CheckParameter("filter_by1")) {
-		  temptable.AppendLine(" and (isnull(a.k_num,0)<>0 or isnull(a.zt_num,0)<>0 or isnull(a.p_num,0)<>0)");
+		  builder.AppendLine(" and (isnull(a.k_num,0)<>0 or isnull(a.zt_num,0)<>0 or isnull(a.p_num,0)<>0)");
 		}
 
-		temptable.Execute(new { filter_style = filter_style, filter_depot = p.Depot_Id });
+		builder.Execute(new { filter_style = filter_style, filter_depot = p.Depot_Id });
 
 		// Rows are returned in the order numbered inside the temp table, which is depot, style,
 		// colour, then size display order.
-		return "select * from "+temptable.TableName+" order by system_xuhao";
+		return "select * from "+builder.TableName+" order by system_xuhao";
 	  }
 
 	}
