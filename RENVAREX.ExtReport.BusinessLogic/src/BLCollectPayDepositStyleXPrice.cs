@@ -23,10 +23,10 @@ namespace RENVAREX.ExtReport.BusinessLogic
             using (DbReport report = base.self.GetDbReport())
             {
                 CloudDataEntity entity2 = new CloudDataEntity();
-                DACollectPayDepositStyleXPrice price = new DACollectPayDepositStyleXPrice();
+                DACollectPayDepositStyleXPrice da = new DACollectPayDepositStyleXPrice();
                 // A non-Admin user whose criteria do not resolve to a single store gets an entity
                 // carrying only this RecordCount marker, with no columns or data.
-                if (!price.IsOneDepot(report, base.self.Params) && (base.self.Params.UserType != EnumUserType.Admin))
+                if (!da.IsOneDepot(report, base.self.Params) && (base.self.Params.UserType != EnumUserType.Admin))
                 {
                     entity2.RecordCount = 0x98967f;
                     // Returning here still disposes the DbReport, because the return is inside the
@@ -38,7 +38,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
                 string tableName = base.self.GetTempTable;
                 // The temp table name is passed to the data layer together with the request
                 // parameters.
-                entity2.Data = JsonHelper.ModelToJson<DataTable>(price.GetRepot(report, base.self.Params, tableName));
+                entity2.Data = JsonHelper.ModelToJson<DataTable>(da.GetRepot(report, base.self.Params, tableName));
                 entity2.Tag = 0x58;
                 entity = entity2;
             }

@@ -24,12 +24,12 @@ namespace RENVAREX.ExtReport.BusinessLogic
             using (DbReport report = base.self.GetDbReport())
             {
                 CloudDataEntity entity2 = new CloudDataEntity();
-                DASkuOutindentsqDiffReport report2 = new DASkuOutindentsqDiffReport();
+                DASkuOutindentsqDiffReport da = new DASkuOutindentsqDiffReport();
                 // The request's Data JSON is turned into a DbObject, which the data layer receives
                 // as the filter object.
                 DbObject dbObj = JsonHelper.JsonToDbObject(base.self.Data);
                 string tableName = base.self.GetTempTable;
-                DataSet dataSetObj = report2.GetReport(report, base.self.Params, dbObj);
+                DataSet dataSetObj = da.GetReport(report, base.self.Params, dbObj);
                 // If the DataSet is null or has no tables, MessageInfo and Data stay unset and the
                 // entity is still returned with compression on.
                 if ((dataSetObj != null) && (dataSetObj.Tables.Count > 0))

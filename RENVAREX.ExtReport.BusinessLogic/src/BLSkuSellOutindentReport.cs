@@ -24,11 +24,11 @@ namespace RENVAREX.ExtReport.BusinessLogic
             using (DbReport report = base.self.GetDbReport())
             {
                 CloudDataEntity entity2 = new CloudDataEntity();
-                DASkuSellOutindentReport report2 = new DASkuSellOutindentReport();
+                DASkuSellOutindentReport da = new DASkuSellOutindentReport();
                 // Request Data JSON is parsed into the filter object handed to the data layer.
                 DbObject dbObj = JsonHelper.JsonToDbObject(base.self.Data);
                 string tableName = base.self.GetTempTable;
-                DataSet dataSetObj = report2.GetReport(report, base.self.Params, dbObj);
+                DataSet dataSetObj = da.GetReport(report, base.self.Params, dbObj);
                 // With no DataSet or no tables, an empty entity is returned, with only Compression
                 // set.
                 if ((dataSetObj != null) && (dataSetObj.Tables.Count > 0))

@@ -23,12 +23,12 @@ namespace RENVAREX.ExtReport.BusinessLogic
             using (DbReport report = base.self.GetDbReport())
             {
                 CloudDataEntity entity2 = new CloudDataEntity();
-                DASmDepotSellTypeDeliveryReport report2 = new DASmDepotSellTypeDeliveryReport();
+                DASmDepotSellTypeDeliveryReport da = new DASmDepotSellTypeDeliveryReport();
                 // Request Data JSON is converted into the DbObject the data layer uses as its
                 // criteria.
                 DbObject dbObj = JsonHelper.JsonToDbObject(base.self.Data);
                 string tableName = base.self.GetTempTable;
-                DataSet dataSetObj = report2.GetReport(report, base.self.Params, dbObj);
+                DataSet dataSetObj = da.GetReport(report, base.self.Params, dbObj);
                 // A null DataSet or one with no tables leaves MessageInfo and Data empty, and the
                 // call still succeeds.
                 if ((dataSetObj != null) && (dataSetObj.Tables.Count > 0))

@@ -23,11 +23,11 @@ namespace RENVAREX.ExtReport.BusinessLogic
             using (DbReport report = base.self.GetDbReport())
             {
                 CloudDataEntity entity2 = new CloudDataEntity();
-                DASmNeedMatchSellContrastReport report2 = new DASmNeedMatchSellContrastReport();
+                DASmNeedMatchSellContrastReport da = new DASmNeedMatchSellContrastReport();
                 // Request Data JSON becomes the DbObject filter passed to the data layer.
                 DbObject dbObj = JsonHelper.JsonToDbObject(base.self.Data);
                 string tableName = base.self.GetTempTable;
-                DataSet dataSetObj = report2.GetReport(report, base.self.Params, dbObj);
+                DataSet dataSetObj = da.GetReport(report, base.self.Params, dbObj);
                 // When no tables are returned, the entity goes back with only Compression set.
                 if ((dataSetObj != null) && (dataSetObj.Tables.Count > 0))
                 {

@@ -23,17 +23,17 @@ namespace RENVAREX.ExtReport.BusinessLogic
             using (DbReport report = base.self.GetDbReport())
             {
                 CloudDataEntity entity2 = new CloudDataEntity();
-                DAStockSalesReport report2 = new DAStockSalesReport();
+                DAStockSalesReport da = new DAStockSalesReport();
                 // Stores are fetched once and that same array drives both the column list and the
                 // data query. Fetching them twice could make the two disagree.
-                DbArray depotArray = report2.GetDepot(report, base.self.Params);
+                DbArray depotArray = da.GetDepot(report, base.self.Params);
                 // MessageInfo carries the column definitions as JSON, not a table, unlike the
                 // DataSet-based reports.
                 entity2.MessageInfo = JsonHelper.ModelToJson<List<DevGridViewColumns>>(GetFields(depotArray));
                 string tableName = base.self.GetTempTable;
                 // The stores and the temp table name go to the data layer, which produces the rows
                 // shown under these columns.
-                entity2.Data = JsonHelper.ModelToJson<DataTable>(report2.GetRepot(report, base.self.Params, depotArray, tableName));
+                entity2.Data = JsonHelper.ModelToJson<DataTable>(da.GetRepot(report, base.self.Params, depotArray, tableName));
                 entity2.Tag = 0x58;
                 entity = entity2;
             }
