@@ -149,7 +149,7 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                     DbArray dt_box = data.GetIndentStyle(db, bill_id);//分箱
                     foreach (DbObject item in dt_box)
                     {
-                        var obj1 = new
+                        var box = new
                         {
                             id = item.GetString("id"),
                             code = bill_id,
@@ -163,11 +163,11 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                             s_price = item.GetValue("s_price"),
                             comment = item.GetValue("comment")
                         };
-                        data.AddIndentStyle(db, obj1);
+                        data.AddIndentStyle(db, box);
                     }
-                    BLRefreshSummary nn = new BLRefreshSummary();
+                    BLRefreshSummary summary = new BLRefreshSummary();
                     // Totals are recomputed last, from the rebuilt lines and boxes.
-                    nn.RefreshIndent(db, bill_id);
+                    summary.RefreshIndent(db, bill_id);
                 }
                 else if (menuid == 1021001 || menuid == 3001008)//批发价调整
                 {
@@ -205,7 +205,7 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                     DbArray dt_box = data.GetQuotaStyle(db, bill_id);//分箱
                     foreach (DbObject item in dt_box)
                     {
-                        var obj1 = new
+                        var box = new
                         {
                             id = item.GetString("id"),
                             code = bill_id,
@@ -219,10 +219,10 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                             s_price = item.GetValue("s_price"),
                             comment = item.GetValue("comment")
                         };
-                        data.AddQuotaStyle(db, obj1);
+                        data.AddQuotaStyle(db, box);
                     }
-                    BLRefreshSummary nn = new BLRefreshSummary();
-                    nn.RefreshQuota(db, bill_id);
+                    BLRefreshSummary summary = new BLRefreshSummary();
+                    summary.RefreshQuota(db, bill_id);
                 }
                 else if (menuid == 1021002 || menuid == 3001009)
                 {
@@ -260,7 +260,7 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                     DbArray dt_box = data.GetSellStyle(db, bill_id);//分箱
                     foreach (DbObject item in dt_box)
                     {
-                        var obj1 = new
+                        var box = new
                         {
                             id = item.GetString("id"),
                             code = bill_id,
@@ -274,10 +274,10 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                             s_price = item.GetValue("s_price"),
                             comment = item.GetValue("comment")
                         };
-                        data.AddSellStyle(db, obj1);
+                        data.AddSellStyle(db, box);
                     }
-                    BLRefreshSummary nn = new BLRefreshSummary();
-                    nn.RefreshSell(db, bill_id);
+                    BLRefreshSummary summary = new BLRefreshSummary();
+                    summary.RefreshSell(db, bill_id);
                 }
                 else if (menuid == 1021008 || menuid == 1021009|| menuid == 3001021 || menuid == 3001020)
                 {
@@ -318,7 +318,7 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                     DbArray dt_box = data.GetRetailStyle(db, bill_id);//分箱
                     foreach (DbObject item in dt_box)
                     {
-                        var obj1 = new
+                        var box = new
                         {
                             id = item.GetString("id"),
                             code = bill_id,
@@ -332,15 +332,15 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                             s_price = item.GetValue("s_price"),
                             comment = item.GetValue("comment")
                         };
-                        data.AddRetailStyle(db, obj1);
+                        data.AddRetailStyle(db, box);
                     }
 
                     // Prices are refreshed before the summary, so the totals and the pushed
                     // summary use the refreshed prices.
-                    BLStylePriceRefreshPublic kk = new BLStylePriceRefreshPublic(base.self.Params);
-                    kk.RefreshPricePublic(db, bill_id, menuid);
-                    BLRefreshSummary bb = new BLRefreshSummary();
-                    bb.RefreshRetail(db, bill_id);
+                    BLStylePriceRefreshPublic priceRefresh = new BLStylePriceRefreshPublic(base.self.Params);
+                    priceRefresh.RefreshPricePublic(db, bill_id, menuid);
+                    BLRefreshSummary summary = new BLRefreshSummary();
+                    summary.RefreshRetail(db, bill_id);
                     // The summary is read after the refresh, so PushSkfs gets the final bill
                     // totals.
                     var dr = data.GetRetailSummany(db, bill_id);
@@ -383,7 +383,7 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                     DbArray dt_box = data.GetMovePlanStyle(db, bill_id);//分箱
                     foreach (DbObject item in dt_box)
                     {
-                        var obj1 = new
+                        var box = new
                         {
                             id = item.GetString("id"),
                             code = bill_id,
@@ -397,10 +397,10 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                             s_price = item.GetValue("s_price"),
                             comment = item.GetValue("comment")
                         };
-                        data.AddMovePlanStyle(db, obj1);
+                        data.AddMovePlanStyle(db, box);
                     }
-                    BLRefreshSummary nn = new BLRefreshSummary();
-                    nn.RefreshMoveplan(db, bill_id);
+                    BLRefreshSummary summary = new BLRefreshSummary();
+                    summary.RefreshMoveplan(db, bill_id);
                 }
                 else if (menuid == 1022003 || menuid == 2001006 || menuid == 3001018)
                 {
@@ -438,7 +438,7 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                     DbArray dt_box = data.GetMoveStyle(db, bill_id);//分箱
                     foreach (DbObject item in dt_box)
                     {
-                        var obj1 = new
+                        var box = new
                         {
                             id = item.GetString("id"),
                             code = bill_id,
@@ -452,11 +452,11 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                             s_price = item.GetValue("s_price"),
                             comment = item.GetValue("comment")
                         };
-                        data.AddMoveStyle(db, obj1);
+                        data.AddMoveStyle(db, box);
                     }
 
-                    BLRefreshSummary nn = new BLRefreshSummary();
-                    nn.RefreshMove(db, bill_id);
+                    BLRefreshSummary summary = new BLRefreshSummary();
+                    summary.RefreshMove(db, bill_id);
                 }
                 else if (menuid == 1022005 || menuid == 2001008 || menuid == 3001036 || menuid == 3001039)
                 {
@@ -494,7 +494,7 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                     DbArray dt_box = data.GetMSellStyle(db, bill_id);//分箱
                     foreach (DbObject item in dt_box)
                     {
-                        var obj1 = new
+                        var box = new
                         {
                             id = item.GetString("id"),
                             code = bill_id,
@@ -508,10 +508,10 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                             s_price = item.GetValue("s_price"),
                             comment = item.GetValue("comment")
                         };
-                        data.AddMSellStyle(db, obj1);
+                        data.AddMSellStyle(db, box);
                     }
-                    BLRefreshSummary nn = new BLRefreshSummary();
-                    nn.RefreshMsell(db, bill_id);
+                    BLRefreshSummary summary = new BLRefreshSummary();
+                    summary.RefreshMsell(db, bill_id);
                 }
                 else if (menuid == 1023001 || menuid == 1023002 || menuid == 2001011 || menuid == 3001003 || menuid == 3001012 || menuid == 3001013)
                 {
@@ -549,7 +549,7 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                     DbArray dt_box = data.GetOutIndentSQStyle(db, bill_id);//分箱
                     foreach (DbObject item in dt_box)
                     {
-                        var obj1 = new
+                        var box = new
                         {
                             id = item.GetString("id"),
                             code = bill_id,
@@ -563,10 +563,10 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                             s_price = item.GetValue("s_price"),
                             comment = item.GetValue("comment")
                         };
-                        data.AddOutIndentSQStyle(db, obj1);
+                        data.AddOutIndentSQStyle(db, box);
                     }
-                    BLRefreshSummary nn = new BLRefreshSummary();
-                    nn.RefreshOutindentsq(db, bill_id);
+                    BLRefreshSummary summary = new BLRefreshSummary();
+                    summary.RefreshOutindentsq(db, bill_id);
                 }
                 else if (menuid == 1023003 || menuid == 3001014)
                 {
@@ -604,7 +604,7 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                     DbArray dt_box = data.GetOutIndentChkStyle(db, bill_id);//分箱
                     foreach (DbObject item in dt_box)
                     {
-                        var obj1 = new
+                        var box = new
                         {
                             id = item.GetString("id"),
                             code = bill_id,
@@ -618,10 +618,10 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                             s_price = item.GetValue("s_price"),
                             comment = item.GetValue("comment")
                         };
-                        data.AddOutIndentChkStyle(db, obj1);
+                        data.AddOutIndentChkStyle(db, box);
                     }
-                    BLRefreshSummary nn = new BLRefreshSummary();
-                    nn.RefreshOutindentchk(db, bill_id);
+                    BLRefreshSummary summary = new BLRefreshSummary();
+                    summary.RefreshOutindentchk(db, bill_id);
                 }
                 else if (menuid == 1023004 || menuid == 2001012 || menuid == 3001004 || menuid == 3001015)
                 {
@@ -659,7 +659,7 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                     DbArray dt_box = data.GetOutIndentSetStyle(db, bill_id);//分箱
                     foreach (DbObject item in dt_box)
                     {
-                        var obj1 = new
+                        var box = new
                         {
                             id = item.GetString("id"),
                             code = bill_id,
@@ -673,10 +673,10 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                             s_price = item.GetValue("s_price"),
                             comment = item.GetValue("comment")
                         };
-                        data.AddOutIndentSetStyle(db, obj1);
+                        data.AddOutIndentSetStyle(db, box);
                     }
-                    BLRefreshSummary nn = new BLRefreshSummary();
-                    nn.RefreshOutindentset(db, bill_id);
+                    BLRefreshSummary summary = new BLRefreshSummary();
+                    summary.RefreshOutindentset(db, bill_id);
                 }
                 else if (menuid == 1020113 || menuid == 1020114 || menuid == 1020117 || menuid == 2001013 || menuid == 2001014 || menuid == 2001017 || menuid == 3001022 || menuid == 3001023|| menuid == 3001024)
                 {
@@ -714,7 +714,7 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                     DbArray dt_box = data.GetInventoryStyle(db, bill_id);//分箱
                     foreach (DbObject item in dt_box)
                     {
-                        var obj1 = new
+                        var box = new
                         {
                             id = item.GetString("id"),
                             code = bill_id,
@@ -728,11 +728,11 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                             s_price = item.GetValue("s_price"),
                             comment = item.GetValue("comment")
                         };
-                        data.AddInventoryStyle(db, obj1);
+                        data.AddInventoryStyle(db, box);
                     }
 
-                    BLRefreshSummary nn = new BLRefreshSummary();
-                    nn.RefreshInventory(db, bill_id);
+                    BLRefreshSummary summary = new BLRefreshSummary();
+                    summary.RefreshInventory(db, bill_id);
                 }
                 else if (menuid == 1020106)//计划任务单
                 {
@@ -770,7 +770,7 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                     DbArray dt_box = data.GetPlanStyle(db, bill_id);//分箱
                     foreach (DbObject item in dt_box)
                     {
-                        var obj1 = new
+                        var box = new
                         {
                             id = item.GetString("id"),
                             code = bill_id,
@@ -784,10 +784,10 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                             s_price = item.GetValue("s_price"),
                             comment = item.GetValue("comment")
                         };
-                        data.AddPlanStyle(db, obj1);
+                        data.AddPlanStyle(db, box);
                     }
-                    BLRefreshSummary nn = new BLRefreshSummary();
-                    nn.RefreshPlan(db, bill_id);
+                    BLRefreshSummary summary = new BLRefreshSummary();
+                    summary.RefreshPlan(db, bill_id);
                 }
                 else if (menuid == 1020115)
                 {
@@ -825,7 +825,7 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                     DbArray dt_box = data.GetMakeStyle(db, bill_id);//分箱
                     foreach (DbObject item in dt_box)
                     {
-                        var obj1 = new
+                        var box = new
                         {
                             id = item.GetString("id"),
                             code = bill_id,
@@ -839,10 +839,10 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                             s_price = item.GetValue("s_price"),
                             comment = item.GetValue("comment")
                         };
-                        data.AddMakeStyle(db, obj1);
+                        data.AddMakeStyle(db, box);
                     }
-                    BLRefreshSummary nn = new BLRefreshSummary();
-                    nn.RefreshMake(db, bill_id);
+                    BLRefreshSummary summary = new BLRefreshSummary();
+                    summary.RefreshMake(db, bill_id);
                 }
                 else if (menuid == 1020107)
                 {
@@ -880,7 +880,7 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                     DbArray dt_box = data.GetPlanSkedStyle(db, bill_id);//分箱
                     foreach (DbObject item in dt_box)
                     {
-                        var obj1 = new
+                        var box = new
                         {
                             id = item.GetString("id"),
                             code = bill_id,
@@ -894,10 +894,10 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                             s_price = item.GetValue("s_price"),
                             comment = item.GetValue("comment")
                         };
-                        data.AddPlanSkedStyle(db, obj1);
+                        data.AddPlanSkedStyle(db, box);
                     }
-                    BLRefreshSummary nn = new BLRefreshSummary();
-                    nn.RefreshPlansked(db, bill_id);
+                    BLRefreshSummary summary = new BLRefreshSummary();
+                    summary.RefreshPlansked(db, bill_id);
                 }
                 else if (menuid == 1020108)
                 {
@@ -935,7 +935,7 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                     DbArray dt_box = data.GetInDepotPlanStyle(db, bill_id);//分箱
                     foreach (DbObject item in dt_box)
                     {
-                        var obj1 = new
+                        var box = new
                         {
                             id = item.GetString("id"),
                             code = bill_id,
@@ -949,10 +949,10 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                             s_price = item.GetValue("s_price"),
                             comment = item.GetValue("comment")
                         };
-                        data.AddInDepotPlanStyle(db, obj1);
+                        data.AddInDepotPlanStyle(db, box);
                     }
-                    BLRefreshSummary nn = new BLRefreshSummary();
-                    nn.RefreshIndepotplan(db, bill_id);
+                    BLRefreshSummary summary = new BLRefreshSummary();
+                    summary.RefreshIndepotplan(db, bill_id);
                 }
                 else if (menuid == 1020109)
                 {
@@ -990,7 +990,7 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                     DbArray dt_box = data.GetIndepotStyle(db, bill_id);//分箱
                     foreach (DbObject item in dt_box)
                     {
-                        var obj1 = new
+                        var box = new
                         {
                             id = item.GetString("id"),
                             code = bill_id,
@@ -1004,10 +1004,10 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                             s_price = item.GetValue("s_price"),
                             comment = item.GetValue("comment")
                         };
-                        data.AddIndepotStyle(db, obj1);
+                        data.AddIndepotStyle(db, box);
                     }
-                    BLRefreshSummary nn = new BLRefreshSummary();
-                    nn.RefreshIndepot(db, bill_id);
+                    BLRefreshSummary summary = new BLRefreshSummary();
+                    summary.RefreshIndepot(db, bill_id);
                 }
                 else if (menuid == 1020110)
                 {
@@ -1045,7 +1045,7 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                     DbArray dt_box = data.GetOutdepotplanStyle(db, bill_id);//分箱
                     foreach (DbObject item in dt_box)
                     {
-                        var obj1 = new
+                        var box = new
                         {
                             id = item.GetString("id"),
                             code = bill_id,
@@ -1059,10 +1059,10 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                             s_price = item.GetValue("s_price"),
                             comment = item.GetValue("comment")
                         };
-                        data.AddOutdepotplanStyle(db, obj1);
+                        data.AddOutdepotplanStyle(db, box);
                     }
-                    BLRefreshSummary nn = new BLRefreshSummary();
-                    nn.RefreshOutdepotplan(db, bill_id);
+                    BLRefreshSummary summary = new BLRefreshSummary();
+                    summary.RefreshOutdepotplan(db, bill_id);
                 }
                 else if (menuid == 1020111)
                 {
@@ -1100,7 +1100,7 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                     DbArray dt_box = data.GetOutdepotStyle(db, bill_id);//分箱
                     foreach (DbObject item in dt_box)
                     {
-                        var obj1 = new
+                        var box = new
                         {
                             id = item.GetString("id"),
                             code = bill_id,
@@ -1114,10 +1114,10 @@ WHEN MATCHED THEN UPDATE SET a.nums = ISNULL(a.nums,0) + ISNULL(b.nums,0),
                             s_price = item.GetValue("s_price"),
                             comment = item.GetValue("comment")
                         };
-                        data.AddOutdepotStyle(db, obj1);
+                        data.AddOutdepotStyle(db, box);
                     }
-                    BLRefreshSummary nn = new BLRefreshSummary();
-                    nn.RefreshOutdepot(db, bill_id);
+                    BLRefreshSummary summary = new BLRefreshSummary();
+                    summary.RefreshOutdepot(db, bill_id);
                 }
                 // A menuid matching no branch still reaches here and commits an empty transaction.
                 // Serial codes are then still recorded below.
