@@ -12,7 +12,6 @@ namespace RENVAREX.ExcelTools.BusinessLogic
             var entity = new CloudDataEntity();
             var menuid = self.Get("menuid").ToInt32();
             var fileurl = self.Get("fileurl").Value;
-            var tempFile = fileurl;
             DAArchives BLL = new DAArchives();
 
             using (var db = self.GetDbTemp())
@@ -22,9 +21,9 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                 ExcelTool tool = new ExcelTool();
                 var dbtemp_name = ConfigHelper.GetValue("DbTemp");
                 var sp_temp = self.GetTempTable;
-                var sheetName = tool.GetSheetName(tempFile);
+                var sheetName = tool.GetSheetName(fileurl);
                 var sp_temp_ = self.GetTempTable;
-                pek.TransferDataPlugin(db, tempFile, sheetName, dbtemp_name, sp_temp, menuid, sp_temp_);
+                pek.TransferDataPlugin(db, fileurl, sheetName, dbtemp_name, sp_temp, menuid, sp_temp_);
 
                 string ResultTempTable = "";
                 if (menuid == 1010036)//1010036对应菜单单据列表
@@ -133,7 +132,6 @@ namespace RENVAREX.ExcelTools.BusinessLogic
             var business_type = self.Get("business_type").Value;
             var dtype = self.Get("dtype").Value;
             var fileurl = self.Get("fileurl").Value;
-            var tempFile = fileurl;
             CloudDataEntity entity = new CloudDataEntity();
             CustomReportFieldsArray crf = new CustomReportFieldsArray();
             using (var db = self.GetDbTemp())
@@ -144,10 +142,10 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                 DAArchives BLL = new DAArchives();
                 var dbtemp_name = ConfigHelper.GetValue("DbTemp");
                 var sp_temp = self.GetTempTable;
-                var sheetName = tool.GetSheetName(tempFile);
+                var sheetName = tool.GetSheetName(fileurl);
                 var temp = self.GetTempTable;
 
-                pek.TransferDataPower(db, tempFile, sheetName, dbtemp_name, sp_temp);
+                pek.TransferDataPower(db, fileurl, sheetName, dbtemp_name, sp_temp);
                 //校验数据  传入已导入的临时表 传入临时表（导入文件）来存放校验后数据
                 var resultTempTable = self.GetTempTable;
                 if (business_type == "dpt") //往来类型
@@ -170,8 +168,7 @@ namespace RENVAREX.ExcelTools.BusinessLogic
         {
             if (Schar != null)
             {
-                string r = Schar.Replace("\n", "").Replace("/", "").Replace("\\", "").Replace(" ", "").Replace("\t", "").Replace("\r", "");
-                return r;
+                return Schar.Replace("\n", "").Replace("/", "").Replace("\\", "").Replace(" ", "").Replace("\t", "").Replace("\r", "");
             }
             return Schar;
         }
