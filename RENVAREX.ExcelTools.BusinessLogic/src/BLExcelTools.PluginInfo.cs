@@ -34,12 +34,12 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                     if (bytype == "1")
                     {
                         //导入文件内容
-                        var temp2 = self.GetTempTable;
-                        BLL.TargetToTemp(dbBase, temp2, sp_temp);
+                        var targetTemp = self.GetTempTable;
+                        BLL.TargetToTemp(dbBase, targetTemp, sp_temp);
                         //校验数据  传入已导入的临时表 传入临时表（导入文件）来存放校验后数据
                         ResultTempTable = self.GetTempTable;
                         //检测Excel数据合法性
-                        BLL.CheckPluginTargetDataValid(dbBase, ResultTempTable, temp2);
+                        BLL.CheckPluginTargetDataValid(dbBase, ResultTempTable, targetTemp);
                     }
 
 
@@ -47,12 +47,12 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                     if (bytype == "2")
                     {
                         //导入文件内容
-                        var temp2 = self.GetTempTable;
-                        BLL.TargetByDepotToTemp(dbBase, temp2, sp_temp);
+                        var targetTemp = self.GetTempTable;
+                        BLL.TargetByDepotToTemp(dbBase, targetTemp, sp_temp);
                         //校验数据  传入已导入的临时表 传入临时表（导入文件）来存放校验后数据
                         ResultTempTable = self.GetTempTable;
                         //检测Excel数据合法性
-                        BLL.CheckPluginTargetDptDataValid(dbBase, ResultTempTable, temp2);
+                        BLL.CheckPluginTargetDptDataValid(dbBase, ResultTempTable, targetTemp);
 
                         //是否有按门店设置权限
                         pek.CheckPowerByDepot(dbBase, ResultTempTable, self.Params);
