@@ -494,7 +494,6 @@ namespace RENVAREX.ExcelTools.BusinessLogic
             int u_menuid = self.Get("menuid").ToInt32();
             string u_fileurl = self.Get("fileurl").Value;
             int u_sizecount = self.Get("sizecount").ToInt32();
-            string file_url = u_fileurl;
             PublicExcelHandler publicExcelClass = new PublicExcelHandler();
 
             using (DbBase db = self.GetDbBase())
@@ -505,7 +504,7 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                 string u_upexcel_temp = self.GetTempTable;
                 //整理数据
 
-                var excel_data = publicExcelClass.GetDataTableTwoDiMen(u_sizecount, file_url);
+                var excel_data = publicExcelClass.GetDataTableTwoDiMen(u_sizecount, u_fileurl);
                 // The cast assumes the reader returns a List<DbObject>. Any other type throws here
                 // instead of giving a count.
                 if (((List<DbObject>)excel_data).Count == 0)

@@ -26,11 +26,9 @@ namespace RENVAREX.ExcelTools.BusinessLogic
             var resultData = new CloudDataEntity();
 
             var MenuId = self.Get("menuid").ToInt32();
-            var FileUrl = self.Get("fileurl").Value;
+            var FilePath = self.Get("fileurl").Value;
             var Groups = self.Get("groups").ToInt32();
             var SizeCount = self.Get("sizecount").ToInt32();
-
-            var FilePath = FileUrl;
 
             var PublicExcelHandler = new PublicExcelHandler();
 
