@@ -26,7 +26,7 @@ namespace RENVAREX.ExcelTools.BusinessLogic
 
             using (DbBase db = self.GetDbBase())
             {
-                string stockdbname1 = CloudHelper.StockDB();
+                string stockdbname = CloudHelper.StockDB();
                 string u_temp_main = self.GetTempTable;
                 // The menu id alone picks the bill family and its creation procedure. An id not
                 // listed in any branch leaves this call with no effect.
@@ -100,7 +100,7 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                             menuid = u_menuid,
                             userid = self.UserId,
                             username = self.UserName,
-                            stock_data_name = stockdbname1
+                            stock_data_name = stockdbname
                         });
 
 
@@ -165,7 +165,7 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                             menuid = u_menuid,
                             userid = self.UserId,
                             username = self.UserName,
-                            stock_data_name = stockdbname1
+                            stock_data_name = stockdbname
                         });
                     #endregion
                 }
@@ -200,7 +200,7 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                             menuid = u_menuid,
                             userid = self.UserId,
                             username = self.UserName,
-                            stock_data_name = stockdbname1
+                            stock_data_name = stockdbname
                         });
                     #endregion
                 }
