@@ -53,14 +53,14 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                     var dPublicExport = new PublicExport();
                     // This fills the two temp tables for this party. The layout-specific query
                     // further down reads from them, so it must run first.
-                    dPublicExport.MerchantStatementExport(p, self.Params, tempTable, tempSubTable, Convert.ToString(din.GetString("merchant_id")));
+                    dPublicExport.MerchantStatementExport(p, self.Params, tempTable, tempSubTable, din.GetString("merchant_id"));
                     var pathUrl = HttpContext.Current.Server.MapPath("/");
                     var urlFile = pathUrl + @"UploadFiles\ExcelExport\";
-                    var merchantInoObject = dPublicExport.GetMerchantInfo(p, Convert.ToString(din.GetString("merchant_id")));
+                    var merchantInoObject = dPublicExport.GetMerchantInfo(p, din.GetString("merchant_id"));
                     // The file name is built only from the party's merchantid and s_name. Two
                     // exports of the same party, in one request or in concurrent requests, write
                     // to the same path, and the later one replaces the earlier.
-                    exportFileName = "结算方对账单" + "," + Convert.ToString(merchantInoObject.GetString("merchantid")) + "~" + Convert.ToString(merchantInoObject.GetString("s_name")) + ".xlsx";
+                    exportFileName = "结算方对账单" + "," + merchantInoObject.GetString("merchantid") + "~" + merchantInoObject.GetString("s_name") + ".xlsx";
                     var fileNamePath = urlFile + exportFileName;
                     DataTable resultData = null;
                     var exportColumn = new DbArray();
@@ -74,7 +74,7 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                     // with no columns or merges.
                     if (self.Get("export_code").AsString == "1")
                     {
-                        resultData = dPublicExport.MerchantStatementExport1(p, self.Params, tempTable, tempSubTable,company,Convert.ToString(din.GetString("merchant_id")));
+                        resultData = dPublicExport.MerchantStatementExport1(p, self.Params, tempTable, tempSubTable,company,din.GetString("merchant_id"));
                         // Layouts 1 and 2 use the same twelve column widths, for columns 0 to 11.
                         exportColumn.Add(new DbObject { { "id", 0 }, { "width", 20 } });
                         exportColumn.Add(new DbObject { { "id", 1 }, { "width", 42 } });
@@ -117,7 +117,7 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                     }
                     else if (self.Get("export_code").AsString == "2")
                     {
-                        resultData = dPublicExport.MerchantStatementExport2(p, self.Params, tempTable, tempSubTable,company, Convert.ToString(din.GetString("merchant_id")));
+                        resultData = dPublicExport.MerchantStatementExport2(p, self.Params, tempTable, tempSubTable,company, din.GetString("merchant_id"));
                         exportColumn.Add(new DbObject { { "id", 0 }, { "width", 20 } });
                         exportColumn.Add(new DbObject { { "id", 1 }, { "width", 42 } });
                         exportColumn.Add(new DbObject { { "id", 2 }, { "width", 9 } });
@@ -168,7 +168,7 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                     }
                     else if (self.Get("export_code").AsString == "3")
                     {
-                        resultData = dPublicExport.MerchantStatementExport3(p, self.Params, tempTable, tempSubTable, company, Convert.ToString(din.GetString("merchant_id")));
+                        resultData = dPublicExport.MerchantStatementExport3(p, self.Params, tempTable, tempSubTable, company, din.GetString("merchant_id"));
                         // Layout 3 has fourteen widths, for columns 0 to 13. The merges reach only
                         // column 12, so column 13 is never merged.
                         exportColumn.Add(new DbObject { { "id", 0 }, { "width", 20 } });
@@ -220,7 +220,7 @@ namespace RENVAREX.ExcelTools.BusinessLogic
                     }
                     else if (self.Get("export_code").AsString == "4")
                     {
-                        resultData = dPublicExport.MerchantStatementExport4(p, self.Params, tempTable, tempSubTable, company, Convert.ToString(din.GetString("merchant_id")));
+                        resultData = dPublicExport.MerchantStatementExport4(p, self.Params, tempTable, tempSubTable, company, din.GetString("merchant_id"));
                         // Layout 4 has twenty-five columns, 0 to 24.
                         exportColumn.Add(new DbObject { { "id", 0 }, { "width", 12 } });
                         exportColumn.Add(new DbObject { { "id", 1 }, { "width", 43 } });
