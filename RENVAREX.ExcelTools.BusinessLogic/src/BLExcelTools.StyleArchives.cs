@@ -39,8 +39,7 @@ namespace RENVAREX.ExcelTools.BusinessLogic
 			// but the ids are distinct, so a given id runs at most one block. An id that matches
 			// no block only loads the sheet and still returns a stamp.
 			int menuId = this.self.Get("menuid").ToInt32();
-			string filePath = this.self.Get("fileurl").Value;
-			string fileUrl = filePath;
+			string fileUrl = this.self.Get("fileurl").Value;
 
 			// Both connections stay open for the whole method. The temp database holds the staged
 			// rows and the base database holds the master data the checks compare against. Every
