@@ -378,8 +378,8 @@ namespace RENVAREX.ExcelTools.BusinessLogic
 							// parameters of the current depot. The emptiness check comes before
 							// the call that uses them.
 							DbObject order = SystemParamsHelper.GetDepotParams(base.self.Depot_Id);
-							String P1022 = order.GetString("P1022");
-							String P1023 = order.GetString("P1023");
+							String P1022 = depotParams.GetString("P1022");
+							String P1023 = depotParams.GetString("P1023");
 							if (string.IsNullOrEmpty(P1022) || string.IsNullOrEmpty(P1023))
 							{
 								base.self.ShowRaiseMessage("系统默认设置店铺参数P1022 P1023未设置!");
@@ -391,9 +391,9 @@ namespace RENVAREX.ExcelTools.BusinessLogic
 						{
 							// Purchase-return outbound works the same way, but with store
 							// parameters P1024 and P1025.
-							DbObject order = SystemParamsHelper.GetDepotParams(base.self.Depot_Id);
-							String P1024 = order.GetString("P1024");
-							String P1025 = order.GetString("P1025");
+							DbObject depotParams = SystemParamsHelper.GetDepotParams(base.self.Depot_Id);
+							String P1024 = depotParams.GetString("P1024");
+							String P1025 = depotParams.GetString("P1025");
 							if (string.IsNullOrEmpty(P1024) || string.IsNullOrEmpty(P1025))
 							{
 								base.self.ShowRaiseMessage("系统默认设置店铺参数P1024 P1025未设置!");
