@@ -377,7 +377,7 @@ namespace RENVAREX.ExcelTools.BusinessLogic
 							// Store purchase outbound takes its two defaults from the store
 							// parameters of the current depot. The emptiness check comes before
 							// the call that uses them.
-							DbObject order = SystemParamsHelper.GetDepotParams(base.self.Depot_Id);
+							DbObject depotParams = SystemParamsHelper.GetDepotParams(base.self.Depot_Id);
 							String P1022 = depotParams.GetString("P1022");
 							String P1023 = depotParams.GetString("P1023");
 							if (string.IsNullOrEmpty(P1022) || string.IsNullOrEmpty(P1023))
