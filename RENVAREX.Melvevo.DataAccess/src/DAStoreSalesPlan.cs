@@ -66,13 +66,13 @@ CONVERT(VARCHAR(100),a.chk_date,21)AS chk_date ,a.sure_name,CONVERT(VARCHAR(100)
         {
             string str = string.Format(@"select *,(select top 1 sale_month from s_depotsaleplandayemp t1 where t1.sale_date=a.date ) sale_month ,
 (select top 1 sale_year from s_depotsaleplandayemp t1 where t1.sale_date=a.date ) sale_year  from {0} a where a.id=@id and a.a='1'", table);
-            return db.QueryTable(str.ToString(), new { id = id });
+            return db.QueryTable(str, new { id = id });
         }
 
         public DataTable GetDepotid(DbBase db, string table)
         {
             string str = string.Format(@"select a.id from {0} a where a.states=0 group by a.id ", table);
-            return db.QueryTable(str.ToString(), new { });
+            return db.QueryTable(str, new { });
         }
         public DataTable Emp_exists(DbBase db, string id, string sale_date, string code, string table, string depot_id)
         {
@@ -86,7 +86,7 @@ when not MATCHED then insert
 (id,code,depot_id) values(dbo.func_newid(),@code,s.id);
 
 select depot_id from u_salesplandayemp where emp_id=@id and sale_date=@sale_date and code=@code and depot_id=@depot_id ", table);
-            return db.QueryTable(str.ToString(), new { code = code, id = id, sale_date = sale_date, depot_id = depot_id });
+            return db.QueryTable(str, new { code = code, id = id, sale_date = sale_date, depot_id = depot_id });
         }
         public DbArray getEmpList(DbFactory db, string depot_id)
         {
@@ -98,7 +98,7 @@ select depot_id from u_salesplandayemp where emp_id=@id and sale_date=@sale_date
             string sql = string.Format(@"
 update u_salesplandayemp set m_sums=@m_sums where sale_date=@sale_date and emp_id=@emp_id and depot_id=@depot_id and code=@id
 ");
-            db.Execute(sql.ToString(), new { m_sums = m_sums, sale_date = sale_date, emp_id = emp_id, depot_id = depot_id, id = id });
+            db.Execute(sql, new { m_sums = m_sums, sale_date = sale_date, emp_id = emp_id, depot_id = depot_id, id = id });
         }
 
         public void InsertPlandayEmp(DbBase db, string depot_id, string emp_id, string sale_date, string sale_year, string sale_month, double m_sums, string id)
@@ -106,7 +106,7 @@ update u_salesplandayemp set m_sums=@m_sums where sale_date=@sale_date and emp_i
             string str = string.Format(@"
 insert into u_salesplandayemp (id,depot_id,emp_id,sale_date,sale_year,sale_month,m_sums,code) values(dbo.func_newid(),@depot_id,@emp_id,@sale_date,@sale_year,@sale_month,@m_sums,@id)
 ");
-            db.Execute(str.ToString(), new { depot_id = depot_id, emp_id = emp_id, sale_date = sale_date, sale_year = sale_year, sale_month = sale_month, m_sums = m_sums, id = id });
+            db.Execute(str, new { depot_id = depot_id, emp_id = emp_id, sale_date = sale_date, sale_year = sale_year, sale_month = sale_month, m_sums = m_sums, id = id });
         }
 
         /// <summary>
@@ -134,7 +134,7 @@ insert into u_salesplandayemp (id,depot_id,emp_id,sale_date,sale_year,sale_month
         public DataTable GetPlanid(DbBase db, string id)
         {
             string str = string.Format(@"select id from u_salesplan where code=@id");
-            return db.QueryTable(str.ToString(), new { id = id });
+            return db.QueryTable(str, new { id = id });
         }
         public void Editsalesplansub(DbBase db, DataTable data)
         {
@@ -185,7 +185,7 @@ insert into u_salesplandayemp (id,depot_id,emp_id,sale_date,sale_year,sale_month
         }
         public void Insertsaleday(DbBase db, string code, CloudParamEntity p)
         {
-            string str = string.Format(string.Format(@"
+            string str = string.Format(@"
 
 if object_id('tempdb..#depot_id')<>0 drop table #depot_id;	
 SELECT DISTINCT a.depot_id
@@ -212,7 +212,7 @@ when not MATCHED then insert
 values(dbo.func_newid(),s.code,s.depot_id,s.emp_id,s.sale_date,s.sale_year,s.sale_month,s.m_sums,@cr_date,@cr_name,@update_name,@update_date)
 when MATCHED then 
 update set t.m_sums=s.m_sums;
-"));
+");
             db.Execute(str, new { code = code, cr_date = DateTime.Now, cr_name = p.UserName, update_name = p.UserName, update_date = DateTime.Now });
         }
 
@@ -367,7 +367,7 @@ exec ('select *  from ('+@sql_str+') t')
         }
         public DbArray DRGetDepots(DbBase db, string code)
         {
-            string str = string.Format(string.Format(@"
+            string str = string.Format(@"
 if object_id('tempdb..#depot_id')<>0 drop table #depot_id;	
 SELECT DISTINCT a.depot_id
 INTO #depot_id FROM dbo.u_salesplandaysub a 
@@ -390,7 +390,7 @@ declare @sql_col varchar(MAX)
 select @sql_col = ISNULL(@sql_col + ',','') +quotename(sale_date)   from #day group by  sale_date
 set @sql_str = 'select *  from #day p pivot (sum(m_sums) for sale_date in ('+@sql_col+')) as pvt'						
 exec ('select *  from ('+@sql_str+') t') 
-"));
+");
             return db.Query(str, new { code = code });
         }
         public DbObject GetBillStates(DbBase db, string tablename, string id)
