@@ -122,9 +122,7 @@ order by a.states,a.styleid");
 
 		public bool CheckSizeGroup(DbBase db, string invalid_temp, string field,string styleid, string code, string username)
 		{
-			bool err = db.ExistsSql("select 1 from plat_api where api_code = @api_code");
-			
-			return err;
+			return db.ExistsSql("select 1 from plat_api where api_code = @api_code");
 		}
 
 		public void InsertCommon(DbBase db, string sqlstb, string username)

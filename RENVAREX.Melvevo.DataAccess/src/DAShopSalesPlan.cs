@@ -147,8 +147,7 @@ INNER  JOIN dbo.u_salesplandaysub b ON a.id = b.code
             //查询日计划连锁下的人员
             string sql = "select a.* from b_employe a where a.depot_id=@depot_id AND a.states=1 order by a.code asc";
 
-            DbArray array = db.Query(sql, new { depot_id = depot_id });
-            return array;
+            return db.Query(sql, new { depot_id = depot_id });
         }
         /// <summary>
         /// 根据计划和月份删除日明细
