@@ -80,14 +80,14 @@ order by a.states");
 			db.Insert("b_style", data);
 		}
 
-		public void TransferDataStyleCommonArchives(DbTemp db_temp, string connectionString, string temp2, DataTable dt)
+		public void TransferDataStyleCommonArchives(DbTemp db_temp, string connectionString, string temp_look, DataTable dt)
 		{
 			try{
 				using(SqlBulkCopy sqlbulkcopy = new SqlBulkCopy(connectionString))
 				{
 					sqlbulkcopy.BatchSize = 10000;
 					sqlbulkcopy.NotifyAfter = 1000;
-					sqlbulkcopy.DestinationTableName = temp2;
+					sqlbulkcopy.DestinationTableName = temp_look;
 					sqlbulkcopy.WriteToServer(dt);
 				}
 			}catch(Exception ex){
@@ -97,24 +97,24 @@ order by a.states");
 			}
 		}
 
-		public void CheckStyleCommon(DbBase db, string temp1, string temp2,string invalid_temp)
+		public void CheckStyleCommon(DbBase db, string temp_style, string temp_look,string invalid_temp)
 		{
 			StringBuilder sqlstb = new StringBuilder();
 			sqlstb.AppendLine(@"
 WITH sub AS
 (
     SELECT DISTINCT styleid,look_name
-    FROM "+temp2+@" a 
+    FROM "+temp_look+@" a 
     LEFT JOIN b_looksub b ON a.code = b.code AND LTRIM(RTRIM(a.name)) = LTRIM(RTRIM(b.name))
     WHERE b.id IS NULL
 )
 UPDATE a SET states=-1,states_text='款式属性不存在：'+STUFF((select ','+t1.look_name FROM sub t1 WHERE t1.styleid=a.styleid for xml path('')),1,1,'')
-FROM " + temp1 + @" a
+FROM " + temp_style + @" a
 INNER JOIN sub b ON a.styleid=b.styleid
 
 SELECT *
 INTO "+invalid_temp+@"
-FROM "+temp1+@" a
+FROM "+temp_style+@" a
 order by a.states,a.styleid");
 
 			db.Execute(sqlstb.ToString(), new { });
