@@ -176,14 +176,10 @@ WHERE a.states = 0");
         /// </summary>
         public DbArray GetMchCertArchives(DbBase db, string temp_main)
         {
-            DbArray rows;
-
-            rows = db.Query(@"SELECT id, merchant_id, set_fktype, set_date, account_name, bill, comment 
+            return db.Query(@"SELECT id, merchant_id, set_fktype, set_date, account_name, bill, comment 
 FROM " + temp_main + @" a
 WHERE a.states!=-1
 GROUP BY id, merchant_id, set_fktype, set_date, account_name, bill, comment");
-
-            return rows;
         }
         /// <summary>
         /// Same pattern as CheckDjCertDataValid for the dealer receipt list. Here the summary
@@ -241,12 +237,9 @@ FROM #temp");
         }
         public DbArray GetCertlistToMerchantCertSub(DbBase db, string invalid_temp)
         {
-            DbArray rows;
             StringBuilder sb = new StringBuilder();
             sb.AppendLine(@"select * from " + invalid_temp + @"");
-            rows = db.Query(sb.ToString());
-
-            return rows;
+            return db.Query(sb.ToString());
         }
         public void AddDjCert(DbBase db, Object data)
         {
@@ -259,12 +252,9 @@ FROM #temp");
         /// </summary>
         public DbArray GetDjCertToMerchantCertSub(DbBase db, string temp_main, string id)
         {
-            DbArray rows;
             StringBuilder sb = new StringBuilder();
             sb.AppendLine(@"select * from " + temp_main + " where id=@id");
-            rows = db.Query(sb.ToString(), new object[] {new StringItem(id)});
-
-            return rows;
+            return db.Query(sb.ToString(), new object[] {new StringItem(id)});
         }
         public void AddDjCertSub(DbBase db, Object data_sub)
         {
