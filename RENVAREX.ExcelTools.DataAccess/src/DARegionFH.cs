@@ -2423,7 +2423,7 @@ values(dbo.func_newid(),@code,s.clothing_id,s.centum,s.s_price,@cr_date,@cr_name
         #region Excel导入广州款式集中下单
         public void AddExcelOrderBDPlan(DbBase db, string tablename, string code,DataTable dt)
         {
-            Dictionary<string, int> da_ = new Dictionary<string, int>();
+            Dictionary<string, int> insertedStyles = new Dictionary<string, int>();
             string str = "";
             StringBuilder cmdText = new StringBuilder();
 
@@ -2442,33 +2442,33 @@ insert into u_indentstyle(id,boxid,code,style_id) values(dbo.func_newid(),@sellb
                  str = Convert.ToString(dt.Rows[i]["style_id"]);
                 if (i < 10)
                 {
-                    if (!da_.ContainsKey(str))
+                    if (!insertedStyles.ContainsKey(str))
                     {
                         string sellboxid = "L0000" + i;
                         db.Execute(insertText, new { code, sellboxid, style_id = str });
-                        da_.Add(str, 1);
+                        insertedStyles.Add(str, 1);
                     }
                 }
                 if (i >= 10 && i < 100)
                 {
-                    if (!da_.ContainsKey(str))
+                    if (!insertedStyles.ContainsKey(str))
                     {
                         string sellboxid = "L000" + i;
                         db.Execute(insertText, new { code, sellboxid, style_id = str });
-                        da_.Add(str, 1);
+                        insertedStyles.Add(str, 1);
                     }
                 }
                 if (i >= 100)
                 {
-                    if (!da_.ContainsKey(str))
+                    if (!insertedStyles.ContainsKey(str))
                     {
                         string sellboxid = "L" + i.ToString("D5");
                         db.Execute(insertText, new { code, sellboxid, style_id = str });
-                        da_.Add(str, 1);
+                        insertedStyles.Add(str, 1);
                     }
                 }
             }
-            da_.Clear();
+            insertedStyles.Clear();
         }
 
         #endregion
