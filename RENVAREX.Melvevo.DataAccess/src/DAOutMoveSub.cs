@@ -15,7 +15,7 @@ namespace RENVAREX.Melvevo.DataAccess
             // The "id" parameter is a JSON array of objects, each with an "id" field; only entries
             // that parse as long are kept, so the id list below holds digits and commas only.
             DbArray arry = JsonHelper.JsonToDbArray(p.Get("id").Value);
-            string code = "";
+            string ids = "";
             foreach (var item in arry)
             {
                 long idValue;
@@ -24,7 +24,7 @@ namespace RENVAREX.Melvevo.DataAccess
                     // Each id gets a trailing comma, e.g. ids 5 and 9 give "5,9,"; the SQL appends
                     // a literal 0 to close the list, giving "5,9,0", and an empty selection gives
                     // "0".
-                    code += idValue + ",";
+                    ids += idValue + ",";
                 }
             }
 
@@ -67,7 +67,7 @@ namespace RENVAREX.Melvevo.DataAccess
                                     select @th_sql_col = isnull(@th_sql_col + ',','') + quotename(sizeid)   from #main group by  sizeid
                                     set @th_sql_str = 'select row_number() over (order by code) as xuhao,*  from (select *  from #main) p pivot (sum(nums) for sizeid in ('+@th_sql_col+')) as pvt'						
                                     exec (@th_sql_str) "
-                                    , code));
+                                    , ids));
           
             // The result columns vary with the sizes present, so callers must read them by name
             // rather than by a fixed schema.
@@ -82,13 +82,13 @@ namespace RENVAREX.Melvevo.DataAccess
         {
             // Uses the same id parsing as GetTable so both queries cover the same bills.
             DbArray arry = JsonHelper.JsonToDbArray(p.Get("id").Value);
-            string code = "";
+            string ids = "";
             foreach (var item in arry)
             {
                 long idValue;
                 if (long.TryParse(item.GetString("id"), out idValue))
                 {
-                    code += idValue + ",";
+                    ids += idValue + ",";
                 }
             }
 
@@ -105,7 +105,7 @@ namespace RENVAREX.Melvevo.DataAccess
                              WHERE
                              a.id in ( {0}0 )
                              ORDER BY f.showorder"
-                                   , code));
+                                   , ids));
 
             return sql.Query(new { });
         }
