@@ -177,8 +177,7 @@ order by b.showorder,a.sizeid;");
 SELECT TOP 1 CAST(RIGHT(sizegroup,len(sizegroup)-4) AS INT) AS number
 FROM " + temp2 + @"
 ORDER BY CAST(RIGHT(sizegroup,LEN(sizegroup)-4) AS INT) DESC";
-            var t = db.QueryItem(sql, new { });
-            return t.GetInt32("number");
+            return db.QueryItem(sql, new { }).GetInt32("number");
         }
 
         public DbArray QuerySizeGroup(DbReport db, string temp1, CloudParamEntity p)
