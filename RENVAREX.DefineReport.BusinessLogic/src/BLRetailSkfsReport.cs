@@ -604,8 +604,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                 #endregion
                 // The where fragment starts with " and ", so it is appended to an existing
                 // condition on alias r inside the DAL query.
-                DbArray array = dal.GetSkfsType(report, where, begDate, endDate, Params);
-                return array;
+                return dal.GetSkfsType(report, where, begDate, endDate, Params);
             }
         }
         #endregion
