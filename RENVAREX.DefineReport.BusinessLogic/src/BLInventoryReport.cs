@@ -98,34 +98,28 @@ namespace RENVAREX.DefineReport.BusinessLogic
 
         private List<CloudFieldEntity> get_report_fields()
         {
-            List<CloudFieldEntity> rst = new List<CloudFieldEntity>();
-            return rst;
+            return new List<CloudFieldEntity>();
         }
         private List<CloudFieldEntity> get_report_fields1()
         {
-            List<CloudFieldEntity> rst = new List<CloudFieldEntity>();
-            return rst;
+            return new List<CloudFieldEntity>();
         }
         private List<CloudFieldEntity> get_report_fields2()
         {
-            List<CloudFieldEntity> rst = new List<CloudFieldEntity>();
-            return rst;
+            return new List<CloudFieldEntity>();
         }
         private List<CloudFieldEntity> get_report_fields3()
         {
-            List<CloudFieldEntity> rst = new List<CloudFieldEntity>();
-            return rst;
+            return new List<CloudFieldEntity>();
         }
         private List<CloudFieldEntity> get_report_fields4()
         {
-            List<CloudFieldEntity> rst = new List<CloudFieldEntity>();
-            return rst;
+            return new List<CloudFieldEntity>();
         }
 
         private DbArray get_filter_dtype()
         {
-            DbArray rst = new DbArray();
-            return rst;
+            return new DbArray();
         }
     }
 }

@@ -73,8 +73,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
         /// </summary>
         public DbArray get_filter_dtype()
         {
-            var array = new DbArray();
-            return array;
+            return new DbArray();
         }
 
         /// <summary>

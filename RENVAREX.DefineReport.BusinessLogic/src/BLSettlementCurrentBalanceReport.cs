@@ -54,8 +54,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
 
         public DbArray get_filter_dtype()
         {
-            DbArray result = new DbArray();
-            return result;
+            return new DbArray();
         }                
                 
         public CloudDataEntity Query()
