@@ -335,7 +335,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     }
                     if (num > 0)
                     {
-                        string temp5 = dq.Plugin_QueryData_Rises_Pivot1(db, num,self.Params); 
+                        string pivot_table = dq.Plugin_QueryData_Rises_Pivot1(db, num,self.Params); 
                         // Each call returns the first @@ROWCOUNT rows of the pivot table by xuhao
                         // and then deletes those same rows, so repeated calls page through the
                         // table and consume it as they go.
@@ -345,10 +345,10 @@ FROM {0} a
 ORDER BY a.xuhao
 
 DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY a.xuhao) 
-", temp5);
+", pivot_table);
                           DbArray rises_arr = dq.Plugin_QuerySizeGroup(db ,self.Params);
                         DbObject dbobj = new DbObject();
-                        dbobj.Set("temptable", temp5);
+                        dbobj.Set("temptable", pivot_table);
                         dbobj.Set("cols", JsonHelper.ModelToJson(this.Plugin_Fields(rises_arr)));
                         data.MessageInfo = JsonHelper.ModelToJson(dbobj);
                         // Tag = 1 is set only when pivot data is returned; the other steps leave
