@@ -26,8 +26,8 @@ namespace RENVAREX.DefineReport.BusinessLogic
            // If this depot has no stored plan, both last-run dates stay empty, and the first two
            // filters show blank defaults.
            CloudDataEntity r = new CloudDataEntity();
-           string p1 = "";
-           string p2 = "";
+           string last_begdate = "";
+           string last_enddate = "";
 
            DATopicReport da = new DATopicReport();
            using (var f = this.self.GetDbReportStock())
@@ -39,8 +39,8 @@ namespace RENVAREX.DefineReport.BusinessLogic
                {
                    // The dates are formatted as yyyy-MM-dd to match the format of the date filters
                    // below.
-                   p1 = plan[0].GetDateTime("start_date").ToString("yyyy-MM-dd");
-                   p2 = plan[0].GetDateTime("end_date").ToString("yyyy-MM-dd");
+                   last_begdate = plan[0].GetDateTime("start_date").ToString("yyyy-MM-dd");
+                   last_enddate = plan[0].GetDateTime("end_date").ToString("yyyy-MM-dd");
                }
            }
 
@@ -51,8 +51,8 @@ namespace RENVAREX.DefineReport.BusinessLogic
            // self.Get. A renamed filter silently yields the default value there.
            rg.AddFilter(
               new DefineReportParam[]{
-               new DefineReportParam(EnumDefineParam.String,"filter_begdate1","上次开始日期","默认",p1,null,true),
-               new DefineReportParam(EnumDefineParam.String,"filter_enddate2","上次结束日期","默认",p2,null,true),
+               new DefineReportParam(EnumDefineParam.String,"filter_begdate1","上次开始日期","默认",last_begdate,null,true),
+               new DefineReportParam(EnumDefineParam.String,"filter_enddate2","上次结束日期","默认",last_enddate,null,true),
                new DefineReportParam(EnumDefineParam.SelectString,"filter_pricetype","金额类型","默认","按结算价",this.get_filter_pricetype(),true),
                 new DefineReportParam(EnumDefineParam.String,"filter_1","","","",null,true),
                new DefineReportParam(EnumDefineParam.Date,"filter_nextbegdate","下次任务开始日期","默认",DateTime.Now.ToString("yyyy-MM-dd"),null,true),
@@ -255,8 +255,8 @@ namespace RENVAREX.DefineReport.BusinessLogic
            bool next = this.self.Get("filter_next").ToBool();
            // Both values are used exactly as typed and are expected as yyyy-MM-dd. A different
            // format would produce a malformed date-time string.
-           string p4 = this.self.Get("filter_nextbegdate").Value;
-           string p5 = this.self.Get("filter_nextenddate").Value;
+           string nextbegdate = this.self.Get("filter_nextbegdate").Value;
+           string nextenddate = this.self.Get("filter_nextenddate").Value;
 
            if (next == true)
            {
@@ -266,7 +266,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                    // The range is widened to whole days. For example, 2 and 5 become "… 00:00:00"
                    // through "… 23:59:59", so both end days are fully included. NewId supplies the
                    // id of the new plan row.
-                   da.insertDepotPlan(f, this.self.Params, this.self.NewId, this.self.Depot_Id, "1052121", p4 + " 00:00:00", p5 + " 23:59:59");
+                   da.insertDepotPlan(f, this.self.Params, this.self.NewId, this.self.Depot_Id, "1052121", nextbegdate + " 00:00:00", nextenddate + " 23:59:59");
                }
                // Callers test for exactly 10 to stop. Any other value lets the query proceed.
                rt.Tag = 10;
