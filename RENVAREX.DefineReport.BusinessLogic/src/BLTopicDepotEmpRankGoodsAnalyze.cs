@@ -445,35 +445,35 @@ namespace RENVAREX.DefineReport.BusinessLogic
         private string getFiledNames()
         {
             DATopicReport dy = new DATopicReport();
-            DbArray dbarr1 = new DbArray();
-            DbArray dbarr2 = new DbArray();
-            DbArray dbarr3 = new DbArray();
+            DbArray subinfo1003 = new DbArray();
+            DbArray subinfo1007 = new DbArray();
+            DbArray subinfo1017 = new DbArray();
             string filed_names = "";
             // All three lookups are read inside one connection scope. The string building that
             // follows needs only the arrays, so it runs after the connection is released.
             using (DbBase db = self.GetDbBase())
             {
-                dbarr1 = dy.getLookSub(db, "1003");
-                dbarr2 = dy.getLookSub(db, "1007");
-                dbarr3 = dy.getLookSub(db, "1017");
+                subinfo1003 = dy.getLookSub(db, "1003");
+                subinfo1007 = dy.getLookSub(db, "1007");
+                subinfo1017 = dy.getLookSub(db, "1017");
             }
-            for (int i = 1; i <= dbarr1.Count; i++)
+            for (int i = 1; i <= subinfo1003.Count; i++)
             {
-                string _name = dbarr1[i - 1].GetString("name");
+                string _name = subinfo1003[i - 1].GetString("name");
                 filed_names += _name + "_1003数量," + _name + "_1003金额," + _name + "_1003占比";
-                if (i < dbarr1.Count)
+                if (i < subinfo1003.Count)
                 {
                     filed_names += ",";
                 }
             }
-            for (int i = 1; i <= dbarr2.Count; i++)
+            for (int i = 1; i <= subinfo1007.Count; i++)
             {
-                string _name = dbarr2[i - 1].GetString("name");
+                string _name = subinfo1007[i - 1].GetString("name");
                 filed_names += (filed_names == "" ? "" : ",") + _name + "_1007数量," + _name + "_1007金额," + _name + "_1007占比";
             }
-            for (int i = 1; i <= dbarr3.Count; i++)
+            for (int i = 1; i <= subinfo1017.Count; i++)
             {
-                string _name = dbarr3[i - 1].GetString("name");
+                string _name = subinfo1017[i - 1].GetString("name");
                 filed_names += (filed_names == "" ? "" : ",") + _name + "_1017数量," + _name + "_1017金额," + _name + "_1017占比 ";
             }
             return filed_names;

@@ -362,56 +362,56 @@ namespace RENVAREX.DefineReport.BusinessLogic
                    // lookup entry adds a quantity, amount and share column, named
                    // "<name>_<code>数量/金额/占比" and grouped under the entry's name.
                    DATopicReport da = new DATopicReport();
-                   DbArray depots0 = new DbArray();
+                   DbArray subinfo1003 = new DbArray();
                   
-                   DbArray depots1 = new DbArray();
+                   DbArray subinfo1007 = new DbArray();
                    
-                   DbArray depots2 = new DbArray();
+                   DbArray subinfo1017 = new DbArray();
 
                    // The lookups are read from the base database rather than the report database
                    // that the queries use.
                    using (DbBase f = this.self.GetDbBase())
                    {
-                        depots0 = da.getLookSub(f,"1003");
+                        subinfo1003 = da.getLookSub(f,"1003");
 
-                        depots1 = da.getLookSub(f, "1007");
+                        subinfo1007 = da.getLookSub(f, "1007");
 
-                        depots2 = da.getLookSub(f, "1017");
+                        subinfo1017 = da.getLookSub(f, "1017");
                    }
                    // The ids start just after 80006. Entry i of the first list gets 80006 +
                    // (i-1)*3 + 1 to + 3, so i = 1 gives 80007, 80008 and 80009, and i = 2 gives
                    // 80010 to 80012.
-                   for (int i = 1; i <= depots0.Count; i++)
+                   for (int i = 1; i <= subinfo1003.Count; i++)
                    {
-                       string n = depots0[i - 1].GetString("name");
+                       string n = subinfo1003[i - 1].GetString("name");
                        fs.Add(new CloudFieldEntity(80006 + (i - 1) * 3 + 1, n + "_1003数量", "销售数量", 88, n, "", true, false,0));
                        
                        fs.Add(new CloudFieldEntity(80006 + (i - 1) * 3 + 2, n + "_1003金额", "销售金额", 88, n, "", true, false,0));
 
                        fs.Add(new CloudFieldEntity(80006 + (i - 1) * 3 + 3, n + "_1003占比", "销售占比", 88, n, "", true, false,0));
                    }
-                   for (int i = 1; i <= depots1.Count; i++)
+                   for (int i = 1; i <= subinfo1007.Count; i++)
                    {
-                       string n = depots1[i - 1].GetString("name");
+                       string n = subinfo1007[i - 1].GetString("name");
                        // The second list's ids are shifted only by the first list's entry count,
                        // not by three times that count. For example, with two entries in 1003, the
                        // first 1007 entry starts at 80006 + 2 + 1 = 80009.
-                       fs.Add(new CloudFieldEntity(80006 + depots0.Count + (i - 1) * 3 + 1, n + "_1007数量", "销售数量", 88, n, "", true, false,0));
+                       fs.Add(new CloudFieldEntity(80006 + subinfo1003.Count + (i - 1) * 3 + 1, n + "_1007数量", "销售数量", 88, n, "", true, false,0));
 
-                       fs.Add(new CloudFieldEntity(80006 + depots0.Count + (i - 1) * 3 + 2, n + "_1007金额", "销售金额", 88, n, "", true, false,0));
+                       fs.Add(new CloudFieldEntity(80006 + subinfo1003.Count + (i - 1) * 3 + 2, n + "_1007金额", "销售金额", 88, n, "", true, false,0));
 
-                       fs.Add(new CloudFieldEntity(80006 + depots0.Count + (i - 1) * 3 + 3, n + "_1007占比", "销售占比", 88, n, "", true, false,0));
+                       fs.Add(new CloudFieldEntity(80006 + subinfo1003.Count + (i - 1) * 3 + 3, n + "_1007占比", "销售占比", 88, n, "", true, false,0));
                    }
-                   for (int i = 1; i <= depots2.Count; i++)
+                   for (int i = 1; i <= subinfo1017.Count; i++)
                    {
-                       string n = depots2[i - 1].GetString("name");
+                       string n = subinfo1017[i - 1].GetString("name");
                        // The third list is shifted by the entry counts of both earlier lists,
                        // using the same rule.
-                       fs.Add(new CloudFieldEntity(80006 + depots0.Count + depots1.Count + (i - 1) * 3 + 1, n + "_1017数量", "销售数量", 88, n, "", true, false,0));
+                       fs.Add(new CloudFieldEntity(80006 + subinfo1003.Count + subinfo1007.Count + (i - 1) * 3 + 1, n + "_1017数量", "销售数量", 88, n, "", true, false,0));
 
-                       fs.Add(new CloudFieldEntity(80006 + depots0.Count + depots1.Count + (i - 1) * 3 + 2, n + "_1017金额", "销售金额", 88, n, "", true, false,0));
+                       fs.Add(new CloudFieldEntity(80006 + subinfo1003.Count + subinfo1007.Count + (i - 1) * 3 + 2, n + "_1017金额", "销售金额", 88, n, "", true, false,0));
 
-                       fs.Add(new CloudFieldEntity(80006 + depots0.Count + depots1.Count + (i - 1) * 3 + 3, n + "_1017占比", "销售占比", 88, n, "", true, false,0));
+                       fs.Add(new CloudFieldEntity(80006 + subinfo1003.Count + subinfo1007.Count + (i - 1) * 3 + 3, n + "_1017占比", "销售占比", 88, n, "", true, false,0));
                    }              
                }
                else if (level == "4")
@@ -499,44 +499,44 @@ namespace RENVAREX.DefineReport.BusinessLogic
                    // This is the same dynamic category block as level 3. Both copies and
                    // getFiledNames must read the lookups in the order 1003, 1007, 1017.
                    DATopicReport da = new DATopicReport();
-                   DbArray depots0 = new DbArray();
+                   DbArray subinfo1003 = new DbArray();
 
-                   DbArray depots1 = new DbArray();
+                   DbArray subinfo1007 = new DbArray();
 
-                   DbArray depots2 = new DbArray();
+                   DbArray subinfo1017 = new DbArray();
 
                    using (DbBase f = this.self.GetDbBase())
                    {
-                       depots0 = da.getLookSub(f, "1003");
-                       depots1 = da.getLookSub(f, "1007");
-                       depots2 = da.getLookSub(f, "1017");
+                       subinfo1003 = da.getLookSub(f, "1003");
+                       subinfo1007 = da.getLookSub(f, "1007");
+                       subinfo1017 = da.getLookSub(f, "1017");
                    }
-                   for (int i = 1; i <= depots0.Count; i++)
+                   for (int i = 1; i <= subinfo1003.Count; i++)
                    {
-                       string n = depots0[i - 1].GetString("name");
+                       string n = subinfo1003[i - 1].GetString("name");
                        fs.Add(new CloudFieldEntity(80006 + (i - 1) * 3 + 1, n + "_1003数量", "销售数量", 88, n, "", true, false,0));
 
                        fs.Add(new CloudFieldEntity(80006 + (i - 1) * 3 + 2, n + "_1003金额", "销售金额", 88, n, "", true, false,0));
 
                        fs.Add(new CloudFieldEntity(80006 + (i - 1) * 3 + 3, n + "_1003占比", "销售占比", 88, n, "", true, false,0));
                    }
-                   for (int i = 1; i <= depots1.Count; i++)
+                   for (int i = 1; i <= subinfo1007.Count; i++)
                    {
-                       string n = depots1[i - 1].GetString("name");
-                       fs.Add(new CloudFieldEntity(80006 + depots0.Count + (i - 1) * 3 + 1, n + "_1007数量", "销售数量", 88, n, "", true, false,0));
+                       string n = subinfo1007[i - 1].GetString("name");
+                       fs.Add(new CloudFieldEntity(80006 + subinfo1003.Count + (i - 1) * 3 + 1, n + "_1007数量", "销售数量", 88, n, "", true, false,0));
 
-                       fs.Add(new CloudFieldEntity(80006 + depots0.Count + (i - 1) * 3 + 2, n + "_1007金额", "销售金额", 88, n, "", true, false,0));
+                       fs.Add(new CloudFieldEntity(80006 + subinfo1003.Count + (i - 1) * 3 + 2, n + "_1007金额", "销售金额", 88, n, "", true, false,0));
 
-                       fs.Add(new CloudFieldEntity(80006 + depots0.Count + (i - 1) * 3 + 3, n + "_1007占比", "销售占比", 88, n, "", true, false,0));
+                       fs.Add(new CloudFieldEntity(80006 + subinfo1003.Count + (i - 1) * 3 + 3, n + "_1007占比", "销售占比", 88, n, "", true, false,0));
                    }
-                   for (int i = 1; i <= depots2.Count; i++)
+                   for (int i = 1; i <= subinfo1017.Count; i++)
                    {
-                       string n = depots2[i - 1].GetString("name");
-                       fs.Add(new CloudFieldEntity(80006 + depots0.Count + depots1.Count + (i - 1) * 3 + 1, n + "_1017数量", "销售数量", 88, n, "", true, false,0));
+                       string n = subinfo1017[i - 1].GetString("name");
+                       fs.Add(new CloudFieldEntity(80006 + subinfo1003.Count + subinfo1007.Count + (i - 1) * 3 + 1, n + "_1017数量", "销售数量", 88, n, "", true, false,0));
 
-                       fs.Add(new CloudFieldEntity(80006 + depots0.Count + depots1.Count + (i - 1) * 3 + 2, n + "_1017金额", "销售金额", 88, n, "", true, false,0));
+                       fs.Add(new CloudFieldEntity(80006 + subinfo1003.Count + subinfo1007.Count + (i - 1) * 3 + 2, n + "_1017金额", "销售金额", 88, n, "", true, false,0));
 
-                       fs.Add(new CloudFieldEntity(80006 + depots0.Count + depots1.Count + (i - 1) * 3 + 3, n + "_1017占比", "销售占比", 88, n, "", true, false,0));
+                       fs.Add(new CloudFieldEntity(80006 + subinfo1003.Count + subinfo1007.Count + (i - 1) * 3 + 3, n + "_1017占比", "销售占比", 88, n, "", true, false,0));
                    }
                }
            
@@ -565,11 +565,11 @@ namespace RENVAREX.DefineReport.BusinessLogic
        private string getFiledNames()
        {
            DATopicReport da = new DATopicReport();
-           DbArray depots0 = new DbArray();
+           DbArray subinfo1003 = new DbArray();
 
-           DbArray depots1 = new DbArray();
+           DbArray subinfo1007 = new DbArray();
 
-           DbArray depots2 = new DbArray();
+           DbArray subinfo1017 = new DbArray();
 
            string its = "";
 
@@ -579,38 +579,38 @@ namespace RENVAREX.DefineReport.BusinessLogic
                // The lookup calls are repeated here on their own connection, so the columns
                // reflect the lookup contents at query time. They match the layout only if the
                // lookups have not changed in between.
-               depots0 = da.getLookSub(f, "1003");
+               subinfo1003 = da.getLookSub(f, "1003");
 
-               depots1 = da.getLookSub(f, "1007");
+               subinfo1007 = da.getLookSub(f, "1007");
 
-               depots2 = da.getLookSub(f, "1017");
+               subinfo1017 = da.getLookSub(f, "1017");
            }
 
 
-           for (int i = 1; i <= depots0.Count; i++)
+           for (int i = 1; i <= subinfo1003.Count; i++)
            {
-               string n = depots0[i - 1].GetString("name");
+               string n = subinfo1003[i - 1].GetString("name");
                its = its + n + "_1003数量," +n + "_1003金额," +n + "_1003占比";
 
                // In the first list, a comma is added only between entries. The first entry of the
                // second and third lists adds its own leading comma whenever the text is not empty,
                // and the later lists use that same check.
-               if (i < depots0.Count)
+               if (i < subinfo1003.Count)
                {
                    its = its + ",";
                }
 
            }
-           for (int i = 1; i <= depots1.Count; i++)
+           for (int i = 1; i <= subinfo1007.Count; i++)
            {
-               string n = depots1[i - 1].GetString("name");
+               string n = subinfo1007[i - 1].GetString("name");
                // The separator check on the running text prevents a leading comma when the earlier
                // lists were empty.
                its = its + (its == "" ? "" : ",") + n + "_1007数量," + n + "_1007金额," + n + "_1007占比";
            }
-           for (int i = 1; i <= depots2.Count; i++)
+           for (int i = 1; i <= subinfo1017.Count; i++)
            {
-               string n = depots2[i - 1].GetString("name");
+               string n = subinfo1017[i - 1].GetString("name");
                // Each third-list entry appends its three names the same way. The text after the
                // last share column is passed to the query unchanged.
                its = its + (its == "" ? "" : ",") + n + "_1017数量," +n + "_1017金额," + n + "_1017占比 ";
