@@ -27,11 +27,11 @@ namespace RENVAREX.DefineReport.BusinessLogic
                 // The same code is written by check when a task is queued, so the two must stay
                 // equal. When no plan exists, the default "last start/end date" filters stay empty
                 // strings.
-                DbArray da = dy.getDepotPlan(rsdb, self.Depot_Id, "1052124");
-                if (da != null && da.Count > 0)
+                DbArray plan = dy.getDepotPlan(rsdb, self.Depot_Id, "1052124");
+                if (plan != null && plan.Count > 0)
                 {
-                    beg_date = da[0].GetDateTime("start_date").ToString("yyyy-MM-dd");
-                    end_date = da[0].GetDateTime("end_date").ToString("yyyy-MM-dd");
+                    beg_date = plan[0].GetDateTime("start_date").ToString("yyyy-MM-dd");
+                    end_date = plan[0].GetDateTime("end_date").ToString("yyyy-MM-dd");
                 }
             }
 
