@@ -156,7 +156,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
 			var result = new CloudDataEntity();
 			// The report connection is disposed when the block ends, so the data access calls must
 			// finish inside it.
-			using (var html = self.GetDbReport())
+			using (var db = self.GetDbReport())
 			{
 				//参数控制报表的返回
 				var dtype = self.Get("filter_dtype").Value;
@@ -164,7 +164,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
 				{
 					var da = new DAProductByStyleColorFollow();
 					result.MessageInfo = JsonHelper.ModelToJson(get_style_fields());
-					result.Data = da.QueryStyleReport(html, self.Params);
+					result.Data = da.QueryStyleReport(db, self.Params);
 					// system_xuhao is the row sequence column that the client uses as the row key.
 					result.Value = "system_xuhao";
 				}
@@ -172,14 +172,14 @@ namespace RENVAREX.DefineReport.BusinessLogic
 				{
 					var da = new DAProductByStyleColorFollow();
 					result.MessageInfo = JsonHelper.ModelToJson(get_stylecolor_fields());
-					result.Data = da.QueryStyleColorReport(html, self.Params);
+					result.Data = da.QueryStyleColorReport(db, self.Params);
 					result.Value = "system_xuhao";
 				}
 				if (dtype == "按货号汇总")
 				{
 					var da = new DAProductByStyleColorFollow();
 					result.MessageInfo = JsonHelper.ModelToJson(get_Clothing_fields());
-					result.Data = da.QueryClothingReport(html, self.Params);
+					result.Data = da.QueryClothingReport(db, self.Params);
 					result.Value = "system_xuhao";
 				}
 			}

@@ -63,12 +63,12 @@ namespace RENVAREX.DefineReport.BusinessLogic
 		public CloudDataEntity Query()
 		{
 			var result = new CloudDataEntity();
-			using (var html = self.GetDbReport())
+			using (var db = self.GetDbReport())
 			{
 				var da = new DAPurchaseRetreatSubReport();
 				// Data is SQL text rather than rows, so whatever QueryReport returns must be a
 				// table or subquery expression that can follow "select * from".
-				result.Data = "select * from " + da.QueryReport(html, self.Params);
+				result.Data = "select * from " + da.QueryReport(db, self.Params);
 				result.MessageInfo = JsonHelper.ModelToJson(get_report_allfields());
 				// xuhao must match the first field name declared in get_report_allfields.
 				result.Value = "xuhao";
