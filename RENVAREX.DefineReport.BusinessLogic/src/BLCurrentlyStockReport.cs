@@ -177,22 +177,22 @@ namespace RENVAREX.DefineReport.BusinessLogic
 
             //动态计算获取当前机构下的尺码
             DbArray size = GetSizeFields();
-            // jj counts sizes from 1, so the first size column gets id 100011. With three sizes
+            // size_no counts sizes from 1, so the first size column gets id 100011. With three sizes
             // and only stock shown, the ids are 100011, 100012 and 100013.
-            int jj = 0;
+            int size_no = 0;
 
             //是否显示配码
-            bool ff = Convert.ToBoolean(self.Get("filter_kp_nums").Value);
-            if (ff)
+            bool hide_kp_nums = Convert.ToBoolean(self.Get("filter_kp_nums").Value);
+            if (hide_kp_nums)
             {
                 //库存
                 foreach (DbObject d in size)
                 {
-                    jj++;
+                    size_no++;
                     // The field name "k" + sizeid must match the stock column alias the query
                     // produces for that size. The size id is also passed as the column's header
                     // text.
-                    en.AddRange(new CloudFieldEntity[] { new CloudFieldEntity(100010 + jj, "k" + d.GetString("sizeid"), "目前库存", 70 , d.GetString("sizeid"), "SUM", true, false, 0)});
+                    en.AddRange(new CloudFieldEntity[] { new CloudFieldEntity(100010 + size_no, "k" + d.GetString("sizeid"), "目前库存", 70 , d.GetString("sizeid"), "SUM", true, false, 0)});
                 }
             }
             else
@@ -201,12 +201,12 @@ namespace RENVAREX.DefineReport.BusinessLogic
 
                 foreach (DbObject d in size)
                 {
-                    jj++;
+                    size_no++;
                     // When allocatable stock is shown, each size contributes a stock column
                     // followed by an allocatable column ("p" + sizeid), so the columns alternate
                     // per size rather than being grouped.
-                    en.AddRange(new CloudFieldEntity[] { new CloudFieldEntity(100010 + jj, "k" + d.GetString("sizeid"), "目前库存", 70, d.GetString("sizeid"), "SUM", true, false, 0),
-                                                     new CloudFieldEntity(100011 + jj, "p" + d.GetString("sizeid"), "可配库存", 70 , d.GetString("sizeid"), "SUM", true, false, 0)});
+                    en.AddRange(new CloudFieldEntity[] { new CloudFieldEntity(100010 + size_no, "k" + d.GetString("sizeid"), "目前库存", 70, d.GetString("sizeid"), "SUM", true, false, 0),
+                                                     new CloudFieldEntity(100011 + size_no, "p" + d.GetString("sizeid"), "可配库存", 70 , d.GetString("sizeid"), "SUM", true, false, 0)});
                 }
             }
 
@@ -214,7 +214,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
             if (self.GetMenuPower.byViewcost)
             {
                 //查看成本
-                if (ff)
+                if (hide_kp_nums)
                 {
                     // The totals ids are offset by size.Count so they come after the dynamic size
                     // columns. With no sizes at all, only the fixed leading columns and these
@@ -253,7 +253,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
             else
             {
                 //不查询成本
-                if (ff)
+                if (hide_kp_nums)
                 {
                     en.AddRange(new CloudFieldEntity[] { new CloudFieldEntity(100013 + size.Count, "k_num", "库存数量", 70 , "", "SUM", true, false, 0),
                                                      new CloudFieldEntity((100014 + size.Count), "xpsums", "库存金额", 88 , "", "SUM", true, false, 0)});
@@ -299,17 +299,17 @@ namespace RENVAREX.DefineReport.BusinessLogic
 
             //动态计算获取当前机构下的尺码
             DbArray size = GetSizeFields();
-            int jj = 0;
+            int size_no = 0;
 
             //是否显示配码
-            bool ff = Convert.ToBoolean(self.Get("filter_kp_nums").Value);
-            if (ff)
+            bool hide_kp_nums = Convert.ToBoolean(self.Get("filter_kp_nums").Value);
+            if (hide_kp_nums)
             {
                 //库存
                 foreach (DbObject d in size)
                 {
-                    jj++;
-                    en.AddRange(new CloudFieldEntity[] { new CloudFieldEntity(100010 + jj, "k" + d.GetString("sizeid"), "目前库存", 70 , d.GetString("sizeid"), "SUM", true, false, 0)});
+                    size_no++;
+                    en.AddRange(new CloudFieldEntity[] { new CloudFieldEntity(100010 + size_no, "k" + d.GetString("sizeid"), "目前库存", 70 , d.GetString("sizeid"), "SUM", true, false, 0)});
                 }
             }
             else
@@ -318,9 +318,9 @@ namespace RENVAREX.DefineReport.BusinessLogic
 
                 foreach (DbObject d in size)
                 {
-                    jj++;
-                    en.AddRange(new CloudFieldEntity[] { new CloudFieldEntity(100010 + jj, "k" + d.GetString("sizeid"), "目前库存", 70, d.GetString("sizeid"), "SUM", true, false, 0),
-                                                     new CloudFieldEntity(100011 + jj, "p" + d.GetString("sizeid"), "可配库存", 70 , d.GetString("sizeid"), "SUM", true, false, 0)});
+                    size_no++;
+                    en.AddRange(new CloudFieldEntity[] { new CloudFieldEntity(100010 + size_no, "k" + d.GetString("sizeid"), "目前库存", 70, d.GetString("sizeid"), "SUM", true, false, 0),
+                                                     new CloudFieldEntity(100011 + size_no, "p" + d.GetString("sizeid"), "可配库存", 70 , d.GetString("sizeid"), "SUM", true, false, 0)});
                 }
             }
 
@@ -328,7 +328,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
             if (self.GetMenuPower.byViewcost)
             {
                 //查看成本
-                if (ff)
+                if (hide_kp_nums)
                 {
                     en.AddRange(new CloudFieldEntity[] { new CloudFieldEntity(100013 + size.Count, "k_num", "库存数量", 70 , "", "SUM", true, false, 0),
                                                      new CloudFieldEntity((100014 + size.Count), "xpsums", "库存金额", 88 , "", "SUM", true, false, 0),
@@ -362,7 +362,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
             else
             {
                 //不查询成本
-                if (ff)
+                if (hide_kp_nums)
                 {
                     en.AddRange(new CloudFieldEntity[] { new CloudFieldEntity(100013 + size.Count, "k_num", "库存数量", 70 , "", "SUM", true, false, 0),
                                                      new CloudFieldEntity((100014 + size.Count), "xpsums", "库存金额", 88 , "", "SUM", true, false, 0)});
@@ -398,17 +398,17 @@ namespace RENVAREX.DefineReport.BusinessLogic
 
             //动态计算获取当前机构下的尺码
             DbArray size = GetSizeFields();
-            int jj = 0;
+            int size_no = 0;
 
             //是否显示配码
-            bool ff = Convert.ToBoolean(self.Get("filter_kp_nums").Value);
-            if (ff)
+            bool hide_kp_nums = Convert.ToBoolean(self.Get("filter_kp_nums").Value);
+            if (hide_kp_nums)
             {
                 //库存
                 foreach (DbObject d in size)
                 {
-                    jj++;
-                    en.AddRange(new CloudFieldEntity[] { new CloudFieldEntity(100010 + jj, "k" + d.GetString("sizeid"), "目前库存", 70 , d.GetString("sizeid"), "SUM", true, false, 0)});
+                    size_no++;
+                    en.AddRange(new CloudFieldEntity[] { new CloudFieldEntity(100010 + size_no, "k" + d.GetString("sizeid"), "目前库存", 70 , d.GetString("sizeid"), "SUM", true, false, 0)});
                 }
             }
             else
@@ -417,9 +417,9 @@ namespace RENVAREX.DefineReport.BusinessLogic
 
                 foreach (DbObject d in size)
                 {
-                    jj++;
-                    en.AddRange(new CloudFieldEntity[] { new CloudFieldEntity(100010 + jj, "k" + d.GetString("sizeid"), "目前库存", 70, d.GetString("sizeid"), "SUM", true, false, 0),
-                                                     new CloudFieldEntity(100011 + jj, "p" + d.GetString("sizeid"), "可配库存", 70 , d.GetString("sizeid"), "SUM", true, false, 0)});
+                    size_no++;
+                    en.AddRange(new CloudFieldEntity[] { new CloudFieldEntity(100010 + size_no, "k" + d.GetString("sizeid"), "目前库存", 70, d.GetString("sizeid"), "SUM", true, false, 0),
+                                                     new CloudFieldEntity(100011 + size_no, "p" + d.GetString("sizeid"), "可配库存", 70 , d.GetString("sizeid"), "SUM", true, false, 0)});
                 }
             }
 
@@ -427,7 +427,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
             if (self.GetMenuPower.byViewcost)
             {
                 //查看成本
-                if (ff)
+                if (hide_kp_nums)
                 {
                     en.AddRange(new CloudFieldEntity[] { new CloudFieldEntity(100013 + size.Count, "k_num", "库存数量", 70 , "", "SUM", true, false, 0),
                                                      new CloudFieldEntity((100014 + size.Count), "xpsums", "库存金额", 88 , "", "SUM", true, false, 0),
@@ -461,7 +461,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
             else
             {
                 //不查询成本
-                if (ff)
+                if (hide_kp_nums)
                 {
                     en.AddRange(new CloudFieldEntity[] { new CloudFieldEntity(100013 + size.Count, "k_num", "库存数量", 70 , "", "SUM", true, false, 0),
                                                      new CloudFieldEntity((100014 + size.Count), "xpsums", "库存金额", 88 , "", "SUM", true, false, 0)});
@@ -500,17 +500,17 @@ namespace RENVAREX.DefineReport.BusinessLogic
 
             //动态计算获取当前机构下的尺码
             DbArray size = GetSizeFields();
-            int jj = 0;
+            int size_no = 0;
 
             //是否显示配码
-            bool ff = Convert.ToBoolean(self.Get("filter_kp_nums").Value);
-            if (ff)
+            bool hide_kp_nums = Convert.ToBoolean(self.Get("filter_kp_nums").Value);
+            if (hide_kp_nums)
             {
                 //库存
                 foreach (DbObject d in size)
                 {
-                    jj++;
-                    en.AddRange(new CloudFieldEntity[] { new CloudFieldEntity(100010 + jj, "k" + d.GetString("sizeid"), "目前库存", 70 , d.GetString("sizeid"), "SUM", true, false, 0)});
+                    size_no++;
+                    en.AddRange(new CloudFieldEntity[] { new CloudFieldEntity(100010 + size_no, "k" + d.GetString("sizeid"), "目前库存", 70 , d.GetString("sizeid"), "SUM", true, false, 0)});
                 }
             }
             else
@@ -519,9 +519,9 @@ namespace RENVAREX.DefineReport.BusinessLogic
 
                 foreach (DbObject d in size)
                 {
-                    jj++;
-                    en.AddRange(new CloudFieldEntity[] { new CloudFieldEntity(100010 + jj, "k" + d.GetString("sizeid"), "目前库存", 70, d.GetString("sizeid"), "SUM", true, false, 0),
-                                                     new CloudFieldEntity(100011 + jj, "p" + d.GetString("sizeid"), "可配库存", 70 , d.GetString("sizeid"), "SUM", true, false, 0)});
+                    size_no++;
+                    en.AddRange(new CloudFieldEntity[] { new CloudFieldEntity(100010 + size_no, "k" + d.GetString("sizeid"), "目前库存", 70, d.GetString("sizeid"), "SUM", true, false, 0),
+                                                     new CloudFieldEntity(100011 + size_no, "p" + d.GetString("sizeid"), "可配库存", 70 , d.GetString("sizeid"), "SUM", true, false, 0)});
                 }
             }
 
@@ -529,7 +529,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
             if (self.GetMenuPower.byViewcost)
             {
                 //查看成本
-                if (ff)
+                if (hide_kp_nums)
                 {
                     en.AddRange(new CloudFieldEntity[] { new CloudFieldEntity(100013 + size.Count, "k_num", "库存数量", 70 , "", "SUM", true, false, 0),
                                                      new CloudFieldEntity((100014 + size.Count), "xpsums", "库存金额", 88 , "", "SUM", true, false, 0),
@@ -563,7 +563,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
             else
             {
                 //不查询成本
-                if (ff)
+                if (hide_kp_nums)
                 {
                     en.AddRange(new CloudFieldEntity[] { new CloudFieldEntity(100013 + size.Count, "k_num", "库存数量", 70 , "", "SUM", true, false, 0),
                                                      new CloudFieldEntity((100014 + size.Count), "xpsums", "库存金额", 88 , "", "SUM", true, false, 0)});
