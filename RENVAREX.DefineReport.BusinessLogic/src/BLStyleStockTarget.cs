@@ -82,21 +82,21 @@ namespace RENVAREX.DefineReport.BusinessLogic
 b.depotid,b.s_name AS depot_name,b.helpid as depot_help,s1.styleid,s1.s_name AS style_name,s1.x_price,
 b.id as depot_id,s1.id as style_id,c1.id as color_id,
 c1.colorid,c1.colorname AS color_name,cast(null as varchar(10)) as pm_set");
-                int ss = 1;
+                int size_no = 1;
                 foreach (DbObject db_obj in dt_depot_sc_create)
                 {
                     // Single quotes are doubled because the size id is spliced into a SQL string
                     // literal. A null size id becomes an empty string.
                     string size_sql = (db_obj.GetString("sizeid") ?? "").Replace("'", "''");
                     report_fields.AddRange(new CloudFieldEntity[] {
-                            new CloudFieldEntity(100010+ss,"field_k" + ss,db_obj.GetString("sizeid"),60,"目前库存","SUM",true,false,0)
+                            new CloudFieldEntity(100010+size_no,"field_k" + size_no,db_obj.GetString("sizeid"),60,"目前库存","SUM",true,false,0)
                      });
-                    // Both columns for a size share the index ss, so field_kN and field_mN always
+                    // Both columns for a size share the index size_no, so field_kN and field_mN always
                     // refer to the same size. With sizes S and M this gives field_k1/field_m1 for
                     // S and field_k2/field_m2 for M.
-                    dr_depot_sc_update.AppendLine(",sum(case c.sizeid when '" + size_sql + "' then a.k_num end) as field_k" + ss);
-                    dr_depot_sc_update.AppendLine(",sum(case c.sizeid when '" + size_sql + "' then a.m_nums end) as field_m" + ss);
-                    ss++;
+                    dr_depot_sc_update.AppendLine(",sum(case c.sizeid when '" + size_sql + "' then a.k_num end) as field_k" + size_no);
+                    dr_depot_sc_update.AppendLine(",sum(case c.sizeid when '" + size_sql + "' then a.m_nums end) as field_m" + size_no);
+                    size_no++;
                 }
                 dr_depot_sc_update.AppendLine(",sum(a.k_num) as field_k_all");
                 dr_depot_sc_update.AppendLine(",sum(a.m_nums) as field_m_all");
@@ -117,26 +117,26 @@ c1.colorid,c1.colorname,b.id,c1.id;");
 from @@temptable a,@@dbstock.dbo.stock_depot_stylecolor b
 where a.depot_id = b.depot_id and a.style_id = b.style_id and a.color_id = b.color_id and isnull(b.pm_set,0)=1;");
 
-                // After the first loop ss equals the size count plus one. With 3 sizes the size
+                // After the first loop size_no equals the size count plus one. With 3 sizes the size
                 // headers get ids 100011 to 100013 and this subtotal gets 100015.
                 report_fields.AddRange(new CloudFieldEntity[] {
-                            new CloudFieldEntity(100010+ss+1,"field_k_all","小计",60,"目前库存","SUM",true,false,0)
+                            new CloudFieldEntity(100010+size_no+1,"field_k_all","小计",60,"目前库存","SUM",true,false,0)
                      });
-                // Resetting ss lets the target columns reuse the numbering of the current-stock
+                // Resetting size_no lets the target columns reuse the numbering of the current-stock
                 // columns. Both loops walk the same collection, so header N matches data column N.
-                ss = 1;
+                size_no = 1;
                 foreach (DbObject db_obj in dt_depot_sc_create)
                 {
                     report_fields.AddRange(new CloudFieldEntity[] {
-                            new CloudFieldEntity(100010+ss,"field_m" + ss,db_obj.GetString("sizeid"),60,"目标库存","SUM",true,false,0)
+                            new CloudFieldEntity(100010+size_no,"field_m" + size_no,db_obj.GetString("sizeid"),60,"目标库存","SUM",true,false,0)
                      });
-                    ss++;
+                    size_no++;
                 }
 
-                // ss again equals the size count plus one here, so this subtotal gets the same id
+                // size_no again equals the size count plus one here, so this subtotal gets the same id
                 // as the current-stock subtotal.
                 report_fields.AddRange(new CloudFieldEntity[] {
-                            new CloudFieldEntity(100010+ss+1,"field_m_all","小计",60,"目标库存","SUM",true,false,0)
+                            new CloudFieldEntity(100010+size_no+1,"field_m_all","小计",60,"目标库存","SUM",true,false,0)
                      });
 
                 // The whole batch, create plus update, is sent in a single execution.
