@@ -123,16 +123,16 @@ namespace RENVAREX.DefineReport.BusinessLogic
             {
                 int cnt = o.cnt;
                 int dif = maxCount - cnt;
-                for (int i1 = 0; i1 < dif; i1++)
+                for (int i = 0; i < dif; i++)
                 {
                     cnt++;
-                    var o1 = new DbObject();
-                    o1.Add("code",o.code);
-                    o1.Add("name",o.name);
-                    o1.Add("sizeid","");
-                    o1.Add("sizegroup","size"+cnt);
+                    var blank_row = new DbObject();
+                    blank_row.Add("code",o.code);
+                    blank_row.Add("name",o.name);
+                    blank_row.Add("sizeid","");
+                    blank_row.Add("sizegroup","size"+cnt);
 
-                    rises_arr.Add(o1);
+                    rises_arr.Add(blank_row);
                 }
             }
         }
