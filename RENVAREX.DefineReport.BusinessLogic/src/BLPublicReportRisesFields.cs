@@ -156,8 +156,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                                             sizegroup = g.Key
                                         };
 
-            var temp=puckobject.ToArray();
-            foreach (var obj in temp)
+            foreach (var obj in puckobject.ToArray())
             {
 
                 var classobject = from v in rises_arr
