@@ -826,8 +826,8 @@ DELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY
             {
                 if (self.SystemParams.GetBoolean("P1002023"))
                 {
-                    fields.Remove(fields.Find((iii) => { return iii.FieldId == 1004; }));
-                    fields.Remove(fields.Find((iii) => { return iii.FieldId == 1005; }));
+                    fields.Remove(fields.Find((field) => { return field.FieldId == 1004; }));
+                    fields.Remove(fields.Find((field) => { return field.FieldId == 1005; }));
                 }
             }
             return fields;
