@@ -43,12 +43,12 @@ namespace RENVAREX.DefineReport.BusinessLogic
             CloudDataEntity entity = new CloudDataEntity();
             using (DbReport report = base.self.GetDbReport())
             {
-                DAVipInfoReport report2 = new DAVipInfoReport();
+                DAVipInfoReport da = new DAVipInfoReport();
                 string vip_code = base.self.Get("filter_code").Value;
                 string vip_phone = base.self.Get("filter_phone").Value;
                 bool is_alluser = Convert.ToBoolean(base.self.Get("filter_alluser").Value);
                 string depot_id = base.self.Depot_Id;
-                entity.Data = "select * from " + report2.GetVipInfo(report, depot_id, vip_code, vip_phone, is_alluser, base.self.Params);
+                entity.Data = "select * from " + da.GetVipInfo(report, depot_id, vip_code, vip_phone, is_alluser, base.self.Params);
                 entity.MessageInfo = JsonHelper.ModelToJson<List<CloudFieldEntity>>(this.get_report_fields());
                 entity.Value = "xuhao";
             }
@@ -81,9 +81,9 @@ namespace RENVAREX.DefineReport.BusinessLogic
             CloudDataEntity entity = new CloudDataEntity();
             using (DbReport report = base.self.GetDbReport())
             {
-                DAVipInfoReport report2 = new DAVipInfoReport();
+                DAVipInfoReport da = new DAVipInfoReport();
                 string vip_code = base.self.Get("filter_code").Value;
-                string temptable = report2.GetVipInfoDepot(report, vip_code, base.self.Params);
+                string temptable = da.GetVipInfoDepot(report, vip_code, base.self.Params);
                 if (base.self.Get("exec_step").Value == "02,查询数据")
                 {
                     entity.Data = string.Format("\r\nSELECT TOP @@ROWCOUNT a.*\r\nFROM {0} a \r\nORDER BY a.xuhao\r\n\r\nDELETE FROM {0} WHERE xuhao IN(SELECT TOP @@ROWCOUNT a.xuhao FROM {0} a ORDER BY a.xuhao) \r\n", temptable);
