@@ -316,10 +316,10 @@ ORDER BY merchanto_name DESC,style_mbtype DESC;", temp2);
                 // Strips the first four characters of the sizegroup and prefixes "stock", so
                 // "size3" becomes "stock3". This expects every sizegroup value to start with a
                 // four-character prefix; a shorter value makes Substring throw.
-                string cols2 = "stock" + obj.sizegroup.Substring(4, obj.sizegroup.Length - 4);
+                string field_name = "stock" + obj.sizegroup.Substring(4, obj.sizegroup.Length - 4);
                 // The header text is "库存数量" followed by one "|"-separated size per group code.
                 // Blanks mark codes that have no size at that position.
-                rt.AddRange(new CustomReportFields[] { new CustomReportFields(cols2, "库存数量" + cols, 70) });
+                rt.AddRange(new CustomReportFields[] { new CustomReportFields(field_name, "库存数量" + cols, 70) });
             }
             return rt;
         }
