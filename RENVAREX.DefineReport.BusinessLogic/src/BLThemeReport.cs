@@ -272,19 +272,19 @@ ORDER BY merchanto_name DESC,style_mbtype DESC;", temp2);
                 // for every size column. For example, with tnum 5 and a group holding 3 sizes, two
                 // rows are added with sizegroup "size4" and "size5". Each has an empty sizeid.
                 int cn = item.cn;
-                int db_int = tnum - cn;
+                int dif = tnum - cn;
 
-                for (int i = 0; i < db_int; i++)
+                for (int i = 0; i < dif; i++)
                 {
                     // The counter is incremented before it is used, so padded names continue
                     // numbering after the group's existing count.
                     cn++;
-                    DbObject db = new DbObject();
-                    db.Add("code", item.code);
-                    db.Add("name", item.name);
-                    db.Add("sizeid", "");
-                    db.Add("sizegroup", "size" + cn);
-                    arr.Add(db);
+                    DbObject blank_row = new DbObject();
+                    blank_row.Add("code", item.code);
+                    blank_row.Add("name", item.name);
+                    blank_row.Add("sizeid", "");
+                    blank_row.Add("sizegroup", "size" + cn);
+                    arr.Add(blank_row);
                 }
             }
 
