@@ -25,10 +25,10 @@ namespace RENVAREX.DefineReport.BusinessLogic
             CloudDataEntity rh = new CloudDataEntity();
             using (DbBase sqlHelper = this.self.GetDbBase())
             {
-                RENVAREX.DefineReport.DataAccess.DAVipAccountRecordReport db = new RENVAREX.DefineReport.DataAccess.DAVipAccountRecordReport();
+                RENVAREX.DefineReport.DataAccess.DAVipAccountRecordReport dao = new RENVAREX.DefineReport.DataAccess.DAVipAccountRecordReport();
                 // All filtering uses the raw request parameters, so the filter keys listed above
                 // are read in the data layer.
-                rh.Data = JsonHelper.ModelToJson(db.query(sqlHelper, self.Params));
+                rh.Data = JsonHelper.ModelToJson(dao.query(sqlHelper, self.Params));
             }
             return rh;
         }
@@ -46,11 +46,11 @@ namespace RENVAREX.DefineReport.BusinessLogic
             CloudDataEntity rh = new CloudDataEntity();
             using (DbBase sqlHelper = this.self.GetDbBase())
             {
-                RENVAREX.DefineReport.DataAccess.DAVipAccountRecordReport db = new RENVAREX.DefineReport.DataAccess.DAVipAccountRecordReport();
+                RENVAREX.DefineReport.DataAccess.DAVipAccountRecordReport dao = new RENVAREX.DefineReport.DataAccess.DAVipAccountRecordReport();
                 // The member's retail bills come from the stored-value ledger, as the summary
                 // says; MessageInfo still carries the store-view statement, which binds
                 // @filter_code the same way.
-                rh.Data = JsonHelper.ModelToJson(db.retailquery(sqlHelper, self.Params));
+                rh.Data = JsonHelper.ModelToJson(dao.retailquery(sqlHelper, self.Params));
                 rh.MessageInfo = "DECLARE @vipuser_id VARCHAR(100);\r\n"
                     + "SELECT @vipuser_id = id FROM vip_user \r\n"
                     + "WHERE vipcode = @filter_code OR mobtel=@filter_code OR code=@filter_code;\r\n"
@@ -88,8 +88,8 @@ namespace RENVAREX.DefineReport.BusinessLogic
             CloudDataEntity rh = new CloudDataEntity();
             using (DbBase sqlHelper = this.self.GetDbBase())
             {
-                RENVAREX.DefineReport.DataAccess.DAVipAccountRecordReport db = new RENVAREX.DefineReport.DataAccess.DAVipAccountRecordReport();
-                rh.Data = JsonHelper.ModelToJson(db.jfchangequery(sqlHelper, self.Params));
+                RENVAREX.DefineReport.DataAccess.DAVipAccountRecordReport dao = new RENVAREX.DefineReport.DataAccess.DAVipAccountRecordReport();
+                rh.Data = JsonHelper.ModelToJson(dao.jfchangequery(sqlHelper, self.Params));
             }
             return rh;
         }
@@ -102,8 +102,8 @@ namespace RENVAREX.DefineReport.BusinessLogic
             CloudDataEntity rh = new CloudDataEntity();
             using (DbBase sqlHelper = this.self.GetDbBase())
             {
-                RENVAREX.DefineReport.DataAccess.DAVipAccountRecordReport db = new RENVAREX.DefineReport.DataAccess.DAVipAccountRecordReport();
-                rh.Data = JsonHelper.ModelToJson(db.jfchangehgquery(sqlHelper, self.Params));
+                RENVAREX.DefineReport.DataAccess.DAVipAccountRecordReport dao = new RENVAREX.DefineReport.DataAccess.DAVipAccountRecordReport();
+                rh.Data = JsonHelper.ModelToJson(dao.jfchangehgquery(sqlHelper, self.Params));
             }
             return rh;
         }
@@ -116,8 +116,8 @@ namespace RENVAREX.DefineReport.BusinessLogic
             CloudDataEntity rh = new CloudDataEntity();
             using (DbBase sqlHelper = this.self.GetDbBase())
             {
-                RENVAREX.DefineReport.DataAccess.DAVipAccountRecordReport db = new RENVAREX.DefineReport.DataAccess.DAVipAccountRecordReport();
-                rh.Data = JsonHelper.ModelToJson(db.jfchangedkquery(sqlHelper, self.Params));
+                RENVAREX.DefineReport.DataAccess.DAVipAccountRecordReport dao = new RENVAREX.DefineReport.DataAccess.DAVipAccountRecordReport();
+                rh.Data = JsonHelper.ModelToJson(dao.jfchangedkquery(sqlHelper, self.Params));
             }
             return rh;
         }
@@ -130,8 +130,8 @@ namespace RENVAREX.DefineReport.BusinessLogic
             CloudDataEntity rh = new CloudDataEntity();
             using (DbBase sqlHelper = this.self.GetDbBase())
             {
-                RENVAREX.DefineReport.DataAccess.DAVipAccountRecordReport db = new RENVAREX.DefineReport.DataAccess.DAVipAccountRecordReport();
-                rh.Data = JsonHelper.ModelToJson(db.getvipticket(sqlHelper, self.Params));
+                RENVAREX.DefineReport.DataAccess.DAVipAccountRecordReport dao = new RENVAREX.DefineReport.DataAccess.DAVipAccountRecordReport();
+                rh.Data = JsonHelper.ModelToJson(dao.getvipticket(sqlHelper, self.Params));
             }
             return rh;
         }
@@ -149,8 +149,8 @@ namespace RENVAREX.DefineReport.BusinessLogic
                 // 23:59:59.997".
                 String begdate = self.Get("filter_begdate").Value + " 00:00:00.000";
                 string enddate = self.Get("filter_enddate").Value + " 23:59:59.997";
-                RENVAREX.DefineReport.DataAccess.DAVipAccountRecordReport db = new RENVAREX.DefineReport.DataAccess.DAVipAccountRecordReport();
-                rh.Data = JsonHelper.ModelToJson(db.vipbalancequery(sqlHelper, self.Params, begdate,enddate));
+                RENVAREX.DefineReport.DataAccess.DAVipAccountRecordReport dao = new RENVAREX.DefineReport.DataAccess.DAVipAccountRecordReport();
+                rh.Data = JsonHelper.ModelToJson(dao.vipbalancequery(sqlHelper, self.Params, begdate,enddate));
             }
             return rh;
         }
