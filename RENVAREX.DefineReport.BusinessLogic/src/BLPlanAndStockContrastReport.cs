@@ -80,14 +80,14 @@ namespace RENVAREX.DefineReport.BusinessLogic
 
             // This connection is opened after the field list is built. GetPlanSizeGroup has
             // already opened and disposed its own connection by then.
-            using (DbReport sql = self.GetDbReport())
+            using (DbReport db = self.GetDbReport())
             {
                 DAPlanAndStockContrastReport da = new DAPlanAndStockContrastReport();
                 // QueryReport returns the source that follows "select * from", so the client gets
                 // a SELECT statement rather than rows. Its column names must match the field names
                 // built by the get_report_fields_* methods, such as mk, zz, cc, dh, skin, tc, dif,
                 // jhzz, zzcc, ccrk, dhrk, zzrk and sk, each followed by a size name.
-                result.Data = "select * from " + da.QueryReport(sql, self.Params);
+                result.Data = "select * from " + da.QueryReport(db, self.Params);
                 // This names xuhao, the sequence column that every layout places first.
                 result.Value = "xuhao";
             }
@@ -804,12 +804,12 @@ namespace RENVAREX.DefineReport.BusinessLogic
         /// </summary>
         private DbArray GetPlanSizeGroup()
         {
-            using (DbReport sql = self.GetDbReport())
+            using (DbReport db = self.GetDbReport())
             {
                 DAPlanAndStockContrastReport da = new DAPlanAndStockContrastReport();
                 // If this returns no sizes, every block adds no per-size columns. In the style and
                 // supplier layouts only the subtotal columns remain.
-                return da.GetPlanSizeGroup(sql, self.Params);
+                return da.GetPlanSizeGroup(db, self.Params);
             }
         }
         #endregion
