@@ -66,9 +66,9 @@ namespace RENVAREX.DefineReport.BusinessLogic
             CloudDataEntity messageBack = new CloudDataEntity();
             using (DbReport db = this.GetDbReport())
             {
-                DAThestoresSalesReport file = new DAThestoresSalesReport();
+                DAThestoresSalesReport da = new DAThestoresSalesReport();
                 string self_temptable = self.GetTempTable;
-                DbArray arr_dp = file.GetGetdpt(db, self.Params, self_temptable);
+                DbArray arr_dp = da.GetGetdpt(db, self.Params, self_temptable);
                 //--按店铺
                 if (filter_dtype == "按店铺")
                 {
