@@ -136,10 +136,10 @@ namespace RENVAREX.DefineReport.BusinessLogic
         /// <returns></returns>
         public DbArray get_filter_dtype()
         {
-            DbArray repay = new DbArray();
-            repay.Add(new DbObject("value", "按款色数据源"));
-            repay.Add(new DbObject("value", "按SKU查询销售和库存"));
-            return repay;
+            DbArray array = new DbArray();
+            array.Add(new DbObject("value", "按款色数据源"));
+            array.Add(new DbObject("value", "按SKU查询销售和库存"));
+            return array;
         }
 
         /// <summary>

@@ -119,9 +119,9 @@ namespace RENVAREX.DefineReport.BusinessLogic
 
         public DbArray get_filter_dtype()
         {
-            DbArray stloss = new DbArray();
+            DbArray array = new DbArray();
             
-            return stloss;
+            return array;
         }
 
         /// <summary>

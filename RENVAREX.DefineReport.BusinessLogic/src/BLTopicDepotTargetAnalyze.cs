@@ -551,10 +551,10 @@ namespace RENVAREX.DefineReport.BusinessLogic
        /// </summary>
        private DbArray get_filter_pricetype()
        {
-           DbArray da = new DbArray();
-           da.Add(new DbObject("value", "按结算价"));
-           da.Add(new DbObject("value", "按实销价"));
-           return da;
+           DbArray array = new DbArray();
+           array.Add(new DbObject("value", "按结算价"));
+           array.Add(new DbObject("value", "按实销价"));
+           return array;
        }
 
        /// <summary>
