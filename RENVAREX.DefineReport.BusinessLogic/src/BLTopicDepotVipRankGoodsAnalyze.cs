@@ -33,13 +33,13 @@ namespace RENVAREX.DefineReport.BusinessLogic
             {
                 // This reads back the date range saved by the last task submitted for this store.
                 // When nothing is saved, both "上次" fields stay empty strings.
-                DbArray paras = Ada.getDepotPlan(dbReport,self.Depot_Id,"1052123");
+                DbArray plan = Ada.getDepotPlan(dbReport,self.Depot_Id,"1052123");
                 //如果存在配置 当前开始日期至结束日期
-                if (paras != null && paras.Count > 0) {
+                if (plan != null && plan.Count > 0) {
                     // Only the first plan row is used, and only its date part is kept as
                     // yyyy-MM-dd.
-                    lastDate1 = paras[0].GetDateTime("start_date").ToString("yyyy-MM-dd");
-                    lastDate2 = paras[0].GetDateTime("end_date").ToString("yyyy-MM-dd");
+                    lastDate1 = plan[0].GetDateTime("start_date").ToString("yyyy-MM-dd");
+                    lastDate2 = plan[0].GetDateTime("end_date").ToString("yyyy-MM-dd");
                 }
             }
 
