@@ -28,7 +28,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
         {
             // The serialized register goes back in Data, so any setting made after the ModelToJson
             // call is not sent.
-            CloudDataEntity reg = new CloudDataEntity();
+            CloudDataEntity result = new CloudDataEntity();
             DefineReportRegister register = new DefineReportRegister();
             register.report_type = EnumDefineReport.list;//报表类型            
 
@@ -49,8 +49,8 @@ namespace RENVAREX.DefineReport.BusinessLogic
             // The report engine calls this member by name, so renaming Query breaks the report.
             register.report_query = "Query";
 
-            reg.Data = JsonHelper.ModelToJson(register);
-            return reg;
+            result.Data = JsonHelper.ModelToJson(register);
+            return result;
         }
 
         /// <summary>
@@ -60,7 +60,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
         [ApiAttr("report.define.history.jxc.register", "历史进销存表")]
         public CloudDataEntity RegisterHistory()
         {
-            CloudDataEntity reg = new CloudDataEntity();
+            CloudDataEntity result = new CloudDataEntity();
             DefineReportRegister register = new DefineReportRegister();
             register.report_type = EnumDefineReport.list;//报表类型            
 
@@ -78,8 +78,8 @@ namespace RENVAREX.DefineReport.BusinessLogic
              });
             register.report_query = "Query";
 
-            reg.Data = JsonHelper.ModelToJson(register);
-            return reg;
+            result.Data = JsonHelper.ModelToJson(register);
+            return result;
         }
         #endregion
 
@@ -2344,7 +2344,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
         [ApiAttr("report.define.jxctz.register", "进销存台账汇总报表")]
         public CloudDataEntity GetJXCTZ()
         {
-            CloudDataEntity reg = new CloudDataEntity();
+            CloudDataEntity result = new CloudDataEntity();
             DefineReportRegister register = new DefineReportRegister();
             register.report_type = EnumDefineReport.list;//报表类型            
 
@@ -2363,8 +2363,8 @@ namespace RENVAREX.DefineReport.BusinessLogic
             // The report engine calls TZQuery by name.
             register.report_query = "TZQuery";
 
-            reg.Data = JsonHelper.ModelToJson(register);
-            return reg;
+            result.Data = JsonHelper.ModelToJson(register);
+            return result;
         }
 
         /// <summary>
