@@ -416,7 +416,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
             // disposes it before the result is returned.
             using (var dbReport = self.GetDbReport())
             {
-                var bl = new DACompanyIssueReturnReport();
+                var da = new DACompanyIssueReturnReport();
 
                 // The per-document flag switches both the data source and the column layout
                 // together. QueryInfo_StyleAll must yield the code and bill_type columns that
@@ -427,7 +427,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                     // Data holds SQL text rather than rows: the string returned by the data-access
                     // call is placed after "select * from", so it has to be a table name or a
                     // parenthesised subquery that can stand in a FROM clause.
-                    result.Data = "select * from " + bl.QueryInfo_StyleAll(dbReport, self.Params);
+                    result.Data = "select * from " + da.QueryInfo_StyleAll(dbReport, self.Params);
                     // MessageInfo carries the column layout as JSON, built from the same filter
                     // values as the query, so the grid's columns match what the SQL returns for
                     // this run.
@@ -438,7 +438,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                 }
                 else
                 {
-                    result.Data = "select * from " + bl.QueryInfo(dbReport, self.Params);
+                    result.Data = "select * from " + da.QueryInfo(dbReport, self.Params);
                     result.MessageInfo = Cloud.Public.JsonHelper.ModelToJson<List<CloudFieldEntity>>(get_report_fields());
                     result.Value = "xuhao";
                 }

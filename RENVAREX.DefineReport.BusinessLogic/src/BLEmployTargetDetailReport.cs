@@ -50,10 +50,10 @@ namespace RENVAREX.DefineReport.BusinessLogic
             CloudDataEntity result = new CloudDataEntity();
             using (var db = self.GetDbReport())
             {
-                var bll = new DAEmployTargetDetailReport();
+                var da = new DAEmployTargetDetailReport();
                 StringBuilder sql = new StringBuilder();
                 sql.AppendLine("SELECT * FROM");
-                sql.AppendLine(bll.GetRepotData(db, self.Params) + " AS a");
+                sql.AppendLine(da.GetRepotData(db, self.Params) + " AS a");
                 result.Data = sql.ToString();
                 result.MessageInfo = JsonHelper.ModelToJson(get_report_fields());
                 result.Value = "employeid,depotid,sure_date,clothingid,royalty_interval";

@@ -252,7 +252,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
             CloudDataEntity result = new CloudDataEntity();
             using (var db = self.GetDbReport())
             {
-                var bll = new DAIndentInfo();
+                var da = new DAIndentInfo();
                 string tempTable = "";
                 int dtype = 1;
                 //按款式+颜色+尺码
@@ -280,7 +280,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
                 {
                     dtype = 5;
                 }
-                tempTable = bll.GetData1(db, self.Params, dtype);
+                tempTable = da.GetData1(db, self.Params, dtype);
                 //组织数据
                 if (self.Get("exec_step").Value == "6,组织数据")
                 {
@@ -321,8 +321,8 @@ namespace RENVAREX.DefineReport.BusinessLogic
         {
             using (var db = self.GetDbReport())
             {
-                var bll = new DAIndentInfo();
-                return bll.GetSize(db,self.Params);
+                var da = new DAIndentInfo();
+                return da.GetSize(db,self.Params);
             }
         }
     }
