@@ -104,8 +104,8 @@ namespace RENVAREX.DefineReport.BusinessLogic
             DbArray sizearray;
             using (DbReport report = self.GetDbReport())
             {
-                DAOtherDepotStockReport bbiz = new DAOtherDepotStockReport();
-                sizearray = bbiz.GetSize(report, self.Params, getdep);
+                DAOtherDepotStockReport da = new DAOtherDepotStockReport();
+                sizearray = da.GetSize(report, self.Params, getdep);
                 // Size columns get ids 100002000 + i, so the third size is 100002002. Both the
                 // field name and the caption are the size_code text, in the order GetSize returns
                 // them.
@@ -130,22 +130,22 @@ namespace RENVAREX.DefineReport.BusinessLogic
 
             using (DbReport report = self.GetDbReport())
             {
-                DAOtherDepotStockReport bbiz = new DAOtherDepotStockReport();
+                DAOtherDepotStockReport da = new DAOtherDepotStockReport();
                 // One temp table name is used for every data-access call and for the column
                 // builder, so that all of them work on the same data.
                 string getdep = self.GetTempTable;
-                DbArray dbtable = bbiz.GetGetdpt(report, self.Params, getdep);
+                DbArray dbtable = da.GetGetdpt(report, self.Params, getdep);
                 CloudDataEntity entity = new CloudDataEntity();
 
                 // The attribute choice has to agree with the branch in OtherDepotStockFilter, or
                 // the columns will not match the table.
                 if (self.Params.Get("filter_attr").Value == "True")
                 {
-                    entity.Data = "select * from " + bbiz.GetOtherDepotStockReport1(report, self.Params, getdep);
+                    entity.Data = "select * from " + da.GetOtherDepotStockReport1(report, self.Params, getdep);
                 }
                 else
                 {
-                    entity.Data = "select * from " + bbiz.GetOtherDepotStockReport2(report, self.Params, getdep);
+                    entity.Data = "select * from " + da.GetOtherDepotStockReport2(report, self.Params, getdep);
                 }
 
                 entity.MessageInfo = JsonHelper.ModelToJson(OtherDepotStockFilter(getdep));

@@ -76,13 +76,13 @@ namespace RENVAREX.DefineReport.BusinessLogic
 
                 CloudDataEntity result = new CloudDataEntity();
 
-                DAVIPNonSaleAnalysisReport report = new DAVIPNonSaleAnalysisReport();
+                DAVIPNonSaleAnalysisReport da = new DAVIPNonSaleAnalysisReport();
 
 
                 string tmptable = "";
                 // The data layer builds the table from the request parameters and returns its
                 // name, which the select below relies on.
-                tmptable = report.GetVIPNonSaleAnalysisReport(dbr, self.Params);
+                tmptable = da.GetVIPNonSaleAnalysisReport(dbr, self.Params);
       
 
                 result.MessageInfo = JsonHelper.ModelToJson<List<CloudFieldEntity>>(Filter());

@@ -240,7 +240,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
         {
             using (DbReport report = self.GetDbReport())
             {
-                DAVIPSaleAnalysisReport biz = new DAVIPSaleAnalysisReport();
+                DAVIPSaleAnalysisReport da = new DAVIPSaleAnalysisReport();
                 CloudDataEntity entity = new CloudDataEntity();
                 string tablename = "";
                 string filter_dtype = self.Get("filter_dtype").Value;
@@ -249,22 +249,22 @@ namespace RENVAREX.DefineReport.BusinessLogic
                 // get_filter_dtype.
                 if (filter_dtype == "按月+店铺汇总")
                 {
-                    tablename = biz.GetVIPSaleAnalysisMonth(report, self.Params);
+                    tablename = da.GetVIPSaleAnalysisMonth(report, self.Params);
                     entity.MessageInfo = JsonHelper.ModelToJson(VIPSaleAnalysisFilterMonth());
                 }
                 if (filter_dtype == "按日期+店铺汇总")
                 {
-                    tablename = biz.GetVIPSaleAnalysis(report, self.Params);
+                    tablename = da.GetVIPSaleAnalysis(report, self.Params);
                     entity.MessageInfo = JsonHelper.ModelToJson(VIPSaleAnalysisFilter());
                 }
                 if (filter_dtype == "按日期汇总")
                 {
-                    tablename = biz.GetVIPSaleAnalysisByDate(report, self.Params);
+                    tablename = da.GetVIPSaleAnalysisByDate(report, self.Params);
                     entity.MessageInfo = JsonHelper.ModelToJson(VIPSaleAnalysisFilter1());
                 }
                 if (filter_dtype == "按店铺汇总")
                 {
-                    tablename = biz.GetVIPSaleAnalysisByDepot(report, self.Params);
+                    tablename = da.GetVIPSaleAnalysisByDepot(report, self.Params);
                     entity.MessageInfo = JsonHelper.ModelToJson(VIPSaleAnalysisFilter2());
                 }
 
