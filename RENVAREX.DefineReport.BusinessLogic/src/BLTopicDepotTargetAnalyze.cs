@@ -61,50 +61,50 @@ namespace RENVAREX.DefineReport.BusinessLogic
       }
           );
            //第一层
-           DefineReportRegister rg1 = new DefineReportRegister();
+           DefineReportRegister reg = new DefineReportRegister();
            // Each level must register the same field list that its Query method returns in
            // MessageInfo. Both sides call get_report_fields with the same level string for this
            // reason.
-           rg1.report_type = EnumDefineReport.Listing;
-           rg1.AddFields(this.get_report_fields("1"));
-           rg1.report_query = "Query1";
-           rg1.report_caption = "第一层";
-           rg.AddReport(rg1);
+           reg.report_type = EnumDefineReport.Listing;
+           reg.AddFields(this.get_report_fields("1"));
+           reg.report_query = "Query1";
+           reg.report_caption = "第一层";
+           rg.AddReport(reg);
            //第二层
-           rg1 = new DefineReportRegister();
-           rg1.report_type = EnumDefineReport.Listing;
-           rg1.AddFields(this.get_report_fields("2"));
-           rg1.report_query = "Query2";
-           rg1.report_caption = "第二层";
-           rg.AddReport(rg1);
+           reg = new DefineReportRegister();
+           reg.report_type = EnumDefineReport.Listing;
+           reg.AddFields(this.get_report_fields("2"));
+           reg.report_query = "Query2";
+           reg.report_caption = "第二层";
+           rg.AddReport(reg);
            //第三层
-           rg1 = new DefineReportRegister();
-           rg1.report_type = EnumDefineReport.Listing;
-           rg1.AddFields(this.get_report_fields("3"));
-           rg1.report_query = "Query3";
-           rg1.report_caption = "第三层";
-           rg.AddReport(rg1);
+           reg = new DefineReportRegister();
+           reg.report_type = EnumDefineReport.Listing;
+           reg.AddFields(this.get_report_fields("3"));
+           reg.report_query = "Query3";
+           reg.report_caption = "第三层";
+           rg.AddReport(reg);
            //第四层
-           rg1 = new DefineReportRegister();
-           rg1.report_type = EnumDefineReport.Listing;
-           rg1.AddFields(this.get_report_fields("4"));
-           rg1.report_query = "Query4";
-           rg1.report_caption = "第四层";
-           rg.AddReport(rg1);
+           reg = new DefineReportRegister();
+           reg.report_type = EnumDefineReport.Listing;
+           reg.AddFields(this.get_report_fields("4"));
+           reg.report_query = "Query4";
+           reg.report_caption = "第四层";
+           rg.AddReport(reg);
            //第五层
-           rg1 = new DefineReportRegister();
-           rg1.report_type = EnumDefineReport.Listing;
-           rg1.AddFields(this.get_report_fields("5"));
-           rg1.report_query = "Query5";
-           rg1.report_caption = "第五层";
-           rg.AddReport(rg1);
+           reg = new DefineReportRegister();
+           reg.report_type = EnumDefineReport.Listing;
+           reg.AddFields(this.get_report_fields("5"));
+           reg.report_query = "Query5";
+           reg.report_caption = "第五层";
+           rg.AddReport(reg);
            //第六层
-           rg1 = new DefineReportRegister();
-           rg1.report_type = EnumDefineReport.Listing;
-           rg1.AddFields(this.get_report_fields("6"));
-           rg1.report_query = "Query6";
-           rg1.report_caption = "第六层";
-           rg.AddReport(rg1);
+           reg = new DefineReportRegister();
+           reg.report_type = EnumDefineReport.Listing;
+           reg.AddFields(this.get_report_fields("6"));
+           reg.report_query = "Query6";
+           reg.report_caption = "第六层";
+           rg.AddReport(reg);
 
            // The whole register is serialized, and its Tag is copied back to the caller together
            // with the JSON.
