@@ -120,7 +120,7 @@ values(bb.depot_id,bb.clothing_id,bb.style_id,bb.k_nums);");
         public DbObject Getparms(DbFactory db, string id)
         {
             string sql = "SELECT paramjson FROM dbo.b_depot where id=@id";
-            return db.QueryItem(sql.ToString(), new
+            return db.QueryItem(sql, new
             {
                 id = id
             });
