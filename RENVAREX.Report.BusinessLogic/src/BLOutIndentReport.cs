@@ -328,26 +328,26 @@ namespace RENVAREX.Report.BusinessLogic
                 string tablename_merc = this.self.GetTempTable + "MERCO";
                 report.Insertbase_merc_one(factory, tablename_merc, this.self.Params);
                 //插入主表数据临时表
-                string tablename_1 = this.self.GetTempTable + "DATA";
+                string tablename_data = this.self.GetTempTable + "DATA";
                 // This runs after the style and depot temp tables are built, and the report's own
                 // rows are filtered by this.self.Params.
-                da.Insertdata_table(factory, tablename_1, this.self.Params);
+                da.Insertdata_table(factory, tablename_data, this.self.Params);
                 //新增单据类型排序字段
-                string sql = "ALTER TABLE " + tablename_1 + " ADD selltype_order VARCHAR(50);";
+                string sql = "ALTER TABLE " + tablename_data + " ADD selltype_order VARCHAR(50);";
                 factory.Execute(sql, new { });
                 //单据类型排序字段赋值
-                report.UpdateMainShowOrder(factory, tablename_1, "selltype_order", "selltype", 3004, "", "", this.self.Params);
+                report.UpdateMainShowOrder(factory, tablename_data, "selltype_order", "selltype", 3004, "", "", this.self.Params);
                 //新增销售类型排序字段
-                string sql2 = "ALTER TABLE " + tablename_1 + " ADD salestype_order VARCHAR(50);";
+                string sql2 = "ALTER TABLE " + tablename_data + " ADD salestype_order VARCHAR(50);";
                 factory.Execute(sql2, new { });
                 //销售类型排序字段赋值
-                report.UpdateMainShowOrder(factory, tablename_1, "salestype_order", "salestype",
+                report.UpdateMainShowOrder(factory, tablename_data, "salestype_order", "salestype",
                     3010, "", "", this.self.Params);
                 // The returned text is a FROM clause, not data: the caller prepends its own SELECT
                 // and grouping, so the alias data_table must match the prefix used in every field
                 // expression from GetFields, and base_style and base_merc_one must match the
                 // aliases the shared style and depot fields refer to.
-                ret.Data = string.Format($"FROM {tablename_1} AS data_table \r\n                  " +
+                ret.Data = string.Format($"FROM {tablename_data} AS data_table \r\n                  " +
                     $"inner join {tablename_style} AS base_style on data_table.style_id=base_style.id \r\n" +
                     $"                  inner join {tablename_merc} AS base_merc_one " +
                     $"on base_merc_one.id=data_table.setdepot_id");
