@@ -333,13 +333,11 @@ namespace RENVAREX.Report.BusinessLogic
                 // rows are filtered by this.self.Params.
                 da.Insertdata_table(factory, tablename_data, this.self.Params);
                 //新增单据类型排序字段
-                string sql = "ALTER TABLE " + tablename_data + " ADD selltype_order VARCHAR(50);";
-                factory.Execute(sql, new { });
+                factory.Execute("ALTER TABLE " + tablename_data + " ADD selltype_order VARCHAR(50);", new { });
                 //单据类型排序字段赋值
                 report.UpdateMainShowOrder(factory, tablename_data, "selltype_order", "selltype", 3004, "", "", this.self.Params);
                 //新增销售类型排序字段
-                string sql2 = "ALTER TABLE " + tablename_data + " ADD salestype_order VARCHAR(50);";
-                factory.Execute(sql2, new { });
+                factory.Execute("ALTER TABLE " + tablename_data + " ADD salestype_order VARCHAR(50);", new { });
                 //销售类型排序字段赋值
                 report.UpdateMainShowOrder(factory, tablename_data, "salestype_order", "salestype",
                     3010, "", "", this.self.Params);
