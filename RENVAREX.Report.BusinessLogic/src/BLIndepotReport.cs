@@ -27,10 +27,10 @@ namespace RENVAREX.Report.BusinessLogic
 
             // The user's permission flags decide which price columns are blanked below; they are
             // read once and also passed to GetStyleFields.
-            DbObject self = this.self.GetDbObject;
+            DbObject dbObject = this.self.GetDbObject;
 
-            bool bycost = self.GetBoolean("byviewcost");
-            bool bystprice = self.GetBoolean("byviewprice");
+            bool bycost = dbObject.GetBoolean("byviewcost");
+            bool bystprice = dbObject.GetBoolean("byviewprice");
 
             // The cost and settlement columns go in first so the permission checks below can find
             // them by id before any other fields are added.

@@ -54,12 +54,12 @@ namespace RENVAREX.Report.BusinessLogic
             CustomReportFieldsArray listReportFields = new CustomReportFieldsArray();
             BLPublicReportFields blPublicReportFields = new BLPublicReportFields();
 
-            DbObject self = this.self.GetDbObject;
+            DbObject dbObject = this.self.GetDbObject;
 
             // These permission flags control which cost and settlement columns are returned as
             // null for this user.
-            bool bycost = self.GetBoolean("byviewcost");
-            bool bystprice = self.GetBoolean("byviewprice");
+            bool bycost = dbObject.GetBoolean("byviewcost");
+            bool bystprice = dbObject.GetBoolean("byviewprice");
 
             // Price columns are added first so SetCalcField can find them by id; the permission
             // checks below rely on this order.

@@ -78,9 +78,9 @@ namespace RENVAREX.Report.BusinessLogic
             CustomReportFieldsArray cfa = new CustomReportFieldsArray();
             BLPublicReportFields blreport = new BLPublicReportFields();
             //当前请求者的模块权限
-            DbObject self = this.self.GetDbObject;
-            bool byviewcost = self.GetBoolean("byviewcost");
-            bool byviewprice = self.GetBoolean("byviewprice");
+            DbObject dbObject = this.self.GetDbObject;
+            bool byviewcost = dbObject.GetBoolean("byviewcost");
+            bool byviewprice = dbObject.GetBoolean("byviewprice");
 
             // Permission-sensitive cost and settlement fields are added first so that the null
             // overrides below apply only to them. Value fields pass an empty group expression and

@@ -33,12 +33,12 @@ namespace RENVAREX.Report.BusinessLogic
             #region 权限控制
             // Permission flags are read once here and reused below. p_cost is also passed to
             // GetStyleFields, so style cost columns follow the same rule.
-            DbObject self = this.self.GetDbObject;
+            DbObject dbObject = this.self.GetDbObject;
             // The flags gate nulling, not adding. Every cost and price field is always listed, and
             // users without permission get the same columns with empty values.
-            bool p_cost = self.GetBoolean("byviewcost");
+            bool p_cost = dbObject.GetBoolean("byviewcost");
             //判别是否10010032--有查看成本权限
-            bool p_price = self.GetBoolean("byviewprice");
+            bool p_price = dbObject.GetBoolean("byviewprice");
             //判别是否10010047--有查看折扣权限
             #endregion
             //客户化配置字段
