@@ -138,7 +138,7 @@ namespace RENVAREX.Report.BusinessLogic
             CloudDataEntity result = new CloudDataEntity();
             // The report connection stays open for this whole block, so the temporary tables
             // created here are still there when the returned FROM clause is used.
-            using (DbReport dbObject = self.GetDbReport())
+            using (DbReport dbReport = self.GetDbReport())
             {
                 // Each temporary table name is the session temp table prefix plus a fixed suffix,
                 // giving one STYLE, one MERCO and one DATA table per request.
@@ -150,21 +150,21 @@ namespace RENVAREX.Report.BusinessLogic
                 // The style and depot tables are filled first because the returned FROM clause
                 // inner joins both of them; a row in the data table with no match in either table
                 // is dropped from the report.
-                dalPublicReportFields.Insertbase_style(dbObject, STYLE, self.Params);
-                dalPublicReportFields.Insertbase_merc_one(dbObject, MERCO, self.Params);
+                dalPublicReportFields.Insertbase_style(dbReport, STYLE, self.Params);
+                dalPublicReportFields.Insertbase_merc_one(dbReport, MERCO, self.Params);
                 
                 DAMovePlanReport dalMovePlanReport = new DAMovePlanReport();
-                dalMovePlanReport.Insertdata_table(dbObject, DATA, self.Params);
+                dalMovePlanReport.Insertdata_table(dbReport, DATA, self.Params);
                 // The sort columns are added only after the data table exists. Each ALTER must
                 // come before its UpdateMainShowOrder call, which writes into that column.
-                dbObject.Execute("ALTER TABLE " + DATA + " ADD selltype_order VARCHAR(50);", new { });
+                dbReport.Execute("ALTER TABLE " + DATA + " ADD selltype_order VARCHAR(50);", new { });
                 // selltype_order is filled from display order code 3002; the selltype field groups
                 // by MAX of this column so bill types sort in that order and not alphabetically.
-                dalPublicReportFields.UpdateMainShowOrder(dbObject, DATA, "selltype_order", "selltype", 3002, "", "", self.Params);
-                dbObject.Execute("ALTER TABLE " + DATA + " ADD salestype_order VARCHAR(50);", new { });
+                dalPublicReportFields.UpdateMainShowOrder(dbReport, DATA, "selltype_order", "selltype", 3002, "", "", self.Params);
+                dbReport.Execute("ALTER TABLE " + DATA + " ADD salestype_order VARCHAR(50);", new { });
                 // salestype_order is filled the same way from code 3010 and supports the sort used
                 // by the sales type column.
-                dalPublicReportFields.UpdateMainShowOrder(dbObject, DATA, "salestype_order", "salestype", 3010, "", "", self.Params);
+                dalPublicReportFields.UpdateMainShowOrder(dbReport, DATA, "salestype_order", "salestype", 3010, "", "", self.Params);
 
                 // Only the FROM clause with its joins is returned; the caller builds SELECT and
                 // GROUP BY from the chosen fields, and those fields refer to the aliases

@@ -119,29 +119,29 @@ namespace RENVAREX.Report.BusinessLogic
             CloudDataEntity result = new CloudDataEntity();
             // The temporary tables exist only while this report connection is open; the returned
             // FROM clause depends on them.
-            using (DbReport dbObject = self.GetDbReport())
+            using (DbReport dbReport = self.GetDbReport())
             {
                 string STYLE = self.GetTempTable + @"STYLE";
                 string MERCO = self.GetTempTable + @"MERCO";
                 string DATA = self.GetTempTable + @"DATA";
 
                 DAPublicReportFields dalPublicReportFields = new DAPublicReportFields();
-                dalPublicReportFields.Insertbase_style(dbObject, STYLE, self.Params);
+                dalPublicReportFields.Insertbase_style(dbReport, STYLE, self.Params);
                 // The joins in the returned clause are inner joins, so data rows without a
                 // matching style or depot row drop out.
-                dalPublicReportFields.Insertbase_merc_one(dbObject, MERCO, self.Params);
+                dalPublicReportFields.Insertbase_merc_one(dbReport, MERCO, self.Params);
                 
                 DAOutdepotPlanReport dalOutdepotPlanReport = new DAOutdepotPlanReport();
-                dalOutdepotPlanReport.Insertdata_table(dbObject, DATA, self.Params);
+                dalOutdepotPlanReport.Insertdata_table(dbReport, DATA, self.Params);
                 // Each ALTER has to run before its matching UpdateMainShowOrder, which fills the
                 // new column; the grouping expressions for selltype and salestype use MAX of these
                 // columns.
-                dbObject.Execute("ALTER TABLE " + DATA + " ADD selltype_order VARCHAR(50);", new { });
+                dbReport.Execute("ALTER TABLE " + DATA + " ADD selltype_order VARCHAR(50);", new { });
                 // Here the bill type order comes from display order code 3001, while the transfer
                 // report uses 3002 for the same column.
-                dalPublicReportFields.UpdateMainShowOrder(dbObject, DATA, "selltype_order", "selltype", 3001, "", "", self.Params);
-                dbObject.Execute("ALTER TABLE " + DATA + " ADD salestype_order VARCHAR(50);", new { });
-                dalPublicReportFields.UpdateMainShowOrder(dbObject, DATA, "salestype_order", "salestype", 3010, "", "", self.Params);
+                dalPublicReportFields.UpdateMainShowOrder(dbReport, DATA, "selltype_order", "selltype", 3001, "", "", self.Params);
+                dbReport.Execute("ALTER TABLE " + DATA + " ADD salestype_order VARCHAR(50);", new { });
+                dalPublicReportFields.UpdateMainShowOrder(dbReport, DATA, "salestype_order", "salestype", 3010, "", "", self.Params);
 
                 // The returned clause uses the same aliases as the field definitions, so renaming
                 // an alias here breaks every field expression.
