@@ -142,7 +142,7 @@ namespace RENVAREX.Report.BusinessLogic
             // Every staging step and the ALTERs run on this one connection, since the temp tables
             // are built and changed through it. The FROM text is built inside the using block and
             // returned after the connection is disposed.
-            using (var dy = self.GetDbReport())
+            using (var db = self.GetDbReport())
             {
                 var cdaPublicField = new DAPublicReportFields();
                 var cdaIndentDxReport = new DAIndentDXReport();
@@ -151,27 +151,27 @@ namespace RENVAREX.Report.BusinessLogic
                 // suffix. The same names must be used when filling the tables and in the FROM
                 // clause below.
                 string style = self.GetTempTable + "STYLE";
-                cdaPublicField.Insertbase_style(dy, style, self.Params);
+                cdaPublicField.Insertbase_style(db, style, self.Params);
                 string merco = self.GetTempTable + "MERCO";
-                cdaPublicField.Insertbase_merc_one(dy, merco, self.Params);
+                cdaPublicField.Insertbase_merc_one(db, merco, self.Params);
                 string data = self.GetTempTable + "DATA";
-                cdaIndentDxReport.Insertdata_table(dy, data, self.Params);
+                cdaIndentDxReport.Insertdata_table(db, data, self.Params);
 
                 // The sort-order column is added after data_table is filled and before the order
                 // values are written, so it must exist before the UpdateMainShowOrder call below.
                 // The selltype field's group expression reads MAX(data_table.selltype_order), so
                 // dropping this column breaks grouping on 单据类型.
-                dy.Execute("ALTER TABLE " + data + " ADD selltype_order VARCHAR(50);", new { });
+                db.Execute("ALTER TABLE " + data + " ADD selltype_order VARCHAR(50);", new { });
                 // Fills selltype_order from selltype using key 3000, which gives bill types a
                 // defined display order rather than alphabetical order.
-                cdaPublicField.UpdateMainShowOrder(dy, data, "selltype_order", "selltype", 3000, "", "", self.Params);
+                cdaPublicField.UpdateMainShowOrder(db, data, "selltype_order", "selltype", 3000, "", "", self.Params);
 
                 // Same pattern for sales type: field 999004 groups by
                 // MAX(data_table.salestype_order), so this column must be added and filled before
                 // the report query runs.
-                dy.Execute("ALTER TABLE " + data + " ADD salestype_order VARCHAR(50);", new { });
+                db.Execute("ALTER TABLE " + data + " ADD salestype_order VARCHAR(50);", new { });
                 // Key 3010 is used here, not 3000, so sales types keep their own order list.
-                cdaPublicField.UpdateMainShowOrder(dy, data, "salestype_order", "salestype", 3010, "", "", self.Params);
+                cdaPublicField.UpdateMainShowOrder(db, data, "salestype_order", "salestype", 3010, "", "", self.Params);
                 // Returns only a FROM clause. The caller adds the SELECT list from the field
                 // expressions, and every one of them is qualified by the aliases data_table,
                 // base_style and base_merc_one, so these alias names must match the field
