@@ -18,7 +18,7 @@ namespace RENVAREX.Report.BusinessLogic
         [ApiAttr("report.complex.needquotasell.register", "获取需配发综合自定义报表字段")]
         public CloudDataEntity RegisterReport()
         {
-            CloudDataEntity da = new CloudDataEntity();
+            CloudDataEntity result = new CloudDataEntity();
 
             //调用该方法会调用动态查询接口进行查询
             //调用该方法需要传入Fields
@@ -33,10 +33,10 @@ namespace RENVAREX.Report.BusinessLogic
 
             // Data carries the column definitions and MessageInfo carries the registration, both
             // serialized to JSON for the caller.
-            da.Data = JsonHelper.ModelToJson(this.GetFields());
-            da.MessageInfo = JsonHelper.ModelToJson(register);
+            result.Data = JsonHelper.ModelToJson(this.GetFields());
+            result.MessageInfo = JsonHelper.ModelToJson(register);
 
-            return da;
+            return result;
         }
 
         /// <summary>
@@ -196,7 +196,7 @@ namespace RENVAREX.Report.BusinessLogic
         /// <returns></returns>
         public CloudDataEntity GetReportData()
         {
-            CloudDataEntity da = new CloudDataEntity();
+            CloudDataEntity result = new CloudDataEntity();
 
             // The temp tables are created on this DbReport connection, and the returned clause is
             // read against them.
@@ -250,7 +250,7 @@ namespace RENVAREX.Report.BusinessLogic
                 // These aliases must match those prefixes exactly. The joins are inner joins, so
                 // data rows whose style_id or depot_id has no row in the style or store temp table
                 // are left out; this is how the style and store conditions narrow the report.
-                da.Data = string.Format(
+                result.Data = string.Format(
                 @"FROM {0} AS data_table 
                   inner join {1} AS base_style ON data_table.style_id = base_style.id 
                   inner join {2} AS base_merc_one ON data_table.depot_id = base_merc_one.id",
@@ -260,7 +260,7 @@ namespace RENVAREX.Report.BusinessLogic
                 #endregion
             }
 
-            return da;
+            return result;
         }
     }
 }
