@@ -191,26 +191,26 @@ namespace RENVAREX.Report.BusinessLogic
             CloudDataEntity cde_r = new CloudDataEntity();
             using (DbReport db_rp = self.GetDbReport())
             {
-                DAPublicReportFields pubBLL = new DAPublicReportFields();
-                DAComplexOutIndentChkReport forBLL = new DAComplexOutIndentChkReport();
+                DAPublicReportFields daPublicReportFields = new DAPublicReportFields();
+                DAComplexOutIndentChkReport daReport = new DAComplexOutIndentChkReport();
                 // The temp table name is per request plus a suffix, so the DATA and STY tables of
                 // one request do not collide.
                 string data_tableName = self.GetTempTable + "DATA";
                 // The data table must exist before it can be altered below.
-                forBLL.Insertdata_table(db_rp, data_tableName, self.Params);
+                daReport.Insertdata_table(db_rp, data_tableName, self.Params);
 
                 //创建临时单据类型数据
                 db_rp.Execute("ALTER TABLE " + data_tableName + " ADD selltype_order VARCHAR(50);", new { });
-                pubBLL.UpdateMainShowOrder(db_rp, data_tableName, "selltype_order", "selltype", 3004, "", "", self.Params);
+                daPublicReportFields.UpdateMainShowOrder(db_rp, data_tableName, "selltype_order", "selltype", 3004, "", "", self.Params);
 
                 //创建临时销售类型数据
                 db_rp.Execute("ALTER TABLE " + data_tableName + " ADD salestype_order VARCHAR(50);", new { });
-                pubBLL.UpdateMainShowOrder(db_rp, data_tableName, "salestype_order", "salestype", 3010, "", "", self.Params);
+                daPublicReportFields.UpdateMainShowOrder(db_rp, data_tableName, "salestype_order", "salestype", 3010, "", "", self.Params);
 
 
                 string style_tableName = self.GetTempTable + "STY";
                 // The STY table supplies the base_style alias used by the shared style columns.
-                pubBLL.UpdateBaseStyle(db_rp, style_tableName, self.Params);
+                daPublicReportFields.UpdateBaseStyle(db_rp, style_tableName, self.Params);
 
                 // The aliases data_table, base_style and base_merc_one must match the prefixes in
                 // the column expressions. Because these are INNER JOINs, rows with no matching

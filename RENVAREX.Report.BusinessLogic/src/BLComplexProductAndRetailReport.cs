@@ -171,16 +171,16 @@ namespace RENVAREX.Report.BusinessLogic
             {
                 // The report data is built in two per-request temp tables, DATA and STY, named
                 // from the same prefix.
-                DAPublicReportFields pubBLL = new DAPublicReportFields();
-                DAComplexProductAndRetailReport forBLL = new DAComplexProductAndRetailReport();
+                DAPublicReportFields daPublicReportFields = new DAPublicReportFields();
+                DAComplexProductAndRetailReport daReport = new DAComplexProductAndRetailReport();
                 string data_tableName = self.GetTempTable + "DATA";
                 // The data table must be filled before the FROM clause below is used against it.
-                forBLL.Insertdata_table(db_rp, data_tableName, self.Params);
+                daReport.Insertdata_table(db_rp, data_tableName, self.Params);
 
                
 
                 string style_tableName = self.GetTempTable + "STY";
-                pubBLL.UpdateBaseStyle(db_rp, style_tableName, self.Params);
+                daPublicReportFields.UpdateBaseStyle(db_rp, style_tableName, self.Params);
 
                 // Only a FROM clause is returned, and the engine adds SELECT and grouping from the
                 // field expressions. The INNER JOIN drops rows whose style_id has no entry in the
