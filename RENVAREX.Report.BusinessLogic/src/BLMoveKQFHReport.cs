@@ -246,7 +246,7 @@ namespace RENVAREX.Report.BusinessLogic
             using (DbReport db = self.GetDbReport())
             {
                 DAPublicReportFields daPublicReportFields = new DAPublicReportFields();
-                DAMoveKQFHReport daCustomReport = new DAMoveKQFHReport();
+                DAMoveKQFHReport daReport = new DAMoveKQFHReport();
                 // Temporary table names are built from the session's GetTempTable prefix plus a
                 // fixed suffix, so two requests with the same prefix would write into the same
                 // tables.
@@ -260,7 +260,7 @@ namespace RENVAREX.Report.BusinessLogic
                 string tabel_depot = self.GetTempTable + "GETMERCO";
                 daPublicReportFields.Insertbase_merc_one(db, tabel_depot, self.Params);
                 string tabel_data = self.GetTempTable + "DATA";
-                daCustomReport.Insertdata_table(db, tabel_data, self.Params);
+                daReport.Insertdata_table(db, tabel_data, self.Params);
 
                 // The sort column is added after Insertdata_table has created and filled the
                 // table, so it must come after that call and before UpdateMainShowOrder, which

@@ -126,7 +126,7 @@ namespace RENVAREX.Report.BusinessLogic
                 //公共临时表   
                 DAPublicReportFields daCommonFun = new DAPublicReportFields();
 
-                DAOutIndentChkReport daCustomerReports = new DAOutIndentChkReport();
+                DAOutIndentChkReport daReport = new DAOutIndentChkReport();
 
                 string base_style = this.self.GetTempTable + "STYLE";
                 daCommonFun.Insertbase_style(dbReport, base_style, this.self.Params);
@@ -135,7 +135,7 @@ namespace RENVAREX.Report.BusinessLogic
 
                 //创建需要的临时表,步骤2：生成数据列表
                 string DataTableName = this.self.GetTempTable + "DATA";
-                daCustomerReports.Insertdata_table(dbReport, DataTableName, this.self.Params);
+                daReport.Insertdata_table(dbReport, DataTableName, this.self.Params);
 
                 dbReport.Execute("ALTER TABLE " + DataTableName + " ADD selltype_order VARCHAR(50);");
                 daCommonFun.UpdateMainShowOrder(dbReport, DataTableName, "selltype_order", "selltype", 3004, "", "", this.self.Params);
