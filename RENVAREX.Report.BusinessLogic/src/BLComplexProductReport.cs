@@ -244,10 +244,10 @@ namespace RENVAREX.Report.BusinessLogic
                 #endregion
                 #region 2.创建款式信息表
                 //款式资料
-                string source_depot = self.GetTempTable + "STY";
+                string source_style = self.GetTempTable + "STY";
                 // The style table is built separately under the STY suffix, so it can share the
                 // session temp prefix with the DATA table without a name clash.
-                dprf.UpdateBaseStyle(db_report, source_depot, self.Params);
+                dprf.UpdateBaseStyle(db_report, source_style, self.Params);
                 #endregion
                 // The returned text is only the FROM/JOIN part of the report query; the select
                 // list comes from the registered fields, all of which refer to the aliases
@@ -255,7 +255,7 @@ namespace RENVAREX.Report.BusinessLogic
                 cbde.Data = String.Format(@"
 FROM {0} AS data_table
 INNER JOIN {1} AS base_style on data_table.style_id = base_style.id 
-INNER JOIN view_report_basemercone AS base_merc_one on base_merc_one.id = data_table.depot_id", source_table, source_depot);
+INNER JOIN view_report_basemercone AS base_merc_one on base_merc_one.id = data_table.depot_id", source_table, source_style);
             }
             return cbde;
         }
