@@ -288,13 +288,13 @@ namespace RENVAREX.Report.BusinessLogic
             // Find returns the first match. Duplicate FieldNames across the lists resolve to
             // whichever was added first; for example, base_depot.st_commissioner appears under
             // both 990036 and 990061, both formDepot, so the table is the same either way.
-            var OutColumnArray = GetFieldGather.Find(p => p.FieldName == FieldName);
-            string ReturnTableName = "";
-            if (OutColumnArray != null)
+            var field = GetFieldGather.Find(p => p.FieldName == FieldName);
+            string FieldType = "";
+            if (field != null)
             {
                 // FieldType holds the numeric form type, such as 1001. Its string form is the key
                 // used by GetTableNanmeByTableType, so formRetail maps "1001" to "u_retail".
-                ReturnTableName = OutColumnArray.FieldType.ToString();
+                FieldType = field.FieldType.ToString();
             }
             else
             {
@@ -302,7 +302,7 @@ namespace RENVAREX.Report.BusinessLogic
             }
             // A FieldType with no entry in the map yields whatever GetString returns for a missing
             // key. Fields added by BLPublicReportFields must use one of the mapped form types.
-            return TableNameArray.GetString(ReturnTableName);
+            return TableNameArray.GetString(FieldType);
         }
 
         /// <summary>

@@ -222,13 +222,13 @@ namespace RENVAREX.Report.BusinessLogic
             // every call, and this method runs once for each selected field.
             CustomReportFieldsArray cr_filedArray = GetFields(true, true);
             DbObject dbObject = GetTableNanmeByTableType();
-            var temp = cr_filedArray.Find(p => p.FieldName == FieldName);
+            var field = cr_filedArray.Find(p => p.FieldName == FieldName);
             string FieldType = "";
-            if (null != temp)
+            if (null != field)
             {
                 // FieldType is an int, so ToString yields the numeric code (for example "2001"),
                 // which matches the keys added above.
-                FieldType = temp.FieldType.ToString();
+                FieldType = field.FieldType.ToString();
             }
             else
             {
