@@ -246,10 +246,10 @@ namespace RENVAREX.Report.BusinessLogic
                 // inner join drops any row that has no matching style.
                 d.Insertbase_style(fact, styleTableName, self.Params);
                 //仓库表
-                var merode = self.GetTempTable + "MERCO";
+                var mercoTableName = self.GetTempTable + "MERCO";
                 // The join uses data_table.depot_id, so transfer rows whose depot is missing from
                 // this table are dropped from the report.
-                d.Insertbase_merc_one(fact, merode, self.Params);
+                d.Insertbase_merc_one(fact, mercoTableName, self.Params);
                 //数据表
                 string data_table = self.GetTempTable + "DATA";
 
@@ -279,7 +279,7 @@ namespace RENVAREX.Report.BusinessLogic
                 cloudobj.Data = string.Format(@"FROM {0} AS data_table 
                   inner join {1} AS base_style on data_table.style_id=base_style.id 
                   inner join {2} AS base_merc_one on base_merc_one.id=data_table.depot_id"
-                   , data_table, styleTableName, merode);
+                   , data_table, styleTableName, mercoTableName);
             }
             // The connection is disposed before returning. The FROM clause still depends on the
             // temp table names from self.GetTempTable being readable by the later query.
