@@ -214,12 +214,12 @@ WHERE 1 = 1", data_table));
                 {
                     // Each condition ends in " or". Dropping the last two characters removes that
                     // trailing "or" before the bracket is closed.
-                    string sql1 = sqlBuilder.Sql.ToString();
-                    sql1 = sql1.Substring(0, sql1.Length - 2);
+                    string sql = sqlBuilder.Sql.ToString();
+                    sql = sql.Substring(0, sql.Length - 2);
                     // The builder is cleared and refilled with the trimmed text. AppendLine then
                     // adds a line break before ")".
                     sqlBuilder.Sql.Length = 0;
-                    sqlBuilder.Sql.AppendLine(sql1);
+                    sqlBuilder.Sql.AppendLine(sql);
 
                     sqlBuilder.Sql.Append(")");
                 }
