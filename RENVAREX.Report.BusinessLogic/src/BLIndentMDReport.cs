@@ -159,10 +159,10 @@ namespace RENVAREX.Report.BusinessLogic
             // --------------------------------------------------
             using (DbReport db = self.GetDbReport())
             {
-                // dal fills the shared style and store tables and sets the sort keys. dal2 fills
+                // dal fills the shared style and store tables and sets the sort keys. daReport fills
                 // only this report's data table.
                 DAPublicReportFields dal = new DAPublicReportFields();
-                DAIndentMDReport dal2 = new DAIndentMDReport();
+                DAIndentMDReport daReport = new DAIndentMDReport();
 
                 // 插入款式临时表
                 string STYLE = self.GetTempTable + "STYLE";
@@ -180,7 +180,7 @@ namespace RENVAREX.Report.BusinessLogic
                 // The data table must hold style_id and depot_id, because the returned joins use
                 // them. Rows with no match in the style or store tables are dropped by the inner
                 // joins.
-                dal2.Insertdata_table(db, DATA, self.Params);
+                daReport.Insertdata_table(db, DATA, self.Params);
 
                 // 添加字段
                 db.Execute("ALTER TABLE " + DATA + " ADD selltype_order VARCHAR(50);", new { });
