@@ -132,7 +132,7 @@ INNER JOIN " + main_id + @" AS t2 ON a.id = t2.id
             if (select.Contains("set_date"))
                 select = new Regex("a.set_date").Replace(select, "CAST(a.set_date AS DATE) AS set_date");
 
-            string _innerDate = "";
+            string _innerEmp = "";
             if (select.Contains("emp_name"))
             {
                 SqlBuilderEntity builder_emp = new SqlBuilderEntity(db, p);
@@ -159,7 +159,7 @@ WHERE 1 = 1");
 
                 select = new Regex("a.emp_name").Replace(select, "emp.emp_name");
 
-                _innerDate = "LEFT JOIN " + temp_emp_table_id + " AS emp ON a.id = emp.id";
+                _innerEmp = "LEFT JOIN " + temp_emp_table_id + " AS emp ON a.id = emp.id";
             }
 
             select = select.Substring(0, select.LastIndexOf(","));
@@ -173,7 +173,7 @@ INTO " + retail + @"
 FROM dbo.u_retail AS a (NOLOCK)
 INNER JOIN " + main_id + @" AS b ON a.id = b.id");
             builder.AppendLine(string.Format("{0}", _innerPay));
-            builder.AppendLine(string.Format("{0}", _innerDate));
+            builder.AppendLine(string.Format("{0}", _innerEmp));
             builder.AppendLine(string.Format("{0}", _innerSales));
             db.Execute(builder.ToString(), new { });
         }
