@@ -25,15 +25,15 @@ namespace RENVAREX.Report.DataAccess
             builder.AddPowerStyle(p);
             // This builds the IN list for a.d_type from the five order-type flags. For example,
             // filter_dh and filter_ph set give "(0,2)".
-            string StrSure = "(";
-            if (Convert.ToBoolean(p.Get("filter_dh").Value)) { StrSure += "0,"; }
-            if (Convert.ToBoolean(p.Get("filter_bh").Value)) { StrSure += "1,"; }
-            if (Convert.ToBoolean(p.Get("filter_ph").Value)) { StrSure += "2,"; }
-            if (Convert.ToBoolean(p.Get("filter_dx").Value)) { StrSure += "3,"; }
-            if (Convert.ToBoolean(p.Get("filter_md").Value)) { StrSure += "4,"; }
+            string StrDType = "(";
+            if (Convert.ToBoolean(p.Get("filter_dh").Value)) { StrDType += "0,"; }
+            if (Convert.ToBoolean(p.Get("filter_bh").Value)) { StrDType += "1,"; }
+            if (Convert.ToBoolean(p.Get("filter_ph").Value)) { StrDType += "2,"; }
+            if (Convert.ToBoolean(p.Get("filter_dx").Value)) { StrDType += "3,"; }
+            if (Convert.ToBoolean(p.Get("filter_md").Value)) { StrDType += "4,"; }
 
             // This drops the trailing comma after the last chosen type and closes the list.
-            StrSure = (StrSure.Length > 1 ? StrSure.Substring(0, StrSure.Length - 1) : "(NULL") + ")";
+            StrDType = (StrDType.Length > 1 ? StrDType.Substring(0, StrDType.Length - 1) : "(NULL") + ")";
 
             // The join to u_indentsub is LEFT, but the INNER join on b_clothing needs
             // b.clothing_id, so headers without lines do not appear. cynums treats a null y_nums
@@ -135,7 +135,7 @@ LEFT JOIN (select k1.code,k1.style_id,max(comment) as comment from dbo.u_indents
 WHERE ");
                 // The d_type condition comes first after WHERE, so every later condition must
                 // begin with AND.
-                builder.Sql.AppendLine(string.Format(" a.d_type in {0}", StrSure));
+                builder.Sql.AppendLine(string.Format(" a.d_type in {0}", StrDType));
 
                 //是否过滤单据状态
                 if (p.Get("filter_all_form").Value != "True")
