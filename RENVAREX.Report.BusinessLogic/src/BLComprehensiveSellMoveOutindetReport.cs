@@ -25,7 +25,7 @@ namespace RENVAREX.Report.BusinessLogic
         [ApiAttr("report.business.BLComprehensiveSellMoveOutindetReport.register", "综合发货调货退货汇总报表")]
         public CloudDataEntity RegisterReport()
         {
-            CloudDataEntity para = new CloudDataEntity();
+            CloudDataEntity result = new CloudDataEntity();
 
             DefineReportRegister report = new DefineReportRegister();
             report.AddPower(EnumDefinePower.powerViewCost);
@@ -33,9 +33,9 @@ namespace RENVAREX.Report.BusinessLogic
             report.AddPower(EnumDefinePower.powerViewPriceCol);
             report.report_query = "GetReportData";
 
-            para.Data = JsonHelper.ModelToJson(GetFields());
-            para.MessageInfo = JsonHelper.ModelToJson(report);
-            return para;
+            result.Data = JsonHelper.ModelToJson(GetFields());
+            result.MessageInfo = JsonHelper.ModelToJson(report);
+            return result;
         }
         /// <summary>
         /// 获取自定义字段

@@ -25,7 +25,7 @@ namespace RENVAREX.Report.BusinessLogic
         [ApiAttr("report.custom.depotclothing.register", "店铺款式综合自定义报表")]
         public CloudDataEntity RegisterReport()
         {
-            CloudDataEntity para = new CloudDataEntity();
+            CloudDataEntity result = new CloudDataEntity();
 
             DefineReportRegister report = new DefineReportRegister();
             report.AddPower(EnumDefinePower.powerViewDepot);
@@ -35,9 +35,9 @@ namespace RENVAREX.Report.BusinessLogic
             report.bySelStates = false;//不修改选型
             report.report_query = "GetReportData";
 
-            para.Data = JsonHelper.ModelToJson(GetFields());
-            para.MessageInfo = JsonHelper.ModelToJson(report);
-            return para;
+            result.Data = JsonHelper.ModelToJson(GetFields());
+            result.MessageInfo = JsonHelper.ModelToJson(report);
+            return result;
         }
 
         /// <summary>
