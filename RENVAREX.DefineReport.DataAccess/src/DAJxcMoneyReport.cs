@@ -38,72 +38,72 @@ namespace RENVAREX.DefineReport.DataAccess
             build.AddPowerStyle(p);
 
             //3.加上其他的判断条件
-            string god = "";
-            string gol = "";
-            // The god expression prices the amount column (sums), and gol prices the cost column.
+            string sumsPrice = "";
+            string costPrice = "";
+            // The sumsPrice expression prices the amount column (sums), and costPrice prices the cost column.
             // In every basis except the last four, the cost comes from sty.j_cost. In the combined
-            // bases, the part before '+' picks gol and the part after it picks god.
+            // bases, the part before '+' picks costPrice and the part after it picks sumsPrice.
             if (p.Get("money_dtype").Value == "单据现价金额")
             {
-                god = "a.x_price";
-                gol = "sty.j_cost";
+                sumsPrice = "a.x_price";
+                costPrice = "sty.j_cost";
             }
             else if (p.Get("money_dtype").Value == "单据结算价金额")
             {
-                god = "a.s_price";
-                gol = "sty.j_cost";
+                sumsPrice = "a.s_price";
+                costPrice = "sty.j_cost";
             }
             else if (p.Get("money_dtype").Value == "款式实际成本金额")
             {
-                god = "sty.j_cost";
-                gol = "sty.j_cost";
+                sumsPrice = "sty.j_cost";
+                costPrice = "sty.j_cost";
             }
             else if (p.Get("money_dtype").Value == "款式计划成本金额")
             {
-                god = "sty.h_cost";
-                gol = "sty.j_cost";
+                sumsPrice = "sty.h_cost";
+                costPrice = "sty.j_cost";
             }
             else if (p.Get("money_dtype").Value == "款式现价")
             {
-                god = "sty.x_price";
-                gol = "sty.j_cost";
+                sumsPrice = "sty.x_price";
+                costPrice = "sty.j_cost";
             }
             else if (p.Get("money_dtype").Value == "款式原价")
             {
-                god = "sty.j_price";
-                gol = "sty.j_cost";
+                sumsPrice = "sty.j_price";
+                costPrice = "sty.j_cost";
             }
             else if (p.Get("money_dtype").Value == "款式实际成本+款式现价金额")
             {
-                god = "sty.x_price";
-                gol = "sty.j_cost";
+                sumsPrice = "sty.x_price";
+                costPrice = "sty.j_cost";
             }
             else if (p.Get("money_dtype").Value == "款式实际成本+款式原价金额")
             {
-                god = "sty.j_price";
-                gol = "sty.j_cost";
+                sumsPrice = "sty.j_price";
+                costPrice = "sty.j_cost";
             }
             else if (p.Get("money_dtype").Value == "款式计划成本+款式现价金额")
             {
-                god = "sty.x_price";
-                gol = "sty.h_cost";
+                sumsPrice = "sty.x_price";
+                costPrice = "sty.h_cost";
             }
             else if (p.Get("money_dtype").Value == "款式计划成本+款式原价金额")
             {
-                god = "sty.j_price";
-                gol = "sty.h_cost";
+                sumsPrice = "sty.j_price";
+                costPrice = "sty.h_cost";
             }
             else if (p.Get("money_dtype").Value == "单据实际成本+款式现价金额")
             {
                 // For the "单据实际成本" bases, cost is read from each record's own a.j_cost rather than
                 // from the style, so cost can differ record by record within one item.
-                god = "sty.x_price";
-                gol = "a.j_cost";
+                sumsPrice = "sty.x_price";
+                costPrice = "a.j_cost";
             }
             else if (p.Get("money_dtype").Value == "单据实际成本+款式原价金额")
             {
-                god = "sty.j_price";
-                gol = "a.j_cost";
+                sumsPrice = "sty.j_price";
+                costPrice = "a.j_cost";
             }
 
             //分步骤
@@ -150,7 +150,7 @@ AND EXISTS(SELECT 1 FROM #sty aa WHERE aa.id=b.style_id)
 GROUP BY a.depot_id,b.id,b.style_id,b.color_id,b.size_id;
 
 SELECT * INTO @@temptable FROM #tmp;
-", god, gol));
+", sumsPrice, costPrice));
             }
             //分步骤
             if (p.Get("exec_step").Value == "02,期初商品退厂")
@@ -177,7 +177,7 @@ AND a.formtype=2
 AND EXISTS(SELECT 1 FROM #dpt aa WHERE aa.id=a.depot_id)
 AND EXISTS(SELECT 1 FROM #sty aa WHERE aa.id=b.style_id)
 GROUP BY a.depot_id,b.id,b.style_id,b.color_id,b.size_id
-", god, QuoteTableName(p.Get("exec_temptable").Value), gol));
+", sumsPrice, QuoteTableName(p.Get("exec_temptable").Value), costPrice));
             }
             //分步骤
             if (p.Get("exec_step").Value == "03,期初商品发货")
@@ -204,7 +204,7 @@ AND a.formtype=4
 AND EXISTS(SELECT 1 FROM #dpt aa WHERE aa.id=a.depot_id)
 AND EXISTS(SELECT 1 FROM #sty aa WHERE aa.id=b.style_id)
 GROUP BY a.depot_id,b.id,b.style_id,b.color_id,b.size_id
-", god, QuoteTableName(p.Get("exec_temptable").Value), gol));
+", sumsPrice, QuoteTableName(p.Get("exec_temptable").Value), costPrice));
             }
             //分步骤
             if (p.Get("exec_step").Value == "04,期初发货收货")
@@ -231,7 +231,7 @@ AND a.formtype=5
 AND EXISTS(SELECT 1 FROM #dpt aa WHERE aa.id=a.depot_id)
 AND EXISTS(SELECT 1 FROM #sty aa WHERE aa.id=b.style_id)
 GROUP BY a.depot_id,b.id,b.style_id,b.color_id,b.size_id
-", god, QuoteTableName(p.Get("exec_temptable").Value), gol));
+", sumsPrice, QuoteTableName(p.Get("exec_temptable").Value), costPrice));
             }
             //分步骤
             if (p.Get("exec_step").Value == "05,期初调拨发货")
@@ -258,7 +258,7 @@ AND a.formtype=6
 AND EXISTS(SELECT 1 FROM #dpt aa WHERE aa.id=a.depot_id)
 AND EXISTS(SELECT 1 FROM #sty aa WHERE aa.id=b.style_id)
 GROUP BY a.depot_id,b.id,b.style_id,b.color_id,b.size_id
-", god, QuoteTableName(p.Get("exec_temptable").Value), gol));
+", sumsPrice, QuoteTableName(p.Get("exec_temptable").Value), costPrice));
             }
             //分步骤
             if (p.Get("exec_step").Value == "06,期初调拨收货")
@@ -285,7 +285,7 @@ AND a.formtype=7
 AND EXISTS(SELECT 1 FROM #dpt aa WHERE aa.id=a.depot_id)
 AND EXISTS(SELECT 1 FROM #sty aa WHERE aa.id=b.style_id)
 GROUP BY a.depot_id,b.id,b.style_id,b.color_id,b.size_id
-", god, QuoteTableName(p.Get("exec_temptable").Value), gol));
+", sumsPrice, QuoteTableName(p.Get("exec_temptable").Value), costPrice));
             }
             //分步骤
             if (p.Get("exec_step").Value == "07,期初跨区发货")
@@ -312,7 +312,7 @@ AND a.formtype=8
 AND EXISTS(SELECT 1 FROM #dpt aa WHERE aa.id=a.depot_id)
 AND EXISTS(SELECT 1 FROM #sty aa WHERE aa.id=b.style_id)
 GROUP BY a.depot_id,b.id,b.style_id,b.color_id,b.size_id
-", god, QuoteTableName(p.Get("exec_temptable").Value), gol));
+", sumsPrice, QuoteTableName(p.Get("exec_temptable").Value), costPrice));
             }
             //分步骤
             if (p.Get("exec_step").Value == "08,期初跨区收货")
@@ -339,7 +339,7 @@ AND a.formtype=9
 AND EXISTS(SELECT 1 FROM #dpt aa WHERE aa.id=a.depot_id)
 AND EXISTS(SELECT 1 FROM #sty aa WHERE aa.id=b.style_id)
 GROUP BY a.depot_id,b.id,b.style_id,b.color_id,b.size_id
-", god, QuoteTableName(p.Get("exec_temptable").Value), gol));
+", sumsPrice, QuoteTableName(p.Get("exec_temptable").Value), costPrice));
             }
             //分步骤
             if (p.Get("exec_step").Value == "09,期初退货发货")
@@ -366,7 +366,7 @@ AND a.formtype=10
 AND EXISTS(SELECT 1 FROM #dpt aa WHERE aa.id=a.depot_id)
 AND EXISTS(SELECT 1 FROM #sty aa WHERE aa.id=b.style_id)
 GROUP BY a.depot_id,b.id,b.style_id,b.color_id,b.size_id
-", god, QuoteTableName(p.Get("exec_temptable").Value), gol));
+", sumsPrice, QuoteTableName(p.Get("exec_temptable").Value), costPrice));
             }
             //分步骤
             if (p.Get("exec_step").Value == "10,期初退货收货")
@@ -393,7 +393,7 @@ AND a.formtype=11
 AND EXISTS(SELECT 1 FROM #dpt aa WHERE aa.id=a.depot_id)
 AND EXISTS(SELECT 1 FROM #sty aa WHERE aa.id=b.style_id)
 GROUP BY a.depot_id,b.id,b.style_id,b.color_id,b.size_id
-", god, QuoteTableName(p.Get("exec_temptable").Value), gol));
+", sumsPrice, QuoteTableName(p.Get("exec_temptable").Value), costPrice));
             }
             //分步骤
             if (p.Get("exec_step").Value == "11,期初店铺销售")
@@ -420,7 +420,7 @@ AND a.formtype=12
 AND EXISTS(SELECT 1 FROM #dpt aa WHERE aa.id=a.depot_id)
 AND EXISTS(SELECT 1 FROM #sty aa WHERE aa.id=b.style_id)
 GROUP BY a.depot_id,b.id,b.style_id,b.color_id,b.size_id
-", god, QuoteTableName(p.Get("exec_temptable").Value), gol));
+", sumsPrice, QuoteTableName(p.Get("exec_temptable").Value), costPrice));
             }
             //分步骤
             if (p.Get("exec_step").Value == "12,期初盘点差异")
@@ -447,7 +447,7 @@ AND a.formtype=13
 AND EXISTS(SELECT 1 FROM #dpt aa WHERE aa.id=a.depot_id)
 AND EXISTS(SELECT 1 FROM #sty aa WHERE aa.id=b.style_id)
 GROUP BY a.depot_id,b.id,b.style_id,b.color_id,b.size_id
-", god, QuoteTableName(p.Get("exec_temptable").Value), gol));
+", sumsPrice, QuoteTableName(p.Get("exec_temptable").Value), costPrice));
             }
             //分步骤
             if (p.Get("exec_step").Value == "13,本期商品入库")
@@ -475,7 +475,7 @@ AND a.sure_date between @filter_begdate and @filter_enddate
 AND EXISTS(SELECT 1 FROM #dpt aa WHERE aa.id=a.depot_id)
 AND EXISTS(SELECT 1 FROM #sty aa WHERE aa.id=b.style_id)
 GROUP BY a.depot_id,b.id,b.style_id,b.color_id,b.size_id
-", god, QuoteTableName(p.Get("exec_temptable").Value), gol));
+", sumsPrice, QuoteTableName(p.Get("exec_temptable").Value), costPrice));
             }
             //分步骤
             if (p.Get("exec_step").Value == "14,本期调拨收货")
@@ -503,7 +503,7 @@ AND a.sure_date between @filter_begdate and @filter_enddate
 AND EXISTS(SELECT 1 FROM #dpt aa WHERE aa.id=a.depot_id)
 AND EXISTS(SELECT 1 FROM #sty aa WHERE aa.id=b.style_id)
 GROUP BY a.depot_id,b.id,b.style_id,b.color_id,b.size_id
-", god, QuoteTableName(p.Get("exec_temptable").Value), gol));
+", sumsPrice, QuoteTableName(p.Get("exec_temptable").Value), costPrice));
             }
             //分步骤
             if (p.Get("exec_step").Value == "15,本期发货收货")
@@ -531,7 +531,7 @@ AND a.sure_date between @filter_begdate and @filter_enddate
 AND EXISTS(SELECT 1 FROM #dpt aa WHERE aa.id=a.depot_id)
 AND EXISTS(SELECT 1 FROM #sty aa WHERE aa.id=b.style_id)
 GROUP BY a.depot_id,b.id,b.style_id,b.color_id,b.size_id
-", god, QuoteTableName(p.Get("exec_temptable").Value), gol));
+", sumsPrice, QuoteTableName(p.Get("exec_temptable").Value), costPrice));
             }
             //分步骤
             if (p.Get("exec_step").Value == "16,本期退货收货")
@@ -559,7 +559,7 @@ AND a.sure_date between @filter_begdate and @filter_enddate
 AND EXISTS(SELECT 1 FROM #dpt aa WHERE aa.id=a.depot_id)
 AND EXISTS(SELECT 1 FROM #sty aa WHERE aa.id=b.style_id)
 GROUP BY a.depot_id,b.id,b.style_id,b.color_id,b.size_id
-", god, QuoteTableName(p.Get("exec_temptable").Value), gol));
+", sumsPrice, QuoteTableName(p.Get("exec_temptable").Value), costPrice));
             }
             //分步骤
             if (p.Get("exec_step").Value == "17,本期调拨发货")
@@ -587,7 +587,7 @@ AND a.sure_date between @filter_begdate and @filter_enddate
 AND EXISTS(SELECT 1 FROM #dpt aa WHERE aa.id=a.depot_id)
 AND EXISTS(SELECT 1 FROM #sty aa WHERE aa.id=b.style_id)
 GROUP BY a.depot_id,b.id,b.style_id,b.color_id,b.size_id
-", god, QuoteTableName(p.Get("exec_temptable").Value), gol));
+", sumsPrice, QuoteTableName(p.Get("exec_temptable").Value), costPrice));
             }
             //分步骤
             if (p.Get("exec_step").Value == "18,本期商品发货")
@@ -615,7 +615,7 @@ AND a.sure_date between @filter_begdate and @filter_enddate
 AND EXISTS(SELECT 1 FROM #dpt aa WHERE aa.id=a.depot_id)
 AND EXISTS(SELECT 1 FROM #sty aa WHERE aa.id=b.style_id)
 GROUP BY a.depot_id,b.id,b.style_id,b.color_id,b.size_id
-", god, QuoteTableName(p.Get("exec_temptable").Value), gol));
+", sumsPrice, QuoteTableName(p.Get("exec_temptable").Value), costPrice));
             }
             //分步骤
             if (p.Get("exec_step").Value == "19,本期退货发货")
@@ -643,7 +643,7 @@ AND a.sure_date between @filter_begdate and @filter_enddate
 AND EXISTS(SELECT 1 FROM #dpt aa WHERE aa.id=a.depot_id)
 AND EXISTS(SELECT 1 FROM #sty aa WHERE aa.id=b.style_id)
 GROUP BY a.depot_id,b.id,b.style_id,b.color_id,b.size_id
-", god, QuoteTableName(p.Get("exec_temptable").Value), gol));
+", sumsPrice, QuoteTableName(p.Get("exec_temptable").Value), costPrice));
             }
             //分步骤
             if (p.Get("exec_step").Value == "20,本期店铺销售")
@@ -672,7 +672,7 @@ AND a.sure_date between @filter_begdate and @filter_enddate
 AND EXISTS(SELECT 1 FROM #dpt aa WHERE aa.id=a.depot_id)
 AND EXISTS(SELECT 1 FROM #sty aa WHERE aa.id=b.style_id)
 GROUP BY a.depot_id,b.id,b.style_id,b.color_id,b.size_id
-", god, QuoteTableName(p.Get("exec_temptable").Value), gol));
+", sumsPrice, QuoteTableName(p.Get("exec_temptable").Value), costPrice));
             }
             //分步骤
             if (p.Get("exec_step").Value == "21,本期商品退厂")
@@ -700,7 +700,7 @@ AND a.sure_date between @filter_begdate and @filter_enddate
 AND EXISTS(SELECT 1 FROM #dpt aa WHERE aa.id=a.depot_id)
 AND EXISTS(SELECT 1 FROM #sty aa WHERE aa.id=b.style_id)
 GROUP BY a.depot_id,b.id,b.style_id,b.color_id,b.size_id
-", god, QuoteTableName(p.Get("exec_temptable").Value), gol));
+", sumsPrice, QuoteTableName(p.Get("exec_temptable").Value), costPrice));
             }
             //分步骤
             if (p.Get("exec_step").Value == "22,本期盘点差异")
@@ -728,7 +728,7 @@ AND a.sure_date between @filter_begdate and @filter_enddate
 AND EXISTS(SELECT 1 FROM #dpt aa WHERE aa.id=a.depot_id)
 AND EXISTS(SELECT 1 FROM #sty aa WHERE aa.id=b.style_id)
 GROUP BY a.depot_id,b.id,b.style_id,b.color_id,b.size_id
-", god, QuoteTableName(p.Get("exec_temptable").Value), gol));
+", sumsPrice, QuoteTableName(p.Get("exec_temptable").Value), costPrice));
             }
             //分步骤
             if (p.Get("exec_step").Value == "23,期末在途库存")
@@ -757,7 +757,7 @@ AND (a.get_sure=0 OR a.getsure_date >@filter_enddate)
 AND EXISTS(SELECT 1 FROM #dpt aa WHERE aa.id=a.depot_id)
 AND EXISTS(SELECT 1 FROM #sty aa WHERE aa.id=b.style_id)
 GROUP BY a.depot_id,b.id,b.style_id,b.color_id,b.size_id
-", god, QuoteTableName(p.Get("exec_temptable").Value), gol));
+", sumsPrice, QuoteTableName(p.Get("exec_temptable").Value), costPrice));
             }
             //分步骤
             if (p.Get("exec_step").Value == "24,期末商品入库")
@@ -784,7 +784,7 @@ AND a.formtype=1
 AND EXISTS(SELECT 1 FROM #dpt aa WHERE aa.id=a.depot_id)
 AND EXISTS(SELECT 1 FROM #sty aa WHERE aa.id=b.style_id)
 GROUP BY a.depot_id,b.id,b.style_id,b.color_id,b.size_id
-", god, QuoteTableName(p.Get("exec_temptable").Value), gol));
+", sumsPrice, QuoteTableName(p.Get("exec_temptable").Value), costPrice));
             }
             //分步骤
             if (p.Get("exec_step").Value == "25,期末商品退厂")
@@ -811,7 +811,7 @@ AND a.formtype=2
 AND EXISTS(SELECT 1 FROM #dpt aa WHERE aa.id=a.depot_id)
 AND EXISTS(SELECT 1 FROM #sty aa WHERE aa.id=b.style_id)
 GROUP BY a.depot_id,b.id,b.style_id,b.color_id,b.size_id
-", god, QuoteTableName(p.Get("exec_temptable").Value), gol));
+", sumsPrice, QuoteTableName(p.Get("exec_temptable").Value), costPrice));
             }
             //分步骤
             if (p.Get("exec_step").Value == "26,期末商品发货")
@@ -838,7 +838,7 @@ AND a.formtype=4
 AND EXISTS(SELECT 1 FROM #dpt aa WHERE aa.id=a.depot_id)
 AND EXISTS(SELECT 1 FROM #sty aa WHERE aa.id=b.style_id)
 GROUP BY a.depot_id,b.id,b.style_id,b.color_id,b.size_id
-", god, QuoteTableName(p.Get("exec_temptable").Value), gol));
+", sumsPrice, QuoteTableName(p.Get("exec_temptable").Value), costPrice));
             }
             //分步骤
             if (p.Get("exec_step").Value == "27,期末发货收货")
@@ -865,7 +865,7 @@ AND a.formtype=5
 AND EXISTS(SELECT 1 FROM #dpt aa WHERE aa.id=a.depot_id)
 AND EXISTS(SELECT 1 FROM #sty aa WHERE aa.id=b.style_id)
 GROUP BY a.depot_id,b.id,b.style_id,b.color_id,b.size_id
-", god, QuoteTableName(p.Get("exec_temptable").Value), gol));
+", sumsPrice, QuoteTableName(p.Get("exec_temptable").Value), costPrice));
             }
             //分步骤
             if (p.Get("exec_step").Value == "28,期末调拨发货")
@@ -892,7 +892,7 @@ AND a.formtype=6
 AND EXISTS(SELECT 1 FROM #dpt aa WHERE aa.id=a.depot_id)
 AND EXISTS(SELECT 1 FROM #sty aa WHERE aa.id=b.style_id)
 GROUP BY a.depot_id,b.id,b.style_id,b.color_id,b.size_id
-", god, QuoteTableName(p.Get("exec_temptable").Value), gol));
+", sumsPrice, QuoteTableName(p.Get("exec_temptable").Value), costPrice));
             }
             //分步骤
             if (p.Get("exec_step").Value == "29,期末调拨收货")
@@ -920,7 +920,7 @@ AND a.formtype=7
 AND EXISTS(SELECT 1 FROM #dpt aa WHERE aa.id=a.depot_id)
 AND EXISTS(SELECT 1 FROM #sty aa WHERE aa.id=b.style_id)
 GROUP BY a.depot_id,b.id,b.style_id,b.color_id,b.size_id
-", god, QuoteTableName(p.Get("exec_temptable").Value), gol));
+", sumsPrice, QuoteTableName(p.Get("exec_temptable").Value), costPrice));
             }
             //分步骤
             if (p.Get("exec_step").Value == "30,期末跨区发货")
@@ -947,7 +947,7 @@ AND a.formtype=8
 AND EXISTS(SELECT 1 FROM #dpt aa WHERE aa.id=a.depot_id)
 AND EXISTS(SELECT 1 FROM #sty aa WHERE aa.id=b.style_id)
 GROUP BY a.depot_id,b.id,b.style_id,b.color_id,b.size_id
-", god, QuoteTableName(p.Get("exec_temptable").Value), gol));
+", sumsPrice, QuoteTableName(p.Get("exec_temptable").Value), costPrice));
             }
             //分步骤
             if (p.Get("exec_step").Value == "31,期末跨区收货")
@@ -974,7 +974,7 @@ AND a.formtype=9
 AND EXISTS(SELECT 1 FROM #dpt aa WHERE aa.id=a.depot_id)
 AND EXISTS(SELECT 1 FROM #sty aa WHERE aa.id=b.style_id)
 GROUP BY a.depot_id,b.id,b.style_id,b.color_id,b.size_id
-", god, QuoteTableName(p.Get("exec_temptable").Value), gol));
+", sumsPrice, QuoteTableName(p.Get("exec_temptable").Value), costPrice));
             }
             //分步骤
             if (p.Get("exec_step").Value == "32,期末退货发货")
@@ -1001,7 +1001,7 @@ AND a.formtype=10
 AND EXISTS(SELECT 1 FROM #dpt aa WHERE aa.id=a.depot_id)
 AND EXISTS(SELECT 1 FROM #sty aa WHERE aa.id=b.style_id)
 GROUP BY a.depot_id,b.id,b.style_id,b.color_id,b.size_id
-", god, QuoteTableName(p.Get("exec_temptable").Value), gol));
+", sumsPrice, QuoteTableName(p.Get("exec_temptable").Value), costPrice));
             }
             //分步骤
             if (p.Get("exec_step").Value == "33,期末退货收货")
@@ -1028,7 +1028,7 @@ AND a.formtype=11
 AND EXISTS(SELECT 1 FROM #dpt aa WHERE aa.id=a.depot_id)
 AND EXISTS(SELECT 1 FROM #sty aa WHERE aa.id=b.style_id)
 GROUP BY a.depot_id,b.id,b.style_id,b.color_id,b.size_id
-", god, QuoteTableName(p.Get("exec_temptable").Value), gol));
+", sumsPrice, QuoteTableName(p.Get("exec_temptable").Value), costPrice));
             }
             //分步骤
             if (p.Get("exec_step").Value == "34,期末店铺销售")
@@ -1055,7 +1055,7 @@ AND a.formtype=12
 AND EXISTS(SELECT 1 FROM #dpt aa WHERE aa.id=a.depot_id)
 AND EXISTS(SELECT 1 FROM #sty aa WHERE aa.id=b.style_id)
 GROUP BY a.depot_id,b.id,b.style_id,b.color_id,b.size_id
-", god, QuoteTableName(p.Get("exec_temptable").Value), gol));
+", sumsPrice, QuoteTableName(p.Get("exec_temptable").Value), costPrice));
             }
             //分步骤
             if (p.Get("exec_step").Value == "35,期末盘点差异")
@@ -1082,7 +1082,7 @@ AND a.formtype=13
 AND EXISTS(SELECT 1 FROM #dpt aa WHERE aa.id=a.depot_id)
 AND EXISTS(SELECT 1 FROM #sty aa WHERE aa.id=b.style_id)
 GROUP BY a.depot_id,b.id,b.style_id,b.color_id,b.size_id
-", god, QuoteTableName(p.Get("exec_temptable").Value), gol));
+", sumsPrice, QuoteTableName(p.Get("exec_temptable").Value), costPrice));
                 // This runs only in the last step, once every earlier step has filled the work
                 // table. It builds one set of three SUM(CASE…) columns for each distinct itemname.
                 // For example, '12_info' yields [12_info_nums], [12_info_sums] and [12_info_cost].
