@@ -99,28 +99,28 @@ ORDER BY CAST(RIGHT(col_field,len(col_field)-6) AS INT) DESC";
         {
             SqlBuilderEntity sb = new SqlBuilderEntity(db);
             //行转列  
-            String ss = "column1";
+            String pivotColumns = "column1";
             // Column names must match the col_field values column1 to columnN, or PIVOT leaves
             // those cells empty. If number is below 2, only column1 is listed.
             for (int i = 2; i <= number; i++)
             {
-                ss += ",column" + (i);
+                pivotColumns += ",column" + (i);
             }
 
-            string aa = "SUM(ISNULL(column1,null)) as column1";
+            string sumColumns = "SUM(ISNULL(column1,null)) as column1";
 
             for (int i = 2; i <= number; i++)
             {
-                aa += ",SUM(ISNULL(column" + i + ",null)) as column" + i;
+                sumColumns += ",SUM(ISNULL(column" + i + ",null)) as column" + i;
             }
 
             // Stock of 20 or more shows '多' and 5 to 19 shows '少'. Below 5 the cell is an empty
             // string. Empty cells count as 0 and so also fall below 5.
-            string bb = "(CASE WHEN ISNULL(a.column1,0) >= @duo THEN '多' WHEN ISNULL(a.column1,0) < @duo AND ISNULL(a.column1,0) >= @shao THEN '少' WHEN ISNULL(a.column1,0) < @wu THEN '' END) AS column1";
+            string outputColumns = "(CASE WHEN ISNULL(a.column1,0) >= @duo THEN '多' WHEN ISNULL(a.column1,0) < @duo AND ISNULL(a.column1,0) >= @shao THEN '少' WHEN ISNULL(a.column1,0) < @wu THEN '' END) AS column1";
 
             for (int i = 2; i <= number; i++)
             {
-                bb += ",(CASE WHEN ISNULL(a.column" + i + ",0) >= @duo THEN '多' WHEN ISNULL(a.column" + i + ",0) < @duo AND ISNULL(a.column" + i + ",0) >= @shao THEN '少' WHEN ISNULL(a.column" + i + ",0) < @wu THEN '' END) AS column" + i;
+                outputColumns += ",(CASE WHEN ISNULL(a.column" + i + ",0) >= @duo THEN '多' WHEN ISNULL(a.column" + i + ",0) < @duo AND ISNULL(a.column" + i + ",0) >= @shao THEN '少' WHEN ISNULL(a.column" + i + ",0) < @wu THEN '' END) AS column" + i;
             }
 
             sb.AppendLine(@"
@@ -139,17 +139,17 @@ WITH sub AS
 SELECT *
 INTO #temp_pivot1
 FROM sub a
-PIVOT(SUM(nums) FOR col_field IN(" + ss + ")) AS t1;");
+PIVOT(SUM(nums) FOR col_field IN(" + pivotColumns + ")) AS t1;");
 
             // PIVOT keeps size_id and sizeid as grouping columns, so each size gives its own row.
             // Summing again per store, style and colour merges them into one row.
             sb.AppendLine(@"WITH sub AS
 (
-SELECT a.depot_id,a.style_id,a.color_id," + aa + @"
+SELECT a.depot_id,a.style_id,a.color_id," + sumColumns + @"
 FROM #temp_pivot1 a
 GROUP BY a.depot_id,a.style_id,a.color_id
 )
-select row_number() over(order by b.depotid,c.styleid,d.colorid,d.showorder) as xuhao,b.depotid,b.s_name as depot_name,c.styleid,c.s_name as style_name,d.colorid,d.colorname as color_name," + bb + @"
+select row_number() over(order by b.depotid,c.styleid,d.colorid,d.showorder) as xuhao,b.depotid,b.s_name as depot_name,c.styleid,c.s_name as style_name,d.colorid,d.colorname as color_name," + outputColumns + @"
 INTO @@temptable
 from sub a
 inner join dbo.b_depot b (NOLOCK) on a.depot_id=b.id
@@ -175,24 +175,24 @@ inner join dbo.b_color d (NOLOCK) on a.color_id=d.id");
         {
             SqlBuilderEntity sb = new SqlBuilderEntity(db);
             //行转列  
-            String ss = "column1";
+            String pivotColumns = "column1";
             for (int i = 2; i <= number; i++)
             {
-                ss += ",column" + (i);
+                pivotColumns += ",column" + (i);
             }
 
-            string aa = "SUM(ISNULL(column1,null)) as column1";
+            string sumColumns = "SUM(ISNULL(column1,null)) as column1";
 
             for (int i = 2; i <= number; i++)
             {
-                aa += ",SUM(ISNULL(column" + i + ",null)) as column" + i;
+                sumColumns += ",SUM(ISNULL(column" + i + ",null)) as column" + i;
             }
 
-            string bb = "ISNULL(a.column1,null) AS column1";
+            string outputColumns = "ISNULL(a.column1,null) AS column1";
 
             for (int i = 2; i <= number; i++)
             {
-                bb += ",ISNULL(a.column" + i + ",null) AS column" + i;
+                outputColumns += ",ISNULL(a.column" + i + ",null) AS column" + i;
             }
 
             sb.AppendLine(@"
@@ -206,15 +206,15 @@ WITH sub AS
 SELECT *
 INTO #temp_pivot1
 FROM sub a
-PIVOT(SUM(nums) FOR col_field IN(" + ss + ")) AS t1;");
+PIVOT(SUM(nums) FOR col_field IN(" + pivotColumns + ")) AS t1;");
 
             sb.AppendLine(@"WITH sub AS
 (
-    SELECT a.depot_id,a.style_id,a.color_id," + aa + @"
+    SELECT a.depot_id,a.style_id,a.color_id," + sumColumns + @"
     FROM #temp_pivot1 a
     GROUP BY a.depot_id,a.style_id,a.color_id
 )
-select row_number() over(order by b.depotid,c.styleid,d.colorid,d.showorder) as xuhao,b.depotid,b.s_name as depot_name,c.styleid,c.s_name as style_name,d.colorid,d.colorname as color_name," + bb + @"
+select row_number() over(order by b.depotid,c.styleid,d.colorid,d.showorder) as xuhao,b.depotid,b.s_name as depot_name,c.styleid,c.s_name as style_name,d.colorid,d.colorname as color_name," + outputColumns + @"
 INTO @@temptable
 from sub a
 inner join dbo.b_depot b (NOLOCK) on a.depot_id=b.id
