@@ -627,11 +627,11 @@ CREATE TABLE #temp_pivot
   color_id BIGINT NULL 
 );");
 
-            // s1 gathers the output column names and s2 the aggregate expressions for all enabled
+            // outputColumns gathers the output column names and sumColumns the aggregate expressions for all enabled
             // sections. Both start with a comma so they can be placed directly after the fixed
             // grouping columns in the final SELECT.
-            var s1 = "";
-            var s2 = "";
+            var outputColumns = "";
+            var sumColumns = "";
 
             // 期初库存
             if (p.Get("filter_qckc").ToBool())
@@ -641,21 +641,21 @@ CREATE TABLE #temp_pivot
                 var number = (from x in arr_number where x.GetString("d_type") == "A期初库存" select x).Count() == 0 ? 0 : (from x in arr_number where x.GetString("d_type") == "A期初库存" select x).First().GetInt32("number");
                 if (number != 0)
                 {
-                    var sub1 = "qckc1";
-                    var sub2 = "SUM(ISNULL(qckc1,null)) AS qckc1";
+                    var sectionColumns = "qckc1";
+                    var sectionSums = "SUM(ISNULL(qckc1,null)) AS qckc1";
                     // Columns are added one by one with ALTER TABLE so that #temp_pivot has
                     // exactly number size columns plus a total for this section, named to match
                     // the col_field values in temp2.
                     s.AppendLine("ALTER TABLE #temp_pivot ADD qckc1 INT;");
                     for (int i = 2; i <= number; i++)
                     {
-                        sub1 += ",qckc" + i;
-                        sub2 += ",SUM(ISNULL(qckc" + i + ",null)) AS qckc" + i;
+                        sectionColumns += ",qckc" + i;
+                        sectionSums += ",SUM(ISNULL(qckc" + i + ",null)) AS qckc" + i;
                         s.AppendLine("ALTER TABLE #temp_pivot ADD qckc" + i + " INT;");
                     }
 
                     s.AppendLine("ALTER TABLE #temp_pivot ADD qckc_total INT;");
-                    sub2 += ",SUM(qckc_total) AS qckc_total";
+                    sectionSums += ",SUM(qckc_total) AS qckc_total";
                     // The join to temp2 is on size_id alone. Because one size_id appears once for
                     // each section in temp2, the sub rows can also carry col_field values from
                     // other sections; the PIVOT IN list keeps only this section's names. Each
@@ -670,13 +670,13 @@ WITH sub AS
     WHERE a.d_type = 'A期初库存'
 	GROUP BY a.depot_id,a.style_id,a.color_id,a.size_id,b.col_field
 )
-INSERT INTO #temp_pivot(depot_id,style_id,color_id," + sub1 + @",qckc_total)
-SELECT depot_id,style_id,color_id," + sub2 + @"
+INSERT INTO #temp_pivot(depot_id,style_id,color_id," + sectionColumns + @",qckc_total)
+SELECT depot_id,style_id,color_id," + sectionSums + @"
 FROM sub a
-PIVOT(SUM(qckc) FOR col_field IN(" + sub1 + @")) AS t1
+PIVOT(SUM(qckc) FOR col_field IN(" + sectionColumns + @")) AS t1
 GROUP BY depot_id,style_id,color_id;");
-                    s1 += "," + sub1 + ",qckc_total";
-                    s2 += "," + sub2;
+                    outputColumns += "," + sectionColumns + ",qckc_total";
+                    sumColumns += "," + sectionSums;
                 }
             }
 
@@ -686,18 +686,18 @@ GROUP BY depot_id,style_id,color_id;");
                 var number = (from x in arr_number where x.GetString("d_type") == "B生产入库" select x).Count() == 0 ? 0 : (from x in arr_number where x.GetString("d_type") == "B生产入库" select x).First().GetInt32("number");
                 if (number != 0)
                 {
-                    var sub1 = "indepot1";
-                    var sub2 = "SUM(ISNULL(indepot1,null)) AS indepot1";
+                    var sectionColumns = "indepot1";
+                    var sectionSums = "SUM(ISNULL(indepot1,null)) AS indepot1";
                     s.AppendLine("ALTER TABLE #temp_pivot ADD indepot1 INT;");
                     for (int i = 2; i <= number; i++)
                     {
-                        sub1 += ",indepot" + i;
-                        sub2 += ",SUM(ISNULL(indepot" + i + ",null)) AS indepot" + i;
+                        sectionColumns += ",indepot" + i;
+                        sectionSums += ",SUM(ISNULL(indepot" + i + ",null)) AS indepot" + i;
                         s.AppendLine("ALTER TABLE #temp_pivot ADD indepot" + i + " INT;");
                     }
 
                     s.AppendLine("ALTER TABLE #temp_pivot ADD indepot_total INT;");
-                    sub2 += ",SUM(indepot_total) AS indepot_total";
+                    sectionSums += ",SUM(indepot_total) AS indepot_total";
                     s.AppendLine(@"
 WITH sub AS
 (
@@ -707,13 +707,13 @@ WITH sub AS
     WHERE a.d_type = 'B生产入库'
 	GROUP BY a.depot_id,a.style_id,a.color_id,a.size_id,b.col_field
 )
-INSERT INTO #temp_pivot(depot_id,style_id,color_id," + sub1 + @",indepot_total)
-SELECT depot_id,style_id,color_id," + sub2 + @"
+INSERT INTO #temp_pivot(depot_id,style_id,color_id," + sectionColumns + @",indepot_total)
+SELECT depot_id,style_id,color_id," + sectionSums + @"
 FROM sub a
-PIVOT(SUM(indepot) FOR col_field IN(" + sub1 + @")) AS t1
+PIVOT(SUM(indepot) FOR col_field IN(" + sectionColumns + @")) AS t1
 GROUP BY depot_id,style_id,color_id;");
-                    s1 += "," + sub1 + ",indepot_total";
-                    s2 += "," + sub2;
+                    outputColumns += "," + sectionColumns + ",indepot_total";
+                    sumColumns += "," + sectionSums;
                 }
             }
 
@@ -723,18 +723,18 @@ GROUP BY depot_id,style_id,color_id;");
                 var number = (from x in arr_number where x.GetString("d_type") == "C次品退货" select x).Count() == 0 ? 0 : (from x in arr_number where x.GetString("d_type") == "C次品退货" select x).First().GetInt32("number");
                 if (number != 0)
                 {
-                    var sub1 = "outdepot1";
-                    var sub2 = "SUM(ISNULL(outdepot1,null)) AS outdepot1";
+                    var sectionColumns = "outdepot1";
+                    var sectionSums = "SUM(ISNULL(outdepot1,null)) AS outdepot1";
                     s.AppendLine("ALTER TABLE #temp_pivot ADD outdepot1 INT;");
                     for (int i = 2; i <= number; i++)
                     {
-                        sub1 += ",outdepot" + i;
-                        sub2 += ",SUM(ISNULL(outdepot" + i + ",null)) AS outdepot" + i;
+                        sectionColumns += ",outdepot" + i;
+                        sectionSums += ",SUM(ISNULL(outdepot" + i + ",null)) AS outdepot" + i;
                         s.AppendLine("ALTER TABLE #temp_pivot ADD outdepot" + i + " INT;");
                     }
 
                     s.AppendLine("ALTER TABLE #temp_pivot ADD outdepot_total INT;");
-                    sub2 += ",SUM(outdepot_total) AS outdepot_total";
+                    sectionSums += ",SUM(outdepot_total) AS outdepot_total";
                     s.AppendLine(@"
 WITH sub AS
 (
@@ -744,13 +744,13 @@ WITH sub AS
     WHERE a.d_type = 'C次品退货'
 	GROUP BY a.depot_id,a.style_id,a.color_id,a.size_id,b.col_field
 )
-INSERT INTO #temp_pivot(depot_id,style_id,color_id," + sub1 + @",outdepot_total)
-SELECT depot_id,style_id,color_id," + sub2 + @"
+INSERT INTO #temp_pivot(depot_id,style_id,color_id," + sectionColumns + @",outdepot_total)
+SELECT depot_id,style_id,color_id," + sectionSums + @"
 FROM sub a
-PIVOT(SUM(outdepot) FOR col_field IN(" + sub1 + @")) AS t1
+PIVOT(SUM(outdepot) FOR col_field IN(" + sectionColumns + @")) AS t1
 GROUP BY depot_id,style_id,color_id;");
-                    s1 += "," + sub1 + ",outdepot_total";
-                    s2 += "," + sub2;
+                    outputColumns += "," + sectionColumns + ",outdepot_total";
+                    sumColumns += "," + sectionSums;
                 }
             }
 
@@ -760,18 +760,18 @@ GROUP BY depot_id,style_id,color_id;");
                 var number = (from x in arr_number where x.GetString("d_type") == "D商品发货" select x).Count() == 0 ? 0 : (from x in arr_number where x.GetString("d_type") == "D商品发货" select x).First().GetInt32("number");
                 if (number != 0)
                 {
-                    var sub1 = "sellset1";
-                    var sub2 = "SUM(ISNULL(sellset1,null)) AS sellset1";
+                    var sectionColumns = "sellset1";
+                    var sectionSums = "SUM(ISNULL(sellset1,null)) AS sellset1";
                     s.AppendLine("ALTER TABLE #temp_pivot ADD sellset1 INT;");
                     for (int i = 2; i <= number; i++)
                     {
-                        sub1 += ",sellset" + i;
-                        sub2 += ",SUM(ISNULL(sellset" + i + ",null)) AS sellset" + i;
+                        sectionColumns += ",sellset" + i;
+                        sectionSums += ",SUM(ISNULL(sellset" + i + ",null)) AS sellset" + i;
                         s.AppendLine("ALTER TABLE #temp_pivot ADD sellset" + i + " INT;");
                     }
 
                     s.AppendLine("ALTER TABLE #temp_pivot ADD sellset_total INT;");
-                    sub2 += ",SUM(sellset_total) AS sellset_total";
+                    sectionSums += ",SUM(sellset_total) AS sellset_total";
                     s.AppendLine(@"
 WITH sub AS
 (
@@ -781,13 +781,13 @@ WITH sub AS
     WHERE a.d_type = 'D商品发货'
 	GROUP BY a.depot_id,a.style_id,a.color_id,a.size_id,b.col_field
 )
-INSERT INTO #temp_pivot(depot_id,style_id,color_id," + sub1 + @",sellset_total)
-SELECT depot_id,style_id,color_id," + sub2 + @"
+INSERT INTO #temp_pivot(depot_id,style_id,color_id," + sectionColumns + @",sellset_total)
+SELECT depot_id,style_id,color_id," + sectionSums + @"
 FROM sub a
-PIVOT(SUM(sellset) FOR col_field IN(" + sub1 + @")) AS t1
+PIVOT(SUM(sellset) FOR col_field IN(" + sectionColumns + @")) AS t1
 GROUP BY depot_id,style_id,color_id;");
-                    s1 += "," + sub1 + ",sellset_total";
-                    s2 += "," + sub2;
+                    outputColumns += "," + sectionColumns + ",sellset_total";
+                    sumColumns += "," + sectionSums;
                 }
             }
 
@@ -799,18 +799,18 @@ GROUP BY depot_id,style_id,color_id;");
                 var number = (from x in arr_number where x.GetString("d_type") == "D发货收货" select x).Count() == 0 ? 0 : (from x in arr_number where x.GetString("d_type") == "D发货收货" select x).First().GetInt32("number");
                 if (number != 0)
                 {
-                    var sub1 = "sellget1";
-                    var sub2 = "SUM(ISNULL(sellget1,null)) AS sellget1";
+                    var sectionColumns = "sellget1";
+                    var sectionSums = "SUM(ISNULL(sellget1,null)) AS sellget1";
                     s.AppendLine("ALTER TABLE #temp_pivot ADD sellget1 INT;");
                     for (int i = 2; i <= number; i++)
                     {
-                        sub1 += ",sellget" + i;
-                        sub2 += ",SUM(ISNULL(sellget" + i + ",null)) AS sellget" + i;
+                        sectionColumns += ",sellget" + i;
+                        sectionSums += ",SUM(ISNULL(sellget" + i + ",null)) AS sellget" + i;
                         s.AppendLine("ALTER TABLE #temp_pivot ADD sellget" + i + " INT;");
                     }
 
                     s.AppendLine("ALTER TABLE #temp_pivot ADD sellget_total INT;");
-                    sub2 += ",SUM(sellget_total) AS sellget_total";
+                    sectionSums += ",SUM(sellget_total) AS sellget_total";
                     s.AppendLine(@"
 WITH sub AS
 (
@@ -820,13 +820,13 @@ WITH sub AS
     WHERE a.d_type = 'D发货收货'
 	GROUP BY a.depot_id,a.style_id,a.color_id,a.size_id,b.col_field
 )
-INSERT INTO #temp_pivot(depot_id,style_id,color_id," + sub1 + @",sellget_total)
-SELECT depot_id,style_id,color_id," + sub2 + @"
+INSERT INTO #temp_pivot(depot_id,style_id,color_id," + sectionColumns + @",sellget_total)
+SELECT depot_id,style_id,color_id," + sectionSums + @"
 FROM sub a
-PIVOT(SUM(sellget) FOR col_field IN(" + sub1 + @")) AS t1
+PIVOT(SUM(sellget) FOR col_field IN(" + sectionColumns + @")) AS t1
 GROUP BY depot_id,style_id,color_id;");
-                    s1 += "," + sub1 + ",sellget_total";
-                    s2 += "," + sub2;
+                    outputColumns += "," + sectionColumns + ",sellget_total";
+                    sumColumns += "," + sectionSums;
                 }
             }
 
@@ -836,18 +836,18 @@ GROUP BY depot_id,style_id,color_id;");
                 var number = (from x in arr_number where x.GetString("d_type") == "E商品退货" select x).Count() == 0 ? 0 : (from x in arr_number where x.GetString("d_type") == "E商品退货" select x).First().GetInt32("number");
                 if (number != 0)
                 {
-                    var sub1 = "outindentset1";
-                    var sub2 = "SUM(ISNULL(outindentset1,null)) AS outindentset1";
+                    var sectionColumns = "outindentset1";
+                    var sectionSums = "SUM(ISNULL(outindentset1,null)) AS outindentset1";
                     s.AppendLine("ALTER TABLE #temp_pivot ADD outindentset1 INT;");
                     for (int i = 2; i <= number; i++)
                     {
-                        sub1 += ",outindentset" + i;
-                        sub2 += ",SUM(ISNULL(outindentset" + i + ",null)) AS outindentset" + i;
+                        sectionColumns += ",outindentset" + i;
+                        sectionSums += ",SUM(ISNULL(outindentset" + i + ",null)) AS outindentset" + i;
                         s.AppendLine("ALTER TABLE #temp_pivot ADD outindentset" + i + " INT;");
                     }
 
                     s.AppendLine("ALTER TABLE #temp_pivot ADD outindentset_total INT;");
-                    sub2 += ",SUM(outindentset_total) AS outindentset_total";
+                    sectionSums += ",SUM(outindentset_total) AS outindentset_total";
                     s.AppendLine(@"
 WITH sub AS
 (
@@ -857,13 +857,13 @@ WITH sub AS
     WHERE a.d_type = 'E商品退货'
 	GROUP BY a.depot_id,a.style_id,a.color_id,a.size_id,b.col_field
 )
-INSERT INTO #temp_pivot(depot_id,style_id,color_id," + sub1 + @",outindentset_total)
-SELECT depot_id,style_id,color_id," + sub2 + @"
+INSERT INTO #temp_pivot(depot_id,style_id,color_id," + sectionColumns + @",outindentset_total)
+SELECT depot_id,style_id,color_id," + sectionSums + @"
 FROM sub a
-PIVOT(SUM(outindentset) FOR col_field IN(" + sub1 + @")) AS t1
+PIVOT(SUM(outindentset) FOR col_field IN(" + sectionColumns + @")) AS t1
 GROUP BY depot_id,style_id,color_id;");
-                    s1 += "," + sub1 + ",outindentset_total";
-                    s2 += "," + sub2;
+                    outputColumns += "," + sectionColumns + ",outindentset_total";
+                    sumColumns += "," + sectionSums;
                 }
             }
 
@@ -873,18 +873,18 @@ GROUP BY depot_id,style_id,color_id;");
                 var number = (from x in arr_number where x.GetString("d_type") == "E退货收货" select x).Count() == 0 ? 0 : (from x in arr_number where x.GetString("d_type") == "E退货收货" select x).First().GetInt32("number");
                 if (number != 0)
                 {
-                    var sub1 = "outindentget1";
-                    var sub2 = "SUM(ISNULL(outindentget1,null)) AS outindentget1";
+                    var sectionColumns = "outindentget1";
+                    var sectionSums = "SUM(ISNULL(outindentget1,null)) AS outindentget1";
                     s.AppendLine("ALTER TABLE #temp_pivot ADD outindentget1 INT;");
                     for (int i = 2; i <= number; i++)
                     {
-                        sub1 += ",outindentget" + i;
-                        sub2 += ",SUM(ISNULL(outindentget" + i + ",null)) AS outindentget" + i;
+                        sectionColumns += ",outindentget" + i;
+                        sectionSums += ",SUM(ISNULL(outindentget" + i + ",null)) AS outindentget" + i;
                         s.AppendLine("ALTER TABLE #temp_pivot ADD outindentget" + i + " INT;");
                     }
 
                     s.AppendLine("ALTER TABLE #temp_pivot ADD outindentget_total INT;");
-                    sub2 += ",SUM(outindentget_total) AS outindentget_total";
+                    sectionSums += ",SUM(outindentget_total) AS outindentget_total";
                     s.AppendLine(@"
 WITH sub AS
 (
@@ -894,13 +894,13 @@ WITH sub AS
     WHERE a.d_type = 'E退货收货'
 	GROUP BY a.depot_id,a.style_id,a.color_id,a.size_id,b.col_field
 )
-INSERT INTO #temp_pivot(depot_id,style_id,color_id," + sub1 + @",outindentget_total)
-SELECT depot_id,style_id,color_id," + sub2 + @"
+INSERT INTO #temp_pivot(depot_id,style_id,color_id," + sectionColumns + @",outindentget_total)
+SELECT depot_id,style_id,color_id," + sectionSums + @"
 FROM sub a
-PIVOT(SUM(outindentget) FOR col_field IN(" + sub1 + @")) AS t1
+PIVOT(SUM(outindentget) FOR col_field IN(" + sectionColumns + @")) AS t1
 GROUP BY depot_id,style_id,color_id;");
-                    s1 += "," + sub1 + ",outindentget_total";
-                    s2 += "," + sub2;
+                    outputColumns += "," + sectionColumns + ",outindentget_total";
+                    sumColumns += "," + sectionSums;
                 }
             }
 
@@ -910,18 +910,18 @@ GROUP BY depot_id,style_id,color_id;");
                 var number = (from x in arr_number where x.GetString("d_type") == "F商品零售" select x).Count() == 0 ? 0 : (from x in arr_number where x.GetString("d_type") == "F商品零售" select x).First().GetInt32("number");
                 if (number != 0)
                 {
-                    var sub1 = "retail1";
-                    var sub2 = "SUM(ISNULL(retail1,null)) AS retail1";
+                    var sectionColumns = "retail1";
+                    var sectionSums = "SUM(ISNULL(retail1,null)) AS retail1";
                     s.AppendLine("ALTER TABLE #temp_pivot ADD retail1 INT;");
                     for (int i = 2; i <= number; i++)
                     {
-                        sub1 += ",retail" + i;
-                        sub2 += ",SUM(ISNULL(retail" + i + ",null)) AS retail" + i;
+                        sectionColumns += ",retail" + i;
+                        sectionSums += ",SUM(ISNULL(retail" + i + ",null)) AS retail" + i;
                         s.AppendLine("ALTER TABLE #temp_pivot ADD retail" + i + " INT;");
                     }
 
                     s.AppendLine("ALTER TABLE #temp_pivot ADD retail_total INT;");
-                    sub2 += ",SUM(retail_total) AS retail_total";
+                    sectionSums += ",SUM(retail_total) AS retail_total";
                     s.AppendLine(@"
 WITH sub AS
 (
@@ -931,13 +931,13 @@ WITH sub AS
     WHERE a.d_type = 'F商品零售'
 	GROUP BY a.depot_id,a.style_id,a.color_id,a.size_id,b.col_field
 )
-INSERT INTO #temp_pivot(depot_id,style_id,color_id," + sub1 + @",retail_total)
-SELECT depot_id,style_id,color_id," + sub2 + @"
+INSERT INTO #temp_pivot(depot_id,style_id,color_id," + sectionColumns + @",retail_total)
+SELECT depot_id,style_id,color_id," + sectionSums + @"
 FROM sub a
-PIVOT(SUM(retail) FOR col_field IN(" + sub1 + @")) AS t1
+PIVOT(SUM(retail) FOR col_field IN(" + sectionColumns + @")) AS t1
 GROUP BY depot_id,style_id,color_id;");
-                    s1 += "," + sub1 + ",retail_total";
-                    s2 += "," + sub2;
+                    outputColumns += "," + sectionColumns + ",retail_total";
+                    sumColumns += "," + sectionSums;
                 }
             }
 
@@ -947,18 +947,18 @@ GROUP BY depot_id,style_id,color_id;");
                 var number = (from x in arr_number where x.GetString("d_type") == "G调拨发货" select x).Count() == 0 ? 0 : (from x in arr_number where x.GetString("d_type") == "G调拨发货" select x).First().GetInt32("number");
                 if (number != 0)
                 {
-                    var sub1 = "moveset1";
-                    var sub2 = "SUM(ISNULL(moveset1,null)) AS moveset1";
+                    var sectionColumns = "moveset1";
+                    var sectionSums = "SUM(ISNULL(moveset1,null)) AS moveset1";
                     s.AppendLine("ALTER TABLE #temp_pivot ADD moveset1 INT;");
                     for (int i = 2; i <= number; i++)
                     {
-                        sub1 += ",moveset" + i;
-                        sub2 += ",SUM(ISNULL(moveset" + i + ",null)) AS moveset" + i;
+                        sectionColumns += ",moveset" + i;
+                        sectionSums += ",SUM(ISNULL(moveset" + i + ",null)) AS moveset" + i;
                         s.AppendLine("ALTER TABLE #temp_pivot ADD moveset" + i + " INT;");
                     }
 
                     s.AppendLine("ALTER TABLE #temp_pivot ADD moveset_total INT;");
-                    sub2 += ",SUM(moveset_total) AS moveset_total";
+                    sectionSums += ",SUM(moveset_total) AS moveset_total";
                     s.AppendLine(@"
 WITH sub AS
 (
@@ -968,13 +968,13 @@ WITH sub AS
     WHERE a.d_type = 'G调拨发货'
 	GROUP BY a.depot_id,a.style_id,a.color_id,a.size_id,b.col_field
 )
-INSERT INTO #temp_pivot(depot_id,style_id,color_id," + sub1 + @",moveset_total)
-SELECT depot_id,style_id,color_id," + sub2 + @"
+INSERT INTO #temp_pivot(depot_id,style_id,color_id," + sectionColumns + @",moveset_total)
+SELECT depot_id,style_id,color_id," + sectionSums + @"
 FROM sub a
-PIVOT(SUM(moveset) FOR col_field IN(" + sub1 + @")) AS t1
+PIVOT(SUM(moveset) FOR col_field IN(" + sectionColumns + @")) AS t1
 GROUP BY depot_id,style_id,color_id;");
-                    s1 += "," + sub1 + ",moveset_total";
-                    s2 += "," + sub2;
+                    outputColumns += "," + sectionColumns + ",moveset_total";
+                    sumColumns += "," + sectionSums;
                 }
             }
 
@@ -984,18 +984,18 @@ GROUP BY depot_id,style_id,color_id;");
                 var number = (from x in arr_number where x.GetString("d_type") == "H调拨收货" select x).Count() == 0 ? 0 : (from x in arr_number where x.GetString("d_type") == "H调拨收货" select x).First().GetInt32("number");
                 if (number != 0)
                 {
-                    var sub1 = "moveget1";
-                    var sub2 = "SUM(ISNULL(moveget1,null)) AS moveget1";
+                    var sectionColumns = "moveget1";
+                    var sectionSums = "SUM(ISNULL(moveget1,null)) AS moveget1";
                     s.AppendLine("ALTER TABLE #temp_pivot ADD moveget1 INT;");
                     for (int i = 2; i <= number; i++)
                     {
-                        sub1 += ",moveget" + i;
-                        sub2 += ",SUM(ISNULL(moveget" + i + ",null)) AS moveget" + i;
+                        sectionColumns += ",moveget" + i;
+                        sectionSums += ",SUM(ISNULL(moveget" + i + ",null)) AS moveget" + i;
                         s.AppendLine("ALTER TABLE #temp_pivot ADD moveget" + i + " INT;");
                     }
 
                     s.AppendLine("ALTER TABLE #temp_pivot ADD moveget_total INT;");
-                    sub2 += ",SUM(moveget_total) AS moveget_total";
+                    sectionSums += ",SUM(moveget_total) AS moveget_total";
                     s.AppendLine(@"
 WITH sub AS
 (
@@ -1005,13 +1005,13 @@ WITH sub AS
     WHERE a.d_type = 'H调拨收货'
 	GROUP BY a.depot_id,a.style_id,a.color_id,a.size_id,b.col_field
 )
-INSERT INTO #temp_pivot(depot_id,style_id,color_id," + sub1 + @",moveget_total)
-SELECT depot_id,style_id,color_id," + sub2 + @"
+INSERT INTO #temp_pivot(depot_id,style_id,color_id," + sectionColumns + @",moveget_total)
+SELECT depot_id,style_id,color_id," + sectionSums + @"
 FROM sub a
-PIVOT(SUM(moveget) FOR col_field IN(" + sub1 + @")) AS t1
+PIVOT(SUM(moveget) FOR col_field IN(" + sectionColumns + @")) AS t1
 GROUP BY depot_id,style_id,color_id;");
-                    s1 += "," + sub1 + ",moveget_total";
-                    s2 += "," + sub2;
+                    outputColumns += "," + sectionColumns + ",moveget_total";
+                    sumColumns += "," + sectionSums;
                 }
             }
 
@@ -1021,18 +1021,18 @@ GROUP BY depot_id,style_id,color_id;");
                 var number = (from x in arr_number where x.GetString("d_type") == "I商品盘点" select x).Count() == 0 ? 0 : (from x in arr_number where x.GetString("d_type") == "I商品盘点" select x).First().GetInt32("number");
                 if (number != 0)
                 {
-                    var sub1 = "inventory1";
-                    var sub2 = "SUM(ISNULL(inventory1,null)) AS inventory1";
+                    var sectionColumns = "inventory1";
+                    var sectionSums = "SUM(ISNULL(inventory1,null)) AS inventory1";
                     s.AppendLine("ALTER TABLE #temp_pivot ADD inventory1 INT;");
                     for (int i = 2; i <= number; i++)
                     {
-                        sub1 += ",inventory" + i;
-                        sub2 += ",SUM(ISNULL(inventory" + i + ",null)) AS inventory" + i;
+                        sectionColumns += ",inventory" + i;
+                        sectionSums += ",SUM(ISNULL(inventory" + i + ",null)) AS inventory" + i;
                         s.AppendLine("ALTER TABLE #temp_pivot ADD inventory" + i + " INT;");
                     }
 
                     s.AppendLine("ALTER TABLE #temp_pivot ADD inventory_total INT;");
-                    sub2 += ",SUM(inventory_total) AS inventory_total";
+                    sectionSums += ",SUM(inventory_total) AS inventory_total";
                     s.AppendLine(@"
 WITH sub AS
 (
@@ -1042,13 +1042,13 @@ WITH sub AS
     WHERE a.d_type = 'I商品盘点'
 	GROUP BY a.depot_id,a.style_id,a.color_id,a.size_id,b.col_field
 )
-INSERT INTO #temp_pivot(depot_id,style_id,color_id," + sub1 + @",inventory_total)
-SELECT depot_id,style_id,color_id," + sub2 + @"
+INSERT INTO #temp_pivot(depot_id,style_id,color_id," + sectionColumns + @",inventory_total)
+SELECT depot_id,style_id,color_id," + sectionSums + @"
 FROM sub a
-PIVOT(SUM(inventory) FOR col_field IN(" + sub1 + @")) AS t1
+PIVOT(SUM(inventory) FOR col_field IN(" + sectionColumns + @")) AS t1
 GROUP BY depot_id,style_id,color_id;");
-                    s1 += "," + sub1 + ",inventory_total";
-                    s2 += "," + sub2;
+                    outputColumns += "," + sectionColumns + ",inventory_total";
+                    sumColumns += "," + sectionSums;
                 }
             }
 
@@ -1058,18 +1058,18 @@ GROUP BY depot_id,style_id,color_id;");
                 var number = (from x in arr_number where x.GetString("d_type") == "J期末库存" select x).Count() == 0 ? 0 : (from x in arr_number where x.GetString("d_type") == "J期末库存" select x).First().GetInt32("number");
                 if (number != 0)
                 {
-                    var sub1 = "qmkc1";
-                    var sub2 = "SUM(ISNULL(qmkc1,null)) AS qmkc1";
+                    var sectionColumns = "qmkc1";
+                    var sectionSums = "SUM(ISNULL(qmkc1,null)) AS qmkc1";
                     s.AppendLine("ALTER TABLE #temp_pivot ADD qmkc1 INT;");
                     for (int i = 2; i <= number; i++)
                     {
-                        sub1 += ",qmkc" + i;
-                        sub2 += ",SUM(ISNULL(qmkc" + i + ",null)) AS qmkc" + i;
+                        sectionColumns += ",qmkc" + i;
+                        sectionSums += ",SUM(ISNULL(qmkc" + i + ",null)) AS qmkc" + i;
                         s.AppendLine("ALTER TABLE #temp_pivot ADD qmkc" + i + " INT;");
                     }
 
                     s.AppendLine("ALTER TABLE #temp_pivot ADD qmkc_total INT;");
-                    sub2 += ",SUM(qmkc_total) AS qmkc_total";
+                    sectionSums += ",SUM(qmkc_total) AS qmkc_total";
                     s.AppendLine(@"
 WITH sub AS
 (
@@ -1079,13 +1079,13 @@ WITH sub AS
     WHERE a.d_type = 'J期末库存'
 	GROUP BY a.depot_id,a.style_id,a.color_id,a.size_id,b.col_field
 )
-INSERT INTO #temp_pivot(depot_id,style_id,color_id," + sub1 + @",qmkc_total)
-SELECT depot_id,style_id,color_id," + sub2 + @"
+INSERT INTO #temp_pivot(depot_id,style_id,color_id," + sectionColumns + @",qmkc_total)
+SELECT depot_id,style_id,color_id," + sectionSums + @"
 FROM sub a
-PIVOT(SUM(qmkc) FOR col_field IN(" + sub1 + @")) AS t1
+PIVOT(SUM(qmkc) FOR col_field IN(" + sectionColumns + @")) AS t1
 GROUP BY depot_id,style_id,color_id;");
-                    s1 += "," + sub1 + ",qmkc_total";
-                    s2 += "," + sub2;
+                    outputColumns += "," + sectionColumns + ",qmkc_total";
+                    sumColumns += "," + sectionSums;
                 }
             }
 
@@ -1095,18 +1095,18 @@ GROUP BY depot_id,style_id,color_id;");
                 var number = (from x in arr_number where x.GetString("d_type") == "K在途库存" select x).Count() == 0 ? 0 : (from x in arr_number where x.GetString("d_type") == "K在途库存" select x).First().GetInt32("number");
                 if (number != 0)
                 {
-                    var sub1 = "ztkc1";
-                    var sub2 = "SUM(ISNULL(ztkc1,null)) AS ztkc1";
+                    var sectionColumns = "ztkc1";
+                    var sectionSums = "SUM(ISNULL(ztkc1,null)) AS ztkc1";
                     s.AppendLine("ALTER TABLE #temp_pivot ADD ztkc1 INT;");
                     for (int i = 2; i <= number; i++)
                     {
-                        sub1 += ",ztkc" + i;
-                        sub2 += ",SUM(ISNULL(ztkc" + i + ",null)) AS ztkc" + i;
+                        sectionColumns += ",ztkc" + i;
+                        sectionSums += ",SUM(ISNULL(ztkc" + i + ",null)) AS ztkc" + i;
                         s.AppendLine("ALTER TABLE #temp_pivot ADD ztkc" + i + " INT;");
                     }
 
                     s.AppendLine("ALTER TABLE #temp_pivot ADD ztkc_total INT;");
-                    sub2 += ",SUM(ztkc_total) AS ztkc_total";
+                    sectionSums += ",SUM(ztkc_total) AS ztkc_total";
                     s.AppendLine(@"
 WITH sub AS
 (
@@ -1116,13 +1116,13 @@ WITH sub AS
     WHERE a.d_type = 'K在途库存'
 	GROUP BY a.depot_id,a.style_id,a.color_id,a.size_id,b.col_field
 )
-INSERT INTO #temp_pivot(depot_id,style_id,color_id," + sub1 + @",ztkc_total)
-SELECT depot_id,style_id,color_id," + sub2 + @"
+INSERT INTO #temp_pivot(depot_id,style_id,color_id," + sectionColumns + @",ztkc_total)
+SELECT depot_id,style_id,color_id," + sectionSums + @"
 FROM sub a
-PIVOT(SUM(ztkc) FOR col_field IN(" + sub1 + @")) AS t1
+PIVOT(SUM(ztkc) FOR col_field IN(" + sectionColumns + @")) AS t1
 GROUP BY depot_id,style_id,color_id;");
-                    s1 += "," + sub1 + ",ztkc_total";
-                    s2 += "," + sub2;
+                    outputColumns += "," + sectionColumns + ",ztkc_total";
+                    sumColumns += "," + sectionSums;
                 }
             }
 
@@ -1132,18 +1132,18 @@ GROUP BY depot_id,style_id,color_id;");
                 var number = (from x in arr_number where x.GetString("d_type") == "L总仓库存" select x).Count() == 0 ? 0 : (from x in arr_number where x.GetString("d_type") == "L总仓库存" select x).First().GetInt32("number");
                 if (number != 0)
                 {
-                    var sub1 = "zckc1";
-                    var sub2 = "SUM(ISNULL(zckc1,null)) AS zckc1";
+                    var sectionColumns = "zckc1";
+                    var sectionSums = "SUM(ISNULL(zckc1,null)) AS zckc1";
                     s.AppendLine("ALTER TABLE #temp_pivot ADD zckc1 INT;");
                     for (int i = 2; i <= number; i++)
                     {
-                        sub1 += ",zckc" + i;
-                        sub2 += ",SUM(ISNULL(zckc" + i + ",null)) AS zckc" + i;
+                        sectionColumns += ",zckc" + i;
+                        sectionSums += ",SUM(ISNULL(zckc" + i + ",null)) AS zckc" + i;
                         s.AppendLine("ALTER TABLE #temp_pivot ADD zckc" + i + " INT;");
                     }
 
                     s.AppendLine("ALTER TABLE #temp_pivot ADD zckc_total INT;");
-                    sub2 += ",SUM(zckc_total) AS zckc_total";
+                    sectionSums += ",SUM(zckc_total) AS zckc_total";
                     s.AppendLine(@"
 WITH sub AS
 (
@@ -1153,31 +1153,31 @@ WITH sub AS
     WHERE a.d_type = 'L总仓库存'
 	GROUP BY a.depot_id,a.style_id,a.color_id,a.size_id,b.col_field
 )
-INSERT INTO #temp_pivot(depot_id,style_id,color_id," + sub1 + @",zckc_total)
-SELECT depot_id,style_id,color_id," + sub2 + @"
+INSERT INTO #temp_pivot(depot_id,style_id,color_id," + sectionColumns + @",zckc_total)
+SELECT depot_id,style_id,color_id," + sectionSums + @"
 FROM sub a
-PIVOT(SUM(zckc) FOR col_field IN(" + sub1 + @")) AS t1
+PIVOT(SUM(zckc) FOR col_field IN(" + sectionColumns + @")) AS t1
 GROUP BY depot_id,style_id,color_id;");
-                    s1 += "," + sub1 + ",zckc_total";
-                    s2 += "," + sub2;
+                    outputColumns += "," + sectionColumns + ",zckc_total";
+                    sumColumns += "," + sectionSums;
                 }
             }
 
             // 按款色汇总
             if (p.Get("filter_dtype").Value == "按款色汇总")
             {
-                // The SUM expressions in s2 merge the per-section rows of #temp_pivot for each
+                // The SUM expressions in sumColumns merge the per-section rows of #temp_pivot for each
                 // grouping key; xuhao is a row number in display order.
                 s.AppendLine(@"
 WITH sub AS
 (
-    SELECT a.style_id,a.color_id" + s2 + @"
+    SELECT a.style_id,a.color_id" + sumColumns + @"
     FROM #temp_pivot a
     GROUP BY a.style_id,a.color_id
 )
 SELECT ROW_NUMBER() OVER(ORDER BY b.styleid,c.colorid,c.showorder) AS xuhao,
        b.styleid,b.s_name AS style_name,c.colorid,
-       c.colorname AS color_name,b.x_price" + s1 + @"
+       c.colorname AS color_name,b.x_price" + outputColumns + @"
 INTO @@temptable
 FROM sub AS a
 INNER JOIN dbo.b_style AS b (NOLOCK) ON a.style_id = b.id
@@ -1193,13 +1193,13 @@ ORDER BY b.styleid,c.colorid,c.showorder");
                 s.AppendLine(@"
 WITH sub AS
 (
-    SELECT a.depot_id,a.style_id,a.color_id" + s2 + @"
+    SELECT a.depot_id,a.style_id,a.color_id" + sumColumns + @"
     FROM #temp_pivot a
     GROUP BY a.depot_id,a.style_id,a.color_id
 )
 SELECT ROW_NUMBER() OVER(ORDER BY b.depotid,c.styleid,d.colorid,d.showorder) AS xuhao,
        b.depotid,b.s_name AS depot_name,c.styleid,c.s_name AS style_name,d.colorid,
-       d.colorname AS color_name,c.x_price,c.st_dh_date" + s1 + @"
+       d.colorname AS color_name,c.x_price,c.st_dh_date" + outputColumns + @"
 INTO @@temptable
 FROM sub AS a
 INNER JOIN dbo.b_depot AS b (NOLOCK) ON a.depot_id=b.id
@@ -1214,13 +1214,13 @@ ORDER BY b.depotid,c.styleid,d.colorid,d.showorder");
                 s.AppendLine(@"
 WITH sub AS
 (
-    SELECT a.depot_id,a.style_id,a.color_id" + s2 + @"
+    SELECT a.depot_id,a.style_id,a.color_id" + sumColumns + @"
     FROM #temp_pivot a
     GROUP BY a.depot_id,a.style_id,a.color_id
 )
 SELECT ROW_NUMBER() OVER(ORDER BY b.depotid,c.styleid,d.colorid,d.showorder) AS xuhao,
        b.depotid,b.s_name AS depot_name,c.styleid,c.s_name AS style_name,d.colorid,
-       d.colorname AS color_name,c.x_price" + s1 + @"
+       d.colorname AS color_name,c.x_price" + outputColumns + @"
 INTO @@temptable
 FROM sub AS a
 INNER JOIN dbo.b_depot AS b (NOLOCK) ON a.depot_id=b.id
@@ -1235,12 +1235,12 @@ ORDER BY b.depotid,c.styleid,d.colorid,d.showorder");
                 s.AppendLine(@"
 WITH sub AS
 (
-    SELECT a.style_id" + s2 + @"
+    SELECT a.style_id" + sumColumns + @"
     FROM #temp_pivot a
     GROUP BY a.style_id
 )
 SELECT ROW_NUMBER() OVER(ORDER BY b.styleid) AS xuhao,
-       b.styleid,b.s_name AS style_name,b.x_price" + s1 + @"
+       b.styleid,b.s_name AS style_name,b.x_price" + outputColumns + @"
 INTO @@temptable
 FROM sub AS a
 INNER JOIN dbo.b_style AS b (NOLOCK) ON a.style_id = b.id
@@ -1253,12 +1253,12 @@ ORDER BY b.styleid");
                 s.AppendLine(@"
 WITH sub AS
 (
-    SELECT a.depot_id,a.style_id" + s2 + @"
+    SELECT a.depot_id,a.style_id" + sumColumns + @"
     FROM #temp_pivot a
     GROUP BY a.depot_id,a.style_id
 )
 SELECT ROW_NUMBER() OVER(ORDER BY b.depotid,c.styleid) AS xuhao,
-       b.depotid,b.s_name AS depot_name,c.styleid,c.s_name AS style_name,c.x_price" + s1 + @"
+       b.depotid,b.s_name AS depot_name,c.styleid,c.s_name AS style_name,c.x_price" + outputColumns + @"
 INTO @@temptable
 FROM sub AS a
 INNER JOIN dbo.b_depot AS b (NOLOCK) ON a.depot_id=b.id
@@ -1272,13 +1272,13 @@ ORDER BY b.depotid,c.styleid");
                 s.AppendLine(@"
 WITH sub AS
 (
-    SELECT a.depot_id,a.style_id" + s2 + @"
+    SELECT a.depot_id,a.style_id" + sumColumns + @"
     FROM #temp_pivot a
     GROUP BY a.depot_id,a.style_id
 )
 SELECT ROW_NUMBER() OVER(ORDER BY c.styleid,b.depotid) AS xuhao,
        c.styleid,c.s_name AS style_name,c.x_price,
-       b.depotid,b.s_name AS depot_name" + s1 + @"
+       b.depotid,b.s_name AS depot_name" + outputColumns + @"
 INTO @@temptable
 FROM sub AS a
 INNER JOIN dbo.b_depot AS b (NOLOCK) ON a.depot_id=b.id
@@ -1292,12 +1292,12 @@ ORDER BY c.styleid,b.depotid");
                 s.AppendLine(@"
 WITH sub AS
 (
-    SELECT a.depot_id" + s2 + @"
+    SELECT a.depot_id" + sumColumns + @"
     FROM #temp_pivot a
     GROUP BY a.depot_id
 )
 SELECT ROW_NUMBER() OVER(ORDER BY b.depotid) AS xuhao,
-       b.depotid,b.s_name AS depot_name" + s1 + @"
+       b.depotid,b.s_name AS depot_name" + outputColumns + @"
 INTO @@temptable
 FROM sub AS a
 INNER JOIN dbo.b_depot AS b (NOLOCK) ON a.depot_id=b.id
@@ -1312,12 +1312,12 @@ ORDER BY b.depotid");
                 s.AppendLine(@"
 WITH sub AS
 (
-    SELECT ISNULL(b.st_xl,'') AS st_xl" + s2 + @"
+    SELECT ISNULL(b.st_xl,'') AS st_xl" + sumColumns + @"
     FROM #temp_pivot a
     INNER JOIN dbo.b_style AS b (NOLOCK) ON a.style_id = b.id
     GROUP BY ISNULL(b.st_xl,'')
 )
-SELECT ROW_NUMBER() OVER(ORDER BY a.st_xl) AS xuhao,a.st_xl" + s1 + @"
+SELECT ROW_NUMBER() OVER(ORDER BY a.st_xl) AS xuhao,a.st_xl" + outputColumns + @"
 INTO @@temptable
 FROM sub AS a
 ORDER BY a.st_xl");
@@ -1329,14 +1329,14 @@ ORDER BY a.st_xl");
                 s.AppendLine(@"
 WITH sub AS
 (
-    SELECT a.depot_id,a.style_id,a.color_id" + s2 + @"
+    SELECT a.depot_id,a.style_id,a.color_id" + sumColumns + @"
     FROM #temp_pivot a
     GROUP BY a.depot_id,a.style_id,a.color_id
 )
 SELECT ROW_NUMBER() OVER(ORDER BY c.st_bd,c.styleid,d.colorid,d.showorder,b.depotid) AS xuhao,
        c.st_bd,c.styleid,c.s_name AS style_name,d.colorid,
        d.colorname AS color_name,c.x_price,
-       b.depotid,b.s_name AS depot_name" + s1 + @"
+       b.depotid,b.s_name AS depot_name" + outputColumns + @"
 INTO @@temptable
 FROM sub AS a
 INNER JOIN dbo.b_depot AS b (NOLOCK) ON a.depot_id=b.id
