@@ -179,10 +179,10 @@ ORDER BY CAST(RIGHT(col_field,len(col_field)-6) AS INT) DESC";
             }
 
 
-            string column_str2 = "SUM(ISNULL(column1,null)) as column1";
+            string sum_column_str = "SUM(ISNULL(column1,null)) as column1";
             for (int i = 2; i <= number; i++)
             {
-                column_str2 += ",SUM(ISNULL(column" + i + ",null)) as column" + i;
+                sum_column_str += ",SUM(ISNULL(column" + i + ",null)) as column" + i;
             }
 
             // Depot users with a look-back limit get @begdate declared again in this batch,
@@ -211,7 +211,7 @@ PIVOT(SUM(skfs_sums) FOR col_field IN(" + column_str + ")) AS t1;");
                 // span several rows. The second step sums them back into one row per receipt.
                 qs.AppendLine(@"WITH sub AS
 (
-SELECT set_date,sure_date,cr_date,sure_time,code,id,selltype,bill,depot_id,znums,fcalcsums,xssums,spsums,xpsums,ssums,zlsums,comment,a.empcode,a.empname," + column_str2 + @",SUM(a.skfs_total) AS skfs_total
+SELECT set_date,sure_date,cr_date,sure_time,code,id,selltype,bill,depot_id,znums,fcalcsums,xssums,spsums,xpsums,ssums,zlsums,comment,a.empcode,a.empname," + sum_column_str + @",SUM(a.skfs_total) AS skfs_total
 FROM #temp_pivot1 a
 GROUP BY set_date,sure_date,cr_date,sure_time,code,id,selltype,bill,depot_id,znums,fcalcsums,xssums,spsums,xpsums,ssums,zlsums,comment,a.empcode,a.empname
 )
@@ -250,7 +250,7 @@ PIVOT(SUM(skfs_sums) FOR col_field IN(" + column_str + ")) AS t1;");
 
                 qs.AppendLine(@"WITH sub AS
 (
-SELECT set_date,sure_date,cr_date,sure_time,code,id,selltype,bill,depot_id,znums,fcalcsums,xssums,spsums,xpsums,ssums,zlsums,comment,a.empcode,a.empname," + column_str2 + @",SUM(a.skfs_total) AS skfs_total
+SELECT set_date,sure_date,cr_date,sure_time,code,id,selltype,bill,depot_id,znums,fcalcsums,xssums,spsums,xpsums,ssums,zlsums,comment,a.empcode,a.empname," + sum_column_str + @",SUM(a.skfs_total) AS skfs_total
 FROM #temp_pivot1 a
 GROUP BY set_date,sure_date,cr_date,sure_time,code,id,selltype,bill,depot_id,znums,fcalcsums,xssums,spsums,xpsums,ssums,zlsums,comment,a.empcode,a.empname
 )

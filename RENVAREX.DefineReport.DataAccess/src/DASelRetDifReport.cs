@@ -281,17 +281,17 @@ ORDER BY CAST(RIGHT(col_field,len(col_field)-6) AS INT) DESC";
                 str_get_col = str_get_col + ",SUM(ISNULL(b.column" + i + ",null)) as get_col" + i;
             }
 
-            var str_col1 = "set_col1";
+            var str_set_col_names = "set_col1";
             for (var i = 2; i <= number; i++)
             {
-                str_col1 = str_col1 + ",set_col" + i;
+                str_set_col_names = str_set_col_names + ",set_col" + i;
             }
 
 
-            var str_col2 = "get_col1";
+            var str_get_col_names = "get_col1";
             for (var i = 2; i <= number; i++)
             {
-                str_col2 = str_col2 + ",get_col" + i;
+                str_get_col_names = str_get_col_names + ",get_col" + i;
             }
             
 
@@ -329,7 +329,7 @@ WITH sub AS
 	GROUP BY a.id,a.code,a.cycode,a.setdepot_id,a.depot_id,a.d_type,a.style_id,a.color_id
 )
 select row_number() over(order by b.depotid,c.depotid,d.styleid,e.colorid) as xuhao,
-a.id,a.code,a.cycode,b.depotid AS setdepotid,b.s_name AS setdepot_name,c.depotid,c.s_name AS depot_name,a.d_type,d.styleid,d.s_name AS style_name,e.colorid,e.colorname AS color_name," + str_col1 + "," + str_col2 + @",set_total,set_amts,get_total,get_amts,ret_nums,ret_amts,cynums,cyamts
+a.id,a.code,a.cycode,b.depotid AS setdepotid,b.s_name AS setdepot_name,c.depotid,c.s_name AS depot_name,a.d_type,d.styleid,d.s_name AS style_name,e.colorid,e.colorname AS color_name," + str_set_col_names + "," + str_get_col_names + @",set_total,set_amts,get_total,get_amts,ret_nums,ret_amts,cynums,cyamts
 INTO @@temptable
 from sub a 
 inner join dbo.b_depot b on a.setdepot_id=b.id
