@@ -887,16 +887,16 @@ SUM(CASE WHEN ISNULL(a.brand_id, '') = '" + x.GetString("brand_id") + @"' AND a.
                     sqlBrandxc = sqlBrandxc + "ISNULL([brand_x" + x.GetString("name") + "],0) - ISNULL([brand_c" + x.GetString("name") + "],0) +";
                 }
 
-                var ss = "";
+                var sqlTotals = "";
 
                 if (skfs.Count != 0)
                 {
-                    ss = ss + sqlSkfs.TrimEnd('+') + " AS skfs_sys_sums,";
-                    ss = ss + sqlSkfsc.TrimEnd('+') + " AS skfs_sure_sums,";
-                    ss = ss + sqlSkfsxc.TrimEnd('+') + " AS skfs_xc_sums,";
-                    ss = ss + sqlBrand.TrimEnd('+') + " AS brand_sys_sums,";
-                    ss = ss + sqlBrandc.TrimEnd('+') + " AS brand_sure_sums,";
-                    ss = ss + sqlBrandxc.TrimEnd('+') + " AS brand_xc_sums";
+                    sqlTotals = sqlTotals + sqlSkfs.TrimEnd('+') + " AS skfs_sys_sums,";
+                    sqlTotals = sqlTotals + sqlSkfsc.TrimEnd('+') + " AS skfs_sure_sums,";
+                    sqlTotals = sqlTotals + sqlSkfsxc.TrimEnd('+') + " AS skfs_xc_sums,";
+                    sqlTotals = sqlTotals + sqlBrand.TrimEnd('+') + " AS brand_sys_sums,";
+                    sqlTotals = sqlTotals + sqlBrandc.TrimEnd('+') + " AS brand_sure_sums,";
+                    sqlTotals = sqlTotals + sqlBrandxc.TrimEnd('+') + " AS brand_xc_sums";
                 }
 
                 core.Append(string.Format(@"
@@ -1005,7 +1005,7 @@ UPDATE a SET brand_comment = (SELECT TOP 1 comment FROM dbo.u_depotknot_brand AS
 FROM #temp_main AS a
 
 IF OBJECT_ID('tempdb..#a') <> 0 DROP TABLE #a;
-SELECT a.*" + (ss == "" ? "" : "," + ss) + @"
+SELECT a.*" + (sqlTotals == "" ? "" : "," + sqlTotals) + @"
 INTO #a 
 FROM #temp_main AS a
 
@@ -1124,16 +1124,16 @@ SUM(CASE WHEN ISNULL(a.brand_id, '') = '" + x.GetString("brand_id") + @"' AND a.
                     sqlBrandxc = sqlBrandxc + "ISNULL([brand_x" + x.GetString("name") + "],0) - ISNULL([brand_c" + x.GetString("name") + "],0) +";
                 }
 
-                var ss = "";
+                var sqlTotals = "";
 
                 if (skfs.Count != 0)
                 {
-                    ss = ss + sqlSkfs.TrimEnd('+') + " AS skfs_sys_sums,";
-                    ss = ss + sqlSkfsc.TrimEnd('+') + " AS skfs_sure_sums,";
-                    ss = ss + sqlSkfsxc.TrimEnd('+') + " AS skfs_xc_sums,";
-                    ss = ss + sqlBrand.TrimEnd('+') + " AS brand_sys_sums,";
-                    ss = ss + sqlBrandc.TrimEnd('+') + " AS brand_sure_sums,";
-                    ss = ss + sqlBrandxc.TrimEnd('+') + " AS brand_xc_sums";
+                    sqlTotals = sqlTotals + sqlSkfs.TrimEnd('+') + " AS skfs_sys_sums,";
+                    sqlTotals = sqlTotals + sqlSkfsc.TrimEnd('+') + " AS skfs_sure_sums,";
+                    sqlTotals = sqlTotals + sqlSkfsxc.TrimEnd('+') + " AS skfs_xc_sums,";
+                    sqlTotals = sqlTotals + sqlBrand.TrimEnd('+') + " AS brand_sys_sums,";
+                    sqlTotals = sqlTotals + sqlBrandc.TrimEnd('+') + " AS brand_sure_sums,";
+                    sqlTotals = sqlTotals + sqlBrandxc.TrimEnd('+') + " AS brand_xc_sums";
                 }
 
                 core.Append(@"
@@ -1239,7 +1239,7 @@ UPDATE a SET brand_comment = (SELECT TOP 1 comment FROM dbo.u_depotknot_brand AS
 FROM #temp_main AS a
 
 IF OBJECT_ID('tempdb..#a') <> 0 DROP TABLE #a;
-SELECT a.*" + (ss == "" ? "" : "," + ss) + @"
+SELECT a.*" + (sqlTotals == "" ? "" : "," + sqlTotals) + @"
 INTO #a 
 FROM #temp_main AS a
 
