@@ -43,7 +43,7 @@ select  distinct
                                      AND r.sure_date BETWEEN @begdate AND '{7}'
                             order by sz.showorder",
                     filter_begdate, item.GetInt32("P1021") + 1, filter_enddate, filter_begdate, item.GetInt32("P1021") + 1, filter_enddate, depot_id, filter_enddate));
-                DbArray arylist22 = sbsize.Query(new { });
+                DbArray dblist_size = sbsize.Query(new { });
 
                 SqlBuilderEntity sb = new SqlBuilderEntity(db);
                 sb.AddPowerStyle(param);//增加款式权限
@@ -115,13 +115,13 @@ LEFT JOIN vip_user vip (NOLOCK) ON vip.id = r.vipuser_id
                                     max(cl.colorid) colorid ,
                                     max(cl.colorname) colorname , ");
                 sb.Sql.AppendLine("  ");
-                if (arylist22 != null && arylist22.Count != 0)
+                if (dblist_size != null && dblist_size.Count != 0)
                 {
-                    for (int j = 0; j < arylist22.Count; j++)
+                    for (int j = 0; j < dblist_size.Count; j++)
                     {
-                        if (((DbObject)arylist22[j])["sizename"].ToString() != "")
+                        if (((DbObject)dblist_size[j])["sizename"].ToString() != "")
                         {
-                            sb.Sql.Append(" sum(case sz.sizeid when '").Append(EscapeSqlLiteral(((DbObject)arylist22[j])["sizename"].ToString())).Append("' then xstj.nums else null end) as '").Append(EscapeSqlLiteral(((DbObject)arylist22[j])["sizename"].ToString())).Append("',").AppendLine(" ");
+                            sb.Sql.Append(" sum(case sz.sizeid when '").Append(EscapeSqlLiteral(((DbObject)dblist_size[j])["sizename"].ToString())).Append("' then xstj.nums else null end) as '").Append(EscapeSqlLiteral(((DbObject)dblist_size[j])["sizename"].ToString())).Append("',").AppendLine(" ");
                         }
                     }
                 }
@@ -194,7 +194,7 @@ LEFT JOIN vip_user vip (NOLOCK) ON vip.id = r.vipuser_id
                                                     and     '{2}'
                             order by sz.showorder; ",
                         depot_id, filter_begdate, filter_enddate));
-                DbArray arylist22 = sbsize.Query(new { });
+                DbArray dblist_size = sbsize.Query(new { });
 
                 SqlBuilderEntity sb = new SqlBuilderEntity(db);
                 sb.AddPowerStyle(param);//增加款式权限
@@ -264,13 +264,13 @@ LEFT JOIN vip_user vip (NOLOCK) ON vip.id = r.vipuser_id
                                     max(cl.colorid) colorid ,
                                     max(cl.colorname) colorname , ");
                 sb.Sql.AppendLine("  ");
-                if (arylist22 != null && arylist22.Count != 0)
+                if (dblist_size != null && dblist_size.Count != 0)
                 {
-                    for (int j = 0; j < arylist22.Count; j++)
+                    for (int j = 0; j < dblist_size.Count; j++)
                     {
-                        if (((DbObject)arylist22[j])["sizename"].ToString() != "")
+                        if (((DbObject)dblist_size[j])["sizename"].ToString() != "")
                         {
-                            sb.Sql.Append(" sum(case sz.sizeid when '").Append(EscapeSqlLiteral(((DbObject)arylist22[j])["sizename"].ToString())).Append("' then xstj.nums else null end) as '").Append(EscapeSqlLiteral(((DbObject)arylist22[j])["sizename"].ToString())).Append("',").AppendLine(" ");
+                            sb.Sql.Append(" sum(case sz.sizeid when '").Append(EscapeSqlLiteral(((DbObject)dblist_size[j])["sizename"].ToString())).Append("' then xstj.nums else null end) as '").Append(EscapeSqlLiteral(((DbObject)dblist_size[j])["sizename"].ToString())).Append("',").AppendLine(" ");
                         }
                     }
                 }
