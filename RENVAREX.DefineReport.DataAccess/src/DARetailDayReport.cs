@@ -13,7 +13,7 @@ namespace RENVAREX.DefineReport.DataAccess
         public DbObject Getparms(DbFactory db, string id)
         {
             string sql = @"SELECT paramjson FROM dbo.b_depot where id=@id";
-            return db.QueryItem(sql.ToString(), new { id = id });
+            return db.QueryItem(sql, new { id = id });
         }
         /// <summary>
         /// 查询日期报表

@@ -159,7 +159,7 @@ ORDER BY CAST(RIGHT(col_field,len(col_field)-6) AS INT) DESC";
         public DbObject Getparms(DbFactory db, string id)
         {
             string sql = @"SELECT paramjson FROM dbo.b_depot where id=@id";
-            return db.QueryItem(sql.ToString(), new { id = id });
+            return db.QueryItem(sql, new { id = id });
         }
         public string QueryData_Pivot(DbReport db, string temp1, string temp2, int number, CloudParamEntity p)
         {

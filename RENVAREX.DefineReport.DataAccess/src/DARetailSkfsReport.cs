@@ -76,7 +76,7 @@ SELECT rskfs.skfs_id,lksub.name
         public Cloud.Public.DbObject Getparms(Cloud.Public.DbFactory db, string id)
         {
             String sql = @"SELECT paramjson FROM dbo.b_depot where id=@id";
-            return db.QueryItem(sql.ToString(), new { @id = id });
+            return db.QueryItem(sql, new { @id = id });
         }
         #endregion
 

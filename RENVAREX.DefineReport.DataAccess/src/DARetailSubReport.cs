@@ -21,7 +21,7 @@ namespace RENVAREX.DefineReport.DataAccess
         public DbObject Getparms(DbFactory db, string id)
         {
             string sqlstr = @"SELECT paramjson FROM dbo.b_depot where id=@id";
-            return db.QueryItem(sqlstr.ToString(), new { id = id });
+            return db.QueryItem(sqlstr, new { id = id });
         }
 
         /// <summary>

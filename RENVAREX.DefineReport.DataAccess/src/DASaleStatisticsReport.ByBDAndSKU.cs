@@ -206,7 +206,7 @@ IF OBJECT_ID('tempdb..#tempxstj') <> 0
         public DbObject Getparms(DbFactory db, string id)
         {
             string sql = string.Format("SELECT paramjson FROM dbo.b_depot where id='{0}'", EscapeSqlValue(id));
-            return db.QueryItem(sql.ToString(), new { });
+            return db.QueryItem(sql, new { });
         }
 
         public string  QueryBySKU(DbReport db, string depot_id, CloudParamEntity param)

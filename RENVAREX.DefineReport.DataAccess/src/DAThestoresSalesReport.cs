@@ -350,7 +350,7 @@ namespace RENVAREX.DefineReport.DataAccess
             // The store id is escaped and quoted; if no row matches, the caller reads paramjson
             // from whatever QueryItem returns for no row.
             String sql = string.Format("SELECT paramjson FROM dbo.b_depot where id='{0}'", EscapeSql(id));
-            return db.QueryItem(sql.ToString(), new ExecuteOption());
+            return db.QueryItem(sql, new ExecuteOption());
         }
 
 
