@@ -23,8 +23,7 @@ namespace RENVAREX.DefineReport.DataAccess
             // being read.
             string strSql = "SELECT paramjson FROM dbo.b_depot where id=@id";
             // The anonymous object's property name must stay "id" to match the @id placeholder.
-            DbObject deptparams = db.QueryItem(strSql, new { id });
-            return deptparams;
+            return db.QueryItem(strSql, new { id });
         }
         /// <summary>
         /// 列表查询营业员销售统计

@@ -38,9 +38,7 @@ namespace RENVAREX.DefineReport.DataAccess
                                 , indent_stock
                             );
 
-            var result = db.Query(pSql.ToString(), null);
-
-            return result;
+            return db.Query(pSql.ToString(), null);
         }
 
         /// <summary>
@@ -72,8 +70,7 @@ namespace RENVAREX.DefineReport.DataAccess
                                 , indent_stock
                             );
 
-            var sql = pSql.ToString();
-            return sql;
+            return pSql.ToString();
         }
     }
 }
