@@ -20,8 +20,7 @@ namespace RENVAREX.DefineReport.DataAccess
         public string QueryByXL(DbReport db, string depot_id, CloudParamEntity param)
         {
             SqlBuilderEntity builder = new SqlBuilderEntity(db);
-            var paramjson = Getparms(db, param.Depot_Id);
-            var paramo = JsonHelper.JsonToDbObject(paramjson.GetString("paramjson"));
+            var paramo = JsonHelper.JsonToDbObject(Getparms(db, param.Depot_Id).GetString("paramjson"));
 
             builder.AddPowerStyle(param);
             builder.AddPowerDepot(param);
@@ -218,8 +217,7 @@ IF OBJECT_ID('tempdb..#tempxstj') <> 0
         public string QueryByStyleSaleType(DbReport db, string depot_id, CloudParamEntity param)
         {
             SqlBuilderEntity builder = new SqlBuilderEntity(db);
-            var paramjson = Getparms(db, param.Depot_Id);
-            var paramo = JsonHelper.JsonToDbObject(paramjson.GetString("paramjson"));
+            var paramo = JsonHelper.JsonToDbObject(Getparms(db, param.Depot_Id).GetString("paramjson"));
 
             builder.AddPowerStyle(param);
             builder.AddPowerDepot(param);

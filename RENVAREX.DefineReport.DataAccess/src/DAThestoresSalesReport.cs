@@ -28,8 +28,7 @@ namespace RENVAREX.DefineReport.DataAccess
             // paramjson comes from the b_depot row of the user's own store (param.Depot_Id), not
             // from the stores in the report, so P1021 is the setting of the store the user belongs
             // to.
-            var mdparm = Getparms(db, param.Depot_Id).GetString("paramjson");
-            var jsonobj = JsonHelper.JsonToDbObject(mdparm);
+            var jsonobj = JsonHelper.JsonToDbObject(Getparms(db, param.Depot_Id).GetString("paramjson"));
             // Both dates are escaped and placed inside quotes as literals; SQL Server converts
             // them to dates, so a value it cannot parse fails the whole query rather than being
             // ignored.
@@ -161,8 +160,7 @@ namespace RENVAREX.DefineReport.DataAccess
             SqlBuilderEntity p = new SqlBuilderEntity(db);
             p.AddPowerStyle(param);
             p.AddPowerGetdpt(param);
-            var mdparm = Getparms(db, param.Depot_Id).GetString("paramjson");
-            var jsonobj = JsonHelper.JsonToDbObject(mdparm);
+            var jsonobj = JsonHelper.JsonToDbObject(Getparms(db, param.Depot_Id).GetString("paramjson"));
             string begdate = EscapeSql(param.Get("filter_begdate").Value);
             string enddate = EscapeSql(param.Get("filter_enddate").Value);
 
@@ -291,8 +289,7 @@ namespace RENVAREX.DefineReport.DataAccess
             SqlBuilderEntity p = new SqlBuilderEntity(db);
             p.AddPowerStyle(param);
             p.AddPowerGetdpt(param);
-            var mdparm = Getparms(db, param.Depot_Id).GetString("paramjson");
-            var jsonobj = JsonHelper.JsonToDbObject(mdparm);
+            var jsonobj = JsonHelper.JsonToDbObject(Getparms(db, param.Depot_Id).GetString("paramjson"));
             string begdate = EscapeSql(param.Get("filter_begdate").Value);
             string enddate = EscapeSql(param.Get("filter_enddate").Value);
 
@@ -370,8 +367,7 @@ namespace RENVAREX.DefineReport.DataAccess
             SqlBuilderEntity p = new SqlBuilderEntity(db);
             p.AddPowerGetdpt(param);
             p.AddPowerStyle(param);
-            var mdparm = Getparms(db, param.Depot_Id).GetString("paramjson");
-            var jsonobj = JsonHelper.JsonToDbObject(mdparm);
+            var jsonobj = JsonHelper.JsonToDbObject(Getparms(db, param.Depot_Id).GetString("paramjson"));
             string begdate = EscapeSql(param.Get("filter_begdate").Value);
             string enddate = EscapeSql(param.Get("filter_enddate").Value);
            
@@ -445,8 +441,7 @@ namespace RENVAREX.DefineReport.DataAccess
             SqlBuilderEntity p = new SqlBuilderEntity(db);
             p.AddPowerStyle(param);
             p.AddPowerGetdpt(param);
-            var mdparm = Getparms(db, param.Depot_Id).GetString("paramjson");
-            var jsonobj = JsonHelper.JsonToDbObject(mdparm);
+            var jsonobj = JsonHelper.JsonToDbObject(Getparms(db, param.Depot_Id).GetString("paramjson"));
             string begdate = EscapeSql(param.Get("filter_begdate").Value);
             string enddate = EscapeSql(param.Get("filter_enddate").Value);
             
@@ -533,8 +528,7 @@ namespace RENVAREX.DefineReport.DataAccess
             SqlBuilderEntity p = new SqlBuilderEntity(db);
             p.AddPowerGetdpt(param);
             p.AddPowerStyle(param);
-            var mdparm = Getparms(db, param.Depot_Id).GetString("paramjson");
-            var jsonobj = JsonHelper.JsonToDbObject(mdparm);
+            var jsonobj = JsonHelper.JsonToDbObject(Getparms(db, param.Depot_Id).GetString("paramjson"));
             string begdate = EscapeSql(param.Get("filter_begdate").Value);
             string enddate = EscapeSql(param.Get("filter_enddate").Value);
 
