@@ -31,7 +31,7 @@ namespace RENVAREX.DefineReport.DataAccess
             // When true, the result keeps bill code and bill type as grouping columns. When false,
             // every bill is netted per clothing item and store, and only the chosen summary
             // columns remain.
-            bool type_str = param.Get("filter_billtype").ToBool(); //类型
+            bool byBillType = param.Get("filter_billtype").ToBool(); //类型
 
             #region 过滤语句
             // The DROP statements let the batch run again in a session where an earlier run left
@@ -253,7 +253,7 @@ GROUP BY m.id,m.code,sub.clothing_id,m.setdepot_id;");
             // bills that share a code are added together. MAX over the per-bill AVG gives one
             // representative discount or price, not a weighted value. For example, bills averaging
             // 0.8 and 0.9 report 0.9.
-            if (type_str)
+            if (byBillType)
             {
                 // ISNULL(setdepot_id, depot_id) turns the shipment store and the return store into
                 // one store column. The joins to b_depot and b_merchant depend on this column.
@@ -681,7 +681,7 @@ GROUP BY");
             sql.AddPowerDepot(param); // 过滤店铺权限
             sql.AddPowerStyle(param);
 
-            bool type_str = param.Get("filter_billtype").ToBool(); //类型
+            bool byBillType = param.Get("filter_billtype").ToBool(); //类型
 
             #region 过滤语句
 
@@ -905,7 +905,7 @@ GROUP BY m.id,m.code,sub.clothing_id,m.setdepot_id;");
 
             // In this method the bill-type output always groups by bill, bill type and settlement
             // party, and filter_summary is not used.
-            if (type_str)
+            if (byBillType)
             {
                 // The statement that fills #table_allsums has no closing semicolon. The SELECT
                 // that follows still starts a new statement.
@@ -1093,7 +1093,7 @@ ORDER BY mc.merchantid");
             sql.AddPowerDepot(param); // 过滤店铺权限
             sql.AddPowerStyle(param);
 
-            bool type_str = param.Get("filter_billtype").ToBool(); //类型
+            bool byBillType = param.Get("filter_billtype").ToBool(); //类型
 
             #region 过滤语句
 
@@ -1298,7 +1298,7 @@ WHERE m.id = sub.code
 GROUP BY m.id,m.code,sub.clothing_id,m.setdepot_id;");
             }
 
-            if (type_str)
+            if (byBillType)
             {
                 // In this copy the per-bill discount is summed inside the inner query, not taken
                 // with MAX. The outer MAX then picks the largest such sum.
@@ -1758,7 +1758,7 @@ ORDER BY");
             sql.AddPowerDepot(param); // 过滤店铺权限
             sql.AddPowerStyle(param);
 
-            bool type_str = param.Get("filter_billtype").ToBool(); //类型
+            bool byBillType = param.Get("filter_billtype").ToBool(); //类型
 
             #region 过滤语句
 
@@ -1974,7 +1974,7 @@ WHERE m.id = sub.code
 GROUP BY m.id,m.code,sub.clothing_id,m.setdepot_id;");
             }
 
-            if (type_str)
+            if (byBillType)
             {
                 // Bill-type branch. The rows are grouped per bill, bill type and settlement party,
                 // with the style detail columns added.
@@ -2213,7 +2213,7 @@ ORDER BY mc.merchantid");
             sql.AddPowerDepot(param); // 过滤店铺权限
             sql.AddPowerStyle(param);
 
-            bool type_str = param.Get("filter_billtype").ToBool(); //类型
+            bool byBillType = param.Get("filter_billtype").ToBool(); //类型
 
             #region 过滤语句
 
@@ -2424,7 +2424,7 @@ GROUP BY m.id,m.code,sub.clothing_id,m.setdepot_id;");
 
             // The bill-type branch here matches QueryInfo, including the mapping of filter_summary
             // to columns.
-            if (type_str)
+            if (byBillType)
             {
                 sql.AppendLine(@"
 SELECT  f.code ,
