@@ -128,31 +128,31 @@ ORDER BY size.showorder;");
             if (arr.Count < 1) throw new Exception("无有效尺码!");
 
             var result = new DbObject();
-            var sbs1 = new StringBuilder();
-            var sbs2 = new StringBuilder();
-            var sbs3 = new StringBuilder();
+            var sbPivot = new StringBuilder();
+            var sbFilter = new StringBuilder();
+            var sbNums = new StringBuilder();
 
-            foreach (var arr2 in arr)
+            foreach (var row in arr)
             {
                 // Size codes go inside brackets because they become column names in the pivot;
                 // codes that hold a closing bracket would break the generated SQL.
-                sbs1.Append(string.Format(" [{0}] ,", arr2.GetString("size_code")));
-                sbs2.Append(string.Format(", [{0}] 'size_{1}'", arr2.GetString("size_code"), arr2.GetString("size_code")));
-                sbs3.Append(string.Format(" ISNULL ( [{0}], 0 ) +", arr2.GetString("size_code")));
+                sbPivot.Append(string.Format(" [{0}] ,", row.GetString("size_code")));
+                sbFilter.Append(string.Format(", [{0}] 'size_{1}'", row.GetString("size_code"), row.GetString("size_code")));
+                sbNums.Append(string.Format(" ISNULL ( [{0}], 0 ) +", row.GetString("size_code")));
             }
 
             result.Add("list", arr);
             // Trims the trailing comma so the list can go straight into PIVOT ... IN (...).
             // Example: sizes S and M give " [S] , [M] ," and become " [S] , [M] ". With no sizes
             // this Substring would fail, which is why the empty check above throws first.
-            result.Add("pivot", sbs1.ToString().Substring(0, sbs1.ToString().Length - 1)); //尺码代码
+            result.Add("pivot", sbPivot.ToString().Substring(0, sbPivot.ToString().Length - 1)); //尺码代码
             // Each piece begins with its own comma, so it follows the fixed price column directly
             // with no trimming; every size column is renamed to size_ plus its code.
-            result.Add("filter", sbs2.ToString()); //过滤数据源
+            result.Add("filter", sbFilter.ToString()); //过滤数据源
             // Trims the trailing plus so the result is a full expression. Example: " ISNULL ( [S],
             // 0 ) + ISNULL ( [M], 0 ) +" becomes a two-term sum, which the main query uses both as
             // the total quantity and, times the price, as the value.
-            result.Add("nums", sbs3.ToString().Substring(0, sbs3.ToString().Length - 1)); //数量
+            result.Add("nums", sbNums.ToString().Substring(0, sbNums.ToString().Length - 1)); //数量
 
             return result;
         }
