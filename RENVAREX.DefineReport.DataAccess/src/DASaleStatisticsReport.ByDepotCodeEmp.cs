@@ -26,7 +26,7 @@ namespace RENVAREX.DefineReport.DataAccess
 
                 if (paramObj.GetInt32("P1021") > 0 && param.UserType == EnumUserType.Employ)//如果是门店营业员调整时间范围
                 {
-                    var xx = string.Format(@"
+                    var sql = string.Format(@"
 declare @begdate datetime
 set @begdate=case when DATEDIFF(day, '{0}' ,DATEADD(DAY,-{1},'{2}'))<0 then '{3}' else  DATEADD(DAY,-{4},'{5}') end
 
@@ -195,11 +195,11 @@ set @begdate=case when DATEDIFF(day, '{0}' ,DATEADD(DAY,-{1},'{2}'))<0 then '{3}
 	 (select sum(retailssnums) from #empretailsumhzsub) hzretailssnums,
 	 (select sum(retailfssnums) from #empretailsumhzsub) hzretailfssnums
 	 from #empretailsumhzsub) aa  ;", filter_begdate, paramObj.GetInt32("P1021") + 1, filter_enddate, filter_begdate, paramObj.GetInt32("P1021") + 1, filter_enddate, depot_id, filter_enddate, depot_id, filter_enddate, depot_id, filter_enddate, depot_id, filter_enddate);
-                    it.Sql.AppendLine(xx);
+                    it.Sql.AppendLine(sql);
                 }
                 else 
                 {
-                    var x = string.Format(@"
+                    var sql = string.Format(@"
  
 		--declare @filter_begdate datetime ,@filter_enddate datetime ,@userid varchar(4)
 		--set @filter_begdate='2019-07-01 00:00:00.000'
@@ -366,7 +366,7 @@ set @begdate=case when DATEDIFF(day, '{0}' ,DATEADD(DAY,-{1},'{2}'))<0 then '{3}
 	 (select sum(retailssnums) from #empretailsumhzsub) hzretailssnums,
 	 (select sum(retailfssnums) from #empretailsumhzsub) hzretailfssnums
 	 from #empretailsumhzsub) aa  ;", depot_id, filter_begdate, filter_enddate);
-                    it.Sql.AppendLine(x);
+                    it.Sql.AppendLine(sql);
                 }
           
             it.Execute(new { });
