@@ -26,10 +26,10 @@ namespace RENVAREX.DefineReport.DataAccess
             string enddate = (param.Get("filter_enddate").Value ?? string.Empty).Replace("'", "''");
             bool excludeSample = param.Get("filter_attr1").ToBool();
 
-            string whx = " 1=1 ";
+            string sampleFilter = " 1=1 ";
             if (excludeSample)
             {
-                whx = " ISNULL(sty.st_wl,0)=0 ";
+                sampleFilter = " ISNULL(sty.st_wl,0)=0 ";
             }
             if (ParamJsonTable.GetInt32("P1021") > 0 && param.UserType == EnumUserType.Depotmanager)
             {
@@ -118,10 +118,10 @@ SELECT  ROW_NUMBER() OVER ( ORDER BY a.setdate ) AS xuhao ,
 INTO @@temptable 
 FROM   #retailday a
 GROUP BY a.setdate
-ORDER BY a.setdate;",begdate,ParamJsonTable.GetInt32("P1021")+1,enddate,begdate,ParamJsonTable.GetInt32("P1021")+1,enddate,enddate,whx
-,enddate,whx
-,enddate,whx
-,enddate,whx);
+ORDER BY a.setdate;",begdate,ParamJsonTable.GetInt32("P1021")+1,enddate,begdate,ParamJsonTable.GetInt32("P1021")+1,enddate,enddate,sampleFilter
+,enddate,sampleFilter
+,enddate,sampleFilter
+,enddate,sampleFilter);
                 sb.Sql.AppendLine(sqlstr);
             }
             else
@@ -207,7 +207,7 @@ SELECT  ROW_NUMBER() OVER ( ORDER BY a.setdate ) AS xuhao ,
 INTO @@temptable 
 FROM   #retailday a
 GROUP BY a.setdate
-ORDER BY a.setdate;", begdate, enddate, whx);
+ORDER BY a.setdate;", begdate, enddate, sampleFilter);
                 sb.Sql.AppendLine(sqlstr);
             }
             sb.Execute(new { depot_id = depot_id });
@@ -222,10 +222,10 @@ ORDER BY a.setdate;", begdate, enddate, whx);
             string enddate = (param.Get("filter_enddate").Value ?? string.Empty).Replace("'", "''");
             bool excludeSample = param.Get("filter_attr1").ToBool();
 
-            string whx = " 1=1 ";
+            string sampleFilter = " 1=1 ";
             if (excludeSample)
             {
-                whx = " ISNULL(sty.st_wl,0)=0 ";
+                sampleFilter = " ISNULL(sty.st_wl,0)=0 ";
             }
             if (ParamJsonTable.GetInt32("P1021") > 0 && param.UserType == EnumUserType.Depotmanager)
             {
@@ -316,10 +316,10 @@ set @begdate=case when DATEDIFF(day, '{0}' ,DATEADD(DAY,-{1},'{2}'))<0 then '{3}
                                                 into @@temptable 
                                         FROM    #retailday a
                                         GROUP BY a.setdate, st_type
-                                        ORDER BY a.setdate;", begdate, ParamJsonTable.GetInt32("P1021") + 1, enddate, begdate, ParamJsonTable.GetInt32("P1021") + 1, enddate, enddate, whx
-, enddate, whx
-, enddate, whx
-, enddate, whx);
+                                        ORDER BY a.setdate;", begdate, ParamJsonTable.GetInt32("P1021") + 1, enddate, begdate, ParamJsonTable.GetInt32("P1021") + 1, enddate, enddate, sampleFilter
+, enddate, sampleFilter
+, enddate, sampleFilter
+, enddate, sampleFilter);
                 sb.Sql.AppendLine(sqlstr);
             }
             else
@@ -407,7 +407,7 @@ set @begdate=case when DATEDIFF(day, '{0}' ,DATEADD(DAY,-{1},'{2}'))<0 then '{3}
                                                 into @@temptable 
                                         FROM    #retailday a
                                         GROUP BY a.setdate, st_type
-                                        ORDER BY a.setdate;", begdate, enddate, whx);
+                                        ORDER BY a.setdate;", begdate, enddate, sampleFilter);
                 sb.Sql.AppendLine(sqlstr);
             }
             sb.Execute(new { depot_id = depot_id });
@@ -423,10 +423,10 @@ set @begdate=case when DATEDIFF(day, '{0}' ,DATEADD(DAY,-{1},'{2}'))<0 then '{3}
             string enddate = (param.Get("filter_enddate").Value ?? string.Empty).Replace("'", "''");
             bool excludeSample = param.Get("filter_attr1").ToBool();
 
-            string whx = " 1=1 ";
+            string sampleFilter = " 1=1 ";
             if (excludeSample)
             {
-                whx = " ISNULL(sty.st_wl,0)=0 ";
+                sampleFilter = " ISNULL(sty.st_wl,0)=0 ";
             }
             if (ParamJsonTable.GetInt32("P1021") > 0 && param.UserType == EnumUserType.Depotmanager)
             {
@@ -526,10 +526,10 @@ IF OBJECT_ID('tempdb..#retailday') <> 0 DROP TABLE #retailday;
                                                 into @@temptable 
                                         FROM    #retailday a
                                         GROUP BY a.setdate, st_brand
-                                        ORDER BY a.setdate;", begdate, ParamJsonTable.GetInt32("P1021") + 1, enddate, begdate, ParamJsonTable.GetInt32("P1021") + 1, enddate, enddate, whx
-, enddate, whx
-, enddate, whx
-, enddate, whx);
+                                        ORDER BY a.setdate;", begdate, ParamJsonTable.GetInt32("P1021") + 1, enddate, begdate, ParamJsonTable.GetInt32("P1021") + 1, enddate, enddate, sampleFilter
+, enddate, sampleFilter
+, enddate, sampleFilter
+, enddate, sampleFilter);
                 sb.Sql.AppendLine(sqlstr);
             }
             else
@@ -625,7 +625,7 @@ IF OBJECT_ID('tempdb..#retailday') <> 0 DROP TABLE #retailday;
                                                 into @@temptable 
                                         FROM    #retailday a
                                         GROUP BY a.setdate, st_brand
-                                        ORDER BY a.setdate;", begdate, enddate, whx);
+                                        ORDER BY a.setdate;", begdate, enddate, sampleFilter);
                 sb.Sql.AppendLine(sqlstr);
             }
             sb.Execute(new { depot_id = depot_id });
@@ -639,10 +639,10 @@ IF OBJECT_ID('tempdb..#retailday') <> 0 DROP TABLE #retailday;
             string enddate = (param.Get("filter_enddate").Value ?? string.Empty).Replace("'", "''");
             bool excludeSample = param.Get("filter_attr1").ToBool();
 
-            string whx = " 1=1 ";
+            string sampleFilter = " 1=1 ";
             if (excludeSample)
             {
-                whx = " ISNULL(sty.st_wl,0)=0 ";
+                sampleFilter = " ISNULL(sty.st_wl,0)=0 ";
             }
             if (ParamJsonTable.GetInt32("P1021") > 0 && param.UserType == EnumUserType.Depotmanager)
             {
@@ -734,10 +734,10 @@ SELECT  ROW_NUMBER() OVER ( ORDER BY a.setdate ) AS xuhao,
         into @@temptable 
 FROM    #retailday a
 GROUP BY a.setdate,a.selltype
-ORDER BY a.setdate;", begdate, ParamJsonTable.GetInt32("P1021") + 1, enddate, begdate, ParamJsonTable.GetInt32("P1021") + 1, enddate, enddate, whx
-, enddate, whx
-, enddate, whx
-, enddate, whx);
+ORDER BY a.setdate;", begdate, ParamJsonTable.GetInt32("P1021") + 1, enddate, begdate, ParamJsonTable.GetInt32("P1021") + 1, enddate, enddate, sampleFilter
+, enddate, sampleFilter
+, enddate, sampleFilter
+, enddate, sampleFilter);
                 sb.Sql.AppendLine(sqlstr);
             }
             else
@@ -826,7 +826,7 @@ SELECT  ROW_NUMBER() OVER ( ORDER BY a.setdate ) AS xuhao,
         into @@temptable 
 FROM    #retailday a
 GROUP BY a.setdate,a.selltype
-ORDER BY a.setdate;", begdate, enddate, whx);
+ORDER BY a.setdate;", begdate, enddate, sampleFilter);
                 sb.Sql.AppendLine(sqlstr);
             }
             sb.Execute(new { depot_id = depot_id });
@@ -842,10 +842,10 @@ ORDER BY a.setdate;", begdate, enddate, whx);
             string enddate = (param.Get("filter_enddate").Value ?? string.Empty).Replace("'", "''");
             bool excludeSample = param.Get("filter_attr1").ToBool();
 
-            string whx = " 1=1 ";
+            string sampleFilter = " 1=1 ";
             if (excludeSample)
             {
-                whx = " ISNULL(sty.st_wl,0)=0 ";
+                sampleFilter = " ISNULL(sty.st_wl,0)=0 ";
             }
             if (ParamJsonTable.GetInt32("P1021") > 0 && param.UserType == EnumUserType.Depotmanager)
             {
@@ -934,10 +934,10 @@ SELECT  ROW_NUMBER() OVER ( ORDER BY a.selltype ) AS xuhao,
         into @@temptable 
 FROM    #retailday a
 GROUP BY a.selltype
-ORDER BY a.selltype;", begdate, ParamJsonTable.GetInt32("P1021") + 1, enddate, begdate, ParamJsonTable.GetInt32("P1021") + 1, enddate, enddate, whx
-, enddate, whx
-, enddate, whx
-, enddate, whx);
+ORDER BY a.selltype;", begdate, ParamJsonTable.GetInt32("P1021") + 1, enddate, begdate, ParamJsonTable.GetInt32("P1021") + 1, enddate, enddate, sampleFilter
+, enddate, sampleFilter
+, enddate, sampleFilter
+, enddate, sampleFilter);
                 sb.Sql.AppendLine(sqlstr);
             }
             else
@@ -1023,7 +1023,7 @@ SELECT  ROW_NUMBER() OVER ( ORDER BY a.selltype ) AS xuhao,
         into @@temptable 
 FROM    #retailday a
 GROUP BY a.selltype
-ORDER BY a.selltype;", begdate, enddate, whx);
+ORDER BY a.selltype;", begdate, enddate, sampleFilter);
                 sb.Sql.AppendLine(sqlstr);
             }
             sb.Execute(new { depot_id = depot_id });
@@ -1038,10 +1038,10 @@ ORDER BY a.selltype;", begdate, enddate, whx);
             string enddate = (param.Get("filter_enddate").Value ?? string.Empty).Replace("'", "''");
             bool excludeSample = param.Get("filter_attr1").ToBool();
 
-            string whx = " 1=1 ";
+            string sampleFilter = " 1=1 ";
             if (excludeSample)
             {
-                whx = " ISNULL(sty.st_wl,0)=0 ";
+                sampleFilter = " ISNULL(sty.st_wl,0)=0 ";
             }
             if (ParamJsonTable.GetInt32("P1021") > 0 && param.UserType == EnumUserType.Depotmanager)
             {
@@ -1132,10 +1132,10 @@ set @begdate=case when DATEDIFF(day, '{0}' ,DATEADD(DAY,-{1},'{2}'))<0 then '{3}
                                                 into @@temptable 
                                         FROM    #retailday a
                                         GROUP BY a.setdate, st_xl
-                                        ORDER BY a.setdate;", begdate, ParamJsonTable.GetInt32("P1021") + 1, enddate, begdate, ParamJsonTable.GetInt32("P1021") + 1, enddate, enddate, whx
-, enddate, whx
-, enddate, whx
-, enddate, whx);
+                                        ORDER BY a.setdate;", begdate, ParamJsonTable.GetInt32("P1021") + 1, enddate, begdate, ParamJsonTable.GetInt32("P1021") + 1, enddate, enddate, sampleFilter
+, enddate, sampleFilter
+, enddate, sampleFilter
+, enddate, sampleFilter);
                 sb.Sql.AppendLine(sqlstr);
             }
             else
@@ -1223,7 +1223,7 @@ set @begdate=case when DATEDIFF(day, '{0}' ,DATEADD(DAY,-{1},'{2}'))<0 then '{3}
                                                 into @@temptable 
                                         FROM    #retailday a
                                         GROUP BY a.setdate, st_xl
-                                        ORDER BY a.setdate;", begdate, enddate, whx);
+                                        ORDER BY a.setdate;", begdate, enddate, sampleFilter);
                 sb.Sql.AppendLine(sqlstr);
             }
             sb.Execute(new { depot_id = depot_id });
