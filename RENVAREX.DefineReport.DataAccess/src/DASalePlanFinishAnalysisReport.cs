@@ -1324,7 +1324,7 @@ FROM
             // Each month row adds one plan expression to each of the five fragments. An empty
             // months array leaves every fragment empty, and only the whole-period plan and sales
             // are written.
-            foreach (DbObject readerm in months)
+            foreach (DbObject month in months)
             {
               // This-period plan for one month: the day plans whose sale_date falls in that
               // month's slice. The dates are pasted into the text as literals and cast to DATE,
@@ -1339,7 +1339,7 @@ FROM
                    saleplan.m_sums
            END
        ),0) [m{2}_same_sale_plan]
-",readerm.GetValue("begdate"), readerm.GetValue("enddate"), readerm.GetString("months")));
+",month.GetValue("begdate"), month.GetValue("enddate"), month.GetString("months")));
                 // The same month slice moved back one year with DATEADD(YEAR, -1, ...). For
                 // example, 2024-02-01..2024-02-29 becomes 2023-02-01..2023-02-28, because DATEADD
                 // clamps the day to the end of the shorter month.
@@ -1349,22 +1349,22 @@ FROM
                    saleplan.m_sums
            END
        ),0) [m{2}_same_sale_plan]
-", readerm.GetValue("begdate"), readerm.GetValue("enddate"), readerm.GetString("months")));
+", month.GetValue("begdate"), month.GetValue("enddate"), month.GetString("months")));
                 // Column list for the INSERT. It must list months in the same order as msd so that
                 // positions line up.
                 msdlurp.AppendLine(string.Format(@"
   ,m{0}_this_sale_plan
-", readerm.GetString("months")));
+", month.GetString("months")));
                 // This fragment is collected but is not placed into any of the SQL statements
                 // below.
                 msdlurp2.AppendLine(string.Format(@"
   ,m{0}_same_sale_plan
-", readerm.GetString("months")));
+", month.GetString("months")));
                 // SET list for the last-year plan update, pairing each m{n}_same_sale_plan with
                 // the alias produced by msdsame.
                 msdlurpgx.AppendLine(string.Format(@"
   ,m{0}_same_sale_plan = main.m{1}_same_sale_plan
-", readerm.GetString("months"), readerm.GetString("months")));
+", month.GetString("months"), month.GetString("months")));
             }
             // Inserts one row per group that has day-plan rows in the range. Groups without plan
             // days in the range get no row, so their sales are never reported. CONVERT(..., 126)
