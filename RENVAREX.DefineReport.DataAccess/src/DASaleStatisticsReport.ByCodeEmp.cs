@@ -17,16 +17,16 @@ namespace RENVAREX.DefineReport.DataAccess
             sql.AddPowerStyle(param);
             sql.AddPowerDepot(param);
 
-            string sqlString = param.Get("filter_begdate").Value;
-            string sqlString2 = param.Get("filter_enddate").Value;
-            if (sqlString != null) sqlString = sqlString.Replace("'", "''");
-            if (sqlString2 != null) sqlString2 = sqlString2.Replace("'", "''");
+            string begdate = param.Get("filter_begdate").Value;
+            string enddate = param.Get("filter_enddate").Value;
+            if (begdate != null) begdate = begdate.Replace("'", "''");
+            if (enddate != null) enddate = enddate.Replace("'", "''");
 
             if (pa.GetInt32("P1021") > 0 && param.UserType == EnumUserType.Normal)
             {
                 string str = $@"
 declare @begdate datetime
-set @begdate=case when DATEDIFF(day, '{sqlString}' ,DATEADD(DAY,-{pa.GetInt32("P1021") + 1},'{sqlString2}'))<0 then '{sqlString}' else  DATEADD(DAY,-{pa.GetInt32("P1021") + 1},'{sqlString2}') end
+set @begdate=case when DATEDIFF(day, '{begdate}' ,DATEADD(DAY,-{pa.GetInt32("P1021") + 1},'{enddate}'))<0 then '{begdate}' else  DATEADD(DAY,-{pa.GetInt32("P1021") + 1},'{enddate}') end
 
 
 		--declare @filter_begdate datetime ,@filter_enddate datetime ,@userid varchar(4)
@@ -72,7 +72,7 @@ set @begdate=case when DATEDIFF(day, '{sqlString}' ,DATEADD(DAY,-{pa.GetInt32("P
                                    ON r.id = B.code
                                INNER JOIN dbo.b_employe  ( NOLOCK ) c
                                    ON B.emp_id = c.id
-                          where   isnull(r.sure,0)>=1 {depot_id} and r.sure_date between @begdate AND '{sqlString2}'
+                          where   isnull(r.sure,0)>=1 {depot_id} and r.sure_date between @begdate AND '{enddate}'
                        ) C
                        WHERE C.id = a.id
                        FOR XML PATH('')
@@ -86,7 +86,7 @@ set @begdate=case when DATEDIFF(day, '{sqlString}' ,DATEADD(DAY,-{pa.GetInt32("P
                         ON r.id = B.code
                     INNER JOIN dbo.b_employe ( NOLOCK ) c
                         ON B.emp_id = c.id
-					      where   isnull(r.sure,0)>=1 {depot_id} and r.sure_date between @begdate AND '{sqlString2}'
+					      where   isnull(r.sure,0)>=1 {depot_id} and r.sure_date between @begdate AND '{enddate}'
             ) A
             GROUP BY id
         ) B
@@ -105,7 +105,7 @@ set @begdate=case when DATEDIFF(day, '{sqlString}' ,DATEADD(DAY,-{pa.GetInt32("P
 	   inner join u_retail ( NOLOCK )r on a.code=r.id 
 	   inner join b_clothing ( NOLOCK )c on a.clothing_id=c.id
 	   inner join  #sty sty on c.style_id=sty.id
-        where   isnull(r.sure,0)>=1   {depot_id} and r.sure_date between @begdate AND '{sqlString2}'
+        where   isnull(r.sure,0)>=1   {depot_id} and r.sure_date between @begdate AND '{enddate}'
 	   group by r.id 
 
       IF OBJECT_ID('tempdb.dbo.#empretailsum2') <> 0
@@ -138,7 +138,7 @@ set @begdate=case when DATEDIFF(day, '{sqlString}' ,DATEADD(DAY,-{pa.GetInt32("P
 	   inner join u_retail ( NOLOCK )r on a.code=r.id 
 	   inner join b_clothing ( NOLOCK )c on a.clothing_id=c.id
 	   inner join  #sty sty on c.style_id=sty.id
-        where   isnull(r.sure,0)>=1   {depot_id} and r.sure_date between @begdate AND '{sqlString2}'
+        where   isnull(r.sure,0)>=1   {depot_id} and r.sure_date between @begdate AND '{enddate}'
 	   group by r.id ,a.states
 	   )aa
 	   group by aa.retail_id
@@ -241,7 +241,7 @@ set @begdate=case when DATEDIFF(day, '{sqlString}' ,DATEADD(DAY,-{pa.GetInt32("P
                                    ON r.id = B.code
                                INNER JOIN dbo.b_employe  ( NOLOCK ) c
                                    ON B.emp_id = c.id
-                          where   isnull(r.sure,0)>=1 {depot_id} and r.sure_date between '{sqlString}' and '{sqlString2}'
+                          where   isnull(r.sure,0)>=1 {depot_id} and r.sure_date between '{begdate}' and '{enddate}'
                        ) C
                        WHERE C.id = a.id
                        FOR XML PATH('')
@@ -255,7 +255,7 @@ set @begdate=case when DATEDIFF(day, '{sqlString}' ,DATEADD(DAY,-{pa.GetInt32("P
                         ON r.id = B.code
                     INNER JOIN dbo.b_employe ( NOLOCK ) c
                         ON B.emp_id = c.id
-					      where   isnull(r.sure,0)>=1 {depot_id} and r.sure_date between '{sqlString}' and '{sqlString2}'
+					      where   isnull(r.sure,0)>=1 {depot_id} and r.sure_date between '{begdate}' and '{enddate}'
             ) A
             GROUP BY id
         ) B
@@ -274,7 +274,7 @@ set @begdate=case when DATEDIFF(day, '{sqlString}' ,DATEADD(DAY,-{pa.GetInt32("P
 	   inner join u_retail ( NOLOCK )r on a.code=r.id 
 	   inner join b_clothing ( NOLOCK )c on a.clothing_id=c.id
 	   inner join  #sty sty on c.style_id=sty.id
-        where   isnull(r.sure,0)>=1 {depot_id} and r.sure_date between'{sqlString}' and '{sqlString2}'
+        where   isnull(r.sure,0)>=1 {depot_id} and r.sure_date between'{begdate}' and '{enddate}'
 	   group by r.id 
 
       IF OBJECT_ID('tempdb.dbo.#empretailsum2') <> 0
@@ -307,7 +307,7 @@ set @begdate=case when DATEDIFF(day, '{sqlString}' ,DATEADD(DAY,-{pa.GetInt32("P
 	   inner join u_retail ( NOLOCK )r on a.code=r.id 
 	   inner join b_clothing ( NOLOCK )c on a.clothing_id=c.id
 	   inner join  #sty sty on c.style_id=sty.id
-        where   isnull(r.sure,0)>=1 {depot_id} and r.sure_date between '{sqlString}' and '{sqlString2}'
+        where   isnull(r.sure,0)>=1 {depot_id} and r.sure_date between '{begdate}' and '{enddate}'
 	   group by r.id ,a.states
 	   )aa
 	   group by aa.retail_id
