@@ -127,7 +127,7 @@ IF OBJECT_ID('tempdb..#tempxstj') <> 0
             }
             else
             {
-                string sql1 = string.Format(@"IF OBJECT_ID('tempdb..#tempxstj') <> 0
+                string sql = string.Format(@"IF OBJECT_ID('tempdb..#tempxstj') <> 0
                                     DROP TABLE #tempxstj;
     
                                 IF OBJECT_ID('tempdb..#tempsub') <> 0
@@ -220,7 +220,7 @@ IF OBJECT_ID('tempdb..#tempxstj') <> 0
                                         LEFT JOIN #tempcx cx (NOLOCK) ON  xstj.retail_id=cx.retail_id AND xstj.clothing_id=cx.clothing_id
                                         GROUP BY dpt.depotid,dpt.s_name,cx.cxcode,cx.cxname,sty.st_xl
                                         ", depot_id, begDate, endDate);
-                build.Sql.AppendLine(sql1);
+                build.Sql.AppendLine(sql);
             }
             #endregion
             build.Execute(new ExecuteOption());
@@ -349,7 +349,7 @@ IF OBJECT_ID('tempdb..#tempxstj') <> 0
             }
             else
             {
-                string sql1 = string.Format(@"IF OBJECT_ID('tempdb..#tempxstj') <> 0
+                string sql = string.Format(@"IF OBJECT_ID('tempdb..#tempxstj') <> 0
                                     DROP TABLE #tempxstj;
     
                                 IF OBJECT_ID('tempdb..#tempsub') <> 0
@@ -443,7 +443,7 @@ IF OBJECT_ID('tempdb..#tempxstj') <> 0
                                         LEFT JOIN #tempcx cx (NOLOCK) ON  xstj.retail_id=cx.retail_id AND xstj.clothing_id=cx.clothing_id
                                         GROUP BY dpt.depotid,dpt.s_name,cx.cxcode,cx.cxname,sty.st_type
                                         ", depot_id, begDate, endDate);
-                build.Sql.AppendLine(sql1);
+                build.Sql.AppendLine(sql);
             }
             #endregion
             build.Execute(new ExecuteOption());
