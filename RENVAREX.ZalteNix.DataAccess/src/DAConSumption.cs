@@ -171,7 +171,7 @@ select row_number()over(order by depotid)xuhao, *  from #VipCustom
             // plus a grand total. Null bands count as 0.
             string sql = string.Format("select  isnull(sum(sums_20),0) sums_20,isnull(sum(sums_21),0)sums_21,isnull(sum(sums_26),0)sums_26,isnull(sum(sums_31),0)sums_31,isnull(sum(sums_36),0)sums_36\r\n    , isnull(sum(sums_41),0)sums_41, isnull(sum(sums_46),0) sums_46, isnull(sum(sums_56),0) sums_56, \r\n    isnull(sum(sums_20),0)+isnull(sum(sums_21),0)+isnull(sum(sums_26),0)+isnull(sum(sums_31),0)+isnull(sum(sums_36),0)+isnull(sum(sums_41),0)+isnull(sum(sums_46),0)+isnull(sum(sums_56),0) total from {0}", temp);
      
-            return db.QueryTable(sql.ToString(), new {});
+            return db.QueryTable(sql, new {});
         }
         
 
