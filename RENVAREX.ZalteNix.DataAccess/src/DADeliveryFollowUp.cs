@@ -109,12 +109,11 @@ select ROW_NUMBER()over(order by plan_id)xuhao,* from #Count
             
             // Both dates bound the plan and the receipt confirm dates, so receipts confirmed after
             // the end date are not counted.
-            DbArray rd = sql.Query(new
+            return sql.Query(new
             {
                 filer_date = p.Get("filer_date").Value,
                 filer_date_end = p.Get("filer_date_end").Value,
             });
-            return rd;
         }
     }
 }

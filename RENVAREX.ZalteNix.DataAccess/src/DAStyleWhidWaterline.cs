@@ -108,8 +108,7 @@ select DISTINCT showorder,sizeid from #size order by showorder
 ");
             }
             // The script uses no parameters, so an empty object is passed.
-            DataSet ds = entity.QueryDataSet(new { });
-            return ds;
+            return entity.QueryDataSet(new { });
         }
 
         /// <summary>
@@ -140,9 +139,7 @@ order by f.showorder
 select * from #size
 ");
 
-            var col = new { };
-            DataTable dt = entity.QueryTable(col);
-            return dt;
+            return entity.QueryTable(new { });
         }
 
 
