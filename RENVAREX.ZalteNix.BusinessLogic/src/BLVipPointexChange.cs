@@ -218,21 +218,20 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                            from_code = "会员积分换购",
                            gshoppoint = centum//导购积分         
                        });
-                       var retail_id = vipretail_id;
                        //添加零售单字表
                        retail.AddSub(db,
-                        retail_id,//
+                        vipretail_id,//
                         clothing_id,
                        1,
                        s_price,
                        "会员积分换购");
                        //重新计算零售单
-                       retail.CalcSums(db, retail_id);
+                       retail.CalcSums(db, vipretail_id);
                        //刷新零售单
                        BLRefreshSummary refreshretail = new BLRefreshSummary();
-                       refreshretail.RefreshRetail(db, retail_id);
+                       refreshretail.RefreshRetail(db, vipretail_id);
                        //审核零售单
-                       retail.ChkAndSure(db, retail_id, self.GetDate, "积分换购");
+                       retail.ChkAndSure(db, vipretail_id, self.GetDate, "积分换购");
                    }
                    //零售单收款方式
                    retail.AddSkfs(db, vipjf_id, "积分抵扣", 0, centum, "积分抵扣");
