@@ -246,9 +246,6 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                      {
                          throw new ResultException("旧值请‘，’分割款式和颜色！");
                      }
-                     string style = newStr2[0];
-                     string color = newStr2[1];
-                     string size = newStr2[2];
                      string newvalue = da.GetOrderStyleValue(db, this.self.Params, newStr2[0]).GetString("id");
                      string newvalue2 = da.GetOrderColorValue(db, this.self.Params, newStr2[1]).GetString("id");
                      string newvalue3 = da.GetOrderSizeValue(db, this.self.Params, newStr2[2]).GetString("id");
