@@ -78,21 +78,21 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                 da.InsertTempData(db, self.Params, tablename, Idss);
 
                 //1 检测原值是否存在单据中
-                 var ay = da.CheckMakeOrderOldValueExists(db, this.self.Params, tablename, txt_old);
+                 var missingOld = da.CheckMakeOrderOldValueExists(db, this.self.Params, tablename, txt_old);
                  // With ckbox_screen set, failing ids are dropped from the temp table and
                  // processing goes on with the rest. Without it, the whole request stops and the
                  // failing rows are returned.
-                 if (ay.Count > 0)
+                 if (missingOld.Count > 0)
                  {
                      if (this.self.Params.Get("ckbox_screen").ToBool()) //筛选勾选，就跳过不存在数据
                      {
-                         idstr = ay.GetArrayJoinStr("id");
+                         idstr = missingOld.GetArrayJoinStr("id");
                          da.DeleteTempById(db, tablename, idstr);
 
                      }
                      else
                      {
-                         cloudResult.Data = JsonHelper.ModelToJson(ay);
+                         cloudResult.Data = JsonHelper.ModelToJson(missingOld);
                          cloudResult.Success = false;
                          cloudResult.MessageInfo = "旧值不存在原单据中！";
                          cloudResult.Tag = 2;
@@ -102,17 +102,17 @@ namespace RENVAREX.ZalteNix.BusinessLogic
 
                  }
                  //2检测新值是否存在单据中
-                 var oy = da.CheckMakeOrderNewValueExists(db, this.self.Params, tablename, txt_new);
-                 if (oy.Count > 0)
+                 var missingNew = da.CheckMakeOrderNewValueExists(db, this.self.Params, tablename, txt_new);
+                 if (missingNew.Count > 0)
                  {
                      if (this.self.Params.Get("ckbox_screen").ToBool()) //筛选勾选，就跳过不存在数据
                      {
-                         idstr = oy.GetArrayJoinStr("id");
+                         idstr = missingNew.GetArrayJoinStr("id");
                          da.DeleteTempById(db, tablename, idstr);
                      }
                      else
                      {
-                         cloudResult.Data = JsonHelper.ModelToJson(oy);
+                         cloudResult.Data = JsonHelper.ModelToJson(missingNew);
                          cloudResult.Success = false;
                          cloudResult.MessageInfo = "新值不存在原单据中！";
                          cloudResult.Tag = 3;
@@ -121,20 +121,20 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                  }
 
                  //3检测制造单旧值
-                 var sy=da.CheckMakeOrderQuotaExists(db,this.self.Params,txt_old,tablename);
+                 var oldInMakeOrders=da.CheckMakeOrderQuotaExists(db,this.self.Params,txt_old,tablename);
                  // Same skip-or-stop rule, with Tag 1. Note the argument order: txt_old comes
                  // before tablename here, unlike the other checks.
-                 if(sy.Count>0)
+                 if(oldInMakeOrders.Count>0)
                  {
                      if (this.self.Params.Get("ckbox_screen").ToBool()) //筛选勾选，就跳过不存在数据
                      {
-                         idstr = sy.GetArrayJoinStr("id");
+                         idstr = oldInMakeOrders.GetArrayJoinStr("id");
                          da.DeleteTempById(db, tablename, idstr);
 
                      }
                      else
                      {
-                         cloudResult.Data = JsonHelper.ModelToJson(sy);
+                         cloudResult.Data = JsonHelper.ModelToJson(oldInMakeOrders);
                          cloudResult.Success = false;
                          cloudResult.MessageInfo = "旧值对应的SKU已存在制造单！";
                          cloudResult.Tag = 1;
@@ -143,18 +143,18 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                      }
                  }
                  //3检测制造单新值
-                 var ny = da.CheckMakeOrderNewSkuExists(db, this.self.Params, tablename, txt_old, txt_new);
-                 if(ny.Count>0)
+                 var missingNewSku = da.CheckMakeOrderNewSkuExists(db, this.self.Params, tablename, txt_old, txt_new);
+                 if(missingNewSku.Count>0)
                  {
                      if (this.self.Params.Get("ckbox_screen").ToBool()) //筛选勾选，就跳过不存在数据
                      {
-                         idstr = ny.GetArrayJoinStr("id");
+                         idstr = missingNewSku.GetArrayJoinStr("id");
                          da.DeleteTempById(db, tablename, idstr);
 
                      }
                      else
                      {
-                         cloudResult.Data = JsonHelper.ModelToJson(ny);
+                         cloudResult.Data = JsonHelper.ModelToJson(missingNewSku);
                          cloudResult.Success = false;
                          cloudResult.MessageInfo = "预替换后不存在款号！";
                          cloudResult.Tag = 4;
@@ -313,18 +313,18 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                 da.InsertTempData(db, self.Params, tablename, Idss);
 
                 //1 检测删除值是否存在单据中
-                var ay = da.CheckMakeOrderOldValueExists(db, this.self.Params, tablename, txt_del);
-                if (ay.Count > 0)
+                var missingOld = da.CheckMakeOrderOldValueExists(db, this.self.Params, tablename, txt_del);
+                if (missingOld.Count > 0)
                 {
                     if (this.self.Params.Get("ckbox_screen").ToBool()) //筛选勾选，就跳过不存在数据
                     {
-                        idstr = ay.GetArrayJoinStr("id");
+                        idstr = missingOld.GetArrayJoinStr("id");
                         da.DeleteTempById(db, tablename, idstr);
 
                     }
                     else
                     {
-                        cloudResult.Data = JsonHelper.ModelToJson(ay);
+                        cloudResult.Data = JsonHelper.ModelToJson(missingOld);
                         cloudResult.Success = false;
                         cloudResult.MessageInfo = "旧值不存在原单据中！";
                         cloudResult.Tag = 2;
@@ -336,18 +336,18 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                 
 
                 //3检测制造单删除值
-                var sy = da.CheckMakeOrderQuotaExists(db, this.self.Params, txt_del, tablename);
-                if (sy.Count > 0)
+                var oldInMakeOrders = da.CheckMakeOrderQuotaExists(db, this.self.Params, txt_del, tablename);
+                if (oldInMakeOrders.Count > 0)
                 {
                     if (this.self.Params.Get("ckbox_screen").ToBool()) //筛选勾选，就跳过不存在数据
                     {
-                        idstr = sy.GetArrayJoinStr("id");
+                        idstr = oldInMakeOrders.GetArrayJoinStr("id");
                         da.DeleteTempById(db, tablename, idstr);
 
                     }
                     else
                     {
-                        cloudResult.Data = JsonHelper.ModelToJson(sy);
+                        cloudResult.Data = JsonHelper.ModelToJson(oldInMakeOrders);
                         cloudResult.Success = false;
                         cloudResult.MessageInfo = "旧值对应的SKU已存在制造单！";
                         cloudResult.Tag = 1;
