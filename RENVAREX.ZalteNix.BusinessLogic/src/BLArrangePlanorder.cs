@@ -205,23 +205,23 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                      // Mode 3 expects exactly two comma-separated parts, for example "A01,RED".
                      // "A01" or "A01,RED,M" throws. The parts are not trimmed, so a space after
                      // the comma stays in the colour name.
-                     string[] str2 = txt_old.Split(',');
-                     if (str2.Length != 2)
+                     string[] oldParts = txt_old.Split(',');
+                     if (oldParts.Length != 2)
                      {
                          throw new ResultException("新值请‘，’分割款式和颜色！");
                      }
-                     string oldvalue = da.GetOrderStyleValue(db, this.self.Params, str2[0]).GetString("id");
-                     string oldvalue2 = da.GetOrderColorValue(db, this.self.Params, str2[1]).GetString("id");
+                     string oldvalue = da.GetOrderStyleValue(db, this.self.Params, oldParts[0]).GetString("id");
+                     string oldvalue2 = da.GetOrderColorValue(db, this.self.Params, oldParts[1]).GetString("id");
                      genOldValueObject.Add("old_style_id", oldvalue);
                      genOldValueObject.Add("old_color_id", oldvalue2);
                      //替换的新值
-                     string[] newStr2 = txt_new.Split(',');
-                     if (newStr2.Length != 2)
+                     string[] newParts = txt_new.Split(',');
+                     if (newParts.Length != 2)
                      {
                          throw new ResultException("新值请‘，’分割款式和颜色！");
                      }
-                     string newvalue = da.GetOrderStyleValue(db, this.self.Params, newStr2[0]).GetString("id");
-                     string newvalue2 = da.GetOrderColorValue(db, this.self.Params, newStr2[1]).GetString("id");
+                     string newvalue = da.GetOrderStyleValue(db, this.self.Params, newParts[0]).GetString("id");
+                     string newvalue2 = da.GetOrderColorValue(db, this.self.Params, newParts[1]).GetString("id");
                      genNewValueObject.Add("new_style_id", newvalue);
                      genNewValueObject.Add("new_color_id", newvalue2);
                  }
@@ -229,26 +229,26 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                  {
                      // Mode 4 expects style, colour and size, for example "A01,RED,M", so Split
                      // must give exactly 3 parts.
-                     string[] str2 = txt_old.Split(',');
-                     if (str2.Length != 3)
+                     string[] oldParts = txt_old.Split(',');
+                     if (oldParts.Length != 3)
                      {
                          throw new ResultException("旧值请‘，’分割款式和颜色！");
                      }
-                     string oldvalue = da.GetOrderStyleValue(db, this.self.Params, str2[0]).GetString("id");
-                     string oldvalue2 = da.GetOrderColorValue(db, this.self.Params, str2[1]).GetString("id");
-                     string oldvalue3 = da.GetOrderSizeValue(db, this.self.Params, str2[2]).GetString("id");
+                     string oldvalue = da.GetOrderStyleValue(db, this.self.Params, oldParts[0]).GetString("id");
+                     string oldvalue2 = da.GetOrderColorValue(db, this.self.Params, oldParts[1]).GetString("id");
+                     string oldvalue3 = da.GetOrderSizeValue(db, this.self.Params, oldParts[2]).GetString("id");
                      genOldValueObject.Add("old_style_id", oldvalue);
                      genOldValueObject.Add("old_color_id", oldvalue2);
                      genOldValueObject.Add("old_size_id", oldvalue3);
                      //替换的新值
-                     string[] newStr2 = txt_new.Split(',');
-                     if (newStr2.Length != 3)
+                     string[] newParts = txt_new.Split(',');
+                     if (newParts.Length != 3)
                      {
                          throw new ResultException("旧值请‘，’分割款式和颜色！");
                      }
-                     string newvalue = da.GetOrderStyleValue(db, this.self.Params, newStr2[0]).GetString("id");
-                     string newvalue2 = da.GetOrderColorValue(db, this.self.Params, newStr2[1]).GetString("id");
-                     string newvalue3 = da.GetOrderSizeValue(db, this.self.Params, newStr2[2]).GetString("id");
+                     string newvalue = da.GetOrderStyleValue(db, this.self.Params, newParts[0]).GetString("id");
+                     string newvalue2 = da.GetOrderColorValue(db, this.self.Params, newParts[1]).GetString("id");
+                     string newvalue3 = da.GetOrderSizeValue(db, this.self.Params, newParts[2]).GetString("id");
                      genNewValueObject.Add("new_style_id", newvalue);
                      genNewValueObject.Add("new_color_id", newvalue2);
                      genNewValueObject.Add("new_size_id", newvalue3);
@@ -390,27 +390,27 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                 {
                     // Two comma-separated parts are needed (style, colour). The message text says
                     // "new value", but the string checked is the delete value.
-                    string[] str2 = txt_del.Split(',');
-                    if (str2.Length != 2)
+                    string[] delParts = txt_del.Split(',');
+                    if (delParts.Length != 2)
                     {
                         throw new  ResultException("新值请‘，’分割款式和颜色！");
                     }
-                    string oldvalue = da.GetOrderStyleValue(db, this.self.Params, str2[0]).GetString("id");
-                    string oldvalue2 = da.GetOrderColorValue(db, this.self.Params, str2[1]).GetString("id");
+                    string oldvalue = da.GetOrderStyleValue(db, this.self.Params, delParts[0]).GetString("id");
+                    string oldvalue2 = da.GetOrderColorValue(db, this.self.Params, delParts[1]).GetString("id");
                     genOldValueObject.Add("del_style_id", oldvalue);
                     genOldValueObject.Add("del_color_id", oldvalue2);
                   
                 }
                 if (this.self.Get("rep_states").Value == "4")
                 {
-                    string[] str2 = txt_del.Split(',');
-                    if (str2.Length != 3)
+                    string[] delParts = txt_del.Split(',');
+                    if (delParts.Length != 3)
                     {
                         throw new ResultException("旧值请‘，’分割款式和颜色！");
                     }
-                    string oldvalue = da.GetOrderStyleValue(db, this.self.Params, str2[0]).GetString("id");
-                    string oldvalue2 = da.GetOrderColorValue(db, this.self.Params, str2[1]).GetString("id");
-                    string oldvalue3 = da.GetOrderSizeValue(db, this.self.Params, str2[2]).GetString("id");
+                    string oldvalue = da.GetOrderStyleValue(db, this.self.Params, delParts[0]).GetString("id");
+                    string oldvalue2 = da.GetOrderColorValue(db, this.self.Params, delParts[1]).GetString("id");
+                    string oldvalue3 = da.GetOrderSizeValue(db, this.self.Params, delParts[2]).GetString("id");
                     genOldValueObject.Add("del_style_id", oldvalue);
                     genOldValueObject.Add("del_color_id", oldvalue2);
                     genOldValueObject.Add("del_size_id", oldvalue3);                    
@@ -421,7 +421,7 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                
                
                 //删除子表数据
-                int addnum = da.DeleteOrderSub(db, this.self.Params, tablename, genOldValueObject);
+                int delnum = da.DeleteOrderSub(db, this.self.Params, tablename, genOldValueObject);
                 //扣减制造单款式
                 da.EditStyleSub(db, this.self.Params, tablename,genOldValueObject);
 
