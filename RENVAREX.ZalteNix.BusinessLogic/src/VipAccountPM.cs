@@ -55,9 +55,9 @@ namespace RENVAREX.ZalteNix.BusinessLogic
         }
         private CustomReportFieldsArray get_report_fields()
         {
-            CustomReportFieldsArray ss = new CustomReportFieldsArray();
+            CustomReportFieldsArray fields = new CustomReportFieldsArray();
             
-            ss.AddRange( new CustomReportFields[]
+            fields.AddRange( new CustomReportFields[]
             {
                 new CustomReportFields("depotid","店铺编号",100),
                 new CustomReportFields("depot_name","店铺名称",100),
@@ -89,7 +89,7 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                 new CustomReportFields("st_tzname","拓展人",75),
 
             });
-            return ss;
+            return fields;
         }
 
     }
