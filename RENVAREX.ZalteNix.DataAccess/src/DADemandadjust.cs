@@ -48,11 +48,11 @@ namespace RENVAREX.ZalteNix.DataAccess {
         /// 查询数据表主表
         /// ＜/summary＞
         public DbArray GetSeattznum(DbBase db, CloudParamEntity p, string temp, string code, string dbhtemp) {
-            SqlBuilderEntity ss = new SqlBuilderEntity(db);
+            SqlBuilderEntity builder = new SqlBuilderEntity(db);
             // The first format argument names a table keyed by clothing id that supplies the
             // adjustment quantities; the second names a table created here with select into, which
             // must not exist yet.
-            ss.AppendLine(string.Format(@"
+            builder.AppendLine(string.Format(@"
 
 if object_id('tempdb..#main')<>0 drop table #main
 select max(b.code) codeid,max(c.clothingid)clothingid,b.clothing_id,max(y_nums)y_nums,max(b.nums) nums,
@@ -122,7 +122,7 @@ select * from #sub  order by styleid,colorid,showorder
  ",temp,dbhtemp));//为了返回数据集的辅助临时表
             // Only @code is bound; everything else in the batch comes from the two formatted table
             // names.
-            return ss.Query(new {
+            return builder.Query(new {
                     code = p.Get("code").Value, 
             });
         }
@@ -131,12 +131,12 @@ select * from #sub  order by styleid,colorid,showorder
         /// </summary>
         public DbArray GetSeatStyCol(DbBase db, CloudParamEntity p) {
             //新d_type	0订货单、1补货单、2 铺场单、3 代销单、4买断单、5商品计划单
-            SqlBuilderEntity ss = new SqlBuilderEntity(db);
+            SqlBuilderEntity builder = new SqlBuilderEntity(db);
             // These calls fill #setdpt, #getdpt and #sty, which the inner joins in the insert
             // blocks filter on, so they have to be added before those blocks.
-            ss.AddPowerSetdpt(p);
-            ss.AddPowerGetdpt(p);
-            ss.AddPowerStyle(p);
+            builder.AddPowerSetdpt(p);
+            builder.AddPowerGetdpt(p);
+            builder.AddPowerStyle(p);
             // Each flag adds one insert block for its document type; with no flag set, #order
             // stays empty and the query returns no rows.
             bool flag0 = false, flag1 = false, flag2 = false, flag3 = false, flag4 = false, flag5 = false;
@@ -158,7 +158,7 @@ select * from #sub  order by styleid,colorid,showorder
             if (p.Get("filter_dtype5").ToBool()) {
                 flag5 = true;////商品计划单
             }
-            ss.AppendLine(@"
+            builder.AppendLine(@"
 
 if object_id('tempdb..#order')<>0 drop table #order
 create table #order
@@ -189,7 +189,7 @@ create table #order
 ");
             //订货单
             if (flag0) {
-                ss.AppendLine(@"
+                builder.AppendLine(@"
 insert into #order (code,bill,plantc,setdepotid,setdepot_name,depotid,depot_name,selltype,sure_date,sure_name,nums,spsums,refnums,cynums,fhnums,get_date,cr_name,comment,chk_name,chk_date,y_nums,typeindex)
 select a.code,max(a.bill)bill,'订货单' as plantc, max(b.depotid) AS setdepotid ,max(b.s_name) AS setdepot_name ,max(c.depotid) AS depotid ,max(c.s_name) AS depot_name,
 max(a.selltype)selltype,convert(varchar(10),a.sure_date,126) sure_date,max(a.sure_name)sure_name,isnull(sum(f.nums),0)nums,isnull(max(a.spsums),0)spsums,isnull(max(d.refnums),0)refnums, isnull(sum(f.nums),0)-isnull(max(d.refnums),0) cynums,isnull(max(e.fhnums),0)fhnums,
@@ -220,7 +220,7 @@ where a.d_type=0 and a.sure>0 and a.sure_date between @begdate and @enddate ");
                 // belongs to a brand the user has selected, or it is an order of the same type
                 // with states 0 and no style rows.
                 if (p.SystemParams.GetBoolean("P1002033")) {
-                    ss.AppendLine(@"
+                    builder.AppendLine(@"
 AND EXISTS (
     SELECT TOP 1 1
     FROM (
@@ -243,13 +243,13 @@ AND EXISTS (
                 }
                 // The order by only fixes the insert order; the rows that come back are ordered by
                 // the row_number over clause at the end.
-                ss.AppendLine(@"group by a.code ,a.sure_date
+                builder.AppendLine(@"group by a.code ,a.sure_date
 order by a.sure_date
 ");
             }
             //补货单
             if (flag1) {
-                ss.AppendLine(@"
+                builder.AppendLine(@"
 insert into #order (code,bill, plantc,setdepotid,setdepot_name,depotid,depot_name,selltype,sure_date,sure_name,nums,spsums,refnums,cynums,fhnums,get_date,cr_name,comment,chk_name,chk_date,y_nums,typeindex)
 select a.code,max(a.bill)bill,'补货单' as plantc, max(b.depotid) AS setdepotid ,max(b.s_name) AS setdepot_name ,max(c.depotid) AS depotid ,max(c.s_name) AS depot_name,
 max(a.selltype)selltype,convert(varchar(10),a.sure_date,126) sure_date,max(a.sure_name)sure_name,isnull(sum(f.nums),0)nums,isnull(max(a.spsums),0)spsums,isnull(max(d.refnums),0)refnums, isnull(sum(f.nums),0)-isnull(max(d.refnums),0) cynums,isnull(max(e.fhnums),0)fhnums,
@@ -277,7 +277,7 @@ GROUP BY a.cz_id
 ) e ON e.cz_id = a.id
 where a.d_type=1 and a.sure>0 and a.sure_date between @begdate and @enddate ");
                 if (p.SystemParams.GetBoolean("P1002033")) {
-                    ss.AppendLine(@"
+                    builder.AppendLine(@"
 AND EXISTS (
     SELECT TOP 1 1
     FROM (
@@ -298,13 +298,13 @@ AND EXISTS (
 	WHERE r1.code = a.id
 ) ");
                 }
-                ss.AppendLine(@"group by a.code ,a.sure_date
+                builder.AppendLine(@"group by a.code ,a.sure_date
 order by a.sure_date
 ");
             }
             //铺场单
             if (flag2) {
-                ss.AppendLine(@"
+                builder.AppendLine(@"
 insert into #order (code,bill,plantc,setdepotid,setdepot_name,depotid,depot_name,selltype,sure_date,sure_name,nums,spsums,refnums,cynums,fhnums,get_date,cr_name,comment,chk_name,chk_date,y_nums,typeindex)
 select a.code,max(a.bill)bill,'铺场单' as plantc, max(b.depotid) AS setdepotid ,max(b.s_name) AS setdepot_name ,max(c.depotid) AS depotid ,max(c.s_name) AS depot_name,
 max(a.selltype)selltype,convert(varchar(10),a.sure_date,126) sure_date,max(a.sure_name)sure_name,isnull(sum(f.nums),0)nums,isnull(max(a.spsums),0)spsums,isnull(max(d.refnums),0)refnums, isnull(sum(f.nums),0)-isnull(max(d.refnums),0) cynums,isnull(max(e.fhnums),0)fhnums,
@@ -332,7 +332,7 @@ GROUP BY a.cz_id
 ) e ON e.cz_id = a.id
 where a.d_type=2 and a.sure>0 and a.sure_date between @begdate and @enddate ");
                 if (p.SystemParams.GetBoolean("P1002033")) {
-                    ss.AppendLine(@"
+                    builder.AppendLine(@"
 AND EXISTS (
     SELECT TOP 1 1
     FROM (
@@ -354,13 +354,13 @@ AND EXISTS (
 )
 ");
                 }
-                ss.AppendLine(@"group by a.code ,a.sure_date
+                builder.AppendLine(@"group by a.code ,a.sure_date
 order by a.sure_date
 ");
             }
             //调拨（代销）
             if (flag3) {
-                ss.AppendLine(@"
+                builder.AppendLine(@"
 insert into #order (code,bill,plantc,setdepotid,setdepot_name,depotid,depot_name,selltype,sure_date,sure_name,nums,spsums,refnums,cynums,fhnums,get_date,cr_name,comment,chk_name,chk_date,y_nums,typeindex)
 select a.code,max(a.bill)bill,'代销单' as plantc, max(b.depotid) AS setdepotid ,max(b.s_name) AS setdepot_name ,max(c.depotid) AS depotid ,max(c.s_name) AS depot_name,
 max(a.selltype)selltype,convert(varchar(10),a.sure_date,126) sure_date,max(a.sure_name)sure_name,isnull(sum(f.nums),0)nums,isnull(max(a.spsums),0)spsums,isnull(max(d.refnums),0)refnums, isnull(sum(f.nums),0)-isnull(max(d.refnums),0) cynums,isnull(max(e.fhnums),0)fhnums,
@@ -388,7 +388,7 @@ GROUP BY a.cz_id
 ) e ON e.cz_id = a.id
 where a.d_type=3 and a.sure>0 and a.sure_date between @begdate and @enddate ");
                 if (p.SystemParams.GetBoolean("P1002033")) {
-                    ss.AppendLine(@"
+                    builder.AppendLine(@"
 AND EXISTS (
     SELECT TOP 1 1
     FROM (
@@ -410,13 +410,13 @@ AND EXISTS (
 )
 ");
                 }
-                ss.AppendLine(@"group by a.code ,a.sure_date
+                builder.AppendLine(@"group by a.code ,a.sure_date
 order by a.sure_date
 ");
             }
             //买断（要货）
             if (flag4) {
-                ss.AppendLine(@"
+                builder.AppendLine(@"
 insert into #order (code,bill,plantc,setdepotid,setdepot_name,depotid,depot_name,selltype,sure_date,sure_name,nums,spsums,refnums,cynums,fhnums,get_date,cr_name,comment,chk_name,chk_date,y_nums,typeindex)
 select a.code,max(a.bill)bill,'买断单' as plantc, max(b.depotid) AS setdepotid ,max(b.s_name) AS setdepot_name ,max(c.depotid) AS depotid ,max(c.s_name) AS depot_name,
 max(a.selltype)selltype,convert(varchar(10),a.sure_date,126) sure_date,max(a.sure_name)sure_name,isnull(sum(f.nums),0)nums,isnull(max(a.spsums),0)spsums,isnull(max(d.refnums),0)refnums, isnull(sum(f.nums),0)-isnull(max(d.refnums),0) cynums,isnull(max(e.fhnums),0)fhnums,
@@ -444,7 +444,7 @@ GROUP BY a.cz_id
 ) e ON e.cz_id = a.id
 where a.d_type=4 and a.sure>0 and a.sure_date between @begdate and @enddate ");
                 if (p.SystemParams.GetBoolean("P1002033")) {
-                    ss.AppendLine(@"
+                    builder.AppendLine(@"
 AND EXISTS (
     SELECT TOP 1 1
     FROM (
@@ -466,13 +466,13 @@ AND EXISTS (
 )
 ");
                 }
-                ss.AppendLine(@"group by a.code ,a.sure_date
+                builder.AppendLine(@"group by a.code ,a.sure_date
 order by a.sure_date
 ");
             }
             //商品计划单
             if (flag5) {
-                ss.AppendLine(@"
+                builder.AppendLine(@"
 insert into #order (code,bill,plantc,setdepotid,setdepot_name,depotid,depot_name,selltype,sure_date,sure_name,nums,spsums,refnums,cynums,fhnums,get_date,cr_name,comment,chk_name,chk_date,y_nums,typeindex)
 select a.code,max(a.bill)bill,'商品计划单' as plantc, max(b.merchantid) AS setdepotid ,max(b.s_name) AS setdepot_name ,max(c.depotid) AS depotid ,max(c.s_name) AS depot_name,
 max(a.selltype)selltype,convert(varchar(10),a.sure_date,126) sure_date,max(a.sure_name)sure_name,isnull(sum(f.nums),0)nums,isnull(max(a.spsums),0)spsums,'0' refnums,isnull(sum(f.nums)-0,0) cynums,'0' fhnums,
@@ -491,30 +491,30 @@ order by a.sure_date
             }
             // xuhao numbers all rows across types; ice restarts at 1 within each typeindex, which
             // runs 1 to 6 in the order the blocks are written.
-            ss.AppendLine(@"select  row_number()over(order by typeindex,setdepotid,setdepot_name,sure_date desc)xuhao, ROW_NUMBER()over(partition by typeindex order by setdepotid,setdepot_name, sure_date desc)ice,*  from #order;");
-            return ss.Query(new {
+            builder.AppendLine(@"select  row_number()over(order by typeindex,setdepotid,setdepot_name,sure_date desc)xuhao, ROW_NUMBER()over(partition by typeindex order by setdepotid,setdepot_name, sure_date desc)ice,*  from #order;");
+            return builder.Query(new {
                     begdate = p.Get("filter_begdate").Value, enddate = p.Get("filter_enddate").Value, user_id = p.User_Id
             });
         }
         #endregion
         #region 裁床调整流水表（明细）新增的方法
         public DbArray GetCodeid(DbBase db, CloudParamEntity p) {
-            SqlBuilderEntity ss = new SqlBuilderEntity(db);
+            SqlBuilderEntity builder = new SqlBuilderEntity(db);
             // Turns the document code the user sees into the internal id that the line and
             // adjustment tables use.
-            ss.AppendLine("Select id from u_indent where code=@code");
-            return ss.Query(new {
+            builder.AppendLine("Select id from u_indent where code=@code");
+            return builder.Query(new {
                     code = p.Get("code").Value, 
             });
         }
         public DbArray GetSubQuery(DbBase db, CloudParamEntity p) {
-            SqlBuilderEntity ss = new SqlBuilderEntity(db);
-            ss.AddPowerStyle(p);
-            ss.AddPowerSetdpt(p);
-            ss.AddPowerGetdpt(p);
+            SqlBuilderEntity builder = new SqlBuilderEntity(db);
+            builder.AddPowerStyle(p);
+            builder.AddPowerSetdpt(p);
+            builder.AddPowerGetdpt(p);
             //订货（0）、补货（1）、铺场（2）、代销（3）、买断【要货】（4）、商品计划（5）
             if (p.Get("plantc").Value == "商品计划单") {
-                ss.AppendLine(@"if object_id('tempdb..#main')<>0 drop table #main
+                builder.AppendLine(@"if object_id('tempdb..#main')<>0 drop table #main
 select max(b.code) codeid,max(c.clothingid)clothingid,b.clothing_id,max(y_nums)y_nums,max(b.nums) nums,
 CAST(0 AS int)phnums,CAST(0 AS int)cy_nums, CAST(0 AS int)tznums,max(b.comment) comment,max(style.style_id)style_id
 into #main from u_plan a
@@ -577,7 +577,7 @@ update  aa  set aa.cy_nums=bb.cy_nums  from #sub aa,#a bb WHERE aa.clothing_id =
 
 select * from #sub where 1=1");
             } else {
-                ss.AppendLine(@"
+                builder.AppendLine(@"
 
 if object_id('tempdb..#main')<>0 drop table #main
 select max(b.code) codeid,max(c.clothingid)clothingid,b.clothing_id,max(y_nums)y_nums,max(b.nums) nums,
@@ -644,11 +644,11 @@ select * from #sub where 1=1
             // The appended text continues the open "where 1=1", so it must be the last SQL added;
             // filtering matches any part of clothingid.
             if (p.Get("clothing_id").Value != "") {
-                ss.AppendLine(" and clothingid like '%' + @clothingid + '%' order by styleid,colorid,sizeid");
+                builder.AppendLine(" and clothingid like '%' + @clothingid + '%' order by styleid,colorid,sizeid");
             } else {
-                ss.AppendLine(" order by styleid,colorid,showorder");
+                builder.AppendLine(" order by styleid,colorid,showorder");
             }
-            return ss.Query(new {
+            return builder.Query(new {
                     code = p.Get("code").Value, clothingid = p.Get("clothing_id").Value
             });
         }
@@ -658,9 +658,9 @@ select * from #sub where 1=1
         /// gives tznums 70.
         /// </summary>
         public DbArray GetTzSubQuery(DbBase db, CloudParamEntity p) {
-            SqlBuilderEntity ss = new SqlBuilderEntity(db);
-            ss.AddPowerStyle(p);
-            ss.AppendLine(@"
+            SqlBuilderEntity builder = new SqlBuilderEntity(db);
+            builder.AddPowerStyle(p);
+            builder.AppendLine(@"
 
 if object_id('tempdb..#main')<>0 drop table #main
 select max(b.code) codeid,max(c.clothingid)clothingid,b.clothing_id,max(y_nums)y_nums,max(b.nums) nums,
@@ -725,19 +725,19 @@ update  aa  set aa.tznums=bb.cy_nums  from #sub aa,#a bb WHERE aa.clothing_id = 
 select * from #sub where 1=1
 ");
             if (p.Get("clothing_id").Value != "") {
-                ss.AppendLine(" and clothingid like '%' + @clothingid + '%' order by styleid,colorid,sizeid");
+                builder.AppendLine(" and clothingid like '%' + @clothingid + '%' order by styleid,colorid,sizeid");
             } else {
-                ss.AppendLine(" order by styleid,colorid,showorder");
+                builder.AppendLine(" order by styleid,colorid,showorder");
             }
-            return ss.Query(new {
+            return builder.Query(new {
                     code = p.Get("code").Value, clothingid = p.Get("clothing_id").Value
             });
         }
         public DataSet GetUpdSubQuery(DbBase db, CloudParamEntity p, string temp, string table) {
-            SqlBuilderEntity ss = new SqlBuilderEntity(db);
+            SqlBuilderEntity builder = new SqlBuilderEntity(db);
             // The first argument names the table read from, the second the table created with
             // select into; the second must not exist yet, or the batch fails.
-            ss.AppendLine(string.Format(@"
+            builder.AppendLine(string.Format(@"
   if object_id('tempdb..#sub')<>0 drop table #sub
 select b.id,sub.clothing_id,sum(sub.nums) nums 
 into #sub from u_quota a left join u_indent b on a.cz_id=b.id 
@@ -764,7 +764,7 @@ update b set b.nums=a.x_nums from {1} a ,ice b where a.clothing_id=b.clothing_id
 
 select *from {1} where (tznums<>0 or comment is not null)
 ", temp, table));
-            return ss.QueryDataSet(new {
+            return builder.QueryDataSet(new {
                     code = p.Get("code").Value, 
             });
         }
@@ -867,12 +867,12 @@ select * into {0} from #count  where nums>=0
             });
         }
         public DataSet GetisExistChange(DbBase db, CloudParamEntity p, string temp) {
-            SqlBuilderEntity ss = new SqlBuilderEntity(db);
+            SqlBuilderEntity builder = new SqlBuilderEntity(db);
             // The plan branch and the order branch run the same steps against
             // u_plan/u_plansub/u_planstyle instead of u_indent/u_indentsub/u_indentstyle; any
             // change to one branch needs the same change in the other.
             if (p.Get("plantc").Value == "商品计划单") {
-                ss.AppendLine(string.Format(@"
+                builder.AppendLine(string.Format(@"
 select *from {0} where tznums=0
 
 select *from {0} where (tznums<>0 or comment is not null);
@@ -897,7 +897,7 @@ inner join   u_plan c   on  b.code=c.id and  c.code=@code
 
 ", temp));
             } else {
-                ss.AppendLine(string.Format(@"
+                builder.AppendLine(string.Format(@"
 select *from {0} where tznums=0
 
 select *from {0} where (tznums<>0 or comment is not null);
@@ -924,7 +924,7 @@ inner join   u_indent c   on  b.code=c.id and  c.code=@code
             }
             // The dataset holds the unadjusted rows first and the adjusted or commented rows
             // second; callers depend on that order.
-            return ss.QueryDataSet(new {
+            return builder.QueryDataSet(new {
                     code = p.Get("code").Value
             });
         }
