@@ -29,7 +29,7 @@ namespace RENVAREX.ZalteNix.DataAccess {
             // An aggregate without group by always returns exactly one row, so Rows[0] exists even
             // for an empty document.
             DataTable dttable = GetSummany(db, code);
-            var ipem = new {
+            var totals = new {
                     nums = dttable.Rows[0]["znums"],
                     spsums = dttable.Rows[0]["spsums"],
                     jcsums = dttable.Rows[0]["jcsums"],
@@ -38,7 +38,7 @@ namespace RENVAREX.ZalteNix.DataAccess {
             };
             // The totals row is matched on id, while the lines are read by code, so this expects
             // code to hold the header's id value.
-            db.Update("u_indent", ipem, new {
+            db.Update("u_indent", totals, new {
                     id = code
             });
         }
