@@ -25,14 +25,14 @@ namespace RENVAREX.ZalteNix.BusinessLogic
             // Registers the report definition only; the data itself comes from Query, which the
             // client finds through report_query.
             var data = new CloudDataEntity();
-            DefineReportRegister depot = new DefineReportRegister();
-            depot.report_type = EnumDefineReport.数据报表_与明细无关;
-           depot.AddPower(EnumDefinePower.清除缓存按钮);
-           depot.AddPower(EnumDefinePower.创建自定义报表按钮);
+            DefineReportRegister register = new DefineReportRegister();
+            register.report_type = EnumDefineReport.数据报表_与明细无关;
+           register.AddPower(EnumDefinePower.清除缓存按钮);
+           register.AddPower(EnumDefinePower.创建自定义报表按钮);
            // Defaults run from the first of the current month to today. The choice lists for
            // filter_kc and filter_dtype must contain the exact default strings, and Query and the
            // field builders compare against those same strings.
-           depot.AddFilter(new DefineReportParam[] {
+           register.AddFilter(new DefineReportParam[] {
                         new DefineReportParam(EnumDefineParam.文本框,"filter_begdate", "开始时间", "开始时间", DateTime.Now.ToString("yyyy-MM-01")),
                         new DefineReportParam(EnumDefineParam.文本框, "filter_enddate", "结束时间", "结束时间", DateTime.Now.ToString("yyyy-MM-dd")),
                         new DefineReportParam(EnumDefineParam.复选框,"filter_styleattr_visible", "显示款式属性", "查询条件", false),
@@ -44,8 +44,8 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                     });
            // This must match the method name Query on this class, because the report framework
            // calls it by this name.
-           depot.report_query = "Query";
-           data.Data = JsonHelper.ModelToJson(depot);
+           register.report_query = "Query";
+           data.Data = JsonHelper.ModelToJson(register);
             return data;
         }
         /// <summary>
