@@ -151,8 +151,8 @@ namespace RENVAREX.ZalteNix.BusinessLogic
             if (base.self.Params.Get("filter_styleattr_visible").Value == "True")
             {
                 //自定义属性
-                var rose = new Cloud.Public.BusinessLogic.report.BLReportBaseFieldsAttr();
-                fields.AddRange(rose.GetStyleRisesFields());
+                var fieldsAttr = new Cloud.Public.BusinessLogic.report.BLReportBaseFieldsAttr();
+                fields.AddRange(fieldsAttr.GetStyleRisesFields());
             }
             return fields;
         }
@@ -230,8 +230,8 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                        new CustomReportFields("stock_price", "库存成本金额", 70, EnumFieldSummany.None)});
                     if (base.self.Params.Get("filter_styleattr_visible").Value == "True") {
                        //自定义属性
-                       var rose = new Cloud.Public.BusinessLogic.report.BLReportBaseFieldsAttr();
-                       fields.AddRange(rose.GetStyleRisesFields());
+                       var fieldsAttr = new Cloud.Public.BusinessLogic.report.BLReportBaseFieldsAttr();
+                       fields.AddRange(fieldsAttr.GetStyleRisesFields());
                     }
             return fields;
         }
