@@ -66,7 +66,7 @@ namespace RENVAREX.ZalteNix.BusinessLogic
 
             using (DbReport dbreport = self.GetDbReport())
             {
-                RENVAREX.ZalteNix.DataAccess.DADateJxcReport dprd = new RENVAREX.ZalteNix.DataAccess.DADateJxcReport();
+                RENVAREX.ZalteNix.DataAccess.DADateJxcReport da = new RENVAREX.ZalteNix.DataAccess.DADateJxcReport();
 
                 // These are four separate if blocks, not an else chain. A value that matches none
                 // of them returns a result with no Data, no column list and no key.
@@ -74,7 +74,7 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                 {
                     // The data-access call returns a table or subquery name, and the report
                     // framework receives the SQL text "select * from <name>" rather than rows.
-                    result.Data = "select * from " + dprd.getDepotReport(dbreport, self.Params);
+                    result.Data = "select * from " + da.getDepotReport(dbreport, self.Params);
                     // The column list is sent in MessageInfo. Its field names must match the
                     // columns produced by the matching data-access method.
                     result.MessageInfo = JsonHelper.ModelToJson<List<CloudFieldEntity>>(getDepotReportFields());
@@ -85,19 +85,19 @@ namespace RENVAREX.ZalteNix.BusinessLogic
 
                 if (self.Get("filter_dtype").Value == "按店铺+款式汇总")
                 {
-                    result.Data = "select * from " + dprd.getDepotStyleReport(dbreport, self.Params);
+                    result.Data = "select * from " + da.getDepotStyleReport(dbreport, self.Params);
                     result.MessageInfo = JsonHelper.ModelToJson<List<CloudFieldEntity>>(getDepotstyleReportFields());
                     result.Value = "xuhao";
                 }
                 if (self.Get("filter_dtype").Value == "按店铺+款色汇总")
                 {
-                    result.Data = "select * from " + dprd.getDepotStyleColorReport(dbreport, self.Params);
+                    result.Data = "select * from " + da.getDepotStyleColorReport(dbreport, self.Params);
                     result.MessageInfo = JsonHelper.ModelToJson<List<CloudFieldEntity>>(getDepotstylecolorReportFields());
                     result.Value = "xuhao";
                 }
                 if (self.Get("filter_dtype").Value == "按店铺+款号汇总")
                 {
-                    result.Data = "select * from " + dprd.getDepotSKUReport(dbreport, self.Params);
+                    result.Data = "select * from " + da.getDepotSKUReport(dbreport, self.Params);
                     result.MessageInfo = JsonHelper.ModelToJson<List<CloudFieldEntity>>(getDepotSkuReportFields());
                     result.Value = "xuhao";
                 }

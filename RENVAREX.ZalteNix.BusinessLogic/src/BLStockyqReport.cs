@@ -60,10 +60,10 @@ namespace RENVAREX.ZalteNix.BusinessLogic
             // reports.
             using (DbReport db = self.GetDbReport())
             {
-                DAStockyqReport stwa = new DAStockyqReport();
+                DAStockyqReport da = new DAStockyqReport();
                 result.MessageInfo = JsonHelper.ModelToJson(get_report_fields());
                 /*****报表数据******/
-                result.Data = "SELECT * FROM " + stwa.QueryData1(db, self.Params)+ " AS tb";
+                result.Data = "SELECT * FROM " + da.QueryData1(db, self.Params)+ " AS tb";
                 result.Value = "xuhao";
             }
             return result;
