@@ -13,21 +13,21 @@ namespace RENVAREX.ZalteNix.BusinessLogic
         public CloudDataEntity GetReport()
         {
             CloudDataEntity cde = new CloudDataEntity();
-            DefineReportRegister rr = new DefineReportRegister()
+            DefineReportRegister register = new DefineReportRegister()
             {
                 report_type = EnumDefineReport.gridview,
             };
             if (self.UserType != EnumUserType.厂商)
             {
-                rr.AddPower(EnumDefinePower.Filter);
+                register.AddPower(EnumDefinePower.Filter);
             }
-            rr.AddFilter(
+            register.AddFilter(
                 new DefineReportParam(EnumDefineParam.combox,"filter_ov_states", "结案状态", "默认", "所有未结",get_filter_group()),
                 new DefineReportParam(EnumDefineParam.time, "filter_begdate", "开始时间", "开始时间",DateTime.Now.ToString("yyyy-MM-01")),
                 new DefineReportParam(EnumDefineParam.time, "filter_enddate", "结束时间", "结束时间",DateTime.Now.ToString("yyyy-MM-dd"))
                 );
-            rr.report_query = "Query";
-            cde.Data = JsonHelper.ModelToJson(rr);
+            register.report_query = "Query";
+            cde.Data = JsonHelper.ModelToJson(register);
             return cde;
         }
         private DbArray get_filter_group()
@@ -42,8 +42,8 @@ namespace RENVAREX.ZalteNix.BusinessLogic
             CloudDataEntity cda = new CloudDataEntity();
             using (DbReport db = self.GetDbReport())
             {
-                DADjcountSeachall dads = new DADjcountSeachall();
-                cda.Data = "select * from " + dads.GetDepotDjcount(db,self.Params,self.Depot_Id);
+                DADjcountSeachall da = new DADjcountSeachall();
+                cda.Data = "select * from " + da.GetDepotDjcount(db,self.Params,self.Depot_Id);
                 cda.Value = "xuhao";
                 cda.MessageInfo = JsonHelper.ModelToJson(get_report_fields());
             }

@@ -13,20 +13,20 @@ namespace RENVAREX.ZalteNix.BusinessLogic
         public CloudDataEntity GetReport()
         {
             CloudDataEntity cde = new CloudDataEntity();
-            DefineReportRegister rr = new DefineReportRegister()
+            DefineReportRegister register = new DefineReportRegister()
             {
                 report_type = EnumDefineReport.gridview,
             };
             if (self.UserType != EnumUserType.厂商)
             {
-                rr.AddPower(EnumDefinePower.Filter);
+                register.AddPower(EnumDefinePower.Filter);
             }
-            rr.AddFilter(
+            register.AddFilter(
                 new DefineReportParam(EnumDefineParam.time, "filter_begdate", "开始时间", "开始时间", DateTime.Now.ToString("yyyy-MM-01")),
                 new DefineReportParam(EnumDefineParam.time, "filter_enddate", "结束时间", "结束时间", DateTime.Now.ToString("yyyy-MM-dd"))
                 );
-            rr.report_query = "Query";
-            cde.Data = JsonHelper.ModelToJson(rr);
+            register.report_query = "Query";
+            cde.Data = JsonHelper.ModelToJson(register);
             return cde;
         }
         public CloudDataEntity Query()
@@ -34,8 +34,8 @@ namespace RENVAREX.ZalteNix.BusinessLogic
             CloudDataEntity cda = new CloudDataEntity();
             using (DbReport db = self.GetDbReport())
             {
-                DAEmploy_Salemp dads = new DAEmploy_Salemp();
-                cda.Data = "select * from " + dads.GetEmploy_Sale(db, self.Params);
+                DAEmploy_Salemp da = new DAEmploy_Salemp();
+                cda.Data = "select * from " + da.GetEmploy_Sale(db, self.Params);
                 cda.Value = "xuhao";
                 cda.MessageInfo = JsonHelper.ModelToJson(get_report_fields());
             }
