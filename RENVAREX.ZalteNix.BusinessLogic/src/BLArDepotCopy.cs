@@ -75,7 +75,7 @@ namespace RENVAREX.ZalteNix.BusinessLogic
         public CloudDataEntity Query()
         {
             CloudDataEntity Result = new CloudDataEntity();
-            using(DbReport help = this.self.GetDbReport())
+            using(DbReport report = this.self.GetDbReport())
             {
                 DAArDepotCopy da = new DAArDepotCopy();
                 // The four checks compare against the exact option strings from
@@ -85,19 +85,19 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                 {
                     // Each data access method builds the source part of the query from the same
                     // request parameters. Only the summary mode decides which method is used.
-                    Result.Data = "select * from " + da.GetSeatStyCol(help, this.self.Params);
+                    Result.Data = "select * from " + da.GetSeatStyCol(report, this.self.Params);
                 }
                 if (this.self.Get("filter_summary").Value == "按单+款式汇总")
                 {
-                    Result.Data = "select * from " + da.GetSeatStyCol2(help, this.self.Params);
+                    Result.Data = "select * from " + da.GetSeatStyCol2(report, this.self.Params);
                 }
                 if (this.self.Get("filter_summary").Value == "按单+款色汇总")
                 {
-                    Result.Data = "select * from " + da.GetSeatStyCol3(help, this.self.Params);
+                    Result.Data = "select * from " + da.GetSeatStyCol3(report, this.self.Params);
                 }
                 if (this.self.Get("filter_summary").Value == "按单+款号汇总")
                 {
-                    Result.Data = "select * from " + da.GetSeatStyCol4(help, this.self.Params);
+                    Result.Data = "select * from " + da.GetSeatStyCol4(report, this.self.Params);
                 }
 
                 // This names the row number column. It is the first field, with COUNT totals, in
