@@ -67,7 +67,7 @@ namespace RENVAREX.ZalteNix.BusinessLogic
             }
             // The "width" parameter must be a numeric string. A missing or non-numeric value makes
             // Convert.ToInt32 throw, and a null value gives width 0.
-            int size = Convert.ToInt32(self.Get("width").Value);
+            int width = Convert.ToInt32(self.Get("width").Value);
             List<DevGridViewColumns> res = new List<DevGridViewColumns>();
             res.AddRange(new DevGridViewColumns[6] {
                 new DevGridViewColumns() { FieldName = "xuhao", Caption = "序号", Visible = true, Width = 50,GroupTitle="",SummaryItem=SummaryItem.Count}, 
@@ -90,7 +90,7 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                     {
                         new DevGridViewColumns() {FieldName=string.Format("{0}","k"+temp.GetString("sizeid").ToUpper()), 
                         Caption=string.Format("{0}",temp.GetString("sizeid")),GroupTitle=groupTitle,
-                        Visible = true, Width = size,SummaryItem = SummaryItem.Sum}
+                        Visible = true, Width = width,SummaryItem = SummaryItem.Sum}
                     });
                 }
                 res.AddRange(new DevGridViewColumns[1]{
@@ -120,7 +120,7 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                         new DevGridViewColumns() {FieldName=string.Format("{0}","f"+temp.GetString("sizeid").ToUpper()), 
                         Caption=string.Format("{0}",temp.GetString("sizeid")),
                         GroupTitle="B发货",
-                        Visible = true, Width = size,SummaryItem = SummaryItem.Sum}
+                        Visible = true, Width = width,SummaryItem = SummaryItem.Sum}
                     });
                 }
                 res.AddRange(new DevGridViewColumns[1]{
@@ -150,7 +150,7 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                         new DevGridViewColumns() {FieldName=string.Format("{0}","wf"+temp.GetString("sizeid").ToUpper()), 
                         Caption=string.Format("{0}",temp.GetString("sizeid")),
                         GroupTitle="C未发",
-                        Visible = true, Width = size,SummaryItem = SummaryItem.Sum}
+                        Visible = true, Width = width,SummaryItem = SummaryItem.Sum}
                     });
                 }
                 res.AddRange(new DevGridViewColumns[1]{
@@ -178,7 +178,7 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                     {
                         new DevGridViewColumns() {FieldName=string.Format("{0}","whid"+temp.GetString("sizeid").ToUpper()), 
                         Caption=string.Format("{0}",temp.GetString("sizeid")),GroupTitle="D库存",
-                        Visible = true, Width = size,SummaryItem = SummaryItem.Sum}
+                        Visible = true, Width = width,SummaryItem = SummaryItem.Sum}
                     });
             }
             res.AddRange(new DevGridViewColumns[1]{
