@@ -95,10 +95,10 @@ namespace RENVAREX.ZalteNix.BusinessLogic
             // and L the columns are tc_0..tc_2 then tcnums, zx_0..zx_2 then zxnums, and cy_0..cy_2
             // then cynums: 4 + 3 × (3 + 1) = 16 columns. An empty list leaves only the four fixed
             // columns and the three totals.
-            foreach (DbObject db in sizelist)
+            foreach (DbObject size in sizelist)
             {
                 list.AddRange(new DevGridViewColumns[]{ 
-                    new DevGridViewColumns() { FieldName ="tc_"+i, Caption = db.GetString("sizeid"), Visible = true,Width =50,GroupTitle= "退厂数量",SummaryItem =SummaryItem.Sum},
+                    new DevGridViewColumns() { FieldName ="tc_"+i, Caption = size.GetString("sizeid"), Visible = true,Width =50,GroupTitle= "退厂数量",SummaryItem =SummaryItem.Sum},
                 });
                 i++;
             }
@@ -108,20 +108,20 @@ namespace RENVAREX.ZalteNix.BusinessLogic
 
             // The boxed group repeats the size order of the returned group, so column zx_n matches
             // tc_n.
-            foreach (DbObject db in sizelist)
+            foreach (DbObject size in sizelist)
             {
                 list.AddRange(new DevGridViewColumns[]{ 
-                    new DevGridViewColumns() { FieldName ="zx_"+j, Caption = db.GetString("sizeid"), Visible = true,Width =50,GroupTitle= "装箱数量",SummaryItem =SummaryItem.Sum},
+                    new DevGridViewColumns() { FieldName ="zx_"+j, Caption = size.GetString("sizeid"), Visible = true,Width =50,GroupTitle= "装箱数量",SummaryItem =SummaryItem.Sum},
                 });
                 j++;
             }
             list.AddRange(new DevGridViewColumns[]{    new DevGridViewColumns() { FieldName = "zxnums", Caption = "合计", Visible = true,Width =80,GroupTitle= "装箱数量",SummaryItem =SummaryItem.Sum},
             });
             // cy_n sits under the same size caption as tc_n and zx_n.
-            foreach (DbObject db in sizelist)
+            foreach (DbObject size in sizelist)
             {
                 list.AddRange(new DevGridViewColumns[]{ 
-                    new DevGridViewColumns() { FieldName ="cy_"+k, Caption = db.GetString("sizeid"), Visible = true,Width =50,GroupTitle= "差异数量",SummaryItem =SummaryItem.Sum},
+                    new DevGridViewColumns() { FieldName ="cy_"+k, Caption = size.GetString("sizeid"), Visible = true,Width =50,GroupTitle= "差异数量",SummaryItem =SummaryItem.Sum},
                 });
                 k++;
             }

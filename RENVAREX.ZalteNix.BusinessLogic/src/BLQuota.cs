@@ -62,10 +62,10 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                 // Size columns are named from the size id itself, not its position. For sizes 160
                 // and 165 they are S_160 and S_165, so the query must return columns with exactly
                 // these names.
-                foreach (DbObject db in sizeid)
+                foreach (DbObject size in sizeid)
                 {
                     list.AddRange(new DevGridViewColumns[]{ 
-                        new DevGridViewColumns() { FieldName = "S_"+db.GetString("sizeid"), Caption = db.GetString("sizeid"), Visible = true,Width =60,GroupTitle= "尺码",SummaryItem =SummaryItem.Sum},
+                        new DevGridViewColumns() { FieldName = "S_"+size.GetString("sizeid"), Caption = size.GetString("sizeid"), Visible = true,Width =60,GroupTitle= "尺码",SummaryItem =SummaryItem.Sum},
                     });
                 }
             }

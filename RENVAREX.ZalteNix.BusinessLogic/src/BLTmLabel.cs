@@ -315,7 +315,7 @@ namespace RENVAREX.ZalteNix.BusinessLogic
         /// <summary>
         /// 获取列头
         /// </summary>
-        private List<DevGridViewColumns> GetFields(DbArray db,int states)
+        private List<DevGridViewColumns> GetFields(DbArray size,int states)
         {
             List<DevGridViewColumns> fields = new List<DevGridViewColumns>();
 
@@ -348,9 +348,9 @@ namespace RENVAREX.ZalteNix.BusinessLogic
             // columns.
             if (self.Get("type").Value == "二维")
             {
-                if (db.Count > 0)
+                if (size.Count > 0)
                 {
-                    foreach (var item in db)
+                    foreach (var item in size)
                     {
                        fields.AddRange(new List<DevGridViewColumns>
                         {
