@@ -28,8 +28,7 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                 DbArray sizeid = op.GetQueryField(db, self.Params);
                 // Passing the same list here and to GetFields keeps the data's size columns and
                 // the grid's size columns in step.
-                DbArray dtll = op.GetQuerySql(db, self.Params, sizeid);
-                ret.Data = JsonHelper.ModelToJson<DbArray>(dtll);
+                ret.Data = JsonHelper.ModelToJson<DbArray>(op.GetQuerySql(db, self.Params, sizeid));
                 ret.MessageInfo = JsonHelper.ModelToJson<List<DevGridViewColumns>>(GetFields(sizeid));
             }
             return ret;
