@@ -47,10 +47,10 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                 string sizeid = self.Get("sizeid").Value;
                 // Resolves one clothing id from style, colour and size. If no row matches, Rows[0]
                 // throws rather than returning an empty result.
-                DataTable stbd = db.QueryTable("SELECT id AS clothing_id\r\nFROM b_clothing\r\nWHERE style_id = @style_id AND color_id = @color_id AND sizeid=@sizeid", new { style_id = style_id, color_id = color_id, sizeid = sizeid });
+                DataTable clothing = db.QueryTable("SELECT id AS clothing_id\r\nFROM b_clothing\r\nWHERE style_id = @style_id AND color_id = @color_id AND sizeid=@sizeid", new { style_id = style_id, color_id = color_id, sizeid = sizeid });
                 // Only the first matching id is returned. If the combination matches several rows,
                 // the rest are ignored.
-                returnTableData.Data = stbd.Rows[0][0].ToString();
+                returnTableData.Data = clothing.Rows[0][0].ToString();
 
                 return returnTableData;
             }
@@ -182,7 +182,7 @@ SELECT id FROM dbo.b_clothing WHERE style_id=@style_id AND sizeid=@sizeid)");
             using (DbBase db = self.GetDbBase())
             {
                 DbArray pda = new DbArray();
-                string Add = self.Get("id").Value;
+                string id = self.Get("id").Value;
                 DAStyle_Label_Temp dabill = new DAStyle_Label_Temp();
                 // With an empty style_id the template details are looked up from the request
                 // parameters. Otherwise the per-style label fields come back, ordered by boxid,
@@ -207,7 +207,7 @@ SELECT id FROM dbo.b_clothing WHERE style_id=@style_id AND sizeid=@sizeid)");
                         db.BeginTransaction();
                         // The value of the "id" parameter is passed through as the target of the
                         // insert.
-                        dabill.InsertTemp(db, pda, Add, Self.Params);
+                        dabill.InsertTemp(db, pda, id, Self.Params);
                         db.Commit();
                     }
                 }
