@@ -346,22 +346,22 @@ from vip_ticket a left join vip_auto_ticket b on a.id=b.ticket_id
          }
       
         //查询生日月会员
-        public System.Data.DataTable SeachVipcardtpye(Cloud.Public.DbBase db, string field, int month)
+        public System.Data.DataTable SeachVipcardtpye(Cloud.Public.DbBase db, string viptype_ids, int month)
         {
             string str = "";
-            string str2="";
-            if (field != "" && field!=null)
+            string ids="";
+            if (viptype_ids != "" && viptype_ids!=null)
             {
                 // Spaces and single quotes are stripped from each id, so "'12', '7'" becomes
                 // "12,7".
-                str2 = string.Join(",", field.Split(',').Select(s => s.Trim().Trim('\'').Trim()).ToArray());
+                ids = string.Join(",", viptype_ids.Split(',').Select(s => s.Trim().Trim('\'').Trim()).ToArray());
                 // Wrapping both sides in commas makes CHARINDEX match whole ids only: ",12," is
                 // not found inside ",112,".
                 str = @"select a.id, a.name,c.id card_id,c.name card_name  FROM dbo.vip_user a
 LEFT JOIN dbo.vip_cardvip(nolock) b ON a.vipcard_id = b.id
 LEFT JOIN dbo.vip_type c ON b.viptype_id = c.id  where CHARINDEX(',' + CONVERT(nvarchar(100), a.viptype_id) + ',', ',' + @ids + ',') > 0 and month(a.st_birthday)=@month
 and  a.states=1";
-                return db.QueryTable(str, new { ids = str2, month = month });
+                return db.QueryTable(str, new { ids = ids, month = month });
             }
             else
             {
