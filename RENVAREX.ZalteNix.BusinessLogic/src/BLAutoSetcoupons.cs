@@ -335,13 +335,13 @@ from vip_ticket a left join vip_auto_ticket b on a.id=b.ticket_id
         }
 
          //查询会员是否已有该券
-         public System.Data.DataTable SeachAll(Cloud.Public.DbBase db, string id, string vipname)
+         public System.Data.DataTable SeachAll(Cloud.Public.DbBase db, string id, string vipuser_id)
          {
              // Style 120 yields "yyyy-mm-dd", so the Substring positions used on cr_dates line up
              // with the year and month.
              string sql = "select (CONVERT(varchar(10),cr_date,120))cr_dates,* from  vip_ticketsub where ticket_id=@code and vipuser_id=@vipuser_id order by cr_date desc";
 
-             return db.QueryTable(sql, new { code = id, vipuser_id = vipname });
+             return db.QueryTable(sql, new { code = id, vipuser_id = vipuser_id });
 
          }
       
