@@ -304,7 +304,7 @@ b_style b on a.style_id=b.id where a.id=@clothing_id";
             string sql = "select code from b_clothingsub where tmid = @code";
             // Barcode lookup takes place first; GetString is called straight on the result, so an
             // unknown barcode depends on how QueryItem reports no row.
-            string code2 = db.QueryItem(sql, new { code = code }).GetString("code");
+            string clothing_id = db.QueryItem(sql, new { code = code }).GetString("code");
 
             string sql2 = @"SELECT b.id as clothing_id,b.style_id,b.color_id,b.clothingid,c.styleid,
     c.s_name,c.x_price,b.colorid,d.colorname,b.sizeid,
@@ -316,7 +316,7 @@ LEFT JOIN dbo.b_stylesubc c1 ON b.style_id=c1.style_id AND b.color_id = c1.color
 LEFT JOIN b_color d ON b.color_id =d.id
 WHERE b.id = @clothing_id
 ";
-            return db.QueryItem(sql2, new { clothing_id = code2 });
+            return db.QueryItem(sql2, new { clothing_id = clothing_id });
         }
 
         /// <summary>
