@@ -17,13 +17,13 @@ namespace RENVAREX.ZalteNix.DataAccess
         /// </summary>
         public string GetQuerySql(DbBase db, CloudParamEntity p,DbArray copyid)
         {
-            StringBuilder saber = new StringBuilder();
+            StringBuilder sb = new StringBuilder();
             foreach (DbObject dic in copyid)
             {
-                saber.Append(string.Format("{0},", dic.GetString("id")));
+                sb.Append(string.Format("{0},", dic.GetString("id")));
             }
 
-            return saber.ToString().Substring(0, saber.ToString().Length - 1);
+            return sb.ToString().Substring(0, sb.ToString().Length - 1);
         }
 
 
@@ -37,14 +37,14 @@ namespace RENVAREX.ZalteNix.DataAccess
         /// <returns></returns>
         public DbArray DeleteTmid(DbBase db, CloudParamEntity p, string id, string code)
         {
-            SqlBuilderEntity saber = new SqlBuilderEntity(db);
+            SqlBuilderEntity builder = new SqlBuilderEntity(db);
             // Codes are matched by wrapping both sides in commas, so "12" matches only the whole
             // entry 12 and not 112; spaces in the list are removed first.
-            saber.AppendLine(@"
+            builder.AppendLine(@"
 delete from  @@dblabel.dbo.tm_formlist where code=@id and tmid in 
 (select tmid from  @@dblabel.dbo.tm_formlist where charindex(','+cast(code as varchar(50))+',', ','+replace(@codes,' ','')+',')>0)
 ");
-            return saber.Query(new { id = id, codes = code });
+            return builder.Query(new { id = id, codes = code });
         }
         /// <summary>
         /// 查询两个单据集合不相同的tmid
@@ -57,13 +57,13 @@ delete from  @@dblabel.dbo.tm_formlist where code=@id and tmid in
         /// <returns></returns>
         public DbArray GetdistinctTmid(DbBase db, CloudParamEntity p, string id, string code,string table)
         {
-            SqlBuilderEntity saber = new SqlBuilderEntity(db);
+            SqlBuilderEntity builder = new SqlBuilderEntity(db);
             // The table name is bracket-quoted so a closing bracket inside it is doubled and
             // cannot end the identifier early.
             string tableName = QuoteName(table);
             // SELECT INTO creates the table, so it must not already exist under that name or the
             // statement fails.
-            saber.AppendLine(string.Format(@"
+            builder.AppendLine(string.Format(@"
 with a as 
 (
 select code,tmid,clothingid from  @@dblabel.dbo.tm_formlist where charindex(','+cast(code as varchar(50))+',', ','+replace(@codes,' ','')+',')>0
@@ -72,7 +72,7 @@ select tmid,clothingid,code into {0} from  @@dblabel.dbo.tm_formlist where  code
 
 select *from {1}
 ", tableName, tableName));
-            return saber.Query(new { id = id, codes = code });
+            return builder.Query(new { id = id, codes = code });
         }
 
         private static string QuoteName(string name)

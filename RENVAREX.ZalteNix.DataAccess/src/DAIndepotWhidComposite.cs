@@ -20,13 +20,13 @@ namespace RENVAREX.ZalteNix.DataAccess
             // Every source in the script below joins #dpt and #sty, so the depot and style
             // permission tables must be added before the SQL text; without them the batch fails
             // rather than returning everything.
-            SqlBuilderEntity saber = new SqlBuilderEntity(db);
-            saber.AddPowerDepot(p);
-            saber.AddPowerStyle(p);
+            SqlBuilderEntity builder = new SqlBuilderEntity(db);
+            builder.AddPowerDepot(p);
+            builder.AddPowerStyle(p);
 
             // Each source fills one of five count columns and zeros the rest, so the outer SUM per
             // depot, style and item gives one row with all five counts side by side.
-            saber.AppendLine(@"
+            builder.AppendLine(@"
 --IF OBJECT_ID('tempdb.dbo.#sty')<>0 DROP TABLE #sty;
 --SELECT id INTO #sty FROM CloudPower.dbo.power_sty1123 WHERE selection=1 AND access = 1;
 
@@ -151,7 +151,7 @@ select  * from #all
 
 
 ");
-            return saber.Query(new { filer_date = p.Get("filer_date").Value, filer_date_end = p.Get("filer_date_end").Value });
+            return builder.Query(new { filer_date = p.Get("filer_date").Value, filer_date_end = p.Get("filer_date_end").Value });
         }
     }
 }

@@ -18,10 +18,10 @@ namespace RENVAREX.ZalteNix.DataAccess
         /// <returns></returns>
         public DbArray GetIndepotbyStyle(DbBase db, string id)
         {
-            SqlBuilderEntity saber = new SqlBuilderEntity(db);
+            SqlBuilderEntity builder = new SqlBuilderEntity(db);
             // The filter on @id appears in both the inner and outer query; the outer row count
             // depends on how many price groups the notice has.
-            saber.AppendLine(@"
+            builder.AppendLine(@"
 select row_number()over(order by a.id)xuhao, a.code,sub.*,b.supplierid,b.s_name supplier_name,c.depotid,c.s_name depot_name ,sub.styleid,sub.stylename
 from u_indepotplan a 
 left join
@@ -38,7 +38,7 @@ left join b_depot c on a.depot_id=c.id
 where a.id=@id
 ");
 
-            return saber.Query(new { id = id });
+            return builder.Query(new { id = id });
         }
     }
 }

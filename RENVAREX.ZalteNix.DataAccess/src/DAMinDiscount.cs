@@ -21,13 +21,13 @@ namespace RENVAREX.ZalteNix.DataAccess
         {
             // The depot and style permission tables must be added first because the query filters
             // on #dpt and #sty.
-            SqlBuilderEntity saber = new SqlBuilderEntity(db);
-            saber.AddPowerDepot(p);
-            saber.AddPowerStyle(p);
+            SqlBuilderEntity builder = new SqlBuilderEntity(db);
+            builder.AddPowerDepot(p);
+            builder.AddPowerStyle(p);
 
             // Only price settings with d_type 3 are listed, and a color row counts only for the
             // depot it was set for, since both code and depot must match.
-            saber.AppendLine(@"
+            builder.AppendLine(@"
 select row_number() over(order by a.set_date desc,b.depotid,c.styleid) as system_xuhao,a.code,a.set_date,a.set_text,a.begdate,a.enddate,b.depotid,b.s_name as depot_name,c.styleid,c.s_name as style_name,d.colorid,d.colorname,color.j_price,color.x_price,color.discount,color.s_price,a.cr_date,Convert(varchar(10),a.chk_date,120)chk_date,Convert(varchar(10),a.sure_date,120)sure_date
 from u_pricechangestytj a
 inner join dbo.u_pricechangestytjdpt dpt on a.id=dpt.code
@@ -43,22 +43,22 @@ and exists(select 1 from #sty t2 where t2.id=color.style_id)
             // other value applies no date filter.
             if (p.Get("states").Value == "0")
             {
-                saber.AppendLine("and a.cr_date between @begdate AND @enddate ");
+                builder.AppendLine("and a.cr_date between @begdate AND @enddate ");
             }
             else if (p.Get("states").Value == "1")
             {
-                saber.AppendLine("and a.chk_date between @begdate AND @enddate ");
+                builder.AppendLine("and a.chk_date between @begdate AND @enddate ");
             }
             else if (p.Get("states").Value == "2")
             {
-                saber.AppendLine("and a.sure_date between @begdate AND @enddate ");
+                builder.AppendLine("and a.sure_date between @begdate AND @enddate ");
             }
 
             // An empty search text skips the filter; otherwise the text is matched anywhere in the
             // code, depot id, depot name or style id.
             if (p.Get("filter_text").Value != "")
             {
-                saber.AppendLine(@"
+                builder.AppendLine(@"
 and (a.code like '%'+@filter_text+'%' 
 OR b.depotid like '%'+@filter_text+'%'
 OR b.s_name like '%'+@filter_text+'%'
@@ -67,11 +67,11 @@ OR c.styleid like '%'+@filter_text+'%')
             }
             // GROUP BY covers every selected column, so it only removes exact duplicate rows from
             // the joins.
-            saber.AppendLine(@" GROUP BY a.code,a.set_date,a.set_text,a.begdate,a.enddate,b.depotid,b.s_name,c.styleid,c.s_name,d.colorid,d.colorname,color.j_price,color.x_price,color.discount,color.s_price,a.cr_date,a.chk_date,a.sure_date
+            builder.AppendLine(@" GROUP BY a.code,a.set_date,a.set_text,a.begdate,a.enddate,b.depotid,b.s_name,c.styleid,c.s_name,d.colorid,d.colorname,color.j_price,color.x_price,color.discount,color.s_price,a.cr_date,a.chk_date,a.sure_date
 order by a.set_date desc
 ");
         
-            return saber.Query(new { 
+            return builder.Query(new { 
             begdate=p.Get("filter_begdate").Value, 
             enddate=p.Get("filter_enddate").Value ,
             filter_text=p.Get("filter_text").Value

@@ -20,11 +20,11 @@ namespace RENVAREX.ZalteNix.DataAccess
         {
             // This builder gets the parameters too, so the ##power@ placeholders below can be
             // resolved for the current user.
-            SqlBuilderEntity saber = new SqlBuilderEntity(db, p);
+            SqlBuilderEntity builder = new SqlBuilderEntity(db, p);
 
             // Planned quantity comes from the linked move plan, and dscynums is planned minus
             // shipped; a shipment with no plan shows 0 planned and a negative difference.
-            saber.AppendLine(@"
+            builder.AppendLine(@"
    if object_id('tempdb..#msell')<>0 drop table #msell
             create table #msell
             (
@@ -85,43 +85,43 @@ WHERE a.sure > 0
             switch (p.Get("filter_states").Value)
             {
                 case "Uncheck":
-                    saber.AppendLine(" and get_sure = 0");
+                    builder.AppendLine(" and get_sure = 0");
                     break;
                 case "check":                  
-                     saber.AppendLine(" and get_sure = 1");
+                     builder.AppendLine(" and get_sure = 1");
                     break;
             }
             // The two date types are exact display strings; any other value applies no date range.
             if (p.Get("filter_datetype").Value == "按发货日期查询")
             {
-                saber.AppendLine("AND a.sure_date between @begdate AND @enddate");
+                builder.AppendLine("AND a.sure_date between @begdate AND @enddate");
             }
             if (p.Get("filter_datetype").Value == "按收货日期查询")
             {
-                saber.AppendLine("AND a.getsure_date between @begdate AND @enddate");
+                builder.AppendLine("AND a.getsure_date between @begdate AND @enddate");
             }
             // Convert.ToBoolean throws if the value is not a recognized true or false string.
             if (Convert.ToBoolean(p.Get("filter_cr_user").Value))
             {
-                 saber.AppendLine("AND a.cr_name = @username");
+                 builder.AppendLine("AND a.cr_name = @username");
             }
             // These conditions must come before the final select, since they continue the WHERE of
             // the insert into #msell.
-            saber.AppendLine("AND a.setdepot_id in(select id from ##power@setdpt t1 where t1.selection=1 AND t1.access=1)");
-            saber.AppendLine("AND a.depot_id in(select id from ##power@getdpt t2 where t2.selection=1 AND t2.access=1)");
-            saber.AppendLine("AND a.id in(select code from dbo.u_msellstyle t1,##power@sty t2 where t1.style_id=t2.id AND t2.selection=1 AND t2.access=1)");
+            builder.AppendLine("AND a.setdepot_id in(select id from ##power@setdpt t1 where t1.selection=1 AND t1.access=1)");
+            builder.AppendLine("AND a.depot_id in(select id from ##power@getdpt t2 where t2.selection=1 AND t2.access=1)");
+            builder.AppendLine("AND a.id in(select code from dbo.u_msellstyle t1,##power@sty t2 where t1.style_id=t2.id AND t2.selection=1 AND t2.access=1)");
             // Row numbers follow the same date chosen for filtering, newest first; with no date
             // type they follow the receipt date.
             if (p.Get("filter_datetype").Value == "按发货日期查询")
             {
-                saber.AppendLine("select ROW_NUMBER()OVER (ORDER BY sure_date DESC ) system_xuhao, * from #msell");
+                builder.AppendLine("select ROW_NUMBER()OVER (ORDER BY sure_date DESC ) system_xuhao, * from #msell");
             }
             else
             {
-                saber.AppendLine("select ROW_NUMBER()OVER (ORDER BY getsure_date DESC ) system_xuhao, * from #msell");
+                builder.AppendLine("select ROW_NUMBER()OVER (ORDER BY getsure_date DESC ) system_xuhao, * from #msell");
             }
          
-            return saber.Query(new { begdate = p.Get("filter_begdate").Value, enddate = p.Get("filter_enddate").Value, username = p.UserName });
+            return builder.Query(new { begdate = p.Get("filter_begdate").Value, enddate = p.Get("filter_enddate").Value, username = p.UserName });
         }
         /// <summary>
         /// 获取表身数据源
@@ -131,10 +131,10 @@ WHERE a.sure > 0
         /// <returns></returns>
         public DbArray GetSubTable(DbBase db, CloudParamEntity p)
         {
-            SqlBuilderEntity saber = new SqlBuilderEntity(db);
+            SqlBuilderEntity builder = new SqlBuilderEntity(db);
             // Lines are sorted by style, color, then size display order, with size code only
             // breaking ties.
-            saber.AppendLine(@"
+            builder.AppendLine(@"
 SELECT 
                                 b.clothingid, --款号
                                 c.styleid,--款式编码
@@ -156,7 +156,7 @@ SELECT
                                 LEFT  JOIN  b_size e on b.size_id = e.id 
                                 WHERE a.code=@id
                                 order by c.styleid,d.colorid,e.showorder,e.sizeid ");
-            return saber.Query(new { id = p.Get("id").Value });
+            return builder.Query(new { id = p.Get("id").Value });
         }
     }
 }
