@@ -20,13 +20,13 @@ namespace RENVAREX.ZalteNix.DataAccess
          public  string  GetSeatStyCol(DbReport db, CloudParamEntity p)
          {
 
-             SqlBuilderEntity seb_Map = new SqlBuilderEntity(db);
+             SqlBuilderEntity builder = new SqlBuilderEntity(db);
 
              // Every insert below inner joins #setdpt on the sending store and #getdpt on the
              // receiving store, so both calls must run before the SQL that uses them. A document
              // appears only when both of its stores are in the user's permitted sets.
-             seb_Map.AddPowerSetdpt(p);
-             seb_Map.AddPowerGetdpt(p);       
+             builder.AddPowerSetdpt(p);
+             builder.AddPowerGetdpt(p);       
              // The four flags are independent. Any mix may be set, and each set flag appends one
              // insert block, so the output holds only the selected document kinds.
              bool filter_usell = false;
@@ -60,7 +60,7 @@ namespace RENVAREX.ZalteNix.DataAccess
              // The table is dropped first so that a second run on the same connection does not
              // fail on create. The column list must cover every column named in the inserts,
              // because the final select copies all of them with *.
-             seb_Map.AppendLine(@"
+             builder.AppendLine(@"
 
 if object_id('tempdb..#anyGet')<>0 drop table #anyGet
 create table #anyGet
@@ -105,7 +105,7 @@ create table #anyGet
                  // because it comes from the header and is the same for every line. The ORDER BY
                  // here does not fix the order of rows in #anyGet; only the final select orders
                  // them.
-                 seb_Map.AppendLine(string.Format(@"
+                 builder.AppendLine(string.Format(@"
 insert into #anyGet(code,plantc,px_price,k_price,selltype,getselltype,sure_date,sdepotid,ss_name,gdepotid,gs_name,nums,xpsums,spsums,salestype,cr_name,cr_date,sure_name,getsure_date,comment,ordery)
 select a.code,'发货收货' as plantc,sum(sty.px_price*d.nums)px_price,sum(sty.k_price*d.nums)k_price,max(a.selltype)selltype ,max(a.getselltype)getselltype,convert(varchar(10),a.sure_date,126)sure_date,b.depotid,b.s_name, max(c.depotid)depotid,max(c.s_name)s_name,isnull(sum(d.nums),0) nums,max(isnull((a.xpsums),0))xpsums,max(isnull((a.spsums),0))spsums,max(a.salestype)salestype,max(a.cr_name)cr_name,max(a.cr_date)cr_date,max(a.sure_name)sure_name,max(a.sure_date)getsure_date,max(a.comment)comment,1 as ordery
 FROM dbo.u_sell a
@@ -131,7 +131,7 @@ order by convert(varchar(10),a.sure_date,126) desc
                  // Both selltype and getselltype are filled from the header getselltype in this
                  // block. Totals follow the delivery block. ordery 2 places transfers after
                  // deliveries.
-                 seb_Map.AppendLine(@"
+                 builder.AppendLine(@"
 insert into #anyGet(code,plantc,px_price,k_price,selltype,getselltype,sure_date,sdepotid,ss_name,gdepotid,gs_name,nums,xpsums,spsums,salestype,cr_name,cr_date,sure_name,getsure_date,comment,ordery)
 select a.code,'调拨收货' as plantc,sum(sty.px_price*d.nums)px_price,sum(sty.k_price*d.nums)k_price,max(a.getselltype)selltype ,max(a.getselltype)getselltype,convert(varchar(10),a.sure_date,126)sure_date,b.depotid,b.s_name, max(c.depotid)depotid,max(c.s_name)s_name,isnull(sum(d.nums),0) nums,max(isnull((a.xpsums),0))xpsums,max(isnull((a.spsums),0))spsums,max(a.salestype)salestype,max(a.cr_name)cr_name,max(a.cr_date)cr_date,max(a.sure_name)sure_name,max(a.sure_date)getsure_date,max(a.comment)comment,2 as ordery
 FROM dbo.u_move a
@@ -155,7 +155,7 @@ order by convert(varchar(10),a.sure_date,126) desc
                  // Unlike the other kinds, spsums here is the sum of line get_s_price, and is 0
                  // when there are no lines. xpsums has no isnull, so a null header value stays
                  // null. ordery 3 places these rows after ordinary transfers.
-                 seb_Map.AppendLine(@"
+                 builder.AppendLine(@"
 insert into #anyGet(code,plantc,px_price,k_price,selltype,getselltype,sure_date,sdepotid,ss_name,gdepotid,gs_name,nums,xpsums,spsums,salestype,cr_name,cr_date,sure_name,getsure_date,comment,ordery)
 select a.code,'跨区调拨收货' as plantc,sum(sty.px_price*d.nums)px_price,sum(sty.k_price*d.nums)k_price,max(a.getselltype)selltype ,max(a.getselltype)getselltype,convert(varchar(10),a.sure_date,126)sure_date,b.depotid,b.s_name, max(c.depotid)depotid,max(c.s_name)s_name,isnull(sum(d.nums),0) nums,max(a.xpsums)xpsums,isnull(sum(d.get_s_price),0)spsums,max(a.salestype)salestype,max(a.cr_name)cr_name,max(a.cr_date)cr_date,max(a.sure_name)sure_name,max(a.sure_date)getsure_date,max(a.comment)comment,3 as ordery
 FROM dbo.u_msell a
@@ -182,7 +182,7 @@ order by convert(varchar(10),a.sure_date,126) desc
                  // row, and the IS NULL test lets them through. The NOLOCK hint reads u_outindent
                  // without waiting on locks, so uncommitted changes there can be seen. ordery 4
                  // places returns last.
-                 seb_Map.AppendLine(@"
+                 builder.AppendLine(@"
 insert into #anyGet(code,plantc,px_price,k_price,selltype,getselltype,sure_date,sdepotid,ss_name,gdepotid,gs_name,nums,xpsums,spsums,salestype,cr_name,cr_date,sure_name,getsure_date,comment,ordery)
 select a.code,'退货发货' as plantc,sum(sty.px_price*d.nums)px_price,sum(sty.k_price*d.nums)k_price,max(a.selltype)selltype ,max(a.getselltype)getselltype,convert(varchar(10),a.sure_date,126)sure_date,b.depotid,b.s_name, max(c.depotid)depotid,max(c.s_name)s_name,isnull(sum(d.nums),0) nums,max(isnull((a.xpsums),0))xpsums,max(isnull((a.spsums),0))spsums,max(a.salestype)salestype,max(a.cr_name)cr_name,max(a.cr_date)cr_date,max(a.sure_name)sure_name,max(a.sure_date)getsure_date,max(a.comment)comment,4 as ordery
 FROM dbo.u_outindentset a
@@ -206,13 +206,13 @@ order by convert(varchar(10),a.sure_date,126) desc
              // 1 for each plantc label and counts from the newest day. Because sure_date is stored
              // as yyyy-mm-dd text, a descending text sort matches a descending date sort. The
              // result goes into the table that TableName names.
-             seb_Map.AppendLine("select ROW_NUMBER() over(order by ordery)xuhao,*,ROW_number()over(partition by plantc order by sure_date desc) ice into @@temptable from #anyGet order by ordery;");
+             builder.AppendLine("select ROW_NUMBER() over(order by ordery)xuhao,*,ROW_number()over(partition by plantc order by sure_date desc) ice into @@temptable from #anyGet order by ordery;");
              //查找数据表
-             seb_Map.Execute(new { begdate = p.Get("filter_begdate").Value, enddate = p.Get("filter_enddate").Value });
+             builder.Execute(new { begdate = p.Get("filter_begdate").Value, enddate = p.Get("filter_enddate").Value });
 
 
              // Callers read the report from the table named here, not from a returned row set.
-             return seb_Map.TableName;
+             return builder.TableName;
          }
 
          /// <summary>
@@ -223,12 +223,12 @@ order by convert(varchar(10),a.sure_date,126) desc
          public string GetSeatStyCol2(DbReport db, CloudParamEntity p)
          {
 
-             SqlBuilderEntity seb_Map = new SqlBuilderEntity(db);
+             SqlBuilderEntity builder = new SqlBuilderEntity(db);
 
              // The same permission sets apply as in the per-document report. Both must exist
              // before the inserts that join them.
-             seb_Map.AddPowerSetdpt(p);
-             seb_Map.AddPowerGetdpt(p);
+             builder.AddPowerSetdpt(p);
+             builder.AddPowerGetdpt(p);
              bool filter_usell = false;
              bool filter_umove = false;
              bool filter_umsell = false;
@@ -259,7 +259,7 @@ order by convert(varchar(10),a.sure_date,126) desc
              }
              // Style attributes are kept as text here. The numeric style prices are copied as
              // text, while px_price and k_price stay decimal sums.
-             seb_Map.AppendLine(@"
+             builder.AppendLine(@"
 
 
 if object_id('tempdb..#anyGet')<>0 drop table #anyGet
@@ -322,7 +322,7 @@ create table #anyGet
                  // style row of the same document. A sum across rows counts them once per style.
                  // The string.Format brace rule applies here as well. sty.comment fills
                  // st_comment, which keeps it apart from the document comment.
-                 seb_Map.AppendLine(string.Format(@"
+                 builder.AppendLine(string.Format(@"
 insert into #anyGet(code,plantc,px_price,k_price,selltype,getselltype,sure_date,sdepotid,ss_name,styleid,style_name,gdepotid,gs_name,nums,xpsums,spsums,salestype,cr_name,cr_date,sure_name,getsure_date,comment,ordery,helpid,j_price,j_cost ,h_cost ,unit ,st_comment ,st_year ,st_month ,st_dl ,st_xl ,st_cloth ,st_xz ,st_type ,st_sex ,st_pitch ,st_patern ,st_bd ,
 st_selltype ,st_form ,st_stylist ,st_price)
 select a.code,'发货收货' as plantc,sum(sty.px_price*d.nums)px_price,sum(sty.k_price*d.nums)k_price,max(a.selltype)selltype ,max(a.getselltype)getselltype,convert(varchar(10),a.sure_date,126)sure_date,b.depotid,b.s_name,sty.styleid,sty.s_name AS style_name, max(c.depotid)depotid,max(c.s_name)s_name,isnull(sum(d.nums),0) nums,max(isnull((a.xpsums),0))xpsums,max(isnull((a.spsums),0))spsums,max(a.salestype)salestype,max(a.cr_name)cr_name,max(a.cr_date)cr_date,max(a.sure_name)sure_name,max(a.sure_date)getsure_date,max(a.comment)comment,1 as ordery,sty.helpid,sty.j_price,sty.j_cost ,sty.h_cost ,sty.unit ,sty.comment ,sty.st_year ,sty.st_month ,sty.st_dl ,sty.st_xl ,sty.st_cloth ,sty.st_xz ,sty.st_type ,sty.st_sex ,
@@ -348,7 +348,7 @@ order by convert(varchar(10),a.sure_date,126) desc
              if (filter_umove)
              {
 
-                 seb_Map.AppendLine(@"
+                 builder.AppendLine(@"
 insert into #anyGet(code,plantc,px_price,k_price,selltype,getselltype,sure_date,sdepotid,ss_name,styleid,style_name,gdepotid,gs_name,nums,xpsums,spsums,salestype,cr_name,cr_date,sure_name,getsure_date,comment,ordery,helpid,j_price,j_cost ,h_cost ,unit ,st_comment ,st_year ,st_month ,st_dl ,st_xl ,st_cloth ,st_xz ,st_type ,st_sex ,st_pitch ,st_patern ,st_bd ,
 st_selltype ,st_form ,st_stylist ,st_price)
 select a.code,'调拨收货' as plantc,sum(sty.px_price*d.nums)px_price,sum(sty.k_price*d.nums)k_price,max(a.getselltype)selltype ,max(a.getselltype)getselltype,convert(varchar(10),a.sure_date,126)sure_date,b.depotid,b.s_name,sty.styleid,sty.s_name AS style_name, max(c.depotid)depotid,max(c.s_name)s_name,isnull(sum(d.nums),0) nums,max(isnull((a.xpsums),0))xpsums,max(isnull((a.spsums),0))spsums,max(a.salestype)salestype,max(a.cr_name)cr_name,max(a.cr_date)cr_date,max(a.sure_name)sure_name,max(a.sure_date)getsure_date,max(a.comment)comment,2 as ordery,sty.helpid,sty.j_price,sty.j_cost ,sty.h_cost ,sty.unit ,sty.comment ,sty.st_year ,sty.st_month ,sty.st_dl ,sty.st_xl ,sty.st_cloth ,sty.st_xz ,sty.st_type ,sty.st_sex ,
@@ -374,7 +374,7 @@ order by convert(varchar(10),a.sure_date,126) desc
              {
 
                  // ordery 3 keeps cross-region rows between transfers and returns in xuhao.
-                 seb_Map.AppendLine(@"
+                 builder.AppendLine(@"
 insert into #anyGet(code,plantc,px_price,k_price,selltype,getselltype,sure_date,sdepotid,ss_name,styleid,style_name,gdepotid,gs_name,nums,xpsums,spsums,salestype,cr_name,cr_date,sure_name,getsure_date,comment,ordery,helpid,j_price,j_cost ,h_cost ,unit ,st_comment ,st_year ,st_month ,st_dl ,st_xl ,st_cloth ,st_xz ,st_type ,st_sex ,st_pitch ,st_patern ,st_bd ,
 st_selltype ,st_form ,st_stylist ,st_price)
 select a.code,'跨区调拨收货' as plantc,sum(sty.px_price*d.nums)px_price,sum(sty.k_price*d.nums)k_price,max(a.getselltype)selltype ,max(a.getselltype)getselltype,convert(varchar(10),a.sure_date,126)sure_date,b.depotid,b.s_name,sty.styleid,sty.s_name AS style_name, max(c.depotid)depotid,max(c.s_name)s_name,isnull(sum(d.nums),0) nums,max(a.xpsums)xpsums,isnull(sum(d.get_s_price),0)spsums,max(a.salestype)salestype,max(a.cr_name)cr_name,max(a.cr_date)cr_date,max(a.sure_name)sure_name,max(a.sure_date)getsure_date,max(a.comment)comment,3 as ordery,sty.helpid,sty.j_price,sty.j_cost ,sty.h_cost ,sty.unit ,sty.comment ,sty.st_year ,sty.st_month ,sty.st_dl ,sty.st_xl ,sty.st_cloth ,sty.st_xz ,sty.st_type ,sty.st_sex ,
@@ -400,7 +400,7 @@ order by convert(varchar(10),a.sure_date,126) desc
 
                  // A return with no linked u_outindent row, or with a linked row where sure=0, is
                  // listed. The style grouping is the same as in the other blocks.
-                 seb_Map.AppendLine(@"
+                 builder.AppendLine(@"
 insert into #anyGet(code,plantc,px_price,k_price,selltype,getselltype,sure_date,sdepotid,ss_name,styleid,style_name,gdepotid,gs_name,nums,xpsums,spsums,salestype,cr_name,cr_date,sure_name,getsure_date,comment,ordery,helpid,j_price,j_cost ,h_cost ,unit ,st_comment ,st_year ,st_month ,st_dl ,st_xl ,st_cloth ,st_xz ,st_type ,st_sex ,st_pitch ,st_patern ,st_bd ,
 st_selltype ,st_form ,st_stylist ,st_price)
 select a.code,'退货发货' as plantc,sum(sty.px_price*d.nums)px_price,sum(sty.k_price*d.nums)k_price,max(a.selltype)selltype ,max(a.getselltype)getselltype,convert(varchar(10),a.sure_date,126)sure_date,b.depotid,b.s_name,sty.styleid,sty.s_name AS style_name, max(c.depotid)depotid,max(c.s_name)s_name,isnull(sum(d.nums),0) nums,max(isnull((a.xpsums),0))xpsums,max(isnull((a.spsums),0))spsums,max(a.salestype)salestype,max(a.cr_name)cr_name,max(a.cr_date)cr_date,max(a.sure_name)sure_name,max(a.sure_date)getsure_date,max(a.comment)comment,4 as ordery,sty.helpid,sty.j_price,sty.j_cost ,sty.h_cost ,sty.unit ,sty.comment ,sty.st_year ,sty.st_month ,sty.st_dl ,sty.st_xl ,sty.st_cloth ,sty.st_xz ,sty.st_type ,sty.st_sex ,
@@ -424,13 +424,13 @@ order by convert(varchar(10),a.sure_date,126) desc
 
              // The numbering is the same as in the per-document report: xuhao by kind, ice per
              // kind label from the newest day.
-             seb_Map.AppendLine("select ROW_NUMBER() over(order by ordery)xuhao,*,ROW_number()over(partition by plantc order by sure_date desc) ice into @@temptable from #anyGet order by ordery;");
+             builder.AppendLine("select ROW_NUMBER() over(order by ordery)xuhao,*,ROW_number()over(partition by plantc order by sure_date desc) ice into @@temptable from #anyGet order by ordery;");
              //查找数据表
-             seb_Map.Execute(new { begdate = p.Get("filter_begdate").Value, enddate = p.Get("filter_enddate").Value });
+             builder.Execute(new { begdate = p.Get("filter_begdate").Value, enddate = p.Get("filter_enddate").Value });
 
 
              // The caller reads the style-level rows from this table.
-             return seb_Map.TableName;
+             return builder.TableName;
          }
 
 
@@ -441,10 +441,10 @@ order by convert(varchar(10),a.sure_date,126) desc
          public string GetSeatStyCol3(DbReport db, CloudParamEntity p)
          {
 
-             SqlBuilderEntity seb_Map = new SqlBuilderEntity(db);
+             SqlBuilderEntity builder = new SqlBuilderEntity(db);
 
-             seb_Map.AddPowerSetdpt(p);
-             seb_Map.AddPowerGetdpt(p);
+             builder.AddPowerSetdpt(p);
+             builder.AddPowerGetdpt(p);
              bool filter_usell = false;
              bool filter_umove = false;
              bool filter_umsell = false;
@@ -475,7 +475,7 @@ order by convert(varchar(10),a.sure_date,126) desc
              }
              // colorid and colorname are added to the style layout. st_comment is wider here, at
              // 200, than in the per-style table.
-             seb_Map.AppendLine(@"
+             builder.AppendLine(@"
 
 
 if object_id('tempdb..#anyGet')<>0 drop table #anyGet
@@ -537,7 +537,7 @@ create table #anyGet
                  // style and colour of one document. Lines without a colour record group under
                  // null colour values. The header xpsums and spsums repeat on each colour row.
                  // Braces in this text must be doubled because of string.Format.
-                 seb_Map.AppendLine(string.Format(@"
+                 builder.AppendLine(string.Format(@"
 insert into #anyGet(code,plantc,px_price,k_price,selltype,getselltype,sure_date,sdepotid,ss_name,styleid,style_name,colorid,colorname,gdepotid,gs_name,nums,xpsums,spsums,salestype,cr_name,cr_date,sure_name,getsure_date,comment,ordery,helpid,j_price,j_cost ,h_cost ,unit ,st_comment ,st_year ,st_month ,st_dl ,st_xl ,st_cloth ,st_xz ,st_type ,st_sex ,st_pitch ,st_patern ,st_bd ,
 st_selltype ,st_form ,st_stylist ,st_price)
 select a.code,'发货收货' as plantc,sum(sty.px_price*d.nums)px_price,sum(sty.k_price*d.nums)k_price,max(a.selltype)selltype ,max(a.getselltype)getselltype,convert(varchar(10),a.sure_date,126)sure_date,b.depotid,b.s_name,sty.styleid,sty.s_name AS style_name,cor.colorid,cor.colorname, max(c.depotid)depotid,max(c.s_name)s_name,isnull(sum(d.nums),0) nums,max(isnull((a.xpsums),0))xpsums,max(isnull((a.spsums),0))spsums,max(a.salestype)salestype,max(a.cr_name)cr_name,max(a.cr_date)cr_date,max(a.sure_name)sure_name,max(a.sure_date)getsure_date,max(a.comment)comment,1 as ordery,sty.helpid,sty.j_price,sty.j_cost ,sty.h_cost ,sty.unit ,sty.comment ,sty.st_year ,sty.st_month ,sty.st_dl ,sty.st_xl ,sty.st_cloth ,sty.st_xz ,sty.st_type ,sty.st_sex ,
@@ -562,7 +562,7 @@ order by convert(varchar(10),a.sure_date,126) desc
              if (filter_umove)
              {
 
-                 seb_Map.AppendLine(@"
+                 builder.AppendLine(@"
 insert into #anyGet(code,plantc,px_price,k_price,selltype,getselltype,sure_date,sdepotid,ss_name,styleid,style_name,colorid,colorname,gdepotid,gs_name,nums,xpsums,spsums,salestype,cr_name,cr_date,sure_name,getsure_date,comment,ordery,helpid,j_price,j_cost ,h_cost ,unit ,st_comment ,st_year ,st_month ,st_dl ,st_xl ,st_cloth ,st_xz ,st_type ,st_sex ,st_pitch ,st_patern ,st_bd ,
 st_selltype ,st_form ,st_stylist ,st_price)
 select a.code,'调拨收货' as plantc,sum(sty.px_price*d.nums)px_price,sum(sty.k_price*d.nums)k_price,max(a.getselltype)selltype ,max(a.getselltype)getselltype,convert(varchar(10),a.sure_date,126)sure_date,b.depotid,b.s_name,sty.styleid,sty.s_name AS style_name,cor.colorid,cor.colorname, max(c.depotid)depotid,max(c.s_name)s_name,isnull(sum(d.nums),0) nums,max(isnull((a.xpsums),0))xpsums,max(isnull((a.spsums),0))spsums,max(a.salestype)salestype,max(a.cr_name)cr_name,max(a.cr_date)cr_date,max(a.sure_name)sure_name,max(a.sure_date)getsure_date,max(a.comment)comment,2 as ordery,sty.helpid,sty.j_price,sty.j_cost ,sty.h_cost ,sty.unit ,sty.comment ,sty.st_year ,sty.st_month ,sty.st_dl ,sty.st_xl ,sty.st_cloth ,sty.st_xz ,sty.st_type ,sty.st_sex ,
@@ -587,7 +587,7 @@ order by convert(varchar(10),a.sure_date,126) desc
              if (filter_umsell)
              {
 
-                 seb_Map.AppendLine(@"
+                 builder.AppendLine(@"
 insert into #anyGet(code,plantc,px_price,k_price,selltype,getselltype,sure_date,sdepotid,ss_name,styleid,style_name,colorid,colorname,gdepotid,gs_name,nums,xpsums,spsums,salestype,cr_name,cr_date,sure_name,getsure_date,comment,ordery,helpid,j_price,j_cost ,h_cost ,unit ,st_comment ,st_year ,st_month ,st_dl ,st_xl ,st_cloth ,st_xz ,st_type ,st_sex ,st_pitch ,st_patern ,st_bd ,
 st_selltype ,st_form ,st_stylist ,st_price)
 select a.code,'跨区调拨收货' as plantc,sum(sty.px_price*d.nums)px_price,sum(sty.k_price*d.nums)k_price,max(a.getselltype)selltype ,max(a.getselltype)getselltype,convert(varchar(10),a.sure_date,126)sure_date,b.depotid,b.s_name,sty.styleid,sty.s_name AS style_name,cor.colorid,cor.colorname, max(c.depotid)depotid,max(c.s_name)s_name,isnull(sum(d.nums),0) nums,max(a.xpsums)xpsums,isnull(sum(d.get_s_price),0)spsums,max(a.salestype)salestype,max(a.cr_name)cr_name,max(a.cr_date)cr_date,max(a.sure_name)sure_name,max(a.sure_date)getsure_date,max(a.comment)comment,3 as ordery,sty.helpid,sty.j_price,sty.j_cost ,sty.h_cost ,sty.unit ,sty.comment ,sty.st_year ,sty.st_month ,sty.st_dl ,sty.st_xl ,sty.st_cloth ,sty.st_xz ,sty.st_type ,sty.st_sex ,
@@ -612,7 +612,7 @@ order by convert(varchar(10),a.sure_date,126) desc
              if (filter_uoutindent)
              {
 
-                 seb_Map.AppendLine(@"
+                 builder.AppendLine(@"
 insert into #anyGet(code,plantc,px_price,k_price,selltype,getselltype,sure_date,sdepotid,ss_name,styleid,style_name,colorid,colorname,gdepotid,gs_name,nums,xpsums,spsums,salestype,cr_name,cr_date,sure_name,getsure_date,comment,ordery,helpid,j_price,j_cost ,h_cost ,unit ,st_comment ,st_year ,st_month ,st_dl ,st_xl ,st_cloth ,st_xz ,st_type ,st_sex ,st_pitch ,st_patern ,st_bd ,
 st_selltype ,st_form ,st_stylist ,st_price)
 select a.code,'退货发货' as plantc,sum(sty.px_price*d.nums)px_price,sum(sty.k_price*d.nums)k_price,max(a.selltype)selltype ,max(a.getselltype)getselltype,convert(varchar(10),a.sure_date,126)sure_date,b.depotid,b.s_name,sty.styleid,sty.s_name AS style_name,cor.colorid,cor.colorname, max(c.depotid)depotid,max(c.s_name)s_name,isnull(sum(d.nums),0) nums,max(isnull((a.xpsums),0))xpsums,max(isnull((a.spsums),0))spsums,max(a.salestype)salestype,max(a.cr_name)cr_name,max(a.cr_date)cr_date,max(a.sure_name)sure_name,max(a.sure_date)getsure_date,max(a.comment)comment,4 as ordery,sty.helpid,sty.j_price,sty.j_cost ,sty.h_cost ,sty.unit ,sty.comment ,sty.st_year ,sty.st_month ,sty.st_dl ,sty.st_xl ,sty.st_cloth ,sty.st_xz ,sty.st_type ,sty.st_sex ,
@@ -637,12 +637,12 @@ order by convert(varchar(10),a.sure_date,126) desc
 
              // This final select is identical in all variants, so the kind order and the per-kind
              // day numbering match across reports.
-             seb_Map.AppendLine("select ROW_NUMBER() over(order by ordery)xuhao,*,ROW_number()over(partition by plantc order by sure_date desc) ice into @@temptable from #anyGet order by ordery;");
+             builder.AppendLine("select ROW_NUMBER() over(order by ordery)xuhao,*,ROW_number()over(partition by plantc order by sure_date desc) ice into @@temptable from #anyGet order by ordery;");
              //查找数据表
-             seb_Map.Execute(new { begdate = p.Get("filter_begdate").Value, enddate = p.Get("filter_enddate").Value });
+             builder.Execute(new { begdate = p.Get("filter_begdate").Value, enddate = p.Get("filter_enddate").Value });
 
 
-             return seb_Map.TableName;
+             return builder.TableName;
          }
 
 
@@ -655,10 +655,10 @@ order by convert(varchar(10),a.sure_date,126) desc
          public string GetSeatStyCol4(DbReport db, CloudParamEntity p)
          {
 
-             SqlBuilderEntity seb_Map = new SqlBuilderEntity(db);
+             SqlBuilderEntity builder = new SqlBuilderEntity(db);
 
-             seb_Map.AddPowerSetdpt(p);
-             seb_Map.AddPowerGetdpt(p);
+             builder.AddPowerSetdpt(p);
+             builder.AddPowerGetdpt(p);
              bool filter_usell = false;
              bool filter_umove = false;
              bool filter_umsell = false;
@@ -688,7 +688,7 @@ order by convert(varchar(10),a.sure_date,126) desc
 
              }
              // clothingid and sizeid extend the colour layout. sizeid is only 20 characters wide.
-             seb_Map.AppendLine(@"
+             builder.AppendLine(@"
 
 
 if object_id('tempdb..#anyGet')<>0 drop table #anyGet
@@ -751,7 +751,7 @@ create table #anyGet
                  // gives one value per clothing row. For example, one item with lines of 2 and 3
                  // units gives a single row with nums 5. The header xpsums and spsums repeat on
                  // every clothing row. The string.Format brace rule still applies.
-                 seb_Map.AppendLine(string.Format(@"
+                 builder.AppendLine(string.Format(@"
 insert into #anyGet(code,plantc,px_price,k_price,selltype,getselltype,sure_date,sdepotid,ss_name,styleid,style_name,colorid,colorname,clothingid,gdepotid,gs_name,nums,xpsums,spsums,salestype,cr_name,cr_date,sure_name,getsure_date,comment,ordery,helpid,j_price,j_cost ,h_cost ,unit ,st_comment ,st_year ,st_month ,st_dl ,st_xl ,st_cloth ,st_xz ,st_type ,st_sex ,st_pitch ,st_patern ,st_bd ,
 st_selltype ,st_form ,st_stylist ,st_price,sizeid)
 select a.code,'发货收货' as plantc,sum(sty.px_price*d.nums)px_price,sum(sty.k_price*d.nums)k_price,max(a.selltype)selltype ,max(a.getselltype)getselltype,convert(varchar(10),a.sure_date,126)sure_date,b.depotid,b.s_name,sty.styleid,sty.s_name,cor.colorid,cor.colorname,clo.clothingid, max(c.depotid)depotid,max(c.s_name)s_name,isnull(sum(d.nums),0) nums,max(isnull((a.xpsums),0))xpsums,max(isnull((a.spsums),0))spsums,max(a.salestype)salestype,max(a.cr_name)cr_name,max(a.cr_date)cr_date,max(a.sure_name)sure_name,max(a.sure_date)getsure_date,max(a.comment)comment,1 as ordery,sty.helpid,sty.j_price,sty.j_cost ,sty.h_cost ,sty.unit ,sty.comment ,sty.st_year ,sty.st_month ,sty.st_dl ,sty.st_xl ,sty.st_cloth ,sty.st_xz ,sty.st_type ,sty.st_sex ,
@@ -777,7 +777,7 @@ order by convert(varchar(10),a.sure_date,126) desc
              if (filter_umove)
              {
 
-                 seb_Map.AppendLine(@"
+                 builder.AppendLine(@"
 insert into #anyGet(code,plantc,px_price,k_price,selltype,getselltype,sure_date,sdepotid,ss_name,styleid,style_name,colorid,colorname,clothingid,gdepotid,gs_name,nums,xpsums,spsums,salestype,cr_name,cr_date,sure_name,getsure_date,comment,ordery,helpid,j_price,j_cost ,h_cost ,unit ,st_comment ,st_year ,st_month ,st_dl ,st_xl ,st_cloth ,st_xz ,st_type ,st_sex ,st_pitch ,st_patern ,st_bd ,
 st_selltype ,st_form ,st_stylist ,st_price,sizeid)
 select a.code,'调拨收货' as plantc,sum(sty.px_price*d.nums)px_price,sum(sty.k_price*d.nums)k_price,max(a.getselltype)selltype ,max(a.getselltype)getselltype,convert(varchar(10),a.sure_date,126)sure_date,b.depotid,b.s_name,sty.styleid,sty.s_name,cor.colorid,cor.colorname,clo.clothingid, max(c.depotid)depotid,max(c.s_name)s_name,isnull(sum(d.nums),0) nums,max(isnull((a.xpsums),0))xpsums,max(isnull((a.spsums),0))spsums,max(a.salestype)salestype,max(a.cr_name)cr_name,max(a.cr_date)cr_date,max(a.sure_name)sure_name,max(a.sure_date)getsure_date,max(a.comment)comment,2 as ordery,sty.helpid,sty.j_price,sty.j_cost ,sty.h_cost ,sty.unit ,sty.comment ,sty.st_year ,sty.st_month ,sty.st_dl ,sty.st_xl ,sty.st_cloth ,sty.st_xz ,sty.st_type ,sty.st_sex ,
@@ -802,7 +802,7 @@ order by convert(varchar(10),a.sure_date,126) desc
              if (filter_umsell)
              {
 
-                 seb_Map.AppendLine(@"
+                 builder.AppendLine(@"
 insert into #anyGet(code,plantc,px_price,k_price,selltype,getselltype,sure_date,sdepotid,ss_name,styleid,style_name,colorid,colorname,clothingid,gdepotid,gs_name,nums,xpsums,spsums,salestype,cr_name,cr_date,sure_name,getsure_date,comment,ordery,helpid,j_price,j_cost ,h_cost ,unit ,st_comment ,st_year ,st_month ,st_dl ,st_xl ,st_cloth ,st_xz ,st_type ,st_sex ,st_pitch ,st_patern ,st_bd ,
 st_selltype ,st_form ,st_stylist ,st_price,sizeid)
 select a.code,'跨区调拨收货' as plantc,sum(sty.px_price*d.nums)px_price,sum(sty.k_price*d.nums)k_price,max(a.getselltype)selltype ,max(a.getselltype)getselltype,convert(varchar(10),a.sure_date,126)sure_date,b.depotid,b.s_name,sty.styleid,sty.s_name,cor.colorid,cor.colorname,clo.clothingid, max(c.depotid)depotid,max(c.s_name)s_name,isnull(sum(d.nums),0) nums,max(a.xpsums)xpsums,isnull(sum(d.get_s_price),0)spsums,max(a.salestype)salestype,max(a.cr_name)cr_name,max(a.cr_date)cr_date,max(a.sure_name)sure_name,max(a.sure_date)getsure_date,max(a.comment)comment,3 as ordery,sty.helpid,sty.j_price,sty.j_cost ,sty.h_cost ,sty.unit ,sty.comment ,sty.st_year ,sty.st_month ,sty.st_dl ,sty.st_xl ,sty.st_cloth ,sty.st_xz ,sty.st_type ,sty.st_sex ,
@@ -830,7 +830,7 @@ order by convert(varchar(10),a.sure_date,126) desc
 
                  // b_size is joined before the u_outindent join. Both are left joins, so a missing
                  // size or a missing linked return still keeps the row.
-                 seb_Map.AppendLine(@"
+                 builder.AppendLine(@"
 insert into #anyGet(code,plantc,px_price,k_price,selltype,getselltype,sure_date,sdepotid,ss_name,styleid,style_name,colorid,colorname,clothingid,gdepotid,gs_name,nums,xpsums,spsums,salestype,cr_name,cr_date,sure_name,getsure_date,comment,ordery,helpid,j_price,j_cost ,h_cost ,unit ,st_comment ,st_year ,st_month ,st_dl ,st_xl ,st_cloth ,st_xz ,st_type ,st_sex ,st_pitch ,st_patern ,st_bd ,
 st_selltype ,st_form ,st_stylist ,st_price,sizeid)
 select a.code,'退货发货' as plantc,sum(sty.px_price*d.nums)px_price,sum(sty.k_price*d.nums)k_price,max(a.selltype)selltype ,max(a.getselltype)getselltype,convert(varchar(10),a.sure_date,126)sure_date,b.depotid,b.s_name,sty.styleid,sty.s_name,cor.colorid,cor.colorname,clo.clothingid, max(c.depotid)depotid,max(c.s_name)s_name,isnull(sum(d.nums),0) nums,max(isnull((a.xpsums),0))xpsums,max(isnull((a.spsums),0))spsums,max(a.salestype)salestype,max(a.cr_name)cr_name,max(a.cr_date)cr_date,max(a.sure_name)sure_name,max(a.sure_date)getsure_date,max(a.comment)comment,4 as ordery,sty.helpid,sty.j_price,sty.j_cost ,sty.h_cost ,sty.unit ,sty.comment ,sty.st_year ,sty.st_month ,sty.st_dl ,sty.st_xl ,sty.st_cloth ,sty.st_xz ,sty.st_type ,sty.st_sex ,
@@ -856,12 +856,12 @@ order by convert(varchar(10),a.sure_date,126) desc
 
              // Kind order and per-kind numbering follow the other variants, so rows from any
              // report variant sort the same way by xuhao.
-             seb_Map.AppendLine("select ROW_NUMBER() over(order by ordery)xuhao,*,ROW_number()over(partition by plantc order by sure_date desc) ice into @@temptable from #anyGet order by ordery;");
+             builder.AppendLine("select ROW_NUMBER() over(order by ordery)xuhao,*,ROW_number()over(partition by plantc order by sure_date desc) ice into @@temptable from #anyGet order by ordery;");
              //查找数据表
-             seb_Map.Execute(new { begdate = p.Get("filter_begdate").Value, enddate = p.Get("filter_enddate").Value });
+             builder.Execute(new { begdate = p.Get("filter_begdate").Value, enddate = p.Get("filter_enddate").Value });
 
 
-             return seb_Map.TableName;
+             return builder.TableName;
          }
 
 
