@@ -115,9 +115,9 @@ ORDER BY id
             SqlBuilderEntity builder = new SqlBuilderEntity(db);
             builder.AddPowerDepot(p);
 
-            var by = $@" max(isnull(spsums,0))spsums,max(isnull(elsesums,0))elsesums,max(isnull(zzs,0))zzs,max(isnull(jss,0))jss,max(isnull(jyf,0))jyf,max(isnull(dfjyf,0))dfjyf,max(isnull(sds,0))sds,max(isnull(yhs,0))yhs,max(isnull(ppdk,0))ppdk,
+            var mergedFields = $@" max(isnull(spsums,0))spsums,max(isnull(elsesums,0))elsesums,max(isnull(zzs,0))zzs,max(isnull(jss,0))jss,max(isnull(jyf,0))jyf,max(isnull(dfjyf,0))dfjyf,max(isnull(sds,0))sds,max(isnull(yhs,0))yhs,max(isnull(ppdk,0))ppdk,
             max(isnull(djf,0))djf,max(isnull(zxf,0))zxf,max(isnull(clf,0))clf,max(isnull(yf,0))yf,max(isnull(scfy,0))scfy,max(isnull(hdf,0))hdf,max(isnull(dptysum,0))dptysum,max(isnull(dptysb,0))dptysb,max(isnull(dptwl,0))dptwl,max(isnull(dptzf,0))dptzf,max(isnull(scbzj,0))scbzj,max(isnull(ppbzj,0))ppbzj,max(isnull(hpyj,0))hpyj,max(isnull(htbzj,0))htbzj ";//合并的字段
-            var @do = $@"case when spsums=0 then null else spsums  end spsums,
+            var zeroToNullFields = $@"case when spsums=0 then null else spsums  end spsums,
 case when elsesums=0 then null else elsesums end elsesums,case when zzs=0 then null else  zzs end zzs,
 case when jss=0 then null else jss end jss,case when jyf=0 then null else jyf end jyf,
 case when dfjyf=0 then null else dfjyf end dfjyf,case when sds=0 then null else sds end sds,
@@ -180,7 +180,7 @@ group by t.id,b.st_km_name
             }
             builder.AppendLine($@"
 if object_id('tempdb..#Main_group')<>0 drop table #Main_group
-select  depot_id,st_year,{by} into #Main_group from #Main  group by depot_id,st_year
+select  depot_id,st_year,{mergedFields} into #Main_group from #Main  group by depot_id,st_year
 
 
 if object_id('tempdb..#Main_Sum')<>0 drop table #Main_Sum
@@ -204,14 +204,14 @@ select row_number()over(order by depot_id,st_year)xuhao,b.s_name depotname,zspum
 	   str((case when isnull(zzcums,0)=0 then null else   (Convert( decimal(18,2) , dptysb) / Convert( decimal(18,2),zzcums))end)*100,10,2) +'%' dptysblv , --店铺人员社保占比
 	   str((case when isnull(zzcums,0)=0 then null else   (Convert( decimal(18,2) , dptwl) / Convert( decimal(18,2),zzcums))end)*100,10,2) +'%' dptwllv, --店铺物料占比
 	   str((case when isnull(zzcums,0)=0 then null else   (Convert( decimal(18,2) , dptzf) / Convert( decimal(18,2),zzcums))end)*100,10,2) +'%' dptzflv, --店铺杂费占比
-	   a.st_year,{@do}
+	   a.st_year,{zeroToNullFields}
 INTO @@temptable from #Main_Sum  a left join b_depot b on a.depot_id=b.id
 ");
             }
             else
             {
                 builder.AppendLine($@"
-select row_number()over(order by depot_id,st_year)xuhao, zspums-zzcums cysums,str((case when isnull(zspums,0)=0 then null else  (Convert( decimal(18,2) , zspums-zzcums) / Convert( decimal(18,2),zspums))end)*100,10,2) +'%' cymlv, b.s_name depotname ,a.st_year,{@do}INTO @@temptable from #Main_Sum a left join b_depot b on a.depot_id=b.id
+select row_number()over(order by depot_id,st_year)xuhao, zspums-zzcums cysums,str((case when isnull(zspums,0)=0 then null else  (Convert( decimal(18,2) , zspums-zzcums) / Convert( decimal(18,2),zspums))end)*100,10,2) +'%' cymlv, b.s_name depotname ,a.st_year,{zeroToNullFields}INTO @@temptable from #Main_Sum a left join b_depot b on a.depot_id=b.id
 ");
             }
             builder.Execute(new
