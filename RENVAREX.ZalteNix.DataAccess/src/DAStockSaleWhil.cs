@@ -15,10 +15,10 @@ namespace RENVAREX.ZalteNix.DataAccess
         /// <summary>
         /// 获取数据
         /// </summary>
-        public DataTable GetTable(DbBase db, CloudParamEntity p, DbArray Ddpsty, string temp1, string temp2, int number)
+        public DataTable GetTable(DbBase db, CloudParamEntity p, DbArray Ddpsty, string rowTable, string columnTable, int number)
         {
             // Builds one batch that pivots per-store stock and sales into numbered columns; number
-            // must equal the highest sizeN in temp2, or stores past it drop out and missing
+            // must equal the highest sizeN in columnTable, or stores past it drop out and missing
             // columns fail.
             SqlBuilderEntity builder = new SqlBuilderEntity(db);
             builder.AddPowerDepot(p);
@@ -28,8 +28,8 @@ namespace RENVAREX.ZalteNix.DataAccess
             if (p.Get("filter_count").Value == "按款式汇总")
             {
                 // The CASE maps a blank depot_id to the same placeholder QueryData_Column wrote
-                // into temp2, so rows with no store still find their sizegroup.
-                builder.AppendLine("IF OBJECT_ID('tempdb..#temp_pivot1') <> 0 DROP TABLE #temp_pivot1;\r\nWITH sub AS\r\n(\r\n\tSELECT a.depot_id,a.style_id,a.k_num,b.sizegroup\r\n\tFROM " + temp1 + " a\r\n\tINNER JOIN " + temp2 + " b ON b.depot_id = CASE when ISNULL(a.depot_id,'')='' then '未知店铺' else a.depot_id end\r\n)\r\nSELECT depot_id,style_id");
+                // into columnTable, so rows with no store still find their sizegroup.
+                builder.AppendLine("IF OBJECT_ID('tempdb..#temp_pivot1') <> 0 DROP TABLE #temp_pivot1;\r\nWITH sub AS\r\n(\r\n\tSELECT a.depot_id,a.style_id,a.k_num,b.sizegroup\r\n\tFROM " + rowTable + " a\r\n\tINNER JOIN " + columnTable + " b ON b.depot_id = CASE when ISNULL(a.depot_id,'')='' then '未知店铺' else a.depot_id end\r\n)\r\nSELECT depot_id,style_id");
                 // Each sizeN pivot column holds one store's value, renamed stockN so it can sit
                 // next to retailN after the join.
                 for (int i = 1; i <= number; i++)
@@ -53,7 +53,7 @@ namespace RENVAREX.ZalteNix.DataAccess
                 builder.AppendLine(")) AS t1;");
 
                 //销售数量按尺码
-                builder.AppendLine("IF OBJECT_ID('tempdb..#temp_pivot2') <> 0 DROP TABLE #temp_pivot2;\r\nWITH sub AS\r\n(\r\n\tSELECT a.depot_id,a.style_id,a.sale_nums,b.sizegroup\r\n\tFROM " + temp1 + " a\r\n\tINNER JOIN " + temp2 + " b ON b.depot_id = CASE when ISNULL(a.depot_id,'')='' then '未知店铺' else a.depot_id end)\r\nSELECT depot_id,style_id");
+                builder.AppendLine("IF OBJECT_ID('tempdb..#temp_pivot2') <> 0 DROP TABLE #temp_pivot2;\r\nWITH sub AS\r\n(\r\n\tSELECT a.depot_id,a.style_id,a.sale_nums,b.sizegroup\r\n\tFROM " + rowTable + " a\r\n\tINNER JOIN " + columnTable + " b ON b.depot_id = CASE when ISNULL(a.depot_id,'')='' then '未知店铺' else a.depot_id end)\r\nSELECT depot_id,style_id");
                 for (int i = 1; i <= number; i++)
                 {
                     builder.AppendLine(",size" + i + " AS retail" + i);
@@ -97,7 +97,7 @@ namespace RENVAREX.ZalteNix.DataAccess
                 }
 
                 // An inner join on style keeps only styles present in both pivots; both come from
-                // the same temp1 rows, so each style appears in both.
+                // the same rowTable rows, so each style appears in both.
                 builder.AppendLine("from #temp_pivot2 group by style_id\r\n)\r\nselect a.style_id,sum(retail_total) as retail_total,sum(stock_total) as stock_total");
                 for (int i = 1; i <= number; i++)
                 {
@@ -127,7 +127,7 @@ case when image_url is not null then 1 else 0 end states ,image_url img_url,b.st
             {
                 // Same steps as the style branch, with color_id carried through every grouping and
                 // join.
-                builder.AppendLine("IF OBJECT_ID('tempdb..#temp_pivot1') <> 0 DROP TABLE #temp_pivot1;\r\nWITH sub AS\r\n(\r\n\tSELECT a.depot_id,a.style_id,a.color_id,a.k_num,b.sizegroup\r\n\tFROM " + temp1 + " a\r\n\tINNER JOIN " + temp2 + " b ON b.depot_id = CASE when ISNULL(a.depot_id,'')='' then '未知店铺' else a.depot_id end\r\n)\r\nSELECT depot_id,style_id,color_id");
+                builder.AppendLine("IF OBJECT_ID('tempdb..#temp_pivot1') <> 0 DROP TABLE #temp_pivot1;\r\nWITH sub AS\r\n(\r\n\tSELECT a.depot_id,a.style_id,a.color_id,a.k_num,b.sizegroup\r\n\tFROM " + rowTable + " a\r\n\tINNER JOIN " + columnTable + " b ON b.depot_id = CASE when ISNULL(a.depot_id,'')='' then '未知店铺' else a.depot_id end\r\n)\r\nSELECT depot_id,style_id,color_id");
                 for (int i = 1; i <= number; i++)
                 {
                     builder.AppendLine(",size" + i + " AS stock" + i);
@@ -147,7 +147,7 @@ case when image_url is not null then 1 else 0 end states ,image_url img_url,b.st
                 builder.AppendLine(")) AS t1;");
 
                 //销售数量按尺码
-                builder.AppendLine("IF OBJECT_ID('tempdb..#temp_pivot2') <> 0 DROP TABLE #temp_pivot2;\r\nWITH sub AS\r\n(\r\n\tSELECT a.depot_id,a.style_id,color_id,a.sale_nums,b.sizegroup\r\n\tFROM " + temp1 + " a\r\n\tINNER JOIN " + temp2 + " b ON b.depot_id = CASE when ISNULL(a.depot_id,'')='' then '未知店铺' else a.depot_id end)\r\nSELECT depot_id,style_id,color_id");
+                builder.AppendLine("IF OBJECT_ID('tempdb..#temp_pivot2') <> 0 DROP TABLE #temp_pivot2;\r\nWITH sub AS\r\n(\r\n\tSELECT a.depot_id,a.style_id,color_id,a.sale_nums,b.sizegroup\r\n\tFROM " + rowTable + " a\r\n\tINNER JOIN " + columnTable + " b ON b.depot_id = CASE when ISNULL(a.depot_id,'')='' then '未知店铺' else a.depot_id end)\r\nSELECT depot_id,style_id,color_id");
                 for (int i = 1; i <= number; i++)
                 {
                     builder.AppendLine(",size" + i + " AS retail" + i);
@@ -214,7 +214,7 @@ case when image_url is not null then 1 else 0 end states ,image_url img_url,b.st
              ");
             }
             // The dates are passed in case the added permission SQL uses them; the pivot SQL
-            // itself only reads temp1 and temp2.
+            // itself only reads rowTable and columnTable.
             return builder.QueryTable(new
             {
                 Begdate = p.Get("filter_begdate").Value,
@@ -226,14 +226,14 @@ case when image_url is not null then 1 else 0 end states ,image_url img_url,b.st
         /// 店铺尺码段信息
         /// </summary>
         /// <param name="db"></param>
-        /// <param name="temp1"></param>
+        /// <param name="table"></param>
         /// <returns></returns>
-        public DbArray QuerySizeGroup(DbBase db, string temp1, CloudParamEntity p)
+        public DbArray QuerySizeGroup(DbBase db, string table, CloudParamEntity p)
         {
             StringBuilder sql = new StringBuilder();
-            // temp1 is placed into the SQL as text, so it must be a table name built by this
+            // table is placed into the SQL as text, so it must be a table name built by this
             // class, not user input.
-            sql.AppendLine("SELECT * FROM " + temp1);
+            sql.AppendLine("SELECT * FROM " + table);
             return db.Query(sql.ToString(), new { });
         }
 
@@ -438,7 +438,7 @@ group by depot_id, style_id,color_id
         /// Gives each store with any nonzero stock or sales a sizeN label; stores with a blank id
         /// share one label under a placeholder and sort last via area_order 9999.
         /// </summary>
-        public string QueryData_Column(DbBase db, CloudParamEntity p, string temp1)
+        public string QueryData_Column(DbBase db, CloudParamEntity p, string rowTable)
         {
             SqlBuilderEntity builder = new SqlBuilderEntity(db);
             builder.AppendLine(string.Format(@"
@@ -448,7 +448,7 @@ CASE when ISNULL(depot_id,'')='' then '未知店铺' else depot_id end as depot_
 INTO @@temptable from {0} 
 where isnull(k_num,0)!=0 or isnull(sale_nums,0)!=0
 GROUP BY CASE when ISNULL(depot_id,'')='' then 9999 else 0 END,CASE when ISNULL(depot_id,'')='' then '未知区域' else depot_id END, depot_id
-", temp1));
+", rowTable));
             builder.Execute(new
             {
                 Begdate = p.Get("filter_begdate").Value,
@@ -461,7 +461,7 @@ GROUP BY CASE when ISNULL(depot_id,'')='' then 9999 else 0 END,CASE when ISNULL(
         /// Same labelling as QueryData_Column but returns store names for the column headers; it
         /// must number stores the same way, or headers and data columns disagree.
         /// </summary>
-        public DataTable QueryData_ColumnField(DbBase db, CloudParamEntity p, string temp1)
+        public DataTable QueryData_ColumnField(DbBase db, CloudParamEntity p, string rowTable)
         {
             SqlBuilderEntity builder = new SqlBuilderEntity(db);
             builder.AppendLine(string.Format(@"
@@ -471,7 +471,7 @@ CASE when ISNULL(depot_id,'')='' then '未知店铺' else depot_id end as depot_
 from {0} a left join b_depot b on a.depot_id=b.id
 where isnull(k_num,0)!=0 or isnull(sale_nums,0)!=0
 GROUP BY CASE when ISNULL(depot_id,'')='' then 9999 else 0 END,CASE when ISNULL(depot_id,'')='' then '未知区域' else depot_id END, depot_id
-", temp1));
+", rowTable));
             return builder.QueryTable(new
             {
                 Begdate = p.Get("filter_begdate").Value,
@@ -483,13 +483,13 @@ GROUP BY CASE when ISNULL(depot_id,'')='' then 9999 else 0 END,CASE when ISNULL(
         /// Takes the highest N from labels like size12; the first four characters are the word
         /// size, so it yields 12.
         /// </summary>
-        public int QueryData_ColumnNumber(DbBase db, string temp2)
+        public int QueryData_ColumnNumber(DbBase db, string columnTable)
         {
             string sql = @"
 SELECT TOP 1 CAST(RIGHT(sizegroup,len(sizegroup)-4) AS INT) AS number
-FROM " + temp2 + @"
+FROM " + columnTable + @"
 ORDER BY CAST(RIGHT(sizegroup,LEN(sizegroup)-4) AS INT) DESC";
-            // With an empty temp2 no row comes back; the result then depends on how QueryItem and
+            // With an empty columnTable no row comes back; the result then depends on how QueryItem and
             // GetInt32 treat that.
             DbObject rowNumber = db.QueryItem(sql, new { });
             return rowNumber.GetInt32("number");
