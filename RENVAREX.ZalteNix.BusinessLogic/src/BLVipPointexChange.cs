@@ -354,7 +354,7 @@ namespace RENVAREX.ZalteNix.BusinessLogic
 
                 foreach (DbObject row in result)
                 {
-                    var aa = new
+                    var orderSub = new
                     {
                         id = self.NewId,
                         num = 0,
@@ -373,7 +373,7 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                         create_user = self.UserName,
                         create_time = self.GetDate
                     };
-                    datasql.insertOrderSub(db, aa);
+                    datasql.insertOrderSub(db, orderSub);
                 }
                 //添加员工
                 datasql.addOrderEmp(db, code);
