@@ -1375,32 +1375,32 @@ INNER JOIN dbo.b_size AS d ON a.size_id = d.id");
         public void GetReplaceSub(DbBase db, CloudParamEntity p, string temp, string tempsub, DbObject obj_old, DbObject obj_new)
         {
             StringBuilder b = new StringBuilder();
-            string style = "";
-            string new_style = "";
+            string old_where = "";
+            string new_where = "";
             if (p.Get("rep_states").Value == "0")
             {
-                style = "b.style_id = @old_style_id";
-                new_style = "b.style_id = @new_style_id";
+                old_where = "b.style_id = @old_style_id";
+                new_where = "b.style_id = @new_style_id";
             }
             if (p.Get("rep_states").Value == "1")
             {
-                style = "b.color_id = @old_color_id";
-                new_style = "b.color_id = @new_color_id";
+                old_where = "b.color_id = @old_color_id";
+                new_where = "b.color_id = @new_color_id";
             }
             if (p.Get("rep_states").Value == "2")
             {
-                style = "b.size_id = @old_size_id";
-                new_style = "b.size_id = @new_size_id";
+                old_where = "b.size_id = @old_size_id";
+                new_where = "b.size_id = @new_size_id";
             }
             if (p.Get("rep_states").Value == "3")
             {
-                style = "b.style_id = @old_style_id AND b.color_id = @old_color_id";
-                new_style = "b.style_id = @new_style_id AND b.color_id = @new_color_id";
+                old_where = "b.style_id = @old_style_id AND b.color_id = @old_color_id";
+                new_where = "b.style_id = @new_style_id AND b.color_id = @new_color_id";
             }
             if (p.Get("rep_states").Value == "4")
             {
-                style = "b.style_id = @old_style_id AND b.color_id = @old_color_id AND b.size_id = @old_size_id";
-                new_style = "b.style_id = @new_style_id AND b.color_id = @new_color_id AND b.size_id = @new_size_id";
+                old_where = "b.style_id = @old_style_id AND b.color_id = @old_color_id AND b.size_id = @old_size_id";
+                new_where = "b.style_id = @new_style_id AND b.color_id = @new_color_id AND b.size_id = @new_size_id";
             }
             // id in tempsub is the plan id (u_plansub.code), not a line id. Later steps join on it
             // that way.
@@ -1432,7 +1432,7 @@ INSERT INTO " + tempsub + @"(dtype,id,style_id,color_id,size_id,nums,j_cost,j_pr
 SELECT 1 AS dtype,a.code AS id,b.style_id,b.color_id,b.size_id,a.nums,a.j_cost,a.j_price,a.x_price,a.discount,a.s_price
 FROM dbo.u_plansub a
 INNER JOIN " + temp + @" AS b ON b.id = a.code AND a.clothing_id = b.clothing_id
-WHERE {1}", style, new_style));
+WHERE {1}", old_where, new_where));
 
             db.Execute(b.ToString(), new { old_style_id = obj_old.GetString("old_style_id"), old_color_id = obj_old.GetString("old_color_id"), old_size_id = obj_old.GetString("old_size_id"), new_style_id = obj_new.GetString("new_style_id"), new_color_id = obj_new.GetString("new_color_id"), new_size_id = obj_new.GetString("new_size_id") });
         }
@@ -1445,32 +1445,32 @@ WHERE {1}", style, new_style));
         public int UpdataTemp(DbBase db, CloudParamEntity p, string tempsub, DbObject obj_old, DbObject obj_new)
         {
             StringBuilder b = new StringBuilder();
-            string new_status = "";
+            string new_set = "";
             if (p.Get("rep_states").Value == "0")
             {
-                new_status = "a.style_id = @new_style_id";
+                new_set = "a.style_id = @new_style_id";
             }
             if (p.Get("rep_states").Value == "1")
             {
-                new_status = "a.color_id = @new_color_id";
+                new_set = "a.color_id = @new_color_id";
             }
             if (p.Get("rep_states").Value == "2")
             {
-                new_status = "a.size_id = @new_size_id";
+                new_set = "a.size_id = @new_size_id";
             }
             if (p.Get("rep_states").Value == "3")
             {
-                new_status = "a.style_id = @new_style_id, a.color_id = @new_color_id";
+                new_set = "a.style_id = @new_style_id, a.color_id = @new_color_id";
             }
             if (p.Get("rep_states").Value == "4")
             {
-                new_status = "a.style_id = @new_style_id, a.color_id = @new_color_id, a.size_id = @new_size_id";
+                new_set = "a.style_id = @new_style_id, a.color_id = @new_color_id, a.size_id = @new_size_id";
             }
             // Modes 3 and 4 set several columns, so the parts are joined with commas, not AND.
             b.AppendLine(string.Format(@"
 --修改款式明细
 --更新旧值数据
-UPDATE a SET {0} FROM " + tempsub + @" AS a WHERE a.dtype = 0;", new_status));
+UPDATE a SET {0} FROM " + tempsub + @" AS a WHERE a.dtype = 0;", new_set));
             return db.Execute(b.ToString(), new { old_style_id = obj_old.GetString("old_style_id"), old_color_id = obj_old.GetString("old_color_id"), old_size_id = obj_old.GetString("old_size_id"), new_style_id = obj_new.GetString("new_style_id"), new_color_id = obj_new.GetString("new_color_id"), new_size_id = obj_new.GetString("new_size_id") });
         }
 
@@ -1501,32 +1501,32 @@ GROUP BY a.id,a.code,b.style_id,b.color_id,b.size_id;");
         public int AddSub(DbBase db, CloudParamEntity p, string tempsub, string temp_style, DbObject obj_old, DbObject obj_new)
         {
             StringBuilder b = new StringBuilder();
-            string style = "";
-            string new_style = "";
+            string old_where = "";
+            string new_where = "";
             if (p.Get("rep_states").Value == "0")
             {
-                style = "b.style_id = @old_style_id";
-                new_style = "b.style_id = @new_style_id";
+                old_where = "b.style_id = @old_style_id";
+                new_where = "b.style_id = @new_style_id";
             }
             if (p.Get("rep_states").Value == "1")
             {
-                style = "b.color_id = @old_color_id";
-                new_style = "b.color_id = @new_color_id";
+                old_where = "b.color_id = @old_color_id";
+                new_where = "b.color_id = @new_color_id";
             }
             if (p.Get("rep_states").Value == "2")
             {
-                style = "b.size_id = @old_size_id";
-                new_style = "b.size_id = @new_size_id";
+                old_where = "b.size_id = @old_size_id";
+                new_where = "b.size_id = @new_size_id";
             }
             if (p.Get("rep_states").Value == "3")
             {
-                style = "b.style_id = @old_style_id AND b.color_id = @old_color_id";
-                new_style = "b.style_id = @new_style_id AND b.color_id = @new_color_id";
+                old_where = "b.style_id = @old_style_id AND b.color_id = @old_color_id";
+                new_where = "b.style_id = @new_style_id AND b.color_id = @new_color_id";
             }
             if (p.Get("rep_states").Value == "4")
             {
-                style = "b.style_id = @old_style_id AND b.color_id = @old_color_id AND b.size_id = @old_size_id";
-                new_style = "b.style_id = @new_style_id AND b.color_id = @new_color_id AND b.size_id = @new_size_id";
+                old_where = "b.style_id = @old_style_id AND b.color_id = @old_color_id AND b.size_id = @old_size_id";
+                new_where = "b.style_id = @new_style_id AND b.color_id = @new_color_id AND b.size_id = @new_size_id";
             }
             // rep_price 1 takes prices from the rows that already held the new value. Any other
             // value, 0 included, takes them from the old rows.
@@ -1578,7 +1578,7 @@ INNER JOIN (
 	WHERE dtype = " + rep_price + @"
 	GROUP BY id,style_id
 ) AS d ON a.id = d.id AND a.style_id = d.style_id
-GROUP BY a.id,b.id,c.id", style, new_style));
+GROUP BY a.id,b.id,c.id", old_where, new_where));
             return db.Execute(b.ToString(), new { old_style_id = obj_old.GetString("old_style_id"), old_color_id = obj_old.GetString("old_color_id"), old_size_id = obj_old.GetString("old_size_id"), new_style_id = obj_new.GetString("new_style_id"), new_color_id = obj_new.GetString("new_color_id"), new_size_id = obj_new.GetString("new_size_id") });
         }
 
@@ -1678,26 +1678,26 @@ GROUP BY a.style_code,a.code,b.style_id");
         public int DeleteOrderSub(DbBase db, CloudParamEntity p, string temp, DbObject obj_del)
         {
             StringBuilder b = new StringBuilder();
-            string style = "";
+            string del_where = "";
             if (p.Get("rep_states").Value == "0")
             {
-                style = "b.style_id = @del_style_id";
+                del_where = "b.style_id = @del_style_id";
             }
             if (p.Get("rep_states").Value == "1")
             {
-                style = "b.color_id = @del_color_id";
+                del_where = "b.color_id = @del_color_id";
             }
             if (p.Get("rep_states").Value == "2")
             {
-                style = "b.size_id = @del_size_id";
+                del_where = "b.size_id = @del_size_id";
             }
             if (p.Get("rep_states").Value == "3")
             {
-                style = "b.style_id = @del_style_id AND b.color_id = @del_color_id";
+                del_where = "b.style_id = @del_style_id AND b.color_id = @del_color_id";
             }
             if (p.Get("rep_states").Value == "4")
             {
-                style = "b.style_id = @del_style_id AND b.color_id = @del_color_id AND b.size_id = @del_size_id";
+                del_where = "b.style_id = @del_style_id AND b.color_id = @del_color_id AND b.size_id = @del_size_id";
             }
             // An unknown rep_states leaves the condition empty, which makes the SQL invalid rather
             // than deleting everything.
@@ -1705,7 +1705,7 @@ GROUP BY a.style_code,a.code,b.style_id");
 DELETE a
 FROM dbo.u_plansub a
 INNER JOIN " + temp + @" AS b ON b.id = a.code AND a.clothing_id = b.clothing_id
-WHERE {0};", style));
+WHERE {0};", del_where));
             return db.Execute(b.ToString(), new { del_style_id = obj_del.GetString("del_style_id"), del_color_id = obj_del.GetString("del_color_id"), del_size_id = obj_del.GetString("del_size_id") });
         }
     }
