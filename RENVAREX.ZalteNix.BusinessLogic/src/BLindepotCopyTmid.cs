@@ -57,10 +57,10 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                 DAIndepotCopyTmid da = new DAIndepotCopyTmid();
                 string id = self.Get("id").Value;
                 DbArray ar = JsonHelper.JsonToDbArray(self.Get("item").Value);
-                string ds = self.Get("data").Value;
-                if (string.IsNullOrEmpty(ds) || !Regex.IsMatch(ds, @"^(([\w\[\]]*\.)*\[?#[\w#]*\]?|tmp_\w+)$")) return data;
+                string table = self.Get("data").Value;
+                if (string.IsNullOrEmpty(table) || !Regex.IsMatch(table, @"^(([\w\[\]]*\.)*\[?#[\w#]*\]?|tmp_\w+)$")) return data;
 
-                string sql = string.Format("select *from {0}", ds);
+                string sql = string.Format("select *from {0}", table);
 
                 data.Data = JsonHelper.ModelToJson<DbArray>(db.Query(sql, new ExecuteOption()));
 
