@@ -934,9 +934,9 @@ and exists(select 1 from #sty sty where sty.id=b.style_id)
 group by a.depot_id,{2},a.sure_date,c.code,c.bill,c.comment
 ", insertColumns, selectColumns, groupColumns, joinCondition));
 
-            // The branch chosen here must match the one that filled insertColumns to joinCondition. Each branch
-            // orders xuhao by depot, then its own key, then date, and the running balance depends
-            // on that order.
+            // The branch chosen here must match the one that filled insertColumns to
+            // joinCondition. Each branch orders xuhao by depot, then its own key, then date, and
+            // the running balance depends on that order.
             if (filter_summarymode == "按款式汇总")
             {
                 sql.Append(@"

@@ -227,7 +227,7 @@ namespace RENVAREX.Report.BusinessLogic
                 // overrides those.
                 dal.UpdateMainShowOrder(db, tb_data, "salestype_order", "salestype", 3010, "", "", this.self.Params);
                 // Same fixed 'ZD' key for formtype 4 on the sales type order, written after the
-                // generic update at 189 so it is the value that remains for those rows.
+                // generic update above so it is the value that remains for those rows.
                 db.Execute($@"UPDATE a SET a.salestype_order = 'ZD' FROM {tb_data} AS a WHERE a.formtype = 4", new { });
                 string tb_sty = this.self.GetTempTable + "STY";
                 // The style temp table must be filled before the FROM clause that joins it is
