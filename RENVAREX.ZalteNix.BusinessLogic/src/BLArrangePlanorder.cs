@@ -246,6 +246,9 @@ namespace RENVAREX.ZalteNix.BusinessLogic
                      {
                          throw new ResultException("旧值请‘，’分割款式和颜色！");
                      }
+                     string style = newParts[0];
+                     string color = newParts[1];
+                     string size = newParts[2];
                      string newvalue = da.GetOrderStyleValue(db, this.self.Params, newParts[0]).GetString("id");
                      string newvalue2 = da.GetOrderColorValue(db, this.self.Params, newParts[1]).GetString("id");
                      string newvalue3 = da.GetOrderSizeValue(db, this.self.Params, newParts[2]).GetString("id");
