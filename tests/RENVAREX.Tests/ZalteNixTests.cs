@@ -37,6 +37,7 @@ namespace RENVAREX.Tests
 
             Assert.Equal("price", Message(Ok(null, "business.allocatethegoods.item.power", "user.byViewcost=false")));
             Assert.Equal("cbmoney", Message(Ok(null, "business.allocatethegoods.item.power", "user.byViewpirce=false")));
+            Assert.Equal("", Message(Ok(null, "business.allocatethegoods.item.power", "user.byViewpirce=false", "user.byViewcost=false")));
         }
 
         [Fact]
