@@ -288,8 +288,8 @@ where isnull(nums,0)!=0");
         /// <returns></returns>
         public string queryOutindentDepotStyleSum(DbReport db, object where, CloudParamEntity p)
         {
-            // From here on, location comes from @filter_depot rather than from the user type.
-            // Nothing in this text refers to #dpt.
+            // From here on, location comes from @filter_depot, still held to the user's own
+            // location or #dpt by the same user-type split.
             SqlBuilderEntity s = new SqlBuilderEntity(db);
             // The permission setup is still added first, as in the other reports.
             s.AddPowerDepot(p);//添加权限
@@ -301,8 +301,11 @@ where isnull(nums,0)!=0");
         a.j_price,a.nums*a.j_price as jpsums,a.x_price,a.nums*a.x_price as xpsums,
         a.discount,a.s_price,a.nums*a.s_price as spsums
     FROM view_stock_records a,b_clothing b (NOLOCK)
-    where a.formtype = 10 and a.clothing_id=b.id AND a.depot_id=@filter_depot AND b.style_id=@filter_style 
-    and a.sure_date between @filter_begdate and @filter_enddate
+    where a.formtype = 10 and a.clothing_id=b.id AND a.depot_id=@filter_depot AND b.style_id=@filter_style ");
+            if (p.UserType == EnumUserType.营业员)
+                s.AppendLine("and a.depot_id='" + (p.Depot_Id + "").Replace("'", "''") + "'");
+            else s.AppendLine("and exists(SELECT 1 FROM #dpt t1 where a.depot_id=t1.id)");
+            s.AppendLine(@"    and a.sure_date between @filter_begdate and @filter_enddate
 ) 
 SELECT e.formname,--业务类别
     b.code,--编号
@@ -375,16 +378,19 @@ where isnull(nums,0)!=0");
             SqlBuilderEntity s = new SqlBuilderEntity(db);
             // The permission setup comes first, as in the other reports.
             s.AddPowerDepot(p);//添加权限
-            // Location, style and colour are all filtered in the CTE. There is no user-type branch
-            // here.
+            // Location, style and colour are all filtered in the CTE, with the same user-type
+            // split.
             s.AppendLine(@"WITH sub as 
 (
     SELECT a.formtype,a.bill_id,a.clothing_id,b.style_id,b.color_id,b.size_id,a.nums,
         a.j_price,a.nums*a.j_price as jpsums,a.x_price,a.nums*a.x_price as xpsums,
         a.discount,a.s_price,a.nums*a.s_price as spsums
     FROM view_stock_records a,b_clothing b (NOLOCK)
-    where a.formtype = 10 and a.clothing_id=b.id AND a.depot_id=@filter_depot AND b.style_id=@filter_style and b.color_id=@filter_color
-    and a.sure_date between @filter_begdate and @filter_enddate
+    where a.formtype = 10 and a.clothing_id=b.id AND a.depot_id=@filter_depot AND b.style_id=@filter_style and b.color_id=@filter_color");
+            if (p.UserType == EnumUserType.营业员)
+                s.AppendLine("and a.depot_id='" + (p.Depot_Id + "").Replace("'", "''") + "'");
+            else s.AppendLine("and exists(SELECT 1 FROM #dpt t1 where a.depot_id=t1.id)");
+            s.AppendLine(@"    and a.sure_date between @filter_begdate and @filter_enddate
 ) 
 SELECT e.formname,--业务类别
     b.code,--编号
@@ -464,8 +470,11 @@ where isnull(nums,0)!=0");
         a.j_price,a.nums*a.j_price as jpsums,a.x_price,a.nums*a.x_price as xpsums,
         a.discount,a.s_price,a.nums*a.s_price as spsums
     FROM view_stock_records a,b_clothing b (NOLOCK)
-    where a.formtype = 10 and a.clothing_id=b.id AND a.depot_id=@filter_depot AND b.style_id=@filter_style and b.color_id=@filter_color and b.size_id=@filter_size
-    and a.sure_date between @filter_begdate and @filter_enddate
+    where a.formtype = 10 and a.clothing_id=b.id AND a.depot_id=@filter_depot AND b.style_id=@filter_style and b.color_id=@filter_color and b.size_id=@filter_size");
+            if (p.UserType == EnumUserType.营业员)
+                s.AppendLine("and a.depot_id='" + (p.Depot_Id + "").Replace("'", "''") + "'");
+            else s.AppendLine("and exists(SELECT 1 FROM #dpt t1 where a.depot_id=t1.id)");
+            s.AppendLine(@"    and a.sure_date between @filter_begdate and @filter_enddate
 ) 
 SELECT e.formname,--业务类别
     b.code,--编号
@@ -533,7 +542,7 @@ where isnull(nums,0)!=0");
         /// <returns></returns>
         public string queryOutindentMerchantClothingSum(DbReport db, object where, CloudParamEntity p)
         {
-            // Groups by merchant rather than by a single location. Every location whose
+            // Groups by merchant rather than by a single location. Every permitted location whose
             // merchant_id matches is taken in.
             SqlBuilderEntity s = new SqlBuilderEntity(db);
             // The permission setup comes first, as in the other reports.
@@ -548,8 +557,11 @@ where isnull(nums,0)!=0");
     FROM view_stock_records a
     LEFT JOIN b_clothing b (NOLOCK) ON a.clothing_id=b.id
     LEFT JOIN b_depot c (NOLOCK) ON a.depot_id=c.id
-	where a.formtype = 10 AND c.merchant_id=@filter_merchant AND b.style_id=@filter_style and b.color_id=@filter_color and b.size_id=@filter_size
-    and a.sure_date between @filter_begdate and @filter_enddate
+	where a.formtype = 10 AND c.merchant_id=@filter_merchant AND b.style_id=@filter_style and b.color_id=@filter_color and b.size_id=@filter_size");
+            if (p.UserType == EnumUserType.营业员)
+                s.AppendLine("and a.depot_id='" + (p.Depot_Id + "").Replace("'", "''") + "'");
+            else s.AppendLine("and exists(SELECT 1 FROM #dpt t1 where a.depot_id=t1.id)");
+            s.AppendLine(@"    and a.sure_date between @filter_begdate and @filter_enddate
 ) 
 SELECT e.formname,--业务类别
     b.code,--编号
@@ -617,7 +629,7 @@ where isnull(nums,0)!=0");
         /// <returns></returns>
         public string queryOutindentProvinceClothingSum(DbReport db, object where, CloudParamEntity p)
         {
-            // Groups by province: every location whose st_province matches is taken in.
+            // Groups by province: every permitted location whose st_province matches is taken in.
             SqlBuilderEntity s = new SqlBuilderEntity(db);
             // The permission setup comes first, as in the other reports.
             s.AddPowerDepot(p);//添加权限
@@ -631,8 +643,11 @@ where isnull(nums,0)!=0");
 	FROM view_stock_records a
     LEFT JOIN b_clothing b (NOLOCK) ON a.clothing_id=b.id
     LEFT JOIN b_depot c (NOLOCK) ON a.depot_id=c.id
-    where a.formtype = 10 AND c.st_province=@filter_province  AND b.style_id=@filter_style and b.color_id=@filter_color and b.size_id=@filter_size
-    and a.sure_date between @filter_begdate and @filter_enddate
+    where a.formtype = 10 AND c.st_province=@filter_province  AND b.style_id=@filter_style and b.color_id=@filter_color and b.size_id=@filter_size");
+            if (p.UserType == EnumUserType.营业员)
+                s.AppendLine("and a.depot_id='" + (p.Depot_Id + "").Replace("'", "''") + "'");
+            else s.AppendLine("and exists(SELECT 1 FROM #dpt t1 where a.depot_id=t1.id)");
+            s.AppendLine(@"    and a.sure_date between @filter_begdate and @filter_enddate
 ) 
 SELECT e.formname,--业务类别
     b.code,--编号

@@ -104,6 +104,11 @@ namespace RENVAREX.Tests
             Assert.Contains("exists(SELECT 1 FROM #dpt t2 where a.depot_id=t2.id)", retail.Sql(0));
             Assert.Contains("group by a.id", retail.Sql(0));
 
+            Reply outindent = Q("report.define.jxc.sub.register", "fieldid=100012", "filter_dtype=按店铺+款式汇总", Nov1, Nov30, row);
+            Assert.Contains("exists(SELECT 1 FROM #dpt t1 where a.depot_id=t1.id)", outindent.Sql(0));
+            Reply clerk = Q("report.define.jxc.sub.register", "fieldid=100012", "filter_dtype=按省份+款号汇总", Nov1, Nov30, row, "user.UserType=营业员", "user.Depot_Id=D2");
+            Assert.Contains("and a.depot_id='D2'", clerk.Sql(0));
+
             Reply none = Host.Run("report.define.jxc.sub.register", "fieldid=1");
             Assert.Null((string)JObject.Parse(none.Data)["report_query"]);
         }
