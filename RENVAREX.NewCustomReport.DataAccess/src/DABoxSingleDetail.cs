@@ -32,6 +32,7 @@ SELECT distinct c.showorder,c.sizeid as sizename
 FROM u_tmboxsub a (NOLOCK)
 INNER JOIN b_clothing b (NOLOCK) on a.clothing_id=b.id
 INNER JOIN b_size c (NOLOCK) on b.size_id=c.id
+INNER JOIN #sty sty on b.style_id=sty.id
 WHERE a.code=@filter_code AND c.sizeid IS NOT NULL
 ORDER BY c.showorder,c.sizeid
 ");
@@ -51,11 +52,13 @@ ORDER BY c.showorder,c.sizeid
         public string GetStockTwo(DbReport db, string filter_code, CloudParamEntity param, string temptable, string cz_id,string tab)
         {
             SqlBuilderEntity cmd = new SqlBuilderEntity(db);
+            cmd.AddPowerStyle(param);
             string sql = $@"
 SELECT c.sizeid
 FROM u_tmboxsub a (NOLOCK)
 INNER JOIN b_clothing b (NOLOCK) on a.clothing_id=b.id
 INNER JOIN b_size c (NOLOCK) on b.size_id=c.id
+INNER JOIN #sty sty on b.style_id=sty.id
 WHERE a.code=@filter_code
 GROUP BY c.sizeid
 ORDER BY MAX(c.showorder)";
@@ -98,6 +101,7 @@ ORDER BY MAX(c.showorder)";
 			                            from u_tmboxsub sk
                                         inner join dbo.b_clothing clt (NOLOCK) on sk.clothing_id = clt.id
                                         inner join dbo.b_style s (NOLOCK) on clt.style_id = s.id
+                                        inner join #sty sty on s.id = sty.id
                                         inner join dbo.b_color cl (NOLOCK) on clt.color_id = cl.id
                                         inner join dbo.b_size sz (NOLOCK) on clt.size_id = sz.id       
                                         inner join {tab} sub (NOLOCK) on sk.clothing_id = sub.clothing_id            where sk.code = @filter_code AND sub.code=@cz_id

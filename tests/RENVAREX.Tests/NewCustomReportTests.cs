@@ -24,10 +24,12 @@ namespace RENVAREX.Tests
         [Fact]
         public void BoxSingleDetailPivotsTheBoxSizesOverTheBillLines()
         {
-            Reply r = Host.Run(new { u_tmboxsub = new[] { new { sizeid = "S" }, new { sizeid = "M" } } },
+            Reply r = Host.Run(new { view_user_style = new[] { new { sizeid = "S" }, new { sizeid = "M" } } },
                 "report.newcustom.boxsingle.detail.get", "filter_code=B1", "cz_id=C9", "itemid=1024127");
             Assert.Equal(0, r.Exit);
-            Assert.Equal(new JObject { ["filter_code"] = "B1", ["cz_id"] = "C9" }, r.Parameters(1));
+            Assert.Equal(new JObject { ["filter_code"] = "B1", ["cz_id"] = "C9", ["power_user_id"] = "U0001" }, r.Parameters(1));
+            Assert.Contains("inner join #sty sty on s.id = sty.id", r.Sql(1));
+            Assert.Contains("INNER JOIN #sty sty on b.style_id=sty.id", r.Sql(2));
             Assert.Contains("SUM(case sz.sizeid when 'S'", r.Sql(1));
             Assert.Contains("SUM(case sz.sizeid when 'M'", r.Sql(1));
             Assert.Contains("inner join u_sellsub sub", r.Sql(1));
