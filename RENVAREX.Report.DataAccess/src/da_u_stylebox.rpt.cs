@@ -16,8 +16,8 @@ namespace RENVAREX.Report.DataAccess
         public void Insertdata_table(DbReport db, string data_table, CloudParamEntity p)
         {
             SqlBuilderEntity sqlBuilder = new SqlBuilderEntity(db);
-            // Builds #sty, although the box query below never joins it, so boxes are not limited
-            // by style here.
+            // Builds #sty, which the box query below joins, so only lines of styles the user may
+            // see are kept.
             sqlBuilder.AddPowerStyle(p);
             sqlBuilder.Sql.AppendLine(@"
 IF OBJECT_ID('tempdb..#temp_main')<>0 DROP TABLE #temp_main
@@ -45,8 +45,8 @@ WHERE 1 = 1");
             }
 
 
-            // Box lines are left joined, so a box with no lines still gives one row with null
-            // style data and null amounts.
+            // The join to #sty is an inner join, so a box with no lines, or only lines of styles
+            // the user may not see, gives no row.
             sqlBuilder.Sql.AppendLine(@"
 SELECT t1.depot_id,d.id AS style_id,a.boxid,a.cr_date,a.cr_name,a.sure_date,a.sure_name,a.comment,
        t1.setdepotid AS setdepotid,t1.setdepot_name,t1.depotid,t1.depot_name,
@@ -60,6 +60,7 @@ FROM dbo.u_stylebox AS a (NOLOCK)
 INNER JOIN #temp_main AS t1 ON t1.id = a.id
 LEFT JOIN dbo.u_styleboxsub AS b (NOLOCK) ON a.id = b.code
 LEFT JOIN dbo.b_clothing AS c (NOLOCK) ON b.clothing_id = c.id
+INNER JOIN #sty AS t3 ON c.style_id = t3.id
 LEFT JOIN dbo.b_style AS d (NOLOCK) ON c.style_id = d.id
 LEFT JOIN dbo.b_color AS e (NOLOCK) ON c.color_id = e.id
 LEFT JOIN dbo.b_size AS f (NOLOCK) on c.size_id = f.id");
