@@ -15,7 +15,8 @@ namespace RENVAREX.ExtReport.DataAccess
     {
         /// <summary>
         /// Builds the per-date summary from the table GetMain filled; tempname is the depot list
-        /// from GetTemp, and each entry adds one unnamed per-depot column, in list order.
+        /// from GetTemp, and each entry adds one per-depot column named by its depot_id, in list
+        /// order.
         /// </summary>
         public DataTable GetReport(DbReport db, CloudParamEntity param,string tablename, DbArray tempname, DbObject data)
         {
@@ -35,12 +36,13 @@ namespace RENVAREX.ExtReport.DataAccess
             foreach (DbObject item in (List<DbObject>)tempname)
             {
                 // Quotes in depot_id are doubled because the value is pasted into the SQL text as
-                // a literal rather than passed as a parameter.
+                // a literal rather than passed as a parameter; the column is named by the depot id,
+                // as the grid column for the depot is, with any ] doubled inside the brackets.
                 fields_A.Append(
                     $@"
   , SUM(   CASE WHEN depot_id = '{(item.GetString("depot_id") ?? "").Replace("'", "''")}' THEN sdc_nums
            END
-       )
+       ) [{(item.GetString("depot_id") ?? "").Replace("]", "]]")}]
 "
                     );
             }
