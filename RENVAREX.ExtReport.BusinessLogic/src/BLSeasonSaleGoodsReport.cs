@@ -203,7 +203,7 @@ namespace RENVAREX.ExtReport.BusinessLogic
                 },
                 new DevGridViewColumns()
                 {
-                    FieldName=@"sdc_style_nums",
+                    FieldName=@"zych_nums",
                     Caption=@"自营出货",
                     Visible=true,
                     Width=100,

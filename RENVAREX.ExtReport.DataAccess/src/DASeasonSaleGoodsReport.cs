@@ -61,6 +61,7 @@ SELECT
   , SUM(ljnums) ljnums
   , SUM(sdc_style_nums) sdc_style_nums
   , SUM(sdc_nums) sdc_nums
+  , SUM(zych_nums) zych_nums
   , SUM(style_nums) - SUM(sdc_style_nums) cy_style_nums
   , SUM(ljnums) - SUM(sdc_nums) cy_nums
   , SUM(dhnums) dhnums
@@ -214,6 +215,9 @@ SELECT
        ) ljnums
   , COUNT(DISTINCT vice.style_id) sdc_style_nums
   , SUM(vice.nums) sdc_nums
+  , SUM(   CASE WHEN depot.d_type BETWEEN 2 AND 79 THEN vice.nums
+           END
+       ) zych_nums
   , SUM(   CASE WHEN yp.depot_id = 0 THEN yp.nums
            END
        ) dhnums
