@@ -15,7 +15,7 @@ namespace RENVAREX.Print.DataAccess
 SELECT a.[code],a.znums
 INTO #temp
 FROM dbo.u_sell a
-WHERE a.id IN ('{0}')
+WHERE CHARINDEX(''',''' + CONVERT(NVARCHAR(MAX), a.id) + ''',''', ''',''' + @id + ''',''') > 0
 
 IF OBJECT_ID('tempdb..#temp_seat') <> 0 DROP TABLE #temp_seat;
 SELECT d1.style_id,d1.color_id,s1.seatid,s2.seatid AS defseatid
@@ -26,13 +26,13 @@ LEFT JOIN b_clothing d1 ON b.clothing_id = d1.id
 LEFT JOIN view_depot_clothing_seat c1 ON a.setdepot_id = c1.depot_id AND b.clothing_id = c1.clothing_id
 LEFT JOIN b_seat s1 ON c1.seat_id = s1.id
 LEFT JOIN b_seat s2 ON c1.defseat_id = s2.id
-WHERE a.id IN ('{0}')
+WHERE CHARINDEX(''',''' + CONVERT(NVARCHAR(MAX), a.id) + ''',''', ''',''' + @id + ''',''') > 0
 GROUP BY d1.style_id,d1.color_id,s1.seatid,s2.seatid;
 
 SELECT row_number() over(order by f.st_type,f.st_xl,f.styleid,a.code) as system_xuhao,d.depotid AS 店铺编号,d.s_name AS 店铺名称,
 f.st_type AS 种类,f.st_xl AS 小类,f.styleid AS 款式编号,f.s_name AS 款式名称,f.style_label AS 款式说明,f.st_bd AS 款式波段,g.colorid AS 颜色编号,g.colorname AS 颜色名称,'[' + g.colorid + '] ' + g.colorname AS 颜色,
-e.sizeid as 尺码,SUM(b.nums) AS 数量,a.code AS 单号,h.seatid AS 仓位,h.defseatid AS 默认仓位,'{1}' AS 公司名称,(SELECT (SELECT STUFF((SELECT '，' + a.[code] FROM #temp a FOR XML PATH('')), 1, 1, ''))) AS 合计单据编号,(SELECT SUM(a.znums) FROM #temp a) AS 合计单据数量,MAX(i.prn_count) as prn_count,MAX(i.prn_name) as prn_name,MAX(i.prn_date) as prn_date,", id, (company ?? string.Empty).Replace("'", "''"));
-            if (db.ExistsSql(string.Format("select top 1 1 from u_logistics where code IN ('{0}')", id), new { id }))
+e.sizeid as 尺码,SUM(b.nums) AS 数量,a.code AS 单号,h.seatid AS 仓位,h.defseatid AS 默认仓位,'{0}' AS 公司名称,(SELECT (SELECT STUFF((SELECT '，' + a.[code] FROM #temp a FOR XML PATH('')), 1, 1, ''))) AS 合计单据编号,(SELECT SUM(a.znums) FROM #temp a) AS 合计单据数量,MAX(i.prn_count) as prn_count,MAX(i.prn_name) as prn_name,MAX(i.prn_date) as prn_date,", (company ?? string.Empty).Replace("'", "''"));
+            if (db.ExistsSql("select top 1 1 from u_logistics where CHARINDEX(''',''' + CONVERT(NVARCHAR(MAX), code) + ''',''', ''',''' + @id + ''',''') > 0", new { id }))
             {
                 sql += string.Format(@"
 MAX(j.set_date) AS 寄件日期,
@@ -72,11 +72,11 @@ LEFT JOIN (
 ) h ON h.style_id=f.id and h.color_id=g.id
 LEFT JOIN u_sellpick i ON a.id=i.code
 INNER JOIN u_logistics j ON a.id=j.code
-WHERE a.id IN ('{1}') AND b.nums!=0
+WHERE CHARINDEX(''',''' + CONVERT(NVARCHAR(MAX), a.id) + ''',''', ''',''' + @id + ''',''') > 0 AND b.nums!=0
 GROUP BY d.depotid,d.s_name,f.st_type,f.st_xl,f.styleid,f.s_name,f.style_label,f.st_bd,g.colorid,g.colorname,e.sizeid,a.code,h.seatid,h.defseatid
 order by f.st_type,f.st_xl,f.styleid,a.code
 
-create clustered index idx_system_xuhao on {0}(system_xuhao)", main_table, id);
+create clustered index idx_system_xuhao on {0}(system_xuhao)", main_table);
             }
             else {
                 sql += string.Format(@"
@@ -116,11 +116,11 @@ LEFT JOIN (
     GROUP BY a.style_id,a.color_id
 ) h ON h.style_id=f.id and h.color_id=g.id
 LEFT JOIN u_sellpick i ON a.id=i.code
-WHERE a.id IN ('{1}') AND b.nums!=0
+WHERE CHARINDEX(''',''' + CONVERT(NVARCHAR(MAX), a.id) + ''',''', ''',''' + @id + ''',''') > 0 AND b.nums!=0
 GROUP BY d.depotid,d.s_name,f.st_type,f.st_xl,f.styleid,f.s_name,f.style_label,f.st_bd,g.colorid,g.colorname,e.sizeid,a.code,h.seatid,h.defseatid
 order by f.st_type,f.st_xl,f.styleid,a.code
 
-create clustered index idx_system_xuhao on {0}(system_xuhao)", main_table, id);
+create clustered index idx_system_xuhao on {0}(system_xuhao)", main_table);
             }
 
             db.Execute(sql, new { id });
@@ -139,7 +139,7 @@ WITH sub AS
 	SELECT b.style_id
 	FROM dbo.u_sell a
 	INNER JOIN u_sellstyle b ON a.id=b.code
-	WHERE a.id IN ('{1}')
+	WHERE CHARINDEX(''',''' + CONVERT(NVARCHAR(MAX), a.id) + ''',''', ''',''' + @id + ''',''') > 0
 )
 INSERT INTO #Temp(SType, SizeId, KeyId)
 SELECT rptsizegrp_id,d.sizeid,'Size' + CAST(ROW_NUMBER() OVER(PARTITION BY rptsizegrp_id ORDER BY d.showorder) AS VARCHAR(10)) AS sizegroup
@@ -158,7 +158,7 @@ UPDATE #Temp SET [SizeId]=rtrim([SizeId]);
 SELECT * 
 INTO {0}
 FROM #Temp PIVOT(MAX(SizeId) FOR KeyId IN (Size1,Size2,Size3,Size4,Size5,Size6,Size7,Size8,Size9,Size10,Size11,Size12,Size13,Size14,Size15)) AS A ORDER BY SType";
-            db.Execute(string.Format(sql, main_table, id), new { id });
+            db.Execute(string.Format(sql, main_table), new { id });
 
             sql = @"
 IF OBJECT_ID('tempdb..#Temp')<>0 DROP TABLE #Temp;
@@ -170,7 +170,7 @@ WITH sub AS
 	SELECT b.style_id
 	FROM dbo.u_sell a
 	INNER JOIN u_sellstyle b ON a.id=b.code
-	WHERE a.id IN ('{2}')
+	WHERE CHARINDEX(''',''' + CONVERT(NVARCHAR(MAX), a.id) + ''',''', ''',''' + @id + ''',''') > 0
 )
 INSERT INTO #Temp(SType, SizeId, KeyId)
 SELECT rptsizegrp_id,d.id AS size_id,'Size' + CAST(ROW_NUMBER() OVER(PARTITION BY rptsizegrp_id ORDER BY d.showorder) AS VARCHAR(10)) AS sizegroup
@@ -192,7 +192,7 @@ LEFT JOIN b_clothing d1 ON b.clothing_id = d1.id
 LEFT JOIN view_depot_clothing_seat c1 ON a.setdepot_id = c1.depot_id AND b.clothing_id = c1.clothing_id
 LEFT JOIN b_seat s1 ON c1.seat_id = s1.id
 LEFT JOIN b_seat s2 ON c1.defseat_id = s2.id
-WHERE a.id IN ('{2}')
+WHERE CHARINDEX(''',''' + CONVERT(NVARCHAR(MAX), a.id) + ''',''', ''',''' + @id + ''',''') > 0
 GROUP BY d1.style_id,d1.color_id,s1.seatid,s2.seatid;
 
 --计算库存数量
@@ -204,7 +204,7 @@ INNER JOIN (
 	SELECT t1.setdepot_id,t2.clothing_id
 	FROM dbo.u_sell AS t1
 	LEFT JOIN dbo.u_sellsub AS t2 ON t1.id = t2.code
-	WHERE t1.id IN ('{2}')
+	WHERE CHARINDEX(''',''' + CONVERT(NVARCHAR(MAX), t1.id) + ''',''', ''',''' + @id + ''',''') > 0
 ) AS b ON a.depot_id = b.setdepot_id AND a.clothing_id = b.clothing_id
 INNER JOIN b_clothing AS c ON a.clothing_id = c.id
 INNER JOIN b_style AS d ON c.style_id = d.id 
@@ -230,7 +230,7 @@ LEFT JOIN (
 ) i ON i.style_id=d.id and i.color_id=e.id
 LEFT JOIN dbo.b_supplier k ON k.id=d.supplier_id
 LEFT JOIN #temp_stock AS m ON m.depot_id = a.setdepot_id AND m.style_id = d.id AND m.color_id = e.id
-WHERE b.code IN ('{2}') AND b.nums!=0;
+WHERE CHARINDEX(''',''' + CONVERT(NVARCHAR(MAX), b.code) + ''',''', ''',''' + @id + ''',''') > 0 AND b.nums!=0;
 
 WITH sub AS
 (
@@ -253,7 +253,7 @@ ORDER BY a.seatid,styleid,colorid,a.depotid,a.depot_name,a.code,total desc
 
 create clustered index idx_{1} on {0}(xuhao)";
 
-            db.Execute(string.Format(sql, sub_table, Cloud.Public.CloudHelper.NewId(), id), new { id });
+            db.Execute(string.Format(sql, sub_table, Cloud.Public.CloudHelper.NewId()), new { id });
             if (!byviewcost)
             {
                 db.Update(sub_table, new { 成本金额 = 0, 成本 = 0 }, null);
@@ -277,7 +277,7 @@ WITH sub AS
 	SELECT b.style_id
 	FROM dbo.u_sell a
 	INNER JOIN u_sellstyle b ON a.id=b.code
-	WHERE a.id IN ('{1}')
+	WHERE CHARINDEX(''',''' + CONVERT(NVARCHAR(MAX), a.id) + ''',''', ''',''' + @id + ''',''') > 0
 )
 INSERT INTO #Temp(SType, SizeId, KeyId)
 SELECT rptsizegrp_id,d.sizeid,'Size' + CAST(ROW_NUMBER() OVER(PARTITION BY rptsizegrp_id ORDER BY d.showorder) AS VARCHAR(10)) AS sizegroup
@@ -296,7 +296,7 @@ UPDATE #Temp SET [SizeId]=rtrim([SizeId]);
 SELECT * 
 INTO {0}
 FROM #Temp PIVOT(MAX(SizeId) FOR KeyId IN (Size1,Size2,Size3,Size4,Size5,Size6,Size7,Size8,Size9,Size10,Size11,Size12,Size13,Size14,Size15)) AS A ORDER BY SType";
-            db.Execute(string.Format(sql, main_table, id), new { id });
+            db.Execute(string.Format(sql, main_table), new { id });
 
             sql = @"
 IF OBJECT_ID('tempdb..#Temp')<>0 DROP TABLE #Temp;
@@ -308,7 +308,7 @@ WITH sub AS
 	SELECT b.style_id
 	FROM dbo.u_sell a
 	INNER JOIN u_sellstyle b ON a.id=b.code
-	WHERE a.id IN ('{3}')
+	WHERE CHARINDEX(''',''' + CONVERT(NVARCHAR(MAX), a.id) + ''',''', ''',''' + @id + ''',''') > 0
 )
 INSERT INTO #Temp(SType, SizeId, KeyId)
 SELECT rptsizegrp_id,d.id AS size_id,'Size' + CAST(ROW_NUMBER() OVER(PARTITION BY rptsizegrp_id ORDER BY d.showorder) AS VARCHAR(10)) AS sizegroup
@@ -330,7 +330,7 @@ LEFT JOIN b_clothing d1 ON b.clothing_id = d1.id
 LEFT JOIN view_depot_clothing_seat c1 ON a.setdepot_id = c1.depot_id AND b.clothing_id = c1.clothing_id
 LEFT JOIN b_seat s1 ON c1.seat_id = s1.id
 LEFT JOIN b_seat s2 ON c1.defseat_id = s2.id
-WHERE a.id IN ('{3}')
+WHERE CHARINDEX(''',''' + CONVERT(NVARCHAR(MAX), a.id) + ''',''', ''',''' + @id + ''',''') > 0
 GROUP BY d1.style_id,d1.color_id,s1.seatid,s2.seatid;
 
 --计算库存数量
@@ -342,7 +342,7 @@ INNER JOIN (
 	SELECT t1.setdepot_id,t2.clothing_id
 	FROM dbo.u_sell AS t1
 	LEFT JOIN dbo.u_sellsub AS t2 ON t1.id = t2.code
-	WHERE t1.id IN ('{3}')
+	WHERE CHARINDEX(''',''' + CONVERT(NVARCHAR(MAX), t1.id) + ''',''', ''',''' + @id + ''',''') > 0
 ) AS b ON a.depot_id = b.setdepot_id AND a.clothing_id = b.clothing_id
 INNER JOIN b_clothing AS c ON a.clothing_id = c.id
 INNER JOIN b_style AS d ON c.style_id = d.id 
@@ -368,7 +368,7 @@ LEFT JOIN (
 ) i ON i.style_id=d.id and i.color_id=e.id
 LEFT JOIN dbo.b_supplier k ON k.id=d.supplier_id
 LEFT JOIN #temp_stock AS m ON m.depot_id = a.setdepot_id AND m.style_id = d.id AND m.color_id = e.id
-WHERE b.code IN ('{3}') AND b.nums!=0;
+WHERE CHARINDEX(''',''' + CONVERT(NVARCHAR(MAX), b.code) + ''',''', ''',''' + @id + ''',''') > 0 AND b.nums!=0;
 
 WITH sub AS
 (
@@ -391,7 +391,7 @@ ORDER BY {2}
 
 create clustered index idx_{1} on {0}(xuhao)";
 
-            db.Execute(string.Format(sql, sub_table, Cloud.Public.CloudHelper.NewId(), orderby, id), new { id });
+            db.Execute(string.Format(sql, sub_table, Cloud.Public.CloudHelper.NewId(), orderby), new { id });
             if (!byviewcost)
             {
                 db.Update(main_table, new { jcsums = 0 }, null);

@@ -98,7 +98,7 @@ namespace RENVAREX.Tests
         [InlineData("business.print.retail.get", "B1", "u_retail", "id=B1")]
         [InlineData("business.print.sell.ten.get", "B1", "u_sell", "id=B1")]
         [InlineData("business.print.pick.tenfive.get", "B1", "u_sellsub", "id=B1")]
-        [InlineData("business.print.merge.pick.ten.get", Ids, "u_sell", "'B1','B2'")]
+        [InlineData("business.print.merge.pick.ten.get", Ids, "u_sell", "id=B1','B2")]
         [InlineData("business.print.mergepick.tenfive.get", "B1", "u_selljhcode", "id=B1")]
         [InlineData("business.print.merge.mergepick.ten.get", Ids, "u_stylebox", "'B1','B2'")]
         [InlineData("business.print.mergepicksell.ten.get", "B1", "u_selljh", "jh_id=B1")]
@@ -434,6 +434,17 @@ namespace RENVAREX.Tests
             Reply reply = Ok(null, "business.print.mergepick.onedpt.twodimen.get", "id=[{\"id\":\"B'1\"},{\"id\":\"B2\"}]");
             Assert.Contains("IN ('B''1','B2')", reply.AllSql);
             Assert.DoesNotContain("'B'1'", reply.AllSql);
+        }
+
+        [Fact]
+        public void MergedPickBindsItsIdList()
+        {
+            foreach (string api in new[] { "business.print.merge.pick.ten.get", "business.print.merge.pick.twodimen.get", "business.print.merge.pick.twodimen.getorder1" })
+            {
+                Reply reply = Ok(null, api, "id=[{\"id\":\"B'1\"},{\"id\":\"B2\"}]");
+                Assert.DoesNotContain("'B'1'", reply.AllSql);
+                Assert.Contains(reply.Statements, s => ((string)s["Sql"]).Contains("''',''' + @id + '''") && (string)s["Parameters"]["id"] == "B'1','B2");
+            }
         }
 
         [Fact]
