@@ -24,7 +24,7 @@ INNER JOIN
 	SELECT b.size_id
 	FROM dbo.u_styleboxsub AS a
     INNER JOIN dbo.b_clothing b ON a.clothing_id=b.id
-	WHERE a.code IN ('{0}')
+	WHERE CHARINDEX(''',''' + CONVERT(NVARCHAR(MAX), a.code) + ''',''', ''',''' + @id + ''',''') > 0
 	GROUP BY b.size_id
 ) AS b ON sub.id =  b.size_id
 ORDER BY sub.showorder
@@ -38,7 +38,7 @@ LEFT JOIN b_clothing d1 ON b.clothing_id = d1.id
 LEFT JOIN view_depot_clothing_seat c1 ON a.setdepot_id = c1.depot_id AND b.clothing_id = c1.clothing_id
 LEFT JOIN b_seat s1 ON c1.seat_id = s1.id
 LEFT JOIN b_seat s2 ON c1.defseat_id = s2.id
-WHERE a.id IN ('{0}')
+WHERE CHARINDEX(''',''' + CONVERT(NVARCHAR(MAX), a.id) + ''',''', ''',''' + @id + ''',''') > 0
 GROUP BY d1.style_id,d1.color_id,s1.seatid,s2.seatid;
 
 SELECT  h.depotid AS setdepotid,
@@ -78,7 +78,7 @@ LEFT JOIN (
     FROM #temp_seat as a 
     GROUP BY a.style_id,a.color_id
 ) k ON k.style_id=d.id and k.color_id=e.id
-WHERE a.id IN ('{0}') AND b.nums!=0;
+WHERE CHARINDEX(''',''' + CONVERT(NVARCHAR(MAX), a.id) + ''',''', ''',''' + @id + ''',''') > 0 AND b.nums!=0;
 
 SELECT ROW_NUMBER() OVER(ORDER BY a.depotid,a.styleid,a.colorid) AS xuhao,a.supplierid AS 款式供应商编号,MAX(a.supplier_name) AS 款式供应商名称, a.setdepotid AS 发货地编号,MAX(a.setdepot_name) AS 发货地名称, a.depotid AS 收货地编号,MAX(a.depot_name) AS 收货地名称, a.styleid AS 款式编号,MAX(a.style_name) AS 款式名称,a.style_label AS 款式说明,a.st_bd AS 款式波段, a.colorid AS 颜色编号,MAX(a.color_name) AS 颜色名称, MAX(a.color)AS 颜色,a.seatid AS 仓位,a.defseatid AS 默认仓位,@company AS 公司名称, (SELECT SUM(a.nums) FROM #Temp1 a) AS 合计单据数量,
 (SELECT MAX(sizename) FROM #TempSize WHERE KeyID=1) AS 尺码1,
@@ -121,14 +121,14 @@ SUM(A.nums)
 - SUM(CASE WHEN KeyID = 8 THEN A.nums ELSE 0 END)
 - SUM(CASE WHEN KeyID = 9 THEN A.nums ELSE 0 END)AS size10,
 SUM(A.nums) AS 小计
-INTO {1}
+INTO {0}
 FROM #Temp1 AS a
 GROUP BY a.supplierid,setdepotid,a.depotid,a.styleid,colorid,a.helpid,a.style_label,a.st_bd,a.seatid,a.defseatid
 ORDER BY a.depotid,a.styleid,a.colorid
 
-create clustered index idx_xuhao on {1}(xuhao)";
+create clustered index idx_xuhao on {0}(xuhao)";
 
-            db.Execute(string.Format(sql, id, sub_table), new { id = id, company = company });
+            db.Execute(string.Format(sql, sub_table), new { id = id, company = company });
         }
 
         public DbArray GetSellId(DbBase db,string id)
@@ -238,7 +238,7 @@ INNER JOIN
 	SELECT b.size_id
 	FROM dbo.u_sellsub AS a
     INNER JOIN dbo.b_clothing b ON a.clothing_id=b.id
-	WHERE a.code in ('{0}')
+	WHERE CHARINDEX(''',''' + CONVERT(NVARCHAR(MAX), a.code) + ''',''', ''',''' + @id + ''',''') > 0
     GROUP BY b.size_id
 ) AS b ON sub.id = b.size_id
 ORDER BY sub.showorder
@@ -252,7 +252,7 @@ LEFT JOIN b_clothing d1 ON b.clothing_id = d1.id
 LEFT JOIN view_depot_clothing_seat c1 ON a.setdepot_id = c1.depot_id AND b.clothing_id = c1.clothing_id
 LEFT JOIN b_seat s1 ON c1.seat_id = s1.id
 LEFT JOIN b_seat s2 ON c1.defseat_id = s2.id
-WHERE a.id in ('{0}')
+WHERE CHARINDEX(''',''' + CONVERT(NVARCHAR(MAX), a.id) + ''',''', ''',''' + @id + ''',''') > 0
 GROUP BY d1.style_id,d1.color_id,s1.seatid,s2.seatid;
 
 SELECT  b.styleid AS 款式编号,
@@ -290,7 +290,7 @@ LEFT JOIN (
     FROM #temp_seat as a 
     GROUP BY a.style_id,a.color_id
 ) g ON g.style_id = b.id and g.color_id = c.id
-WHERE ISNULL(a.nums, 0) != 0 AND a.code in ('{0}')
+WHERE ISNULL(a.nums, 0) != 0 AND CHARINDEX(''',''' + CONVERT(NVARCHAR(MAX), a.code) + ''',''', ''',''' + @id + ''',''') > 0
 
 SELECT ROW_NUMBER() OVER(ORDER BY A.仓位,A.款式编号) AS xuhao,A.款式编号,A.款式名称,A.助记码,A.款式说明,A.颜色编号,A.颜色名称,A.颜色,A.成本价,A.原价,A.现价,A.折扣,A.结算价,
 (SELECT MAX(sizename) FROM #TempSize WHERE KeyID=1) AS 尺码1,
@@ -333,14 +333,14 @@ SUM(A.数量)
 -SUM(CASE WHEN KeyID = 8 THEN A.数量 ELSE 0 END)
 -SUM(CASE WHEN KeyID = 9 THEN A.数量 ELSE 0 END) AS size10,
 SUM(A.数量) AS 小计,SUM(A.成本金额) AS 成本金额,SUM(A.原价金额) AS 原价金额,SUM(A.现价金额) AS 现价金额,SUM(A.结算金额) AS 结算金额,A.仓位,a.默认仓位
-INTO {1}
+INTO {0}
 FROM #Temp1 AS A
 GROUP BY A.款式编号,A.款式名称,A.助记码,A.款式说明,A.颜色编号,A.颜色名称,A.颜色,A.成本价,A.原价,A.现价,A.折扣,A.结算价,A.仓位,a.默认仓位
 ORDER BY A.仓位,A.款式编号
 
-create clustered index idx_xuhao on {1}(xuhao)";
+create clustered index idx_xuhao on {0}(xuhao)";
 
-            db.Execute(string.Format(sql, id, sub_table), new { id = id });
+            db.Execute(string.Format(sql, sub_table), new { id = id });
 
 
             if (!byviewcost)

@@ -53,7 +53,7 @@ namespace RENVAREX.Tests
         // ---- one job each: the document is read by its id into the tables the job names ----
 
         /// <summary>bound is "name=value" for a parameter of the statement that fills the first
-        /// table, or a quoted id list that its text holds.</summary>
+        /// table.</summary>
         [Theory]
         [InlineData("business.print.outindent.ten.get", "B1", "u_outindent", "id=B1")]
         [InlineData("business.print.outindent.ten.get2", "{\"id\":\"B1\",\"box_id\":\"X1\"}", "u_tmbox", "box_id=X1")]
@@ -100,7 +100,7 @@ namespace RENVAREX.Tests
         [InlineData("business.print.pick.tenfive.get", "B1", "u_sellsub", "id=B1")]
         [InlineData("business.print.merge.pick.ten.get", Ids, "u_sell", "id=B1','B2")]
         [InlineData("business.print.mergepick.tenfive.get", "B1", "u_selljhcode", "id=B1")]
-        [InlineData("business.print.merge.mergepick.ten.get", Ids, "u_stylebox", "'B1','B2'")]
+        [InlineData("business.print.merge.mergepick.ten.get", Ids, "u_stylebox", "id=B1','B2")]
         [InlineData("business.print.mergepicksell.ten.get", "B1", "u_selljh", "jh_id=B1")]
         [InlineData("business.print.sellpickcy.get", "{\"id\":\"B1\"}", "u_sell", "id=B1")]
         [InlineData("business.print.selljhcy.get", "{\"id\":\"B1\"}", "u_selljh", "id=B1")]
@@ -127,8 +127,7 @@ namespace RENVAREX.Tests
             foreach (string table in tables) Filling(reply, table);
             JObject fill = Filling(reply, tables[0]);
             Assert.Matches(@"\b" + source + @"\b", (string)fill["Sql"]);
-            if (bound.StartsWith("'")) Assert.Contains(bound, (string)fill["Sql"]);
-            else Assert.Equal(bound.Substring(bound.IndexOf('=') + 1), (string)fill["Parameters"][bound.Split('=')[0]]);
+            Assert.Equal(bound.Substring(bound.IndexOf('=') + 1), (string)fill["Parameters"][bound.Split('=')[0]]);
         }
 
         [Fact]
@@ -439,9 +438,10 @@ namespace RENVAREX.Tests
         [Fact]
         public void MergedPickBindsItsIdList()
         {
-            foreach (string api in new[] { "business.print.merge.pick.ten.get", "business.print.merge.pick.twodimen.get", "business.print.merge.pick.twodimen.getorder1" })
+            var sellIds = new { u_selljh = new[] { new { id = "B'1" }, new { id = "B2" } } };
+            foreach (string api in new[] { "business.print.merge.pick.ten.get", "business.print.merge.pick.twodimen.get", "business.print.merge.pick.twodimen.getorder1", "business.print.merge.mergepick.ten.get", "business.print.mergepicksell.ten.get" })
             {
-                Reply reply = Ok(null, api, "id=[{\"id\":\"B'1\"},{\"id\":\"B2\"}]");
+                Reply reply = Ok(api.Contains("mergepicksell") ? sellIds : null, api, "id=[{\"id\":\"B'1\"},{\"id\":\"B2\"}]");
                 Assert.DoesNotContain("'B'1'", reply.AllSql);
                 Assert.Contains(reply.Statements, s => ((string)s["Sql"]).Contains("''',''' + @id + '''") && (string)s["Parameters"]["id"] == "B'1','B2");
             }
