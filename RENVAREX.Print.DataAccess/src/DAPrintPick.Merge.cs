@@ -71,7 +71,7 @@ LEFT JOIN (
     GROUP BY a.style_id,a.color_id
 ) h ON h.style_id=f.id and h.color_id=g.id
 LEFT JOIN u_sellpick i ON a.id=i.code
-INNER JOIN u_logistics j ON a.id=j.code
+LEFT JOIN u_logistics j ON a.id=j.code
 WHERE CHARINDEX(''',''' + CONVERT(NVARCHAR(MAX), a.id) + ''',''', ''',''' + @id + ''',''') > 0 AND b.nums!=0
 GROUP BY d.depotid,d.s_name,f.st_type,f.st_xl,f.styleid,f.s_name,f.style_label,f.st_bd,g.colorid,g.colorname,e.sizeid,a.code,h.seatid,h.defseatid
 order by f.st_type,f.st_xl,f.styleid,a.code

@@ -362,6 +362,8 @@ namespace RENVAREX.Tests
             Assert.DoesNotContain("u_logistics", unshipped);
             Assert.Contains("c.st_lx_name AS 收件人", unshipped);
             Assert.Contains("CASE WHEN ISNULL(c.f_name,'')!='' THEN c.f_name ELSE c.s_name END AS 收件公司", unshipped);
+            Reply merged = Ok(new { u_logistics = new[] { new { code = "B1" } } }, "business.print.merge.pick.ten.get", "id=" + Ids);
+            Assert.Contains("LEFT JOIN u_logistics j ON a.id=j.code", (string)Filling(merged, (string)merged.DataJson["main_table"])["Sql"]);
         }
 
         [Fact]
