@@ -36,6 +36,8 @@ namespace RENVAREX.Print.DataAccess
         c.set_name as exp_set_name,c.set_date as exp_set_date,
         c.get_name as exp_get_name,c.get_date as exp_get_date
     from view_stock_business_unsure a
+    inner join #setdpt sdpt on a.setdepot_id = sdpt.id
+    inner join #getdpt gdpt on a.depot_id = gdpt.id
     left join view_formtype b on a.formtype = b.formtype
     left join dbo.u_express c on a.id = c.cz_id
     where CHARINDEX(''',''' + REPLACE(CONVERT(nvarchar(max), a.id), '''', '''''') + ''',''', ''',''' + @id + ''',''') > 0 
@@ -65,7 +67,8 @@ AND CONVERT(varchar(10),g.cr_date,126) = CONVERT(varchar(10),GETDATE(),126) --20
 order by c.depotid,a.code;
 
 create clustered index idx_system_xuhao on {0}(system_xuhao)";
-            db.Execute(string.Format(sql, main_table), new { id });
+            sqlBuilder.AppendFormat(sql, main_table);
+            sqlBuilder.Execute(new { id });
         }
 
         /// <summary>

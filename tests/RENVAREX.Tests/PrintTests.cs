@@ -144,7 +144,11 @@ namespace RENVAREX.Tests
         public void LogisticsSheetMatchesEachIdOfTheList()
         {
             Reply reply = Ok(null, "business.print.logisticsset.get", "id=" + Ids);
-            Assert.Contains("''',''' + @id + ''','''", (string)Filling(reply, (string)reply.DataJson["main_table"])["Sql"]);
+            JObject fill = Filling(reply, (string)reply.DataJson["main_table"]);
+            Assert.Contains("''',''' + @id + ''','''", (string)fill["Sql"]);
+            Assert.Contains("inner join #setdpt sdpt on a.setdepot_id = sdpt.id", (string)fill["Sql"]);
+            Assert.Contains("inner join #getdpt gdpt on a.depot_id = gdpt.id", (string)fill["Sql"]);
+            Assert.Equal("U0001", (string)fill["Parameters"]["power_user_id"]);
         }
 
         /// <summary>A size past the group's last column lands in that column, and a style and colour
