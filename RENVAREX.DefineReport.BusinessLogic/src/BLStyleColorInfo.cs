@@ -83,7 +83,7 @@ namespace RENVAREX.DefineReport.BusinessLogic
 
                 new CloudFieldEntity(100001022, "style_unit", "款式单位", 80),
                 new CloudFieldEntity(100001023, "style_comment", "款式描述", 80),
-                new CloudFieldEntity(100001024, "style_st_pitch", "面料", 80),
+                new CloudFieldEntity(100001024, "style_st_material", "面料", 80),
                 new CloudFieldEntity(100001025, "style_st_template", "版型", 80),
                 new CloudFieldEntity(100001026, "style_st_element", "领型", 80),
                 new CloudFieldEntity(100001027, "style_st_colour", "元素", 80),

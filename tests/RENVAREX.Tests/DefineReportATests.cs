@@ -546,5 +546,14 @@ namespace RENVAREX.Tests
             Assert.Equal("D3", P(late, 1, "depot_id"));
             Assert.Contains("@user_id IF OBJECT_ID", late.Sql(1));
         }
+
+        [Fact]
+        public void StyleColorInfoShowsEachColumnOnceAndTheFabricFromItsOwnColumn()
+        {
+            string fields = Fields(Q("report.define.stylecolorinfo.register"));
+            var names = JArray.Parse(fields).Select(f => (string)f["FieldName"]).ToList();
+            Assert.Equal(names.Count, names.Distinct().Count());
+            Assert.Contains("\"FieldName\":\"style_st_material\",\"FieldText\":\"面料\"", fields);
+        }
     }
 }
