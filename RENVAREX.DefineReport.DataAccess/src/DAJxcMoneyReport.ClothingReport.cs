@@ -62,7 +62,7 @@ WITH sub AS
     ) AS qc_kcstyj_price
   , SUM ( CASE
             WHEN a.sure_date < @filter_js_begdate THEN a.io_type * a.nums
-          END * a.styjx_price
+          END * c.x_price
     ) AS qc_kcstyx_price
   , SUM ( CASE
             WHEN a.formtype = 1
