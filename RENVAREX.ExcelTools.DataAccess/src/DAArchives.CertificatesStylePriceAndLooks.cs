@@ -523,7 +523,7 @@ LEFT JOIN b_size AS d ON a.sizeid = d.sizeid
 UPDATE #temp SET states=-1,states_text='数量必须为数值'  WHERE nums LIKE '%[^0-9]%'
 UPDATE #temp SET states=-1,states_text='支付比例必须为数值（数值在0~1之间）' WHERE ISNUMERIC(pay_scale) = 0 
 OR (LEN(pay_scale) - CHARINDEX('.',CONVERT(VARCHAR(200),pay_scale))) > 2
-OR LEFT(pay_scale,(CASE WHEN CHARINDEX('.', pay_scale) = 0 THEN 1 ELSE CHARINDEX('.', pay_scale) END)-1) <> 0
+OR LEFT(pay_scale,(CASE WHEN CHARINDEX('.', pay_scale) = 0 THEN LEN(pay_scale)+1 ELSE CHARINDEX('.', pay_scale) END)-1) <> 0
 
 SELECT styleid + colorid + sizeid AS clothingid,* 
 INTO " + invalid_temp + @"

@@ -257,6 +257,10 @@ namespace RENVAREX.Tests
 
             Reply box = Host.Run("business.exceltools.archives.get", "menuid=1023016", "flag=2", "code=C1", "fileurl=" + Book("箱号,款式编码,颜色编码,S,M", "1,ST1,01,2,3"));
             Assert.Contains("Name NOT IN('箱号','款式编码','颜色编码')", (string)Statement(box, "unpivot")["Sql"]);
+
+            Reply presale = Host.Run("business.exceltools.archives.get", "menuid=1021032", "fileurl=" + Book("款式编号,颜色编号,尺码编号,数量,支付比例", "ST1,01,S,2,5"));
+            Assert.Equal("5", (string)presale.Parameters(1)["p4"]);
+            Assert.Contains("CHARINDEX('.', pay_scale) = 0 THEN LEN(pay_scale)+1 ELSE", (string)Statement(presale, "'支付比例必须为数值")["Sql"]);
         }
 
         [Fact]
