@@ -287,7 +287,7 @@ WHERE
                 $@"
 SELECT
     main.code
-  , cast(main.sure_date as varchar(10)) sure_date
+  , cast(MAX(CASE WHEN main.dtype = '3rk' THEN main.sure_date END) as varchar(10)) sure_date
   , style.st_dh_date
   , supplier.supplierid
   , supplier.s_name supp_name
@@ -330,7 +330,6 @@ INNER JOIN b_style style ON style.id = main.style_id
 INNER JOIN b_color color ON color.id = main.color_id
 GROUP BY
     main.code
-  , main.sure_date
   , style.st_dh_date
   , supplier.supplierid
   , supplier.s_name

@@ -274,6 +274,7 @@ namespace RENVAREX.Tests
             Assert.Equal("2026-01-01", (string)reply.Parameters(0)["begdater"]);
             Assert.Equal("2026-01-31 23:59:59.997", (string)reply.Parameters(0)["enddater"]);
             Assert.Contains("AND main.size_id = 'Z1' THEN main.nums", reply.Sql(1));
+            Assert.Contains("GROUPBYmain.code,style.st_dh_date", string.Concat(reply.Sql(1).Split()));
             Assert.Contains(Message(reply), c => (string)c["FieldName"] == "s1" && (string)c["Caption"] == "S");
         }
 
