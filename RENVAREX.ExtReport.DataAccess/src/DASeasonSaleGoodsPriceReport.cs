@@ -99,6 +99,7 @@ INNER JOIN b_clothing sku ON sku.id = mainsub.clothing_id
 INNER JOIN b_style style ON style.id = sku.style_id
 WHERE
     main.d_type = 0
+    AND main.sure_date BETWEEN @begdater AND @enddater
 GROUP BY
     style.st_dh_date
 ;
@@ -121,6 +122,7 @@ INNER JOIN b_clothing sku ON sku.id = main.clothing_id
 INNER JOIN b_style style ON style.id = sku.style_id
 WHERE
     formtype IN ( 1, 5, 7, 9, 13 )
+    AND main.sure_date BETWEEN @begdater AND @enddater
 GROUP BY
     style.st_dh_date
 ;
@@ -206,6 +208,7 @@ INNER JOIN b_clothing sku ON sku.id = mainsub.clothing_id
 INNER JOIN b_style style ON style.id = sku.style_id
 WHERE
     depot.d_type > 79
+    AND main.sure_date BETWEEN @begdater AND @enddater
 GROUP BY
     style.st_dh_date
 ;
@@ -283,6 +286,8 @@ INNER JOIN u_indentsub mainsub ON mainsub.code = main.id
 INNER JOIN b_depot depot ON depot.id = main.setdepot_id
 INNER JOIN b_clothing sku ON sku.id = mainsub.clothing_id
 INNER JOIN b_style style ON style.id = sku.style_id
+WHERE
+    main.sure_date BETWEEN @begdater AND @enddater
 GROUP BY
     style.st_dh_date
 ;

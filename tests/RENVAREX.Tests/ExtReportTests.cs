@@ -470,6 +470,7 @@ namespace RENVAREX.Tests
             Assert.Contains("u_indentsub", reply.Sql(0));
             Assert.Contains("COUNT(DISTINCT style.id) style_count", reply.Sql(0));
             Assert.Equal("2026-01-31 23:59:59.997", (string)reply.Parameters(0)["enddater"]);
+            Assert.Equal(5, reply.Sql(0).Split(new[] { "main.sure_date BETWEEN @begdater AND @enddater" }, System.StringSplitOptions.None).Length);
         }
 
         [Fact]
