@@ -182,6 +182,7 @@ LEFT JOIN u_quota main ON main.cz_id = indent.id
 INNER JOIN u_quotasub mainsub ON mainsub.code = main.id
 LEFT JOIN u_sell vice ON vice.cz_id = main.id
 LEFT JOIN u_sellsub vicesub ON vicesub.code = vice.id
+                          AND vicesub.clothing_id = mainsub.clothing_id
 WHERE
     indent.sure > 0
     AND indent.sure_date BETWEEN @begdate AND @enddate
@@ -218,19 +219,19 @@ SELECT
   , SUM(   CASE WHEN depot.d_type BETWEEN 2 AND 79 THEN vice.nums
            END
        ) zych_nums
-  , SUM(   CASE WHEN yp.depot_id = 0 THEN yp.nums
+  , SUM(   CASE WHEN yp.d_type = 0 THEN yp.nums
            END
        ) dhnums
-  , SUM(   CASE WHEN yp.depot_id = 1 THEN yp.nums
+  , SUM(   CASE WHEN yp.d_type = 1 THEN yp.nums
            END
        ) bhnums
-  , SUM(   CASE WHEN yp.depot_id = 2 THEN yp.nums
+  , SUM(   CASE WHEN yp.d_type = 2 THEN yp.nums
            END
        ) phnums
-  , SUM(   CASE WHEN yp.depot_id = 3 THEN yp.nums
+  , SUM(   CASE WHEN yp.d_type = 3 THEN yp.nums
            END
        ) dxnums
-  , SUM(   CASE WHEN yp.depot_id = 4 THEN yp.nums
+  , SUM(   CASE WHEN yp.d_type = 4 THEN yp.nums
            END
        ) mdnums
 INTO

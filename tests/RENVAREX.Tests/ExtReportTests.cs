@@ -482,6 +482,8 @@ namespace RENVAREX.Tests
             Assert.Equal("2026-01-31 23:59:59.997", (string)reply.Parameters(0)["enddater"]);
             Assert.Contains(Message(reply), c => (string)c["FieldName"] == "D1");
             Assert.Contains("COUNT(DISTINCT style.id) style_nums", reply.AllSql);
+            Assert.Contains("CASE WHEN yp.d_type = 1 THEN yp.nums", reply.Sql(0));
+            Assert.Contains("AND vicesub.clothing_id = mainsub.clothing_id", reply.Sql(0));
             Assert.Equal("zych_nums", Field(reply, 17));
             Assert.All(Message(reply), c => Assert.Matches(@"\s\[?" + c["FieldName"] + @"\]?\s", reply.Sql(2)));
         }
