@@ -1692,8 +1692,8 @@ SELECT b.id,b.code,b.selltype,b.depot_code,
 
                 Sql.AppendLine(@",sum(b.pdnums) as pdnums,sum(c.kcnums) as kcnums,sum(a.cynums) as cynums
 FROM #temp_pivot1 a
-INNER JOIN #temp_pivot2 b ON a.depot_code=b.depot_code AND a.style_code=b.style_code AND a.color_code=b.color_code AND a.size_id=b.size_id
-INNER JOIN #temp_pivot3 c ON a.depot_code=c.depot_code AND a.style_code=c.style_code AND a.color_code=c.color_code AND a.size_id=c.size_id
+INNER JOIN #temp_pivot2 b ON a.id=b.id AND a.depot_code=b.depot_code AND a.style_code=b.style_code AND a.color_code=b.color_code AND a.size_id=b.size_id
+INNER JOIN #temp_pivot3 c ON a.id=c.id AND a.depot_code=c.depot_code AND a.style_code=c.style_code AND a.color_code=c.color_code AND a.size_id=c.size_id
 GROUP BY b.id,b.code,b.selltype,b.depot_code,
     b.depot_name,b.salestype,b.comment,b.style_code,b.style_name,b.style_helpcode,b.color_code,
     b.color_name,b.x_price,b.discount,b.s_price,b.seatid
