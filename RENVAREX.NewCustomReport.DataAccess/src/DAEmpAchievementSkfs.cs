@@ -59,11 +59,10 @@ LEFT JOIN b_employe c (NOLOCK) ON c.id = b.emp_id");
             }
 
 
-            // Each block declares @begdate again, so the blocks must run as separate batches; in a
-            // single batch the repeated declare would fail.
+            // All blocks run in one batch, so @begdate is declared once, in the first block; the
+            // later blocks only set it again.
             cmd.AppendLine(@"
 
-declare @begdate datetime
 set @begdate=case when DATEDIFF(day, @filter_begdate ,DATEADD(DAY,-" + (depotParamJson.GetInt32("P1021") + 1) + @",@filter_enddate))<0 then @filter_begdate else  DATEADD(DAY,-" + (depotParamJson.GetInt32("P1021") + 1) + @",@filter_enddate) end
 
 IF OBJECT_ID('tempdb..#temp2') <> 0 DROP TABLE #temp2
@@ -101,7 +100,6 @@ LEFT JOIN b_employe c (NOLOCK) ON c.id = b.emp_id");
             // Each payment line is divided by the receipt's staff count. For example, 300 paid
             // with 2 staff credits 150 to each.
             cmd.AppendLine(@"
-declare @begdate datetime
 set @begdate=case when DATEDIFF(day, @filter_begdate ,DATEADD(DAY,-" + (depotParamJson.GetInt32("P1021") + 1) + @",@filter_enddate))<0 then @filter_begdate else  DATEADD(DAY,-" + (depotParamJson.GetInt32("P1021") + 1) + @",@filter_enddate) end
 
 SELECT

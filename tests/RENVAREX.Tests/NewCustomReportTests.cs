@@ -228,6 +228,7 @@ namespace RENVAREX.Tests
             Assert.Equal("D5", (string)r.Parameters(0)["id"]);
             string main = Statement(r, "#temp1");
             Assert.Contains("DATEADD(DAY,-7,@filter_enddate)", main);
+            Assert.Equal(main.IndexOf("declare @begdate"), main.LastIndexOf("declare @begdate"));
             Assert.Equal("D5", (string)ParametersOf(r, "#temp1")["depot_id"]);
             Assert.Contains("现金", Fields(r));
 
