@@ -731,7 +731,7 @@ into #tempdptlist
 	max(over_target_sumscount) as 争取目标_月销,
 	max(over_target_scalecount) as 争取达标_月销
 from #tempretaillist b 
-WHERE new_old_dpttype IN(2,4)
+WHERE new_old_dpttype IN(1,2,3)
 group by
 	st_depotclassify,	
 	dpt_showorder,	

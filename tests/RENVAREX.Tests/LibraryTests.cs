@@ -149,6 +149,7 @@ namespace RENVAREX.Tests
             Assert.Contains(Sent.SelectMany(s => s.Parameters.Values), v => Equals(v, "2026-12-13 23:59:59"));
             Assert.Contains("a.upmonth_count=b.upmonth_count", AllSql);
             Assert.Contains("where new_old_dpttype = 2", AllSql);
+            Assert.Contains("WHERE new_old_dpttype IN(1,2,3)", AllSql);
         }
 
         [Fact]
