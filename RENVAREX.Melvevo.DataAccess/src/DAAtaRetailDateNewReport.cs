@@ -773,7 +773,7 @@ select
 	sum(b.last_sums) as 同销_合计,
 	sum(b.upmonth_sums) as 上月同期_合计,
 	convert(varchar(50),CAST(ROUND(cast((case sum(b.last_sums) when 0 then 0 else (sum(b.times_sums)-sum(b.last_sums))/sum(b.last_sums) end)*100 as decimal(18,2)),0) AS BIGINT))+''%'' as 同期涨幅_合计,
-	convert(varchar(50),CAST(ROUND(cast((case sum(b.upmonth_sums) when 0 then 0 else (sum(b.times_sums)/sum(b.upmonth_sums))/1 end)*100 as decimal(18,2)),0) AS BIGINT))+''%'' as 环比涨幅_合计,
+	convert(varchar(50),CAST(ROUND(cast((case sum(b.upmonth_sums) when 0 then 0 else (sum(b.times_sums)/sum(b.upmonth_sums))-1 end)*100 as decimal(18,2)),0) AS BIGINT))+''%'' as 环比涨幅_合计,
 	
 	max(base_target_sumscount) as 基础目标_合计,
 	max(base_target_sumscount) as 基础目标_合计1,
@@ -830,7 +830,7 @@ select
 	sum(b.last_sums) as 同销_合计,
 	sum(b.upmonth_sums) as 上月同期_合计,
 	convert(varchar(50),CAST(ROUND(cast((case sum(b.last_sums) when 0 then 0 else (sum(b.times_sums)-sum(b.last_sums))/sum(b.last_sums) end)*100 as decimal(18,2)),0) AS BIGINT))+''%'' as 同期涨幅_合计,
-	convert(varchar(50),CAST(ROUND(cast((case sum(b.upmonth_sums) when 0 then 0 else (sum(b.times_sums)/sum(b.upmonth_sums))/1 end)*100 as decimal(18,2)),0) AS BIGINT))+''%'' as 环比涨幅_合计,
+	convert(varchar(50),CAST(ROUND(cast((case sum(b.upmonth_sums) when 0 then 0 else (sum(b.times_sums)/sum(b.upmonth_sums))-1 end)*100 as decimal(18,2)),0) AS BIGINT))+''%'' as 环比涨幅_合计,
 
 	max(base_target_sumscount) as 基础目标_合计,
 	max(base_target_sumscount) as 基础目标_合计1,
@@ -885,7 +885,7 @@ select
 	sum(b.last_sums) as 同销_合计,
 	sum(b.upmonth_sums) as 上月同期_合计,
 	convert(varchar(50),CAST(ROUND(cast((case sum(b.last_sums) when 0 then 0 else (sum(b.times_sums)-sum(b.last_sums))/sum(b.last_sums) end)*100 as decimal(18,2)),0) AS BIGINT))+''%'' as 同期涨幅_合计,
-	convert(varchar(50),CAST(ROUND(cast((case sum(b.upmonth_sums) when 0 then 0 else (sum(b.times_sums)/sum(b.upmonth_sums))/1 end)*100 as decimal(18,2)),0) AS BIGINT))+''%'' as 环比涨幅_合计,
+	convert(varchar(50),CAST(ROUND(cast((case sum(b.upmonth_sums) when 0 then 0 else (sum(b.times_sums)/sum(b.upmonth_sums))-1 end)*100 as decimal(18,2)),0) AS BIGINT))+''%'' as 环比涨幅_合计,
 
 	max(base_target_sumscount) as 基础目标_合计,
 	max(base_target_sumscount) as 基础目标_合计1,
@@ -933,7 +933,7 @@ select
 	sum(b.last_sums) as 同销_合计,
 	sum(b.upmonth_sums) as 上月同期_合计, 
 	convert(varchar(50),CAST(ROUND(cast((case sum(b.last_sums) when 0 then 0 else (sum(b.times_sums)-sum(b.last_sums))/sum(b.last_sums) end)*100 as decimal(18,2)),0) AS BIGINT))+''%'' as 同期涨幅_合计,
-	convert(varchar(50),CAST(ROUND(cast((case sum(b.upmonth_sums) when 0 then 0 else (sum(b.times_sums)/sum(b.upmonth_sums))/1 end)*100 as decimal(18,2)),0) AS BIGINT))+''%'' as 环比涨幅_合计,
+	convert(varchar(50),CAST(ROUND(cast((case sum(b.upmonth_sums) when 0 then 0 else (sum(b.times_sums)/sum(b.upmonth_sums))-1 end)*100 as decimal(18,2)),0) AS BIGINT))+''%'' as 环比涨幅_合计,
 
 	max(base_target_sumscount) as 基础目标_合计,
 	max(base_target_sumscount) as 基础目标_合计1,

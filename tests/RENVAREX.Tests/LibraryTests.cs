@@ -150,6 +150,7 @@ namespace RENVAREX.Tests
             Assert.Contains("a.upmonth_count=b.upmonth_count", AllSql);
             Assert.Contains("where new_old_dpttype = 2", AllSql);
             Assert.Contains("WHERE new_old_dpttype IN(1,2,3)", AllSql);
+            Assert.DoesNotContain("sum(b.upmonth_sums))/1", AllSql);
         }
 
         [Fact]
