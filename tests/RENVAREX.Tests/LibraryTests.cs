@@ -372,6 +372,8 @@ namespace RENVAREX.Tests
             DataSet set = new DADeliverRepot().GetReportData(new DbReport(), p, new { });
             Assert.NotNull(set);
             Assert.Contains("#zxsub", AllSql);
+            Assert.Contains("h.cz_id = a.id AND h.clothing_id = d.clothing_id", AllSql);
+            Assert.Contains("GROUP BY a.cz_id,b.clothing_id", AllSql);
         }
 
         [Fact]

@@ -15,20 +15,22 @@ namespace RENVAREX.Melvevo.DataAccess.Practice
         SqlBuilderEntity tsql = new SqlBuilderEntity(db);
         tsql.AddPowerSupplier(p);
         tsql.AddPowerStyle(p);
-        // #zxsub links boxes to a delivery by cz_id = u_sell.id. cynums is shipped minus packed
+        // #zxsub sums the packed quantity per delivery and clothing (cz_id = u_sell.id) and is
+        // matched to each delivery line by clothing. cynums is shipped minus packed
         // and becomes 0 when there is no box row. Two result sets are returned: the comparison
         // rows, then the style's sizes from #sizeid.
         tsql.AppendLine(@"
                                                                 
 --装箱数
 IF OBJECT_ID('tempdb..#zxsub')<>0 DROP TABLE #zxsub;
-SELECT    b.nums  zxnums,a.cz_id
+SELECT    SUM(b.nums)  zxnums,a.cz_id,b.clothing_id
 INTO #zxsub
 FROM dbo.u_tmbox a
 LEFT JOIN dbo.u_tmboxsub b ON a.id = b.code 
 LEFT JOIN dbo.b_clothing c ON c.id = b.clothing_id 
 LEFT JOIN dbo.b_depot d ON d.id = a.depot_id
 WHERE c.styleid = '8111201'  AND d.s_name='湖南总仓'  
+GROUP BY a.cz_id,b.clothing_id
 
 IF OBJECT_ID('tempdb..#sizeid')<>0 DROP TABLE #sizeid; 
 SELECT c.sizename,c.sizeid
@@ -65,7 +67,7 @@ LEFT  JOIN dbo.b_clothing e ON e.id = d.clothing_id
 LEFT  JOIN dbo.b_style f ON f.id = e.style_id
 LEFT  JOIN dbo.b_color g ON g.id = e.color_id
 INNER	  JOIN dbo.b_size g1 ON g1.id = e.size_id
-LEFT  JOIN #zxsub h ON h.cz_id = a.id
+LEFT  JOIN #zxsub h ON h.cz_id = a.id AND h.clothing_id = d.clothing_id
 LEFT	 JOIN #sizeid i ON i.sizeid = g1.sizeid
 where 1=1 
 AND f.styleid = '8111201' 
