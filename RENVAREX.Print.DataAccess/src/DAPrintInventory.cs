@@ -356,7 +356,7 @@ left join dbo.u_inventorysub b on a.id = b.code
 left join b_clothing d1 on b.clothing_id = d1.id
 left join view_depot_clothing_seat c1 on a.depot_id = c1.depot_id and b.clothing_id = c1.clothing_id
 left join b_seat d2 on c1.seat_id = d2.id
-WHERE a.code=@BillID
+WHERE a.id=@BillID
 group by a.id,d1.style_id,d1.color_id,d2.seatid;
 
 WITH sub AS 

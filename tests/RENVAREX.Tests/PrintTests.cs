@@ -128,6 +128,7 @@ namespace RENVAREX.Tests
             JObject fill = Filling(reply, tables[0]);
             Assert.Matches(@"\b" + source + @"\b", (string)fill["Sql"]);
             Assert.Equal(bound.Substring(bound.IndexOf('=') + 1), (string)fill["Parameters"][bound.Split('=')[0]]);
+            if (api == "business.print.inventorycy.get") Assert.Contains("WHERE a.id=@BillID", (string)Filling(reply, tables[1])["Sql"]);
         }
 
         [Fact]
