@@ -31,10 +31,9 @@ FROM vip_account_records a
 LEFT JOIN dbo.vip_user b ON a.vipuser_id = b.id
 INNER JOIN #dpt c ON c.id = b.depot_id
 WHERE a.sure_date BETWEEN @filter_begdate and @filter_enddate");
-            // The period filter is appended only when filter_search_text is present, and it
-            // matches on filter_screen; the opening balance query applies the filter_screen match
-            // always.
-            if (p.CheckParameter("filter_search_text"))
+            // The period filter is appended only when filter_screen is present; the opening
+            // balance query applies the filter_screen match always.
+            if (p.CheckParameter("filter_screen"))
             {
                 sb.AppendLine(@"AND (b.vipcode like '%' + @filter_screen + '%' OR b.mobtel like '%' + @filter_screen + '%')");
 

@@ -245,6 +245,9 @@ namespace RENVAREX.Tests
             new RENVAREX.Melvevo.DataAccess.DAJxcCentumReport().GetReport(new DbReport(), p);
             Assert.Contains("vip_account_records", AllSql);
             Assert.Equal("2026-12-01", Sent[0].Parameters["filter_begdate"]);
+            p = Request(null, "filter_begdate=2026-12-01", "filter_enddate=2026-12-13", "filter_screen=138");
+            new RENVAREX.Melvevo.DataAccess.DAJxcCentumReport().GetReport(new DbReport(), p);
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(AllSql, "b.vipcode like").Count);
         }
 
         [Fact]
