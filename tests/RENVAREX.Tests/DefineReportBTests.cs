@@ -572,6 +572,11 @@ namespace RENVAREX.Tests
             Assert.Equal(0, r.Exit);
             Assert.Equal(8, r.DataJson["report_param"].Count());
             Assert.Equal(3, r.DataJson["report_pwoer"].Count());
+            JToken filters = r.DataJson["report_param"];
+            Assert.True((bool)filters[2]["Values"]);
+            Assert.False((bool)filters[7]["Values"]);
+            Assert.Equal(55, (int)filters[5]["Values"]);
+            Assert.NotEqual((int)filters[0]["ParamType"], (int)filters[6]["ParamType"]);
         }
     }
 }

@@ -26,12 +26,12 @@ namespace S00.DefineReport.BusinessLogic
             reportParams.AddRange(new DefineReportParam[] {        
             new  DefineReportParam(EnumDefineParam.DateTime, "filter_begdate", "开始时间","",self.GetDate,null, true),
             new  DefineReportParam(EnumDefineParam.DateTime, "filter_enddate", "结束时间","",self.GetDate,null, true),
-            new  DefineReportParam(EnumDefineParam.DateTime, "filter_isorder", "订货","",self.GetDate,null, true),
-            new  DefineReportParam(EnumDefineParam.DateTime, "filter_isrepair", "补货","",self.GetDate,null, true),
-            new  DefineReportParam(EnumDefineParam.DateTime, "filter_ismoney", "显示金额","",self.GetDate,null, true),
-            new  DefineReportParam(EnumDefineParam.DateTime, "filter_sizewidth", "尺码列宽","",self.GetDate,null, true),
-            new  DefineReportParam(EnumDefineParam.DateTime, "filter_colwidth", "排除重复行","",self.GetDate,null, true),
-            new  DefineReportParam(EnumDefineParam.DateTime, "filter_isordrep", "只包含订货/补货款式","",self.GetDate,null, true)   
+            new  DefineReportParam(EnumDefineParam.CheckBox, "filter_isorder", "订货","",true,null, true),
+            new  DefineReportParam(EnumDefineParam.CheckBox, "filter_isrepair", "补货","",true,null, true),
+            new  DefineReportParam(EnumDefineParam.CheckBox, "filter_ismoney", "显示金额","",false,null, true),
+            new  DefineReportParam(EnumDefineParam.D_INT, "filter_sizewidth", "尺码列宽","",55,null, true),
+            new  DefineReportParam(EnumDefineParam.CheckBox, "filter_colwidth", "排除重复行","",false,null, true),
+            new  DefineReportParam(EnumDefineParam.CheckBox, "filter_isordrep", "只包含订货/补货款式","",false,null, true)   
             });
             // The front end reads these powers under the "report_pwoer" key, so that key must stay
             // spelled exactly as written when it is added below.
