@@ -12,9 +12,9 @@ namespace RENVAREX.Melvevo.DataAccess
     public class DABranchSystemReport
     {
         /// <summary>
-        /// Expects "filer_date" and "filer_date_end" in p. They are pasted into the SQL text as
-        /// literals, so the format that reaches the server must be one SQL Server can compare with
-        /// cr_date.
+        /// Expects "filer_date" and "filer_date_end" in p. They are pasted into the stock blocks as
+        /// literals and bound as parameters for the documents confirmed in the period, so the format
+        /// that reaches the server must be one SQL Server can compare with cr_date and sure_date.
         /// </summary>
         public DbArray GetData(DbBase db,CloudParamEntity p)
         {
@@ -225,6 +225,7 @@ INNER JOIN #getdpt f ON f.id = a.depot_id
 WHERE 1=1
 AND a.get_sure>=1 
 AND a.sure >0
+AND a.sure_date BETWEEN @filer_date AND @filer_date_end
 GROUP BY c.style_id,a.depot_id
 
 --**********同区调拨收货**********--
@@ -277,6 +278,7 @@ INNER JOIN #setdpt f ON f.id = a.setdepot_id
 WHERE 1=1
 AND a.get_sure<=0 
 AND a.sure >0
+AND a.sure_date BETWEEN @filer_date AND @filer_date_end
 GROUP BY c.style_id,a.depot_id
 
 
@@ -330,6 +332,7 @@ INNER JOIN #getdpt f ON f.id = a.depot_id
 WHERE 1=1
 AND a.get_sure >=1 
 AND a.sure >0
+AND a.sure_date BETWEEN @filer_date AND @filer_date_end
 GROUP BY c.style_id,a.depot_id
 
 
@@ -383,6 +386,7 @@ INNER JOIN #setdpt f ON f.id = a.setdepot_id
 WHERE 1=1
 AND a.get_sure <=0 
 AND a.sure >0
+AND a.sure_date BETWEEN @filer_date AND @filer_date_end
 GROUP BY c.style_id,a.depot_id
 
 --**********厂家来货(总部发货收货数)**********--
@@ -436,6 +440,7 @@ INNER JOIN #getdpt g ON g.id = a.depot_id
 WHERE 1=1 
 AND a.get_sure <=0
 AND a.sure >0 
+AND a.sure_date BETWEEN @filer_date AND @filer_date_end
 AND d.d_type IN(0,1)
 GROUP BY c.style_id,a.depot_id
 
@@ -489,6 +494,7 @@ INNER JOIN #setdpt f ON f.id = a.setdepot_id
 INNER JOIN #getdpt g ON g.id = a.depot_id
 WHERE 1=1 
 AND a.sure>0
+AND a.sure_date BETWEEN @filer_date AND @filer_date_end
 AND d.d_type IN(0,1)
 GROUP BY c.style_id,a.depot_id 
 
@@ -543,6 +549,7 @@ INNER JOIN #getdpt g ON g.id =a.depot_id
 WHERE 1=1 
 AND a.get_sure <=0
 AND a.sure >0 
+AND a.sure_date BETWEEN @filer_date AND @filer_date_end
 AND d.d_type IN(80,81,90,91)
 GROUP BY c.style_id,a.depot_id,b.j_price,b.x_price
 
@@ -597,6 +604,7 @@ INNER JOIN #getdpt g ON g.id = a.depot_id
 WHERE 1=1 
 AND a.get_sure <=0
 AND a.sure >0 
+AND a.sure_date BETWEEN @filer_date AND @filer_date_end
 AND d.d_type IN(80,81,90,91)
 GROUP BY c.style_id,a.depot_id
 
@@ -652,6 +660,7 @@ INNER JOIN #getdpt f ON f.id = a.depot_id
 INNER JOIN #setdpt g ON g.id = a.setdepot_id
 WHERE 1=1 
 AND a.sure>0
+AND a.sure_date BETWEEN @filer_date AND @filer_date_end
 AND d.d_type IN(82,92,93)
 GROUP BY c.style_id,a.depot_id 
 
@@ -713,8 +722,8 @@ s_name,dp_kc_nums,st_year,st_month,db_ch,db_hh,
 zbfh_sh,zbth_fh,pf_nums,avg_discount,j_price,s_price,
 th_nums,th_avgdiscount,jch_nums,jch_dp_sums,jch_s_price,qm_kc_nums
 FROM #entretailsellsub", filer_date, filer_date_end));
-            // The empty object means no bound parameters; the dates are already in the SQL text.
-            return sb.Query(new { });
+            // The stock blocks have the dates in the SQL text; the document blocks bind them.
+            return sb.Query(new { filer_date = p.Get("filer_date").Value, filer_date_end = p.Get("filer_date_end").Value });
         }
 
         /// <summary>

@@ -171,6 +171,16 @@ namespace RENVAREX.Tests
         }
 
         [Fact]
+        public void BranchSystemReportCountsOnlyTheDocumentsConfirmedInThePeriod()
+        {
+            CloudContext p = Request(null, "filer_date=2026-12-01", "filer_date_end=2026-12-13");
+            new DABranchSystemReport().GetData(new DbBase(), p);
+            Assert.Equal(9, System.Text.RegularExpressions.Regex.Matches(AllSql, "a.sure_date BETWEEN @filer_date AND @filer_date_end").Count);
+            Assert.Equal("2026-12-01", Sent.Last().Parameters["filer_date"]);
+            Assert.Equal("2026-12-13", Sent.Last().Parameters["filer_date_end"]);
+        }
+
+        [Fact]
         public void ColorSizeListsTheColors()
         {
             CloudContext p = Request(new { b_color = new[] { new { colorid = "01", colorname = "红" } } });
