@@ -387,6 +387,7 @@ namespace RENVAREX.Tests
             Assert.Contains("#zxsub", AllSql);
             Assert.Contains("h.cz_id = a.id AND h.clothing_id = d.clothing_id", AllSql);
             Assert.Contains("GROUP BY a.cz_id,b.clothing_id", AllSql);
+            Assert.Contains("ISNULL(SUM(d.nums)-ISNULL(h.zxnums,0),0) cynums", AllSql);
         }
 
         [Fact]

@@ -16,8 +16,8 @@ namespace RENVAREX.Melvevo.DataAccess.Practice
         tsql.AddPowerSupplier(p);
         tsql.AddPowerStyle(p);
         // #zxsub sums the packed quantity per delivery and clothing (cz_id = u_sell.id) and is
-        // matched to each delivery line by clothing. cynums is shipped minus packed
-        // and becomes 0 when there is no box row. Two result sets are returned: the comparison
+        // matched to each delivery line by clothing. cynums is shipped minus packed, the whole
+        // shipped quantity when there is no box row. Two result sets are returned: the comparison
         // rows, then the style's sizes from #sizeid.
         tsql.AppendLine(@"
                                                                 
@@ -56,7 +56,7 @@ SUM(d.nums) AS fhnums ,
 e.sizeid AS  fh_size,
 ISNULL(h.zxnums,0) AS zxnums,
 g1.sizename AS zx_size,
-ISNULL(SUM(d.nums)-h.zxnums,0) cynums,
+ISNULL(SUM(d.nums)-ISNULL(h.zxnums,0),0) cynums,
 g1.sizename cy_nums,
 g.showorder,g1.showorder
 FROM dbo.u_sell a
