@@ -614,9 +614,9 @@ WHERE a.states!=-1";
             // Rows whose card number is empty or 0 are filtered out before checking, so they never
             // reach invalid_temp.
             StringBuilder sqlsb = new StringBuilder();
-            // The referrer check has no blank exception here, so a row with no referrer is marked
-            // 推荐人不存在. The card-existence check runs after the duplicate check and replaces its
-            // reason when both fail.
+            // A blank referrer is allowed, as the update keeps the current one; only a referrer code
+            // that is filled in but unknown is marked 推荐人不存在. The card-existence check runs after
+            // the duplicate check and replaces its reason when both fail.
             sqlsb.AppendLine(@"IF OBJECT_ID('tempdb..#temp')<>0 DROP TABLE #temp;
 WITH sub AS 
 (
@@ -648,7 +648,7 @@ UPDATE #temp SET states=-1,states_text='卡号不能为空' WHERE ISNULL(vipcode
 --校验卡号是否存在
 UPDATE #temp SET states=-1,states_text='卡号不存在' WHERE ISNULL(isvipcode,'')=''
 --校验推荐人是否存在 
-UPDATE #temp SET states=-1,states_text='推荐人不存在' WHERE ISNULL(isexpvip,'')=''
+UPDATE #temp SET states=-1,states_text='推荐人不存在' WHERE ISNULL(isexpvip,'')='' and ISNULL(expvip_code,'')!=''
 
 SELECT * 
 INTO " + invalid_temp + @"

@@ -254,6 +254,7 @@ namespace RENVAREX.Tests
 
             Reply vip = Host.Run("business.exceltools.archives.get", "menuid=1090003", "field_iscover=1", "fileurl=" + Book("姓名,VIP卡号", "张三,13800000000"));
             Assert.Contains("WHERE ISNULL(CAST(a.VIP卡号 AS NVARCHAR(MAX)),'') NOT IN ('','0')", (string)Statement(vip, "'卡号重复'")["Sql"]);
+            Assert.Contains("'推荐人不存在' WHERE ISNULL(isexpvip,'')='' and ISNULL(expvip_code,'')!=''", (string)Statement(vip, "'卡号重复'")["Sql"]);
 
             Reply box = Host.Run("business.exceltools.archives.get", "menuid=1023016", "flag=2", "code=C1", "fileurl=" + Book("箱号,款式编码,颜色编码,S,M", "1,ST1,01,2,3"));
             Assert.Contains("Name NOT IN('箱号','款式编码','颜色编码')", (string)Statement(box, "unpivot")["Sql"]);
