@@ -137,8 +137,8 @@ FROM #temp");
         /// <summary>
         /// Gives every distinct voucher header a new id from func_id. The header is party, bill,
         /// method, date, account and comment. The id is then copied onto each valid detail line of
-        /// that header in temp_main. Nulls and empty strings compare equal in the join, so a null
-        /// and an empty bill fall into the same voucher.
+        /// that header in temp_main. Nulls and empty strings count as equal in the grouping and the
+        /// join, so a null and an empty bill fall into the same voucher.
         /// </summary>
         public void GetBatchTempMerchantCertArchives(DbBase db, string invalid_temp, string temp_main)
         {
@@ -149,11 +149,11 @@ FROM #temp");
 SELECT dbo.func_id() AS id, a.merchant_id, a.set_fktype, a.set_date, a.account_name, a.bill, a.comment
 INTO #temp_newid
 FROM(
-    SELECT a.merchant_id, a.bill, a.set_fktype, a.set_date, a.account_name, a.comment
+    SELECT a.merchant_id, ISNULL(a.bill, '') AS bill, ISNULL(a.set_fktype, '') AS set_fktype, ISNULL(a.set_date, '') AS set_date, ISNULL(a.account_name, '') AS account_name, ISNULL(a.comment, '') AS comment
     FROM " + invalid_temp + @" a
 	WHERE a.states = 0
 
-    GROUP BY a.merchant_id, a.bill, a.set_fktype, a.set_date, a.account_name, a.bill, a.comment
+    GROUP BY a.merchant_id, ISNULL(a.bill, ''), ISNULL(a.set_fktype, ''), ISNULL(a.set_date, ''), ISNULL(a.account_name, ''), ISNULL(a.comment, '')
 ) AS a
 
 SELECT b.id,a.*
@@ -176,10 +176,10 @@ WHERE a.states = 0");
         /// </summary>
         public DbArray GetMchCertArchives(DbBase db, string temp_main)
         {
-            return db.Query(@"SELECT id, merchant_id, set_fktype, set_date, account_name, bill, comment 
+            return db.Query(@"SELECT id, merchant_id, MAX(set_fktype) AS set_fktype, MAX(set_date) AS set_date, MAX(account_name) AS account_name, MAX(bill) AS bill, MAX(comment) AS comment 
 FROM " + temp_main + @" a
 WHERE a.states!=-1
-GROUP BY id, merchant_id, set_fktype, set_date, account_name, bill, comment");
+GROUP BY id, merchant_id");
         }
         /// <summary>
         /// Same pattern as CheckDjCertDataValid for the dealer receipt list. Here the summary
