@@ -434,18 +434,19 @@ FROM #temp");
         public void GetBatchTempSupplierCertArchives(DbBase db, string invalid_temp, string temp_main) {
             var strSql = new StringBuilder();
             // Importable rows are grouped by supplier, bill, payment method, date, account and
-            // comment, and each group gets one new header id from func_id. Detail rows are joined
-            // back with ISNULL(...,'') on each key so that NULLs still match. For example, three
-            // rows that differ only in 明细备注 share one header id and become three detail lines.
+            // comment, a NULL counting as an empty value, and each group gets one new header id
+            // from func_id. Detail rows are joined back with ISNULL(...,'') on each key so that
+            // NULLs still match. For example, three rows that differ only in 明细备注 share one
+            // header id and become three detail lines.
             strSql.AppendLine(@"
 IF OBJECT_ID('tempdb..#temp_newid')<>0 DROP TABLE #temp_newid
 SELECT dbo.func_id() AS id,a.supplier_id,a.set_fktype,a.set_date,a.account_name,a.bill,a.comment
 INTO #temp_newid
 FROM(
-    SELECT a.supplier_id,a.bill,a.set_fktype,a.set_date,a.account_name,a.comment
+    SELECT a.supplier_id,ISNULL(a.bill,'') AS bill,ISNULL(a.set_fktype,'') AS set_fktype,ISNULL(a.set_date,'') AS set_date,ISNULL(a.account_name,'') AS account_name,ISNULL(a.comment,'') AS comment
     FROM " + invalid_temp + @" a
 	WHERE a.states = 0
-    GROUP BY a.supplier_id,a.bill,a.set_fktype,a.set_date,a.account_name,a.bill,a.comment
+    GROUP BY a.supplier_id,ISNULL(a.bill,''),ISNULL(a.set_fktype,''),ISNULL(a.set_date,''),ISNULL(a.account_name,''),ISNULL(a.comment,'')
 ) AS a
 
 SELECT b.id,a.*
@@ -470,10 +471,10 @@ WHERE a.states = 0");
         public DbArray GetSupCertArchives(DbBase db, string temp_main) {
             // The grouping collapses the detail rows of temp_main back into one row per header id.
             return db.Query(@"
-SELECT id,supplier_id,set_fktype,set_date,account_name,bill,comment 
+SELECT id,supplier_id,MAX(set_fktype) AS set_fktype,MAX(set_date) AS set_date,MAX(account_name) AS account_name,MAX(bill) AS bill,MAX(comment) AS comment 
 FROM " + temp_main + @" a
 WHERE a.states!=-1
-GROUP BY id,supplier_id,set_fktype,set_date,account_name,bill,comment");
+GROUP BY id,supplier_id");
         }
 
         /// <summary>
