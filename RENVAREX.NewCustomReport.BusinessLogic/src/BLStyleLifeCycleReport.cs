@@ -175,6 +175,13 @@ namespace RENVAREX.NewCustomReport.BusinessLogic
                     new CloudFieldEntity(100002,"st_xz","类型",80 ,"", "",true, false,0)
                 });
             }
+            //按布种
+            if (self.Get("filter_dtype").Value == "按布种") 
+            {
+                fields.AddRange(new CloudFieldEntity[] {
+                    new CloudFieldEntity(100002,"st_cloth","布种",80 ,"", "",true, false,0)
+                });
+            }
             //按性别
             if (self.Get("filter_dtype").Value == "按性别") 
             {
@@ -230,8 +237,8 @@ namespace RENVAREX.NewCustomReport.BusinessLogic
         /// <returns></returns>
         public DbArray get_filter_dtype()
         {
-            // The strings here are the contract for filter_dtype. "按布种" has no branch in
-            // get_report_fields, so picking it yields only the row number and the shared columns.
+            // The strings here are the contract for filter_dtype; each has its branch in
+            // get_report_fields.
             DbArray array = new DbArray();
             array.Add(new DbObject("value", "按款式"));
             array.Add(new DbObject("value", "按款式+颜色"));

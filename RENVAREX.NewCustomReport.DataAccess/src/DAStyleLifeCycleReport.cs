@@ -750,6 +750,47 @@ INNER JOIN dbo.b_clothing clo on a.clothing_id=clo.id
 INNER JOIN dbo.b_style b ON clo.style_id = b.id
 GROUP BY b.st_xz,b.j_price;");
             }
+            // Groups by st_cloth and price.
+            if (param.Get("filter_dtype").Value == "按布种")
+            {
+                s.Sql.AppendLine(@"
+select  ROW_NUMBER() OVER (ORDER BY b.st_cloth) AS xuhao,
+        convert(char(10),min(a.shdata),120) as shdata,
+	    SUM(a.sczznums) sczznums,  
+	    SUM(a.dhtznums) dhtznums,  
+	    SUM(a.wrknums) wrknums,     
+	    SUM(a.rknums) rknums,    
+	    SUM(a.dtpch) dtpch,	  
+	    SUM(a.ljch) ljch,		 
+	    SUM(a.dtpth) dtpth,	 
+	    SUM(a.ljth) ljth,		 
+	    SUM(a.bdxs) bdxs,		  
+	    SUM(a.sdxs) sdxs,	  
+	    SUM(a.ssdxs) ssdxs,	 
+	    SUM(a.ljxs) ljxs,		  
+	    SUM(a.dtpkc) dtpkc,	  
+	    SUM(a.zckc) zckc,
+(isnull(sum(a.dtpkc),0) + isnull(sum(a.zckc),0)) as dtpzkc,
+CAST((case when @ts = 0 then 0 else isnull(sum(a.bdxs),0) *1.0/@ts end) AS decimal(18,2)) avgxs,
+CAST((case when 
+CAST(((case when @ts = 0 then 0 else isnull(sum(a.bdxs),0) *1.0/@ts end)) as decimal(18,2))=0 
+then 0 ELSE
+(isnull(sum(a.dtpkc),0) + isnull(sum(a.zckc),0)) *1.0/ CAST(((case when @ts = 0 then 0 else isnull(sum(a.bdxs),0) *1.0/@ts end)) as decimal(18,2))
+end) as decimal(18,2)) kxt,
+CAST((case when 
+(isnull(sum(a.dtpkc),0) + isnull(sum(a.zckc),0)) = 0 
+THEN 0 else 
+isnull(sum(a.ljxs),0) *1.0/(isnull(sum(a.dtpkc),0) + isnull(sum(a.zckc),0))
+END)*100 AS decimal(18,2)) cxb, 
+CAST((case when isnull(sum(a.rknums),0)=0 then 0 else isnull(sum(a.ljxs),0) *1.0/SUM(a.rknums) end) AS decimal(18,2)) as rxb,    
+	    b.st_cloth,
+        b.j_price 
+INTO @@temptable
+from #table_all a
+INNER JOIN dbo.b_clothing clo on a.clothing_id=clo.id
+INNER JOIN dbo.b_style b ON clo.style_id = b.id
+GROUP BY b.st_cloth,b.j_price;");
+            }
             // Groups by st_sex and price.
             if (param.Get("filter_dtype").Value == "按性别")
             {

@@ -528,6 +528,10 @@ namespace RENVAREX.Tests
             Assert.Equal("2026-01-20", (string)r.Parameters(0)["filter_enddate"]);
             Assert.Contains("st_year", Fields(r));
             Assert.Contains("(SUM(dhtznums) - ISNULL(SUM(rknums),0)) wrknums", r.Sql(0));
+
+            Reply cloth = Host.Run("report.newcustom.style.lifecycle.get", "filter_begdate=2026-01-01", "filter_enddate=2026-01-20", "filter_dtype=按布种", "--query");
+            Assert.Contains("\"st_cloth\"", Fields(cloth));
+            Assert.Contains("GROUP BY b.st_cloth,b.j_price", cloth.Sql(0));
         }
 
         [Fact]
