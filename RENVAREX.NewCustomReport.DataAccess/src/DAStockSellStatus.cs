@@ -109,7 +109,7 @@ FROM dbo.u_retail a (NOLOCK)
 INNER JOIN #dpt dpt ON a.depot_id=dpt.id
 LEFT JOIN u_retailsub b (NOLOCK) ON a.id=b.code
 LEFT JOIN dbo.b_clothing c (NOLOCK) ON b.clothing_id=c.id
-WHERE c.style_id='{3}' AND a.sure_date BETWEEN DATEADD(day, -8, @begdate) AND DATEADD(day, -1, @enddate)
+WHERE c.style_id='{3}' AND a.sure_date BETWEEN DATEADD(day, -7, @begdate) AND DATEADD(day, -1, @enddate)
 GROUP BY a.depot_id
 
 INSERT INTO #TempSty(depot_id,lj{4})
@@ -154,7 +154,7 @@ GROUP BY b.depotid,b.s_name,b.st_level
 ",qtqsb.ToString()));
 
             // For 2024-05-10, the lt window runs from 05-08 00:00:00.001 to 05-09 23:59:59.998,
-            // and the qt window starts at 05-02 00:00:00.001.
+            // and the qt window starts at 05-03 00:00:00.001.
             sqlBuilder.Execute(new
             {
                 begdate = enddate2+" 00:00:00.001",

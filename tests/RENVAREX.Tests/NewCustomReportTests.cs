@@ -506,6 +506,7 @@ namespace RENVAREX.Tests
             Assert.Equal("2026-01-20 00:00:00.001", (string)r.Parameters(1)["begdate"]);
             Assert.Equal("2026-01-20 23:59:59.998", (string)r.Parameters(1)["enddate"]);
             Assert.Contains("c.style_id='11' AND a.sure_date BETWEEN DATEADD(day, -2, @begdate) AND DATEADD(day, -1, @enddate)", r.Sql(1));
+            Assert.Contains("c.style_id='11' AND a.sure_date BETWEEN DATEADD(day, -7, @begdate) AND DATEADD(day, -1, @enddate)", r.Sql(1));
 
             var many = new { view_user_style = Enumerable.Range(1, 21).Select(i => new { style_id = i, styleid = "S" + i }).ToArray() };
             Assert.Equal("每次最多查询20个款式！", Host.Run(many, "report.newcustom.stocksell.status.report", "filter_enddate=2026-01-20", "--query").Error);
