@@ -205,6 +205,14 @@ LEFT JOIN u_ordersalespro b on a.order_id=b.code
 LEFT JOIN u_salespro c on b.salespro_id=c.id
 WHERE 1=1 {strwhere}
 
+IF OBJECT_ID('tempdb.dbo.#tmpschz') <> 0 DROP TABLE #tmpschz;
+SELECT a.retail_id,sales_code =stuff((select ','+sales_code FROM #tmpsc WHERE retail_id = a.retail_id for xml path('')),1,1,''),
+    sales_name =stuff((select ','+sales_name FROM #tmpsc WHERE retail_id = a.retail_id for xml path('')),1,1,''),
+    comment =stuff((select ','+comment FROM #tmpsc WHERE retail_id = a.retail_id for xml path('')),1,1,'')
+INTO #tmpschz
+FROM #tmpsc a 
+GROUP BY a.retail_id;
+
 --活动名称
 IF OBJECT_ID('tempdb.dbo.#tmpact') <> 0 DROP TABLE #tmpact;
 SELECT a.id as retail_id,e.act_id,e.act_name
@@ -217,7 +225,7 @@ LEFT JOIN u_salespro_act e ON d.salesact_id=e.id
 WHERE  1=1 {strwhere}
 
 IF OBJECT_ID('tempdb.dbo.#tmpactsub') <> 0 DROP TABLE #tmpactsub;
-SELECT ltrim(rtrim(convert(varchar(200),act_id)))+'-'+ ltrim(rtrim(act_name)) as act_name,retail_id 
+SELECT DISTINCT ltrim(rtrim(convert(varchar(200),act_id)))+'-'+ ltrim(rtrim(act_name)) as act_name,retail_id 
 INTO #tmpactsub 
 FROM #tmpact 
 WHERE isnull(act_name,'')!=''
@@ -366,7 +374,7 @@ LEFT JOIN dbo.b_size (NOLOCK) f ON f.id = c.size_id
 LEFT JOIN dbo.b_depot (NOLOCK) g ON g.id = a.depot_id
 LEFT JOIN dbo.b_employe (NOLOCK) emp ON emp.id = b.emp_id
 LEFT JOIN #tmpretailemp retailemp ON a.id = retailemp.retail_id
-LEFT JOIN #tmpsc retailsc ON a.id = retailsc.retail_id
+LEFT JOIN #tmpschz retailsc ON a.id = retailsc.retail_id
 LEFT JOIN #tmpactsubhz retailscsub ON a.id = retailscsub.retail_id
 WHERE 1 = 1  {strwhere}
 

@@ -117,6 +117,16 @@ namespace RENVAREX.Tests
             Assert.Matches(pattern, Flat(r.AllSql));
         }
 
+        // An order with two promotions keeps one row per receipt line: its promotions, and its
+        // activities, are each joined into one row per receipt before the lines take them.
+        [Fact]
+        public void RetailDataTakesOnePromotionRowPerReceipt()
+        {
+            string sql = Flat(Run(null, "report.customretail.data.get").AllSql);
+            Assert.Matches(@"into (#\w+) from #tmpsc a group by a\.retail_id;.*left join \1 retailsc on a\.id = retailsc\.retail_id", sql);
+            Assert.Contains("select distinct ltrim(rtrim(convert(varchar(200),act_id)))", sql);
+        }
+
         static JArray Fields(string api, params string[] args) { Reply r = Host.Run(new[] { api }.Concat(args).ToArray()); Assert.True(r.Exit == 0, r.Error); return JArray.Parse(r.Data); }
 
         [Fact]
