@@ -162,6 +162,14 @@ LEFT JOIN u_ordersalespro b ON a.id = b.code
 LEFT JOIN u_salespro c ON b.salespro_id = c.id
 WHERE  1=1 {0}
 
+IF OBJECT_ID('tempdb.dbo.#tmpschz') <> 0 DROP TABLE #tmpschz;
+SELECT a.order_id,STUFF((SELECT ',' + sales_code FROM #tmpsc WHERE order_id = a.order_id FOR XML PATH('')),1,1,'') AS sales_code
+    ,STUFF((SELECT ',' + sales_name FROM #tmpsc WHERE order_id = a.order_id FOR XML PATH('')),1,1,'') AS sales_name
+    ,STUFF((SELECT ',' + comment FROM #tmpsc WHERE order_id = a.order_id FOR XML PATH('')),1,1,'') AS comment
+INTO #tmpschz
+FROM #tmpsc a
+GROUP BY a.order_id;
+
 --活动名称
 IF OBJECT_ID('tempdb.dbo.#tmpact') <> 0 DROP TABLE #tmpact;
 SELECT a.id AS order_id,e.act_id,e.act_name
@@ -174,7 +182,7 @@ LEFT JOIN u_salespro_act e ON d.salesact_id = e.id
 WHERE 1 = 1 {1}
 
 IF OBJECT_ID('tempdb.dbo.#tmpactsub') <> 0 DROP TABLE #tmpactsub;
-SELECT LTRIM(RTRIM(CONVERT(VARCHAR(20),act_id))) + '-' + LTRIM(RTRIM(act_name)) AS act_name,order_id
+SELECT DISTINCT LTRIM(RTRIM(CONVERT(VARCHAR(20),act_id))) + '-' + LTRIM(RTRIM(act_name)) AS act_name,order_id
 INTO #tmpactsub
 FROM #tmpact
 WHERE ISNULL(act_name,'') != ''
@@ -359,7 +367,7 @@ FROM dbo.u_order ( NOLOCK ) a
      LEFT JOIN dbo.b_employe ( NOLOCK ) emp ON emp.id = b.emp_id
      LEFT JOIN dbo.vip_account ( NOLOCK ) acc ON h.id = acc.vipuser_id
      LEFT JOIN #tmporderemp orderemp  on a.id = orderemp.order_id
-     LEFT JOIN #tmpsc ordersc on a.id = ordersc.order_id
+     LEFT JOIN #tmpschz ordersc on a.id = ordersc.order_id
      LEFT JOIN #tmpactsubhz orderscsub on a.id = orderscsub.order_id
      LEFT JOIN dbo.vip_type (NOLOCK) viptype ON viptype.id = h.viptype_id
      LEFT JOIN (

@@ -98,8 +98,9 @@ namespace RENVAREX.Tests
         // list, receipts without scans keep their lines, in transit needs a shipment by the end
         // date, suppliers are named only on receipts and returns, the first purchase is a
         // confirmed bill, sizes fit their group entry by entry, a quota item shipped in several
-        // documents counts every shipment, a box's sender code is the sending depot's, and box
-        // lines keep to the user's styles.
+        // documents counts every shipment, a box's sender code is the sending depot's, box
+        // lines keep to the user's styles, and an order's promotions and activities are joined
+        // into one row per order.
         [Theory]
         [InlineData("report.customdhbget.data.register", @"a\.d_type in \(null\)", "filter_dh=false filter_bh=false filter_ph=false filter_dx=false filter_md=false")]
         [InlineData("report.complex.outindentchk.register", @"left join #temp_sm as d", "")]
@@ -110,6 +111,7 @@ namespace RENVAREX.Tests
         [InlineData("report.complex.quotasell.register", @"sum\(t1\.fh_nums\) as fh_nums,sum\(t1\.fh_xpsums\) as fh_xpsums,sum\(t1\.fh_spsums\) as fh_spsums.* group by t1\.quota_id,t1\.clothing_id \) as b", "")]
         [InlineData("report.custom.stylebox.register", @"t1\.setdepotid as setdepotid,t1\.setdepot_name,t1\.depotid", "filter_states=已审核")]
         [InlineData("report.custom.stylebox.register", @"inner join #sty as t3 on c\.style_id = t3\.id", "filter_states=已审核")]
+        [InlineData("report.custom.advance.retail.item.register", @"into (#\w+) from #tmpsc a group by a\.order_id;.*select distinct ltrim\(rtrim\(convert\(varchar\(20\),act_id.*left join \1 ordersc on a\.id = ordersc\.order_id", "filter_states=已取货")]
         public void DataJobScriptKeepsItsRowsRight(string api, string pattern, string filters)
         {
             Reply r = Run(null, api, filters.Split(new[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries).Concat(new[] { "--query" }).ToArray());
