@@ -104,10 +104,11 @@ INNER JOIN #sty AS t2 ON b.style_id = t2.id");
                 regex = new Regex("a.cx_comment");
                 select = regex.Replace(select, "saless.cx_comment");
                 _innerSales = @"LEFT JOIN (
-SELECT a.id as retail_id,c.code as cx_sales_code,c.sales_name as cx_sales_name ,c.comment as cx_comment
+SELECT a.id as retail_id,
+    STUFF((SELECT ','+c.code FROM u_ordersalespro b INNER JOIN u_salespro c on b.salespro_id=c.id WHERE b.code=a.order_id FOR XML PATH('')),1,1,'') as cx_sales_code,
+    STUFF((SELECT ','+c.sales_name FROM u_ordersalespro b INNER JOIN u_salespro c on b.salespro_id=c.id WHERE b.code=a.order_id FOR XML PATH('')),1,1,'') as cx_sales_name,
+    STUFF((SELECT ','+c.comment FROM u_ordersalespro b INNER JOIN u_salespro c on b.salespro_id=c.id WHERE b.code=a.order_id FOR XML PATH('')),1,1,'') as cx_comment
 FROM u_retail ( NOLOCK ) a 
-LEFT JOIN u_ordersalespro b on a.order_id=b.code 
-LEFT JOIN u_salespro c on b.salespro_id=c.id
 INNER JOIN " + main_id + @" AS t2 ON a.id = t2.id
 ) AS saless ON a.id = saless.retail_id";
             }

@@ -213,6 +213,8 @@ namespace RENVAREX.Tests
             Assert.Contains(r.Statements, s => Flat((string)s["Sql"]).Contains("style.styleid"));
             Assert.Contains("AS retail", r.Data);
             Assert.DoesNotContain("base_depot", r.Data);
+            Reply promo = Run(null, "report.custom.retail.item.register", "data=[{\"FieldName\":\"retail.cx_sales_code\"},{\"FieldName\":\"retailsub.nums\"}]", "--query");
+            Assert.Matches(@"from u_retail \( nolock \) a inner join \w+ as t2 on a\.id = t2\.id \) as saless on a\.id = saless\.retail_id", Flat(promo.AllSql));
             Reply bad = Run(null, "report.custom.retail.item.register", "data=[{\"FieldName\":\"retail.nothing\"}]", "--query");
             Assert.Equal("未找到选中的字段！", bad.Error);
         }
