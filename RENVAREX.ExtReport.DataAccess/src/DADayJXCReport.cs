@@ -957,14 +957,6 @@ from #tmp1 a left join b_style b (nolock) on a.style_id=b.id
 left join b_depot c (nolock) on a.depot_id=c.id
 left join b_depot d (nolock) on a.stdepot_id=d.id
 ");
-                // Only the exact string "True" limits the output to rows from a bill, which drops
-                // the opening rows that have no code. The running balance then has no opening row
-                // to start from.
-                if (filter_code == "True")
-                {
-                    sql.Append(" where a.code is not null");
-
-                }
             }
             else if (filter_summarymode == "按款色汇总")
             {
@@ -988,11 +980,6 @@ left join b_depot c (nolock) on a.depot_id=c.id
 left join b_depot d (nolock) on a.stdepot_id=d.id
 left join b_color e (nolock) on a.color_id=e.id
 ");
-                if (filter_code == "True")
-                {
-                    sql.Append(" where a.code is not null");
-
-                }
             }
             else if (filter_summarymode == "按款号汇总")
             {
@@ -1019,11 +1006,6 @@ left join b_depot d (nolock) on a.stdepot_id=d.id
 left join b_color e (nolock) on a.color_id=e.id
 left join b_size  f (nolock) on a.size_id=f.id
 ");
-                if (filter_code == "True")
-                {
-                    sql.Append(" where a.code is not null");
-
-                }
             }
 
             // begdate and enddate feed the "between" filters, which include both ends. Opening
@@ -1033,9 +1015,8 @@ left join b_size  f (nolock) on a.size_id=f.id
 
 
 
-            // The carried balance is never reset between groups. A group with no opening row
-            // therefore starts from the previous group's closing value, and a group whose first
-            // row is dated starts from zero only when it is the first row overall.
+            // The carried balance is reset only by an opening row. Every depot and key gets one
+            // from the opening stock insert, so each group starts from its own opening.
             string sqlbuilder = "";
             // Running balance pass over the result table, one row at a time in xuhao order. A row
             // with no sure_date is an opening row: its closing balance is opening stock plus
@@ -1076,6 +1057,16 @@ end
             // Must run after the Execute above has filled the result table, because the loop reads
             // and updates the rows that statement created.
             db.Execute(sqlbuilder);
+            // Only the exact string "True" limits the output to rows from a bill. The opening rows,
+            // which have no code, are dropped only now that the balance has started from them,
+            // and the rows left are numbered again.
+            if (filter_code == "True")
+            {
+                db.Execute(string.Format(@"
+delete from {0} where code is null
+;with t as (select xuhao,row_number() over(order by xuhao) as n from {0}) update t set xuhao=n
+", sql.TableName));
+            }
             return sql.TableName;
         }
 

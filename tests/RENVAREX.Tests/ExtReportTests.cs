@@ -330,6 +330,10 @@ namespace RENVAREX.Tests
             Assert.Equal("2026-01-31", (string)color.Parameters(0)["enddate"]);
             Assert.NotEqual(color.Sql(0), style.Sql(0));
             Assert.Null(Query("report.define.dayjxcreport.register", "filter_summarymode=x").Result["Data"].ToObject<string>());
+            // with only bill rows shown, each group's balance still starts from its opening row, dropped after the balance pass
+            Reply bills = Query("report.define.dayjxcreport.register", "filter_summarymode=按款式汇总", "filter_code=True");
+            Assert.DoesNotContain("code is not null", bills.Sql(0));
+            Assert.StartsWith("delete from " + bills.Data.Split(' ')[3] + " where code is null", bills.Sql(2).Trim());
         }
 
         [Fact]
