@@ -220,7 +220,7 @@ LEFT JOIN (
     WHERE ISNULL(k1.indent_id,'') != ''
 	GROUP BY k1.indent_id,k1.clothing_id
 ) AS ref_q ON a.id = ref_q.indent_id AND ref_q.clothing_id = b.clothing_id
-INNER JOIN u_form_refsub AS ref ON ref.code = a.id
+LEFT JOIN (SELECT code,SUM(xqph_nums) AS xqph_nums FROM u_form_refsub GROUP BY code) AS ref ON ref.code = a.id
 WHERE a.id IN ( {1} )
 GROUP BY a.id,a.code,a.selltype,c.depotid,c.s_name,d.depotid,d.s_name,a.salestype,a.comment,e.clothingid,f.styleid,
          f.s_name,g.colorid,g.colorname,h.sizeid,h.sizename,b.nums,b.x_price,b.discount,b.s_price,h.showorder

@@ -640,6 +640,15 @@ namespace RENVAREX.Tests
         }
 
         [Fact]
+        public void QuotaDifferenceCountsEachDemandLineOnceAndKeepsBillsWithoutReferenceRows()
+        {
+            // a demand bill's reference rows are summed per bill first; joined bare, each line repeats per row, and a bill with none drops
+            string sql = Ok(null, "report.define.quotadiffdata.register", "data=[{\"id\":\"B1\"}]").Sql(0);
+            Assert.DoesNotMatch(@"JOIN u_form_refsub ", sql);
+            Assert.Contains("LEFT JOIN (SELECT code,SUM(xqph_nums) AS xqph_nums FROM u_form_refsub GROUP BY code) AS ref ON ref.code = a.id", sql);
+        }
+
+        [Fact]
         public void DifferencePluginsAndFieldsAnswerForTheSelectedBills()
         {
             foreach (string api in new[] { "report.define.selldiffdata.plugin.register", "report.define.indetdata.plugin.register",
