@@ -124,9 +124,10 @@ SELECT depot_id, depot_name FROM {tablename} GROUP BY depot_id, depot_name
 
             Int16 summary = data.GetInt16("summary");
 
-            // #sdc holds confirmed sales per SKU and depot and #yp per order line; both are
-            // dropped first so a rerun on the same connection does not fail on an existing temp
-            // table.
+            // #sdc holds confirmed sales per SKU and depot and #yp the shipped quantity per order
+            // and SKU, so an order shipped in several bills still joins each of its lines once;
+            // both are dropped first so a rerun on the same connection does not fail on an
+            // existing temp table.
             sql.Append($@"
 DECLARE
     @begdate DATETIME = @begdater
@@ -173,7 +174,7 @@ SELECT
   , indent.depot_id
   , indent.d_type
   , vicesub.clothing_id
-  , vicesub.nums
+  , SUM(vicesub.nums) nums
 INTO
     #yp
 FROM
@@ -186,6 +187,11 @@ LEFT JOIN u_sellsub vicesub ON vicesub.code = vice.id
 WHERE
     indent.sure > 0
     AND indent.sure_date BETWEEN @begdate AND @enddate
+GROUP BY
+    indent.id
+  , indent.depot_id
+  , indent.d_type
+  , vicesub.clothing_id
 ;
 
 IF OBJECT_ID('tempdb..#indent') <> 0

@@ -488,6 +488,8 @@ namespace RENVAREX.Tests
             Assert.Contains("COUNT(DISTINCT style.id) style_nums", reply.AllSql);
             Assert.Contains("CASE WHEN yp.d_type = 1 THEN yp.nums", reply.Sql(0));
             Assert.Contains("AND vicesub.clothing_id = mainsub.clothing_id", reply.Sql(0));
+            // an order allocated or shipped in several bills joins its lines once: #yp has one row per order and SKU
+            Assert.Matches(@"SUM\(vicesub\.nums\) nums\s+INTO\s+#yp[^;]+GROUP BY\s+indent\.id\s+, indent\.depot_id\s+, indent\.d_type\s+, vicesub\.clothing_id\s+;", reply.Sql(0));
             Assert.Equal("zych_nums", Field(reply, 17));
             Assert.All(Message(reply), c => Assert.Matches(@"\s\[?" + c["FieldName"] + @"\]?\s", reply.Sql(2)));
         }
