@@ -521,13 +521,13 @@ insert into #fh (nums,fcalcprice,begdate,enddate,set_date,j_cost,x_price)
 select  sum(nums)nums,sum(fcalcprice)fcalcprice ,('{0}'),('{1}'), min(CONVERT(varchar(10),r.set_date,120))set_date,sum(j_cost)j_cost,sum(x_price)x_price 
 FROM dbo.u_retail r (NOLOCK)
 INNER JOIN dbo.u_retailsub rsub (NOLOCK) ON r.id = rsub.code 
-where r.set_date between ('{2}') and ('{3}') and sure>0 and rsub.nums>0
+where r.set_date between ('{2}') and ('{3}') and sure>0 and rsub.nums>0 and r.depot_id = @depot_id
 
 insert into #th (thnums,thfcalcprice,begdate,enddate,set_date,thj_cost,thx_price)
  select  sum(nums)thnums ,sum(fcalcprice)thfcalcprice ,('{4}')begdate,('{5}') enddate, min(CONVERT(varchar(10),r.set_date,120))set_date,sum(j_cost)thj_cost,sum(x_price)thx_price 
 FROM dbo.u_retail r (NOLOCK)
 INNER JOIN dbo.u_retailsub rsub (NOLOCK) ON r.id = rsub.code 
-where r.set_date between ('{6}') and ('{7}') and sure>0 and rsub.nums<0
+where r.set_date between ('{6}') and ('{7}') and sure>0 and rsub.nums<0 and r.depot_id = @depot_id
 ", item.GetDateTime("begdate"), item.GetDateTime("enddate"), item.GetDateTime("begdate"), item.GetDateTime("enddate"), item.GetDateTime("begdate"), item.GetDateTime("enddate"), item.GetDateTime("begdate"), item.GetDateTime("enddate")
                                 ));
             }
@@ -535,7 +535,7 @@ where r.set_date between ('{6}') and ('{7}') and sure>0 and rsub.nums<0
             // the return side in that case. The WHERE clause drops hours where both sides are NULL
             // or zero.
             builder.AppendLine("select ROW_NUMBER()over(order by a.set_date ) xuhao,a.nums,a.fcalcprice,a.begdate,a.enddate,case when a.set_date is null then b.set_date else a.set_date end set_date ,b.thnums,b.thfcalcprice,b.thj_cost,b.thx_price INTO @@temptable FROM #fh a full outer join #th b on a.begdate=b.begdate where (nums<>0 or thnums<>0)");
-            builder.Execute(new { });
+            builder.Execute(new { depot_id = param.Depot_Id });
             return builder.TableName;
         }
 

@@ -545,6 +545,10 @@ namespace RENVAREX.Tests
             Reply late = Q(new { b_depot = new[] { new { paramjson = "{\"P1021\":3}" } } }, "report.define.retailsub.get", Nov1, Nov30, "filter_dtype=x", "user.Depot_Id=D3", "user.UserType=b0069");
             Assert.Equal("D3", P(late, 1, "depot_id"));
             Assert.Contains("@user_id IF OBJECT_ID", late.Sql(1));
+            var hour = new System.Collections.Generic.Dictionary<string, object> { ["tmp_*"] = new[] { new { begdate = "2026-11-01T10:00:00", enddate = "2026-11-01T10:59:59" } } };
+            Reply hours = Q(hour, "report.define.retailsub.get", Nov1, "filter_enddate=2026-11-01", "filter_dtype=按销售时间点汇总", "user.Depot_Id=D3");
+            Assert.Equal("D3", P(hours, 2, "depot_id"));
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(hours.Sql(2), "and r.depot_id = @depot_id").Count);
         }
 
         [Fact]
