@@ -87,7 +87,7 @@ GROUP BY a.vipuser_id
 INSERT INTO #temp_data(vipuser_id,bq_out_xsjf)
 SELECT a.vipuser_id, SUM(a.centum) AS bq_out_xsjf
 FROM #temp a
-WHERE a.formtype = 0 AND a.centum < 0
+WHERE a.formtype IN (0, 12) AND a.centum < 0
 GROUP BY a.vipuser_id
 
 --本期积分抵扣(出)

@@ -67,6 +67,7 @@ namespace RENVAREX.Tests
             string inPeriod = "WHERE a.sure_date BETWEEN @filter_begdate and @filter_enddate\r\nAND (b.vipcode like";
             Assert.Contains(inPeriod, one.Sql(0).Replace("\r\n", "\n").Replace("\n", "\r\n"));
             Assert.DoesNotContain(inPeriod, all.Sql(0).Replace("\r\n", "\n").Replace("\n", "\r\n"));
+            Assert.Contains("WHERE a.formtype IN (0, 12) AND a.centum < 0", all.Sql(0));
         }
 
         [Fact]
