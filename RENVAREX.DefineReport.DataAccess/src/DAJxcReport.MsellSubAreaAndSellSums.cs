@@ -134,12 +134,22 @@ where isnull(nums,0)!=0");
         /// <returns>返回sql命令</returns>
         public string queryMsellSubDepotYearSum(DbReport db, object where, CloudParamEntity p)
         {
-            // Year version of the factory wholesale report: it selects by st_year and st_dl, not
-            // by season. The rest of the shape matches the season report, so the comments there
-            // apply here as well.
+            // Year version of the factory wholesale report: it selects by st_year and st_dl and the
+            // depots in #dpt, not by one depot and season. The rest of the shape matches the season
+            // report, so the comments there apply here as well.
             var sb = new SqlBuilderEntity(db);
             // The SQL below filters on #sty, so this step must come first.
             sb.AddPowerStyle(p);
+            // The year summary counts only the depots in #dpt, filled the same way, so the detail
+            // keeps to the same depots.
+            if (p.UserType == EnumUserType.DepotLogin)
+            {
+                sb.AddDptUserDepot(p);
+            }
+            else
+            {
+                sb.AddPowerDepot(p);
+            }
             sb.AppendLine(@"WITH sub as 
 (
     select a.formtype,a.bill_id,a.clothing_id,b.style_id,b.color_id,b.size_id,a.nums,
@@ -149,6 +159,7 @@ where isnull(nums,0)!=0");
     from view_stock_records a,b_clothing b (NOLOCK),u_move c (NOLOCK),b_style(NOLOCK) d
     where a.formtype = 6 and a.clothing_id=b.id and a.bill_id=c.id and b.style_id=d.id
 	and exists(select 1 from #sty t1 where b.style_id=t1.id)
+	and exists(select 1 from #dpt t2 where a.depot_id=t2.id)
     and st_year=@st_year and d.st_dl=@st_dl
     and a.sure_date between @filter_begdate and @filter_enddate 
 ),
@@ -161,6 +172,7 @@ sub2 AS
     from view_stock_records a,b_clothing b (NOLOCK),u_msell c (NOLOCK),b_style(NOLOCK) d
     where a.formtype = 8 and a.clothing_id=b.id and a.bill_id=c.id and b.style_id=d.id
 	and exists(select 1 from #sty t1 where b.style_id=t1.id)
+	and exists(select 1 from #dpt t2 where a.depot_id=t2.id)
     and st_year=@st_year and d.st_dl=@st_dl
     and a.sure_date between @filter_begdate and @filter_enddate 
 )

@@ -110,6 +110,10 @@ namespace RENVAREX.Tests
             Reply clerk = Q("report.define.jxc.sub.register", "fieldid=100012", "filter_dtype=按省份+款号汇总", Nov1, Nov30, row, "user.UserType=营业员", "user.Depot_Id=D2");
             Assert.Contains("and a.depot_id='D2'", clerk.Sql(0));
 
+            const string year = "data={\"st_year\":\"2026\",\"st_dl\":\"T\"}";
+            Reply msell = Q("report.define.jxc.sub.register", "fieldid=100010", "filter_dtype=按年份+款式大类汇总", Nov1, Nov30, year);
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(msell.Sql(0), "#dpt t2 where a.depot_id=t2.id").Count);
+
             Reply none = Host.Run("report.define.jxc.sub.register", "fieldid=1");
             Assert.Null((string)JObject.Parse(none.Data)["report_query"]);
         }
