@@ -305,6 +305,16 @@ namespace RENVAREX.DefineReport.DataAccess
             //---新增品牌访问权限 start---
             sql.AddPowerStyle(p);
             //---新增品牌访问权限 end---
+            // The year summary counts only the depots in #dpt, filled the same way, so the detail
+            // keeps to the same depots.
+            if (p.UserType == EnumUserType.DepotLogin)
+            {
+                sql.AddDptUserDepot(p);
+            }
+            else
+            {
+                sql.AddPowerDepot(p);
+            }
             sql.AppendLine("with sub as ");
             sql.AppendLine("(");
             sql.AppendLine("    select a.formtype,a.bill_id,a.clothing_id,b.style_id,b.color_id,b.size_id,a.nums,");
@@ -315,6 +325,7 @@ namespace RENVAREX.DefineReport.DataAccess
             // Only styles present in #sty, prepared by AddPowerStyle, are kept; without that
             // earlier call this filter has no table to read.
             sql.AppendLine("    and exists(select 1 from #sty t1 where b.style_id=t1.id)");
+            sql.AppendLine("    and exists(select 1 from #dpt t2 where a.depot_id=t2.id)");
             // st_dl and st_year are unqualified names that resolve to b_style c, the only table in
             // this FROM list that is expected to carry them. The parameters are @st_dl and
             // @st_year, not filter_ names, so the caller has to supply values under exactly these
