@@ -666,10 +666,20 @@ where isnull(nums,0)!=0");
             SqlBuilderEntity sql = new SqlBuilderEntity(db);
             // Style access comes from #sty, so this call is kept before the query text.
             sql.AddPowerStyle(p);
+            // The year summary counts only the depots in #dpt, filled the same way, so the detail
+            // keeps to the same depots.
+            if (p.UserType == EnumUserType.DepotLogin)
+            {
+                sql.AddDptUserDepot(p);
+            }
+            else
+            {
+                sql.AddPowerDepot(p);
+            }
             // The filters use @st_dl and @st_year, not the @filter_ names used elsewhere. The
             // caller has to supply parameters with exactly these names. This version has no store
-            // filter, so stores are limited only by the style access in #sty and by the caller's
-            // where.
+            // filter, so stores are limited only by the depots in #dpt, the style access in #sty
+            // and the caller's where.
             sql.AppendLine(@"with sub as 
 (
     select a.formtype,a.bill_id,a.clothing_id,b.style_id,b.color_id,b.size_id,a.nums,
@@ -678,6 +688,7 @@ where isnull(nums,0)!=0");
     from view_stock_records a,b_clothing b (NOLOCK),b_style c(NOLOCK)
     where a.formtype = 1 AND a.clothing_id=b.id and c.id=b.style_id
     AND exists(select 1 from #sty t1 where b.style_id=t1.id)
+    AND exists(select 1 from #dpt t2 where a.depot_id=t2.id)
     AND c.st_dl=@st_dl and c.st_year=@st_year
     AND a.sure_date between @filter_begdate AND @filter_enddate
 ) 

@@ -342,9 +342,19 @@ where isnull(nums,0)!=0");
         public string queryInventorySubDepotYearSum(DbReport db, object where, CloudParamEntity p)
         {
             SqlBuilderEntity sqlb = new SqlBuilderEntity(db);
-            // The sub CTE filters on #sty. It also matches st_year and st_dl without a depot
-            // condition, so rows from every depot in #sty's styles are included.
+            // The sub CTE filters on #sty. It also matches st_year and st_dl without one chosen
+            // depot, so rows from every depot in #dpt are included.
             sqlb.AddPowerStyle(p);
+            // The year summary counts only the depots in #dpt, filled the same way, so the detail
+            // keeps to the same depots.
+            if (p.UserType == EnumUserType.DepotLogin)
+            {
+                sqlb.AddDptUserDepot(p);
+            }
+            else
+            {
+                sqlb.AddPowerDepot(p);
+            }
 
             sqlb.AppendLine(@"with sub as 
 (
@@ -354,6 +364,7 @@ where isnull(nums,0)!=0");
     from view_stock_records a,b_clothing b (NOLOCK) ,b_style(NOLOCK) d
     where a.formtype = 13 and a.clothing_id=b.id and b.style_id=d.id
     and exists(select 1 from #sty t1 where b.style_id=t1.id)
+    and exists(select 1 from #dpt t2 where a.depot_id=t2.id)
     and st_year=@st_year and st_dl=@st_dl
     and a.sure_date between @filter_begdate and @filter_enddate
 ) 

@@ -560,12 +560,21 @@ where isnull(nums,0)!=0");
         public string queryMoveSubDepotYearSum(DbReport db, object where, CloudParamEntity p)
         {
             SqlBuilderEntity s = new SqlBuilderEntity(db);
-            // As in the season query, the #sty filter below depends on AddPowerStyle and not on
-            // AddPowerDepot.
+            // As in the season query, the #sty filter below depends on AddPowerStyle.
             s.AddPowerStyle(p);
+            // The year summary counts only the depots in #dpt, filled the same way, so the detail
+            // keeps to the same depots.
+            if (p.UserType == EnumUserType.DepotLogin)
+            {
+                s.AddDptUserDepot(p);
+            }
+            else
+            {
+                s.AddPowerDepot(p);
+            }
 
-            // Unlike the season query, this one does not filter by depot. It takes every depot
-            // within the permitted styles, narrowed by @st_year, @st_dl and the date range.
+            // Unlike the season query, this one does not filter by one depot. It takes every depot
+            // in #dpt within the permitted styles, narrowed by @st_year, @st_dl and the date range.
             s.AppendLine(@"WITH sub as 
 (
     select a.formtype,a.bill_id,a.clothing_id,b.style_id,b.color_id,b.size_id,a.nums,
@@ -575,6 +584,7 @@ where isnull(nums,0)!=0");
     from view_stock_records a,b_clothing b (NOLOCK),u_move c (NOLOCK),b_style d(NOLOCK)
     where a.formtype = 7 and a.clothing_id=b.id and a.bill_id=c.id and d.id=b.style_id
 	and exists(select 1 from #sty t1 where b.style_id=t1.id)
+	and exists(select 1 from #dpt t2 where a.depot_id=t2.id)
     and st_year=@st_year and st_dl=@st_dl
     and a.sure_date between @filter_begdate and @filter_enddate 
 ),
@@ -587,6 +597,7 @@ sub2 AS
     from view_stock_records a,b_clothing b (NOLOCK),u_msell c (NOLOCK),b_style d(NOLOCK)
     where a.formtype = 9 and a.clothing_id=b.id and a.bill_id=c.id and d.id=b.style_id
 	and exists(select 1 from #sty t1 where b.style_id=t1.id)
+	and exists(select 1 from #dpt t2 where a.depot_id=t2.id)
     and st_year=@st_year and st_dl=@st_dl
     and a.sure_date between @filter_begdate and @filter_enddate 
 )

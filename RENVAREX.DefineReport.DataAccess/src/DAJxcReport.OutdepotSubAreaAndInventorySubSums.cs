@@ -101,13 +101,23 @@ namespace RENVAREX.DefineReport.DataAccess
 
         /// <summary>
         /// This is the same outbound detail as the season query, but filtered by style year and
-        /// st_dl instead of store and season. No depot filter is applied, so all receiving stores
-        /// appear.
+        /// st_dl instead of store and season. No single depot is chosen, so all receiving stores
+        /// in #dpt appear.
         /// </summary>
         public string queryOutdepotSubDepotYearSum(DbReport db, object where, CloudParamEntity p)
         {
             SqlBuilderEntity s = new SqlBuilderEntity(db);
             s.AddPowerStyle(p);
+            // The year summary counts only the depots in #dpt, filled the same way, so the detail
+            // keeps to the same depots.
+            if (p.UserType == EnumUserType.DepotLogin)
+            {
+                s.AddDptUserDepot(p);
+            }
+            else
+            {
+                s.AddPowerDepot(p);
+            }
             s.AppendLine("with sub as ");
             s.AppendLine("(");
             s.AppendLine("    select a.formtype,a.bill_id,a.clothing_id,b.style_id,b.color_id,b.size_id,a.nums,");
@@ -116,6 +126,7 @@ namespace RENVAREX.DefineReport.DataAccess
             s.AppendLine("    from view_stock_records a,b_clothing b (NOLOCK),b_style(NOLOCK) d");
             s.AppendLine("    where a.formtype = 2 and a.clothing_id=b.id and b.style_id=d.id");
             s.AppendLine("    and exists(select 1 from #sty t1 where b.style_id=t1.id)");
+            s.AppendLine("    and exists(select 1 from #dpt t2 where a.depot_id=t2.id)");
             // st_year and st_dl are not prefixed with a table alias. They are meant as attributes
             // of the joined style, and @st_year and @st_dl must be supplied through where.
             s.AppendLine("    and st_year=@st_year and st_dl=@st_dl");

@@ -101,12 +101,22 @@ where isnull(nums,0)!=0");
         /// <summary>
         /// This report has the same output columns as the season report. The difference is the
         /// style filter: it uses st_year together with st_dl instead of depot and st_month, so
-        /// transfers from every depot are included.
+        /// transfers from every depot in #dpt are included.
         /// </summary>
         public string queryOutindentDepotYearSum(DbReport db, object where, CloudParamEntity p)
         {
             SqlBuilderEntity s = new SqlBuilderEntity(db);
             s.AddPowerStyle(p);
+            // The year summary counts only the depots in #dpt, filled the same way, so the detail
+            // keeps to the same depots.
+            if (p.UserType == EnumUserType.DepotLogin)
+            {
+                s.AddDptUserDepot(p);
+            }
+            else
+            {
+                s.AddPowerDepot(p);
+            }
             // The st_year filter has no table prefix, so it only works while st_year stays unique
             // among the CTE's sources. If a column named st_year is added to view_stock_records or
             // b_clothing, the query becomes ambiguous.
@@ -118,6 +128,7 @@ where isnull(nums,0)!=0");
     from view_stock_records a,b_clothing b (NOLOCK),b_style(NOLOCK) d
     where a.formtype = 10 and a.clothing_id=b.id and b.style_id=d.id
     and exists(select 1 from #sty t1 where b.style_id=t1.id)
+    and exists(select 1 from #dpt t2 where a.depot_id=t2.id)
     and st_year=@st_year and d.st_dl=@st_dl
     and a.sure_date between @filter_begdate and @filter_enddate
 ) 

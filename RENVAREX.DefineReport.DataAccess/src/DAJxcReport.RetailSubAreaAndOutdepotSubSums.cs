@@ -446,9 +446,19 @@ where isnull(nums,0)!=0");
             // This report also filters through #sty, so the style permission comes before the SQL.
             SqlBuilderEntity s = new SqlBuilderEntity(db);
             s.AddPowerStyle(p);//处理权限
+            // The year summary counts only the depots in #dpt, filled the same way, so the detail
+            // keeps to the same depots.
+            if (p.UserType == EnumUserType.DepotLogin)
+            {
+                s.AddDptUserDepot(p);
+            }
+            else
+            {
+                s.AddPowerDepot(p);
+            }
             // st_year and st_dl are not qualified with an alias, so they resolve to the only table
-            // in the CTE that has them. There is no depot filter, so records from every depot in
-            // the date range are included.
+            // in the CTE that has them. No single depot is chosen, so records from every depot in
+            // #dpt in the date range are included.
             s.AppendLine(@"with sub as 
 (
     select a.formtype,a.bill_id,a.clothing_id,b.style_id,b.color_id,b.size_id,a.nums,
@@ -457,6 +467,7 @@ where isnull(nums,0)!=0");
     from view_stock_records a,b_clothing b (NOLOCK),b_style(NOLOCK) d
     where a.formtype = 12 and a.clothing_id=b.id and b.style_id=d.id
     and exists(select 1 from #sty t1 where b.style_id=t1.id)
+    and exists(select 1 from #dpt t2 where a.depot_id=t2.id)
     and st_year=@st_year and st_dl=@st_dl
     and a.sure_date between @filter_begdate and @filter_enddate
 ) 

@@ -398,6 +398,16 @@ where isnull(nums,0)!=0");
             // The #sty table read by the query depends on this style restriction being added
             // first.
             b.AddPowerStyle(p);
+            // The year summary counts only the depots in #dpt, filled the same way, so the detail
+            // keeps to the same depots.
+            if (p.UserType == EnumUserType.DepotLogin)
+            {
+                b.AddDptUserDepot(p);
+            }
+            else
+            {
+                b.AddPowerDepot(p);
+            }
             b.AppendLine(@"with sub as 
 (
     select a.formtype,a.bill_id,a.clothing_id,b.style_id,b.color_id,b.size_id,a.nums,
@@ -406,6 +416,7 @@ where isnull(nums,0)!=0");
     from view_stock_records a,b_clothing b (NOLOCK),b_style(NOLOCK) d
     where a.formtype = 4 and a.clothing_id=b.id  and b.style_id=d.id
     and exists(select 1 from #sty t1 where b.style_id=t1.id)
+    and exists(select 1 from #dpt t2 where a.depot_id=t2.id)
     and st_year=@st_year and d.st_dl=@st_dl
     and a.sure_date between @filter_begdate and @filter_enddate
 ) 

@@ -113,7 +113,8 @@ namespace RENVAREX.Tests
             const string year = "data={\"st_year\":\"2026\",\"st_dl\":\"T\"}";
             Reply msell = Q("report.define.jxc.sub.register", "fieldid=100010", "filter_dtype=按年份+款式大类汇总", Nov1, Nov30, year);
             Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(msell.Sql(0), "#dpt t2 where a.depot_id=t2.id").Count);
-            Assert.Contains("#dpt t2 where a.depot_id=t2.id", Q("report.define.jxc.sub.register", "fieldid=100008", "filter_dtype=按年份+款式大类汇总", Nov1, Nov30, year).Sql(0));
+            for (int id = 100006; id <= 100016; id++)
+                Assert.Matches("(?i)#dpt t\\d where a.depot_id=t\\d.id", Q("report.define.jxc.sub.register", "fieldid=" + id, "filter_dtype=按年份+款式大类汇总", Nov1, Nov30, year).Sql(0));
 
             Reply none = Host.Run("report.define.jxc.sub.register", "fieldid=1");
             Assert.Null((string)JObject.Parse(none.Data)["report_query"]);
