@@ -543,8 +543,8 @@ AND EXISTS(SELECT 1 FROM #dpt t1 WHERE a.setdepot_id=t1.id)
 AND EXISTS(SELECT 1 FROM #sty t2 WHERE clo.style_id=t2.id);
 ");
 
-            // This reads the same u_outindent bills as 07, from the receiving depot, with positive
-            // quantities.
+            // This reads the u_outindent return-receipt bills, the receiving side of the returns
+            // that 07 reads from u_outindentset, from the receiving depot, with positive quantities.
             s.Sql.AppendLine(@"
 --08退收
 INSERT INTO #tmp1(type1,type2,setdepotid,setdepotname,getdepotid,getdepotname,code,type3,sure_date,clothingid,nums,x_price,xpsums,s_price,spsums,discount,comment)
