@@ -152,7 +152,7 @@ namespace RENVAREX.Print.DataAccess
                 FROM dbo.u_tmbox a
 	                 INNER JOIN u_tmboxsub b ON a.id=b.code
 	                 LEFT JOIN dbo.u_sellsub c ON c.code=a.cz_id AND b.clothing_id=c.clothing_id 
-	                 LEFT JOIN dbo.b_clothing d ON d.id=c.clothing_id
+	                 LEFT JOIN dbo.b_clothing d ON d.id=b.clothing_id
 	                 LEFT JOIN dbo.b_style e ON e.id=d.style_id	 
 	                 LEFT JOIN dbo.b_color f ON f.id=d.color_id
 	                 LEFT JOIN dbo.b_size g ON g.id=d.size_id

@@ -200,6 +200,13 @@ namespace RENVAREX.Tests
         }
 
         [Fact]
+        public void SevenSizeBoxPrintNamesEachItemByTheBoxLineEvenWithoutItsOrderLine()
+        {
+            Reply reply = Ok(null, "business.print.tmbox.seven.get", "id=B1");
+            Assert.Contains("LEFT JOIN dbo.b_clothing d ON d.id=b.clothing_id", (string)Filling(reply, (string)reply.DataJson["sub_table"])["Sql"]);
+        }
+
+        [Fact]
         public void BoxPrintBlanksThePricesAndTheirAmountsTheUserMayNotSee()
         {
             Reply box = Ok(null, "business.print.kftmbox.ten.get", "id=B1", "user.byViewpirce=false");
