@@ -197,6 +197,13 @@ namespace RENVAREX.Tests
             string header = (string)Filling(reply, (string)reply.DataJson["main_table"])["Sql"];
             Assert.Contains("CASE WHEN ISNULL(d.f_name,'')!='' THEN d.f_name ELSE d.s_name END AS 寄件公司", header);
             Assert.Contains("CASE WHEN ISNULL(c.f_name,'')!='' THEN c.f_name ELSE c.s_name END AS 收件公司", header);
+            foreach (string api in new[] { "business.print.dftmbox.tenfive.get", "business.print.pdtmbox.tenfive.get", "business.print.tftmbox.seven.get" })
+            {
+                Reply box = Ok(null, api, "id=B1");
+                string fill = (string)Filling(box, (string)box.DataJson["main_table"])["Sql"];
+                Assert.Contains("CASE WHEN ISNULL(c.f_name,'')!='' THEN c.f_name ELSE c.s_name END AS 收件公司", fill);
+                Assert.DoesNotContain("THEN d.s_name ELSE d.f_name", fill);
+            }
         }
 
         [Fact]
@@ -374,6 +381,12 @@ namespace RENVAREX.Tests
             Assert.DoesNotContain("u_logistics", unshipped);
             Assert.Contains("c.st_lx_name AS 收件人", unshipped);
             Assert.Contains("CASE WHEN ISNULL(c.f_name,'')!='' THEN c.f_name ELSE c.s_name END AS 收件公司", unshipped);
+            foreach (string api in new[] { "business.print.pick.onediom.get", "business.print.pick.ten.order1.get" })
+            {
+                string header = Ok(null, api, "id=B1").Sql(2);
+                Assert.Contains("CASE WHEN ISNULL(b.f_name,'')!='' THEN b.f_name ELSE b.s_name END AS 寄件公司", header);
+                Assert.Contains("CASE WHEN ISNULL(c.f_name,'')!='' THEN c.f_name ELSE c.s_name END AS 收件公司", header);
+            }
             Reply merged = Ok(new { u_logistics = new[] { new { code = "B1" } } }, "business.print.merge.pick.ten.get", "id=" + Ids);
             Assert.Contains("LEFT JOIN u_logistics j ON a.id=j.code", (string)Filling(merged, (string)merged.DataJson["main_table"])["Sql"]);
         }
