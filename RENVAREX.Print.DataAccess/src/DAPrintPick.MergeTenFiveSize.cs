@@ -305,15 +305,15 @@ create clustered index idx_xuhao on {0}(xuhao)";
 
             #endregion
 
-            // When cost may not be shown, the header quantity total and the detail cost and
-            // original-price totals are zeroed in the report tables after they are built.
+            // When cost may not be shown, the header and detail cost and original-price totals,
+            // and the detail cost, are zeroed in the report tables after they are built.
             if (byviewcost == false)
             {
-                db.Update(main_table, new { sub_znums = 0 });
+                db.Update(main_table, new { jcsums = 0, jpsums = 0 });
                 // Runs only after the detail table exists, since it changes rows already written
-                // into sub_table; it zeroes the cost and original-price totals on every detail
-                // row.
-                db.Update(sub_table, new { 成本金额 = 0, 原价金额 = 0 });
+                // into sub_table; it zeroes the cost and the cost and original-price totals on
+                // every detail row.
+                db.Update(sub_table, new { 成本 = 0, 成本金额 = 0, 原价金额 = 0 });
             }
             // When price may not be shown, only the header settlement total is zeroed.
             if (byviewpirce == false)
@@ -610,11 +610,11 @@ create clustered index idx_xuhao on {0}(xuhao)";
 
             #endregion
 
-            // This method zeroes only the header quantity total; the detail table here holds no
+            // This method zeroes only the header cost total; the detail table here holds no
             // cost columns.
             if (byviewcost == false)
             {
-                db.Update(main_table, new { sub_znums = 0 });
+                db.Update(main_table, new { jcsums = 0 });
             }
 
             if (byviewpirce == false)

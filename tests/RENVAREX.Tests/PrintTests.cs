@@ -401,6 +401,12 @@ namespace RENVAREX.Tests
             Assert.Equal("UPDATE " + sub + " SET 成本价=@成本价,成本金额=@成本金额 WHERE 1=1", reply.Sql(5));
             Assert.Equal("UPDATE " + main + " SET jpsums=@jpsums WHERE 1=1", reply.Sql(6));
             Assert.Equal("UPDATE " + sub + " SET 原价=@原价,现价=@现价,原价金额=@原价金额 WHERE 1=1", reply.Sql(7));
+            Reply rises = Ok(null, "business.print.mergepick.tenfive.risesget", "id=B1", "user.byViewcost=false");
+            Assert.Contains("UPDATE " + (string)rises.DataJson["main_table"] + " SET jcsums=@jcsums,jpsums=@jpsums WHERE 1=1", rises.AllSql);
+            Assert.Contains("UPDATE " + (string)rises.DataJson["sub_table"] + " SET 成本=@成本,成本金额=@成本金额,原价金额=@原价金额 WHERE 1=1", rises.AllSql);
+            Reply merged = Ok(null, "business.print.mergepick.tenfive.get", "id=B1", "user.byViewcost=false");
+            Assert.Contains("UPDATE " + (string)merged.DataJson["main_table"] + " SET jcsums=@jcsums WHERE 1=1", merged.AllSql);
+            Assert.DoesNotContain("sub_znums=@", rises.AllSql + merged.AllSql);
         }
 
         /// <summary>Each column the blanking sets is one that the SELECT ... INTO named (a.* aside).</summary>
@@ -408,6 +414,7 @@ namespace RENVAREX.Tests
         [InlineData("business.print.indent.ten.get")]
         [InlineData("business.print.indepot.seven.risesget")]
         [InlineData("business.print.pick.ten.get")]
+        [InlineData("business.print.mergepick.tenfive.risesget")]
         [InlineData("business.print.plansked.ten.get")]
         [InlineData("business.print.retail.get")]
         [InlineData("business.print.tmbox.ten.get")]
