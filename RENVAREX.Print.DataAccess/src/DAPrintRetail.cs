@@ -173,7 +173,7 @@ ORDER BY A.仓位,A.款式编号";
             // style record, not from the line.
             string sql = @"SELECT a.code AS 单号,c.depotid AS 店铺编号,c.s_name AS 店铺名称,e.clothingid AS 货号,
 f.st_type AS 种类,f.st_xl AS 小类,f.styleid AS 款式编号,f.s_name AS 款式名称,g.colorid AS 颜色编号,g.colorname AS 颜色名称,'['+g.colorid+']'+g.colorname AS 颜色,
-e.sizeid as 尺码,SUM(b.nums) AS 数量,MAX(f.j_price) AS 原价,MAX(b.x_price) AS 现价,SUM(b.nums*b.x_price) AS 现价金额,MAX(f.j_cost) AS 实际成本,MAX(f.h_cost) AS 计划成本,SUM(b.nums*f.j_cost) AS 实际成本金额,SUM(b.nums*f.h_cost) AS 计划成本金额,@company AS 公司名称,MAX(a.selltype) AS 单据类型,MAX(a.salestype) AS 销售类型,a.comment AS 备注,a.chk_sure AS 审核,a.chk_date as 审核时间,a.chk_user AS 审核人编号,a.chk_name AS 审核人,a.chk_comment AS 审核备注,a.sure AS 登账,a.sure_date AS 登账时间,a.sure_user AS 登账人编号,a.sure_name AS 登账人,a.cr_date AS 制单时间,a.cr_user AS 制单人编号,a.cr_name AS 制单人,MAX(e1.name) AS 营业员,a.sure_comment AS 登账备注, b.s_price AS 结算价,(b.nums*b.s_price) AS 结算金额,b.discount AS 折扣
+e.sizeid as 尺码,SUM(b.nums) AS 数量,MAX(f.j_price) AS 原价,MAX(b.x_price) AS 现价,SUM(b.nums*b.x_price) AS 现价金额,MAX(f.j_cost) AS 实际成本,MAX(f.h_cost) AS 计划成本,SUM(b.nums*f.j_cost) AS 实际成本金额,SUM(b.nums*f.h_cost) AS 计划成本金额,@company AS 公司名称,MAX(a.selltype) AS 单据类型,MAX(a.salestype) AS 销售类型,a.comment AS 备注,a.chk_sure AS 审核,a.chk_date as 审核时间,a.chk_user AS 审核人编号,a.chk_name AS 审核人,a.chk_comment AS 审核备注,a.sure AS 登账,a.sure_date AS 登账时间,a.sure_user AS 登账人编号,a.sure_name AS 登账人,a.cr_date AS 制单时间,a.cr_user AS 制单人编号,a.cr_name AS 制单人,MAX(e1.name) AS 营业员,a.sure_comment AS 登账备注, b.s_price AS 结算价,SUM(b.nums*b.s_price) AS 结算金额,b.discount AS 折扣
 INTO {0}
 FROM dbo.u_retail a (NOLOCK)
 INNER JOIN dbo.u_retailsub b ON a.id=b.code
@@ -183,7 +183,7 @@ INNER JOIN dbo.b_style f ON f.id=e.style_id
 INNER JOIN dbo.b_color g ON g.id=e.color_id
 LEFT JOIN dbo.b_employe e1 ON b.emp_id = e1.id 
 WHERE a.id=@id AND b.nums!=0
-GROUP BY c.depotid,c.s_name,e.clothingid,f.st_type,f.st_xl,f.styleid,f.s_name,g.colorid,g.colorname,e.sizeid,a.code,a.comment,a.chk_sure,a.chk_date,a.chk_user,a.chk_name,a.chk_comment,a.sure,a.sure_date,a.sure_user,a.sure_name,a.cr_date,a.cr_user,a.cr_name,a.sure_comment,b.s_price ,b.discount ,b.nums
+GROUP BY c.depotid,c.s_name,e.clothingid,f.st_type,f.st_xl,f.styleid,f.s_name,g.colorid,g.colorname,e.sizeid,a.code,a.comment,a.chk_sure,a.chk_date,a.chk_user,a.chk_name,a.chk_comment,a.sure,a.sure_date,a.sure_user,a.sure_name,a.cr_date,a.cr_user,a.cr_name,a.sure_comment,b.s_price ,b.discount
 order by f.styleid";
             db.Execute(string.Format(sql, main_table), new { id = id, company = company });
             // The actual and planned cost columns, and their amounts, are cleared when the user

@@ -191,6 +191,16 @@ namespace RENVAREX.Tests
         }
 
         [Fact]
+        public void FlatRetailSheetSumsTheLinesOfOneSizeAndPriceIntoOneRow()
+        {
+            Reply reply = Ok(null, "business.print.retail.One.get", "id=B1");
+            string fill = (string)Filling(reply, (string)reply.DataJson["main_table"])["Sql"];
+            Assert.Contains("SUM(b.nums) AS 数量,", fill);
+            Assert.Contains("SUM(b.nums*b.s_price) AS 结算金额", fill);
+            Assert.DoesNotContain(",b.nums\n", fill.Replace("\r", "") + "\n");
+        }
+
+        [Fact]
         public void BoxPrintNamesEachDepotByItsFullNameElseItsShortName()
         {
             Reply reply = Ok(null, "business.print.tftmbox.ten.get", "id=B1");
