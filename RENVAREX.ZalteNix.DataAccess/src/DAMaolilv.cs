@@ -54,7 +54,7 @@ WHILE (@t <= @months)
                   , months
                 )
                 VALUES
-                (@begdate, DATEADD(ms,-3,DATEADD(mm, DATEDIFF(m,0,@begdate)+1, 0)),convert(varchar(7),@begdate,120))
+                (@begdate, CASE WHEN @months = 0 THEN @enddate ELSE DATEADD(ms,-3,DATEADD(mm, DATEDIFF(m,0,@begdate)+1, 0)) END,convert(varchar(7),@begdate,120))
                 ;
             END
             ;

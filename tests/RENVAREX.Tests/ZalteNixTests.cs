@@ -446,6 +446,15 @@ namespace RENVAREX.Tests
         }
 
         [Fact]
+        public void MaolilvEndsASameMonthRangeOnTheChosenEndDate()
+        {
+            // 2026-03-05 to 2026-03-20 is one interval, and it ends on the 20th, not on 31 March
+            Reply reply = Ok(null, "report.zaltenix.seachmaolv.get", "--query", "filter_begdate=2026-03-05", "filter_enddate=2026-03-20");
+            Assert.Contains("(@begdate, CASE WHEN @months = 0 THEN @enddate ELSE DATEADD(ms,-3,DATEADD(mm, DATEDIFF(m,0,@begdate)+1, 0)) END,", reply.Sql(0));
+            Assert.Equal("2026-03-20", (string)reply.Parameters(0)["enddater"]);
+        }
+
+        [Fact]
         public void MinDiscountFiltersByTheChosenDate()
         {
             Reply reply = Ok(null, "report.newcustom.mindiscount.get", "states=2", "filter_text=AB", "filter_begdate=2026-01-01", "filter_enddate=2026-01-31");
