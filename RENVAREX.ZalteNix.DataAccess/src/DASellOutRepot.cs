@@ -6,9 +6,9 @@ namespace RENVAREX.ZalteNix.DataAccess
 {
     /// <summary>
     /// Gives, per style, the quantities received, shipped, sold and in stock, plus sell-through sq
-    /// = sold / (stock + sold). For example, 30 sold and 70 in stock gives 0.30. NULLIF turns a
-    /// zero stock or a zero sales figure into null, so sq is null then, and also when the two add
-    /// up to zero. Styles with all four quantities at zero are left out.
+    /// = sold / (stock + sold). For example, 30 sold and 70 in stock gives 0.30. A missing stock or
+    /// sales figure counts as zero, so a sold-out style gives 1.00 and an unsold one 0; sq is null
+    /// only when the two add up to zero. Styles with all four quantities at zero are left out.
     /// </summary>
     public class DASellOutRepot : BaseBusiness
     {
@@ -133,7 +133,7 @@ CONVERT(varchar(10),MIN(i.sure_date),120) set_date,--入库时间
 e.fhnums fhnums,--发货数量
 f.xsnums xsnums,--销售数量
 g.k_num kcnums,--库存数量 
-case when ((NULLIF(g.k_num,0)*1.00)+(NULLIF(f.xsnums,0)*1.00))=0 then null else CAST((f.xsnums*1.00)/((NULLIF(g.k_num,0)*1.00)+(NULLIF(f.xsnums,0)*1.00)) AS DEC(10,2)) end AS sq 
+case when ((ISNULL(g.k_num,0)*1.00)+(ISNULL(f.xsnums,0)*1.00))=0 then null else CAST((ISNULL(f.xsnums,0)*1.00)/((ISNULL(g.k_num,0)*1.00)+(ISNULL(f.xsnums,0)*1.00)) AS DEC(10,2)) end AS sq 
 into #ddd FROM #style a 
 LEFT JOIN dbo.b_clothing b ON b.style_id = a.id
 LEFT JOIN dbo.view_brand c ON a.brand_id = c.id

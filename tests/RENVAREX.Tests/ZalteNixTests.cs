@@ -647,6 +647,14 @@ namespace RENVAREX.Tests
         }
 
         [Fact]
+        public void SellOutRepotGivesSoldOutAndUnsoldStylesASellThrough()
+        {
+            // 30 sold with no stock left is 1.00 and 70 in stock with none sold is 0, not null
+            string sql = Ok(null, "report.define.dptselloutrepot.get", "ok=全部时间").Sql(0);
+            Assert.Contains("case when ((ISNULL(g.k_num,0)*1.00)+(ISNULL(f.xsnums,0)*1.00))=0 then null else CAST((ISNULL(f.xsnums,0)*1.00)/((ISNULL(g.k_num,0)*1.00)+(ISNULL(f.xsnums,0)*1.00)) AS DEC(10,2)) end AS sq", sql);
+        }
+
+        [Fact]
         public void StockSaleWhilPivotsStockAndSalesPerDepot()
         {
             var rows = new JObject { ["tmp_*"] = JArray.FromObject(new[] { new { number = 3, sizegroup = "size3" } }), ["view_user_depot"] = JArray.FromObject(new[] { new { img_url = "x.jpg" } }) };
