@@ -211,7 +211,7 @@ FROM sub a;
 
 MERGE INTO c_ygs_gysdzsub AS t
 USING (
-	SELECT a.* 
+	SELECT DISTINCT a.bill_id, a.d_type, a.supplier_id
 	FROM #main AS a
 	LEFT JOIN c_ygs_gysdzsub AS b ON a.supplier_id = b.supplier_id AND a.bill_id = b.bill_id
 	WHERE a.bill_id IN (" + billIds + @")

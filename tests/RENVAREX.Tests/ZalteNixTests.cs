@@ -856,6 +856,14 @@ namespace RENVAREX.Tests
         }
 
         [Fact]
+        public void SupperCheckConfirmsAVoucherWithTwoSummaryTextsOnce()
+        {
+            // #main has a row per voucher and summary text; the MERGE takes one per bill, so the bill gets one reconciliation row
+            string sql = Ok(null, "report.evrirex.suppercheck.suredzcheck", "data=[{\"bill_id\":\"V1\"}]", "filter_supplier_id=8", "filter_begdate=2026-01-01", "filter_enddate=2026-01-31").Sql(0);
+            Assert.Matches(@"USING \(\s+SELECT DISTINCT a\.bill_id, a\.d_type, a\.supplier_id\s+FROM #main AS a", sql);
+        }
+
+        [Fact]
         public void SupperCheckBillSizesKeepToTheSession()
         {
             // a global ##sub is shared by every session, so two users opening bills at once collide
