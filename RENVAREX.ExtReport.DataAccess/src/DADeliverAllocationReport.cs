@@ -92,6 +92,7 @@ FROM
     INNER JOIN b_merchant merchant ON merchant.id = main.setmerchant_id
     WHERE
         main.sure > 0
+        AND main.sure_date BETWEEN @begdate AND @enddate
     UNION ALL
     SELECT
         2 tp
@@ -124,6 +125,7 @@ FROM
     INNER JOIN b_merchant merchant ON merchant.id = main.setmerchant_id
     WHERE
         main.sure > 0
+        AND main.sure_date BETWEEN @begdate AND @enddate
 ) a
 GROUP BY
     clothing_id
@@ -199,6 +201,7 @@ FROM
     INNER JOIN b_merchant merchant ON merchant.id = main.setmerchant_id
     WHERE
         main.d_type IN ( 0, 1, 2, 3, 4 )
+        AND main.sure_date BETWEEN @begdate AND @enddate
     UNION ALL
     SELECT
         2 tp
@@ -232,6 +235,7 @@ FROM
     INNER JOIN b_merchant merchant ON merchant.id = main.setmerchant_id
     WHERE
         main.sure > 0
+        AND main.sure_date BETWEEN @begdate AND @enddate
 ) b
 GROUP BY
     clothing_id

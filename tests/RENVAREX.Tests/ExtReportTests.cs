@@ -213,6 +213,8 @@ namespace RENVAREX.Tests
             Reply reply = Ok(new Dictionary<string, object> { ["tmp_*"] = new[] { new { sizeid = "S", showorder = 1 } } }, "report.define.deliverallocationReport.register",
                 Body(new { begdate = "2026-01-01", enddate = "2026-01-31", summary = 3 }));
             Assert.Contains("@begdate DATETIME = @begdater", reply.Sql(0));
+            // the shipments, transfers, orders and transfer plans each keep to the chosen dates
+            Assert.Equal(4, System.Text.RegularExpressions.Regex.Matches(reply.Sql(0), @"main\.sure_date BETWEEN @begdate AND @enddate").Count);
             Assert.DoesNotContain("2019-05-31", reply.Sql(0));
             Assert.Equal("2026-01-01", (string)reply.Parameters(0)["begdater"]);
             Assert.Equal("2026-01-31 23:59:59.997", (string)reply.Parameters(0)["enddater"]);
