@@ -1157,7 +1157,7 @@ SELECT
   , mainsub.x_price
   , mainsub.s_price
   , mainsub.discount
-  , SUM(mainsub.s_price * mainsub.nums) spsums
+  , MAX(mainsub.s_price * mainsub.nums) spsums
 INTO
     {0}
 FROM u_sell main
@@ -1268,7 +1268,7 @@ SELECT
   , mainsub.x_price
   , mainsub.s_price
   , mainsub.discount
-  , SUM(mainsub.s_price * mainsub.nums) spsums
+  , MAX(mainsub.s_price * mainsub.nums) spsums
 INTO
     {0}
 FROM u_selljh main

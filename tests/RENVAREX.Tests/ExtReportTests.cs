@@ -652,6 +652,17 @@ namespace RENVAREX.Tests
             Assert.Contains("LEFT JOIN (SELECT code,SUM(xqph_nums) AS xqph_nums FROM u_form_refsub GROUP BY code) AS ref ON ref.code = a.id", sql);
         }
 
+        [Theory]
+        [InlineData("report.define.selltmboxdiffdata.register")]
+        [InlineData("report.define.selljhtmboxdiffdata.register")]
+        public void TmboxDifferenceCountsEachShippedLineAmountOnceHoweverManyBoxesHoldIt(string api)
+        {
+            // a line packed in two boxes joins two box rows: its amount, like its shipped quantity, is taken once
+            string sql = Ok(null, api, "data=[{\"id\":\"B1\"}]").Sql(0);
+            Assert.Contains("MAX(mainsub.nums) fhnums", sql);
+            Assert.Contains("MAX(mainsub.s_price * mainsub.nums) spsums", sql);
+        }
+
         [Fact]
         public void DifferencePluginsAndFieldsAnswerForTheSelectedBills()
         {
