@@ -388,6 +388,7 @@ namespace RENVAREX.Tests
             Assert.Contains("h.cz_id = a.id AND h.clothing_id = d.clothing_id", AllSql);
             Assert.Contains("GROUP BY a.cz_id,b.clothing_id", AllSql);
             Assert.Contains("ISNULL(SUM(d.nums)-ISNULL(h.zxnums,0),0) cynums", AllSql);
+            Assert.DoesNotContain("g1.showorder,d.nums", AllSql);
         }
 
         [Fact]

@@ -75,7 +75,7 @@ AND a.sure>0
 AND	 b.s_name = '湖南总仓'
 AND c.s_name = '示例商场'   
 GROUP BY a.code ,a.set_date,b.depotid ,b.s_name ,c.depotid,c.s_name ,e.styleid ,f.s_name ,g.colorid ,
-g.colorname , e.sizeid ,h.zxnums,g1.sizename, g1.sizename ,g.showorder,g1.showorder,d.nums 
+g.colorname , e.sizeid ,h.zxnums,g1.sizename, g1.sizename ,g.showorder,g1.showorder 
 
 SELECT * FROM #sizeid
 
